@@ -1,0 +1,16 @@
+using Messages3;
+
+/// <summary>
+/// Matches every message, both directly and recursively.
+/// </summary>
+sealed class AlwaysTrueFilter:FilterNode
+{
+    public bool Matches(Message message)
+    {
+        return true;
+    }
+    public bool MatchesRecursive(Message message)
+    {
+        return true;
+    }
+}

@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+
+namespace App.ClusterProxy
+{
+    /// <summary>
+    /// This class implements the SOLTADEX Cluster Platform Server.
+    /// </summary>
+    class PlatformServerProxy : SOLTADEX.ClusterPlatform.ISoltadexPlatformServer
+    {
+        #region Private Properties
+        private ChannelBase channel;
+        #endregion
+
+        #region Interface Members
+        #region Events
+        public event ESBasic.CbGeneric<SOLTADEX.Communication.Platform.Core.ApplicationServerInfo> ServerRegistered;
+        public event ESBasic.CbGeneric<string> ServerUnregistered;
+        public event ESBasic.CbGeneric<string, string, int> MessageTransfered;
+        #endregion
+        #region Event Invokers
+        private void OnServerUnregistered(string serverName)
+        {
+            ServerUnregistered?.Invoke(serverName);
+        }
+        private void OnServerRegistered(SOLTADEX.Communication.Platform.Core.ApplicationServerInfo serverInfo)
+        {
+            ServerRegistered?.Invoke(serverInfo);
+        }
+        private void OnMessageTransfered(string src, string des, int size)
+        {
+            MessageTransfered?.Invoke(src, des, size);
+        }
+        #endregion
+        #region Methods
+        public List<SOLTADEX.Communication.Platform.Core.ApplicationServerInfo> GetAllServers()
+        {
+            return this.channel.gunBs9Cx0cB().GetAllServers();
+        }
+        public SOLTADEX.Communication.Platform.Core.ApplicationServerInfo GetServer(string serverName)
+        {
+            return this.channel.gunBs9Cx0cB().GetServer(serverName);
+        }
+        public bool IsServerOnline(string serverName)
+        {
+            return this.channel.gunBs9Cx0cB().IsServerOnline(serverName);
+        }
+        public int GetOnlineUserCount()
+        {
+            return this.channel.Qj3Bsnmfu5X().GetOnlineUserCount();
+        }
+        public void Close()
+        {
+            this.channel.Close();
+        }
+        #endregion
+        #endregion
+    }
+}

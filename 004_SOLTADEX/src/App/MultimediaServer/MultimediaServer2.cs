@@ -1,0 +1,213 @@
+using System.Collections.Generic;
+using ESBasic;
+using SOLTADEX.Communication.Basic.Server.UserManagement;
+using SOLTADEX.Contracts;
+using SOLTADEX.Paint;
+using SOLTADEX.Passive.ShortMessages;
+using SOLTADEX.Server;
+using SOLTADEX.Server.ExDeviceInput;
+
+namespace App.MultimediaServer
+{
+    using aOPcaDPp2Cxfdg2SuaY;
+    using Soltadex.Server.Chat;
+    using ieFrOUUBTwQZb4YVx6T;
+    using CoursewareTransfer.Client;
+    using App.Devices;
+    using f0oUYlq2NQOL1qoifHe;
+    using bAgfUTPQr20pgvTsJg1;
+    using lA8favCDlTjOfjdJ0WF;
+    using ObjectSerialization;
+
+    /// <summary>
+    /// Server facade that answers queries and forwards sends to the chat host, chat session handler
+    /// and work manager, and turns their callbacks into public events.
+    /// </summary>
+    internal class MultimediaServer2 : IMultimediaServer
+    {
+        ServerConfigStore configStore;
+        ChatSessionHandler chatSessionHandler;
+        WorkManager workManager;
+        CoursewareTransferHandler coursewareTransferHandler;
+        ChatHost chatHost;
+        SOLTADEXInfoTypes infoTypes;
+        SOLTADEX.Paint.WBBroadcastTypes broadcastTypes;
+
+        internal ChatHost GetMediaHost() => chatHost;
+
+        internal SOLTADEXInfoTypes GetInfoTypes() => infoTypes;
+
+        internal SOLTADEX.Paint.WBBroadcastTypes GetBroadcastTypes() => broadcastTypes;
+
+        public ServerAdvancedOptions Advanced { get { return ServerAdvancedOptions.Singleton; } }
+
+        /// <summary>
+        /// The path is not stored here. Reads and writes go straight to the courseware transfer
+        /// handler.
+        /// </summary>
+        public string CoursewaresRootPath {
+            get { return coursewareTransferHandler.LocalDirectory(); }
+            set { coursewareTransferHandler.LocalDirectory(value); }
+        }
+        public IGuestFilter GuestFilter {
+            get { return chatSessionHandler.GuestFilter(); }
+            set { chatSessionHandler.SetGuestFilter(value); }
+        }
+        public bool AgileChannelBusyGuesserEnabled{
+            get { return true; }
+            set  {  }
+        }
+
+        public event CbGeneric<string, int, byte[]> WebrtcMessageReceived;
+        void OnWebrtcMessageReceived(string sourceUserID, int informationType, byte[] message)
+        {
+            WebrtcMessageReceived?.Invoke(sourceUserID, informationType, message);
+        }
+        public event CbGeneric<string, int, byte[], string> CustomizedMessageReceived;
+
+        void OnCustomizedMessageReceived(string sourceUserID, int msgType, byte[] msg, string tag)
+        {
+            // The delegate is copied to a local first, so an unsubscribe on another thread between
+            // the null check and the call cannot make the call fail. The loop body returns after
+            // one call, so handlers run at most once per event.
+            CbGeneric<string, int, byte[], string> handler = CustomizedMessageReceived;
+            while (handler != null)
+            {
+                handler(sourceUserID, msgType, msg, tag); return;
+            }
+        }
+
+        public event CbGeneric<string, string, AudioMessage> AudioMessagePostFailed;
+        public event CbGeneric<SOLTADEX.MultimediaDeviceType, string, string> FrameDiscarded;
+        public event CbGeneric<SOLTADEX.Contracts.ChatType, string, string> SomeoneJoinChatGroup;
+        public event CbGeneric<SOLTADEX.Contracts.ChatType, string, string> SomeoneQuitChatGroup;
+
+        void OnSomeoneQuitChatGroup(SOLTADEX.Contracts.ChatType chatType, string userID, string groupID)
+        {
+            // Same pattern as the customized message event: snapshot the delegate, then invoke it
+            // once.
+            CbGeneric<SOLTADEX.Contracts.ChatType, string, string> handler = SomeoneQuitChatGroup;
+            while (handler != null)
+            {
+                handler(chatType, userID, groupID); return;
+            }
+
+        }
+        void OnSomeoneJoinChatGroup(SOLTADEX.Contracts.ChatType chatType, string userID, string groupID)
+        {
+            CbGeneric<SOLTADEX.Contracts.ChatType, string, string> handler = SomeoneJoinChatGroup;
+            while (handler != null)
+            {
+                handler(chatType, userID, groupID); return;
+            }
+
+        }
+        void OnFrameDiscarded(SOLTADEX.MultimediaDeviceType deviceType, string ownerID, string destUserID)
+        {
+            CbGeneric<SOLTADEX.MultimediaDeviceType, string, string> handler = FrameDiscarded;
+            while (handler != null)
+            {
+                handler(deviceType, ownerID, destUserID); return;
+            }
+        }
+
+        void OnPostFailed(Envelope envelope)
+        {
+            if (envelope.GetRetryCount() == infoTypes.AudioMessage && AudioMessagePostFailed != null)
+            {
+                // The whole payload, read from offset 0, is deserialized as one AudioMessage. This
+                // only happens when a handler is attached.
+                AudioMessage output = (ReflectionObjectSerializer.GetInstance().Deserialize<AudioMessage>(envelope.GetPayload(), 0));
+                AudioMessagePostFailed(envelope.DestID, envelope.GetLabel(), output);
+            }
+        }
+
+        public void SendAudioMessage(string receivedUserID, AudioMessage message)
+        {
+            byte[] b = ReflectionObjectSerializer.GetInstance().Serialize<AudioMessage>(message);
+            chatHost.QR3BrfgVJLj().H7eBga2dVFO(receivedUserID, infoTypes.AudioMessage, b, 10240);
+        }
+        public void SendCustomizedMessage(string receivedUserID, int msgType, byte[] msg, string tag)
+        {
+            // The loop always runs exactly once. The break after Send means nothing is ever
+            // resent.
+            while(true)
+            {
+                // Type, bytes and tag are wrapped in one contract, so the receiver gets them as a
+                // single message under the CumtomMessage info type.
+                CumtomMessageContract output = new CumtomMessageContract
+                {
+                    MsgType = msgType,  Msg = msg, Tag = tag,
+                }; 
+                byte[] outMsg = ReflectionObjectSerializer.GetInstance().Serialize<CumtomMessageContract>(output);
+                chatHost.QR3BrfgVJLj().Send(receivedUserID, infoTypes.CumtomMessage, outMsg);
+                break;
+            }
+        }
+        public void SendToWebrtcClient(string userID, int informationType, byte[] message)
+        {
+            // The caller's bytes and information type go out as given, with no serialization or
+            // wrapping.
+            chatHost.QR3BrfgVJLj().Send(userID, informationType, message);
+        }
+        public void RefreshCoursewares(string workName)
+        {
+            workManager.PublishWorkByName(workName);
+        }
+
+        void OnUserDisconnected(UserData userData, DisconnectReason reason)
+        {
+            if (UserDisconnected != null)
+                UserDisconnected(userData.UserID);
+        }
+        void OnUserConnected(UserData userData)
+        {
+            if (UserConnected != null)
+                UserConnected(userData.UserID);
+        }
+
+        public int Port { get { return chatHost.Port; } }
+        public int UserCount { get { return chatHost.Ud9BrUsnuKG().UserCount; } }
+        /// <summary>
+        /// Online state is asked of the chat host on each call, so the answer reflects only the
+        /// moment of the call.
+        /// </summary>
+        public bool IsUserOnLine(string userID)
+        {
+            return chatHost.Ud9BrUsnuKG().IsUserOnLine(userID);
+        }
+        public List<string> GetOnlineUserList()
+        {
+            return chatHost.Ud9BrUsnuKG().GetOnlineUserList();
+        }
+        public List<string> GetMultiChatMembers(SOLTADEX.Contracts.ChatType chatType, string groupID)
+        {
+            return chatSessionHandler.GetChatGroupMembers(chatType, groupID);
+        }
+        public event CbGeneric<string> UserDisconnected;
+        public event CbGeneric<string> UserConnected;
+        public void Close()
+        {
+            // The chat host is closed first, then the session handler is disposed. Nothing guards
+            // against a second call.
+            chatHost.Close();
+            chatSessionHandler.Dispose();
+        }
+
+        MediaDeviceHub mediaDeviceHub;
+        public void SetCaptureDeviceGateway(ICaptureDeviceGateway gateway)
+        {
+           // A null gateway returns at once and leaves any hub set by an earlier call in place.
+           while(gateway == null)
+            {
+                return;
+            }
+            // Each call with a non-null gateway builds a new hub from the current info types, user
+            // manager and session handler.
+            mediaDeviceHub = new MediaDeviceHub(infoTypes,
+                chatHost.Ud9BrUsnuKG(), gateway, chatHost.Gl6BrNOjaOb(), chatSessionHandler);
+            // The same hub instance is passed for both parameters.
+            chatHost.p0pBsJ7AXaW(mediaDeviceHub, mediaDeviceHub);
+        }
+    }
+}

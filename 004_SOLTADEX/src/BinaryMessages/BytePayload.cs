@@ -1,0 +1,27 @@
+namespace BinaryMessages
+{
+    using System;
+
+    using ESBasic;
+
+    internal partial class BytePayload : cCGv10nxi1n1oY75ed0.IPayload
+    {
+        private byte[] data;
+        
+        public byte[] GetData() => data;
+
+        public int GetSerializedLength() => data.Length;
+        public void WriteTo(byte[] buffer, int offset)
+        {
+            System.Buffer.BlockCopy(data, 0, buffer, offset, data.Length);
+        }
+
+        public static BytePayload Deserialize(byte[] buffer, int offset)
+        {
+            byte[] data = new byte[buffer.Length-offset];
+            System.Buffer.BlockCopy(buffer, offset, data, 0, data.Length);
+            BytePayload payload = new BytePayload(data);
+            return payload;
+        }
+    }
+}

@@ -1,0 +1,89 @@
+using System;
+using System.Linq;
+
+namespace ContactMessaging
+{
+	/// <summary>
+	/// Each setter must be called before CanProcess or ProcessMessage, since both dereference the
+	/// fields unchecked.
+	/// </summary>
+	internal class ContactsMessageHandler : Processing.IServerHandler
+	{
+		private djbaNiEWESP4jExwXwa.BlobFragmentAssembler blobFragmentAssembler;
+
+		private SOLTADEX.Communication.Plus.Application.Contacts.ContactsMessageTypeRoom contactsMessageTypes;
+
+		private Messaging7.MessageCodec contractExtractor;
+
+		private HLgR5aKCRKlf9S82mBF.ContactsClient eventSink;
+
+		public void SetContactsMessageTypes(SOLTADEX.Communication.Plus.Application.Contacts.ContactsMessageTypeRoom a)
+		{
+			contactsMessageTypes = a;
+		}
+
+		public void SetContractExtractor(Messaging7.MessageCodec a)
+		{
+			contractExtractor = a;
+		}
+
+		public void SetEventSink(HLgR5aKCRKlf9S82mBF.ContactsClient a)
+		{
+			eventSink = a;
+		}
+
+		/// <summary>
+		/// Claims any message type held in the type room.
+		/// </summary>
+		public bool CanProcess(int a)
+		{
+			return contactsMessageTypes.Contains(a);
+		}
+
+		/// <summary>
+		/// Every branch, including an unmatched type, returns null.
+		/// </summary>
+		public Messages3.Message ProcessMessage(Messages3.Message a)
+		{
+			if (a.Header.MessageType == contactsMessageTypes.ContactsConnectedNotify)
+			{
+				SOLTADEX.Communication.Plus.Application.Contacts.UserContract userContract = contractExtractor.iG6GooxFKEF<SOLTADEX.Communication.Plus.Application.Contacts.UserContract>(a);
+				eventSink.RaiseNotice(userContract.UserID);
+				return null;
+			}
+			if (a.Header.MessageType == contactsMessageTypes.ContactsOfflineNotify)
+			{
+				SOLTADEX.Communication.Plus.Application.Contacts.UserContract userContract2 = contractExtractor.iG6GooxFKEF<SOLTADEX.Communication.Plus.Application.Contacts.UserContract>(a);
+				eventSink.RaiseStatusChanged(userContract2.UserID);
+				return null;
+			}
+			if (a.Header.MessageType == contactsMessageTypes.BroadcastByServer)
+			{
+				SOLTADEX.Communication.Plus.Application.Contacts.BroadcastContract broadcastContract = contractExtractor.iG6GooxFKEF<SOLTADEX.Communication.Plus.Application.Contacts.BroadcastContract>(a);
+				// A sender ID equal to a fixed resource string reaches the sink as null.
+				string broadcasterID = (a.Header.UserID == Resources.ResourceStringDecoder.DecodeResourceString(23612)) ? null : a.Header.UserID;
+				eventSink.RaiseBroadcastReceived(broadcasterID, broadcastContract.GroupID, broadcastContract.InformationType, broadcastContract.Content, broadcastContract.Tag);
+				return null;
+			}
+			if (a.Header.MessageType == contactsMessageTypes.BroadcastBlob)
+			{
+				// The sink receives null for an empty or rooted sender, but the assembler below
+				// still gets the raw header ID.
+				string sourceUserID = TextUtilities.PathResolver.IsEmptyOrRooted(a.Header.UserID) ? null : a.Header.UserID;
+				string destUserID = a.Header.DestUserID;
+				SOLTADEX.Communication.Plus.Application.BlobFragmentContract blobFragmentContract = contractExtractor.iG6GooxFKEF<SOLTADEX.Communication.Plus.Application.BlobFragmentContract>(a);
+				KFW5LsESMVW70DwSYJG.BlobFragmentResult blobFragmentResult = blobFragmentAssembler.GkcDFK9S1O(a.Header.UserID, a.Header.DestUserID, blobFragmentContract);
+				// On a null result nothing is raised for this fragment.
+				if (blobFragmentResult != null)
+				{
+					SOLTADEX.Communication.Plus.Application.BlobAndTagContract blobAndTagContract = Serialization.Serializer.V7O77tq4E().oMZG17kg42W<SOLTADEX.Communication.Plus.Application.BlobAndTagContract>(blobFragmentResult.Rb4SkguNI7(), 0);
+					// The destination user ID fills the group ID argument, unlike the server
+					// broadcast branch.
+					eventSink.RaiseBroadcastReceived(sourceUserID, destUserID, blobFragmentResult.WydS75VnIt(), blobAndTagContract.Message, blobAndTagContract.Tag);
+				}
+				return null;
+			}
+			return null;
+		}
+	}
+}

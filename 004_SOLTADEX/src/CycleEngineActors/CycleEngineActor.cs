@@ -1,0 +1,35 @@
+namespace CycleEngineActors {
+    using ESBasic.Threading.Engines;
+    using PresenceClient;
+
+    internal class CycleEngineActor : IEngineActor {
+        private AgileCycleEngine engine;
+        private ChatServiceClient client;
+
+        public CycleEngineActor() {
+        }
+        public void StartEngine() {
+            // A DetectSpanInSecs of zero or less leaves the engine stopped, so no heartbeats are
+            // sent.
+            if (this.engine.DetectSpanInSecs > 0)
+                this.engine.Start();
+        }
+
+        public void StopEngine() {
+            this.engine.Stop();
+        }
+
+        public bool EngineAction() {
+            this.ProcessPushOut();
+            return true;
+        }
+
+        public void ProcessPushOut() {
+            // Heartbeats are skipped until a client is set and initialized.
+            if (this.client == null || !this.client.IsInitialized()) {
+                return;
+            }
+            this.client.SendHeartBeat();
+        }
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+using WFXXUPaBjeq67vbNvNE;
+using ESBasic.ObjectManagement;
+
+
+
+namespace Decoding {
+    internal class SpeexDecoder : AudioDecoder, System.IDisposable {
+        private IntPtr decoderHandle;
+
+        private int decodedFrameSize;
+
+        private object syncLock;
+
+        private volatile bool isDisposed;
+
+        public bool IsDisposed {
+            get { return this.isDisposed; }
+        }
+
+        public void Dispose() {
+            lock (this.syncLock) {
+                if (this.isDisposed) {
+                    return;
+                }
+                // Set before the handle is destroyed, so any Decode waiting on the lock returns
+                // null instead of using it.
+                this.isDisposed = true;
+                GpuDetection.PlatformFactory.CurrentPlatform().DestroyDecoder(this.decoderHandle);
+            }
+        }
+
+        /// <summary>
+        /// 解码
+        /// </summary>
+        /// <param name="raw">待解码的语音数据</param>
+        /// <returns>解码后数据</returns>
+        public byte[] Decode(byte[] raw) {
+            byte[] result;
+            lock (this.syncLock) {
+                if (this.isDisposed) {
+                    result = null;
+                } else {
+                    if (raw.Length == 0) {
+                        // Empty input skips the codec and returns the AudioConstants.pcmSamples
+                        // array itself, not a copy.
+                        result = AudioCapture2.AudioConstants.pcmSamples;
+                    } else {
+                        try {
+                            byte[] array = new byte[this.decodedFrameSize];
+                            // The whole decodedFrameSize buffer is returned, whatever the codec
+                            // wrote.
+                            GpuDetection.PlatformFactory.CurrentPlatform().DecodeFrame(this.decoderHandle, raw, raw.Length, array);
+                            result = array;
+                        } catch (System.Exception) {
+                            // Null means a codec failure, as it does after disposal.
+                            result = null;
+                        }
+                    }
+                }
+                return result;
+            }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Messaging9;
+using Channels2;
+
+namespace Handlers
+{
+    interface IMessageHandler : IChannelHandler
+    {
+        /// <summary>
+        /// Pushes a message and returns nothing, unlike ProcessMessage in
+        /// MessageProcessing.IMessageHandler, which shares this interface name.
+        /// </summary>
+        void Deliver(Message message);
+    }
+}

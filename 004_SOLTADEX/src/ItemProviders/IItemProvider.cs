@@ -1,0 +1,12 @@
+namespace ItemProviders
+{
+
+    /// <summary>
+    /// Returns the handler at a zero-based int index.
+    /// </summary>
+    internal interface IItemProvider
+    {
+
+        IMessageHandler GetItemAt(int index);
+    }
+}

@@ -1,0 +1,14 @@
+namespace MessageTransform
+{
+
+    /// <summary>
+    /// Converts messages to and from wire form; the two methods are expected to be used as a pair.
+    /// </summary>
+    internal interface IMessageTransformer
+    {
+
+        Message ToWireMessage(Message message);
+
+        Message FromWireMessage(Message message);
+    }
+}

@@ -1,0 +1,54 @@
+using ChatMessages;
+using Localization;
+using System;
+using System.Net;
+
+namespace Messages
+{
+    /// <summary>
+    /// 文本消息，包含消息头、消息内容以及远程地址。
+    /// </summary>
+    [Serializable]
+    internal class MessageEnvelope : Message
+    {
+        private string content;
+        private IParseResult header;
+        private IPEndPoint remoteEndPoint;
+
+        public string Content
+        {
+            get { return content; }
+            set { content = value; }
+        }
+
+        public IMessageHeader Header
+        {
+            get { return header; }
+        }
+
+        public IPEndPoint RemoteEndPoint
+        {
+            get { return remoteEndPoint; }
+        }
+
+        public int ContentLength()
+        {
+            return content.Length;
+        }
+
+        public byte[] GetContentBytes()
+        {
+            return header.GetEncoder().GetBytes(content);
+        }
+
+        public object ShallowCopy()
+        {
+            return MemberwiseClone();
+        }
+
+        public override string ToString()
+        {
+            return string.Format(ResourceCipher.ReadEmbeddedString(48898), header.MessageType, header.UserID, header.DestUserID);
+        }
+    }
+}

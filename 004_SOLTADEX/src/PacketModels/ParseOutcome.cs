@@ -1,0 +1,42 @@
+using System.Net;
+
+using W2QdXh53V5nU6c4Ri0N;
+
+
+
+namespace PacketModels
+{
+    partial class ParseOutcome
+    {
+        private IPEndPoint remoteEndPoint;
+        private Messages3.Message payload;
+        private InvalidMessageInfo packetType;
+
+        public IPEndPoint RemoteEndPoint
+        {
+            get { return remoteEndPoint; }
+            set { remoteEndPoint = value; }
+        }
+
+        public Messages3.Message Payload
+        {
+            get { return payload; }
+            set { payload = value; }
+        }
+
+        public InvalidMessageInfo PacketType
+        {
+            get { return packetType; }
+            set { packetType = value; }
+        }
+
+        /// <summary>
+        /// True only when PacketType is None. Payload is not consulted, so a null or set Payload
+        /// does not change the result.
+        /// </summary>
+        public bool IsEmpty
+        {
+            get { return packetType == InvalidMessageInfo.None; }
+        }
+    }
+}

@@ -1,0 +1,251 @@
+using System.Collections.Generic;
+using System.Drawing;
+using ESBasic;
+using SOLTADEX.Paint;
+using SOLTADEX.Passive;
+using UKdVsTZtowruFRSnaod;
+using ayEt2eZIoas5yua1MxW;
+using CurveViews;
+
+namespace PaintTools
+{
+	internal class PaintViewController
+	{
+		private Dictionary<ViewType, ShapeView> m_views;
+		private IPaintPanel m_paintPanel;
+		private IPage m_page;
+		private CoordinateTransformatter m_transformatter;
+		private ViewType m_currentView;
+		private Color m_normalColor;
+		private Color m_filledColor;
+		private float m_lineWidth;
+		private bool m_lineDash;
+		private bool m_readOnly;
+
+		private event CbGeneric<ViewType> ViewSwitched;
+
+		public void AddViewSwitchedHandler(CbGeneric<ViewType> handler)
+		{
+			ViewSwitched += handler;
+		}
+
+		public void RemoveViewSwitchedHandler(CbGeneric<ViewType> handler)
+		{
+			ViewSwitched -= handler;
+		}
+
+		public ViewType CurrentView()
+		{
+			return m_currentView;
+		}
+
+		public Color LineColor()
+		{
+			return m_normalColor;
+		}
+
+		public Color FilledColor()
+		{
+			return m_filledColor;
+		}
+
+		public float LineWidth()
+		{
+			return m_lineWidth;
+		}
+
+		public Color GetTextColor()
+		{
+			// Requires the Text entry to be a TextView; a missing key or another type throws.
+			return ((TextView)m_views[ViewType.Text]).TextFont.Color;
+		}
+
+		public bool LineDash()
+		{
+			return m_lineDash;
+		}
+
+		public bool IsInteractive()
+		{
+			return m_readOnly;
+		}
+
+		public void SetInteractive(bool a)
+		{
+			m_readOnly = a;
+		}
+
+		private void OnRender(ISysRender a)
+		{
+			m_views[m_currentView].Draw(a);
+		}
+
+		public void SetPage(IPage a)
+		{
+			m_page = a;
+			foreach (ShapeView value in m_views.Values)
+			{
+				value.SetPage(a);
+			}
+		}
+
+		/// <summary>
+		/// Only the left button starts a tool action; focusing the panel first lets it receive the
+		/// key events a tool may use.
+		/// </summary>
+		private void OnPanelMouseDown(bool leftButton, Point location)
+		{
+			// When this flag is set, all mouse input is ignored, including the cursor update on
+			// hover.
+			if (m_readOnly)
+			{
+				return;
+			}
+			if (leftButton)
+			{
+				m_paintPanel.Focus();
+				Point pointInClient = m_transformatter.Translate(location);
+				m_views[m_currentView].OnMouseDown(pointInClient);
+			}
+		}
+
+		private void OnPanelMouseMove(Point location, bool leftButton)
+		{
+			if (m_readOnly)
+			{
+				return;
+			}
+			// A move without the left button is only a hover, so it refreshes the cursor instead
+			// of reaching the tool.
+			if (!leftButton)
+			{
+				UpdateCursor();
+				return;
+			}
+			Point pointInDevice = m_transformatter.Translate(location);
+			m_views[m_currentView].OnMouseMove(pointInDevice);
+		}
+
+		private void OnPanelMouseUp(bool leftButton, Point location)
+		{
+			if (m_readOnly)
+			{
+				return;
+			}
+			if (!leftButton)
+			{
+				return;
+			}
+			Point pointInDevice = m_transformatter.Translate(location);
+			m_views[m_currentView].OnMouseUp(pointInDevice);
+			// Every tool except Curve hands control back to Operation after one gesture; Curve
+			// stays active so further strokes can be drawn without reselecting it.
+			if (m_currentView != ViewType.Curve)
+			{
+				SwitchView(ViewType.Operation);
+			}
+		}
+
+		private void UpdateCursor()
+		{
+			// Hover cursors apply only in Operation, where shapes can be moved or resized.
+			if (m_currentView != ViewType.Operation)
+			{
+				return;
+			}
+			Point cursorPosition = m_paintPanel.GetCursorPosition();
+			Point e = m_paintPanel.PointToClient(cursorPosition);
+			e = m_transformatter.Translate(e);
+			// Hot points are tested before the shape body so a resize handle lying over a shape
+			// shows its resize cursor.
+			IResizeAction resizeAction = m_page.HotPointTest(e);
+			if (resizeAction != null)
+			{
+				m_paintPanel.SetCursor(resizeAction.Cursor);
+				return;
+			}
+			IView hitView = m_page.HitTest(e);
+			if (hitView != null)
+			{
+				m_paintPanel.SetCursor(m_paintPanel.IsCtrlDown() ? SoltadexCursor.AppStarting : SoltadexCursor.SizeAll);
+			}
+			else
+			{
+				m_paintPanel.SetCursor(SoltadexCursor.Default);
+			}
+		}
+
+		public void SwitchView(ViewType a)
+		{
+			// Listeners are notified only on a real change; selecting the current tool again
+			// raises nothing.
+			if (a != m_currentView)
+			{
+				m_currentView = a;
+				if (this.ViewSwitched != null)
+				{
+					this.ViewSwitched(a);
+				}
+			}
+		}
+
+		public void SetLineColor(Color a)
+		{
+			m_normalColor = a;
+			foreach (ShapeView value in m_views.Values)
+			{
+				if (!(value is SelectTool))
+				{
+					value.LineColor = a;
+				}
+			}
+		}
+
+		public void SetFilledColor(Color a)
+		{
+			m_filledColor = a;
+			foreach (ShapeView value in m_views.Values)
+			{
+				if (!(value is SelectTool))
+				{
+					value.FilledColor = a;
+				}
+			}
+		}
+
+		public void SetLineWidth(float a)
+		{
+			m_lineWidth = a;
+			foreach (ShapeView value in m_views.Values)
+			{
+				// Text is sized by its font, so line width is not passed to TextView.
+				if (!(value is SelectTool) && !(value is TextView))
+				{
+					value.LineWidth = a;
+				}
+			}
+		}
+
+		public void SetLineDash(bool a)
+		{
+			m_lineDash = a;
+			foreach (ShapeView value in m_views.Values)
+			{
+				if (!(value is SelectTool))
+				{
+					value.LineDash = a;
+				}
+			}
+		}
+
+		public void SetTextFont(TextFont a)
+		{
+			((TextView)m_views[ViewType.Text]).TextFont = a;
+		}
+
+		public void SetTextSize(Size a)
+		{
+			((TextView)m_views[ViewType.Text]).MinimumSize = a;
+		}
+	}
+}

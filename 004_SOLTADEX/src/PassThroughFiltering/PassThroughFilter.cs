@@ -1,0 +1,28 @@
+using Message = AI60my7z2fMBgF4HrnV.Message;
+using IMessageFilter = MessageFiltering.IMessageFilter;
+
+namespace PassThroughFiltering
+{
+    /// <summary>
+    /// A filter chainlet does not do anything.
+    /// </summary>
+    internal sealed class PassThroughFilter : IMessageFilter
+    {
+        /// <summary>
+        /// Always passes inbound, so it can stand in wherever a filter is required without changing
+        /// the outcome.
+        /// </summary>
+        public bool CanPass(Message message)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Always passes outbound as well.
+        /// </summary>
+        public bool CanPassOutbound(Message message)
+        {
+            return true;
+        }
+    }
+}

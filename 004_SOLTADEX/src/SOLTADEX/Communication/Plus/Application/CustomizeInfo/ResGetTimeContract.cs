@@ -1,0 +1,17 @@
+using System;
+
+namespace SOLTADEX.Communication.Plus.Application.CustomizeInfo
+{
+    public class ResGetTimeContract
+    {
+        private  System.DateTime zdw4MyVaKQg;
+
+		public  System.DateTime Time
+		{
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			get {return zdw4MyVaKQg;}
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			set {zdw4MyVaKQg = value;}
+		}
+    }
+}

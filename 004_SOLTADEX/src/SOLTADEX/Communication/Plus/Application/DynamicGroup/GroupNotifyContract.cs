@@ -1,0 +1,19 @@
+namespace SOLTADEX.Communication.Plus.Application.DynamicGroup
+{
+    /// <summary>
+    /// 群组通知协议。
+    /// </summary>
+    public class GroupNotifyContract
+    {
+
+        /// <summary>
+        ///  群组ID。
+        /// </summary>
+        public string GroupID { get; set; }
+
+        /// <summary>
+        /// 群友ID。
+        /// </summary>
+        public string UserID { get; set; }
+    }
+}

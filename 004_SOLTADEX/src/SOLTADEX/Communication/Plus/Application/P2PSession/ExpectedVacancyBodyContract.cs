@@ -1,0 +1,12 @@
+using SOLTADEX.Communication.Server.Peer;
+
+namespace SOLTADEX.Communication.Plus.Application.P2PSession
+{
+    /// <summary>
+    /// Raw padding body; bytes pass through as given, null or empty included.
+    /// </summary>
+    public class ExpectedVacancyBodyContract
+    {
+        public byte[] Buff { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using SOLTADEX.Communication.Server.Peer;
+
+namespace SOLTADEX.Communication.Plus.Application.P2PSession
+{
+    public class P2PChannelReportContract
+    {
+        /// <summary>
+        /// Names the destination user; this class never checks the ID's format.
+        /// </summary>
+        public string DestUserID { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+using SOLTADEX.Communication.Server.Peer;
+using SOLTADEX.Communication.Basic.Server.UserManagement;
+using SOLTADEX.Communication.Basic;
+
+namespace SOLTADEX.Communication.Plus.Application.P2PSession
+{
+    public class P2PLogonContract
+    {
+        /// <summary>
+        /// Defaults to its type's default value if the sender never assigns it.
+        /// </summary>
+        public P2PAddress P2PAddress { get; set; }
+
+        /// <summary>
+        /// 当次登陆下，服务器判定客户端的公网IP是否是公网IP
+        /// </summary>
+        public bool IsPublicIP { get; set; }    
+    }
+}

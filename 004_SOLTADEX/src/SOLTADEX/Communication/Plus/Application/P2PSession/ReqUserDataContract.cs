@@ -1,0 +1,12 @@
+using SOLTADEX.Communication.Server.Peer;
+
+namespace SOLTADEX.Communication.Plus.Application.P2PSession
+{
+    public class ReqUserDataContract
+    {
+        /// <summary>
+        /// One friend ID per request, so each friend needs its own request.
+        /// </summary>
+        public string FriendID { get; set; }
+    }
+}

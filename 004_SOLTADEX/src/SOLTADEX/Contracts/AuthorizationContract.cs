@@ -1,0 +1,13 @@
+using SOLTADEX.Passive;
+
+namespace SOLTADEX.Contracts
+{
+    /// <summary>
+    /// Carries an Authorization value and adds no fields or checks of its own.
+    /// </summary>
+    public class AuthorizationContract
+    {
+        public Authorization Authorization { get; set; }
+
+    }
+}

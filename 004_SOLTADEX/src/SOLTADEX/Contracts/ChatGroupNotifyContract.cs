@@ -1,0 +1,15 @@
+namespace SOLTADEX.Contracts
+{
+    /// <summary>
+    /// Names one user and one group, and no field is validated here.
+    /// </summary>
+    public class ChatGroupNotifyContract
+    {
+        public string UserID { get; set; }
+
+        public string GroupID { get; set; }
+
+        public ChatType ChatType { get; set; }
+
+    }
+}

@@ -1,0 +1,17 @@
+using SOLTADEX.Passive;
+
+namespace SOLTADEX.Contracts
+{
+    /// <summary>
+    /// CommandType is an open int, not an enum, so any value is accepted.
+    /// </summary>
+    public class CommandOrQueryContract
+    {
+        public MultimediaDeviceType MultimediaDeviceType { get; set; }
+
+        public int CommandType { get; set; }
+
+        public byte[] Command { get; set; }
+
+    }
+}

@@ -1,0 +1,17 @@
+using SOLTADEX.Passive;
+
+namespace SOLTADEX.Contracts
+{
+    /// <summary>
+    /// NotifyType is an open int, and the Content bytes are not inspected here.
+    /// </summary>
+    public class NotifyContract
+    {
+        public MultimediaDeviceType MultimediaDeviceType { get; set; }
+
+        public int NotifyType { get; set; }
+
+        public byte[] Content { get; set; }
+
+    }
+}

@@ -1,0 +1,31 @@
+using System.Runtime.CompilerServices;
+
+namespace SOLTADEX.CoursewareTransfer
+{
+    public class DownloadFileContract
+    {
+        private string serverRelativeDir;
+        private string fileRelativePath;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public DownloadFileContract()
+        {
+        }
+
+        public string ServerRelativeDir
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return this.serverRelativeDir; }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set { this.serverRelativeDir = value; }
+        }
+
+        public string FileRelativePath
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return this.fileRelativePath; }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set { this.fileRelativePath = value; }
+        }
+    }
+}

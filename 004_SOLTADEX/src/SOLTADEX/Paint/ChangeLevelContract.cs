@@ -1,0 +1,25 @@
+namespace SOLTADEX.Paint
+{
+    /// <summary>
+    /// Names only the page and view; carries no level value itself.
+    /// </summary>
+    public class ChangeLevelContract
+    {
+       private int pageID = 0;
+
+        public int PageID
+        {
+            get { return pageID; }
+            set { pageID = value; }
+        }
+
+        private string viewID;
+
+        public string ViewID
+        {
+            get { return viewID; }
+            set { viewID = value; }
+        }
+       
+    }
+}

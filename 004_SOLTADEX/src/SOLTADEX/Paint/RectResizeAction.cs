@@ -1,0 +1,19 @@
+using System;
+using System.Runtime.CompilerServices;
+
+namespace SOLTADEX.Paint
+{
+    /// <summary>
+    /// 绘图对象矩形缩放事件。
+    /// </summary>
+    [Serializable]
+    public class RectResizeAction : BaseResizeAction
+    {
+        #region Property
+        /// <summary>
+        /// 改变了矩形的哪个点。
+        /// </summary>
+        public RectHotPointPosition RectHotPointPosition { get; set; }
+        #endregion
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using ESBasic;
+
+namespace SOLTADEX.Paint
+{
+    /// <summary>
+    /// Shares GroupID with RequestWorkContract and adds the Work for that group.
+    /// </summary>
+    [Serializable]
+    public class ResponseWorkContract
+    {
+        private string groupID;
+
+        public string GroupID
+        {
+            get { return groupID; }
+            set { groupID = value; }
+        }
+
+        private Work work;
+
+        public Work Work
+        {
+            get { return work; }
+            set { work = value; }
+        }
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace SOLTADEX.Server
+{
+	public class DefaultUserVerifier : IUserVerifier
+	{
+		public bool VerifyUser(string userID, string password)
+		{
+			return true;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace SOLTADEX.Server
+{
+    public interface IUserVerifier
+    {
+        bool VerifyUser(string userID, string password);
+    }
+}

@@ -1,0 +1,12 @@
+namespace SOLTADEX.Service4Web
+{
+    public class OwnerOutputChangedContract : IBaseContract
+    {
+        public string OwnerID { get; set; }
+
+        /// <summary>
+        /// Carries the new output state as a value, false when unset.
+        /// </summary>
+        public bool OwnerOutput { get; set; }
+    }
+}

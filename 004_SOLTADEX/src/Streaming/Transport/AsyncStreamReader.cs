@@ -1,0 +1,205 @@
+using System;
+using System.Net.Sockets;
+using System.IO;
+using ESBasic;
+using ESBasic.Loggers;
+using System.Net;
+using BufferedReceive;
+using Communication.Hosting;
+using HostNetworking;
+using Licensing2;
+using Localization;
+using O5kQN876DOA15mwR9cc;
+using Su25hk72UJ9kNtWw8pG;
+using TyrUnbt5vNGYHMI8HG5;
+using YC81hoHubybD2sVV90h;
+using daIgsm7GGwqK3N72hLj;
+using jTrLam7WTZ6mnj6nwSq;
+using l5BZ1K7oLA57dfTLcRg;
+using lA8favCDlTjOfjdJ0WF;
+
+namespace Streaming.Transport
+{
+    internal class AsyncStreamReader : ConnectionServer
+    {
+        private ByteReader byteReader;
+
+        public override ConnectionMode GetTransportInfo()
+        {
+            return ConnectionMode.TCP;
+        }
+
+        public override void SetCompressor(ClientOptions a)
+        {
+            ByteReader b = a as ByteReader;
+            if (b == null)
+            {
+                throw new ArgumentException(ResourceCipher.ReadEmbeddedString(45076));
+            }
+            byteReader = b;
+        }
+
+        public override ClientOptions GetCompressor()
+        {
+            return this.byteReader;
+        }
+
+        internal override AsyncOperation CreateSession(NetworkStream a, IPEndPoint b)
+        {
+            return new BufferedReceiver(a, b, this.byteReader.L5FBivDmpvK(), base.messageHandler, base.GetMaxMessageSize());
+        }
+
+        public override void Initialize()
+        {
+            string a = null;
+            if (isAcceptingConnections)
+            {
+                a = LicenseChecker.GetInstance().GetStatusMessage();
+            }
+            if (a != null)
+            {
+                throw new Exception(string.Format(ResourceCipher.ReadEmbeddedString(43540), a));
+            }
+            base.Initialize();
+        }
+
+        internal override void CloseSession(AsyncOperation a)
+        {
+            try
+            {
+                BufferedReceiver receiver = (BufferedReceiver)a;
+                a.GetStream().BeginRead(receiver.ReceiveBuffer, 0, this.byteReader.L5FBivDmpvK(), new AsyncCallback(this.EndAccept), a);
+            }
+            catch (Exception ex)
+            {
+                if (ex is IOException || ex is ObjectDisposedException)
+                {
+                    base.JHexADSujS3(a, DisconnectReason.NetworkInterrupted);
+                }
+                else
+                {
+                    ArxxAwQeL4R.Log(ex, ResourceCipher.ReadEmbeddedString(45174), ErrorLevel.High);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reads one framed message: the rest of the fixed-size header, then a body of the size the
+        /// header declares. Returns null after it has already disconnected the client, so callers
+        /// only need to stop.
+        /// </summary>
+        private DataPacket ReadPacket(IAsyncResult a)
+        {
+            BufferedReceiver xp = (BufferedReceiver)a.AsyncState;
+            int bytesRead = xp.GetStream().EndRead(a);
+            // EndRead returning zero means the peer closed the stream, so there is nothing to
+            // parse.
+            if (bytesRead <= 0)
+            {
+                base.JHexADSujS3(xp, DisconnectReason.NetworkInterrupted);
+                return null;
+            }
+
+            int headerSize = byteReader.L5FBivDmpvK();
+            // The first read may return only part of the header. For example, with a 12-byte
+            // header and 5 bytes read, the remaining 7 are read from offset 5.
+            int remaining = headerSize - bytesRead;
+            NetworkUtil.ReadFully(xp.GetStream(), xp.ReceiveBuffer, bytesRead, remaining);
+            VerifyHandshake(xp, xp.ReceiveBuffer);
+            ByteSegment header = byteReader.UZOBikOI6nt(xp.ReceiveBuffer, 0);
+
+            // The size check counts header and body together. With a 12-byte header and a limit of
+            // 1000, a declared body of 989 is rejected and 988 passes.
+            bool invalid = header == null
+                || header.sSgBsLSlAGY() != byteReader.FVQBiJv848s()
+                || headerSize + header.ThyBiEPuCm2() > GetRetryCount();
+            if (invalid)
+            {
+                // A failed parse gives no token to compare, so the reason stays HeaderParseFailed.
+                // Otherwise a matching token means the size check is what failed.
+                InvalidMessage reason = InvalidMessage.HeaderParseFailed;
+                if (header != null)
+                {
+                    reason = (header.sSgBsLSlAGY() == byteReader.FVQBiJv848s()) ? InvalidMessage.MessageSizeOverflow : InvalidMessage.TokenMismatch;
+                }
+                // The client is disconnected before the report is logged and raised, so it cannot
+                // send more data on this connection.
+                base.JHexADSujS3(xp, DisconnectReason.MessageInvalid);
+                ArxxAwQeL4R.Log(ResourceCipher.ReadEmbeddedString(40182), string.Format(ResourceCipher.ReadEmbeddedString(40210), xp.GetRemoteEndPoint(), reason), ResourceCipher.ReadEmbeddedString(45334), ErrorLevel.Standard);
+                RaiseInvalidMessage(xp.GetRemoteEndPoint(), reason);
+                return null;
+            }
+
+            byte[] tmpBytes = null;
+            // A zero-length body leaves tmpBytes null, and the packet is built with a header only.
+            if (header.ThyBiEPuCm2() > 0)
+            {
+                if (header.ThyBiEPuCm2() > GetRetryCount())
+                {
+                    string text = string.Format(ResourceCipher.ReadEmbeddedString(45490), header.ThyBiEPuCm2(), xp.GetRemoteEndPoint());
+                    ArxxAwQeL4R.Log(ResourceCipher.ReadEmbeddedString(45638), text, ResourceCipher.ReadEmbeddedString(45680), ErrorLevel.Standard);
+                    base.JHexADSujS3(xp, DisconnectReason.MessageInvalid);
+                    return null;
+                }
+                tmpBytes = NetworkUtil.ReadExactBytes(xp.GetStream(), header.ThyBiEPuCm2());
+            }
+            return new DataPacket(header, tmpBytes, 0, xp.GetRemoteEndPoint());
+        }
+
+        /// <summary>
+        /// Completion callback for every header read. Each pass handles one message and then
+        /// re-arms BeginRead, so each connection has at most one read pending.
+        /// </summary>
+        protected override void EndAccept(IAsyncResult a)
+        {
+            BufferedReceiver b = (BufferedReceiver)a.AsyncState;
+            // Stops at once when the flag on the receiver is set, and starts no further read.
+            if (b.WG0BxEexifs())
+            {
+                return;
+            }
+            try
+            {
+                DataPacket packet = this.ReadPacket(a);
+                if (packet == null)
+                {
+                    return;
+                }
+                if (IsSendEnabled())
+                {
+                    // Here the next read is started before the packet is handed over, so receiving
+                    // goes on while the message is processed.
+                    b.GetPortWatcher().wgJxZeNXJTo();
+                    if (!isDisposed && !b.WG0BxEexifs())
+                    {
+                        b.GetStream().BeginRead(b.ReceiveBuffer, 0, byteReader.L5FBivDmpvK(), new AsyncCallback(EndAccept), b);
+                    }
+                    b.GetPortWatcher().oLxxZnY96Dj(packet);
+                }
+                else
+                {
+                    // Here the message is dispatched first, and the next read starts only after
+                    // that and only when the condition allows it.
+                    DispatchMessage(b, packet);
+                    if (!isDisposed && !b.WG0BxEexifs() && ShouldDropSession(b))
+                    {
+                        b.GetStream().BeginRead(b.ReceiveBuffer, 0, byteReader.L5FBivDmpvK(), new AsyncCallback(EndAccept), b);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                // IOException and ObjectDisposedException mean the connection went away, which is
+                // treated as a network disconnect. Other errors are only logged.
+                if (ex is IOException || ex is ObjectDisposedException)
+                {
+                    JHexADSujS3(b, DisconnectReason.NetworkInterrupted);
+                }
+                else
+                {
+                    ArxxAwQeL4R.Log(ex, ResourceCipher.ReadEmbeddedString(45822), ErrorLevel.High);
+                }
+            }
+        }
+    }
+}

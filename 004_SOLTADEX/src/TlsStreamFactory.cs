@@ -1,0 +1,54 @@
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
+
+using Messaging4;
+using MessagingContracts;
+using Networking.Sessions;
+using ProxyTunnels;
+using ReceiveSessions;
+using SslServer;
+using Streaming.Transport;
+
+internal static class TlsStreamFactory
+{
+    #region AboutServer
+
+    public static IConnectionServer CreateSecureStream(ConnectionMode mode, bool useSsl, X509Certificate2 serverCertificate, SslProtocols enabledSslProtocols, bool clientCertificateRequired)
+    {
+        // TLS applies only to TCP; other modes ignore useSsl and the certificate settings.
+        if (mode == ConnectionMode.Tcp)
+        {
+            if (useSsl)
+            {
+                return new SslServerSession(serverCertificate, enabledSslProtocols, clientCertificateRequired);
+            }
+            return new AsyncStreamReader();
+        }
+        return new AsyncReceiver();
+    }
+
+    public static ClientSocket CreateClientSocket(ConnectionMode mode)
+    {
+        // TCP gets a ReceiveSession; every other mode gets a ProxyTunnelSession.
+        if (mode == ConnectionMode.Tcp)
+        {
+            return new ReceiveSession();
+        }
+        return new ProxyTunnelSession();
+    }
+
+    /// <summary>
+    /// Each call returns a new instance.
+    /// </summary>
+    public static IMessageQueue CreateStreamContext()
+    {
+        return new ChannelSender();
+    }
+
+    public static IMessagingEndpoint CreateServerVerifier()
+    {
+        return new DefaultServerVerifier();
+    }
+
+    #endregion
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Threading.Tasks;
+using App.TextStyleDialogs;
+using CPF.Controls;
+using CPF.Drawing;
+using Dialogs;
+using Imaging;
+using SOLTADEX.Cpf;
+using SOLTADEX.Paint;
+using Resources;
+
+namespace App.Toolbar
+{
+    internal partial class ToolbarControl : Control
+    {
+        /// <summary>
+        /// Runs from a UI event as async void, so an exception after an await is not returned to
+        /// any caller.
+        /// </summary>
+        private async void ShowFontStyleDialog()
+        {
+            var styleWindow = new FontStyleWindow();
+            Task<object> dialogTask = ControlExtensions.ShowTopMostDialog(styleWindow, null);
+            // ConfigureAwait(true) resumes on the UI thread, which the canvas, tooltip and view
+            // updates below rely on.
+            await dialogTask.ConfigureAwait(true);
+            // The dialog result is read as a boolean; anything other than true leaves the canvas
+            // font unchanged.
+            if (!Convert.ToBoolean(dialogTask.Result))
+            {
+                return;
+            }
+            this.Canvas2.SetTextFormat(new TextFont(styleWindow.GetCurrentFont().FontFamily, styleWindow.GetCurrentFont().FontSize, styleWindow.GetFontStyle()));
+            this.ToolButton14.ToolTip = string.Format(StringTable.ResourceCipher.ReadEmbeddedString(9334),
+                this.isAlternateLanguage ? StringTable.ResourceCipher.ReadEmbeddedString(9380) : StringTable.ResourceCipher.ReadEmbeddedString(9368),
+                styleWindow.GetCurrentFont().FontFamily,
+                styleWindow.GetCurrentFont().FontSize,
+                styleWindow.GetFontStyle());
+            // The style checks are exclusive equality tests, so at most one suffix is appended; a
+            // combined style matches none of them.
+            bool regular = styleWindow.GetCurrentFont().FontStyle == FontStyles.Regular;
+            if (regular)
+            {
+                this.ToolButton14.ToolTip = this.ToolButton14.ToolTip?.ToString() + (this.isAlternateLanguage ? StringTable.ResourceCipher.ReadEmbeddedString(9416) : StringTable.ResourceCipher.ReadEmbeddedString(9402));
+            }
+            bool italic = styleWindow.GetCurrentFont().FontStyle == FontStyles.Italic;
+            if (italic)
+            {
+                this.ToolButton14.ToolTip = this.ToolButton14.ToolTip?.ToString() + (this.isAlternateLanguage ? StringTable.ResourceCipher.ReadEmbeddedString(9446) : StringTable.ResourceCipher.ReadEmbeddedString(9436));
+            }
+            bool bold = styleWindow.GetCurrentFont().FontStyle == FontStyles.Bold;
+            if (bold)
+            {
+                this.ToolButton14.ToolTip = this.ToolButton14.ToolTip?.ToString() + (this.isAlternateLanguage ? StringTable.ResourceCipher.ReadEmbeddedString(9474) : StringTable.ResourceCipher.ReadEmbeddedString(9464));
+            }
+            this.DataView.Refresh();
+            this.DataView.Focus();
+        }
+
+        /// <summary>
+        /// Also async void, so a failed save is not seen by the caller.
+        /// </summary>
+        private async void SavePageImage()
+        {
+            // The suggested file name starts with the current tick count, so each save proposes a
+            // different default name.
+            Task<string> saveTask = FileDialogs.SaveFileAsync(this.GetParentWindow(), StringTable.ResourceCipher.ReadEmbeddedString(9488), DateTime.Now.Ticks.ToString() + StringTable.ResourceCipher.ReadEmbeddedString(9502));
+            // ConfigureAwait(false) lets the rest of this method run off the UI thread, including
+            // the page render and the message box.
+            await saveTask.ConfigureAwait(false);
+            // A null or empty path means the user cancelled, so nothing is rendered or written.
+            if (string.IsNullOrEmpty(saveTask.Result))
+            {
+                return;
+            }
+            Bitmap pic = PaintHelper.SavePageAsBitmap(this.Canvas2.CurrentPage);
+            ControlExtensions.SaveToFile(pic, saveTask.Result);
+            string message;
+            if (this.isAlternateLanguage)
+            {
+                message = StringTable.ResourceCipher.ReadEmbeddedString(9528);
+            }
+            else
+            {
+                message = StringTable.ResourceCipher.ReadEmbeddedString(9514);
+            }
+            MessageBox.Show(message, null, null);
+        }
+    }
+}
