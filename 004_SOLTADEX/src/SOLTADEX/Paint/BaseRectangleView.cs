@@ -19,6 +19,19 @@ namespace SOLTADEX.Paint
 		[NonSerialized]
 		private RectHotPointCache rectangleHotPointCache;
 
+		public BaseRectangleView()
+		{
+		}
+
+		public BaseRectangleView(Rectangle rect) : this(rect, false)
+		{
+		}
+
+		public BaseRectangleView(Rectangle rect, bool isSquare)
+		{
+			Initialize(rect, isSquare);
+		}
+
 		public Rectangle Rectangle
 		{
 			get
