@@ -109,7 +109,7 @@ namespace PropertySerialization
             for (int i = 0; i < metadata.GetProperties().Length; i++)
             {
                 object value = metadata.GetPropertyQuicker().GetValue(obj, metadata.GetProperties()[i].Name);
-                this.WriteValue(bodyStream, metadata.GetProperties()[i].PropertyType, value);
+                this.WriteObject(bodyStream, metadata.GetProperties()[i].PropertyType, value);
             }
 
             byte[] body = bodyStream.ToArray();
@@ -133,7 +133,7 @@ namespace PropertySerialization
                 TypeMetadata metadata = this.GetTypeMetadata(type);
                 for (int i = 0; i < metadata.GetProperties().Length; i++)
                 {
-                    object value = this.ReadValue(metadata.GetProperties()[i].PropertyType, buffer, ref offset);
+                    object value = this.ReadObject(metadata.GetProperties()[i].PropertyType, buffer, ref offset);
                     this.SetPropertyValue(type, metadata.GetPropertyQuicker(), obj, metadata.GetProperties()[i].Name, value);
                 }
             }

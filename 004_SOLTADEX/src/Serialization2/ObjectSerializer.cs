@@ -1,10 +1,10 @@
 using System; using System.Collections; using System.Collections.Generic; using System.Diagnostics; using System.Diagnostics.CodeAnalysis; using System.Drawing; using System.IO; using System.Net; using System.Runtime.CompilerServices; using System.Text; using ESBasic; using SOLTADEX.Communication.Basic; using ESBasic.Helpers;
-using Resources; using TnDbhWI08vmn8VDErs;
+using Resources; using System.Runtime.Serialization;
 namespace Serialization2{
 /// <summary>
 ///another serializer.
 /// </summary>
-internal abstract class ObjectSerializer:WJmWHWNxxtg4v10JfP.SerializerBase
+internal abstract class ObjectSerializer:SerializerBase
 {
 protected abstract void WriteObjectBody(Type type, object obj, MemoryStream stream);
 protected abstract object ReadObjectBody(Type type, byte[] bytes, ref int offset);

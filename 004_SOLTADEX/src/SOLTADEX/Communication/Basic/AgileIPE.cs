@@ -13,6 +13,23 @@ namespace SOLTADEX.Communication.Basic
         private int port;
         private IPEndPoint iPEndPoint;
 
+        public AgileIPE()
+        {
+        }
+
+        public AgileIPE(string ip, int port)
+        {
+            this.IPAddress = ip;
+            this.port = port;
+        }
+
+        public AgileIPE(IPEndPoint endPoint)
+        {
+            this.ipAddress = endPoint.Address.ToString();
+            this.port = endPoint.Port;
+            this.iPEndPoint = endPoint;
+        }
+
         /// <summary>
         ///     IP地址
         /// </summary>

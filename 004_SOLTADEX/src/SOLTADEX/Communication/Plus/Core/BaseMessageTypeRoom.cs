@@ -1,20 +1,32 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using QpeMpRVDeiIFPLL9lWE;
+using KeyAllocation;
 using Resources;
 
 namespace SOLTADEX.Communication.Plus.Core
 {
     //消息类型空间表
-    public abstract class BaseMessageTypeRoom : MessageRoomBase
+    public abstract class BaseMessageTypeRoom : KeyRange
     {
         //该类型的起始Key值
         private int startKey;
         public int StartKey
         {
             get { return startKey; }
-            set { startKey = value; }
+        }
+
+        protected BaseMessageTypeRoom()
+        {
+        }
+
+        /// <summary>
+        /// StartKey is given here and has no setter, so Initialize shifts the codes by it and never shifts
+        /// StartKey itself (the property name Initialize skips is a hidden string).
+        /// </summary>
+        protected BaseMessageTypeRoom(int startKey)
+        {
+            this.startKey = startKey;
         }
 
         //该类型的终止Key值
