@@ -1,14 +1,14 @@
 using System;
 using System.Linq;
 using System.Text;
-using Addressing;
+using ChatMessages;
 using Resources;
 
 /// <summary>
 /// Fixed-size message header: priority, client type, message type, message ID, body length, user ID and destination user ID.
 /// </summary>
 [Serializable()]
-internal partial class BeaconMessageType : MessageKind, MessageHeader, ICloneable
+internal partial class BeaconMessageType : MessageHeader, ICloneable
 {
     /// <summary>
     /// Header version.
@@ -32,6 +32,19 @@ internal partial class BeaconMessageType : MessageKind, MessageHeader, ICloneabl
     private ushort messageType;
 
     private int bodyLength;
+
+    public BeaconMessageType()
+    {
+    }
+
+    public BeaconMessageType(string userID, int messageType, int bodyLength, string destUserID, int messageID)
+    {
+        this.UserID = userID;
+        this.MessageType = messageType;
+        this.bodyLength = bodyLength;
+        this.DestUserID = destUserID;
+        this.MessageID = messageID;
+    }
 
     /// <summary>
     /// Sets the header layout for the given maximum ID length.
@@ -184,7 +197,7 @@ internal partial class BeaconMessageType : MessageKind, MessageHeader, ICloneabl
             {
                 return null;
             }
-            t.UserID = EncodingRegistry.ovv4mS0otby().jEMG9ZrC61s(buf, index, userLength);
+            t.UserID = EncodingRegistry.GetInstance().DecodeText(buf, index, userLength);
             index += ADDTIONAL_FIELD_POSITION;
 
             byte destLength = buf[index];
@@ -193,7 +206,7 @@ internal partial class BeaconMessageType : MessageKind, MessageHeader, ICloneabl
             {
                 return null;
             }
-            t.DestUserID = EncodingRegistry.ovv4mS0otby().jEMG9ZrC61s(buf, index, destLength);
+            t.DestUserID = EncodingRegistry.GetInstance().DecodeText(buf, index, destLength);
             index += ADDTIONAL_FIELD_POSITION;
 
             return t;
@@ -243,7 +256,7 @@ internal partial class BeaconMessageType : MessageKind, MessageHeader, ICloneabl
         index += 4;
 
 
-        var userBytes = EncodingRegistry.ovv4mS0otby().PfRG9IBrHgl(this.UserID);
+        var userBytes = EncodingRegistry.GetInstance().EncodeText(this.UserID);
         if (userBytes.Length > ADDTIONAL_FIELD_POSITION)
         {
             throw new Exception(string.Format(ResourceStringDecoder.DecodeResourceString(25140), this.UserID));
@@ -258,7 +271,7 @@ internal partial class BeaconMessageType : MessageKind, MessageHeader, ICloneabl
         index += ADDTIONAL_FIELD_POSITION;
 
 
-        var destUserBytes = EncodingRegistry.ovv4mS0otby().PfRG9IBrHgl(this.DestUserID);
+        var destUserBytes = EncodingRegistry.GetInstance().EncodeText(this.DestUserID);
         if (destUserBytes.Length > ADDTIONAL_FIELD_POSITION)
         {
             throw new Exception(string.Format(ResourceStringDecoder.DecodeResourceString(25222), this.DestUserID));

@@ -1,13 +1,13 @@
 using System;
 using System.Linq;
-using MessageEnvelopes;
 using Messages3;
+using Messaging7;
 using PropertySerialization;
 
 /// <summary>
 /// Codec turning objects into messages with a fixed-size header, and bytes back into headers and objects.
 /// </summary>
-internal class PacketCodec : IMessageCodec, PacketReader, Payload
+internal class PacketCodec : MessageCodec, ByteReader
 {
     /// <summary>
     /// Base type of objects that deserialize themselves from the message.
@@ -19,13 +19,12 @@ internal class PacketCodec : IMessageCodec, PacketReader, Payload
     /// </summary>
     private SOLTADEX.Communication.Basic.AgileIPE remoteIPE = null;
 
-    public override MessageType CreateHeader()
+    public PacketCodec()
     {
-        return default(MessageType);
+        this.keyType = typeof(SOLTADEX.Communication.Basic.Engine.ContractStyle.Stream.BaseSerializeContract);
     }
 
-
-    public override Message BuildMessage2<T>(string clientID, int clientTypeInt, T obj, string destUserID, int messageID)
+    public override Message CreateMessage<T>(string clientID, int clientTypeInt, T obj, string destUserID, int messageID)
     {
         byte[] dataBytes = null;
 
@@ -49,10 +48,10 @@ internal class PacketCodec : IMessageCodec, PacketReader, Payload
         return rs;
     }
 
-    public override T iG6GooxFKEF<T>(Message msg)
+    public override T ParseBody<T>(Message msg)
     {
         MessageBuffer rfcMsg = (MessageBuffer)msg;
-        if (rfcMsg.RLs4mkM9QSD().GetBodyLength() == 0)
+        if (rfcMsg.GetHeader().GetBodyLength() == 0)
             return default(T);
 
         var objType = typeof(T);
@@ -95,7 +94,7 @@ internal class PacketCodec : IMessageCodec, PacketReader, Payload
     /// <param name="buffer"></param>
     /// <param name="startIndex"></param>
     /// <returns></returns>
-    public MessageKind ParsePacket(byte[] buffer, int startIndex)
+    public BeaconMessageType ParsePacket(byte[] buffer, int startIndex)
     {
         return BeaconMessageType.Parse(buffer, startIndex);
     }
@@ -108,7 +107,7 @@ internal class PacketCodec : IMessageCodec, PacketReader, Payload
     /// <returns>Decoding result; without body when the header's body length is 0.</returns>
     public MessageBuffer WrapPacket(byte[] buffer, int startIndex)
     {
-        MessageKind header = this.ParsePacket(buffer, startIndex);
+        BeaconMessageType header = this.ParsePacket(buffer, startIndex);
         MessageBuffer msg = null;
         if (header.GetBodyLength() != 0)
         {

@@ -9,7 +9,7 @@ namespace ChatMessages
     /// Chat message header fields; being ICloneable, it can be copied before changing routing
     /// fields.
     /// </summary>
-    internal interface IChatMessage : ICloneable
+    internal interface MessageHeader : ICloneable
     {
 
         string UserID { get; set; }

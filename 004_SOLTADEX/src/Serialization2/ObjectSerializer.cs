@@ -168,7 +168,7 @@ return false;
 }
 
 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public T Deserialize<T>(byte[] bytes,int index)where T:new()
+public T Deserialize<T>(byte[] bytes,int index)
 {
 Type type=typeof(T);
 if(bytes == null)

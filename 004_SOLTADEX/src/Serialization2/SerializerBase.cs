@@ -7,6 +7,6 @@ namespace Serialization2
 	{
 		byte[] Serialize<T>(T obj);
 
-		T Deserialize<T>(byte[] bytes, int index) where T : new();
+		T Deserialize<T>(byte[] bytes, int index);
 	}
 }

@@ -7,6 +7,19 @@ namespace SOLTADEX.Communication.Plus.Application.Basic
     /// </summary>
     public class LogonFullResponse : LogonResponse
     {
+        public LogonFullResponse()
+        {
+        }
+
+        public LogonFullResponse(LogonResult result, string failureCause, bool p2PEnabled, bool groupRelationEnabled, bool useAsP2PServer)
+        {
+            this.logonResult = result;
+            this.failureCause = failureCause;
+            this.P2PEnabled = p2PEnabled;
+            this.GroupRelationEnabled = groupRelationEnabled;
+            this.UseAsP2PServer = useAsP2PServer;
+        }
+
         /// <summary>
         /// P2P是否可用。
         /// </summary>

@@ -2,6 +2,21 @@ namespace SOLTADEX.Communication.Plus.Application.CustomizeInfo
 {
     public class BinaryInformationContract
     {
+        public BinaryInformationContract()
+        {
+        }
+
+        public BinaryInformationContract(byte[] content)
+        {
+            this.Content = content;
+        }
+
+        public BinaryInformationContract(int informationType, byte[] content)
+        {
+            this.InformationType = informationType;
+            this.Content = content;
+        }
+
         private  int YkG4MGoBTd4;
 
 		public  int InformationType

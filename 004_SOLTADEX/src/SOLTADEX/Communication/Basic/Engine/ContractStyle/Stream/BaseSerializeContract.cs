@@ -4,7 +4,7 @@ using ESBasic.Helpers;
 using ESBasic.Loggers;
 
 using SOLTADEX.Communication.Basic.Engine.ContractStyle;
-using uB9X1DZbULnH8Foavhs;
+using Messages3;
 
 using System.Runtime.CompilerServices;
 
