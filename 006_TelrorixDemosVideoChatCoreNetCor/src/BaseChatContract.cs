@@ -1,4 +1,4 @@
-using ESFramework.Extensions.ChatRendering;
+using Telrorix.ChatRendering;
 using System;
 
 namespace Telrorix.Demos.VideoChat.Core.NetCore

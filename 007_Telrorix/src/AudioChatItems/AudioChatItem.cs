@@ -27,6 +27,16 @@ namespace AudioChatItems
             return this.payload;
         }
 
+        public AudioChatItem(IRender render, IRenderDataProvider dataProvider, int surfaceWidth, string messageID, string speakerID, bool isMe, bool showSpeakerName, int seconds, object payload)
+            : base(render, dataProvider, surfaceWidth, messageID, speakerID, isMe, showSpeakerName)
+        {
+            this.perTime = seconds;
+            this.timeStr = seconds + "\"";
+            this.messageMaxTop = 8;
+            this.payload = payload;
+            this.timer = new Timer(this.OnTimer, null, -1, -1);
+        }
+
         public override Telrorix.ChatRendering.ChatMessageType ChatMessageType
         {
             get
@@ -54,7 +64,7 @@ namespace AudioChatItems
 
             base.Render(g, yOffset);
 
-            bkgrndBrush = RenderSettings.GetMessageBkgrndColor(this.IsMe);
+            bkgrndBrush = RenderSettings.GetTextBackColor(this.IsMe);
             //Draw triangle
             g.FillTriangle(bkgrndBrush,
                 new Point(this.Triangle[0].X, this.Triangle[0].Y + yOffset),

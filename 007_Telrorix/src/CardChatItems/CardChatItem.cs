@@ -21,6 +21,15 @@ namespace CardChatItems
         }
 
         //消息类型
+        public CardChatItem(IRender render, IRenderDataProvider dataProvider, int surfaceWidth, string messageID, string speakerID, bool isMe, bool showSpeakerName, string cardUserID)
+            : base(render, dataProvider, surfaceWidth, messageID, speakerID, isMe, showSpeakerName)
+        {
+            this.friendUserID = cardUserID;
+            this.friendUserName = dataProvider.GetUserName(cardUserID);
+            // Render draws down to the 23-pixel footer that starts at 79.
+            this.mainBodySize = new Size(240, 102);
+        }
+
         public override ChatMessageType ChatMessageType
         {
             get { return ChatMessageType.Card; }

@@ -70,6 +70,20 @@ namespace ChatFileItems
 		#endregion 显示对象。
 	
 		#region 方法。
+		public FileChatItem(IRender render, IRenderDataProvider dataProvider, int surfaceWidth, string projectID, string speakerID, bool isMe, bool showSpeakerName, string fileName, ulong fileSize, FileTransState state)
+			: base(render, dataProvider, surfaceWidth, projectID, speakerID, isMe, showSpeakerName)
+		{
+			this.fileName = fileName;
+			this.fileSize = fileSize;
+			this.fileSizeText = PublicHelper.GetSizeString(fileSize);
+			this.transState = state;
+			this.fileIcon = dataProvider.GetImageOfFileType(Path.GetExtension(fileName));
+			this.linkLabels = new List<LinkLabel>();
+			// Icon (7..57), name and size lines, then the progress bar and the links below it.
+			this.progressBarTop = 64;
+			this.bodySize = new Size(300, 90);
+		}
+
 		public override ChatMessageType ChatMessageType
 		{
 			get 

@@ -8,6 +8,7 @@ using ESFramework;
 using ESPlus.Application.FileTransfering;
 using ESPlus.Application.FileTransfering.Passive;
 using ESPlus.FileTransceiver;
+using SOLTADEX.Communication.Plus.FileTransceiver;
 using Telrorix.ChatRendering;
 
 namespace ChatUi
@@ -240,7 +241,7 @@ namespace ChatUi
             }
             // A cancel by the destination shows as Canceled; every other disruption shows as
             // Failed with a description that depends on which side this client is.
-            fileItem.SetTransferState(type == FileTransDisrupttedType.DestCancel ? FileTransState.Canceled : FileTransState.Failed, FileTransferingHelper.GetDescription4DisrupttedType(type, project.IsSender));
+            fileItem.SetTransferState(type == FileTransDisrupttedType.DestCancel ? FileTransState.Cancelled : FileTransState.Disruptted, FileTransferingHelper.GetDescription4DisrupttedType(type, project.IsSender));
         }
 
         private void OnFileTransCompleted(ITransferingProject project)
@@ -1017,7 +1018,7 @@ namespace ChatUi
             {
                 return null;
             }
-            return textItem.GetSelectedText();
+            return textItem.GetSelectedString();
         }
 
         /// <summary>

@@ -131,7 +131,7 @@ namespace EmotionChatItems
         {
             base.Render(g, y);
 
-            var color = RenderSettings.GetBackgroundColor(IsMe);
+            var color = RenderSettings.GetTextBackColor(IsMe);
 
             g.FillTriangle(color, new Point(Triangle[0].X, Triangle[0].Y + y), new Point(Triangle[1].X, Triangle[1].Y + y), new Point(Triangle[2].X, Triangle[2].Y + y));
 

@@ -9,6 +9,9 @@ namespace PlainTextItems
     /// </summary>
     class PlainTextChatItem : TextChatItem
     {
+        public PlainTextChatItem(IRender render, int surfaceWidth, System.DateTime time) : base(render, surfaceWidth, ChatRenderHelper.GetTimeString(time))
+        {
+        }
 
     }
 }

@@ -11,6 +11,11 @@ namespace SnapChatItems
     {
         private int padding = 6;
         private string text;
+        public SnapChatItem(IRender render, IRenderDataProvider dataProvider, int surfaceWidth, string messageID, string speakerID, bool isMe, bool showSpeakerName)
+            : base(render, dataProvider, surfaceWidth, messageID, speakerID, isMe, showSpeakerName)
+        {
+        }
+
         public override ChatMessageType ChatMessageType
         {
             get
@@ -35,7 +40,7 @@ namespace SnapChatItems
         {
             base.Render(g, y);
 
-            var color = RenderSettings.GetBackgroundColor(IsMe);
+            var color = RenderSettings.GetTextBackColor(IsMe);
             g.FillTriangle(color, new Point(Triangle[0].X, Triangle[0].Y + y),
                 new Point(Triangle[1].X, Triangle[1].Y + y),
                 new Point(Triangle[2].X, Triangle[2].Y + y));

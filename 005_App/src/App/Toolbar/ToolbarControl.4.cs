@@ -27,83 +27,83 @@ namespace App.Toolbar
 				// (360).
 				contextMenu1.Items = new System.Collections.Generic.List<UIElement>(){
 					
-					ContextMenuItem01 = new Menus.BorderedMenuItem
+					(ContextMenuItem01 = new Menus.BorderedMenuItem
 					{
 						Icon = CpfRenderHelper.FindAssetsBitmap(ResourceCipher.ReadEmbeddedString(6742)), Header = ResourceCipher.ReadEmbeddedString(1388), Commands =
 						{
 							{ResourceCipher.ReadEmbeddedString(360), HandleSelectAllClick},
 						},
-					},
-					 ContextMenuItem02 = new Menus.BorderedMenuItem
+					}),
+					 (ContextMenuItem02 = new Menus.BorderedMenuItem
 					{
 						Header = ResourceCipher.ReadEmbeddedString(1400), Commands =
 						{
 							{ResourceCipher.ReadEmbeddedString(360), HandleAlignClick},
 						},
-					},
-					 ContextMenuItem03 = new Menus.BorderedMenuItem
+					}),
+					 (ContextMenuItem03 = new Menus.BorderedMenuItem
 					{
 						Icon = CpfRenderHelper.FindAssetsBitmap(ResourceCipher.ReadEmbeddedString(6762)), Header = ResourceCipher.ReadEmbeddedString(1412), Commands =
 						{
 							{ResourceCipher.ReadEmbeddedString(360), HandleGroupClick},
 						},
-					},
-					 ContextMenuItem04 = new Menus.BorderedMenuItem
+					}),
+					 (ContextMenuItem04 = new Menus.BorderedMenuItem
 					{
 						Header = ResourceCipher.ReadEmbeddedString(1424), Commands =
 						{
 							{ResourceCipher.ReadEmbeddedString(360), HandleUngroupClick},
 						},
-					},
-					 ContextMenuItem05 = new Menus.BorderedMenuItem
+					}),
+					 (ContextMenuItem05 = new Menus.BorderedMenuItem
 					{
 						Icon = CpfRenderHelper.FindAssetsBitmap(ResourceCipher.ReadEmbeddedString(6782)), Header = ResourceCipher.ReadEmbeddedString(6802), Commands =
 						{
 							{ResourceCipher.ReadEmbeddedString(360), HandleLockClick},
 						},
-					},
-					 ContextMenuItem06 = new Menus.BorderedMenuItem
+					}),
+					 (ContextMenuItem06 = new Menus.BorderedMenuItem
 					{
 						Icon = CpfRenderHelper.FindAssetsBitmap(ResourceCipher.ReadEmbeddedString(6814)), Header = ResourceCipher.ReadEmbeddedString(6834), Commands =
 						{
 							{ResourceCipher.ReadEmbeddedString(360), HandleUnlockClick},
 						},
-					},
-					 ContextMenuItem07 = new Menus.BorderedMenuItem
+					}),
+					 (ContextMenuItem07 = new Menus.BorderedMenuItem
 					{
 						Icon = CpfRenderHelper.FindAssetsBitmap(ResourceCipher.ReadEmbeddedString(6846)), Header = ResourceCipher.ReadEmbeddedString(6866), Commands =
 						{
 							{ResourceCipher.ReadEmbeddedString(360), HandleMenuItem07Click},
 						},
-					},
-					 ContextMenuItem08 = new Menus.BorderedMenuItem
+					}),
+					 (ContextMenuItem08 = new Menus.BorderedMenuItem
 					{
 						Header = ResourceCipher.ReadEmbeddedString(6878), Commands =
 						{
 							{ResourceCipher.ReadEmbeddedString(360), HandleFlipClick},
 						},
-					},
-					 ContextMenuItem09 = new Menus.BorderedMenuItem
+					}),
+					 (ContextMenuItem09 = new Menus.BorderedMenuItem
 					{
 						Icon = CpfRenderHelper.FindAssetsBitmap(ResourceCipher.ReadEmbeddedString(6322)), Header = ResourceCipher.ReadEmbeddedString(6338), Commands =
 						{
 							{ResourceCipher.ReadEmbeddedString(360), HandleUndoAllClick},
 						},
-					},
-					 ContextMenuItem10 = new Menus.BorderedMenuItem
+					}),
+					 (ContextMenuItem10 = new Menus.BorderedMenuItem
 					{
 						Icon = CpfRenderHelper.FindAssetsBitmap(ResourceCipher.ReadEmbeddedString(6814)), Header = ResourceCipher.ReadEmbeddedString(6890), Commands =
 						{
 							{ResourceCipher.ReadEmbeddedString(360), HandlePrintClick},
 						},
-					},
-					 ContextMenuItem11 = new Menus.BorderedMenuItem
+					}),
+					 (ContextMenuItem11 = new Menus.BorderedMenuItem
 					{
 						Icon = CpfRenderHelper.FindAssetsBitmap(ResourceCipher.ReadEmbeddedString(6902)), Header = ResourceCipher.ReadEmbeddedString(6922), Commands =
 						{
 							{ResourceCipher.ReadEmbeddedString(360), HandleExportClick},
 						},
-					},
+					}),
 				};
 				// This must run after the list initializer, because ContextMenuItem03 and
 				// ContextMenuItem08 are only assigned inside it. Both items get the same border

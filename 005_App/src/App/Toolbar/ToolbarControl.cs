@@ -103,7 +103,7 @@ bool isAlternateLanguage = false;
         /// assigned yet; the window is held by the paint panel, not by this control.
         /// </summary>
         public Window GetParentWindow() {
-            return DataView.ParentWindow;
+            return (Window)DataView.ParentWindow;
         }
 
         /// <summary>

@@ -14,6 +14,17 @@ namespace Telrorix.ChatRendering
 
         private bool hasInitialized = false;
 
+        public BaseChatItem(IRender render, IRenderDataProvider dataProvider, int surfaceRenderWidth, string messageID, string speakerID, bool isMe, bool showSpeakerName)
+        {
+            this.basicRender = render;
+            this.renderDataProvider = dataProvider;
+            this.surfaceRenderWidth = surfaceRenderWidth;
+            this.messageID = messageID;
+            this.speakerID = speakerID;
+            this.isMe = isMe;
+            this.showSpeakerName = showSpeakerName;
+        }
+
         protected IRender basicRender;
 
         protected IRenderDataProvider renderDataProvider;

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using ESPlus.Application.FileTransfering;
 using ESPlus.FileTransceiver;
-using ESBasic.NotifyPropertyChanged;
 using ESBasic;
 using ESFramework;
 

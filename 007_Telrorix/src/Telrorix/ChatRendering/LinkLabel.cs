@@ -22,6 +22,17 @@ namespace Telrorix.ChatRendering
         public event Action<LinkLabel> NeedRedraw;
 
         private bool mouseOn = false;
+
+        public LinkLabel(IRender render, string text, object tag, int fontSize)
+        {
+            this.render = render;
+            this.fontSize = fontSize;
+            this.Tag = tag;
+            this.normalColor = RenderSettings.LinkColor;
+            this.hoverColor = RenderSettings.SelectionColor;
+            this.Visiable = true;
+            this.Text = text;
+        }
         public bool Visiable { get; set; }
         private Rectangle bounds;
         internal Size GetSize()

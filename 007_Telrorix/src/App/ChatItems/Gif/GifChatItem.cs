@@ -11,6 +11,15 @@ namespace App.ChatItems.Gif
     private int currentFrameIndex;
     private int elapsedTime;
 
+    public GifChatItem(IRender render, IRenderDataProvider dataProvider, int surfaceWidth, string messageID, string speakerID, bool isMe, bool showSpeakerName, GifImage gifImage)
+        : base(render, dataProvider, surfaceWidth, messageID, speakerID, isMe, showSpeakerName)
+    {
+        this.gifImage = gifImage;
+        GifFrame first = gifImage.Frames[0];
+        this.imageSize = ChatRenderHelper.GetBitmapMaxSize(new Size((int)first.Width, (int)first.Height), RenderSettings.MaxImageWidth);
+        this.currentFrameDelay = (int)first.Delay.TotalMilliseconds;
+    }
+
     public override ChatMessageType ChatMessageType
     {
       get

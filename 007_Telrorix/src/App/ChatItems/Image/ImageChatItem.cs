@@ -15,6 +15,15 @@ namespace App.ChatItems.Image
       return this.image;
     }
 
+    public ImageChatItem(IRender render, IRenderDataProvider dataProvider, int surfaceWidth, string messageID, string speakerID, bool isMe, bool showSpeakerName, object image, Size imageSize, IProgressObserverable progressObserverable)
+        : base(render, dataProvider, surfaceWidth, messageID, speakerID, isMe, showSpeakerName)
+    {
+        this.image = image;
+        // Pictures wider or taller than MaxImageWidth are shown scaled down, keeping the ratio.
+        this.imageSize = ChatRenderHelper.GetBitmapMaxSize(imageSize, RenderSettings.MaxImageWidth);
+        this.progressObserverable = progressObserverable;
+    }
+
     public override ChatMessageType ChatMessageType
     {
       get

@@ -13,6 +13,14 @@ namespace App.ChatItems.Referenced
         private Size textSize;
         private Size imageSize;
 
+        public ReferencedChatItem(IRender render, IRenderDataProvider dataProvider, int surfaceWidth, bool isMe, ReferencedChatMessage referencedMessage)
+            : base(render, dataProvider, surfaceWidth, referencedMessage.MessageID, referencedMessage.SpeakerID, isMe, false)
+        {
+            this.referencedMessage = referencedMessage;
+            this.padding = RenderSettings.ReferencedTextPadding;
+            this.text = ChatRenderFactory.ParseEmotionRichText(referencedMessage.TextContent ?? referencedMessage.FileName ?? "", out this.emotionMap);
+        }
+
         public override ChatMessageType ChatMessageType
         {
             get

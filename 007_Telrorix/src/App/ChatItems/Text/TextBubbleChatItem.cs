@@ -10,6 +10,14 @@ namespace App.ChatItems.Text
     private Size textSize;
     private object emotionImage;
 
+    public TextBubbleChatItem(IRender render, IRenderDataProvider dataProvider, int surfaceWidth, string messageID, string speakerID, bool isMe, bool showSpeakerName, string text, bool isAudioCommunicate)
+        : base(render, dataProvider, surfaceWidth, messageID, speakerID, isMe, showSpeakerName)
+    {
+        this.text = text;
+        this.innerPadding = 6;
+        this.emotionImage = isAudioCommunicate ? dataProvider.GetImageOfAudioCall() : dataProvider.GetImageOfVideoCall();
+    }
+
     public override ChatMessageType ChatMessageType
     {
       get
