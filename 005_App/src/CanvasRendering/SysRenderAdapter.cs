@@ -48,7 +48,7 @@ namespace CanvasRendering
 		{
 			// Pens are cached by colour, width and dash together. Any two calls that differ in one
 			// of these get separate BorderStyle objects.
-			string text = string.Format(Resources.ResourceCipher.ReadEmbeddedString(176), color, width, dash);
+			string text = string.Format(Localization.ResourceCipher.ReadEmbeddedString(176), color, width, dash);
 			if (!penManager.Contains(text))
 			{
 				// The style's fill comes from the brush cache, so pens and brushes of the same
@@ -88,7 +88,7 @@ namespace CanvasRendering
 		private CPF.Drawing.Font GetNativeFont(string fontFamily, float size)
 		{
 			// Fonts are cached by family and size, always with the Regular style.
-			string text = string.Format(Resources.ResourceCipher.ReadEmbeddedString(202), fontFamily, size);
+			string text = string.Format(Localization.ResourceCipher.ReadEmbeddedString(202), fontFamily, size);
 			if (!fontManager.Contains(text))
 			{
 				fontManager.Add(text, new CPF.Drawing.Font(fontFamily, size, CPF.Drawing.FontStyles.Regular));
@@ -191,7 +191,7 @@ namespace CanvasRendering
 			double num = System.Math.Atan2(position.Y - position2.Y, position.X - position2.X);
 			double num2 = System.Math.Sin(num);
 			double num3 = System.Math.Cos(num);
-			if (arrowStyle == SOLTADEX.Passive.LineArrowStyle.End || arrowStyle == SOLTADEX.Passive.LineArrowStyle.Both)
+			if (arrowStyle == SOLTADEX.Passive.LineArrowStyle.Direction || arrowStyle == SOLTADEX.Passive.LineArrowStyle.Bidirection)
 			{
 				// For the example with width 6, the end arrow has base corners (94,-6) and (94,6)
 				// and tip (114,0). The tip lies 14 units past p2, and the base lies 6 units back.
@@ -213,7 +213,7 @@ namespace CanvasRendering
 				CPF.Drawing.Geometry geometry = new CPF.Drawing.Geometry(pathGeometry);
 				drawingContext.FillGeometry(style.Fill, geometry);
 			}
-			if (arrowStyle == SOLTADEX.Passive.LineArrowStyle.Both)
+			if (arrowStyle == SOLTADEX.Passive.LineArrowStyle.Bidirection)
 			{
 				// This mirrors the end arrow at p1 with the signs flipped. It is only drawn for
 				// Both, while End or Both draws the end arrow above.

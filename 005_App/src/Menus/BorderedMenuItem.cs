@@ -36,10 +36,10 @@ namespace Menus
             var ic = ItemsPanel.CreateElement();
             this.Height = 30;
             Background = Color.Transparent;
-            ic.Name = StringTable.ResourceCipher.ReadEmbeddedString(2228);
+            ic.Name = Localization.ResourceCipher.ReadEmbeddedString(2228);
             ic.PresenterFor = this;
             ic.Width = 130;
-            ic.Background = StringTable.ResourceCipher.ReadEmbeddedString(2252);
+            ic.Background = Localization.ResourceCipher.ReadEmbeddedString(2252);
 
             this.PopupPanel.Children.Add(new Border()
             {
@@ -64,8 +64,8 @@ namespace Menus
                     Height = 20,
                     Bindings =
                     {
-                        { StringTable.ResourceCipher.ReadEmbeddedString(2338), StringTable.ResourceCipher.ReadEmbeddedString(2356), this, BindingMode.OneWay },
-                        { StringTable.ResourceCipher.ReadEmbeddedString(2368), StringTable.ResourceCipher.ReadEmbeddedString(2392), this, BindingMode.OneWay, e => !(bool)e ? Visibility.Visible : Visibility.Collapsed }
+                        { Localization.ResourceCipher.ReadEmbeddedString(2338), Localization.ResourceCipher.ReadEmbeddedString(2356), this, BindingMode.OneWay },
+                        { Localization.ResourceCipher.ReadEmbeddedString(2368), Localization.ResourceCipher.ReadEmbeddedString(2392), this, BindingMode.OneWay, e => !(bool)e ? Visibility.Visible : Visibility.Collapsed }
                     }
                 }
             };
@@ -93,7 +93,7 @@ namespace Menus
                         },
                 Bindings =
                 {
-                    { StringTable.ResourceCipher.ReadEmbeddedString(2368), StringTable.ResourceCipher.ReadEmbeddedString(2418), this, BindingMode.OneWay, e => (bool)e ? Visibility.Visible : Visibility.Collapsed }
+                    { Localization.ResourceCipher.ReadEmbeddedString(2368), Localization.ResourceCipher.ReadEmbeddedString(2418), this, BindingMode.OneWay, e => (bool)e ? Visibility.Visible : Visibility.Collapsed }
                 }
             });
 
@@ -116,8 +116,8 @@ namespace Menus
                                 MarginLeft = 10,
                                 Bindings =
                                 {
-                                    { StringTable.ResourceCipher.ReadEmbeddedString(2338), StringTable.ResourceCipher.ReadEmbeddedString(2494), this, BindingMode.OneWay },
-                                    { StringTable.ResourceCipher.ReadEmbeddedString(2510), StringTable.ResourceCipher.ReadEmbeddedString(2544), this, BindingMode.OneWay }
+                                    { Localization.ResourceCipher.ReadEmbeddedString(2338), Localization.ResourceCipher.ReadEmbeddedString(2494), this, BindingMode.OneWay },
+                                    { Localization.ResourceCipher.ReadEmbeddedString(2510), Localization.ResourceCipher.ReadEmbeddedString(2544), this, BindingMode.OneWay }
                                 }
                             }
                         }
@@ -135,7 +135,7 @@ namespace Menus
                 MarginRight = 5,
                 Bindings =
                 {
-                    { StringTable.ResourceCipher.ReadEmbeddedString(2368), StringTable.ResourceCipher.ReadEmbeddedString(2588), this, BindingMode.OneWay, e => (bool)e ? Visibility.Visible : Visibility.Collapsed }
+                    { Localization.ResourceCipher.ReadEmbeddedString(2368), Localization.ResourceCipher.ReadEmbeddedString(2588), this, BindingMode.OneWay, e => (bool)e ? Visibility.Visible : Visibility.Collapsed }
                 }
             });
 

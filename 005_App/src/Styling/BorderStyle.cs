@@ -12,6 +12,14 @@ namespace Styling
 
 		private CPF.Drawing.Stroke stroke;
 
+		internal BorderStyle(float strokeWidth, CPF.Drawing.Brush fill, bool dashed)
+		{
+			this.stroke = new CPF.Drawing.Stroke(strokeWidth);
+			this.strokeWidth = strokeWidth;
+			this.fill = fill;
+			this.Dashed = dashed;
+		}
+
 		internal float StrokeWidth
 		{
 			get

@@ -16,6 +16,12 @@ namespace TextInputDialogs
         string inputString;
         TextFont textFont;
 
+        public TextInputDialog(string text, TextFont textFont)
+        {
+            this.inputString = text;
+            this.textFont = textFont;
+        }
+
         protected override void InitializeComponent()
         {
             base.IsAntiAlias = true;

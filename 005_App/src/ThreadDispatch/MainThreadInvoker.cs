@@ -11,6 +11,11 @@ namespace ThreadDispatch
     {
 		private CbGeneric callback;
 
+        public MainThreadInvoker(CbGeneric callback)
+        {
+            this.callback = callback;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void InvokeLater()
         {

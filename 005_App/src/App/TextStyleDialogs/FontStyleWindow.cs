@@ -5,6 +5,7 @@ using CPF.Controls;
 using CPF.Drawing;
 using CPF.Input;
 using Resources;
+using Localization;
 
 namespace App.TextStyleDialogs
 {

@@ -31,8 +31,8 @@ namespace App.Toolbar
                 return;
             }
             this.Canvas2.SetTextFormat(new TextFont(styleWindow.GetCurrentFont().FontFamily, styleWindow.GetCurrentFont().FontSize, styleWindow.GetFontStyle()));
-            this.ToolButton14.ToolTip = string.Format(StringTable.ResourceCipher.ReadEmbeddedString(9334),
-                this.isAlternateLanguage ? StringTable.ResourceCipher.ReadEmbeddedString(9380) : StringTable.ResourceCipher.ReadEmbeddedString(9368),
+            this.ToolButton14.ToolTip = string.Format(Localization.ResourceCipher.ReadEmbeddedString(9334),
+                this.isAlternateLanguage ? Localization.ResourceCipher.ReadEmbeddedString(9380) : Localization.ResourceCipher.ReadEmbeddedString(9368),
                 styleWindow.GetCurrentFont().FontFamily,
                 styleWindow.GetCurrentFont().FontSize,
                 styleWindow.GetFontStyle());
@@ -41,17 +41,17 @@ namespace App.Toolbar
             bool regular = styleWindow.GetCurrentFont().FontStyle == FontStyles.Regular;
             if (regular)
             {
-                this.ToolButton14.ToolTip = this.ToolButton14.ToolTip?.ToString() + (this.isAlternateLanguage ? StringTable.ResourceCipher.ReadEmbeddedString(9416) : StringTable.ResourceCipher.ReadEmbeddedString(9402));
+                this.ToolButton14.ToolTip = this.ToolButton14.ToolTip?.ToString() + (this.isAlternateLanguage ? Localization.ResourceCipher.ReadEmbeddedString(9416) : Localization.ResourceCipher.ReadEmbeddedString(9402));
             }
             bool italic = styleWindow.GetCurrentFont().FontStyle == FontStyles.Italic;
             if (italic)
             {
-                this.ToolButton14.ToolTip = this.ToolButton14.ToolTip?.ToString() + (this.isAlternateLanguage ? StringTable.ResourceCipher.ReadEmbeddedString(9446) : StringTable.ResourceCipher.ReadEmbeddedString(9436));
+                this.ToolButton14.ToolTip = this.ToolButton14.ToolTip?.ToString() + (this.isAlternateLanguage ? Localization.ResourceCipher.ReadEmbeddedString(9446) : Localization.ResourceCipher.ReadEmbeddedString(9436));
             }
             bool bold = styleWindow.GetCurrentFont().FontStyle == FontStyles.Bold;
             if (bold)
             {
-                this.ToolButton14.ToolTip = this.ToolButton14.ToolTip?.ToString() + (this.isAlternateLanguage ? StringTable.ResourceCipher.ReadEmbeddedString(9474) : StringTable.ResourceCipher.ReadEmbeddedString(9464));
+                this.ToolButton14.ToolTip = this.ToolButton14.ToolTip?.ToString() + (this.isAlternateLanguage ? Localization.ResourceCipher.ReadEmbeddedString(9474) : Localization.ResourceCipher.ReadEmbeddedString(9464));
             }
             this.DataView.Refresh();
             this.DataView.Focus();
@@ -64,7 +64,7 @@ namespace App.Toolbar
         {
             // The suggested file name starts with the current tick count, so each save proposes a
             // different default name.
-            Task<string> saveTask = FileDialogs.SaveFileAsync(this.GetParentWindow(), StringTable.ResourceCipher.ReadEmbeddedString(9488), DateTime.Now.Ticks.ToString() + StringTable.ResourceCipher.ReadEmbeddedString(9502));
+            Task<string> saveTask = FileDialogs.SaveFileAsync(this.GetParentWindow(), Localization.ResourceCipher.ReadEmbeddedString(9488), DateTime.Now.Ticks.ToString() + Localization.ResourceCipher.ReadEmbeddedString(9502));
             // ConfigureAwait(false) lets the rest of this method run off the UI thread, including
             // the page render and the message box.
             await saveTask.ConfigureAwait(false);
@@ -78,11 +78,11 @@ namespace App.Toolbar
             string message;
             if (this.isAlternateLanguage)
             {
-                message = StringTable.ResourceCipher.ReadEmbeddedString(9528);
+                message = Localization.ResourceCipher.ReadEmbeddedString(9528);
             }
             else
             {
-                message = StringTable.ResourceCipher.ReadEmbeddedString(9514);
+                message = Localization.ResourceCipher.ReadEmbeddedString(9514);
             }
             MessageBox.Show(message, null, null);
         }
