@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using NativeDecoding;
+using App.Platform;
 using SOLTADEX.Passive.Core;
 
 namespace AudioBridge {
@@ -31,7 +31,7 @@ namespace AudioBridge {
             audioOut = new CbAudioOut(OnPlaybackData);
 
             // isRunning is set only after this succeeds, so a failed start can be retried.
-            if (!PlatformFactory.CurrentPlatform().Pc7GHdLaSJf(audioIn, audioOut))
+            if (!PlatformLocator.Platform().BindAudioCallbacks(audioIn, audioOut))
                 throw new Exception("Cannot start audio modules.");
 
             isRunning = true;

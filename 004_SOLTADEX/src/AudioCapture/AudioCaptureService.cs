@@ -239,21 +239,21 @@ namespace AudioCapture
 
 				SetDeviceCheckResult(true);
 
-				bool processingReady = App.Platform.PlatformLocator.Platform().L8GBPzE5lO5(SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().UseAEC4Audio, SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().UseNS4Audio, SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().UseAGC4Audio, SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().UseAEQ4Audio);
+				bool processingReady = App.Platform.PlatformLocator.Platform().ApplyFlags(SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().UseAEC4Audio, SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().UseNS4Audio, SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().UseAGC4Audio, SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().UseAEQ4Audio);
 				if (!processingReady)
 				{
 					SetDeviceCheckResult(false);
 					throw new Exception(ResourceCipher.ReadEmbeddedString(16064));
 				}
 
-				bool devicesOpened = App.Platform.PlatformLocator.Platform().I0UBPiTdLk7(microphoneDeviceIndex, speakerIndex, (uint)sampleRate);
+				bool devicesOpened = App.Platform.PlatformLocator.Platform().SetAudioFormat(microphoneDeviceIndex, speakerIndex, (uint)sampleRate);
 				if (!devicesOpened)
 				{
 					SetDeviceCheckResult(false);
 					throw new Exception(ResourceCipher.ReadEmbeddedString(16122));
 				}
 
-				AudioDeviceState deviceState = App.Platform.PlatformLocator.Platform().X0qBPsafG7o();
+				AudioDeviceState deviceState = App.Platform.PlatformLocator.Platform().GetAudioState();
 				if (!deviceState.IsSpeakerValid() && !deviceState.IsMicrophoneValid())
 				{
 					SetDeviceCheckResult(false);
@@ -339,7 +339,7 @@ namespace AudioCapture
 
 				// Devices are released before the capturer is disposed, and speaker validity is
 				// cleared until the next start.
-				App.Platform.PlatformLocator.Platform().x8YBPg79IpW();
+				App.Platform.PlatformLocator.Platform().IsHardwareAccelerated();
 
 				speakerValid = false;
 

@@ -11,7 +11,7 @@ namespace AudioCapture2
     using ESBasic;
     using ESBasic.Loggers;
     using ESBasic.ObjectManagement;
-    using NativeDecoding;
+    using App.Platform;
     using SOLTADEX;
     using SOLTADEX.Passive;
     using SOLTADEX.Passive.Audio;
@@ -605,7 +605,7 @@ namespace AudioCapture2
                 // overwrite it.
                 this.SetMicrophoneWorking(true);
 
-                var opened = PlatformFactory.CurrentPlatform().InitializeAudioProcessing(
+                var opened = PlatformLocator.Platform().ApplyFlags(
                     AdvancedOptions.GetInstance().UseAEC4Audio,
                     AdvancedOptions.GetInstance().UseNS4Audio,
                     AdvancedOptions.GetInstance().UseAGC4Audio,
@@ -618,7 +618,7 @@ namespace AudioCapture2
                     throw new Exception(ResourceStringDecoder.DecodeResourceString(16064));
                 }
 
-                opened = PlatformFactory.CurrentPlatform().OpenAudioDevice(this.microphoneDeviceIndex, this.speakerIndex,
+                opened = PlatformLocator.Platform().SetAudioFormat(this.microphoneDeviceIndex, this.speakerIndex,
                     (uint) this.audioSampleRate);
                 if (!opened)
                 {
@@ -626,7 +626,7 @@ namespace AudioCapture2
                     throw new Exception(ResourceStringDecoder.DecodeResourceString(16122));
                 }
 
-                AudioDeviceState deviceState = PlatformFactory.CurrentPlatform().GetAudioDeviceState();
+                AudioDeviceState deviceState = PlatformLocator.Platform().GetAudioState();
                 // Start fails only when both devices are invalid. One valid device is enough.
                 if (!deviceState.IsSpeakerValid() && !deviceState.IsMicrophoneValid())
                 {
@@ -716,7 +716,7 @@ namespace AudioCapture2
                 }
 
                 // The device is closed before the capturer is stopped and disposed.
-                PlatformFactory.CurrentPlatform().CloseAudioDevice();
+                PlatformLocator.Platform().IsHardwareAccelerated();
                 this.isSpeakerValid = false;
 
                 if (this.audioCapturer != null)

@@ -1,11 +1,11 @@
 using System;
-using WFXXUPaBjeq67vbNvNE;
+using Decoding2;
 using ESBasic.ObjectManagement;
 
 
 
 namespace Decoding {
-    internal class SpeexDecoder : AudioDecoder, System.IDisposable {
+    internal class SpeexDecoder : AudioCodec, System.IDisposable {
         private IntPtr decoderHandle;
 
         private int decodedFrameSize;
@@ -13,6 +13,16 @@ namespace Decoding {
         private object syncLock;
 
         private volatile bool isDisposed;
+
+        /// <summary>
+        /// decoderBufferSize is the byte length of one decoded 20 ms frame of 16-bit mono PCM, which
+        /// gives the sample rate.
+        /// </summary>
+        public SpeexDecoder(int decoderBufferSize) {
+            this.syncLock = new object();
+            this.decodedFrameSize = decoderBufferSize;
+            this.decoderHandle = App.Platform.PlatformLocator.Platform().AllocateBuffer(decoderBufferSize / 2 * 50, decoderBufferSize / 2);
+        }
 
         public bool IsDisposed {
             get { return this.isDisposed; }
@@ -26,7 +36,7 @@ namespace Decoding {
                 // Set before the handle is destroyed, so any Decode waiting on the lock returns
                 // null instead of using it.
                 this.isDisposed = true;
-                GpuDetection.PlatformFactory.CurrentPlatform().DestroyDecoder(this.decoderHandle);
+                App.Platform.PlatformLocator.Platform().FreeBuffer(this.decoderHandle);
             }
         }
 
@@ -50,7 +60,7 @@ namespace Decoding {
                             byte[] array = new byte[this.decodedFrameSize];
                             // The whole decodedFrameSize buffer is returned, whatever the codec
                             // wrote.
-                            GpuDetection.PlatformFactory.CurrentPlatform().DecodeFrame(this.decoderHandle, raw, raw.Length, array);
+                            App.Platform.PlatformLocator.Platform().FillBuffer(this.decoderHandle, raw, raw.Length, array);
                             result = array;
                         } catch (System.Exception) {
                             // Null means a codec failure, as it does after disposal.

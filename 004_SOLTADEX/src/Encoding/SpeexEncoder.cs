@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using WekGTGay9PLScvecUSO;
+using Codecs;
 using ESBasic.ObjectManagement;
 
 namespace Encoding
@@ -9,7 +9,7 @@ namespace Encoding
     /// Encodes exactly one raw frame per call through a native handle; the lock serialises encoding
     /// with disposal.
     /// </summary>
-    internal class SpeexEncoder:AudioEncoderBase, IDisposable
+    internal class SpeexEncoder:AudioEncoder, IDisposable
     {
         private BatchQueue<byte> batchQueue;
         private IntPtr encoderHandle;
@@ -17,6 +17,18 @@ namespace Encoding
         private int encodedBufferSize;
         private object syncLock;
         private volatile bool isDisposed;
+
+        /// <summary>
+        /// encoderBufferSize is the byte length of one 20 ms frame of 16-bit mono PCM, which gives the
+        /// sample rate; bitRate is the Speex quality that sets the encoded bit rate.
+        /// </summary>
+        public SpeexEncoder(int encoderBufferSize, int bitRate)
+        {
+            this.syncLock = new object();
+            this.rawFrameSize = encoderBufferSize;
+            this.encodedBufferSize = encoderBufferSize;
+            this.encoderHandle = App.Platform.PlatformLocator.Platform().CreateTranscoder(1, encoderBufferSize / 2 * 50, bitRate, encoderBufferSize / 2, false, true);
+        }
 
         public bool IsDisposed
         {
@@ -37,7 +49,7 @@ namespace Encoding
                 // The lock is held during this pause, so concurrent Encode calls block until
                 // disposal completes.
                 Thread.Sleep(500);
-                GpuDetection.PlatformFactory.CurrentPlatform().DestroyEncoder(this.encoderHandle);
+                App.Platform.PlatformLocator.Platform().DisposeTranscoder(this.encoderHandle);
             }
         }
 
@@ -65,7 +77,7 @@ namespace Encoding
                     try
                     {
                         byte[] array = new byte[this.encodedBufferSize];
-                        int num = GpuDetection.PlatformFactory.CurrentPlatform().EncodeFrame(this.encoderHandle, raw, array);
+                        int num = App.Platform.PlatformLocator.Platform().GetBitrate(this.encoderHandle, raw, array);
                         // Zero encoded bytes yields an empty array, distinct from null, which
                         // means disposed or a codec failure.
                         if (num == 0)

@@ -27,12 +27,12 @@ namespace MediaCapture
             // At most ten cards are read; count bounds the loop, so slots past it are never looked
             // at.
             GpuType[] gpus = new GpuType[10];
-            int count = PlatformLocator.Platform().GetGpuTypes(gpus);
+            int count = PlatformLocator.Platform().GetGpuCount(gpus);
 
             List<GpuType> intelAndNvidia = new List<GpuType>();
             for (int i = 0; i < count; i++)
             {
-                if (gpus[i] != GpuType.None)
+                if (gpus[i] != GpuType._Unknown)
                 {
                     intelAndNvidia.Add(gpus[i]); 
                 }
@@ -52,7 +52,7 @@ namespace MediaCapture
 
         #region must set these 2 value
 
-        internal static IVideoEncoder CreateVideoEncoder(IAgileLogger logger, CaptureSource forDesktopOrCamera, System.Drawing.Size frameSize, int srcFps, int targetFps)
+        internal static IVideoEncoder CreateVideoEncoder(IAgileLogger logger, FrameSourceKind forDesktopOrCamera, System.Drawing.Size frameSize, int srcFps, int targetFps)
         {
             // With video off, the empty encoder is returned before any GPU or key-frame setting is
             // read.
@@ -63,7 +63,7 @@ namespace MediaCapture
 
             // Every source other than Camera takes the desktop settings, including any future
             // capture source.
-            bool forDesktop = (forDesktopOrCamera != CaptureSource.Camera);
+            bool forDesktop = (forDesktopOrCamera != FrameSourceKind.Camera);
 
             int keyInterval = 1000;
             if (forDesktop)
@@ -82,7 +82,7 @@ namespace MediaCapture
             int theadCount = AdvancedOptions.LazyLoad().VideoEncodeThreadCount;
 
             bool gpu = false;
-            if (forDesktopOrCamera == CaptureSource.Camera)
+            if (forDesktopOrCamera == FrameSourceKind.Camera)
             {
                 gpu = AdvancedOptions.LazyLoad().GpuEnabled4EncodeCamera;
             }

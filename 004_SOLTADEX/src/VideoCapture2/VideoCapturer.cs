@@ -11,14 +11,14 @@ namespace VideoCapture2
 {
     class VideoCapturer : IVideoCapturer, IDisposable
     {
-        lFvVjoHz6b98W6qQ8oi.CameraDeviceBase cameraDevice;
+        Camera2.CameraDeviceBase cameraDevice;
         bool isCapturing;
         RenderSurfaces.RenderSurface renderSurface;
         IAgileLogger logger;
 
         int deviceIndex = 0;
 
-        w0hFcWaRim5KKVI92bQ.CameraImageType imageType;
+        Camera2.CameraImageType imageType;
         byte[] rawFrame;
         byte[] rgb24Buffer;
 
@@ -34,6 +34,14 @@ namespace VideoCapture2
         int frameRate = 30; //帧率
 
         public event ESBasic.CbGeneric<byte[]> Yuv420pCaptured;
+
+        public VideoCapturer(Size videoSize, int frameRate, int deviceIndex, IAgileLogger logger)
+        {
+            this.frameRate = frameRate;
+            this.deviceIndex = deviceIndex;
+            this.logger = logger;
+            this.ChangeVideoSize(videoSize);
+        }
 
         public event CbGeneric<byte[], bool> VideoCaptured = delegate { };
         public event CbGeneric<Exception> VideoError = delegate { };
@@ -109,7 +117,12 @@ namespace VideoCapture2
             }
             else
             {
+#if WINDOWS
                 this.cameraDevice = new Sources.FrameGrabber(logger);
+#else
+                // The other OS's grabber (Sources.FrameGrabber) is not in this Linux build.
+                throw new PlatformNotSupportedException();
+#endif
             }
 
             this.cameraDevice.AddFrameListener(OnFrameCaptured);
@@ -119,7 +132,7 @@ namespace VideoCapture2
             // survives. On FormatInconformity this returns before videoSize changes, and capture
             // stopped above stays stopped.
             this.imageType = this.cameraDevice.Configure(this.deviceIndex, a, frameRate);
-            bool v0 = this.imageType == w0hFcWaRim5KKVI92bQ.CameraImageType.FormatInconformity;
+            bool v0 = this.imageType == Camera2.CameraImageType.Unknown;
             if (v0)
             {
                 string sq = string.Format(Resources.ResourceStringDecoder.DecodeResourceString(14522), this.deviceIndex, a);
@@ -127,7 +140,7 @@ namespace VideoCapture2
                 return;
             }
 
-            if (this.imageType == w0hFcWaRim5KKVI92bQ.CameraImageType.Yuy2)
+            if (this.imageType == Camera2.CameraImageType.MJPG)
             {
                 renderSurface = new RenderSurfaces.RenderSurface(a);
             }
@@ -200,7 +213,7 @@ namespace VideoCapture2
             lock (this)
             {
                 // Starting is a no-op until a supported format is configured.
-                if (imageType == w0hFcWaRim5KKVI92bQ.CameraImageType.FormatInconformity)
+                if (imageType == Camera2.CameraImageType.Unknown)
                 {
                     return;
                 }
@@ -246,25 +259,25 @@ namespace VideoCapture2
         {
             bool v0 = true;
 
-            if (this.imageType == w0hFcWaRim5KKVI92bQ.CameraImageType.I420)
+            if (this.imageType == Camera2.CameraImageType.I420)
             {
                 // I420 frames already match the output layout, so exactly c.Length bytes are
                 // copied.
                 System.Buffer.BlockCopy(a, 0, c, 0, c.Length);
                 if (b != null)
                 {
-                    NativeDecoding.PlatformFactory.CurrentPlatform().Yuv420pToRgba(a, b, this.videoSize.Width, this.videoSize.Height);
+                    App.Platform.PlatformLocator.Platform().CopyAudioSamples(a, b, this.videoSize.Width, this.videoSize.Height);
                 }
             }
-            else if (this.imageType == w0hFcWaRim5KKVI92bQ.CameraImageType.Mjpeg)
+            else if (this.imageType == Camera2.CameraImageType.YUY2)
             {
-                NativeDecoding.PlatformFactory.CurrentPlatform().DecodeFrame(this.videoSize.Width, this.videoSize.Height, a, b, c, true, this.cameraDevice.IsStreamingPaused(), this.cameraDevice.IsCaptureBlocked());
+                App.Platform.PlatformLocator.Platform().ScaleImage(this.videoSize.Width, this.videoSize.Height, a, b, c, true, this.cameraDevice.IsStreamingPaused, this.cameraDevice.IsCaptureBlocked);
             }
-            else if (this.imageType == w0hFcWaRim5KKVI92bQ.CameraImageType.Yuy2)
+            else if (this.imageType == Camera2.CameraImageType.MJPG)
             {
-                // renderSurface exists only when ChangeVideoSize configured Yuy2, which is the
+                // renderSurface exists only when ChangeVideoSize configured MJPG, which is the
                 // only case this branch runs.
-                v0 = renderSurface.RenderFrame(a, this.cameraDevice.IsCaptureBlocked(), b, c);
+                v0 = renderSurface.RenderFrame(a, this.cameraDevice.IsCaptureBlocked, b, c);
             }
             else
             {
@@ -285,7 +298,7 @@ namespace VideoCapture2
                 // raised.
                 if (Yuv420pCaptured != null)
                 {
-                    NativeDecoding.PlatformFactory.CurrentPlatform().Rgb24ToYuv420p(this.videoSize.Width, this.videoSize.Height, rgb24Buffer, c);
+                    App.Platform.PlatformLocator.Platform().ResampleAudio(this.videoSize.Width, this.videoSize.Height, rgb24Buffer, c);
                 }
             }
 

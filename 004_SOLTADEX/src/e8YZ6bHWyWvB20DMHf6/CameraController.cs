@@ -371,7 +371,7 @@ namespace e8YZ6bHWyWvB20DMHf6
             if (capturer == null)
             {
                 // The fallback capturer keeps the current size and TargetFrameRate.
-                capturer = new sMp3LEHvYuaGxJhDdXD.fqYtp7HcQR5vDtEuZjd(this.Capturer.VideoSizeRevised, this.TargetFrameRate, newCameraIndex, this.m_log);
+                capturer = new VideoCapture2.VideoCapturer(this.Capturer.VideoSizeRevised, this.TargetFrameRate, newCameraIndex, this.m_log);
             }
 
             capturer.OutputRGBA = this.m_guestManager.yCka7xpZCR() && SOLTADEX.Passive.AdvancedOptions.V22ME1iMef().UseOriginImage4Myself;

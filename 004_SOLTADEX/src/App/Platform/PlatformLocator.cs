@@ -2,7 +2,6 @@ namespace App.Platform
 {
     using System.Runtime.InteropServices;
 
-    using MediaCodecInterop;
     using MediaInterop;
     using NativeCodec;
 
@@ -18,14 +17,8 @@ namespace App.Platform
         {
             if (instance == null)
             {
-                if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
-                {
-                    instance = new MediaNativeBridge();
-                }
-                else
-                {
-                    instance = new CodecBridge();
-                }
+                // Only the Linux bridge is in this build: the other OS's CodecBridge is not in the tree.
+                instance = new MediaNativeBridge();
             }
             return instance;
         }

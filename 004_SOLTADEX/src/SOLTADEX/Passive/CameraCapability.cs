@@ -9,6 +9,14 @@ namespace SOLTADEX.Passive
         private System.Drawing.Size _videoSize;
         private int _maxFrameRate;
         private Guid _mediaSubType;
+
+        public CameraCapability(System.Drawing.Size videoSize, int maxFrameRate, Guid mediaSubType)
+        {
+            this._videoSize = videoSize;
+            this._maxFrameRate = maxFrameRate;
+            this._mediaSubType = mediaSubType;
+        }
+
         public System.Drawing.Size VideoSize
         {
             get

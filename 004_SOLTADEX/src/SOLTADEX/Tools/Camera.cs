@@ -2,14 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.InteropServices;
-using CameraProbing;
+// The other OS's camera listing (CameraCapture.CameraManager, DirectShow) builds only for that OS.
+#if WINDOWS
+using CameraCapture;
+#endif
 using Devices;
-using NAxcNhRqZ5kVv5xNjhk;
+using MediaFormats;
 using SOLTADEX.Linux;
 using SOLTADEX.Passive;
-using UOODwMRIlA8hVobs7YQ;
-using VideoDevices;
-using w0hFcWaRim5KKVI92bQ;
+using Camera2;
 
 namespace SOLTADEX.Tools
 {
@@ -37,10 +38,14 @@ namespace SOLTADEX.Tools
             // check.
             while (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
-                List<VideoDevice> cameraList = DeviceScanner.ScanVideoDevices();
+                List<CameraInformation> cameraList = DeviceScanner.ScanVideoDevices();
                 return cameraList.Count;
             }
-            return CameraFormats.DeviceCount();
+#if WINDOWS
+            return CameraManager.GetDeviceCount();
+#else
+            throw new PlatformNotSupportedException();
+#endif
         }
 
         public static DeviceState GetCameraState(int cameraDeviceIndex)
@@ -50,14 +55,18 @@ namespace SOLTADEX.Tools
                 // On Linux every index is reported Normal without probing the device.
                 return DeviceState.Normal;
             }
-            return CameraFormats.ProbeDevice(cameraDeviceIndex);
+#if WINDOWS
+            return CameraManager.CheckDeviceState(cameraDeviceIndex);
+#else
+            throw new PlatformNotSupportedException();
+#endif
         }
 
         public static int GetFirstValidCamera()
         {
             while (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
-                List<VideoDevice> cameraList = DeviceScanner.ScanVideoDevices();
+                List<CameraInformation> cameraList = DeviceScanner.ScanVideoDevices();
                 if (cameraList.Count == 0)
                 {
                     // -1 means no camera; otherwise the result is the first scanned device's own
@@ -66,7 +75,11 @@ namespace SOLTADEX.Tools
                 }
                 return cameraList[0].Index;
             }
-            return CameraFormats.FindWorkingDevice();
+#if WINDOWS
+            return CameraManager.FindAvailableDevice();
+#else
+            throw new PlatformNotSupportedException();
+#endif
         }
 
         public static bool Support(int cameraDeviceIndex, Size videoSize, out int fps)
@@ -78,7 +91,7 @@ namespace SOLTADEX.Tools
                 // number filled.
                 CameraCapacity[] array = new CameraCapacity[400];
                 int length = array.Length;
-                bool flag = CameraCapacityReader.GetSupportCapacities(cameraDeviceIndex, array, ref length) && length != 0;
+                bool flag = CameraCapacityReader.GetCameraCapacity(cameraDeviceIndex, array, ref length) && length != 0;
                 if (flag)
                 {
                     for (int i = 0; i < length; i++)
@@ -94,7 +107,11 @@ namespace SOLTADEX.Tools
                 }
                 return false;
             }
-            return CameraFormats.TryGetMaxFrameRate(cameraDeviceIndex, videoSize, out fps);
+#if WINDOWS
+            return CameraManager.TryGetMaxFrameRate(cameraDeviceIndex, videoSize, out fps);
+#else
+            throw new PlatformNotSupportedException();
+#endif
         }
 
         public static List<CameraCapability> GetCameraCapability(int cameraDeviceIndex)
@@ -105,7 +122,7 @@ namespace SOLTADEX.Tools
                 var capacities = new CameraCapacity[400];
                 int length = capacities.Length;
                 // A failed read and an empty read both give an empty list.
-                if (!CameraCapacityReader.GetSupportCapacities(cameraDeviceIndex, capacities, ref length) || length == 0)
+                if (!CameraCapacityReader.GetCameraCapacity(cameraDeviceIndex, capacities, ref length) || length == 0)
                 {
                     return list;
                 }
@@ -117,7 +134,11 @@ namespace SOLTADEX.Tools
                 }
                 return list;
             }
-            return CameraFormats.GetCapabilities(cameraDeviceIndex);
+#if WINDOWS
+            return CameraManager.GetCapabilities(cameraDeviceIndex);
+#else
+            throw new PlatformNotSupportedException();
+#endif
         }
 
         public static List<CameraInformation> GetCameras()
@@ -125,7 +146,7 @@ namespace SOLTADEX.Tools
             List<CameraInformation> result = new List<CameraInformation>();
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
-                List<VideoDevice> cameraList = DeviceScanner.ScanVideoDevices();
+                List<CameraInformation> cameraList = DeviceScanner.ScanVideoDevices();
                 for (int i = 0; i < cameraList.Count; i++)
                 {
                     var list = GetCameraCapability(cameraList[i].Index);
@@ -136,7 +157,11 @@ namespace SOLTADEX.Tools
                 }
                 return result;
             }
-            return CameraFormats.GetCameras();
+#if WINDOWS
+            return CameraManager.GetCameras();
+#else
+            throw new PlatformNotSupportedException();
+#endif
         }
 
         /// <summary>
@@ -193,7 +218,11 @@ namespace SOLTADEX.Tools
                     return res;
                 }
             }
-            return CameraFormats.GetClosestSize(cameraIndex, targetSizeSum);
+#if WINDOWS
+            return CameraManager.GetClosestSize(cameraIndex, targetSizeSum);
+#else
+            throw new PlatformNotSupportedException();
+#endif
         }
     }
 }

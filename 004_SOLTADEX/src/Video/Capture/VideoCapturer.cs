@@ -211,14 +211,14 @@ namespace Video.Capture
                 System.Buffer.BlockCopy(raw, 0, yuv, 0, yuv.Length);
                 if (rgba != null)
                 {
-                    PlatformLocator.Platform().ConvertYuv420ToRgba(raw, rgba, videoSize.Width, videoSize.Height);
+                    PlatformLocator.Platform().CopyAudioSamples(raw, rgba, videoSize.Width, videoSize.Height);
                 }
                 return true;
             }
 
             if (captureState == CaptureState.rawBGR)
             {
-                PlatformLocator.Platform().ConvertRawFrame(videoSize.Width, videoSize.Height, raw, rgba, yuv, true, captureDevice.IsSupported(), captureDevice.IsBusy());
+                PlatformLocator.Platform().ScaleImage(videoSize.Width, videoSize.Height, raw, rgba, yuv, true, captureDevice.IsSupported(), captureDevice.IsBusy());
                 return true;
             }
 
@@ -240,7 +240,7 @@ namespace Video.Capture
             //回调YUV
             if (this.Yuv420pCaptured != null)
             {
-                PlatformLocator.Platform().ConvertRgbToYuv420(videoSize.Width, videoSize.Height, rgbBuffer, yuv);
+                PlatformLocator.Platform().ResampleAudio(videoSize.Width, videoSize.Height, rgbBuffer, yuv);
             }
             return true;
         }     

@@ -191,7 +191,7 @@ namespace VideoCapture.Encoding
             IVideoEncoder result;
             if (this.videoCodecFactory == null)
             {
-                result = VideoCodecFactories.VideoCodecFactory.CreateVideoEncoder(this.logger, this.frameSourceKind, size, this.frameRate, this.quantCoef);
+                result = MediaCapture.VideoCodecFactory.CreateVideoEncoder(this.logger, this.frameSourceKind, size, this.frameRate, this.quantCoef);
             }
             else
             {

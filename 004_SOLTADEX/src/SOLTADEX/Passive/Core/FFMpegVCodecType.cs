@@ -6,6 +6,8 @@ namespace SOLTADEX.Passive.Core
     public enum FFMpegVCodecType 
     { 
         H264,
-        H265
+        H265,
+        libx264,
+        h264_qsv
     }
 }

@@ -1,7 +1,6 @@
 using System;
 
 using ESBasic;
-using SOLTADEX.Windows;
 
 namespace SOLTADEX.Passive.Core
 {

@@ -6,7 +6,7 @@ using Common.Support;
 using Resources;
 using Serialization;
 using Threading.Dispatch;
-using VideoCodecFactories;
+using MediaCapture;
 using Newtonsoft.Json;
 using SOLTADEX;
 using SOLTADEX.Passive;
@@ -246,7 +246,7 @@ namespace SOLTADEX.Passive.Core
             {
                 Rectangle region = Rectangle.Empty;
                 IntPtr handle = this.GetWindowHandle(ref region);
-                this.videoDecoder = VideoCodecFactories.VideoCodecFactory.CreateVideoDecoder(this.soltadexLogger, this.vSize, handle);
+                this.videoDecoder = MediaCapture.VideoCodecFactory.CreateVideoDecoder(this.soltadexLogger, this.vSize, handle);
                 this.videoDecoder.ChangeRenderRegion(region.X, region.Y, region.Width, region.Height);
                 this.PrepairRendering(this.videoDecoder.GpuRendering);
             }
