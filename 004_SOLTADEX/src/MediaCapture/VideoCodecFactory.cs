@@ -56,7 +56,7 @@ namespace MediaCapture
         {
             // With video off, the empty encoder is returned before any GPU or key-frame setting is
             // read.
-            if (AdvancedOptions.LazyLoad().VideoCodecType == VideoCodecType.None)
+            if (AdvancedOptions.GetInstance().VideoCodecType == VideoCodecType.None)
             {
                 return new EmptyVideoEncoder(); 
             }
@@ -70,30 +70,30 @@ namespace MediaCapture
             {
                 // Key-frame spacing is in frames: seconds times the configured max frame rate,
                 // e.g. 4 s at 15 fps gives 60 frames between key frames.
-                keyInterval = AdvancedOptions.LazyLoad().MaxInterval4DesktopKeyFrame * MultimediaManagerFactory.GetSingleton().MaxDesktopFrameRate;
+                keyInterval = AdvancedOptions.GetInstance().MaxInterval4DesktopKeyFrame * MultimediaManagerFactory.GetSingleton().MaxDesktopFrameRate;
             }
             else
             {
-                keyInterval = AdvancedOptions.LazyLoad().MaxInterval4CameraKeyFrame * MultimediaManagerFactory.GetSingleton().MaxCameraFrameRate;
+                keyInterval = AdvancedOptions.GetInstance().MaxInterval4CameraKeyFrame * MultimediaManagerFactory.GetSingleton().MaxCameraFrameRate;
             }
 
             // Any codec type other than H264New and None selects h264_qsv.
-            FFMpegVCodecType vcodecType = AdvancedOptions.LazyLoad().VideoCodecType == VideoCodecType.H264New ? FFMpegVCodecType.libx264 : FFMpegVCodecType.h264_qsv;
-            int theadCount = AdvancedOptions.LazyLoad().VideoEncodeThreadCount;
+            FFMpegVCodecType vcodecType = AdvancedOptions.GetInstance().VideoCodecType == VideoCodecType.H264New ? FFMpegVCodecType.libx264 : FFMpegVCodecType.h264_qsv;
+            int theadCount = AdvancedOptions.GetInstance().VideoEncodeThreadCount;
 
             bool gpu = false;
             if (forDesktopOrCamera == FrameSourceKind.Camera)
             {
-                gpu = AdvancedOptions.LazyLoad().GpuEnabled4EncodeCamera;
+                gpu = AdvancedOptions.GetInstance().GpuEnabled4EncodeCamera;
             }
             else
             {
-                gpu = AdvancedOptions.LazyLoad().GpuEnabled4EncodeDesktop;
+                gpu = AdvancedOptions.GetInstance().GpuEnabled4EncodeDesktop;
             }
 
             // YUV 4:4:4 preference applies to desktop streams only; camera streams always pass
             // false.
-            bool yuv444First4Desktop = forDesktop ? AdvancedOptions.LazyLoad().Yuv444First4Desktop : false; 
+            bool yuv444First4Desktop = forDesktop ? AdvancedOptions.GetInstance().Yuv444First4Desktop : false; 
             GpuType gpuType = _GpuType; 
             IVideoEncoder encoder = new FfmpegVideoEncoder(logger, yuv444First4Desktop, gpu, gpuType, vcodecType, theadCount, frameSize, srcFps, targetFps, keyInterval);
 
@@ -102,14 +102,14 @@ namespace MediaCapture
         
         public static IVideoDecoder CreateVideoDecoder(IAgileLogger logger, Size frameSize, IntPtr outputHwnd)
         {
-            if (AdvancedOptions.LazyLoad().VideoCodecType == VideoCodecType.None)
+            if (AdvancedOptions.GetInstance().VideoCodecType == VideoCodecType.None)
             {
                 return new EmptyVideoDecoder(); 
             }
 
-            FFMpegVCodecType vcodecType = AdvancedOptions.LazyLoad().VideoCodecType == VideoCodecType.H264New ? FFMpegVCodecType.libx264 : FFMpegVCodecType.h264_qsv;
-            int theadCount = AdvancedOptions.LazyLoad().VideoDecodeThreadCount;
-            bool gpu = AdvancedOptions.LazyLoad().GpuEnabled4Decode;
+            FFMpegVCodecType vcodecType = AdvancedOptions.GetInstance().VideoCodecType == VideoCodecType.H264New ? FFMpegVCodecType.libx264 : FFMpegVCodecType.h264_qsv;
+            int theadCount = AdvancedOptions.GetInstance().VideoDecodeThreadCount;
+            bool gpu = AdvancedOptions.GetInstance().GpuEnabled4Decode;
             GpuType gpuType = _GpuType;
             IVideoDecoder decoder = new HardwareVideoDecoder(logger, outputHwnd, gpu, gpuType, vcodecType, theadCount, frameSize);
             return decoder; 
