@@ -210,6 +210,50 @@ namespace SOLTADEX.Tests
 			capturer.Dispose();
 		}
 
+		private class Sink : IAudioBufferSink
+		{
+			public int Captured;
+			public int WrongLength;
+			public int Pulled;
+			public double Level;
+
+			public void PushRawAudio(byte[] frame)
+			{
+				Interlocked.Increment(ref this.Captured);
+				if (frame.Length != 320)
+				{
+					Interlocked.Increment(ref this.WrongLength);
+				}
+				this.Level = Rms(frame);
+			}
+
+			public byte[] PullEncodedPacket()
+			{
+				Interlocked.Increment(ref this.Pulled);
+				return null;
+			}
+		}
+
+		[Fact]
+		public void AudioDeviceHandsMicrophoneFramesToTheSinkAndAsksItForSpeakerFrames()
+		{
+			Sink sink = new Sink();
+			AudioBridge.AudioStreamBridge.SetBufferHandler(sink);
+			AudioBridge.AudioStreamBridge.StartAudio();
+			Assert.True(PlatformLocator.Platform().SetAudioFormat(0, 0, 8000));
+			AudioDeviceState state = PlatformLocator.Platform().GetAudioState();
+			Assert.True(state.IsMicrophoneValid() && state.IsSpeakerValid());
+			Thread.Sleep(300);
+			PlatformLocator.Platform().IsHardwareAccelerated();
+			int captured = sink.Captured;
+			Assert.InRange(captured, 8, 20);
+			Assert.Equal(0, sink.WrongLength);
+			Assert.True(sink.Pulled > 0);
+			Assert.InRange(sink.Level, 50, 1000);
+			Thread.Sleep(100);
+			Assert.Equal(captured, sink.Captured);
+		}
+
 		[Fact]
 		public void DeviceDiscoveryFindsTheCameraMicrophoneAndSpeaker()
 		{

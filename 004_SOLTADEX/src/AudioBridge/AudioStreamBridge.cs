@@ -42,13 +42,13 @@ namespace AudioBridge {
             // Always takes frameSize bytes, whatever size the native side reports.
             Marshal.Copy(buffer, frame, 0, frameSize);
             if (bufferHandler != null) {
-                bufferHandler.dITGPybDqDZ(frame);
+                bufferHandler.PushRawAudio(frame);
             }
         }
         public static void OnPlaybackData(nint buffer, ref int size) {
             byte[] frame = null;
             if (bufferHandler != null)
-                frame = bufferHandler.OQYGPtLKRI5();
+                frame = bufferHandler.PullEncodedPacket();
 
             if (frame == null)
                 frame = silentFrame;
