@@ -40,6 +40,8 @@ namespace VideoCapture2
             this.frameRate = frameRate;
             this.deviceIndex = deviceIndex;
             this.logger = logger;
+            // Cleared so that any asked size, the initial one included, configures the device.
+            this.videoSize = Size.Empty;
             this.ChangeVideoSize(videoSize);
         }
 
