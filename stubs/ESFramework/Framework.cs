@@ -23,12 +23,3 @@ namespace ESFramework
 	}
 }
 
-namespace ESFramework.MSide
-{
-	/// <summary>
-	/// The platform kind the chat renderer draws for; no member is named by the callers here.
-	/// </summary>
-	public enum WinRenderType
-	{
-	}
-}
