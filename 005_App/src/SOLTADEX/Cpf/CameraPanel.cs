@@ -8,7 +8,6 @@ using CPF.Animation;
 using CPF.Styling;
 using SOLTADEX.Passive;
 using SOLTADEX.Passive.Video;
-using SOLTADEX.Passive.Media;
 using ESBasic;
 
 namespace SOLTADEX.Cpf
