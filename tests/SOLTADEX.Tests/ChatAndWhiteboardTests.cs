@@ -68,7 +68,7 @@ namespace SOLTADEX.Tests
 
 		private static global::ChatRendering.ChatRenderer Render()
 		{
-			var render = new global::ChatRendering.ChatRenderer(new Dictionary<int, object>());
+			var render = new global::ChatRendering.ChatRenderer(new Dictionary<int, object> { { 1, new CPF.Drawing.Bitmap(18, 18) } });
 			render.SetDrawingContext(CPF.Drawing.DrawingContext.FromBitmap(new CPF.Drawing.Bitmap(1, 1)));
 			return render;
 		}
@@ -170,12 +170,20 @@ namespace SOLTADEX.Tests
 				chat.AddChatItemSystemMessage("joined");
 				Assert.True(control.TotalHeight > afterText);
 
+				// A picture is shown at most 180 wide, keeping its ratio: 360x180 takes 90, plus the 10 between items.
+				int beforeImage = control.TotalHeight;
+				chat.AddChatItemImage("m3", "friend", null, new System.Drawing.Size(360, 180));
+				Assert.Equal(beforeImage + 90 + 10, control.TotalHeight);
+
 				// A request from someone this window does not show adds nothing.
 				int before = control.TotalHeight;
 				files.Request("p1", "stranger");
 				Assert.Equal(before, control.TotalHeight);
 				files.Request("p2", "friend");
 				Assert.True(control.TotalHeight > before);
+
+				// Painting runs through every item kind added above.
+				chat.Render(CPF.Drawing.DrawingContext.FromBitmap(new CPF.Drawing.Bitmap(400, 300)));
 			}
 			finally
 			{
