@@ -12,7 +12,7 @@ using Xunit;
 namespace SOLTADEX.Tests
 {
 	// The text chat (emotion codes, measuring and wrapping, bubble layout, the chat list) rests on 007;
-	// the remote-control keys on 005's key map.
+	// the courseware page buttons and the remote-control keys on 005.
 	public class ChatAndWhiteboardTests
 	{
 		private const string FontDir = "/usr/share/fonts/truetype/dejavu";
@@ -197,6 +197,56 @@ namespace SOLTADEX.Tests
 			Assert.Equal(new System.Drawing.Size(100, 50), ChatRenderHelper.GetBitmapMaxSize(new System.Drawing.Size(400, 200), 100));
 			Assert.Equal(new System.Drawing.Size(50, 150), ChatRenderHelper.GetBitmapMaxSize(new System.Drawing.Size(100, 300), 150));
 			Assert.Equal(new System.Drawing.Size(50, 80), ChatRenderHelper.GetBitmapMaxSize(new System.Drawing.Size(50, 80), 100));
+		}
+
+		private sealed class Pager : ESBasic.Widget.IPageController
+		{
+			private int current;
+			public event CbGeneric CurrentPageIndexChanged;
+			public event CbGeneric PageCountChanged;
+			public int Sets;
+			public int PageCount { get; set; }
+			public int CurrentPageIndex
+			{
+				get { return this.current; }
+				set { this.current = value; this.Sets++; this.CurrentPageIndexChanged?.Invoke(); }
+			}
+		}
+
+		[Fact]
+		public void CoursewarePageButtonsStayWithinThePages()
+		{
+			var window = new CPF.Controls.Window();
+			var navigator = new global::PageNavigation.PageNavigator();
+			window.Children.Add(navigator);
+			window.Show();
+			try
+			{
+				var pages = new Pager { PageCount = 3 };
+				navigator.BindController(pages);
+				CPF.Controls.TextBlock current = navigator.FindPresenterByName<CPF.Controls.TextBlock>("lblCurrentPage");
+				Assert.Equal("1", current.Text);
+				Action<string> click = name => navigator.FindPresenterByName<CPF.Controls.Button>(name).RaiseEvent("Click", EventArgs.Empty);
+
+				click("btnNextPage");
+				click("btnNextPage");
+				click("btnNextPage");
+				Assert.Equal(2, pages.CurrentPageIndex);
+				Assert.Equal("3", current.Text);
+				// On the last page another "next" does not set the page again.
+				Assert.Equal(2, pages.Sets);
+
+				click("btnFirstPage");
+				Assert.Equal(0, pages.CurrentPageIndex);
+				click("btnPreviousPage");
+				Assert.Equal(0, pages.CurrentPageIndex);
+				click("btnLastPage");
+				Assert.Equal(2, pages.CurrentPageIndex);
+			}
+			finally
+			{
+				window.Close();
+			}
 		}
 
 		[Fact]
