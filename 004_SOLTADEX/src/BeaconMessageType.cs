@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
-using ChatMessages;
+using SOLTADEX.Communication.Basic;
 using Resources;
 
 /// <summary>

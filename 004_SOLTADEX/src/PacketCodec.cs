@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
-using Messages3;
-using Messaging7;
+using SOLTADEX.Communication.Basic;
 using PropertySerialization;
 
 /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Reflection;
-using Messages3;
+using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application;
 using SOLTADEX.Communication.Plus.Application.Basic;
 using SOLTADEX.Communication.Plus.Application.Contacts;
@@ -83,7 +83,7 @@ namespace SOLTADEX.Tests
 			// A message without a body, and the answer header the codec builds for a request.
 			got = Receive(codec.CreateMessage<BinaryInformationContract>("alice", customize.Request, null, "bob").ToBytes());
 			Assert.Null(codec.ParseBody<BinaryInformationContract>(got));
-			ChatMessages.MessageHeader answer = codec.CreateResponseHeader(got.Header);
+			MessageHeader answer = codec.CreateResponseHeader(got.Header);
 			Assert.Equal("bob", answer.UserID);
 			Assert.Equal("alice", answer.DestUserID);
 			Assert.Equal(got.Header.MessageID, answer.MessageID);

@@ -1,5 +1,5 @@
 using System;
-using Messaging9;
+using SOLTADEX.Communication.Basic;
 
 namespace Callbacks
 {

@@ -1,4 +1,4 @@
-namespace ChatMessages
+namespace SOLTADEX.Communication.Basic
 {
 
     using SOLTADEX.Communication.Basic;

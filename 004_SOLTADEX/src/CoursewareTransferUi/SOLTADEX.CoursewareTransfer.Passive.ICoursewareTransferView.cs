@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using SOLTADEX.Passive;
-using SOLTADEX.GlobalUtil;
+using static SOLTADEX.GlobalUtil;
 using SOLTADEX.Passive.WhiteBoard;
 using SOLTADEX.Service4Web;
 namespace CoursewareTransferUi

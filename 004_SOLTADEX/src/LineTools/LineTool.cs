@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using SOLTADEX.GlobalUtil;
+using static SOLTADEX.GlobalUtil;
 using SOLTADEX;
 using SOLTADEX.Paint;
 using SOLTADEX.Passive;

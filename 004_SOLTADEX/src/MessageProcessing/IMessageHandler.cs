@@ -1,6 +1,4 @@
-using Messaging9;
-
-namespace MessageProcessing
+namespace SOLTADEX.Communication.Basic
 {
     /// <summary>
     /// 客户端处理请求报文的接口。

@@ -1,5 +1,5 @@
 using System.Drawing;
-using SOLTADEX.GlobalUtil;
+using static SOLTADEX.GlobalUtil;
 using SOLTADEX;
 using SOLTADEX.Paint;
 using SOLTADEX.Passive;

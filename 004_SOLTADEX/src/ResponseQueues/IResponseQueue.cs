@@ -2,6 +2,8 @@ namespace ResponseQueues
 {
 
     using System;
+    using Callbacks;
+    using SOLTADEX.Communication.Basic;
 
     /// <summary>
     /// Pairs responses with requests by message type and message ID; dispose it to stop the queue.

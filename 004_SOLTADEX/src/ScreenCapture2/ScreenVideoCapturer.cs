@@ -7,7 +7,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using SOLTADEX.Passive;
 using SOLTADEX.Passive.Core;
-using SOLTADEX.GlobalUtil;
+using static SOLTADEX.GlobalUtil;
 using ESBasic;
 using ESBasic.Loggers;
 using Monitoring;

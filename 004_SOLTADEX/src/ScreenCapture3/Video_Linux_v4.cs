@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using ESBasic;
 using SOLTADEX.Passive;
-using SOLTADEX.GlobalUtil;
+using static SOLTADEX.GlobalUtil;
 using SOLTADEX.Linux;
 using X11Native;
 

@@ -1,4 +1,4 @@
-using SOLTADEX.GlobalUtil;
+using static SOLTADEX.GlobalUtil;
 using SOLTADEX.Passive;
 using System;
 using System.Runtime.InteropServices;

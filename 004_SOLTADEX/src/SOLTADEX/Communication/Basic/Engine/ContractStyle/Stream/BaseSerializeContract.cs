@@ -4,7 +4,6 @@ using ESBasic.Helpers;
 using ESBasic.Loggers;
 
 using SOLTADEX.Communication.Basic.Engine.ContractStyle;
-using Messages3;
 
 using System.Runtime.CompilerServices;
 

@@ -1,9 +1,8 @@
 using System;
 using System.Net;
-using ChatMessages;
 using ESBasic;
 
-namespace Messages3
+namespace SOLTADEX.Communication.Basic
 {
 	/// <summary>
 	/// The binary message: a BeaconMessageType header and a body of the header's body length, lying in a

@@ -1,7 +1,6 @@
 using System.Net;
-using ChatMessages;
 
-namespace Messages3
+namespace SOLTADEX.Communication.Basic
 {
 	/// <summary>
 	/// A message of the protocol: a header and a body, with the endpoint it came from (null for one

@@ -1,8 +1,6 @@
 using System.Threading;
-using ChatMessages;
-using Messages3;
 
-namespace Messaging7
+namespace SOLTADEX.Communication.Basic
 {
 	/// <summary>
 	/// The contract codec both engines hand their messages to: it builds a message from a contract and

@@ -1,4 +1,4 @@
-namespace Messages3
+namespace SOLTADEX.Communication.Basic
 {
 	/// <summary>
 	/// What the transport reads with, taken from the codec: the binary header's version and fixed size,
