@@ -9,7 +9,7 @@ using SOLTADEX.Communication.Platform.Core;
 using SOLTADEX.Communication.Basic;
 using ESBasic.Loggers;
 using ESBasic.ObjectManagement.Managers;
-using Serialization;
+using PropertySerialization;
 
 namespace AppServerRouting
 {
@@ -63,7 +63,7 @@ namespace AppServerRouting
                     return;
                 }
 
-                TransferedMessageContract request = Serializer.V7O77tq4E().oMZG17kg42W<TransferedMessageContract>(informationBytes, 0);
+                TransferedMessageContract request = Serializer.GetInstance().Deserialize<TransferedMessageContract>(informationBytes, 0);
                 UserData userData = this.userManager.Get(request.DestUserID);
 
                 if (userData != null)
@@ -84,7 +84,7 @@ namespace AppServerRouting
                     return;
                 }
 
-                TransferedMessageContract2 msgContract = Serializer.V7O77tq4E().oMZG17kg42W<TransferedMessageContract2>(informationBytes, 0);
+                TransferedMessageContract2 msgContract = Serializer.GetInstance().Deserialize<TransferedMessageContract2>(informationBytes, 0);
                 // Each App Server gets only one copy, however many of its users are targeted. For
                 // example, if A and B are on S1 and C is on S2, there are two sends but three
                 // MessageSent events.
@@ -119,7 +119,7 @@ namespace AppServerRouting
                     return;
                 }
 
-                TransferedDependentMessageContract requestMsg = Serializer.V7O77tq4E().oMZG17kg42W<TransferedDependentMessageContract>(informationBytes, 0);
+                TransferedDependentMessageContract requestMsg = Serializer.GetInstance().Deserialize<TransferedDependentMessageContract>(informationBytes, 0);
                 UserData destAppServerInfo = this.userManager.Get(requestMsg.DestUserID);//被依赖的用户的App Server信息
                 if (destAppServerInfo != null)
                 {
@@ -152,7 +152,7 @@ namespace AppServerRouting
             }
             else if (informationType == 12)
             {
-                PerformanceContract performance = Serializer.V7O77tq4E().oMZG17kg42W<PerformanceContract>(informationBytes, 0);
+                PerformanceContract performance = Serializer.GetInstance().Deserialize<PerformanceContract>(informationBytes, 0);
                 this.appManager.QYyAPZxqYI(clientIP, performance.OnlineCount);
             }
             else if (informationType == 13)
@@ -169,22 +169,22 @@ namespace AppServerRouting
             }
             else if (informationType == 103)
             {
-                ApplicationServerInfo asInfo = Serializer.V7O77tq4E().oMZG17kg42W<ApplicationServerInfo>(informationBytes, 0);                
+                ApplicationServerInfo asInfo = Serializer.GetInstance().Deserialize<ApplicationServerInfo>(informationBytes, 0);                
                 this.RegisterAppServer(asInfo);
             }
             else if (informationType == 104)
             {
-                UserData userData = Serializer.V7O77tq4E().oMZG17kg42W<UserData>(informationBytes, 0);
+                UserData userData = Serializer.GetInstance().Deserialize<UserData>(informationBytes, 0);
                 this.RegisterUser(userData);
             }
             else if (informationType == 105)
             {
-                List<UserData> userDatas = Serializer.V7O77tq4E().oMZG17kg42W<List<UserData>>(informationBytes, 0);
+                List<UserData> userDatas = Serializer.GetInstance().Deserialize<List<UserData>>(informationBytes, 0);
                 this.AddUsers(userDatas);
             }
             else if (informationType == 106)
             {
-                UserAddressContract request = Serializer.V7O77tq4E().oMZG17kg42W<UserAddressContract>(informationBytes, 0);
+                UserAddressContract request = Serializer.GetInstance().Deserialize<UserAddressContract>(informationBytes, 0);
                 this.SetUserP2PAddress(request.UserID, request.Address);
             }
             else if (informationType == 108)
@@ -199,7 +199,7 @@ namespace AppServerRouting
             }
             else if (informationType == 107)
             {
-                UserTagContract request = Serializer.V7O77tq4E().oMZG17kg42W<UserTagContract>(informationBytes, 0);
+                UserTagContract request = Serializer.GetInstance().Deserialize<UserTagContract>(informationBytes, 0);
                 this.UpdateUserData(request.UserID, request.Tag);
             }
         }
@@ -210,24 +210,24 @@ namespace AppServerRouting
             if (informationType == 101)
             {
                 AcmsBaseInfo baseInfo = this.CreateBaseInfo();
-                return Serializer.V7O77tq4E().ym4G1uetg7B<AcmsBaseInfo>(baseInfo);
+                return Serializer.GetInstance().Serialize<AcmsBaseInfo>(baseInfo);
             }
             else if (informationType == 110)
             {
                 int count = this.GetUserCount();
                 // This is the same count as type 115, but it is serialized here, while 115 returns
                 // the raw 4-byte BitConverter form in machine byte order.
-                return Serializer.V7O77tq4E().ym4G1uetg7B<int>(count);
+                return Serializer.GetInstance().Serialize<int>(count);
             }
             else if (informationType == 111)
             {
-               return Serializer.V7O77tq4E().ym4G1uetg7B<List<string>>(this.GetUserIds());
+               return Serializer.GetInstance().Serialize<List<string>>(this.GetUserIds());
             }
             else if (informationType == 112)
             {
                 string connID = Encoding.UTF8.GetString(informationBytes);
                 UserData userData = this.GetUser(connID);
-                return Serializer.V7O77tq4E().ym4G1uetg7B<UserData>(userData);
+                return Serializer.GetInstance().Serialize<UserData>(userData);
             }
             else if (informationType == 113)
             {
@@ -239,10 +239,10 @@ namespace AppServerRouting
             }
             else if (informationType == 114)
             {
-                List<string> incomingList = Serializer.V7O77tq4E().oMZG17kg42W<List<string>>(informationBytes, 0);
+                List<string> incomingList = Serializer.GetInstance().Deserialize<List<string>>(informationBytes, 0);
                 List<string> outComingList = this.FilterOnlineUsers(incomingList);
 
-                return Serializer.V7O77tq4E().ym4G1uetg7B<List<string>>(outComingList);
+                return Serializer.GetInstance().Serialize<List<string>>(outComingList);
             }
             else if (informationType == 115)
             {
@@ -282,10 +282,10 @@ namespace AppServerRouting
                     // Each remaining server is queried in turn with type 126. The lists are
                     // concatenated without removing duplicates.
                     byte[] subUserListBytes = this.communicationHost.JrGGqgkFEsJ().alJG7UmIK62(serverID, 126, informationBytes);
-                    List<string> subUserIDList = Serializer.V7O77tq4E().oMZG17kg42W<List<string>>(subUserListBytes, 0);
+                    List<string> subUserIDList = Serializer.GetInstance().Deserialize<List<string>>(subUserListBytes, 0);
                     userIDList.AddRange(subUserIDList);
                 }
-                byte[] ret = Serializer.V7O77tq4E().ym4G1uetg7B<List<string>>(userIDList);
+                byte[] ret = Serializer.GetInstance().Serialize<List<string>>(userIDList);
                 return ret;
             }
             return null;
@@ -305,7 +305,7 @@ namespace AppServerRouting
             UserServerContract requestContract = new UserServerContract()
             { ServerID = userData.AppServerID, UserID = userData.UserID };
             // The same payload is used for the move notice (125) and the login broadcast (127).
-            byte[] cachedUserInfo = Serializer.V7O77tq4E().ym4G1uetg7B<UserServerContract>(requestContract);
+            byte[] cachedUserInfo = Serializer.GetInstance().Serialize<UserServerContract>(requestContract);
 
             // The old entry must be read before Add replaces it, so a move between servers can be
             // detected.
@@ -347,7 +347,7 @@ namespace AppServerRouting
         {
             //向用户所在的Server发送Tag
             UserTagContract requestContract = new UserTagContract() { UserID = userData.UserID, Tag = userData.Tag };
-            byte[] cachedUserInfo = Serializer.V7O77tq4E().ym4G1uetg7B<UserTagContract>(requestContract);
+            byte[] cachedUserInfo = Serializer.GetInstance().Serialize<UserTagContract>(requestContract);
 
             // Only the user's own server is told about the tag change.
             this.communicationHost.JrGGqgkFEsJ().Send(userData.AppServerID, 124, cachedUserInfo, true, ActionTypeOnChannelIsBusy.Continue);
@@ -409,7 +409,7 @@ namespace AppServerRouting
 
             //向所有Server发送注销指令
             UserServerContract requestContract = new UserServerContract() { ServerID = userData.AppServerID, UserID = connID };
-            byte[] cachedUserInfo = Serializer.V7O77tq4E().ym4G1uetg7B<UserServerContract>(requestContract);
+            byte[] cachedUserInfo = Serializer.GetInstance().Serialize<UserServerContract>(requestContract);
             // Logout goes to every registered server from appManager, not to the online endpoint
             // list used for login.
             foreach (ApplicationServerInfo serverInfo in this.appManager.GetAllServers())
@@ -490,7 +490,7 @@ namespace AppServerRouting
             // The caller's type and payload are wrapped so the receiver can unwrap them under the
             // single outer type 120. The same wrapping is used for 122 and 123.
             Information2ServerContract request = new Information2ServerContract() { InformationType = informationType, Info = informationBytes };
-            byte[] contractBytes = Serializer.V7O77tq4E().ym4G1uetg7B<Information2ServerContract>(request);
+            byte[] contractBytes = Serializer.GetInstance().Serialize<Information2ServerContract>(request);
             
             foreach (string serverID in this.communicationHost.PqdGq5VEmWZ().GetOnlineUserList())
             {
@@ -511,7 +511,7 @@ namespace AppServerRouting
         public byte[] RequestFromServer(string serverID, int informationType, byte[] informationBytes)
         {
             Information2ServerContract request = new Information2ServerContract() { InformationType = informationType, Info = informationBytes };
-            byte[] cachedBytes = Serializer.V7O77tq4E().ym4G1uetg7B<Information2ServerContract>(request);
+            byte[] cachedBytes = Serializer.GetInstance().Serialize<Information2ServerContract>(request);
 
             // The request waits for a reply from that server and returns the reply bytes
             // unchanged.
@@ -522,7 +522,7 @@ namespace AppServerRouting
         public bool SendToServer(string serverID, int informationType, byte[] informationBytes)
         {
             Information2ServerContract request = new Information2ServerContract() { InformationType = informationType, Info = informationBytes };
-            byte[] contractBytes = Serializer.V7O77tq4E().ym4G1uetg7B<Information2ServerContract>(request);
+            byte[] contractBytes = Serializer.GetInstance().Serialize<Information2ServerContract>(request);
             this.communicationHost.JrGGqgkFEsJ().Send(serverID, 123, contractBytes, true, ActionTypeOnChannelIsBusy.Continue);
             return true;
         }

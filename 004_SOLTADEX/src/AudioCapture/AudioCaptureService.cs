@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using ESBasic;
 using ESBasic.Loggers;
 using App.Spectrum;
-using ObjectSerialization;
+using PropertySerialization;
 using GG6YdED6eTRNc8dLQfl;
 using SOLTADEX.Passive.Audio;
 using SOLTADEX.Passive.Core;
@@ -589,7 +589,7 @@ namespace AudioCapture
 					// output is off, so muted periods are discarded rather than sent late.
 					if(frameBatch.Count >= encodedFramesPerPackage)
 					{
-						byte[] package = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Serialize<AudioFrameBufferContract>(new AudioFrameBufferContract(frameBatch));
+						byte[] package = PropertySerialization.Serializer.GetInstance().Serialize<AudioFrameBufferContract>(new AudioFrameBufferContract(frameBatch));
 						frameBatch.Clear();
 
 						if(outputAudio && encodedFrameHandlers != null)

@@ -17,7 +17,7 @@ namespace AudioCapture2
     using SOLTADEX.Passive.Audio;
     using SOLTADEX.Passive.Core;
     using Resources;
-    using Serialization;
+    using PropertySerialization;
     using SpectrumAnalysis;
     using WekGTGay9PLScvecUSO;
     using Wjff2ragPTiMXW9FJvO;

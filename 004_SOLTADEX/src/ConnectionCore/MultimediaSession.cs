@@ -19,7 +19,7 @@ using Service;
 using GroupMessageRouting;
 using Messaging3;
 using Localization;
-using ObjectSerialization;
+using PropertySerialization;
 using CoursewareTransfer.Fallback;
 using GroupClient;
 using Networking2;
@@ -544,7 +544,7 @@ namespace ConnectionCore
             // someone is listening, so no decode cost is paid without a handler.
             if (informationType == this.soltadexInfoType.BroadcastNotify && this.broadcastNotifyHandler != null)
             {
-                NotifyContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<NotifyContract>(info, 0);
+                NotifyContract contract = Serializer.GetInstance().Deserialize<NotifyContract>(info, 0);
                 this.broadcastNotifyHandler(sourceUserID, contract.MultimediaDeviceType, contract.NotifyType, contract.Content);
             }
         }
@@ -602,14 +602,14 @@ namespace ConnectionCore
             // Authorization is queried from the server with no payload, and the reply is decoded
             // from offset zero.
             byte[] response = this.localCallResponser.GetSender().Query(this.soltadexInfoType.GetAuthorization, (byte[])null);
-            AuthorizationContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<AuthorizationContract>(response, 0);
+            AuthorizationContract contract = Serializer.GetInstance().Deserialize<AuthorizationContract>(response, 0);
             return contract.Authorization;
         }
 
         private SOLTADEXConfiguration RequestConfiguration()
         {
             byte[] response = this.localCallResponser.GetSender().Query(this.soltadexInfoType.GetConfiguration, (byte[])null);
-            return ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEXConfigurationContract>(response, 0);
+            return Serializer.GetInstance().Deserialize<SOLTADEXConfigurationContract>(response, 0);
         }
         #endregion
 
@@ -791,16 +791,16 @@ namespace ConnectionCore
                     this.localCallResponser.GetP2PManager().TryBuildP2PChannel(anotherUserID);
                 }
 
-                byte[] request = ReflectionObjectSerializer.GetInstance().Serialize<DeviceTypeContract>(new DeviceTypeContract(deviceType));
+                byte[] request = Serializer.GetInstance().Serialize<DeviceTypeContract>(new DeviceTypeContract(deviceType));
                 byte[] response = this.localCallResponser.GetSender().Query(anotherUserID, this.soltadexInfoType.Connect, request);
-                ConnectResponseContract result = ReflectionObjectSerializer.GetInstance().Deserialize<ConnectResponseContract>(response, 0);
+                ConnectResponseContract result = Serializer.GetInstance().Deserialize<ConnectResponseContract>(response, 0);
 
                 // The server is told a session was built only after the remote side answered
                 // Succeed. Failed or refused connects leave no SessionBuilt record.
                 if (result.Result == ConnectResult.Succeed)
                 {
                     SessionBuiltContract sessionBuilt = new SessionBuiltContract(anotherUserID);
-                    this.localCallResponser.GetSender().Send(this.soltadexInfoType.SessionBuilt, ReflectionObjectSerializer.GetInstance().Serialize<SessionBuiltContract>(sessionBuilt));
+                    this.localCallResponser.GetSender().Send(this.soltadexInfoType.SessionBuilt, Serializer.GetInstance().Serialize<SessionBuiltContract>(sessionBuilt));
                 }
 
                 return result;                
@@ -835,7 +835,7 @@ namespace ConnectionCore
                 return;
             }
 
-            byte[] request = ReflectionObjectSerializer.GetInstance().Serialize<DeviceTypeContract>(new DeviceTypeContract(deviceType));
+            byte[] request = Serializer.GetInstance().Serialize<DeviceTypeContract>(new DeviceTypeContract(deviceType));
             // A remote disconnect is fire-and-forget. No reply is awaited, and the peer handles it
             // in HandleInformation under the Disconnect type.
             this.localCallResponser.GetSender().Send(anotherUserID, this.soltadexInfoType.Disconnect, request, true, ActionTypeOnChannelIsBusy.Continue);
@@ -862,7 +862,7 @@ namespace ConnectionCore
                 return;
             }
             CommandOrQueryContract request = new CommandOrQueryContract(deviceType, commandType, command);
-            byte[] requestBuf = ReflectionObjectSerializer.GetInstance().Serialize<CommandOrQueryContract>(request);
+            byte[] requestBuf = Serializer.GetInstance().Serialize<CommandOrQueryContract>(request);
             this.localCallResponser.GetSender().Send(anotherUserID, this.soltadexInfoType.Command2Device, requestBuf, true, ActionTypeOnChannelIsBusy.Continue);
         }
     
@@ -880,7 +880,7 @@ namespace ConnectionCore
             }
 
             CommandOrQueryContract request = new CommandOrQueryContract(deviceType, queryType, query);                
-            byte[] queryBuf = ReflectionObjectSerializer.GetInstance().Serialize<CommandOrQueryContract>(request);
+            byte[] queryBuf = Serializer.GetInstance().Serialize<CommandOrQueryContract>(request);
             byte[] responseBuf = this.localCallResponser.GetSender().Query(anotherUserID, this.soltadexInfoType.QueryDeviceInfo, queryBuf);
             return responseBuf;
         }
@@ -891,7 +891,7 @@ namespace ConnectionCore
         public void BroadcastNotify(string anotherUserID, MultimediaDeviceType deviceType, int broadcastType, byte[] broadcastData, bool raiseEventOnSelf)
         {
             NotifyContract response = new NotifyContract(deviceType, broadcastType, broadcastData);
-            byte[] responseBuf = ReflectionObjectSerializer.GetInstance().Serialize<NotifyContract>(response);
+            byte[] responseBuf = Serializer.GetInstance().Serialize<NotifyContract>(response);
 
             // The group manager receives the already serialized NotifyContract. Receivers decode
             // it in OnBroadcastReceived, and only under the BroadcastNotify type.
@@ -931,7 +931,7 @@ namespace ConnectionCore
             }
 
             VideoFrameContract response = new VideoFrameContract(deviceType, index, quality, videoData);
-            byte[] responseBuf = ReflectionObjectSerializer.GetInstance().Serialize<VideoFrameContract>(response);
+            byte[] responseBuf = Serializer.GetInstance().Serialize<VideoFrameContract>(response);
 
             // When a P2P channel to the target exists, the encoded contract goes straight to that
             // user under VideoFrameData. The receiver's HandleInformation decodes it through that
@@ -947,7 +947,7 @@ namespace ConnectionCore
             // travels inside the BlobAndTagContract, which is why the destination is null.
             int id = deviceType == MultimediaDeviceType.Camera ? this.soltadexInfoType.VideoFrameData2 : this.soltadexInfoType.VideoFrameData3;
             SOLTADEX.Communication.Plus.Application.BlobAndTagContract response1 = new SOLTADEX.Communication.Plus.Application.BlobAndTagContract(responseBuf, anotherUserID);
-            byte[] responseBuf1 = ReflectionObjectSerializer.GetInstance().Serialize<SOLTADEX.Communication.Plus.Application.BlobAndTagContract>(response1);
+            byte[] responseBuf1 = Serializer.GetInstance().Serialize<SOLTADEX.Communication.Plus.Application.BlobAndTagContract>(response1);
             this.localCallResponser.GetSender().Send((string)null, id, responseBuf1, true, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -971,7 +971,7 @@ namespace ConnectionCore
                 return;
             }
             SOLTADEX.Communication.Plus.Application.BlobAndTagContract response = new SOLTADEX.Communication.Plus.Application.BlobAndTagContract(audioFrameData, anotherUserID);
-            byte[] responseBuf = ReflectionObjectSerializer.GetInstance().Serialize<SOLTADEX.Communication.Plus.Application.BlobAndTagContract>(response);
+            byte[] responseBuf = Serializer.GetInstance().Serialize<SOLTADEX.Communication.Plus.Application.BlobAndTagContract>(response);
             this.localCallResponser.GetSender().Send((string)null, this.soltadexInfoType.AudioFrameData2, responseBuf, true, ActionTypeOnChannelIsBusy.Continue);           
         }
 
@@ -981,7 +981,7 @@ namespace ConnectionCore
         public void BroadcastVideoFrame(MultimediaDeviceType deviceType, string anotherUserID, short index, byte quality, byte[] videoData)
         {
             BroadcastVideoFrameContract response0 = new BroadcastVideoFrameContract(anotherUserID, index, quality, videoData);
-            byte[] responseBuf0 = ReflectionObjectSerializer.GetInstance().Serialize<BroadcastVideoFrameContract>(response0);
+            byte[] responseBuf0 = Serializer.GetInstance().Serialize<BroadcastVideoFrameContract>(response0);
 
             // Server broadcast takes the same Camera-versus-other split as SendVideoFrame but uses
             // the Broadcast ids. The target ID is carried inside BroadcastVideoFrameContract
@@ -996,7 +996,7 @@ namespace ConnectionCore
         public void BroadcastAudioFrame(string anotherUserID, byte[] audioFrameData)
         {
             SOLTADEX.Communication.Plus.Application.BlobAndTagContract response = new SOLTADEX.Communication.Plus.Application.BlobAndTagContract(audioFrameData, anotherUserID);
-            byte[] responseBuf = ReflectionObjectSerializer.GetInstance().Serialize<SOLTADEX.Communication.Plus.Application.BlobAndTagContract>(response);
+            byte[] responseBuf = Serializer.GetInstance().Serialize<SOLTADEX.Communication.Plus.Application.BlobAndTagContract>(response);
 
             // The destination is null, so the server receives the frame and the target ID travels
             // in the wrapped contract.
@@ -1018,7 +1018,7 @@ namespace ConnectionCore
                 return;
             }
 
-            byte[] responseBuf = ReflectionObjectSerializer.GetInstance().Serialize<DeviceTypeContract>(new DeviceTypeContract(deviceType));
+            byte[] responseBuf = Serializer.GetInstance().Serialize<DeviceTypeContract>(new DeviceTypeContract(deviceType));
             this.localCallResponser.GetSender().Send(anotherUserID, this.soltadexInfoType.DisconnectNotify, responseBuf, true, ActionTypeOnChannelIsBusy.Continue);
         }
         #endregion
@@ -1033,7 +1033,7 @@ namespace ConnectionCore
                 return;
             }
 
-            byte[] requestBuf = ReflectionObjectSerializer.GetInstance().Serialize<AudioMessage>(audioMessage);
+            byte[] requestBuf = Serializer.GetInstance().Serialize<AudioMessage>(audioMessage);
             this.localCallResponser.GetSender().Send(anotherUserID, this.soltadexInfoType.AudioMessage, requestBuf, true, ActionTypeOnChannelIsBusy.Continue);
         }
         #endregion
@@ -1049,12 +1049,12 @@ namespace ConnectionCore
         public List<string> RequestJoinChatGroup(string groupID, ChatType chatType)
         {
             ChatGroupContract contract = new ChatGroupContract(groupID, chatType);
-            byte[] load = ReflectionObjectSerializer.GetInstance().Serialize<ChatGroupContract>(contract);
+            byte[] load = Serializer.GetInstance().Serialize<ChatGroupContract>(contract);
 
             // The destination is null, so the server answers with the current member list. The
             // reply is decoded from offset zero.
             byte[] buf = this.localCallResponser.GetSender().Query((string)null, this.soltadexInfoType.RequestJoinChatGroup, load);
-            List<string> membersInGroup = ReflectionObjectSerializer.GetInstance().Deserialize<List<string>>(buf, 0);
+            List<string> membersInGroup = Serializer.GetInstance().Deserialize<List<string>>(buf, 0);
 
             return membersInGroup;
         }
@@ -1067,7 +1067,7 @@ namespace ConnectionCore
         public void ExitChatGroup(string groupID, ChatType chatType)
         {
             ChatGroupContract contract = new ChatGroupContract(groupID, chatType);
-            byte[] load = ReflectionObjectSerializer.GetInstance().Serialize<ChatGroupContract>(contract);
+            byte[] load = Serializer.GetInstance().Serialize<ChatGroupContract>(contract);
             // Leaving a group is a one-way send to the server, with no reply.
             this.localCallResponser.GetSender().Send(this.soltadexInfoType.ExitChatGroup, load);
         }
@@ -1075,10 +1075,10 @@ namespace ConnectionCore
         public List<string> GetChatGroupMembers(string groupID, ChatType chatType)
         {
             ChatGroupContract contract = new ChatGroupContract(groupID, chatType);
-            byte[] load = ReflectionObjectSerializer.GetInstance().Serialize<ChatGroupContract>(contract);
+            byte[] load = Serializer.GetInstance().Serialize<ChatGroupContract>(contract);
             byte[] buf = this.localCallResponser.GetSender().Query((string)null, this.soltadexInfoType.GetChatGroupMembers, load);
 
-            List<string> membersInGroup = ReflectionObjectSerializer.GetInstance().Deserialize<List<string>>(buf, 0);
+            List<string> membersInGroup = Serializer.GetInstance().Deserialize<List<string>>(buf, 0);
 
             return membersInGroup;
         }
@@ -1110,7 +1110,7 @@ namespace ConnectionCore
                 Tag = tag
             };
 
-            byte[] requestBuf = ReflectionObjectSerializer.GetInstance().Serialize<CumtomMessageContract>(request);
+            byte[] requestBuf = Serializer.GetInstance().Serialize<CumtomMessageContract>(request);
 
             this.localCallResponser.GetSender().Send(anotherUserID, this.soltadexInfoType.CumtomMessage, requestBuf, true, ActionTypeOnChannelIsBusy.Continue);
         }
@@ -1141,7 +1141,7 @@ namespace ConnectionCore
                 // frame is discarded.
                 if (this.videoFrameArrivedHandler != null)
                 {
-                    VideoFrameContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<VideoFrameContract>(data, 0);
+                    VideoFrameContract contract = Serializer.GetInstance().Deserialize<VideoFrameContract>(data, 0);
                     // The receiver stamps the frame with its own clock on arrival, because
                     // VideoFrameContract carries no time. The tag given to SendVideoFrame is used
                     // only when the target is the local user.
@@ -1163,7 +1163,7 @@ namespace ConnectionCore
             //处理Disconnect
             if (this.soltadexInfoType.Disconnect == eventType)
             {
-                DeviceTypeContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<DeviceTypeContract>(data, 0);
+                DeviceTypeContract contract = Serializer.GetInstance().Deserialize<DeviceTypeContract>(data, 0);
                 this.localManager.OnDisconnect(anotherUserID, contract.MultimediaDeviceType);
                 return;
             }
@@ -1171,7 +1171,7 @@ namespace ConnectionCore
             //处理设备命令
             if (this.soltadexInfoType.Command2Device == eventType)
             {
-                CommandOrQueryContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<CommandOrQueryContract>(data, 0);
+                CommandOrQueryContract contract = Serializer.GetInstance().Deserialize<CommandOrQueryContract>(data, 0);
                 this.localManager.HandleDeviceCommand(anotherUserID, contract.MultimediaDeviceType, contract.CommandType, contract.Command);
                 return;
             }
@@ -1179,7 +1179,7 @@ namespace ConnectionCore
             //处理DisconnectNotifed
             if (this.soltadexInfoType.DisconnectNotify == eventType)
             {
-                DeviceTypeContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<DeviceTypeContract>(data, 0);
+                DeviceTypeContract contract = Serializer.GetInstance().Deserialize<DeviceTypeContract>(data, 0);
                 // A remote disconnect notice raises the same event, under the same trigger name,
                 // as a local one in RaiseDisconnectNotified.
                 this.localTrigger.Action<string, MultimediaDeviceType>(ResourceCipher.ReadEmbeddedString(7696), this.deviceDisconnectNotifiedHandler, anotherUserID, contract.MultimediaDeviceType);
@@ -1191,7 +1191,7 @@ namespace ConnectionCore
             {
                 if (this.audioMessageArrivedHandler != null)
                 {
-                    AudioMessage jumpMessage = ReflectionObjectSerializer.GetInstance().Deserialize<AudioMessage>(data, 0);
+                    AudioMessage jumpMessage = Serializer.GetInstance().Deserialize<AudioMessage>(data, 0);
                     this.audioMessageArrivedHandler(jumpMessage);
                 }
                 return;
@@ -1202,7 +1202,7 @@ namespace ConnectionCore
             {
                 // The user, group and chat type come from the contract, not from the sender
                 // argument.
-                ChatGroupNotifyContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<ChatGroupNotifyContract>(data, 0);
+                ChatGroupNotifyContract contract = Serializer.GetInstance().Deserialize<ChatGroupNotifyContract>(data, 0);
                 this.localManager.OnChatGroupMemberJoined(contract.UserID, contract.GroupID, contract.ChatType);                
                 return;
             }
@@ -1210,7 +1210,7 @@ namespace ConnectionCore
             //处理聊天群成员退出消息
             if (this.soltadexInfoType.ExitChatGroupNotify == eventType)
             {
-                ChatGroupNotifyContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<ChatGroupNotifyContract>(data, 0);
+                ChatGroupNotifyContract contract = Serializer.GetInstance().Deserialize<ChatGroupNotifyContract>(data, 0);
                 this.localManager.OnChatGroupMemberExited(contract.UserID, contract.GroupID, contract.ChatType);
                 return;
             }
@@ -1220,7 +1220,7 @@ namespace ConnectionCore
             {
                 // The sender's ID is passed through so the local manager can tell where the custom
                 // message came from.
-                CumtomMessageContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<CumtomMessageContract>(data, 0);
+                CumtomMessageContract contract = Serializer.GetInstance().Deserialize<CumtomMessageContract>(data, 0);
                 this.localManager.HandleCustomMessage(anotherUserID, contract.MsgType, contract.Msg, contract.Tag);
                 return;
             }
@@ -1245,13 +1245,13 @@ namespace ConnectionCore
             // Queries of any other type return null.
             if (this.soltadexInfoType.Connect == queryType)//查询当前设备能否连接
             {                
-                DeviceTypeContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<DeviceTypeContract>(data, 0);
+                DeviceTypeContract contract = Serializer.GetInstance().Deserialize<DeviceTypeContract>(data, 0);
                 ConnectResponseContract response = this.localManager.HandleConnectRequest(anotherUserID, contract.MultimediaDeviceType);
-                results = ReflectionObjectSerializer.GetInstance().Serialize<ConnectResponseContract>(response);              
+                results = Serializer.GetInstance().Serialize<ConnectResponseContract>(response);              
             }
             else if (this.soltadexInfoType.QueryDeviceInfo == queryType)
             {
-                CommandOrQueryContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<CommandOrQueryContract>(data, 0);
+                CommandOrQueryContract contract = Serializer.GetInstance().Deserialize<CommandOrQueryContract>(data, 0);
                 results = this.localManager.HandleDeviceQuery(anotherUserID, contract.MultimediaDeviceType, contract.CommandType, contract.Command);
             }
             else if (this.soltadexInfoType.QueryInitializeFinished == queryType)

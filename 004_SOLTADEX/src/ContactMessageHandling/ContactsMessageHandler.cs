@@ -8,7 +8,7 @@ using Contacts.Client;
 using Localization;
 using Messaging8;
 using Naming;
-using ObjectSerialization;
+using PropertySerialization;
 
 namespace ContactMessageHandling
 {
@@ -102,7 +102,7 @@ namespace ContactMessageHandling
                 if (assembled != null) 
                 {
                     // The assembled payload is read from offset zero as a blob and tag pair.
-                    SOLTADEX.Communication.Plus.Application.BlobAndTagContract blobAndTag = ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Communication.Plus.Application.BlobAndTagContract>(assembled.GetPayload(), 0);
+                    SOLTADEX.Communication.Plus.Application.BlobAndTagContract blobAndTag = Serializer.GetInstance().Deserialize<SOLTADEX.Communication.Plus.Application.BlobAndTagContract>(assembled.GetPayload(), 0);
 
                     // The destination user ID is passed where a group ID goes for plain
                     // broadcasts.

@@ -76,7 +76,7 @@ namespace ContactMessaging
 				// On a null result nothing is raised for this fragment.
 				if (blobFragmentResult != null)
 				{
-					SOLTADEX.Communication.Plus.Application.BlobAndTagContract blobAndTagContract = Serialization.Serializer.V7O77tq4E().oMZG17kg42W<SOLTADEX.Communication.Plus.Application.BlobAndTagContract>(blobFragmentResult.Rb4SkguNI7(), 0);
+					SOLTADEX.Communication.Plus.Application.BlobAndTagContract blobAndTagContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Communication.Plus.Application.BlobAndTagContract>(blobFragmentResult.Rb4SkguNI7(), 0);
 					// The destination user ID fills the group ID argument, unlike the server
 					// broadcast branch.
 					eventSink.RaiseBroadcastReceived(sourceUserID, destUserID, blobFragmentResult.WydS75VnIt(), blobAndTagContract.Message, blobAndTagContract.Tag);

@@ -226,7 +226,7 @@ namespace ContactsClients
 
             BlobAndTagContract allH = new BlobAndTagContract(blob, multicastId);
             // 先将整个Blob序列化得到一个字节数组
-            byte[] blobBytes = Serialization.Serializer.V7O77tq4E().ym4G1uetg7B<BlobAndTagContract>(allH);
+            byte[] blobBytes = PropertySerialization.Serializer.GetInstance().Serialize<BlobAndTagContract>(allH);
 
             // Interlocked.Increment gives each call its own tag, even when calls run concurrently
             // from the background overload. The counter wraps to int.MinValue after int.MaxValue.

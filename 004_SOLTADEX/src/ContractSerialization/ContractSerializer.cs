@@ -18,7 +18,7 @@ namespace ContractSerialization
         }
         else
         {
-            return Serialization.Serializer.GetInstance().Serialize<T>(contract);
+            return PropertySerialization.Serializer.GetInstance().Serialize<T>(contract);
         }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -31,7 +31,7 @@ namespace ContractSerialization
         }
         else
         {
-            return Serialization.Serializer.GetInstance().Deserialize<T>(a, b);
+            return PropertySerialization.Serializer.GetInstance().Deserialize<T>(a, b);
         }
         }
     static ContractSerializer()

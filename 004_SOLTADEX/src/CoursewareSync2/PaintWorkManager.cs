@@ -14,7 +14,7 @@ using Resources;
 using yvHqLEExZ9Kr3tpMbnh;
 using yApgqwxbKgA4ZHTl9yO;
 using evsaGJEVCfriC7GQTIW;
-using Serialization;
+using PropertySerialization;
 using WorkTags;
 
 namespace CoursewareSync2

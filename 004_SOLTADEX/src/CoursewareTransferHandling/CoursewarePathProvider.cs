@@ -12,7 +12,7 @@ using oFQsc2K3LO49ZkAPTJc;
 using jwquhdNga4nhY1lcJiG;
 using qdJiRNkWZcnXVXyFMWp;
 using Resources;
-using Serialization;
+using PropertySerialization;
 
 namespace CoursewareTransferHandling
 {

@@ -48,7 +48,7 @@ namespace DeviceStreaming
             {
                 FrameList = frames
             };
-            byte[] data = Serialization.Serializer.V7O77tq4E().ym4G1uetg7B(obj);
+            byte[] data = PropertySerialization.Serializer.GetInstance().Serialize(obj);
             foreach (string item in session.GetCameraSubscribers().GetAllReadonly())
             {
                 mediaSender.aCvGikhClQl(userID, item, data);
@@ -68,7 +68,7 @@ namespace DeviceStreaming
                     VideoQuality = 15,
                     FrameData = frameData
                 };
-                byte[] data = Serialization.Serializer.V7O77tq4E().ym4G1uetg7B(obj);
+                byte[] data = PropertySerialization.Serializer.GetInstance().Serialize(obj);
                 foreach (string item in session.GetCameraSubscribers().GetAllReadonly())
                 {
                     // The flag is true only for frame index zero.
@@ -196,7 +196,7 @@ namespace DeviceStreaming
                     return;
                 }
                 // The device type is read from the start of the payload.
-                DeviceTypeContract deviceTypeContract = Serialization.Serializer.V7O77tq4E().oMZG17kg42W<DeviceTypeContract>(info, 0);
+                DeviceTypeContract deviceTypeContract = PropertySerialization.Serializer.GetInstance().Deserialize<DeviceTypeContract>(info, 0);
                 Unsubscribe(requesterID, ownerID, deviceTypeContract.MultimediaDeviceType);
             }
         }
@@ -223,7 +223,7 @@ namespace DeviceStreaming
                 {
                     return null;
                 }
-                DeviceTypeContract deviceTypeContract = Serialization.Serializer.V7O77tq4E().oMZG17kg42W<DeviceTypeContract>(info, 0);
+                DeviceTypeContract deviceTypeContract = PropertySerialization.Serializer.GetInstance().Deserialize<DeviceTypeContract>(info, 0);
                 ConnectResponseContract connectResponseContract = new ConnectResponseContract();
                 connectResponseContract.Result = ConnectResult.Succeed;
                 if (deviceTypeContract.MultimediaDeviceType == MultimediaDeviceType.Camera)
@@ -246,7 +246,7 @@ namespace DeviceStreaming
                         captureDeviceGateway.RequestStartMic(ownerID);
                     }
                 }
-                return Serialization.Serializer.V7O77tq4E().ym4G1uetg7B(connectResponseContract);
+                return PropertySerialization.Serializer.GetInstance().Serialize(connectResponseContract);
             }
         }
 

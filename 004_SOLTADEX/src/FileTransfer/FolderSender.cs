@@ -1,6 +1,6 @@
 using ESBasic.Helpers;
 using ESBasic.Loggers;
-using Serialization;
+using PropertySerialization;
 using PackageSending;
 using TransferInfos;
 using FileTransferModel;
@@ -350,7 +350,7 @@ namespace FileTransfer
                     else
                     {
                         FoldTransferingNextFileInfo nextFileInfo = new FoldTransferingNextFileInfo(sendPath, (ulong)tmpFile.Length);
-                        byte[] nextFilePacketBuf = Serializer.V7O77tq4E().ym4G1uetg7B<FoldTransferingNextFileInfo>(nextFileInfo);
+                        byte[] nextFilePacketBuf = Serializer.GetInstance().Serialize<FoldTransferingNextFileInfo>(nextFileInfo);
                         FilePackage pkg = new FilePackage(this.fileName, 0, nextFilePacketBuf, PackageType.FoldTransferingNextFile);
                         //给recver发送下一个文件事件,这个yield事件一定先于 文件编辑器里面的内容而被接收到,因为两个消息是同一个socket保序通讯。
                         this.packageSender.n1YG9ux4Dx3(this.destUserId, pkg);

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ObjectSerialization;
+using PropertySerialization;
 using ESBasic.ObjectManagement.Managers;
 using PaintWorkSync;
 using SOLTADEX.Paint;
@@ -67,7 +67,7 @@ namespace GroupMessageRouting
 
             // Decoding only reads the group ID; the worker still receives the original undecoded
             // bytes.
-            ResponseWorkContract resCmd = ReflectionObjectSerializer.GetInstance().Deserialize<ResponseWorkContract>(toDecode, 0);
+            ResponseWorkContract resCmd = Serializer.GetInstance().Deserialize<ResponseWorkContract>(toDecode, 0);
 
             if (resCmd.GroupID == null)
             {

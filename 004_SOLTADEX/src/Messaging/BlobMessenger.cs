@@ -398,7 +398,7 @@ internal void SendBlobAndTag(string targetUserID,int informationType,byte[] blob
 BlobAndTagContract(blob,tag);
     // The blob and tag are serialized together. The fragments therefore carry the serialized
     // contract, not the raw blob.
-    byte[] serialized=Serialization.Serializer.V7O77tq4E().ym4G1uetg7B<BlobAndTagContract>(contract);
+    byte[] serialized=PropertySerialization.Serializer.GetInstance().Serialize<BlobAndTagContract>(contract);
     this.SendFragments(targetUserID,informationType,serialized,fragmentSize,DeliveryMode.DoubleChannel,this.messageTypeRoom.BlobByRapidEngine);
 }
     [MethodImpl(MethodImplOptions.NoInlining)]

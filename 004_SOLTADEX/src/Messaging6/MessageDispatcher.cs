@@ -8,7 +8,7 @@ using ESBasic;
 using Hosting2;
 using Messaging8;
 using Naming;
-using ObjectSerialization;
+using PropertySerialization;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Plus.Application;
@@ -293,7 +293,7 @@ namespace Messaging6
 						{
 							// For this type, SendBlobByRapidEngine wrapped the payload and tag
 							// together, so they are unpacked here before the event is raised.
-							BlobAndTagContract bat = ReflectionObjectSerializer.GetInstance().Deserialize<BlobAndTagContract>(informationMessage.GetPayload(), 0);
+							BlobAndTagContract bat = Serializer.GetInstance().Deserialize<BlobAndTagContract>(informationMessage.GetPayload(), 0);
 							this.messageReceived(localData.Message.Header.UserID, informationMessage.GetRetryCount(), bat.Message, bat.Tag);
 						}
 					}
@@ -543,7 +543,7 @@ namespace Messaging6
 		internal void SendBlobByRapidEngine(string a, int b, byte[] c, string d, int e)
 		{
 			BlobAndTagContract contract = new BlobAndTagContract(c, d);
-			byte[] messageBytes = ReflectionObjectSerializer.GetInstance().Serialize<BlobAndTagContract>(contract);
+			byte[] messageBytes = Serializer.GetInstance().Serialize<BlobAndTagContract>(contract);
 			this.SendFragmented(a, b, messageBytes, e, this.messageTypes.BlobByRapidEngine, null);
 		}
 

@@ -12,7 +12,7 @@ using Chat.Gateway;
 using CoursewareSync2;
 using CoursewareTransferHandling;
 using DeviceStreaming;
-using Serialization;
+using PropertySerialization;
 using xEtCQkERK59ACfQFXrf;
 using jwquhdNga4nhY1lcJiG;
 using KFW5LsESMVW70DwSYJG;
@@ -152,7 +152,7 @@ namespace MultimediaHosting
                 {
                     // The failed payload is read from offset 0 as a whole AudioMessage, matching
                     // the serialization in SendAudioMessage.
-                    AudioMessage audioMessage = Serializer.V7O77tq4E().oMZG17kg42W<AudioMessage>(result.Rb4SkguNI7(), 0);
+                    AudioMessage audioMessage = Serializer.GetInstance().Deserialize<AudioMessage>(result.Rb4SkguNI7(), 0);
                     AudioMessagePostFailed(result.DestID, result.Ig5Svhw3pO(), audioMessage);
                 }
             }
@@ -162,7 +162,7 @@ namespace MultimediaHosting
         //     发送语音消息。一次性最大发送内容限制是10*1024字节。
         public void SendAudioMessage(string id, AudioMessage message)
         {
-            byte[] array = Serializer.V7O77tq4E().ym4G1uetg7B<AudioMessage>(message);
+            byte[] array = Serializer.GetInstance().Serialize<AudioMessage>(message);
             // 10240 is the 10*1024-byte limit given in the summary above; a larger serialized
             // message exceeds it.
             coreServer.JrGGqgkFEsJ().G5uG76MRj6m(id, this.infoTypes.AudioMessage, array, 10240);
@@ -181,7 +181,7 @@ namespace MultimediaHosting
                 Tag = tag
             };
 
-            byte[] array = Serializer.V7O77tq4E().ym4G1uetg7B<CumtomMessageContract>(obj);
+            byte[] array = Serializer.GetInstance().Serialize<CumtomMessageContract>(obj);
             coreServer.JrGGqgkFEsJ().Send(id, infoTypes.CumtomMessage, array);
         }
 

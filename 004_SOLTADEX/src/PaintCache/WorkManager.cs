@@ -63,7 +63,7 @@ namespace PaintCache {
             Coursewares coursewares = GetCoursewares(workName);
             string tag = coursewares.Serialize();
             work.SetTag(0, tag);
-            byte[] data = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Serialize<TagChangedContract>(new TagChangedContract(0, tag));
+            byte[] data = PropertySerialization.Serializer.GetInstance().Serialize<TagChangedContract>(new TagChangedContract(0, tag));
             broadcaster.Broadcast(workName, broadcastTypes.TagChanged, data, ActionTypeOnChannelIsBusy.Continue);
         }
 

@@ -3,7 +3,7 @@
 using System;
 using System.Threading.Tasks;
 using SOLTADEX.Paint;
-using Serialization;
+using PropertySerialization;
 
 #endregion
 
@@ -61,7 +61,7 @@ namespace PaintCollaboration
 
             if (port == _lstMsgTypes.ClearPage)
             {
-                ClearPageContract contract = Serializer.GetInstance().DeserializeBufferToObject<ClearPageContract>(buffer, 0);
+                ClearPageContract contract = Serializer.GetInstance().Deserialize<ClearPageContract>(buffer, 0);
 
                 work.OnPageCleared(contract.PageID);
                 
@@ -70,7 +70,7 @@ namespace PaintCollaboration
 
             if (port == _lstMsgTypes.Rotate)
             {
-                RotateContract contract = Serializer.GetInstance().DeserializeBufferToObject<RotateContract>(buffer, 0);
+                RotateContract contract = Serializer.GetInstance().Deserialize<RotateContract>(buffer, 0);
 
                 work.OnViewRotated(contract.PageID, contract.ViewID, contract.RotateAngle);
                 return;
@@ -78,7 +78,7 @@ namespace PaintCollaboration
 
             if(port == _lstMsgTypes.ChangeLineWidth)
             {
-                ChangeLineWidthContract contract = Serializer.GetInstance().DeserializeBufferToObject<ChangeLineWidthContract>(buffer, 0);
+                ChangeLineWidthContract contract = Serializer.GetInstance().Deserialize<ChangeLineWidthContract>(buffer, 0);
 
                 work.OnLineWidthChanged(contract.PageID, contract.ViewID, contract.LineWidth);
                 return;
@@ -86,7 +86,7 @@ namespace PaintCollaboration
 
             if(port == _lstMsgTypes.ChangeLineDash)
             {
-                ChangeLineDashContract contract = Serializer.GetInstance().DeserializeBufferToObject<ChangeLineDashContract>(buffer, 0);
+                ChangeLineDashContract contract = Serializer.GetInstance().Deserialize<ChangeLineDashContract>(buffer, 0);
 
                 work.OnLineDashChanged(contract.PageID, contract.ViewID , contract.IsDash);
                 return;
@@ -94,7 +94,7 @@ namespace PaintCollaboration
 
             if (port == _lstMsgTypes.ChangeContent)
             {
-                ChangeContentContract contract = Serializer.GetInstance().DeserializeBufferToObject<ChangeContentContract>(buffer, 0);
+                ChangeContentContract contract = Serializer.GetInstance().Deserialize<ChangeContentContract>(buffer, 0);
 
                 work.OnContentChanged(contract.PageID, contract.ViewID, contract.Content);
                 return;
@@ -102,7 +102,7 @@ namespace PaintCollaboration
 
             if(port == _lstMsgTypes.ChangeTextFont)
             {
-                ChangeFontContract contract = Serializer.GetInstance().DeserializeBufferToObject<ChangeFontContract>(buffer, 0);
+                ChangeFontContract contract = Serializer.GetInstance().Deserialize<ChangeFontContract>(buffer, 0);
 
                 work.OnTextFontChanged(contract.PageID, contract.ViewID, contract.Font);
                 return;
@@ -110,7 +110,7 @@ namespace PaintCollaboration
 
             if (port == _lstMsgTypes.ChangeLineColor)
             {
-                ChangeColorContract contract = Serializer.GetInstance().DeserializeBufferToObject<ChangeColorContract>(buffer, 0);
+                ChangeColorContract contract = Serializer.GetInstance().Deserialize<ChangeColorContract>(buffer, 0);
 
                 work.OnLineColorChanged(contract.PageID, contract.ViewID, contract.Color);
                 return;
@@ -118,7 +118,7 @@ namespace PaintCollaboration
 
             if (port == _lstMsgTypes.ChangeFilledColor)
             {
-                ChangeColorContract contract = Serializer.GetInstance().DeserializeBufferToObject<ChangeColorContract>(buffer, 0);
+                ChangeColorContract contract = Serializer.GetInstance().Deserialize<ChangeColorContract>(buffer, 0);
 
                 work.OnFilledColorChanged(contract.PageID, contract.ViewID, contract.Color);
                 return;
@@ -126,7 +126,7 @@ namespace PaintCollaboration
 
             if(port == _lstMsgTypes.CurrentPageIndexChanged)
             {
-                CurrentPageIndexChangedContract contract = Serializer.GetInstance().DeserializeBufferToObject<CurrentPageIndexChangedContract>(buffer, 0);
+                CurrentPageIndexChangedContract contract = Serializer.GetInstance().Deserialize<CurrentPageIndexChangedContract>(buffer, 0);
 
                 work.OnCurrentPageIndexChanged(contract.PageIndex);
                 return;
@@ -135,7 +135,7 @@ namespace PaintCollaboration
             // add a view
             if (port == _lstMsgTypes.AddView)
             {
-                AddViewContract contract = Serializer.GetInstance().DeserializeBufferToObject<AddViewContract>(buffer, 0);
+                AddViewContract contract = Serializer.GetInstance().Deserialize<AddViewContract>(buffer, 0);
 
                 work.OnViewAdded(contract.PageID, contract.View);
                 return;
@@ -143,7 +143,7 @@ namespace PaintCollaboration
 
             if (port == _lstMsgTypes.RemoveView)
             {
-                BasicViewContract contract = Serializer.GetInstance().DeserializeBufferToObject<BasicViewContract>(buffer, 0);
+                BasicViewContract contract = Serializer.GetInstance().Deserialize<BasicViewContract>(buffer, 0);
 
                 work.OnViewRemoved(contract.PageID, contract.ViewID);
                 return;
@@ -152,14 +152,14 @@ namespace PaintCollaboration
 
             if(port == _lstMsgTypes.MoveViews)
             {
-                MoveViewsContract contract = Serializer.GetInstance().DeserializeBufferToObject<MoveViewsContract>(buffer, 0);
+                MoveViewsContract contract = Serializer.GetInstance().Deserialize<MoveViewsContract>(buffer, 0);
                 work.OnViewsMoved(contract.PageID, contract.Views, contract.DeltX, contract.DeltY);
                 return;
             }
            
             if (port == _lstMsgTypes.ResizeView)
             {
-                ResizeViewContract contract = Serializer.GetInstance().DeserializeBufferToObject<ResizeViewContract>(buffer, 0);
+                ResizeViewContract contract = Serializer.GetInstance().Deserialize<ResizeViewContract>(buffer, 0);
                 work.OnViewResized(contract.PageID, contract.Action, contract.EndPt);
                 return;
             }
@@ -173,25 +173,25 @@ namespace PaintCollaboration
             // ViewContracts who will change the level information(z-index)
             if(port == _lstMsgTypes.TopMost)
             {
-                ChangeLevelContract contract = Serializer.GetInstance().DeserializeBufferToObject<ChangeLevelContract>(buffer, 0);
+                ChangeLevelContract contract = Serializer.GetInstance().Deserialize<ChangeLevelContract>(buffer, 0);
                 work.OnViewTopMost(contract.PageID, contract.ViewID);
                 return;
             }
             if (port == _lstMsgTypes.BottomMost)
             {
-                ChangeLevelContract contract = Serializer.GetInstance().DeserializeBufferToObject<ChangeLevelContract>(buffer, 0);
+                ChangeLevelContract contract = Serializer.GetInstance().Deserialize<ChangeLevelContract>(buffer, 0);
                 work.OnViewBotMost(contract.PageID, contract.ViewID);
                 return;
             }
             if (port == _lstMsgTypes.TopMove)
             {
-                ChangeLevelContract contract = Serializer.GetInstance().DeserializeBufferToObject<ChangeLevelContract>(buffer, 0);
+                ChangeLevelContract contract = Serializer.GetInstance().Deserialize<ChangeLevelContract>(buffer, 0);
                 work.OnViewTopStep(contract.PageID, contract.ViewID);
                 return;
             }
             if (port == _lstMsgTypes.BottomMove)
             {
-                ChangeLevelContract contract = Serializer.GetInstance().DeserializeBufferToObject<ChangeLevelContract>(buffer, 0);
+                ChangeLevelContract contract = Serializer.GetInstance().Deserialize<ChangeLevelContract>(buffer, 0);
                 work.OnViewBotStep(contract.PageID, contract.ViewID);
                 return;
             }
@@ -199,28 +199,28 @@ namespace PaintCollaboration
             //PictureView comman operations
             if (port == _lstMsgTypes.PictureViewSetAsBackImage)
             {
-                BasicViewContract contract = Serializer.GetInstance().DeserializeBufferToObject<BasicViewContract>(buffer, 0);
+                BasicViewContract contract = Serializer.GetInstance().Deserialize<BasicViewContract>(buffer, 0);
                 work.OnPictureViewSetAsBackImage(contract.PageID, contract.ViewID);
                 return;
             }
 
             if (port == _lstMsgTypes.RemovePage)
             {
-                RemovePageContract contract = Serializer.GetInstance().DeserializeBufferToObject<RemovePageContract>(buffer, 0);
+                RemovePageContract contract = Serializer.GetInstance().Deserialize<RemovePageContract>(buffer, 0);
                 work.OnPageRemoved(contract.PageID);
                 return;
             }
 
             if (port == _lstMsgTypes.AddPage)
             {
-                AddPageContract contract = Serializer.GetInstance().DeserializeBufferToObject<AddPageContract>(buffer, 0);
+                AddPageContract contract = Serializer.GetInstance().Deserialize<AddPageContract>(buffer, 0);
                 work.OnPageAdded(contract.Page);
                 return;
             }
 
             if (port == _lstMsgTypes.TagChanged)
             {
-                TagChangedContract contract = Serializer.GetInstance().DeserializeBufferToObject<TagChangedContract>(buffer, 0);
+                TagChangedContract contract = Serializer.GetInstance().Deserialize<TagChangedContract>(buffer, 0);
                 work.OnTagChanged(contract.TagType, contract.Tag);
                 return;
             }
@@ -249,12 +249,12 @@ namespace PaintCollaboration
         {
             if (iPort != _port) return;
 
-            RequestWorkContract contract = Serializer.GetInstance().DeserializeBufferToObject<RequestWorkContract>(recvBytes, 0);
+            RequestWorkContract contract = Serializer.GetInstance().Deserialize<RequestWorkContract>(recvBytes, 0);
 
             Work work =  _worksMgr.GetWork(contract.GroupID);
 
             ResponseWorkContract response = new ResponseWorkContract(contract.GroupID, work);
-            byte[] buffer = Serializer.GetInstance().SerializeObjectToBuffer<ResponseWorkContract>(response);
+            byte[] buffer = Serializer.GetInstance().Serialize<ResponseWorkContract>(response);
 
             if (buffer.Length <= 2048)
             {

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using ESBasic;
-using ObjectSerialization;
+using PropertySerialization;
 using SOLTADEX.Paint;
 using BroadCast = SOLTADEX.Paint.WBBroadcastTypes;
 
@@ -45,97 +45,97 @@ namespace PaintRelay
                 //一般的消息处理
                 if (dataType == broadcastTypes.ChangeContent)
                 {
-                    ChangeContentContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<ChangeContentContract>(data, 0);
+                    ChangeContentContract contract = Serializer.GetInstance().Deserialize<ChangeContentContract>(data, 0);
                     work.OnContentChanged(contract.PageID, contract.ViewID, contract.Content);
                 }
                 else if (dataType == broadcastTypes.ChangeTextFont)
                 {
-                    ChangeFontContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<ChangeFontContract>(data, 0);
+                    ChangeFontContract contract = Serializer.GetInstance().Deserialize<ChangeFontContract>(data, 0);
                     work.OnTextFontChanged(contract.PageID, contract.ViewID, contract.Font);
                 }
                 else if (dataType == broadcastTypes.MoveViews)
                 {
-                    MoveViewsContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<MoveViewsContract>(data, 0);
+                    MoveViewsContract contract = Serializer.GetInstance().Deserialize<MoveViewsContract>(data, 0);
                     work.OnViewsMoved(contract.PageID, contract.Views, contract.DeltX, contract.DeltY);
                 }
                 else if (dataType == broadcastTypes.ResizeView)
                 {
-                    ResizeViewContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<ResizeViewContract>(data, 0);
+                    ResizeViewContract contract = Serializer.GetInstance().Deserialize<ResizeViewContract>(data, 0);
                     work.OnViewResized(contract.PageID, contract.Action, contract.EndPt);
                 }
                 else if (dataType == broadcastTypes.TopMost)
                 {
-                    ChangeLevelContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<ChangeLevelContract>(data, 0);
+                    ChangeLevelContract contract = Serializer.GetInstance().Deserialize<ChangeLevelContract>(data, 0);
                     work.OnViewTopMost(contract.PageID, contract.ViewID);
                 }
                 else if (dataType == broadcastTypes.TopMove)
                 {
-                    ChangeLevelContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<ChangeLevelContract>(data, 0);
+                    ChangeLevelContract contract = Serializer.GetInstance().Deserialize<ChangeLevelContract>(data, 0);
                     work.OnViewTopStep(contract.PageID, contract.ViewID);
                 }
                 else if (dataType == broadcastTypes.BottomMost)
                 {
-                    ChangeLevelContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<ChangeLevelContract>(data, 0);
+                    ChangeLevelContract contract = Serializer.GetInstance().Deserialize<ChangeLevelContract>(data, 0);
                     work.OnViewBotMost(contract.PageID, contract.ViewID);
                 }
                 else if (dataType == broadcastTypes.BottomMove)
                 {
-                    ChangeLevelContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<ChangeLevelContract>(data, 0);
+                    ChangeLevelContract contract = Serializer.GetInstance().Deserialize<ChangeLevelContract>(data, 0);
                     work.OnViewBotStep(contract.PageID, contract.ViewID);
                 }
                 else if (dataType == broadcastTypes.Rotate)
                 {
-                    RotateContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<RotateContract>(data, 0);
+                    RotateContract contract = Serializer.GetInstance().Deserialize<RotateContract>(data, 0);
                     work.OnViewRotated(contract.PageID, contract.ViewID, contract.RotateAngle);
                 }
                 else if (dataType == broadcastTypes.PictureViewSetAsBackImage)
                 {
-                    BasicViewContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<BasicViewContract>(data, 0);
+                    BasicViewContract contract = Serializer.GetInstance().Deserialize<BasicViewContract>(data, 0);
                     work.OnPictureViewSetAsBackImage(contract.PageID, contract.ViewID);
                 }
                 else if (dataType == broadcastTypes.ChangeLineWidth)
                 {
-                    ChangeLineWidthContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<ChangeLineWidthContract>(data, 0);
+                    ChangeLineWidthContract contract = Serializer.GetInstance().Deserialize<ChangeLineWidthContract>(data, 0);
                     work.OnLineWidthChanged(contract.PageID, contract.ViewID, contract.LineWidth);
                 }
                 else if (dataType == broadcastTypes.ChangeLineDash)
                 {
-                    ChangeLineDashContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<ChangeLineDashContract>(data, 0);
+                    ChangeLineDashContract contract = Serializer.GetInstance().Deserialize<ChangeLineDashContract>(data, 0);
                     work.OnLineDashChanged(contract.PageID, contract.ViewID, contract.IsDash);
                 }
                 else if (dataType == broadcastTypes.ChangeLineColor)
                 {
-                    ChangeColorContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<ChangeColorContract>(data, 0);
+                    ChangeColorContract contract = Serializer.GetInstance().Deserialize<ChangeColorContract>(data, 0);
                     work.OnLineColorChanged(contract.PageID, contract.ViewID, contract.Color);
                 }
                 else if (dataType == broadcastTypes.ChangeFilledColor)
                 {
-                    ChangeColorContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<ChangeColorContract>(data, 0);
+                    ChangeColorContract contract = Serializer.GetInstance().Deserialize<ChangeColorContract>(data, 0);
                     work.OnFilledColorChanged(contract.PageID, contract.ViewID, contract.Color);
                 }
                 else if (dataType == broadcastTypes.AddView)
                 {
-                    AddViewContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<AddViewContract>(data, 0);
+                    AddViewContract contract = Serializer.GetInstance().Deserialize<AddViewContract>(data, 0);
                     work.OnViewAdded(contract.PageID, contract.View);
                 }
                 else if (dataType == broadcastTypes.RemoveView)
                 {
-                    BasicViewContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<BasicViewContract>(data, 0);
+                    BasicViewContract contract = Serializer.GetInstance().Deserialize<BasicViewContract>(data, 0);
                     work.OnViewRemoved(contract.PageID, contract.ViewID);
                 }
                 else if (dataType == broadcastTypes.AddPage)
                 {
-                    AddPageContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<AddPageContract>(data, 0);
+                    AddPageContract contract = Serializer.GetInstance().Deserialize<AddPageContract>(data, 0);
                     work.OnPageAdded(contract.Page);
                 }
                 else if (dataType == broadcastTypes.RemovePage)
                 {
-                    RemovePageContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<RemovePageContract>(data, 0);
+                    RemovePageContract contract = Serializer.GetInstance().Deserialize<RemovePageContract>(data, 0);
                     work.OnPageRemoved(contract.PageID);
                 }
                 else if (dataType == broadcastTypes.ClearPage)
                 {
-                    ClearPageContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<ClearPageContract>(data, 0);
+                    ClearPageContract contract = Serializer.GetInstance().Deserialize<ClearPageContract>(data, 0);
                     work.OnPageCleared(contract.PageID);
                 }
                 else if (dataType == broadcastTypes.ClearWork)
@@ -144,12 +144,12 @@ namespace PaintRelay
                 }
                 else if (dataType == broadcastTypes.CurrentPageIndexChanged)
                 {
-                    CurrentPageIndexChangedContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<CurrentPageIndexChangedContract>(data, 0);
+                    CurrentPageIndexChangedContract contract = Serializer.GetInstance().Deserialize<CurrentPageIndexChangedContract>(data, 0);
                     work.OnCurrentPageIndexChanged(contract.PageIndex);
                 }
                 else if (dataType == broadcastTypes.TagChanged)
                 {
-                    TagChangedContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<TagChangedContract>(data, 0);
+                    TagChangedContract contract = Serializer.GetInstance().Deserialize<TagChangedContract>(data, 0);
                     work.OnTagChanged(contract.TagType, contract.Tag);
                 }
             }
@@ -170,9 +170,9 @@ namespace PaintRelay
                 return;
             }
 
-            RequestWorkContract contract = ReflectionObjectSerializer.GetInstance().Deserialize<RequestWorkContract>(data, 0);
+            RequestWorkContract contract = Serializer.GetInstance().Deserialize<RequestWorkContract>(data, 0);
             Work work = resolver.GetWork(contract.GroupID);
-            byte[] buffer = ReflectionObjectSerializer.GetInstance().Serialize<ResponseWorkContract>(new ResponseWorkContract(contract.GroupID, work));
+            byte[] buffer = Serializer.GetInstance().Serialize<ResponseWorkContract>(new ResponseWorkContract(contract.GroupID, work));
 
             if (buffer.Length <= 2048)
             {

@@ -39,7 +39,7 @@ namespace PaintSync {
 		/// </summary>
 		public void HandleBroadcast(string fromNickname, int broadcastType, byte[] broadcastBuf) {
 			if (broadcastType == responseWorkType) {
-				ResponseWorkContract dto = Serialization.Serializer.GetInstance().Deserialize<ResponseWorkContract>(broadcastBuf, 0);
+				ResponseWorkContract dto = PropertySerialization.Serializer.GetInstance().Deserialize<ResponseWorkContract>(broadcastBuf, 0);
 				// The queued operations are applied to the received work, not to currentWork, so
 				// the changes made while it was loading are added on top of it.
 				if (dto.Work != null) {
@@ -72,80 +72,80 @@ namespace PaintSync {
 		/// </summary>
 		private void ApplyOperation(IWork work, string fromNickname, int broadcastType, byte[] broadcastBuf) {
 			if (broadcastType == broadcastTypes.AddView) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<AddViewContract>(broadcastBuf, 0); 
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<AddViewContract>(broadcastBuf, 0); 
 				work.OnViewAdded(contract.PageID, contract.View);
 			} else if (broadcastType == broadcastTypes.RemoveView) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<BasicViewContract>(broadcastBuf, 0); 
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<BasicViewContract>(broadcastBuf, 0); 
 				work.OnViewRemoved(contract.PageID, contract.ViewID);
 			} else if (broadcastType == broadcastTypes.ResizeView) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<ResizeViewContract>(broadcastBuf, 0); 
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<ResizeViewContract>(broadcastBuf, 0); 
 				work.OnViewResized(contract.PageID, contract.Action, contract.EndPt);
 			} else if (broadcastType == broadcastTypes.MoveViews) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<MoveViewsContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<MoveViewsContract>(broadcastBuf, 0);
 				work.OnViewsMoved(contract.PageID, contract.Views, contract.DeltX, contract.DeltY);
 			} else if (broadcastType == broadcastTypes.TopMost) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<ChangeLevelContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<ChangeLevelContract>(broadcastBuf, 0);
 				work.OnViewTopMost(contract.PageID, contract.ViewID);
 			} else if (broadcastType == broadcastTypes.TopMove) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<ChangeLevelContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<ChangeLevelContract>(broadcastBuf, 0);
 				work.OnViewTopStep(contract.PageID, contract.ViewID);
 			} else if (broadcastType == broadcastTypes.BottomMost) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<ChangeLevelContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<ChangeLevelContract>(broadcastBuf, 0);
 				work.OnViewBotMost(contract.PageID, contract.ViewID);
 			} else if (broadcastType == broadcastTypes.BottomMove) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<ChangeLevelContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<ChangeLevelContract>(broadcastBuf, 0);
 				work.OnViewBotStep(contract.PageID, contract.ViewID);
 			} else if (broadcastType == broadcastTypes.Rotate) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<RotateContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<RotateContract>(broadcastBuf, 0);
 				work.OnViewRotated(contract.PageID, contract.ViewID, contract.RotateAngle);
 			} else if (broadcastType == broadcastTypes.PictureViewSetAsBackImage) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<BasicViewContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<BasicViewContract>(broadcastBuf, 0);
 				work.OnPictureViewSetAsBackImage(contract.PageID, contract.ViewID);
 			} else if (broadcastType == broadcastTypes.ChangeLineWidth) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<ChangeLineWidthContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<ChangeLineWidthContract>(broadcastBuf, 0);
 				work.OnLineWidthChanged(contract.PageID, contract.ViewID, contract.LineWidth);
 			} else if (broadcastType == broadcastTypes.ChangeLineDash) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<ChangeLineDashContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<ChangeLineDashContract>(broadcastBuf, 0);
 				work.OnLineDashChanged(contract.PageID, contract.ViewID, contract.IsDash);
 			} else if (broadcastType == broadcastTypes.ChangeLineColor) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<ChangeColorContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<ChangeColorContract>(broadcastBuf, 0);
 				work.OnLineColorChanged(contract.PageID, contract.ViewID, contract.Color);
 			} else if (broadcastType == broadcastTypes.ChangeFilledColor) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<ChangeColorContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<ChangeColorContract>(broadcastBuf, 0);
 				work.OnFilledColorChanged(contract.PageID, contract.ViewID, contract.Color);
 			} else if (broadcastType == broadcastTypes.ChangeTextFont) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<ChangeFontContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<ChangeFontContract>(broadcastBuf, 0);
 				work.OnTextFontChanged(contract.PageID, contract.ViewID, contract.Font);
 			} else if (broadcastType == broadcastTypes.ChangeContent) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<ChangeContentContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<ChangeContentContract>(broadcastBuf, 0);
 				work.OnContentChanged(contract.PageID, contract.ViewID, contract.Content);
 			} else if (broadcastType == broadcastTypes.AddPage) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<AddPageContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<AddPageContract>(broadcastBuf, 0);
 				work.OnPageAdded(contract.Page);
 			} else if (broadcastType == broadcastTypes.RemovePage) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<RemovePageContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<RemovePageContract>(broadcastBuf, 0);
 				work.OnPageRemoved(contract.PageID);
 			} else if (broadcastType == broadcastTypes.ClearPage) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<ClearPageContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<ClearPageContract>(broadcastBuf, 0);
 				work.OnPageCleared(contract.PageID);
 			} else if (broadcastType == broadcastTypes.ClearWork) {
 				work.OnWorkCleared();
 			} else if (broadcastType == broadcastTypes.TagChanged) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<TagChangedContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<TagChangedContract>(broadcastBuf, 0);
 				work.OnTagChanged(contract.TagType, contract.Tag);
 			} else if (broadcastType == broadcastTypes.CurrentPageIndexChanged) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<CurrentPageIndexChangedContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<CurrentPageIndexChangedContract>(broadcastBuf, 0);
 				work.OnCurrentPageIndexChanged(contract.PageIndex);
 			} else if (broadcastType == broadcastTypes.LaserPointerPositionChanged) {
 				// Pointer and scroll changes go to the device, not the work, and are dropped while
 				// there is no device.
-				var contract = Serialization.Serializer.GetInstance().Deserialize<PositionChangedContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<PositionChangedContract>(broadcastBuf, 0);
 				if (currentDevice != null) {
 					// A closed pointer sets null, which clears the remote pointer position.
 					currentDevice.RemoteLaserPointerPosition = contract.Closed ? null : new Point?(contract.Position);
 				}
 			} else if (broadcastType == broadcastTypes.ScrollPositionChanged) {
-				var contract = Serialization.Serializer.GetInstance().Deserialize<PositionChangedContract>(broadcastBuf, 0);
+				var contract = PropertySerialization.Serializer.GetInstance().Deserialize<PositionChangedContract>(broadcastBuf, 0);
 				if (currentDevice != null) {
 					// Both axes are negated: a received position of (120, 40) is passed as (-120,
 					// -40).

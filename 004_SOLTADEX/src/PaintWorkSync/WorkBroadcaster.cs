@@ -70,7 +70,7 @@ namespace PaintWorkSync
             // when no local work is attached yet.
             if (messageType == this.responseWorkType)
             {
-                SOLTADEX.Paint.ResponseWorkContract response = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.ResponseWorkContract>(data, 0);
+                SOLTADEX.Paint.ResponseWorkContract response = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.ResponseWorkContract>(data, 0);
                 if (response.Work != null)
                 {
                     // The held changes are copied first, so the loop walks a fixed snapshot while
@@ -116,77 +116,77 @@ namespace PaintWorkSync
         {
             if (messageType == this.broadcastTypes.AddView)
             {
-                SOLTADEX.Paint.AddViewContract addViewContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.AddViewContract>(data, 0);
+                SOLTADEX.Paint.AddViewContract addViewContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.AddViewContract>(data, 0);
                 work.OnViewAdded(addViewContract.PageID, addViewContract.View);
             }
             else if (messageType == this.broadcastTypes.RemoveView)
             {
-                SOLTADEX.Paint.BasicViewContract removeViewContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.BasicViewContract>(data, 0);
+                SOLTADEX.Paint.BasicViewContract removeViewContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.BasicViewContract>(data, 0);
                 work.OnViewRemoved(removeViewContract.PageID, removeViewContract.ViewID);
             }
             else if (messageType == this.broadcastTypes.MoveViews)
             {
-                SOLTADEX.Paint.MoveViewsContract moveViewsContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.MoveViewsContract>(data, 0);
+                SOLTADEX.Paint.MoveViewsContract moveViewsContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.MoveViewsContract>(data, 0);
                 work.OnViewsMoved(moveViewsContract.PageID, moveViewsContract.Views, moveViewsContract.DeltX, moveViewsContract.DeltY);
             }
             else if (messageType == this.broadcastTypes.ResizeView)
             {
-                SOLTADEX.Paint.ResizeViewContract resizeViewContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.ResizeViewContract>(data, 0);
+                SOLTADEX.Paint.ResizeViewContract resizeViewContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.ResizeViewContract>(data, 0);
                 work.OnViewResized(resizeViewContract.PageID, resizeViewContract.Action, resizeViewContract.EndPt);
             }
             else if (messageType == this.broadcastTypes.TopMost)
             {
-                SOLTADEX.Paint.ChangeLevelContract topMostContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeLevelContract>(data, 0);
+                SOLTADEX.Paint.ChangeLevelContract topMostContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeLevelContract>(data, 0);
                 work.OnViewTopMost(topMostContract.PageID, topMostContract.ViewID);
             }
             else if (messageType == this.broadcastTypes.BottomMost)
             {
-                SOLTADEX.Paint.ChangeLevelContract bottomMostContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeLevelContract>(data, 0);
+                SOLTADEX.Paint.ChangeLevelContract bottomMostContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeLevelContract>(data, 0);
                 work.OnViewBotMost(bottomMostContract.PageID, bottomMostContract.ViewID);
             }
             else if (messageType == this.broadcastTypes.TopMove)
             {
-                SOLTADEX.Paint.ChangeLevelContract topMoveContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeLevelContract>(data, 0);
+                SOLTADEX.Paint.ChangeLevelContract topMoveContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeLevelContract>(data, 0);
                 work.OnViewTopStep(topMoveContract.PageID, topMoveContract.ViewID);
             }
             else if (messageType == this.broadcastTypes.BottomMove)
             {
-                SOLTADEX.Paint.ChangeLevelContract bottomMoveContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeLevelContract>(data, 0);
+                SOLTADEX.Paint.ChangeLevelContract bottomMoveContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeLevelContract>(data, 0);
                 work.OnViewBotStep(bottomMoveContract.PageID, bottomMoveContract.ViewID);
             }
             else if (messageType == this.broadcastTypes.ChangeFilledColor)
             {
-                SOLTADEX.Paint.ChangeColorContract filledColorContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeColorContract>(data, 0);
+                SOLTADEX.Paint.ChangeColorContract filledColorContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeColorContract>(data, 0);
                 work.OnFilledColorChanged(filledColorContract.PageID, filledColorContract.ViewID, filledColorContract.Color);
             }
             else if (messageType == this.broadcastTypes.ChangeLineColor)
             {
-                SOLTADEX.Paint.ChangeColorContract lineColorContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeColorContract>(data, 0);
+                SOLTADEX.Paint.ChangeColorContract lineColorContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeColorContract>(data, 0);
                 work.OnLineColorChanged(lineColorContract.PageID, lineColorContract.ViewID, lineColorContract.Color);
             }
             else if (messageType == this.broadcastTypes.ChangeLineWidth)
             {
-                SOLTADEX.Paint.ChangeLineWidthContract lineWidthContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeLineWidthContract>(data, 0);
+                SOLTADEX.Paint.ChangeLineWidthContract lineWidthContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeLineWidthContract>(data, 0);
                 work.OnLineWidthChanged(lineWidthContract.PageID, lineWidthContract.ViewID, lineWidthContract.LineWidth);
             }
             else if (messageType == this.broadcastTypes.ChangeLineDash)
             {
-                SOLTADEX.Paint.ChangeLineDashContract lineDashContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeLineDashContract>(data, 0);
+                SOLTADEX.Paint.ChangeLineDashContract lineDashContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeLineDashContract>(data, 0);
                 work.OnLineDashChanged(lineDashContract.PageID, lineDashContract.ViewID, lineDashContract.IsDash);
             }
             else if (messageType == this.broadcastTypes.AddPage)
             {
-                SOLTADEX.Paint.AddPageContract addPageContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.AddPageContract>(data, 0);
+                SOLTADEX.Paint.AddPageContract addPageContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.AddPageContract>(data, 0);
                 work.OnPageAdded(addPageContract.Page);
             }
             else if (messageType == this.broadcastTypes.RemovePage)
             {
-                SOLTADEX.Paint.RemovePageContract removePageContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.RemovePageContract>(data, 0);
+                SOLTADEX.Paint.RemovePageContract removePageContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.RemovePageContract>(data, 0);
                 work.OnPageRemoved(removePageContract.PageID);
             }
             else if (messageType == this.broadcastTypes.ClearPage)
             {
-                SOLTADEX.Paint.ClearPageContract clearPageContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.ClearPageContract>(data, 0);
+                SOLTADEX.Paint.ClearPageContract clearPageContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.ClearPageContract>(data, 0);
                 work.OnPageCleared(clearPageContract.PageID);
             }
             else if (messageType == this.broadcastTypes.ClearWork)
@@ -196,22 +196,22 @@ namespace PaintWorkSync
             }
             else if (messageType == this.broadcastTypes.ChangeTextFont)
             {
-                SOLTADEX.Paint.ChangeFontContract fontContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeFontContract>(data, 0);
+                SOLTADEX.Paint.ChangeFontContract fontContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeFontContract>(data, 0);
                 work.OnTextFontChanged(fontContract.PageID, fontContract.ViewID, fontContract.Font);
             }
             else if (messageType == this.broadcastTypes.ChangeContent)
             {
-                SOLTADEX.Paint.ChangeContentContract contentContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeContentContract>(data, 0);
+                SOLTADEX.Paint.ChangeContentContract contentContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.ChangeContentContract>(data, 0);
                 work.OnContentChanged(contentContract.PageID, contentContract.ViewID, contentContract.Content);
             }
             else if (messageType == this.broadcastTypes.CurrentPageIndexChanged)
             {
-                SOLTADEX.Paint.CurrentPageIndexChangedContract pageIndexContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.CurrentPageIndexChangedContract>(data, 0);
+                SOLTADEX.Paint.CurrentPageIndexChangedContract pageIndexContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.CurrentPageIndexChangedContract>(data, 0);
                 work.OnCurrentPageIndexChanged(pageIndexContract.PageIndex);
             }
             else if (messageType == this.broadcastTypes.LaserPointerPositionChanged)
             {
-                SOLTADEX.Paint.PositionChangedContract laserContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.PositionChangedContract>(data, 0);
+                SOLTADEX.Paint.PositionChangedContract laserContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.PositionChangedContract>(data, 0);
                 // Laser pointer and scroll changes go to the work space device, not to the work,
                 // and are dropped when no device is attached.
                 if (this.workSpaceDevice != null)
@@ -223,7 +223,7 @@ namespace PaintWorkSync
             }
             else if (messageType == this.broadcastTypes.ScrollPositionChanged)
             {
-                SOLTADEX.Paint.PositionChangedContract scrollContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.PositionChangedContract>(data, 0);
+                SOLTADEX.Paint.PositionChangedContract scrollContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.PositionChangedContract>(data, 0);
                 if (this.workSpaceDevice != null)
                 {
                     // The received position is negated before it is applied, so a received (120,
@@ -233,18 +233,18 @@ namespace PaintWorkSync
             }
             else if (messageType == this.broadcastTypes.Rotate)
             {
-                SOLTADEX.Paint.RotateContract rotateContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.RotateContract>(data, 0);
+                SOLTADEX.Paint.RotateContract rotateContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.RotateContract>(data, 0);
                 work.OnViewRotated(rotateContract.PageID, rotateContract.ViewID, rotateContract.RotateAngle);
             }
             else if (messageType == this.broadcastTypes.TagChanged)
             {
-                SOLTADEX.Paint.TagChangedContract tagContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.TagChangedContract>(data, 0);
+                SOLTADEX.Paint.TagChangedContract tagContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.TagChangedContract>(data, 0);
                 // Tag changes are not tied to a page or view, so no page or view ID is read.
                 work.OnTagChanged(tagContract.TagType, tagContract.Tag);
             }
             else if (messageType == this.broadcastTypes.PictureViewSetAsBackImage)
             {
-                SOLTADEX.Paint.BasicViewContract backImageContract = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Paint.BasicViewContract>(data, 0);
+                SOLTADEX.Paint.BasicViewContract backImageContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Paint.BasicViewContract>(data, 0);
                 work.OnPictureViewSetAsBackImage(backImageContract.PageID, backImageContract.ViewID);
             }
         }

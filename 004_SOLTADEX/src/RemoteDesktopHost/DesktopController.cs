@@ -18,7 +18,7 @@ namespace RemoteDesktopHost
     using ScreenCapture2;
     using Capture;
     using InputSimulation2;
-    using Serialization;
+    using PropertySerialization;
     using DeviceUtilities;
     using tD3wccHCGbS4QKAyWjH;
     using ncDrMQaaxdo0bp4YYqA;
@@ -176,7 +176,7 @@ namespace RemoteDesktopHost
 
             byte[] data = imageData;
             SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract desktopFrameContract = new SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract(SOLTADEX.GlobalUtil.CursorHelper.GetCursorPosition(), data);
-            byte[] frameBytes = Serializer.V7O77tq4E().ym4G1uetg7B<SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract>(desktopFrameContract);
+            byte[] frameBytes = Serializer.GetInstance().Serialize<SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract>(desktopFrameContract);
             this.meetingClient.SendVideoFrame(MultimediaDeviceType, this.ownerId, 0, 0, frameBytes);
         }
 
@@ -185,7 +185,7 @@ namespace RemoteDesktopHost
             // Notification type 0 carries the same DesktopInfoContract that GetDesktopInfo returns
             // for type 0.
             SOLTADEX.Passive.RemoteDesktop.DesktopInfoContract desktopInfoContract = new SOLTADEX.Passive.RemoteDesktop.DesktopInfoContract(size, this.outputDesktop, this.allowControl, SOLTADEX.Passive.Video.MachineType.DotNET);
-            this.meetingClient.BroadcastNotify(this.channelId, MultimediaDeviceType, 0, Serializer.V7O77tq4E().ym4G1uetg7B<SOLTADEX.Passive.RemoteDesktop.DesktopInfoContract>(desktopInfoContract), this.guestCounter.ContainsCurrentKey());
+            this.meetingClient.BroadcastNotify(this.channelId, MultimediaDeviceType, 0, Serializer.GetInstance().Serialize<SOLTADEX.Passive.RemoteDesktop.DesktopInfoContract>(desktopInfoContract), this.guestCounter.ContainsCurrentKey());
             
         }
 
@@ -213,7 +213,7 @@ namespace RemoteDesktopHost
 
             byte[] data = key;
             SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract desktopFrameContract = new SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract(SOLTADEX.GlobalUtil.CursorHelper.GetCursorPosition(), data);
-            byte[] frameBytes = Serializer.V7O77tq4E().ym4G1uetg7B<SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract>(desktopFrameContract);
+            byte[] frameBytes = Serializer.GetInstance().Serialize<SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract>(desktopFrameContract);
 
             if (this.guestCounter.ContainsCurrentKey() && !SOLTADEX.Passive.AdvancedOptions.GetInstance().UseOriginImage4Myself)
                 this.meetingClient.SendVideoFrame(MultimediaDeviceType, this.ownerId, this.frameIndex, (byte)this.encoder.GetQuantCoef(), frameBytes);
@@ -371,7 +371,7 @@ namespace RemoteDesktopHost
             {
                 if (type == 1)
                 {
-                    SOLTADEX.Passive.RemoteDesktop.KeyboardCommandContract keyboardCommandContract = Serializer.V7O77tq4E().oMZG17kg42W<SOLTADEX.Passive.RemoteDesktop.KeyboardCommandContract>(bytes, 0);
+                    SOLTADEX.Passive.RemoteDesktop.KeyboardCommandContract keyboardCommandContract = Serializer.GetInstance().Deserialize<SOLTADEX.Passive.RemoteDesktop.KeyboardCommandContract>(bytes, 0);
                     X11InputSimulator.SendKey((byte)keyboardCommandContract.KeyValue, keyboardCommandContract.Down);
                     return;
                 }
@@ -385,7 +385,7 @@ namespace RemoteDesktopHost
 
                 if (type == 2)
                 {
-                    SOLTADEX.Passive.RemoteDesktop.MousePressCommandContract mousePressCommandContract = Serializer.V7O77tq4E().oMZG17kg42W<SOLTADEX.Passive.RemoteDesktop.MousePressCommandContract>(bytes, 0);
+                    SOLTADEX.Passive.RemoteDesktop.MousePressCommandContract mousePressCommandContract = Serializer.GetInstance().Deserialize<SOLTADEX.Passive.RemoteDesktop.MousePressCommandContract>(bytes, 0);
                     // The guest sends a point relative to the capture region. Adding the region's
                     // origin and dividing by the unit scale gives the X11 point; for example,
                     // X=100, region X=1920 and scaleX=2 give (100+1920)/2 = 1010.
@@ -397,7 +397,7 @@ namespace RemoteDesktopHost
 
                 if (type == 6)
                 {
-                    SOLTADEX.Passive.RemoteDesktop.MousePressCommandContract mousePressCommandContract = Serializer.V7O77tq4E().oMZG17kg42W<SOLTADEX.Passive.RemoteDesktop.MousePressCommandContract>(bytes, 0);
+                    SOLTADEX.Passive.RemoteDesktop.MousePressCommandContract mousePressCommandContract = Serializer.GetInstance().Deserialize<SOLTADEX.Passive.RemoteDesktop.MousePressCommandContract>(bytes, 0);
                     int xx = (int)((mousePressCommandContract.Location.X + this.GetCursorRegion().Value.X) / this.scaleX);
                     int yy = (int)((mousePressCommandContract.Location.Y + this.GetCursorRegion().Value.Y) / this.scaleY);
                     System.Drawing.Point point = new System.Drawing.Point(xx, yy);
@@ -412,7 +412,7 @@ namespace RemoteDesktopHost
 
                 if (type == 3)
                 {
-                    SOLTADEX.Passive.RemoteDesktop.MouseMoveContract mouseMoveContract = Serializer.V7O77tq4E().oMZG17kg42W<SOLTADEX.Passive.RemoteDesktop.MouseMoveContract>(bytes, 0);
+                    SOLTADEX.Passive.RemoteDesktop.MouseMoveContract mouseMoveContract = Serializer.GetInstance().Deserialize<SOLTADEX.Passive.RemoteDesktop.MouseMoveContract>(bytes, 0);
                     int xx = (int)((mouseMoveContract.Location.X + GetCursorRegion().Value.X) / this.scaleX);
                     int yy = (int)((mouseMoveContract.Location.Y + GetCursorRegion().Value.Y) / this.scaleY);
                     X11InputSimulator.MoveMouse(new System.Drawing.Point(xx, yy));
@@ -421,7 +421,7 @@ namespace RemoteDesktopHost
 
                 if (type == 4)
                 {
-                    SOLTADEX.Passive.RemoteDesktop.MouseWheelContract mouseWheelContract = Serializer.V7O77tq4E().oMZG17kg42W<SOLTADEX.Passive.RemoteDesktop.MouseWheelContract>(bytes, 0);
+                    SOLTADEX.Passive.RemoteDesktop.MouseWheelContract mouseWheelContract = Serializer.GetInstance().Deserialize<SOLTADEX.Passive.RemoteDesktop.MouseWheelContract>(bytes, 0);
                     X11InputSimulator.ScrollWheel(mouseWheelContract.Delta);
                     return;
                 }
@@ -459,7 +459,7 @@ namespace RemoteDesktopHost
             // Only type 0 is answered. Every other type yields null.
             if (type == 0)
             {
-                return Serializer.V7O77tq4E().ym4G1uetg7B<SOLTADEX.Passive.RemoteDesktop.DesktopInfoContract>(new SOLTADEX.Passive.RemoteDesktop.DesktopInfoContract(this.encoder.VideoSizeRevised, this.outputDesktop, this.allowControl, SOLTADEX.Passive.Video.MachineType.DotNET));
+                return Serializer.GetInstance().Serialize<SOLTADEX.Passive.RemoteDesktop.DesktopInfoContract>(new SOLTADEX.Passive.RemoteDesktop.DesktopInfoContract(this.encoder.VideoSizeRevised, this.outputDesktop, this.allowControl, SOLTADEX.Passive.Video.MachineType.DotNET));
             }
 
             return null;

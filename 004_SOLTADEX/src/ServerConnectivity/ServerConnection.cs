@@ -21,7 +21,7 @@ using Soltadex.Client;
 using Pjb72xxzr2N1T6RXThx;
 using Resolvers;
 using Resources;
-using Serialization;
+using PropertySerialization;
 using T9pKZcNDJJgiQqLQAUV;
 using Transports;
 using uB9X1DZbULnH8Foavhs;
@@ -219,7 +219,7 @@ namespace ServerConnectivity
             // Types not listed below are ignored silently.
             if (messageType == 0)
             {
-                TransferedMessageContract receivedContract = Serializer.V7O77tq4E().oMZG17kg42W<TransferedMessageContract>(content, 0);
+                TransferedMessageContract receivedContract = Serializer.GetInstance().Deserialize<TransferedMessageContract>(content, 0);
                 BeaconMessageType header = BeaconMessageType.cUdZy5OB27(receivedContract.Msg, 0);
                 DataBuffer dataBufferBlock = new DataBuffer(receivedContract.Msg, header.RSeG9NuUbk3(), header.dheG9bFbNvb());
                 MessageBuffer w = new MessageBuffer((MessageKind)header, dataBufferBlock, (IPEndPoint)null);
@@ -230,7 +230,7 @@ namespace ServerConnectivity
             }
             if (messageType == 1)
             {
-                TransferedMessageContract2 receivedContract = Serializer.V7O77tq4E().oMZG17kg42W<TransferedMessageContract2>(content, 0);
+                TransferedMessageContract2 receivedContract = Serializer.GetInstance().Deserialize<TransferedMessageContract2>(content, 0);
                 BeaconMessageType header = BeaconMessageType.cUdZy5OB27(receivedContract.Msg, 0);
                 DataBuffer dataBufferBlock = new DataBuffer(receivedContract.Msg, header.RSeG9NuUbk3(), header.dheG9bFbNvb());
                 MessageBuffer w = new MessageBuffer((MessageKind)header, dataBufferBlock, (IPEndPoint)null);
@@ -243,7 +243,7 @@ namespace ServerConnectivity
             }
             if (messageType == 2)
             {
-                TransferedDependentMessageContract receivedContract = Serializer.V7O77tq4E().oMZG17kg42W<TransferedDependentMessageContract>(content, 0);
+                TransferedDependentMessageContract receivedContract = Serializer.GetInstance().Deserialize<TransferedDependentMessageContract>(content, 0);
                 BeaconMessageType header = BeaconMessageType.cUdZy5OB27(receivedContract.Msg, 0);
                 DataBuffer dataBufferBlock = new DataBuffer(receivedContract.Msg, header.RSeG9NuUbk3(), header.dheG9bFbNvb());
                 MessageBuffer w = new MessageBuffer((MessageKind)header, dataBufferBlock, (IPEndPoint)null);
@@ -274,19 +274,19 @@ namespace ServerConnectivity
             // Types 127 and 128 carry user and server IDs for connects and disconnects.
             if (messageType == 127)
             {
-                UserServerContract usrInfo = Serializer.V7O77tq4E().oMZG17kg42W<UserServerContract>(content, 0);
+                UserServerContract usrInfo = Serializer.GetInstance().Deserialize<UserServerContract>(content, 0);
                 userClient.RaiseUserConnected(usrInfo.UserID, usrInfo.ServerID);
                 return;
             }
             if (messageType == 128)
             {
-                UserServerContract usrInfo = Serializer.V7O77tq4E().oMZG17kg42W<UserServerContract>(content, 0);
+                UserServerContract usrInfo = Serializer.GetInstance().Deserialize<UserServerContract>(content, 0);
                 userClient.RaiseUserDisconnected(usrInfo.UserID, usrInfo.ServerID);
                 return;
             }
             if (messageType == 120)
             {
-                Information2ServerContract receivedContract = Serializer.V7O77tq4E().oMZG17kg42W<Information2ServerContract>(content, 0);
+                Information2ServerContract receivedContract = Serializer.GetInstance().Deserialize<Information2ServerContract>(content, 0);
                 informationHandler.HandleNotice(applicationID, receivedContract.InformationType, receivedContract.Info);
                 return;
             }
@@ -298,13 +298,13 @@ namespace ServerConnectivity
             }
             if (messageType == 123)
             {
-                Information2ServerContract receivedContract = Serializer.V7O77tq4E().oMZG17kg42W<Information2ServerContract>(content, 0);
+                Information2ServerContract receivedContract = Serializer.GetInstance().Deserialize<Information2ServerContract>(content, 0);
                 informationHandler.HandleInformation(applicationID, receivedContract.InformationType, receivedContract.Info);
                 return;
             }
             if (messageType == 124)
             {
-                UserTagContract data = Serializer.V7O77tq4E().oMZG17kg42W<UserTagContract>(content, 0);
+                UserTagContract data = Serializer.GetInstance().Deserialize<UserTagContract>(content, 0);
                 UserData user = userManager.GetUserData(data.UserID);
                 // A tag for a user unknown on this server is ignored.
                 if (user != null)
@@ -315,7 +315,7 @@ namespace ServerConnectivity
             }
             if (messageType == 125)
             {
-                UserServerContract data = Serializer.V7O77tq4E().oMZG17kg42W<UserServerContract>(content, 0);
+                UserServerContract data = Serializer.GetInstance().Deserialize<UserServerContract>(content, 0);
                 userManager.eKrGuoYA9I2(data.UserID, data.ServerID);
                 return;
             }
@@ -329,7 +329,7 @@ namespace ServerConnectivity
             // Types 122 and 126 are answered. Any other type returns null.
             if (messageType == 122)
             {
-                Information2ServerContract receivedContract = Serializer.V7O77tq4E().oMZG17kg42W<Information2ServerContract>(content, 0);
+                Information2ServerContract receivedContract = Serializer.GetInstance().Deserialize<Information2ServerContract>(content, 0);
                 byte[] result = informationHandler.HandleQuery(applicationID, receivedContract.InformationType, receivedContract.Info);
                 return result;
             }
@@ -338,7 +338,7 @@ namespace ServerConnectivity
             {
                 // The query is the UTF-8 text of content. The column list goes back serialized.
                 List<string> colList = queryProvider.vdhGordmC08(System.Text.Encoding.UTF8.GetString(content));
-                byte[] result = Serializer.V7O77tq4E().ym4G1uetg7B<List<string>>(colList);
+                byte[] result = Serializer.GetInstance().Serialize<List<string>>(colList);
                 return result;
             }
 
@@ -408,7 +408,7 @@ namespace ServerConnectivity
             TransferedMessageContract2 dataContract = new TransferedMessageContract2(block.lywG9r0kerX(), list, requireDelivery, actionOnBusy);
             // Multi-recipient traffic goes to the logon server with no application ID, which
             // routes it to each user's server.
-            channel.RESGoseAnOt().Send((string)null, 1, Serializer.V7O77tq4E().ym4G1uetg7B<TransferedMessageContract2>(dataContract), true, actionOnBusy);
+            channel.RESGoseAnOt().Send((string)null, 1, Serializer.GetInstance().Serialize<TransferedMessageContract2>(dataContract), true, actionOnBusy);
         }
 
         /// <summary>
@@ -418,7 +418,7 @@ namespace ServerConnectivity
             bool requireDelivery, ActionTypeOnChannelIsBusy actionOnBusy)
         {
             TransferedMessageContract dataContract = new TransferedMessageContract(block.lywG9r0kerX(), destUserID, requireDelivery, actionOnBusy);
-            bool result = channel.RESGoseAnOt().Send((string)null, 0, Serializer.V7O77tq4E().ym4G1uetg7B<TransferedMessageContract>(dataContract), true, actionOnBusy);
+            bool result = channel.RESGoseAnOt().Send((string)null, 0, Serializer.GetInstance().Serialize<TransferedMessageContract>(dataContract), true, actionOnBusy);
             return result;
         }
         public bool SendDependentMessage(string applicationID, Messages3.Message block, string destUserID,
@@ -426,7 +426,7 @@ namespace ServerConnectivity
         {
             TransferedDependentMessageContract dmc = new TransferedDependentMessageContract(block.lywG9r0kerX(), destUserID, token4RecordPosting, discardPostingCount, dependOnPre);
             // Dependent messages always use Continue when the channel is busy.
-            bool result = channel.RESGoseAnOt().Send((string)null, 2, Serializer.V7O77tq4E().ym4G1uetg7B<TransferedDependentMessageContract>(dmc), true, ActionTypeOnChannelIsBusy.Continue);
+            bool result = channel.RESGoseAnOt().Send((string)null, 2, Serializer.GetInstance().Serialize<TransferedDependentMessageContract>(dmc), true, ActionTypeOnChannelIsBusy.Continue);
             return result;
         }
 
@@ -455,7 +455,7 @@ namespace ServerConnectivity
             Information2ServerContract contact = new Information2ServerContract();
             contact.InformationType = informationType;
             contact.Info = info;
-            byte[] serializedContent = Serializer.V7O77tq4E().ym4G1uetg7B<Information2ServerContract>(contact);
+            byte[] serializedContent = Serializer.GetInstance().Serialize<Information2ServerContract>(contact);
             // The send result is not checked.
             channel.RESGoseAnOt().Send(applicationID, 123, serializedContent, true, ActionTypeOnChannelIsBusy.Continue);
             return true; //这里总返回true
@@ -498,7 +498,7 @@ namespace ServerConnectivity
                         // The report carries only the current user count. The other two fields are
                         // always zero.
                         PerformanceContract performaceContract = new PerformanceContract(0, 0, userManager.UserCount);
-                        channel.RESGoseAnOt().Send(12, Serializer.V7O77tq4E().ym4G1uetg7B<PerformanceContract>(performaceContract));
+                        channel.RESGoseAnOt().Send(12, Serializer.GetInstance().Serialize<PerformanceContract>(performaceContract));
                         // Only set when a report was actually sent.
                         lastKeepAliveTime = DateTime.Now;
                     }

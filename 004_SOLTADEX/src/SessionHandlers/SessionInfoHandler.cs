@@ -19,7 +19,7 @@ namespace SessionHandlers
         {
             if (session == 0)
             {
-                SessionBuiltContract2 SessionBuiltContract = Serialization.Serializer.V7O77tq4E().oMZG17kg42W<SessionBuiltContract2>(cs, 0);
+                SessionBuiltContract2 SessionBuiltContract = PropertySerialization.Serializer.GetInstance().Deserialize<SessionBuiltContract2>(cs, 0);
                 relationIndex.AddRelation(SessionBuiltContract.OwnerUserID, SessionBuiltContract.GuestUserID);
             }
         }

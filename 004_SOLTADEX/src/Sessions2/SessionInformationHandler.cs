@@ -1,7 +1,7 @@
 using System;
 using SOLTADEX.Contracts;
 using InformationHandling;
-using ObjectSerialization;
+using PropertySerialization;
 using App.Relations;
 
 namespace Sessions2
@@ -25,7 +25,7 @@ namespace Sessions2
                 return;
             }
 
-            SessionBuiltContract2 contractData = ReflectionObjectSerializer.GetInstance().Deserialize<SessionBuiltContract2>(vessel, 0);
+            SessionBuiltContract2 contractData = Serializer.GetInstance().Deserialize<SessionBuiltContract2>(vessel, 0);
             // Records a link between the session owner and guest so they count as related users.
             this.relationIndex.AddRelation(contractData.OwnerUserID, contractData.GuestUserID);
         }

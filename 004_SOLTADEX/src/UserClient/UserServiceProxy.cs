@@ -4,7 +4,7 @@ using System.Text;
 using ESBasic;
 using SOLTADEX.Communication.Platform.Core;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
-using ObjectSerialization;
+using PropertySerialization;
 using Transport3;
 
 namespace UserClient
@@ -115,7 +115,7 @@ namespace UserClient
         {
             // Sent with no payload; the module replies with a serialized AcmsBaseInfo.
             byte[] ret = this.channel.GetBridge().InvokeFunction(BroadcastServerBasisInfoAction, null);
-            return ReflectionObjectSerializer.GetInstance().Deserialize<AcmsBaseInfo>(ret, 0);
+            return Serializer.GetInstance().Deserialize<AcmsBaseInfo>(ret, 0);
         }
         
         /// <summary>
@@ -125,7 +125,7 @@ namespace UserClient
         public List<string> GetOnlineUserList()
         {
             byte[] ret = this.channel.GetBridge().InvokeFunction(GetOnlineUserListAction, null);
-            return ReflectionObjectSerializer.GetInstance().Deserialize<List<string>>(ret, 0);
+            return Serializer.GetInstance().Deserialize<List<string>>(ret, 0);
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace UserClient
             // decode them the same way; a null userID throws before anything is sent.
             byte[] param = System.Text.Encoding.UTF8.GetBytes(userID);
             byte[] ret = this.channel.GetBridge().InvokeFunction(GetUserDataAction, param);
-            return ReflectionObjectSerializer.GetInstance().Deserialize<UserData>(ret, 0);
+            return Serializer.GetInstance().Deserialize<UserData>(ret, 0);
         }
         /// <summary>
         /// 服务器是否在线。
@@ -164,7 +164,7 @@ namespace UserClient
             byte[] p2 = System.Text.Encoding.UTF8.GetBytes(userID);
             byte[] ret = this.channel.GetBridge().InvokeFunction(IsUserOnlineAction, p2);
             // This reply is a serialized bool, not a single raw byte as in IsServerOnline.
-            Boolean rr = ReflectionObjectSerializer.GetInstance().Deserialize<bool>(ret, 0);
+            Boolean rr = Serializer.GetInstance().Deserialize<bool>(ret, 0);
             return rr;
         }
        
@@ -174,7 +174,7 @@ namespace UserClient
         /// <param name="serverInfo">服务器信息</param>
         public void RegisterServer(ApplicationServerInfo serverInfo)
         {
-            byte[] param = ReflectionObjectSerializer.GetInstance().Serialize<ApplicationServerInfo>(serverInfo);
+            byte[] param = Serializer.GetInstance().Serialize<ApplicationServerInfo>(serverInfo);
             // Send is one-way: no reply is awaited, so a failed registration is not seen by the
             // caller.
             this.channel.GetBridge().Send(RegisterServerAction, param);
@@ -186,7 +186,7 @@ namespace UserClient
         /// <param name="userData"></param>
         public void UpdateUser(UserData userData)
         {
-            byte[] param = ReflectionObjectSerializer.GetInstance().Serialize<UserData>(userData);
+            byte[] param = Serializer.GetInstance().Serialize<UserData>(userData);
             this.channel.GetBridge().Send(UpdateUserAction, param);
         }
        
@@ -196,7 +196,7 @@ namespace UserClient
         /// <param name="userDataList"></param>
         public void UpdateUsers(List<UserData> userDataList)
         {
-            byte[] param = ReflectionObjectSerializer.GetInstance().Serialize<List<UserData>>(userDataList);
+            byte[] param = Serializer.GetInstance().Serialize<List<UserData>>(userDataList);
             this.channel.GetBridge().Send(UpdateUsersAction, param);
         }
 
@@ -206,9 +206,9 @@ namespace UserClient
         /// </summary>
         public List<String> FilterOnlineUsers(IEnumerable<String> userIDs)
         {
-            byte[] param = ReflectionObjectSerializer.GetInstance().Serialize<List<String>>(new List<String>(userIDs));
+            byte[] param = Serializer.GetInstance().Serialize<List<String>>(new List<String>(userIDs));
             byte[] ret = this.channel.GetBridge().InvokeFunction(FilterOnlineUsersAction, param);
-            return ReflectionObjectSerializer.GetInstance().Deserialize<List<String>>(ret, 0);
+            return Serializer.GetInstance().Deserialize<List<String>>(ret, 0);
         }
         
         /// <summary>
@@ -223,7 +223,7 @@ namespace UserClient
             UserAddressContract userAddress = new UserAddressContract();
             userAddress.UserID = userID;
             userAddress.Address = p2pAddress;
-            byte[] param = ReflectionObjectSerializer.GetInstance().Serialize<UserAddressContract>(userAddress);
+            byte[] param = Serializer.GetInstance().Serialize<UserAddressContract>(userAddress);
             this.channel.GetBridge().Send(SetUserAddressAction, param);
         }
 
@@ -239,7 +239,7 @@ public void SetUserTag(string userID, Byte[] tag)
     UserTagContract userBasisInfo = new UserTagContract();
     userBasisInfo.UserID = userID;
     userBasisInfo.Tag = tag;
-    byte[] param = ReflectionObjectSerializer.GetInstance().Serialize<UserTagContract>(userBasisInfo);
+    byte[] param = Serializer.GetInstance().Serialize<UserTagContract>(userBasisInfo);
     this.channel.GetBridge().Send(SetUserTagAction, param);
 }
         /// <summary>
@@ -267,7 +267,7 @@ public void SetUserTag(string userID, Byte[] tag)
         {
            byte[] param = System.Text.Encoding.UTF8.GetBytes(memberID);
            byte[] ret = this.channel.GetBridge().InvokeFunction(GetUserContactsAction, param);
-           return ReflectionObjectSerializer.GetInstance().Deserialize<List<string>>(ret, 0);
+           return Serializer.GetInstance().Deserialize<List<string>>(ret, 0);
         }
     }
 }

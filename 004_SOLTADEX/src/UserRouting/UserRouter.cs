@@ -13,7 +13,7 @@ using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using App.ServerRegistry;
 using ClientNetwork;
-using ObjectSerialization;
+using PropertySerialization;
 
 
 namespace UserRouting
@@ -69,7 +69,7 @@ namespace UserRouting
                 {
                     return;
                 }
-                TransferedMessageContract transferedMessageContract = ReflectionObjectSerializer.GetInstance().Deserialize<TransferedMessageContract>(theInfo, 0);
+                TransferedMessageContract transferedMessageContract = Serializer.GetInstance().Deserialize<TransferedMessageContract>(theInfo, 0);
                 UserData userData = userManager.Get(transferedMessageContract.DestUserID);
                 if (userData != null)
                 {
@@ -87,7 +87,7 @@ namespace UserRouting
                 {
                     return;
                 }
-                TransferedMessageContract2 transferedMessageContract2 = ReflectionObjectSerializer.GetInstance().Deserialize<TransferedMessageContract2>(theInfo, 0);
+                TransferedMessageContract2 transferedMessageContract2 = Serializer.GetInstance().Deserialize<TransferedMessageContract2>(theInfo, 0);
                 List<string> multiSendSent = new List<string>();
                 foreach (string destUserID in transferedMessageContract2.DestUserIDList)
                 {
@@ -114,7 +114,7 @@ namespace UserRouting
                 {
                     return;
                 }
-                TransferedDependentMessageContract transferedDependentMessageContract = ReflectionObjectSerializer.GetInstance().Deserialize<TransferedDependentMessageContract>(theInfo, 0);
+                TransferedDependentMessageContract transferedDependentMessageContract = Serializer.GetInstance().Deserialize<TransferedDependentMessageContract>(theInfo, 0);
                 UserData userData3 = userManager.Get(transferedDependentMessageContract.DestUserID);
                 if (userData3 != null)
                 {
@@ -144,7 +144,7 @@ namespace UserRouting
             }
             if (theType == 12)
             {
-                PerformanceContract performanceContract = ReflectionObjectSerializer.GetInstance().Deserialize<PerformanceContract>(theInfo, 0);
+                PerformanceContract performanceContract = Serializer.GetInstance().Deserialize<PerformanceContract>(theInfo, 0);
                 serverRegistry.UpdateOnlineUserCount(aIP, performanceContract.OnlineCount);
                 return;
             }
@@ -160,25 +160,25 @@ namespace UserRouting
             }
             if (theType == 103)
             {
-                ApplicationServerInfo applicationServerInfo = ReflectionObjectSerializer.GetInstance().Deserialize<ApplicationServerInfo>(theInfo, 0);
+                ApplicationServerInfo applicationServerInfo = Serializer.GetInstance().Deserialize<ApplicationServerInfo>(theInfo, 0);
                 RegisterServer(applicationServerInfo);
                 return;
             }
             if (theType == 104)
             {
-                UserData userData4 = ReflectionObjectSerializer.GetInstance().Deserialize<UserData>(theInfo, 0);
+                UserData userData4 = Serializer.GetInstance().Deserialize<UserData>(theInfo, 0);
                 RegisterUser(userData4);
                 return;
             }
             if (theType == 105)
             {
-                List<UserData> list = ReflectionObjectSerializer.GetInstance().Deserialize<List<UserData>>(theInfo, 0);
+                List<UserData> list = Serializer.GetInstance().Deserialize<List<UserData>>(theInfo, 0);
                 AddUsers(list);
                 return;
             }
             if (theType == 106)
             {
-                UserAddressContract userAddressContract = ReflectionObjectSerializer.GetInstance().Deserialize<UserAddressContract>(theInfo, 0);
+                UserAddressContract userAddressContract = Serializer.GetInstance().Deserialize<UserAddressContract>(theInfo, 0);
                 SetUserP2PAddress(userAddressContract.UserID, userAddressContract.Address);
                 return;
             }
@@ -196,7 +196,7 @@ namespace UserRouting
             }
             if (theType == 107)
             {
-                UserTagContract userTagContract = ReflectionObjectSerializer.GetInstance().Deserialize<UserTagContract>(theInfo, 0);
+                UserTagContract userTagContract = Serializer.GetInstance().Deserialize<UserTagContract>(theInfo, 0);
                 ForwardToUser(userTagContract.UserID, userTagContract.Tag);
             }
         }
@@ -207,26 +207,26 @@ namespace UserRouting
             if (theType == 101)
             {
                 AcmsBaseInfo source = CreateAcmsBaseInfo();
-                array = ReflectionObjectSerializer.GetInstance().Serialize(source);
+                array = Serializer.GetInstance().Serialize(source);
                 return array;
             }
             if (theType == 110)
             {
                 int count = ReadOnlineUserCount();
-                array = ReflectionObjectSerializer.GetInstance().Serialize(count);
+                array = Serializer.GetInstance().Serialize(count);
                 return array;
             }
             if (theType == 111)
             {
                 List<string> userIDs = GetUserIds();
-                array = ReflectionObjectSerializer.GetInstance().Serialize(userIDs);
+                array = Serializer.GetInstance().Serialize(userIDs);
                 return array;
             }
             if (theType == 112)
             {
                 string userID = Encoding.UTF8.GetString(theInfo);
                 UserData userData2 = GetUser(userID);
-                array = ReflectionObjectSerializer.GetInstance().Serialize(userData2);
+                array = Serializer.GetInstance().Serialize(userData2);
                 return array;
             }
             if (theType == 113)
@@ -238,9 +238,9 @@ namespace UserRouting
             }
             if (theType == 114)
             {
-                List<string> list = ReflectionObjectSerializer.GetInstance().Deserialize<List<string>>(theInfo, 0);
+                List<string> list = Serializer.GetInstance().Deserialize<List<string>>(theInfo, 0);
                 List<string> obj = FilterExistingUsers(list);
-                array = ReflectionObjectSerializer.GetInstance().Serialize(obj);
+                array = Serializer.GetInstance().Serialize(obj);
                 return array;
             }
             if (theType == 115)
@@ -275,11 +275,11 @@ namespace UserRouting
                     if (serverID2 != aIP)
                     {
                         byte[] result = chatClient.GetProtocolHandler().qxhBgRDjUP2(serverID2, 126, theInfo);
-                        List<string> serverUserIDs = ReflectionObjectSerializer.GetInstance().Deserialize<List<string>>(result, 0);
+                        List<string> serverUserIDs = Serializer.GetInstance().Deserialize<List<string>>(result, 0);
                         allUserIDs.AddRange(serverUserIDs);
                     }
                 }
-                array = ReflectionObjectSerializer.GetInstance().Serialize(allUserIDs);
+                array = Serializer.GetInstance().Serialize(allUserIDs);
             }
             return array;
         }
@@ -296,7 +296,7 @@ namespace UserRouting
                 ServerID = user.AppServerID,
                 UserID = user.UserID
             };
-            byte[] info2 = ReflectionObjectSerializer.GetInstance().Serialize(userServerContract);
+            byte[] info2 = Serializer.GetInstance().Serialize(userServerContract);
             UserData userData = userManager.Get(user.UserID);
             userManager.Add(user.UserID, user);
             user.VCkx4QEsYIQ(new CbGeneric<UserData>(SendUserTag));
@@ -329,7 +329,7 @@ namespace UserRouting
                 UserID = user.UserID,
                 Tag = user.Tag
             };
-            byte[] info = ReflectionObjectSerializer.GetInstance().Serialize(userTagContract);
+            byte[] info = Serializer.GetInstance().Serialize(userTagContract);
             chatClient.GetProtocolHandler().Send(user.AppServerID, 124, info, true, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -373,7 +373,7 @@ namespace UserRouting
                 ServerID = userData.AppServerID,
                 UserID = userID
             };
-            byte[] info = ReflectionObjectSerializer.GetInstance().Serialize(userServerContract);
+            byte[] info = Serializer.GetInstance().Serialize(userServerContract);
             List<ApplicationServerInfo> all = serverRegistry.GetAllServers();
             foreach (ApplicationServerInfo appServer in all)
             {
@@ -439,7 +439,7 @@ namespace UserRouting
                 InformationType = theType,
                 Info = theInfo
             };
-            byte[] info = ReflectionObjectSerializer.GetInstance().Serialize(information2ServerContract);
+            byte[] info = Serializer.GetInstance().Serialize(information2ServerContract);
             foreach (string item in chatClient.GetConnectionInfo().GetOnlineUserList())
             {
                 chatClient.GetProtocolHandler().Send(item, 120, info, true, ActionTypeOnChannelIsBusy.Continue);
@@ -462,7 +462,7 @@ namespace UserRouting
                 InformationType = theType,
                 Info = theInfo
             };
-            byte[] info = ReflectionObjectSerializer.GetInstance().Serialize(information2ServerContract);
+            byte[] info = Serializer.GetInstance().Serialize(information2ServerContract);
             byte[] array = chatClient.GetProtocolHandler().qxhBgRDjUP2(aServerID, 122, info);
             return array;
         }
@@ -474,7 +474,7 @@ namespace UserRouting
                 InformationType = theType,
                 Info = theInfo
             };
-            byte[] info = ReflectionObjectSerializer.GetInstance().Serialize(information2ServerContract);
+            byte[] info = Serializer.GetInstance().Serialize(information2ServerContract);
             chatClient.GetProtocolHandler().Send(aServerID, 123, info, true, ActionTypeOnChannelIsBusy.Continue);
             bool result = true;
             return result;

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using ESBasic;
-using Serialization;
+using PropertySerialization;
 namespace UserServiceClient
 {
 	/// <summary>
@@ -72,13 +72,13 @@ namespace UserServiceClient
 		public AcmsBaseInfo GetServerInfo()
 		{
 			byte[] data = transport.RESGoseAnOt().YWAG7Kfscpt(101, null);
-			return Serializer.V7O77tq4E().oMZG17kg42W<AcmsBaseInfo>(data, 0);
+			return Serializer.GetInstance().Deserialize<AcmsBaseInfo>(data, 0);
 		}
 
 		public List<string> GetOnlineUserList()
 		{
 			byte[] data = transport.RESGoseAnOt().YWAG7Kfscpt(111, null);
-			return Serializer.V7O77tq4E().oMZG17kg42W<List<string>>(data, 0);
+			return Serializer.GetInstance().Deserialize<List<string>>(data, 0);
 		}
 
 		public UserData GetUserData(string userID)
@@ -87,7 +87,7 @@ namespace UserServiceClient
 			// reaches the transport.
 			byte[] bytes = Encoding.UTF8.GetBytes(userID);
 			byte[] data = transport.RESGoseAnOt().YWAG7Kfscpt(112, bytes);
-			UserData result = Serializer.V7O77tq4E().oMZG17kg42W<UserData>(data, 0);
+			UserData result = Serializer.GetInstance().Deserialize<UserData>(data, 0);
 			return result;
 		}
 
@@ -104,25 +104,25 @@ namespace UserServiceClient
 		{
 			byte[] bytes = Encoding.UTF8.GetBytes(userID);
 			byte[] data = transport.RESGoseAnOt().YWAG7Kfscpt(113, bytes);
-			bool result = Serializer.V7O77tq4E().oMZG17kg42W<bool>(data, 0);
+			bool result = Serializer.GetInstance().Deserialize<bool>(data, 0);
 			return result;
 		}
 
 		public void RegisterServer(ApplicationServerInfo serverInfo)
 		{
-			byte[] data = Serializer.V7O77tq4E().ym4G1uetg7B<ApplicationServerInfo>(serverInfo);
+			byte[] data = Serializer.GetInstance().Serialize<ApplicationServerInfo>(serverInfo);
 			transport.RESGoseAnOt().Send(103, data);
 		}
 
 		public void wyHGqWCgGHw(UserData userData)
 		{
-			byte[] data = Serializer.V7O77tq4E().ym4G1uetg7B<UserData>(userData);
+			byte[] data = Serializer.GetInstance().Serialize<UserData>(userData);
 			transport.RESGoseAnOt().Send(104, data);
 		}
 
 		public void wyHGqWCgGHw(List<UserData> userDataList)
 		{
-			byte[] data = Serializer.V7O77tq4E().ym4G1uetg7B<List<UserData>>(userDataList);
+			byte[] data = Serializer.GetInstance().Serialize<List<UserData>>(userDataList);
 			transport.RESGoseAnOt().Send(105, data);
 		}
 
@@ -130,9 +130,9 @@ namespace UserServiceClient
 		{
 			// Copies the sequence into a List so any IEnumerable serializes as List<string>; it is
 			// enumerated once, and a null argument throws ArgumentNullException.
-			byte[] data = Serializer.V7O77tq4E().ym4G1uetg7B<List<string>>(new List<string>(userIDs));
+			byte[] data = Serializer.GetInstance().Serialize<List<string>>(new List<string>(userIDs));
 			byte[] arg = transport.RESGoseAnOt().YWAG7Kfscpt(114, data);
-			return Serializer.V7O77tq4E().oMZG17kg42W<List<string>>(arg, 0);
+			return Serializer.GetInstance().Deserialize<List<string>>(arg, 0);
 		}
 
 		public void UpdateUserAddress(string userID, P2PAddress address)
@@ -140,7 +140,7 @@ namespace UserServiceClient
 			UserAddressContract userAddressContract = new UserAddressContract();
 			userAddressContract.UserID = userID;
 			userAddressContract.Address = address;
-			byte[] data = Serializer.V7O77tq4E().ym4G1uetg7B<UserAddressContract>(userAddressContract);
+			byte[] data = Serializer.GetInstance().Serialize<UserAddressContract>(userAddressContract);
 			transport.RESGoseAnOt().Send(106, data);
 		}
 
@@ -149,7 +149,7 @@ namespace UserServiceClient
 			UserTagContract userTagContract = new UserTagContract();
 			userTagContract.UserID = userID;
 			userTagContract.Tag = tag;
-			byte[] data = Serializer.V7O77tq4E().ym4G1uetg7B<UserTagContract>(userTagContract);
+			byte[] data = Serializer.GetInstance().Serialize<UserTagContract>(userTagContract);
 			transport.RESGoseAnOt().Send(107, data);
 		}
 
@@ -169,7 +169,7 @@ namespace UserServiceClient
 		{
 			byte[] data = Encoding.UTF8.GetBytes(userID);
 			byte[] arg = transport.RESGoseAnOt().YWAG7Kfscpt(117, data);
-			return Serializer.V7O77tq4E().oMZG17kg42W<List<string>>(arg, 0);
+			return Serializer.GetInstance().Deserialize<List<string>>(arg, 0);
 		}
 	}
 }

@@ -113,7 +113,7 @@ namespace e8YZ6bHWyWvB20DMHf6
                 this.m_thisIsDeviceCommunicationID,
                 this.MultimediaDeviceType,
                 0,//0表示VideoSizeRevisd状态
-                Serialization.Serializer.V7O77tq4E().ym4G1uetg7B<SOLTADEX.Passive.Video.CameraInfoContract>(infoContract),
+                PropertySerialization.Serializer.GetInstance().Serialize<SOLTADEX.Passive.Video.CameraInfoContract>(infoContract),
                 includeOwner);
         }
 
@@ -130,7 +130,7 @@ namespace e8YZ6bHWyWvB20DMHf6
                 this.m_thisIsDeviceCommunicationID,
                 this.MultimediaDeviceType,
                 0,//0表示VideoSizeRevisd状态
-                Serialization.Serializer.V7O77tq4E().ym4G1uetg7B<SOLTADEX.Passive.Video.CameraInfoContract>(infoContract),
+                PropertySerialization.Serializer.GetInstance().Serialize<SOLTADEX.Passive.Video.CameraInfoContract>(infoContract),
                 this.m_guestManager.yCka7xpZCR());
         }
 
@@ -672,7 +672,7 @@ namespace e8YZ6bHWyWvB20DMHf6
                             return;
                         }
 
-                        Size viewSize = Serialization.Serializer.V7O77tq4E().oMZG17kg42W<Size>(data, 0);
+                        Size viewSize = PropertySerialization.Serializer.GetInstance().Deserialize<Size>(data, 0);
                         this.m_videoCaptureWrap.RegisterSize(guestID, viewSize);
                         return;
                     }
@@ -695,7 +695,7 @@ namespace e8YZ6bHWyWvB20DMHf6
         {
             if (queryType == 0)
             {
-                return Serialization.Serializer.V7O77tq4E().ym4G1uetg7B<SOLTADEX.Passive.Video.CameraInfoContract>(new SOLTADEX.Passive.Video.CameraInfoContract(this.m_cameraAndScreenImp.VideoSizeRevised, this.m_needVideo));
+                return PropertySerialization.Serializer.GetInstance().Serialize<SOLTADEX.Passive.Video.CameraInfoContract>(new SOLTADEX.Passive.Video.CameraInfoContract(this.m_cameraAndScreenImp.VideoSizeRevised, this.m_needVideo));
             }
             // Every other query type returns null.
             return null;

@@ -12,7 +12,7 @@ using Ej1GFlCrL8kg7sqrLPL;
 using KRenudlUR41nP4GXlDv;
 using Localization;
 using ndZYILC01rjt63wksPx;
-using ObjectSerialization;
+using PropertySerialization;
 using ovwhsQiHuQ1BIcxwmLW;
 
 namespace j6g7Kci1eLX8bbHOeKI
@@ -357,7 +357,7 @@ namespace j6g7Kci1eLX8bbHOeKI
             BlobAndTagContract contract = new BlobAndTagContract(data, tag);
             // Data and tag are serialized together into one payload, then sent as an ordinary
             // fragmented BLOB under the rapid engine message type.
-            byte[] tempData = ReflectionObjectSerializer.GetInstance().Serialize<BlobAndTagContract>(contract);
+            byte[] tempData = Serializer.GetInstance().Serialize<BlobAndTagContract>(contract);
             this.SendFragments(remoteContractName, infoType, tempData, dataFragementSize, DeliveryMode.None, this.messageType.BlobByRapidEngine);
         }
 

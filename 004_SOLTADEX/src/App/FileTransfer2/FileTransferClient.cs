@@ -9,7 +9,7 @@ namespace App.FileTransfer2
     using ESBasic;
     using ESBasic.Loggers;
     using ESBasic.Helpers;
-    using ObjectSerialization;
+    using PropertySerialization;
     using FileTransfer;
     using Snapshots;
     class FileTransferClient: IFileTransferObserver
@@ -163,7 +163,7 @@ namespace App.FileTransfer2
                         logger.LogWithTime(string.Format("开始接收文件{0}", session.GetLocalPath()));
                     }
 
-                    FoldTransferingNextFileInfo info = ReflectionObjectSerializer.GetInstance().Deserialize<FoldTransferingNextFileInfo>(package.Data, 0);
+                    FoldTransferingNextFileInfo info = Serializer.GetInstance().Deserialize<FoldTransferingNextFileInfo>(package.Data, 0);
                     string relativePath = info.RelativeFilePath.Replace(FileHelper.GetFilePathSeparatorCharOpposite(), FileHelper.GetFilePathSeparatorChar());
                     string filePath = CombineUnderRoot(relativePath);
                     // Each file gets a new session under the same sessionId. Listeners are

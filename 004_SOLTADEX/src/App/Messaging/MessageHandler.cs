@@ -81,7 +81,7 @@ namespace App.Messaging
                     }
                     else if (this.MessageReceived != null)
                     {
-                        BlobAndTagContract blobAndTag = Serialization.Serializer.GetInstance().Deserialize<BlobAndTagContract>(blobResult.GetBlob(), 0);
+                        BlobAndTagContract blobAndTag = PropertySerialization.Serializer.GetInstance().Deserialize<BlobAndTagContract>(blobResult.GetBlob(), 0);
 
                         this.MessageReceived(sourceUserID, blobResult.GetInformationType(),
                                         blobAndTag.Message, blobAndTag.Tag);

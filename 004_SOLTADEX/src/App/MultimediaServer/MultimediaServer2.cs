@@ -17,7 +17,7 @@ namespace App.MultimediaServer
     using f0oUYlq2NQOL1qoifHe;
     using bAgfUTPQr20pgvTsJg1;
     using lA8favCDlTjOfjdJ0WF;
-    using ObjectSerialization;
+    using PropertySerialization;
 
     /// <summary>
     /// Server facade that answers queries and forwards sends to the chat host, chat session handler
@@ -117,14 +117,14 @@ namespace App.MultimediaServer
             {
                 // The whole payload, read from offset 0, is deserialized as one AudioMessage. This
                 // only happens when a handler is attached.
-                AudioMessage output = (ReflectionObjectSerializer.GetInstance().Deserialize<AudioMessage>(envelope.GetPayload(), 0));
+                AudioMessage output = (Serializer.GetInstance().Deserialize<AudioMessage>(envelope.GetPayload(), 0));
                 AudioMessagePostFailed(envelope.DestID, envelope.GetLabel(), output);
             }
         }
 
         public void SendAudioMessage(string receivedUserID, AudioMessage message)
         {
-            byte[] b = ReflectionObjectSerializer.GetInstance().Serialize<AudioMessage>(message);
+            byte[] b = Serializer.GetInstance().Serialize<AudioMessage>(message);
             chatHost.QR3BrfgVJLj().H7eBga2dVFO(receivedUserID, infoTypes.AudioMessage, b, 10240);
         }
         public void SendCustomizedMessage(string receivedUserID, int msgType, byte[] msg, string tag)
@@ -139,7 +139,7 @@ namespace App.MultimediaServer
                 {
                     MsgType = msgType,  Msg = msg, Tag = tag,
                 }; 
-                byte[] outMsg = ReflectionObjectSerializer.GetInstance().Serialize<CumtomMessageContract>(output);
+                byte[] outMsg = Serializer.GetInstance().Serialize<CumtomMessageContract>(output);
                 chatHost.QR3BrfgVJLj().Send(receivedUserID, infoTypes.CumtomMessage, outMsg);
                 break;
             }

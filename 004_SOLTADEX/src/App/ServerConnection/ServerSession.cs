@@ -16,7 +16,7 @@ using Hosting2;
 using InformationHandling;
 using Localization;
 using Network.Handlers;
-using ObjectSerialization;
+using PropertySerialization;
 using RoomQueries;
 using Transmission;
 using Transport3;
@@ -216,7 +216,7 @@ namespace App.ServerConnection
             {
                 case 0:
                     {
-                        TransferedMessageContract transferedMessageContract = ReflectionObjectSerializer.GetInstance().Deserialize<TransferedMessageContract>(info, 0);
+                        TransferedMessageContract transferedMessageContract = Serializer.GetInstance().Deserialize<TransferedMessageContract>(info, 0);
                         AcmsDefaults messageHeader = AcmsDefaults.Parse(transferedMessageContract.Msg, 0);
                         // The payload is wrapped in the received byte array without copying, using
                         // the lengths from the header that was just parsed from that same array.
@@ -227,7 +227,7 @@ namespace App.ServerConnection
                     }
                 case 1:
                     {
-                        TransferedMessageContract2 transferedMessageContract2 = ReflectionObjectSerializer.GetInstance().Deserialize<TransferedMessageContract2>(info, 0);
+                        TransferedMessageContract2 transferedMessageContract2 = Serializer.GetInstance().Deserialize<TransferedMessageContract2>(info, 0);
                         AcmsDefaults messageHeader = AcmsDefaults.Parse(transferedMessageContract2.Msg, 0);
                         DataBuffer dataBuffer = new DataBuffer(transferedMessageContract2.Msg, messageHeader.GetDataValidLen(), messageHeader.GetPrivateLen());
                         DataPacket receivedMessage = new DataPacket(messageHeader, dataBuffer, null);
@@ -242,7 +242,7 @@ namespace App.ServerConnection
                     }
                 case 2:
                     {
-                        TransferedDependentMessageContract transferedDependentMessageContract = ReflectionObjectSerializer.GetInstance().Deserialize<TransferedDependentMessageContract>(info, 0);
+                        TransferedDependentMessageContract transferedDependentMessageContract = Serializer.GetInstance().Deserialize<TransferedDependentMessageContract>(info, 0);
                         AcmsDefaults messageHeader = AcmsDefaults.Parse(transferedDependentMessageContract.Msg, 0);
                         DataBuffer dataBuffer = new DataBuffer(transferedDependentMessageContract.Msg, messageHeader.GetDataValidLen(), messageHeader.GetPrivateLen());
                         DataPacket receivedMessage = new DataPacket(messageHeader, dataBuffer, null);
@@ -270,19 +270,19 @@ namespace App.ServerConnection
                     }
                 case 127:
                     {
-                        UserServerContract userServerContract = ReflectionObjectSerializer.GetInstance().Deserialize<UserServerContract>(info, 0);
+                        UserServerContract userServerContract = Serializer.GetInstance().Deserialize<UserServerContract>(info, 0);
                         userServiceProxy.RaiseUserConnected(userServerContract.UserID, userServerContract.ServerID);
                         break;
                     }
                 case 128:
                     {
-                        UserServerContract userServerContract = ReflectionObjectSerializer.GetInstance().Deserialize<UserServerContract>(info, 0);
+                        UserServerContract userServerContract = Serializer.GetInstance().Deserialize<UserServerContract>(info, 0);
                         userServiceProxy.RaiseUserDisconnected(userServerContract.UserID, userServerContract.ServerID);
                         break;
                     }
                 case 120:
                     {
-                        Information2ServerContract information2ServerContract = ReflectionObjectSerializer.GetInstance().Deserialize<Information2ServerContract>(info, 0);
+                        Information2ServerContract information2ServerContract = Serializer.GetInstance().Deserialize<Information2ServerContract>(info, 0);
                         informationHandler.ForwardInformation(userID, information2ServerContract.InformationType, information2ServerContract.Info);
                         break;
                     }
@@ -294,13 +294,13 @@ namespace App.ServerConnection
                     }
                 case 123:
                     {
-                        Information2ServerContract information2ServerContract = ReflectionObjectSerializer.GetInstance().Deserialize<Information2ServerContract>(info, 0);
+                        Information2ServerContract information2ServerContract = Serializer.GetInstance().Deserialize<Information2ServerContract>(info, 0);
                         informationHandler.HandleInformation(userID, information2ServerContract.InformationType, information2ServerContract.Info);
                         break;
                     }
                 case 124:
                     {
-                        UserTagContract userTagContract = ReflectionObjectSerializer.GetInstance().Deserialize<UserTagContract>(info, 0);
+                        UserTagContract userTagContract = Serializer.GetInstance().Deserialize<UserTagContract>(info, 0);
                         UserData uData = userDirectory.GetUserData(userTagContract.UserID);
                         // A tag update for a user who is not on this node is ignored.
                         if (uData != null)
@@ -312,7 +312,7 @@ namespace App.ServerConnection
                     }
                 case 125:
                     {
-                        UserServerContract userServerContract = ReflectionObjectSerializer.GetInstance().Deserialize<UserServerContract>(info, 0);
+                        UserServerContract userServerContract = Serializer.GetInstance().Deserialize<UserServerContract>(info, 0);
                         userDirectory.KickOut(userServerContract.UserID, userServerContract.ServerID);
                         break;
                     }
@@ -326,7 +326,7 @@ namespace App.ServerConnection
         {
             if (informationType == 122)
             {
-                Information2ServerContract information2ServerContract = ReflectionObjectSerializer.GetInstance().Deserialize<Information2ServerContract>(info, 0);
+                Information2ServerContract information2ServerContract = Serializer.GetInstance().Deserialize<Information2ServerContract>(info, 0);
                 byte[] result = informationHandler.HandleQuery(userID, information2ServerContract.InformationType, information2ServerContract.Info);
                 return result;
             }
@@ -335,7 +335,7 @@ namespace App.ServerConnection
             {
                 string roomID = Encoding.UTF8.GetString(info);
                 List<string> list = listResolver.GetRoomMembers(roomID);
-                return ReflectionObjectSerializer.GetInstance().Serialize<List<string>>(list);
+                return Serializer.GetInstance().Serialize<List<string>>(list);
             }
 
             return null;
@@ -399,19 +399,19 @@ namespace App.ServerConnection
             TransferedMessageContract2 transferedMessageContract2 = new TransferedMessageContract2(message.ToBytes(), list, isTcp, action);
             // No target ID is given, so the cluster routes the message using the list inside the
             // contract.
-            messagingClient.GetChannelManager().Send(null, 1, ReflectionObjectSerializer.GetInstance().Serialize<TransferedMessageContract2>(transferedMessageContract2), true, action);
+            messagingClient.GetChannelManager().Send(null, 1, Serializer.GetInstance().Serialize<TransferedMessageContract2>(transferedMessageContract2), true, action);
         }
 
         public bool Transmit(string sourceUserID, Message message, string targetUserID, bool isTcp, ActionTypeOnChannelIsBusy action)
         {
             TransferedMessageContract transferedMessageContract = new TransferedMessageContract(message.ToBytes(), targetUserID, isTcp, action);
-            return messagingClient.GetChannelManager().Send(null, 0, ReflectionObjectSerializer.GetInstance().Serialize<TransferedMessageContract>(transferedMessageContract), true, action);
+            return messagingClient.GetChannelManager().Send(null, 0, Serializer.GetInstance().Serialize<TransferedMessageContract>(transferedMessageContract), true, action);
         }
 
         public bool Transmit(string sourceUserID, Message message, string targetUserID, string sessionID, int msgID, bool dependOnPre)
         {
             TransferedDependentMessageContract transferedDependentMessageContract = new TransferedDependentMessageContract(message.ToBytes(), targetUserID, sessionID, msgID, dependOnPre);
-            return messagingClient.GetChannelManager().Send(null, 2, ReflectionObjectSerializer.GetInstance().Serialize<TransferedDependentMessageContract>(transferedDependentMessageContract), true, ActionTypeOnChannelIsBusy.Continue);
+            return messagingClient.GetChannelManager().Send(null, 2, Serializer.GetInstance().Serialize<TransferedDependentMessageContract>(transferedDependentMessageContract), true, ActionTypeOnChannelIsBusy.Continue);
         }
 
         public bool CanTransmit(string sourceUserID, Message message)
@@ -439,7 +439,7 @@ namespace App.ServerConnection
             Information2ServerContract information2ServerContract = new Information2ServerContract();
             information2ServerContract.InformationType = informationType;
             information2ServerContract.Info = info;
-            byte[] data = ReflectionObjectSerializer.GetInstance().Serialize<Information2ServerContract>(information2ServerContract);
+            byte[] data = Serializer.GetInstance().Serialize<Information2ServerContract>(information2ServerContract);
             messagingClient.GetChannelManager().Send(userID, 123, data, true, ActionTypeOnChannelIsBusy.Continue);
             return true;
         }
@@ -480,7 +480,7 @@ namespace App.ServerConnection
                         // Only the user count is reported; both load figures are sent as zero. The
                         // report is skipped while the connection is down, and lastReportTime then
                         // keeps the time of the last report that was sent.
-                        messagingClient.GetChannelManager().Send(12, ReflectionObjectSerializer.GetInstance().Serialize<PerformanceContract>(new PerformanceContract(0f, 0f, userDirectory.UserCount)));
+                        messagingClient.GetChannelManager().Send(12, Serializer.GetInstance().Serialize<PerformanceContract>(new PerformanceContract(0f, 0f, userDirectory.UserCount)));
                         lastReportTime = DateTime.Now;
                     }
 

@@ -164,7 +164,7 @@ namespace App.Transfer2
                     if (this.myFileReceiver != null && this.myFileReceiver.FileSize() > this.myFileReceiver.BytesSent())
                         this.s_logger.LogWithTime(string.Format(ResourceStringDecoder.DecodeResourceString(27776), this.myFileReceiver.LocalPath()));
 
-                    FoldTransferingNextFileInfo info = Serialization.Serializer.GetInstance().Deserialize<FoldTransferingNextFileInfo>(package.Data, 0);
+                    FoldTransferingNextFileInfo info = PropertySerialization.Serializer.GetInstance().Deserialize<FoldTransferingNextFileInfo>(package.Data, 0);
                     string fileRelativePath = info.RelativeFilePath.Replace(FileHelper.GetFilePathSeparatorCharOpposite(), FileHelper.GetFilePathSeparatorChar());
                     string filePathToRetore = this.CombineWithinFolder(fileRelativePath);
                     this.myFileReceiver = new FileSender(this.s_logger, this.fileName, filePathToRetore, info.FileLength, this.senderUniqueID);

@@ -64,7 +64,7 @@ namespace Audio.Caching
             string audioID = obj.Arg1;
             // The whole payload is read from offset 0, and its frames are appended in list order
             // through the same path as WriteFrames.
-            AudioFrameBufferContract contract = Serialization.Serializer.GetInstance().Deserialize<AudioFrameBufferContract>(obj.Arg2, 0);
+            AudioFrameBufferContract contract = PropertySerialization.Serializer.GetInstance().Deserialize<AudioFrameBufferContract>(obj.Arg2, 0);
             for (int i = 0; i < contract.FrameList.Count; i++)
             {
                 this.AppendFrame(audioID, contract.FrameList[i]);

@@ -11,7 +11,7 @@ using SOLTADEX.Contracts;
 using SOLTADEX.Server;
 using Policies;
 using Resources;
-using Serialization;
+using PropertySerialization;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -128,7 +128,7 @@ namespace Chat.Gateway
                 this.GroupJoined(chatType, groupId, userId);
             }
             ChatGroupNotifyContract chatGroupNotifyContract = new ChatGroupNotifyContract(groupId, userId, chatType);
-            byte[] bytes = Serializer.Instance().Serialize<ChatGroupNotifyContract>(chatGroupNotifyContract);
+            byte[] bytes = Serializer.GetInstance().Serialize<ChatGroupNotifyContract>(chatGroupNotifyContract);
             foreach (string memberId in memberIds)
             {
                 if (memberId != userId)
@@ -145,7 +145,7 @@ namespace Chat.Gateway
                 this.GroupExited(chatType, groupId, userId);
             }
             ChatGroupNotifyContract chatGroupNotifyContract = new ChatGroupNotifyContract(groupId, userId, chatType);
-            byte[] bytes = Serializer.Instance().Serialize<ChatGroupNotifyContract>(chatGroupNotifyContract);
+            byte[] bytes = Serializer.GetInstance().Serialize<ChatGroupNotifyContract>(chatGroupNotifyContract);
             foreach (string memberId in memberIds)
             {
                 if (memberId != userId)
@@ -168,7 +168,7 @@ namespace Chat.Gateway
 
             if (informationType == this.infoTypes.CumtomMessage)
             {
-                CumtomMessageContract cumtomMessageContract = Serializer.Instance().Deserialize<CumtomMessageContract>(content, 0);
+                CumtomMessageContract cumtomMessageContract = Serializer.GetInstance().Deserialize<CumtomMessageContract>(content, 0);
                 if (this.MessageReceived != null)
                 {
                     this.MessageReceived(sourceUserId, cumtomMessageContract.MsgType, cumtomMessageContract.Msg, cumtomMessageContract.Tag);
@@ -178,7 +178,7 @@ namespace Chat.Gateway
 
             if (informationType == this.infoTypes.SessionBuilt)
             {
-                SessionBuiltContract sessionBuiltContract = Serializer.Instance().Deserialize<SessionBuiltContract>(content, 0);
+                SessionBuiltContract sessionBuiltContract = Serializer.GetInstance().Deserialize<SessionBuiltContract>(content, 0);
                 this.relationIndex.AddRelation(sourceUserId, sessionBuiltContract.DestUserID);
                 if (this.sink.GetUserManager().IsUserOnLine(sessionBuiltContract.DestUserID))
                 {
@@ -196,20 +196,20 @@ namespace Chat.Gateway
                     return;
                 }
                 SessionBuiltContract2 sessionBuiltContract2 = new SessionBuiltContract2(sessionBuiltContract.DestUserID, sourceUserId);
-                session.SendToSession(sessionId, 0, Serializer.Instance().Serialize<SessionBuiltContract2>(sessionBuiltContract2));
+                session.SendToSession(sessionId, 0, Serializer.GetInstance().Serialize<SessionBuiltContract2>(sessionBuiltContract2));
                 return;
             }
 
             if (informationType == this.infoTypes.ExitChatGroup)
             {
-                ChatGroupContract chatGroupContract = Serializer.Instance().Deserialize<ChatGroupContract>(content, 0);
+                ChatGroupContract chatGroupContract = Serializer.GetInstance().Deserialize<ChatGroupContract>(content, 0);
                 this.membershipTracker.UnregisterMember(sourceUserId, chatGroupContract.GroupID, chatGroupContract.ChatType);
                 return;
             }
 
             if (informationType == this.infoTypes.AudioFrameData2)
             {
-                BlobAndTagContract blobAndTagContract = Serializer.Instance().Deserialize<BlobAndTagContract>(content, 0);
+                BlobAndTagContract blobAndTagContract = Serializer.GetInstance().Deserialize<BlobAndTagContract>(content, 0);
                 string destUserId = blobAndTagContract.Tag;
                 if (this.guestFilter == null || this.guestFilter.Filter(MultimediaDeviceType.Microphone, sourceUserId, destUserId))
                 {
@@ -220,7 +220,7 @@ namespace Chat.Gateway
 
             if (informationType == this.infoTypes.VideoFrameData2)
             {
-                BlobAndTagContract blobAndTagContract = Serializer.Instance().Deserialize<BlobAndTagContract>(content, 0);
+                BlobAndTagContract blobAndTagContract = Serializer.GetInstance().Deserialize<BlobAndTagContract>(content, 0);
                 string destUserId = blobAndTagContract.Tag;
                 if (this.guestFilter == null || this.guestFilter.Filter(MultimediaDeviceType.Camera, sourceUserId, destUserId))
                 {
@@ -231,7 +231,7 @@ namespace Chat.Gateway
 
             if (informationType == this.infoTypes.VideoFrameData3)
             {
-                BlobAndTagContract blobAndTagContract = Serializer.Instance().Deserialize<BlobAndTagContract>(content, 0);
+                BlobAndTagContract blobAndTagContract = Serializer.GetInstance().Deserialize<BlobAndTagContract>(content, 0);
                 string destUserId = blobAndTagContract.Tag;
                 if (this.guestFilter == null || this.guestFilter.Filter(MultimediaDeviceType.Desktop, sourceUserId, destUserId))
                 {
@@ -242,7 +242,7 @@ namespace Chat.Gateway
 
             if (informationType == this.infoTypes.AudioFrameData2Broadcast)
             {
-                BlobAndTagContract blobAndTagContract = Serializer.Instance().Deserialize<BlobAndTagContract>(content, 0);
+                BlobAndTagContract blobAndTagContract = Serializer.GetInstance().Deserialize<BlobAndTagContract>(content, 0);
                 List<string> list = this.channelRegistry.GetGroupMembers(blobAndTagContract.Tag);
                 if (this.guestFilter != null)
                 {
@@ -261,9 +261,9 @@ namespace Chat.Gateway
 
             if (informationType == this.infoTypes.VideoFrameData2Broadcast)
             {
-                BroadcastVideoFrameContract broadcastContract = Serializer.Instance().Deserialize<BroadcastVideoFrameContract>(content, 0);
+                BroadcastVideoFrameContract broadcastContract = Serializer.GetInstance().Deserialize<BroadcastVideoFrameContract>(content, 0);
                 VideoFrameContract videoFrameContract = new VideoFrameContract(MultimediaDeviceType.Camera, broadcastContract.FrameIndex, broadcastContract.VideoQuality, broadcastContract.FrameData);
-                byte[] frameBytes = Serializer.Instance().Serialize<VideoFrameContract>(videoFrameContract);
+                byte[] frameBytes = Serializer.GetInstance().Serialize<VideoFrameContract>(videoFrameContract);
                 List<string> list = this.channelRegistry.GetGroupMembers(broadcastContract.GroupID);
                 if (this.guestFilter != null)
                 {
@@ -282,9 +282,9 @@ namespace Chat.Gateway
 
             if (informationType == this.infoTypes.VideoFrameData3Broadcast)
             {
-                BroadcastVideoFrameContract broadcastContract = Serializer.Instance().Deserialize<BroadcastVideoFrameContract>(content, 0);
+                BroadcastVideoFrameContract broadcastContract = Serializer.GetInstance().Deserialize<BroadcastVideoFrameContract>(content, 0);
                 VideoFrameContract videoFrameContract = new VideoFrameContract(MultimediaDeviceType.Desktop, broadcastContract.FrameIndex, broadcastContract.VideoQuality, broadcastContract.FrameData);
-                byte[] frameBytes = Serializer.Instance().Serialize<VideoFrameContract>(videoFrameContract);
+                byte[] frameBytes = Serializer.GetInstance().Serialize<VideoFrameContract>(videoFrameContract);
                 List<string> list = this.channelRegistry.GetGroupMembers(broadcastContract.GroupID);
                 if (this.guestFilter != null)
                 {
@@ -307,7 +307,7 @@ namespace Chat.Gateway
             int num = (deviceType == MultimediaDeviceType.Camera) ? ServerAdvancedOptions.Singleton.UnCompletedCount4DiscardVideoFrame : ServerAdvancedOptions.Singleton.UnCompletedCount4DiscardDesktopFrame;
             if (!isKeyFrame.HasValue)
             {
-                VideoFrameContract videoFrameContract = Serializer.Instance().Deserialize<VideoFrameContract>(frameBytes, 0);
+                VideoFrameContract videoFrameContract = Serializer.GetInstance().Deserialize<VideoFrameContract>(frameBytes, 0);
                 isKeyFrame = new bool?(videoFrameContract.FrameIndex == 0);
             }
             bool transmitted = this.sink.GetSocketWrapper().TransmitFrameData(destUserId, this.infoTypes.VideoFrameData, frameBytes, text, sourceUserId, num, !isKeyFrame.Value);
@@ -336,27 +336,27 @@ namespace Chat.Gateway
             {
                 SOLTADEXConfigurationContract omcsconfigurationContract = new SOLTADEXConfigurationContract(this.configuration);
                 omcsconfigurationContract.Code = SecurityHelper.MD5String(sourceUserId);
-                byte[] result = Serializer.Instance().Serialize<SOLTADEXConfigurationContract>(omcsconfigurationContract);
+                byte[] result = Serializer.GetInstance().Serialize<SOLTADEXConfigurationContract>(omcsconfigurationContract);
                 return result;
             }
             if (informationType == this.infoTypes.GetAuthorization)
             {
                 AuthorizationContract authorizationContract = new AuthorizationContract(DeviceAccessGate.BuildAllPermissions());
-                byte[] result2 = Serializer.Instance().Serialize<AuthorizationContract>(authorizationContract);
+                byte[] result2 = Serializer.GetInstance().Serialize<AuthorizationContract>(authorizationContract);
                 return result2;
             }
             if (informationType == this.infoTypes.RequestJoinChatGroup)
             {
-                ChatGroupContract chatGroupContract = Serializer.Instance().Deserialize<ChatGroupContract>(content, 0);
+                ChatGroupContract chatGroupContract = Serializer.GetInstance().Deserialize<ChatGroupContract>(content, 0);
                 List<string> list = this.membershipTracker.RegisterMember(sourceUserId, chatGroupContract.GroupID, chatGroupContract.ChatType);
-                byte[] result3 = Serializer.Instance().Serialize<List<string>>(list);
+                byte[] result3 = Serializer.GetInstance().Serialize<List<string>>(list);
                 return result3;
             }
             if (informationType == this.infoTypes.GetChatGroupMembers)
             {
-                ChatGroupContract chatGroupContract2 = Serializer.Instance().Deserialize<ChatGroupContract>(content, 0);
+                ChatGroupContract chatGroupContract2 = Serializer.GetInstance().Deserialize<ChatGroupContract>(content, 0);
                 List<string> list2 = this.membershipTracker.GetMembers(chatGroupContract2.ChatType, chatGroupContract2.GroupID);
-                byte[] result4 = Serializer.Instance().Serialize<List<string>>(list2);
+                byte[] result4 = Serializer.GetInstance().Serialize<List<string>>(list2);
                 return result4;
             }
             return null;

@@ -207,7 +207,7 @@ namespace Communication.Relay
                 // exists.
                 if (this.MessageReceived != null)
                 {
-                    BlobAndTagContract blobAndTag = global::Serialization.Serializer.V7O77tq4E().oMZG17kg42W<BlobAndTagContract>(blob.Rb4SkguNI7(), 0);
+                    BlobAndTagContract blobAndTag = global::PropertySerialization.Serializer.GetInstance().Deserialize<BlobAndTagContract>(blob.Rb4SkguNI7(), 0);
                     this.MessageReceived(msg.Header.UserID, blob.WydS75VnIt(), blobAndTag.Message, blobAndTag.Tag);
                 }
                 return;
@@ -454,7 +454,7 @@ namespace Communication.Relay
         internal void SendBlobAndTag(string userID, int informationType, byte[] blob, string tag, int fragmentSize)
         {
             BlobAndTagContract contract = new BlobAndTagContract(blob, tag);
-            byte[] content = global::Serialization.Serializer.V7O77tq4E().ym4G1uetg7B<BlobAndTagContract>(contract);
+            byte[] content = global::PropertySerialization.Serializer.GetInstance().Serialize<BlobAndTagContract>(contract);
             this.SendBlobFragments(userID, informationType, content, fragmentSize, this.messageTypeRoom.BlobByRapidEngine, null);
         }
 

@@ -14,7 +14,7 @@ using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application;
 using SOLTADEX.Communication.Plus.Application.Basic;
 using Resources;
-using Serialization;
+using PropertySerialization;
 using Transports;
 using ItkI9cK8K682GxY3DEM;
 using oFQsc2K3LO49ZkAPTJc;
@@ -269,7 +269,7 @@ namespace Conferencing.Client
             // someone is subscribed.
             if (infoType == this.soltadexInfoTypes.BroadcastNotify && this.NotifyReceived != null)
             {
-                NotifyContract contract = Serializer.V7O77tq4E().oMZG17kg42W<NotifyContract>(info, 0);
+                NotifyContract contract = Serializer.GetInstance().Deserialize<NotifyContract>(info, 0);
                 this.NotifyReceived(source, contract.MultimediaDeviceType, contract.NotifyType, contract.Content);
             }
         }
@@ -318,13 +318,13 @@ namespace Conferencing.Client
         private Authorization QueryAuthorization()
         {
             byte[] buff = this.communicator.RESGoseAnOt().YWAG7Kfscpt(this.soltadexInfoTypes.GetAuthorization, null);
-            AuthorizationContract contract = Serializer.V7O77tq4E().oMZG17kg42W<AuthorizationContract>(buff, 0);
+            AuthorizationContract contract = Serializer.GetInstance().Deserialize<AuthorizationContract>(buff, 0);
             return contract.Authorization;
         }
         private SOLTADEXConfiguration QueryConfiguration()
         {
             byte[] buff = this.communicator.RESGoseAnOt().YWAG7Kfscpt(this.soltadexInfoTypes.GetConfiguration, null);
-            return Serializer.V7O77tq4E().oMZG17kg42W<SOLTADEXConfigurationContract>(buff, 0);
+            return Serializer.GetInstance().Deserialize<SOLTADEXConfigurationContract>(buff, 0);
         }
 
         #region 最主要的接口
@@ -461,14 +461,14 @@ namespace Conferencing.Client
                     this.communicator.py9GogKjLeM().TKFGlUJHhkp(targetUser);
                 }
 
-                byte[] tempBuff = Serializer.V7O77tq4E().ym4G1uetg7B<DeviceTypeContract>(new DeviceTypeContract(targetDeviceType));
+                byte[] tempBuff = Serializer.GetInstance().Serialize<DeviceTypeContract>(new DeviceTypeContract(targetDeviceType));
                 byte[] buff = this.communicator.RESGoseAnOt().YWAG7Kfscpt(targetUser, this.soltadexInfoTypes.Connect, tempBuff);
-                ConnectResponseContract connectResponse = Serializer.V7O77tq4E().oMZG17kg42W<ConnectResponseContract>(buff, 0);
+                ConnectResponseContract connectResponse = Serializer.GetInstance().Deserialize<ConnectResponseContract>(buff, 0);
                 //连接成功
                 if (connectResponse.Result == ConnectResult.Succeed)
                 {
                     SessionBuiltContract contract = new SessionBuiltContract(targetUser);
-                    this.communicator.RESGoseAnOt().Send(this.soltadexInfoTypes.SessionBuilt, Serializer.V7O77tq4E().ym4G1uetg7B<SessionBuiltContract>(contract));
+                    this.communicator.RESGoseAnOt().Send(this.soltadexInfoTypes.SessionBuilt, Serializer.GetInstance().Serialize<SessionBuiltContract>(contract));
                 }
                 return connectResponse;
             }
@@ -498,7 +498,7 @@ namespace Conferencing.Client
                 Task.Run(() => this.DisconnectLocalDevice(dtype));
                 return;
             }
-            byte[] buff = Serializer.V7O77tq4E().ym4G1uetg7B<DeviceTypeContract>(new DeviceTypeContract(dtype));
+            byte[] buff = Serializer.GetInstance().Serialize<DeviceTypeContract>(new DeviceTypeContract(dtype));
             this.communicator.RESGoseAnOt().Send(targetUser, this.soltadexInfoTypes.Disconnect, buff, true, ActionTypeOnChannelIsBusy.Continue);
         }
         private void DisconnectLocalDevice(MultimediaDeviceType mdt)
@@ -514,7 +514,7 @@ namespace Conferencing.Client
             if (targetUser != this.strLoginName)
             {
                 CommandOrQueryContract contract = new CommandOrQueryContract(mdType, cType, command);
-                byte[] buff = Serializer.V7O77tq4E().ym4G1uetg7B<CommandOrQueryContract>(contract);
+                byte[] buff = Serializer.GetInstance().Serialize<CommandOrQueryContract>(contract);
                 this.communicator.RESGoseAnOt().Send(targetUser, this.soltadexInfoTypes.Command2Device, buff, true, ActionTypeOnChannelIsBusy.Continue);
             }
             else
@@ -536,7 +536,7 @@ namespace Conferencing.Client
             if (!isToSelf)
             {
                 CommandOrQueryContract contract = new CommandOrQueryContract(mdType, cType, command);
-                byte[] buff = Serializer.V7O77tq4E().ym4G1uetg7B<CommandOrQueryContract>(contract);
+                byte[] buff = Serializer.GetInstance().Serialize<CommandOrQueryContract>(contract);
                 reply = this.communicator.RESGoseAnOt().YWAG7Kfscpt(targetUser, this.soltadexInfoTypes.QueryDeviceInfo, buff);
             }
             else
@@ -554,7 +554,7 @@ namespace Conferencing.Client
         public void BroadcastNotify(string source, MultimediaDeviceType mdType, int nType, byte[] content, bool bSync)
         {
             NotifyContract contract = new NotifyContract(mdType, nType, content);
-            byte[] buff = Serializer.V7O77tq4E().ym4G1uetg7B<NotifyContract>(contract);
+            byte[] buff = Serializer.GetInstance().Serialize<NotifyContract>(contract);
             this.broadcastChannel.Broadcast(source, this.soltadexInfoTypes.BroadcastNotify, buff, ActionTypeOnChannelIsBusy.Continue);
             if (bSync && this.NotifyReceived != null)
             {
@@ -585,7 +585,7 @@ namespace Conferencing.Client
             else
             {
                 VideoFrameContract contract = new VideoFrameContract(mediaType, frameIndex, quality, frameData);
-                byte[] buff = Serializer.V7O77tq4E().ym4G1uetg7B<VideoFrameContract>(contract);
+                byte[] buff = Serializer.GetInstance().Serialize<VideoFrameContract>(contract);
 
                 // A direct channel takes the plain VideoFrameData type, which HandleInformation
                 // decodes on the receiving side and stamps with its own current time.
@@ -601,7 +601,7 @@ namespace Conferencing.Client
                     // device type lands in the second group unless this test changes.
                     int mediaTypeFlag = (mediaType == MultimediaDeviceType.Camera) ? this.soltadexInfoTypes.VideoFrameData2 : this.soltadexInfoTypes.VideoFrameData3;
                     BlobAndTagContract blob = new BlobAndTagContract(buff, loginnameOfSender);
-                    byte[] blobBuff = Serializer.V7O77tq4E().ym4G1uetg7B<BlobAndTagContract>(blob);
+                    byte[] blobBuff = Serializer.GetInstance().Serialize<BlobAndTagContract>(blob);
                     this.communicator.RESGoseAnOt().Send(null, mediaTypeFlag, blobBuff, true, ActionTypeOnChannelIsBusy.Continue);
                 }
             }
@@ -625,7 +625,7 @@ namespace Conferencing.Client
             else
             {
                 BlobAndTagContract audioFrame = new BlobAndTagContract(data, loginName);
-                byte[] buff = Serializer.V7O77tq4E().ym4G1uetg7B<BlobAndTagContract>(audioFrame);
+                byte[] buff = Serializer.GetInstance().Serialize<BlobAndTagContract>(audioFrame);
                 this.communicator.RESGoseAnOt().Send(null, this.soltadexInfoTypes.AudioFrameData2, buff, true, ActionTypeOnChannelIsBusy.Continue);
             }
         }
@@ -637,7 +637,7 @@ namespace Conferencing.Client
             // The sender name is carried inside the contract, and broadcasts always go through the
             // server (null target) even when a direct channel exists.
             BroadcastVideoFrameContract broadcastVideoFrame = new BroadcastVideoFrameContract(loginnameOfSender, frameIndex, quality, frameData);
-            byte[] buff = Serializer.V7O77tq4E().ym4G1uetg7B<BroadcastVideoFrameContract>(broadcastVideoFrame);
+            byte[] buff = Serializer.GetInstance().Serialize<BroadcastVideoFrameContract>(broadcastVideoFrame);
 
             // Camera uses the first broadcast type, and every other device type uses the second.
             int mediaTypeFlag = (mediaType == MultimediaDeviceType.Camera) ? this.soltadexInfoTypes.VideoFrameData2Broadcast : this.soltadexInfoTypes.VideoFrameData3Broadcast;
@@ -651,7 +651,7 @@ namespace Conferencing.Client
             // The sender name is attached as the tag, and the frame always goes through the
             // server.
             BlobAndTagContract audioFrame = new BlobAndTagContract(frameData, loginnameOfSender);
-            byte[] buff = Serializer.V7O77tq4E().ym4G1uetg7B<BlobAndTagContract>(audioFrame);
+            byte[] buff = Serializer.GetInstance().Serialize<BlobAndTagContract>(audioFrame);
             this.communicator.RESGoseAnOt().Send(null, this.soltadexInfoTypes.AudioFrameData2Broadcast, buff, true, ActionTypeOnChannelIsBusy.Continue);
         }
         /// <summary>
@@ -662,7 +662,7 @@ namespace Conferencing.Client
             if (targetUser != this.strLoginName)
             {
                 DeviceTypeContract contract = new DeviceTypeContract(mediaType);
-                byte[] buff = Serializer.V7O77tq4E().ym4G1uetg7B<DeviceTypeContract>(contract);
+                byte[] buff = Serializer.GetInstance().Serialize<DeviceTypeContract>(contract);
                 // The receiver's HandleInformation turns this message into its own
                 // DisconnectNotified event.
                 this.communicator.RESGoseAnOt().Send(targetUser, this.soltadexInfoTypes.DisconnectNotify, buff, true, ActionTypeOnChannelIsBusy.Continue);
@@ -686,7 +686,7 @@ namespace Conferencing.Client
                 this.AudioMessageReceived(message);
                 return;
             }
-            byte[] buff = Serializer.V7O77tq4E().ym4G1uetg7B<AudioMessage>(message);
+            byte[] buff = Serializer.GetInstance().Serialize<AudioMessage>(message);
             this.communicator.RESGoseAnOt().Send(targetUser, this.soltadexInfoTypes.AudioMessage, buff, true, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -699,11 +699,11 @@ namespace Conferencing.Client
         public System.Collections.Generic.List<string> JoinChatGroup(string loginName, ChatType chatType)
         {
             ChatGroupContract contract = new ChatGroupContract(loginName, chatType);
-            byte[] buff = Serializer.V7O77tq4E().ym4G1uetg7B<ChatGroupContract>(contract);
+            byte[] buff = Serializer.GetInstance().Serialize<ChatGroupContract>(contract);
             // This is a blocking request to the server (null target). The reply is decoded from
             // offset 0 as the list of login names.
             byte[] rtn = this.communicator.RESGoseAnOt().YWAG7Kfscpt(null, this.soltadexInfoTypes.RequestJoinChatGroup, buff);
-            System.Collections.Generic.List<string> returnValue = Serializer.V7O77tq4E().oMZG17kg42W<System.Collections.Generic.List<string>>(rtn, 0);
+            System.Collections.Generic.List<string> returnValue = Serializer.GetInstance().Deserialize<System.Collections.Generic.List<string>>(rtn, 0);
             return returnValue;
         }
         /// <summary>
@@ -712,7 +712,7 @@ namespace Conferencing.Client
         public void ExitChatGroup(string loginName, ChatType chatType)
         {
             ChatGroupContract contract = new ChatGroupContract(loginName, chatType);
-            byte[] buff = Serializer.V7O77tq4E().ym4G1uetg7B<ChatGroupContract>(contract);
+            byte[] buff = Serializer.GetInstance().Serialize<ChatGroupContract>(contract);
             // This is a one-way send, and the server returns no confirmation.
             this.communicator.RESGoseAnOt().Send(this.soltadexInfoTypes.ExitChatGroup, buff);
         }
@@ -723,11 +723,11 @@ namespace Conferencing.Client
         public System.Collections.Generic.List<string> GetChatGroupMembers(string loginName, ChatType chatType)
         {
             ChatGroupContract contract = new ChatGroupContract(loginName, chatType);
-            byte[] buff = Serializer.V7O77tq4E().ym4G1uetg7B<ChatGroupContract>(contract);
+            byte[] buff = Serializer.GetInstance().Serialize<ChatGroupContract>(contract);
             // This is a blocking request to the server, decoded from offset 0 as a list of login
             // names.
             byte[] rtn = this.communicator.RESGoseAnOt().YWAG7Kfscpt(null, this.soltadexInfoTypes.GetChatGroupMembers, buff);
-            System.Collections.Generic.List<string> memebers = Serializer.V7O77tq4E().oMZG17kg42W<System.Collections.Generic.List<string>>(rtn, 0);
+            System.Collections.Generic.List<string> memebers = Serializer.GetInstance().Deserialize<System.Collections.Generic.List<string>>(rtn, 0);
             return memebers;
         }
 
@@ -746,7 +746,7 @@ namespace Conferencing.Client
                     Msg = message,
                     Tag = tag,
                 };
-                byte[] buff = Serializer.V7O77tq4E().ym4G1uetg7B<CumtomMessageContract>(contract);
+                byte[] buff = Serializer.GetInstance().Serialize<CumtomMessageContract>(contract);
                 this.communicator.RESGoseAnOt().Send(targetUser, this.soltadexInfoTypes.CumtomMessage, buff, true, ActionTypeOnChannelIsBusy.Continue);
             }
             else
@@ -777,7 +777,7 @@ namespace Conferencing.Client
                 // malformed payload goes unnoticed.
                 if (this.VideoFrameReceived != null)
                 {
-                    VideoFrameContract videoFrameContract = Serializer.V7O77tq4E().oMZG17kg42W<VideoFrameContract>(info, 0);
+                    VideoFrameContract videoFrameContract = Serializer.GetInstance().Deserialize<VideoFrameContract>(info, 0);
                     this.VideoFrameReceived(source, videoFrameContract.MultimediaDeviceType, videoFrameContract.FrameIndex, videoFrameContract.VideoQuality, videoFrameContract.FrameData, DateTime.Now);
                 }
                 return;
@@ -794,21 +794,21 @@ namespace Conferencing.Client
             bool isDisconnect = infoType == this.soltadexInfoTypes.Disconnect;
             if (isDisconnect)
             {
-                DeviceTypeContract deviceContract = Serializer.V7O77tq4E().oMZG17kg42W<DeviceTypeContract>(info, 0);
+                DeviceTypeContract deviceContract = Serializer.GetInstance().Deserialize<DeviceTypeContract>(info, 0);
                 this.multimediaSocketProxy.OnDisconnect(source, deviceContract.MultimediaDeviceType);
                 return;
             }
             bool isCommandOrQuery = infoType == this.soltadexInfoTypes.Command2Device;//执行命令
             if (isCommandOrQuery)
             {
-                CommandOrQueryContract commandContract = Serializer.V7O77tq4E().oMZG17kg42W<CommandOrQueryContract>(info, 0);
+                CommandOrQueryContract commandContract = Serializer.GetInstance().Deserialize<CommandOrQueryContract>(info, 0);
                 this.multimediaSocketProxy.ti2GhyQPwai(source, commandContract.MultimediaDeviceType, commandContract.CommandType, commandContract.Command);
                 return;
             }
             bool isDisconnectNotify = infoType == this.soltadexInfoTypes.DisconnectNotify;
             if (isDisconnectNotify)
             {
-                DeviceTypeContract deviceContract = Serializer.V7O77tq4E().oMZG17kg42W<DeviceTypeContract>(info, 0);
+                DeviceTypeContract deviceContract = Serializer.GetInstance().Deserialize<DeviceTypeContract>(info, 0);
                 this.safeTrigger.Action<string, MultimediaDeviceType>(ResourceStringDecoder.DecodeResourceString(7696), this.DisconnectNotified, source, deviceContract.MultimediaDeviceType);
                 return;
             }
@@ -817,7 +817,7 @@ namespace Conferencing.Client
             {
                 if (this.AudioMessageReceived != null)
                 {
-                    AudioMessage message = Serializer.V7O77tq4E().oMZG17kg42W<AudioMessage>(info, 0);
+                    AudioMessage message = Serializer.GetInstance().Deserialize<AudioMessage>(info, 0);
                     this.AudioMessageReceived(message);
                 }
                 return;
@@ -825,21 +825,21 @@ namespace Conferencing.Client
             bool isJoinChatGroupNotify = infoType == this.soltadexInfoTypes.JoinChatGroupNotify;
             if (isJoinChatGroupNotify)
             {
-                ChatGroupNotifyContract groupContract = Serializer.V7O77tq4E().oMZG17kg42W<ChatGroupNotifyContract>(info, 0);
+                ChatGroupNotifyContract groupContract = Serializer.GetInstance().Deserialize<ChatGroupNotifyContract>(info, 0);
                 this.multimediaSocketProxy.haUGheiJcZn(groupContract.UserID, groupContract.GroupID, groupContract.ChatType);
                 return;
             }
             bool isExitChatGroupNotify = infoType == this.soltadexInfoTypes.ExitChatGroupNotify;
             if (isExitChatGroupNotify)
             {
-                ChatGroupNotifyContract groupContract = Serializer.V7O77tq4E().oMZG17kg42W<ChatGroupNotifyContract>(info, 0);
+                ChatGroupNotifyContract groupContract = Serializer.GetInstance().Deserialize<ChatGroupNotifyContract>(info, 0);
                 this.multimediaSocketProxy.F0MGhSEJTTy(groupContract.UserID, groupContract.GroupID, groupContract.ChatType);
                 return;
             }
             bool isCustomMessage = infoType == this.soltadexInfoTypes.CumtomMessage;
             if (isCustomMessage)
             {
-                CumtomMessageContract messageContract = Serializer.V7O77tq4E().oMZG17kg42W<CumtomMessageContract>(info, 0);
+                CumtomMessageContract messageContract = Serializer.GetInstance().Deserialize<CumtomMessageContract>(info, 0);
                 this.multimediaSocketProxy.nAKGhUWaPU3(source, messageContract.MsgType, messageContract.Msg, messageContract.Tag);
                 return;
             }
@@ -863,16 +863,16 @@ namespace Conferencing.Client
             bool isConnect = (querytype == this.soltadexInfoTypes.Connect);
             if (isConnect)
             {
-                DeviceTypeContract contract = Serializer.V7O77tq4E().oMZG17kg42W<DeviceTypeContract>(querycontent, 0);
+                DeviceTypeContract contract = Serializer.GetInstance().Deserialize<DeviceTypeContract>(querycontent, 0);
                 ConnectResponseContract connectResponseContract = this.multimediaSocketProxy.iJ8Ghabt5TL(source, contract.MultimediaDeviceType);
-                reply = Serializer.V7O77tq4E().ym4G1uetg7B<ConnectResponseContract>(connectResponseContract);
+                reply = Serializer.GetInstance().Serialize<ConnectResponseContract>(connectResponseContract);
                 return reply;
 
             }
             bool isQueryDeviceInfo = (querytype == this.soltadexInfoTypes.QueryDeviceInfo);
             if (isQueryDeviceInfo)
             {
-                CommandOrQueryContract commandContract = Serializer.V7O77tq4E().oMZG17kg42W<CommandOrQueryContract>(querycontent, 0);
+                CommandOrQueryContract commandContract = Serializer.GetInstance().Deserialize<CommandOrQueryContract>(querycontent, 0);
                 reply = this.multimediaSocketProxy.yvkGhtudXaL(source, commandContract.MultimediaDeviceType, commandContract.CommandType, commandContract.Command);
                 return reply;
             }

@@ -19,7 +19,7 @@ namespace Contacts.Client
     using AI60my7z2fMBgF4HrnV;
 
     using Naming;
-    using ObjectSerialization;
+    using PropertySerialization;
     /// <summary>
     /// Client side of contact queries and broadcasts; the message room, serializer, channel manager
     /// and channel ID must all be set before any request.
@@ -192,7 +192,7 @@ namespace Contacts.Client
             if (fragmentLen > 0)
             {
                 BlobAndTagContract blobTag = new BlobAndTagContract(info, contractID);
-                byte[] wholeBlob = ReflectionObjectSerializer.GetInstance().Serialize<BlobAndTagContract>(blobTag);
+                byte[] wholeBlob = Serializer.GetInstance().Serialize<BlobAndTagContract>(blobTag);
                 // A packet ID unique per client instance, even with concurrent calls, so fragments
                 // of different blobs are not mixed.
                 int pid = Interlocked.Increment(ref this.blobPacketID);

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using ObjectSerialization;
+using PropertySerialization;
 using Abstractions;
 using ESBasic;
 using ESBasic.Helpers;
@@ -108,7 +108,7 @@ namespace CoursewareTransfer.Client
 			{
 				return;
 			}
-			DownloadFileContract downloadFileContract = ReflectionObjectSerializer.GetInstance().Deserialize<DownloadFileContract>(info, 0);
+			DownloadFileContract downloadFileContract = Serializer.GetInstance().Deserialize<DownloadFileContract>(info, 0);
 			string text = string.Format(ResourceCipher.ReadEmbeddedString(21016), new object[]
 			{
 				this.localDirectory,
@@ -147,7 +147,7 @@ namespace CoursewareTransfer.Client
 			// The directory size is narrowed to int, so totals above int.MaxValue bytes do not
 			// arrive intact.
 			ResDirectoryContract o = new ResDirectoryContract(offspringFiles, (int)directorySize);
-			byte[] array = ReflectionObjectSerializer.GetInstance().Serialize<ResDirectoryContract>(o);
+			byte[] array = Serializer.GetInstance().Serialize<ResDirectoryContract>(o);
 			return array;
 		}
 

@@ -176,7 +176,7 @@ namespace Devices.Audio
 			if (deviceIndex == 1)
 			{
 				MicResponseContract micResponseContract = new MicResponseContract(OutputAudio);
-				return Serialization.Serializer.GetInstance().Serialize<MicResponseContract>(micResponseContract);
+				return PropertySerialization.Serializer.GetInstance().Serialize<MicResponseContract>(micResponseContract);
 			}
 			return null;
 		}

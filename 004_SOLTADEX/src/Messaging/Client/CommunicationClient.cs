@@ -59,7 +59,7 @@ using Relay;
 using RemoteSessions;
 using RoomQueries;
 using Rooms;
-using Serialization;
+using PropertySerialization;
 using Servers;
 using Session.Gateway;
 using Sessions;

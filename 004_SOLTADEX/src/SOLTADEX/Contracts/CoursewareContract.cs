@@ -59,7 +59,7 @@ namespace SOLTADEX.Contracts
         /// </summary>
         public string Serialize()
         {
-            byte[] buf = Serialization.Serializer.GetInstance().Serialize<Coursewares>(this);
+            byte[] buf = PropertySerialization.Serializer.GetInstance().Serialize<Coursewares>(this);
             return Convert.ToBase64String(buf);
         }
 
@@ -69,7 +69,7 @@ namespace SOLTADEX.Contracts
         public static Coursewares Deserialize(string base64)
         {
             byte[] buf = Convert.FromBase64String(base64);
-            return Serialization.Serializer.GetInstance().Deserialize<Coursewares>(buf, 0);
+            return PropertySerialization.Serializer.GetInstance().Deserialize<Coursewares>(buf, 0);
         }
 
     }

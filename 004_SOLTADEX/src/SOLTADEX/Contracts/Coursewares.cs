@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ObjectSerialization;
+using PropertySerialization;
 
 namespace SOLTADEX.Contracts
 {
@@ -51,7 +51,7 @@ namespace SOLTADEX.Contracts
         /// </summary>
         public string Serialize()
         {
-            byte[] bs = ReflectionObjectSerializer.GetInstance().SerializeObject<Coursewares>(this);
+            byte[] bs = Serializer.GetInstance().Serialize<Coursewares>(this);
 
             return Convert.ToBase64String(bs);
         }
@@ -63,7 +63,7 @@ namespace SOLTADEX.Contracts
         {
             // Throws FormatException on text that is not valid Base64.
             byte[] bs = Convert.FromBase64String(base64);
-            return ReflectionObjectSerializer.GetInstance().DeserializeObject<Coursewares>(bs, 0);
+            return Serializer.GetInstance().Deserialize<Coursewares>(bs, 0);
         }
     }
 }

@@ -29,14 +29,14 @@ namespace SOLTADEX.CoursewareTransfer
         public string Serialize()
         {
             // The serialized bytes are encoded as Base64 so they can travel inside a text comment.
-            byte[] buf = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Serialize<CoursewareTransferParameters>(this);
+            byte[] buf = PropertySerialization.Serializer.GetInstance().Serialize<CoursewareTransferParameters>(this);
             return Convert.ToBase64String(buf);
         }
 
         public static CoursewareTransferParameters Deserialize(string base64)
         {
             byte[] buf = Convert.FromBase64String(base64);
-            return ObjectSerialization.ReflectionObjectSerializer.GetInstance().Deserialize<CoursewareTransferParameters>(buf, 0);
+            return PropertySerialization.Serializer.GetInstance().Deserialize<CoursewareTransferParameters>(buf, 0);
         }
     }
 

@@ -1,7 +1,7 @@
 using System;
 using ESBasic;
 using System.Runtime.CompilerServices;
-using Serialization;
+using PropertySerialization;
 
 namespace SOLTADEX.CoursewareTransfer
 {

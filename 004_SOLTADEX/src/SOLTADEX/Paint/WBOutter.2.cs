@@ -16,7 +16,7 @@ using SOLTADEX.Passive.Service;
 using DataSending;
 using Naming;
 using Networking2;
-using ObjectSerialization;
+using PropertySerialization;
 
 
 namespace SOLTADEX.Paint
@@ -91,7 +91,7 @@ namespace SOLTADEX.Paint
                 // -1 makes WaitOne throw.
                 int timeoutMilliseconds = timeout4LoadContent * 1000;//毫秒计量的超时
                 this.communication.Send(PathUtil.PrependSeparator(RegistedAccountKey), senderID,
-                    ReflectionObjectSerializer.GetInstance().Serialize<RequestWorkContract>(new RequestWorkContract(this.RegistedAccountKey)));
+                    Serializer.GetInstance().Serialize<RequestWorkContract>(new RequestWorkContract(this.RegistedAccountKey)));
 
                 // The request is sent before waiting, so a response that arrives in between has
                 // already set mre and WaitOne returns at once.
@@ -123,13 +123,13 @@ namespace SOLTADEX.Paint
             if (!visible)
             {
                 this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.LaserPointerPositionChanged,
-                    ReflectionObjectSerializer.GetInstance().Serialize<PositionChangedContract>(new PositionChangedContract(null)), ActionTypeOnChannelIsBusy.Continue);
+                    Serializer.GetInstance().Serialize<PositionChangedContract>(new PositionChangedContract(null)), ActionTypeOnChannelIsBusy.Continue);
             }
         }
 
         public void OnLaserPointerPositionChanged(Point pos)
         {
-            byte[] arraybyte = ReflectionObjectSerializer.GetInstance().Serialize<PositionChangedContract>(new PositionChangedContract(pos));
+            byte[] arraybyte = Serializer.GetInstance().Serialize<PositionChangedContract>(new PositionChangedContract(pos));
 
             // Every broadcast in this class passes ActionTypeOnChannelIsBusy.Continue when the
             // channel is busy.
@@ -145,7 +145,7 @@ namespace SOLTADEX.Paint
         #region 视图和工作空间
         public void OnWorkSpaceScrollPositionChanged(Point pos)
         {
-            byte[] arraybyte = ReflectionObjectSerializer.GetInstance().Serialize<PositionChangedContract>(new PositionChangedContract(pos));
+            byte[] arraybyte = Serializer.GetInstance().Serialize<PositionChangedContract>(new PositionChangedContract(pos));
 
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.ScrollPositionChanged,
                 arraybyte, ActionTypeOnChannelIsBusy.Continue);
@@ -177,7 +177,7 @@ namespace SOLTADEX.Paint
             }
 
             TagChangedContract contract = new TagChangedContract(tagType, tag);
-            byte[] bs = ReflectionObjectSerializer.GetInstance().Serialize<TagChangedContract>(contract);
+            byte[] bs = Serializer.GetInstance().Serialize<TagChangedContract>(contract);
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.TagChanged, bs, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -187,7 +187,7 @@ namespace SOLTADEX.Paint
         /// <param name="view"></param>
         public void OnViewAdded(int pageID, IView view)
         {
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<AddViewContract>(new AddViewContract(pageID, view));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<AddViewContract>(new AddViewContract(pageID, view));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.AddView, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -197,7 +197,7 @@ namespace SOLTADEX.Paint
         public void OnViewRemoved(int pageID, string viewID)
         {
 
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<BasicViewContract>(new BasicViewContract(pageID, viewID));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<BasicViewContract>(new BasicViewContract(pageID, viewID));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.RemoveView, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
 
         }
@@ -208,7 +208,7 @@ namespace SOLTADEX.Paint
         /// </summary>
         public void OnViewsMoved(int pageID, List<string> views, int deltX, int deltY)
         {
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<MoveViewsContract>(new MoveViewsContract(pageID, views, deltX, deltY));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<MoveViewsContract>(new MoveViewsContract(pageID, views, deltX, deltY));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.MoveViews, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -219,7 +219,7 @@ namespace SOLTADEX.Paint
         /// <param name="endPt"></param>
         public void OnViewResized(int pageID, IResizeAction action, Point endPt)
         {
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<ResizeViewContract>(new ResizeViewContract(pageID, action, endPt));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<ResizeViewContract>(new ResizeViewContract(pageID, action, endPt));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.ResizeView, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
 
         }
@@ -229,38 +229,38 @@ namespace SOLTADEX.Paint
             // The four level changes share ChangeLevelContract. Only the broadcast type tells
             // TopMost, BottomMost, TopMove and BottomMove apart, so the type must match the
             // method.
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<ChangeLevelContract>(new ChangeLevelContract(pageID, viewID));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<ChangeLevelContract>(new ChangeLevelContract(pageID, viewID));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.TopMost, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
 
         public void OnViewBotMost(int pageID, string viewID)
         {
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<ChangeLevelContract>(new ChangeLevelContract(pageID, viewID));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<ChangeLevelContract>(new ChangeLevelContract(pageID, viewID));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.BottomMost, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
 
         public void OnViewTopStep(int pageID, string viewID)
         {
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<ChangeLevelContract>(new ChangeLevelContract(pageID, viewID));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<ChangeLevelContract>(new ChangeLevelContract(pageID, viewID));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.TopMove, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
 
         public void OnViewBotStep(int pageID, string viewID)
         {
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<ChangeLevelContract>(new ChangeLevelContract(pageID, viewID));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<ChangeLevelContract>(new ChangeLevelContract(pageID, viewID));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.BottomMove, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
 
 
         public void OnViewRotated(int pageID, string viewID, RotateAngle angle)
         {
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<RotateContract>(new RotateContract(pageID, viewID, angle));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<RotateContract>(new RotateContract(pageID, viewID, angle));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.Rotate, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
 
         public void OnPictureViewSetAsBackImage(int pageID, string viewID)
         {
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<BasicViewContract>(new BasicViewContract(pageID, viewID));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<BasicViewContract>(new BasicViewContract(pageID, viewID));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.PictureViewSetAsBackImage, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -272,7 +272,7 @@ namespace SOLTADEX.Paint
         /// <param name="lineWidth"></param>
         public void OnLineWidthChanged(int pageID, string viewID, float lineWidth)
         {
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<ChangeLineWidthContract>(new ChangeLineWidthContract(pageID, viewID, lineWidth));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<ChangeLineWidthContract>(new ChangeLineWidthContract(pageID, viewID, lineWidth));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.ChangeLineWidth, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -283,7 +283,7 @@ namespace SOLTADEX.Paint
         /// <param name="isDash"></param>
         public void OnLineDashChanged(int pageID, string viewID, bool isDash)
         {
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<ChangeLineDashContract>(new ChangeLineDashContract(pageID, viewID, isDash));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<ChangeLineDashContract>(new ChangeLineDashContract(pageID, viewID, isDash));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.ChangeLineDash, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -296,7 +296,7 @@ namespace SOLTADEX.Paint
         {
             // Line and fill colour share ChangeColorContract. The broadcast type, ChangeLineColor
             // or ChangeFilledColor, decides which colour a receiver changes.
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<ChangeColorContract>(new ChangeColorContract(pageID, viewID, color));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<ChangeColorContract>(new ChangeColorContract(pageID, viewID, color));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.ChangeLineColor, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -307,7 +307,7 @@ namespace SOLTADEX.Paint
         /// <param name="color"></param>
         public void OnFilledColorChanged(int pageID, string viewID, Color color)
         {
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<ChangeColorContract>(new ChangeColorContract(pageID, viewID, color));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<ChangeColorContract>(new ChangeColorContract(pageID, viewID, color));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.ChangeFilledColor, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -318,7 +318,7 @@ namespace SOLTADEX.Paint
         /// <param name="t2"></param>
         public void OnTextFontChanged(int pageID, string viewID, TextFont t2)
         {
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<ChangeFontContract>(new ChangeFontContract(pageID, viewID, t2));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<ChangeFontContract>(new ChangeFontContract(pageID, viewID, t2));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.ChangeTextFont, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -330,7 +330,7 @@ namespace SOLTADEX.Paint
         /// <param name="content"></param>
         public void OnContentChanged(int pageID, string viewID, string content)
         {
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<ChangeContentContract>(new ChangeContentContract(pageID, viewID, content));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<ChangeContentContract>(new ChangeContentContract(pageID, viewID, content));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.ChangeContent, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -352,7 +352,7 @@ namespace SOLTADEX.Paint
             }
 
 
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<RemovePageContract>(new RemovePageContract(pageID));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<RemovePageContract>(new RemovePageContract(pageID));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.RemovePage, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -372,7 +372,7 @@ namespace SOLTADEX.Paint
 
             // The page is serialized through CopyAndClearEventHandler rather than passed to the
             // serializer directly.
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<AddPageContract>(new AddPageContract(page.CopyAndClearEventHandler()));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<AddPageContract>(new AddPageContract(page.CopyAndClearEventHandler()));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.AddPage, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
 
         }
@@ -389,7 +389,7 @@ namespace SOLTADEX.Paint
         /// </summary>
         public void OnPageCleared(int pageID)
         {
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<ClearPageContract>(new ClearPageContract(pageID));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<ClearPageContract>(new ClearPageContract(pageID));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.ClearPage, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -400,7 +400,7 @@ namespace SOLTADEX.Paint
             {
                 return;
             }
-            byte[] arrayBytes = ReflectionObjectSerializer.GetInstance().Serialize<CurrentPageIndexChangedContract>(new CurrentPageIndexChangedContract(index));
+            byte[] arrayBytes = Serializer.GetInstance().Serialize<CurrentPageIndexChangedContract>(new CurrentPageIndexChangedContract(index));
             this.eventBroadcaster.Broadcast(RegistedAccountKey, this.broadcastTypes.CurrentPageIndexChanged, arrayBytes, ActionTypeOnChannelIsBusy.Continue);
         }
         #endregion

@@ -1,6 +1,6 @@
 using SOLTADEX.Communication.Basic;
 using ESBasic.Emit.DynamicBridge;
-using Serialization;
+using PropertySerialization;
 using Paths;
 using Object = System.Object;
 

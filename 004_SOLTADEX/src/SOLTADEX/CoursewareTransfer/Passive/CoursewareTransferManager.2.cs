@@ -17,7 +17,7 @@ using FileSendCallbacks;
 using FileTransfer6;
 using Localization;
 using MultimediaConference;
-using ObjectSerialization;
+using PropertySerialization;
 using ServerInfo;
 using Transport3;
 
@@ -286,7 +286,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
                     byte[] request = System.Text.Encoding.UTF8.GetBytes(this.serverRelativeDir);
                     byte[] response = this.passiveClientService.GetMessageChannel().Query(this.serverToken, this.FolderSyncInfoTypes.ReqDirectoryInfo, request);
 
-                    var resDirectoryContract = ReflectionObjectSerializer.GetInstance().Deserialize<ResDirectoryContract>(response, 0);
+                    var resDirectoryContract = Serializer.GetInstance().Deserialize<ResDirectoryContract>(response, 0);
                     this.fileNames = resDirectoryContract.Files;
                 }
 
@@ -321,7 +321,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
                 // Only the first file is requested here. Each later file is requested from
                 // fileEvents_FileTransCompleted, so files arrive strictly one at a time.
                 var wc = new DownloadFileContract(this.serverRelativeDir, this.fileNames[0]);
-                this.passiveClientService.GetMessageChannel().Send(serverToken, this.FolderSyncInfoTypes.DownloadFiles, ReflectionObjectSerializer.GetInstance().Serialize<DownloadFileContract>(wc));
+                this.passiveClientService.GetMessageChannel().Send(serverToken, this.FolderSyncInfoTypes.DownloadFiles, Serializer.GetInstance().Serialize<DownloadFileContract>(wc));
 
                 this.view.ShowNewTotalProgress(this.fileNames, 0, this.isDownloading);
             }
@@ -532,7 +532,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
                     if (this.isDownloading)
                     {
                         var wc = new DownloadFileContract(this.serverRelativeDir, this.fileNames[this.index]);
-                        this.passiveClientService.GetMessageChannel().Send(serverToken, this.FolderSyncInfoTypes.DownloadFiles, ReflectionObjectSerializer.GetInstance().Serialize<DownloadFileContract>(wc));
+                        this.passiveClientService.GetMessageChannel().Send(serverToken, this.FolderSyncInfoTypes.DownloadFiles, Serializer.GetInstance().Serialize<DownloadFileContract>(wc));
                         this.view.ShowNewTotalProgress(this.fileNames, this.index, this.isDownloading);
                     }
                     else

@@ -13,7 +13,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
     using App.Caching.Entries;
     using Conferencing.Client;
     using Resources;
-    using Serialization;
+    using PropertySerialization;
     using Transports;
     using JFmbrxx7jYF0myIjJVm;
     using uN8GoKxXW9JMSJMSDcD;

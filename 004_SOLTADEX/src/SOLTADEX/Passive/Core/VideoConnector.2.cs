@@ -7,7 +7,7 @@ using ESBasic;
 using System.ComponentModel;
 using WorkQueues;
 using Media.FrameBuffers;
-using ObjectSerialization;
+using PropertySerialization;
 using SOLTADEX.Passive.Video;
 using SOLTADEX.Passive.RemoteDesktop;
 using ESBasic.ObjectManagement;
@@ -381,7 +381,7 @@ namespace SOLTADEX.Passive.Core
             // rebuilds the decoder through Prepair before subscribers are told.
             if (this.MultimediaDeviceType == MultimediaDeviceType.Camera && _switch == 0)
             { 
-                CameraInfoContract info = ReflectionObjectSerializer.GetInstance().Deserialize<CameraInfoContract>(pData, 0);
+                CameraInfoContract info = Serializer.GetInstance().Deserialize<CameraInfoContract>(pData, 0);
                 //如果原来的视频大小与新的不同，则更新视频大小
                 if (info.VideoSize == this.videoSize)
                     return;
@@ -548,7 +548,7 @@ namespace SOLTADEX.Passive.Core
             // must be unwrapped first.
             if (this.multimediaDeviceType == MultimediaDeviceType.Desktop)
             {
-                DesktopFrameContract videoFrameContract = ReflectionObjectSerializer.GetInstance().Deserialize<DesktopFrameContract>(pkgData, 0);
+                DesktopFrameContract videoFrameContract = Serializer.GetInstance().Deserialize<DesktopFrameContract>(pkgData, 0);
                 frameData = videoFrameContract.FrameData;
                 this.cursorLoaction = videoFrameContract.MousePosition;
             }

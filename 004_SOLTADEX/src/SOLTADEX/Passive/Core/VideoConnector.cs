@@ -4,7 +4,7 @@ using ESBasic.Network.Video;
 using ESBasic.ObjectManagement;
 using Common.Support;
 using Resources;
-using Serialization;
+using PropertySerialization;
 using Threading.Dispatch;
 using VideoCodecFactories;
 using Newtonsoft.Json;

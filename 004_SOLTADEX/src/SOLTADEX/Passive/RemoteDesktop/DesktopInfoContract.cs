@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using SOLTADEX.Passive.Video;
-using Serialization;
+using PropertySerialization;
 
 namespace SOLTADEX.Passive.RemoteDesktop
 {
@@ -106,10 +106,10 @@ namespace SOLTADEX.Passive.RemoteDesktop
                 Buffer.BlockCopy(contract, 0, tmp, 0, contract.Length);
 
                 // Both paths deserialize from offset 0.
-                return Serializer.CreateByDefault().Deserialize<DesktopInfoContract>(tmp, 0);
+                return Serializer.GetInstance().Deserialize<DesktopInfoContract>(tmp, 0);
             }
 
-            return Serializer.CreateByDefault().Deserialize<DesktopInfoContract>(contract, 0);
+            return Serializer.GetInstance().Deserialize<DesktopInfoContract>(contract, 0);
         }
     }
 }

@@ -382,7 +382,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
         {
             if (!this.Connected || this.watchingOnly) return;
 
-            byte[] content = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(down, keyValue));
+            byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(down, keyValue));
             this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_KEYBOARD, content);
         }
 
@@ -394,7 +394,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (!this.hookKeyboard && keyValue == VK_MENU)
                 return;
 
-            byte[] content = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(true, keyValue));
+            byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(true, keyValue));
             this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_KEYBOARD, content);
         }
 
@@ -402,7 +402,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
         {
             if (!this.Connected || this.watchingOnly) return;
 
-            byte[] content = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(false, keyValue));
+            byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(false, keyValue));
             this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_KEYBOARD, content);
         }
 
@@ -411,7 +411,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (!this.Connected || this.watchingOnly) return;
 
 
-            byte[] content = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Serialize<MouseWheelContract>(new MouseWheelContract(wheelDelta));
+            byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<MouseWheelContract>(new MouseWheelContract(wheelDelta));
             this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_MOUSE_WHEEL, content);
         }
 
@@ -451,7 +451,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             // The bounds are inclusive: a point equal to the video width or height is still sent.
             if (location.X <= this.VideoSize.Width && location.Y <= this.VideoSize.Height)
             {
-                byte[] content = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Serialize<MousePressCommandContract>(new MousePressCommandContract(true, leftButton, location));
+                byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<MousePressCommandContract>(new MousePressCommandContract(true, leftButton, location));
                 this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_MOUSE_PRESS, content);
             }
         }
@@ -467,7 +467,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
                 return;
 
 
-            byte[] content = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Serialize<MousePressCommandContract>(new MousePressCommandContract(false, leftButton, location));
+            byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<MousePressCommandContract>(new MousePressCommandContract(false, leftButton, location));
             this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_MOUSE_PRESS, content);
         }
 
@@ -488,7 +488,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (hisPoint.X < 0 || hisPoint.Y < 0 || hisPoint.X > this.VideoSize.Width || hisPoint.Y > this.VideoSize.Height)
                 return;
 
-            byte[] content = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Serialize<MouseMoveContract>(new MouseMoveContract(hisPoint));
+            byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<MouseMoveContract>(new MouseMoveContract(hisPoint));
             this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_MOUSE_MOVED, content);
             // Updated only after a send. Small moves therefore add up against the last sent point
             // until they pass the threshold.
@@ -558,7 +558,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
                 return;
 
 
-            byte[] content = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Serialize<MousePressCommandContract>(new MousePressCommandContract(down, leftButton, location));
+            byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<MousePressCommandContract>(new MousePressCommandContract(down, leftButton, location));
             this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_MOUSE_PRESS, content);
         }
 
@@ -567,7 +567,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (this.watchingOnly)
                 return;
 
-            byte[] content = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(down, keyValue));
+            byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(down, keyValue));
             this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_KEYBOARD, content);
             
         }
@@ -585,7 +585,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
 
             if (location.X <= this.VideoSize.Width && location.Y <= this.VideoSize.Height)
             {
-                byte[] content = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Serialize<MouseMoveContract>(new MouseMoveContract(location));
+                byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<MouseMoveContract>(new MouseMoveContract(location));
                 this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_MOUSE_MOVED, content);
             }
 
@@ -596,7 +596,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (this.watchingOnly)
                 return;
 
-            byte[] content = ObjectSerialization.ReflectionObjectSerializer.GetInstance().Serialize<MouseWheelContract>(new MouseWheelContract(wheelDelta));
+            byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<MouseWheelContract>(new MouseWheelContract(wheelDelta));
             this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_MOUSE_WHEEL, content);
         }
 

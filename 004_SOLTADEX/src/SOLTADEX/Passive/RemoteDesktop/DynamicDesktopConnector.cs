@@ -298,7 +298,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (!this.Connected || this.mWatchingOnly)
                 return;
 
-            byte[] msg = Serialization.Serializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(keyDown, key));
+            byte[] msg = PropertySerialization.Serializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(keyDown, key));
             commandSender.SendCommand(this.destOwnerID, this.MultimediaDeviceType, (int)RemoteCommandType.SendKeyboard, msg);
         }
 
@@ -312,7 +312,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (!this.keyboardHookUsed && keyValue == AltKeyValue)
                 return;
 
-            byte[] msg = Serialization.Serializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(true, keyValue));
+            byte[] msg = PropertySerialization.Serializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(true, keyValue));
             commandSender.SendCommand(this.destOwnerID, this.MultimediaDeviceType, (int)RemoteCommandType.SendKeyboard, msg);
         }
         
@@ -321,7 +321,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (this.Connected == false || this.mWatchingOnly)
                 return;
 
-            byte[] msg = Serialization.Serializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(false, keyValue));
+            byte[] msg = PropertySerialization.Serializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(false, keyValue));
             commandSender.SendCommand(this.destOwnerID, this.MultimediaDeviceType, (int)RemoteCommandType.SendKeyboard, msg);
         }
 
@@ -349,7 +349,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
 
             // Press and release both use the SendMouseDown command. The first contract argument
             // tells them apart.
-            byte[] msg = Serialization.Serializer.GetInstance().Serialize<MousePressCommandContract>(new MousePressCommandContract(true, leftButton, ptLocation));
+            byte[] msg = PropertySerialization.Serializer.GetInstance().Serialize<MousePressCommandContract>(new MousePressCommandContract(true, leftButton, ptLocation));
             commandSender.SendCommand(this.destOwnerID, this.MultimediaDeviceType, (int)RemoteCommandType.SendMouseDown, msg);        
         }
         
@@ -361,7 +361,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (ptLocation.X > this.VideoSize.Width || ptLocation.Y > this.VideoSize.Height)
                 return;
 
-            byte[] msg = Serialization.Serializer.GetInstance().Serialize<MousePressCommandContract>(new MousePressCommandContract(false, leftButton, ptLocation));
+            byte[] msg = PropertySerialization.Serializer.GetInstance().Serialize<MousePressCommandContract>(new MousePressCommandContract(false, leftButton, ptLocation));
             commandSender.SendCommand(this.destOwnerID, this.MultimediaDeviceType, (int)RemoteCommandType.SendMouseDown, msg);   
         }
 
@@ -382,7 +382,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (ptLocation.X < 0 || ptLocation.Y < 0 || ptLocation.X > this.VideoSize.Width || ptLocation.Y > this.VideoSize.Height)
                 return;
 
-            byte[] msg = Serialization.Serializer.GetInstance().Serialize<MouseMoveContract>(new MouseMoveContract(ptLocation));
+            byte[] msg = PropertySerialization.Serializer.GetInstance().Serialize<MouseMoveContract>(new MouseMoveContract(ptLocation));
             commandSender.SendCommand(this.destOwnerID, this.MultimediaDeviceType, (int)RemoteCommandType.SendMouseMove, msg);
             this.mouseLastLocation = location;
         }
@@ -393,7 +393,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (!Connected || this.mWatchingOnly)
                 return;
 
-            byte[] msg = Serialization.Serializer.GetInstance().Serialize<MouseWheelContract>(new MouseWheelContract(wheelDelta));
+            byte[] msg = PropertySerialization.Serializer.GetInstance().Serialize<MouseWheelContract>(new MouseWheelContract(wheelDelta));
             commandSender.SendCommand(this.destOwnerID, this.MultimediaDeviceType, (int)RemoteCommandType.SendMouseWheel, msg);
         }
         
@@ -539,7 +539,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (location.X > this.VideoSize.Width || location.Y > this.VideoSize.Height)
                 return;
 
-            byte[] msg = Serialization.Serializer.GetInstance().Serialize<MousePressCommandContract>(new MousePressCommandContract(down, leftButton, location));
+            byte[] msg = PropertySerialization.Serializer.GetInstance().Serialize<MousePressCommandContract>(new MousePressCommandContract(down, leftButton, location));
             commandSender.SendCommand(this.destOwnerID, this.MultimediaDeviceType, (int)RemoteCommandType.SendMouseDown, msg);
         }
 
@@ -548,7 +548,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (this.mWatchingOnly)
                 return;
 
-            byte[] msg = Serialization.Serializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(down, keyValue));
+            byte[] msg = PropertySerialization.Serializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(down, keyValue));
             commandSender.SendCommand(this.destOwnerID, this.MultimediaDeviceType, (int)RemoteCommandType.SendKeyboard, msg);
         }
 
@@ -565,7 +565,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             // location is updated even when the point is out of range and nothing is sent.
             if (location.X <= this.VideoSize.Width && location.Y <= this.VideoSize.Height)
             {
-                byte[] msg = Serialization.Serializer.GetInstance().Serialize<MouseMoveContract>(new MouseMoveContract(location));
+                byte[] msg = PropertySerialization.Serializer.GetInstance().Serialize<MouseMoveContract>(new MouseMoveContract(location));
                 commandSender.SendCommand(this.destOwnerID, this.MultimediaDeviceType, (int)RemoteCommandType.SendMouseMove, msg);
             }
             this.mouseLastLocation = location;
@@ -576,7 +576,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (this.mWatchingOnly)
                 return;
 
-            byte[] msg = Serialization.Serializer.GetInstance().Serialize<MouseWheelContract>(new MouseWheelContract(wheelDelta));
+            byte[] msg = PropertySerialization.Serializer.GetInstance().Serialize<MouseWheelContract>(new MouseWheelContract(wheelDelta));
             commandSender.SendCommand(this.destOwnerID, this.MultimediaDeviceType, (int)RemoteCommandType.SendMouseWheel, msg);
         }
 

@@ -5,7 +5,7 @@ using ESBasic;
 using ESBasic.Loggers;
 using Hosting2;
 using Media.Devices;
-using ObjectSerialization;
+using PropertySerialization;
 using SOLTADEX;
 using SOLTADEX.Communication;
 using SOLTADEX.Communication.Basic;
@@ -110,7 +110,7 @@ namespace Soltadex.Server.Chat
             }
 
             ChatGroupNotifyContract contract = new ChatGroupNotifyContract(byWhom, ownerID, chatType);
-            byte[] infoBytes = ReflectionObjectSerializer.GetInstance().Serialize<ChatGroupNotifyContract>(contract);
+            byte[] infoBytes = Serializer.GetInstance().Serialize<ChatGroupNotifyContract>(contract);
             foreach (string memberID in memberIDs)
             {
                 if (memberID != byWhom)
@@ -132,7 +132,7 @@ namespace Soltadex.Server.Chat
             }
 
             ChatGroupNotifyContract contract = new ChatGroupNotifyContract(byWhom, ownerID, chatType);
-            byte[] infoBytes = ReflectionObjectSerializer.GetInstance().Serialize<ChatGroupNotifyContract>(contract);
+            byte[] infoBytes = Serializer.GetInstance().Serialize<ChatGroupNotifyContract>(contract);
             foreach (string memberID in memberIDs)
             {
                 if (memberID != byWhom)
@@ -155,7 +155,7 @@ namespace Soltadex.Server.Chat
 
             if (infoType == _infoTypes.CumtomMessage)
             {
-                CumtomMessageContract ctm = ReflectionObjectSerializer.GetInstance().Deserialize<CumtomMessageContract>(body, 0);
+                CumtomMessageContract ctm = Serializer.GetInstance().Deserialize<CumtomMessageContract>(body, 0);
                 if (CustomMessageReceived != null)
                 {
                     CustomMessageReceived(id, ctm.MsgType, ctm.Msg, ctm.Tag);
@@ -166,7 +166,7 @@ namespace Soltadex.Server.Chat
             if (infoType == _infoTypes.ExitChatGroup)
             {
 
-                var contract = ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Contracts.ChatGroupContract>(body, 0);
+                var contract = Serializer.GetInstance().Deserialize<SOLTADEX.Contracts.ChatGroupContract>(body, 0);
                 this._chatGroupManager.LeaveGroup(id, contract.GroupID, contract.ChatType);
                 return;
             }
@@ -174,7 +174,7 @@ namespace Soltadex.Server.Chat
             if (infoType == _infoTypes.SessionBuilt)
             {
 
-                SessionBuiltContract sbc = ReflectionObjectSerializer.GetInstance().Deserialize<SessionBuiltContract>(body, 0);
+                SessionBuiltContract sbc = Serializer.GetInstance().Deserialize<SessionBuiltContract>(body, 0);
                 this._clientSessionManager.AddRelation(id, sbc.DestUserID);
 
                 bool destIsOnline = this._server.GetUserManager().IsUserOnLine(sbc.DestUserID);
@@ -193,14 +193,14 @@ namespace Soltadex.Server.Chat
                 {
 
                     SessionBuiltContract2 sbc2 = new SessionBuiltContract2(sbc.DestUserID, id);
-                    connection.SendSessionData(remote, 0, ReflectionObjectSerializer.GetInstance().Serialize<SessionBuiltContract2>(sbc2));
+                    connection.SendSessionData(remote, 0, Serializer.GetInstance().Serialize<SessionBuiltContract2>(sbc2));
                 }
                 return;
             }
 
             if (infoType == _infoTypes.AudioFrameData2)
             {
-                BlobAndTagContract ctm = ReflectionObjectSerializer.GetInstance().Deserialize<BlobAndTagContract>(body, 0);
+                BlobAndTagContract ctm = Serializer.GetInstance().Deserialize<BlobAndTagContract>(body, 0);
                 string destUserID = ctm.Tag;
                 if (this.iGuestFilter != null && !this.iGuestFilter.Filter(MultimediaDeviceType.Microphone, id, destUserID))
                 {
@@ -212,7 +212,7 @@ namespace Soltadex.Server.Chat
 
             if (infoType == _infoTypes.VideoFrameData2)
             {
-                BlobAndTagContract ctm = ReflectionObjectSerializer.GetInstance().Deserialize<BlobAndTagContract>(body, 0);
+                BlobAndTagContract ctm = Serializer.GetInstance().Deserialize<BlobAndTagContract>(body, 0);
                 string destUserID = ctm.Tag;
                 if (this.iGuestFilter != null && !this.iGuestFilter.Filter(MultimediaDeviceType.Camera, id, destUserID))
                 {
@@ -224,7 +224,7 @@ namespace Soltadex.Server.Chat
 
             if (infoType == _infoTypes.VideoFrameData3)
             {
-                BlobAndTagContract ctm = ReflectionObjectSerializer.GetInstance().Deserialize<BlobAndTagContract>(body, 0);
+                BlobAndTagContract ctm = Serializer.GetInstance().Deserialize<BlobAndTagContract>(body, 0);
                 string destUserID = ctm.Tag;
                 if (this.iGuestFilter != null && !this.iGuestFilter.Filter(MultimediaDeviceType.Desktop, id, destUserID))
                 {
@@ -236,9 +236,9 @@ namespace Soltadex.Server.Chat
 
             if (infoType == _infoTypes.VideoFrameData2Broadcast)
             {
-                BroadcastVideoFrameContract bvfc = ReflectionObjectSerializer.GetInstance().Deserialize<BroadcastVideoFrameContract>(body, 0);
+                BroadcastVideoFrameContract bvfc = Serializer.GetInstance().Deserialize<BroadcastVideoFrameContract>(body, 0);
                 VideoFrameContract vfc = new VideoFrameContract(MultimediaDeviceType.Camera, bvfc.FrameIndex, bvfc.VideoQuality, bvfc.FrameData);
-                byte[] dataBytes = ReflectionObjectSerializer.GetInstance().Serialize<VideoFrameContract>(vfc);
+                byte[] dataBytes = Serializer.GetInstance().Serialize<VideoFrameContract>(vfc);
                 List<string> idList = this._broadcasterManager.GetGroupMemberIDs(bvfc.GroupID);
 
                 if (this.iGuestFilter != null)
@@ -261,9 +261,9 @@ namespace Soltadex.Server.Chat
 
             if (infoType == _infoTypes.VideoFrameData3Broadcast)
             {
-                BroadcastVideoFrameContract bvfc = ReflectionObjectSerializer.GetInstance().Deserialize<BroadcastVideoFrameContract>(body, 0);
+                BroadcastVideoFrameContract bvfc = Serializer.GetInstance().Deserialize<BroadcastVideoFrameContract>(body, 0);
                 VideoFrameContract vfc = new VideoFrameContract(MultimediaDeviceType.Desktop, bvfc.FrameIndex, bvfc.VideoQuality, bvfc.FrameData);
-                byte[] dataBytes = ReflectionObjectSerializer.GetInstance().Serialize<VideoFrameContract>(vfc);
+                byte[] dataBytes = Serializer.GetInstance().Serialize<VideoFrameContract>(vfc);
                 List<string> idList = this._broadcasterManager.GetGroupMemberIDs(bvfc.GroupID);
 
                 if (this.iGuestFilter != null)
@@ -287,7 +287,7 @@ namespace Soltadex.Server.Chat
             //音频广播
             if (infoType == _infoTypes.AudioFrameData2Broadcast)
             {
-                BlobAndTagContract ctm = ReflectionObjectSerializer.GetInstance().Deserialize<BlobAndTagContract>(body, 0);
+                BlobAndTagContract ctm = Serializer.GetInstance().Deserialize<BlobAndTagContract>(body, 0);
                 string chatGroupID = ctm.Tag;
                 List<string> idList = this._broadcasterManager.GetGroupMemberIDs(chatGroupID);
                 if (this.iGuestFilter != null)
@@ -313,7 +313,7 @@ namespace Soltadex.Server.Chat
             int unCompletedCount4Discard = mdt == MultimediaDeviceType.Camera ? ServerAdvancedOptions.Singleton.UnCompletedCount4DiscardVideoFrame : ServerAdvancedOptions.Singleton.UnCompletedCount4DiscardDesktopFrame;
             if (!first.HasValue)
             {
-                VideoFrameContract frame = ReflectionObjectSerializer.GetInstance().Deserialize<VideoFrameContract>(frameDataBytes, 0);
+                VideoFrameContract frame = Serializer.GetInstance().Deserialize<VideoFrameContract>(frameDataBytes, 0);
                 first = frame.FrameIndex == 0;
             }
             
@@ -351,7 +351,7 @@ namespace Soltadex.Server.Chat
                 SOLTADEXConfigurationContract configurationContract = new SOLTADEXConfigurationContract(_soltadexConfiguration);
                 configurationContract.Code = ESBasic.Security.SecurityHelper.MD5String(id);
 
-                responseData = ReflectionObjectSerializer.GetInstance().Serialize<SOLTADEXConfigurationContract>(configurationContract);
+                responseData = Serializer.GetInstance().Serialize<SOLTADEXConfigurationContract>(configurationContract);
                 return responseData;
             }
 
@@ -359,27 +359,27 @@ namespace Soltadex.Server.Chat
             {
 
                 AuthorizationContract auth = new AuthorizationContract(AccessPolicy.BuildAuthorization());
-                responseData = ReflectionObjectSerializer.GetInstance().Serialize<AuthorizationContract>(auth);
+                responseData = Serializer.GetInstance().Serialize<AuthorizationContract>(auth);
 
                 return responseData;
             }
 
             if (infoType == _infoTypes.RequestJoinChatGroup)
             {
-                var contract = ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Contracts.ChatGroupContract>(body, 0);
+                var contract = Serializer.GetInstance().Deserialize<SOLTADEX.Contracts.ChatGroupContract>(body, 0);
                 List<string> members = this._chatGroupManager.JoinGroup(id, contract.GroupID, contract.ChatType);
 
-                responseData = ReflectionObjectSerializer.GetInstance().Serialize<List<string>>(members);
+                responseData = Serializer.GetInstance().Serialize<List<string>>(members);
 
                 return responseData;
             }
 
             if (infoType == _infoTypes.GetChatGroupMembers)
             {
-                var contract = ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Contracts.ChatGroupContract>(body, 0);
+                var contract = Serializer.GetInstance().Deserialize<SOLTADEX.Contracts.ChatGroupContract>(body, 0);
                 List<string> members = this._chatGroupManager.GetGroupMembers(contract.ChatType, contract.GroupID);
 
-                responseData = ReflectionObjectSerializer.GetInstance().Serialize<List<string>>(members);
+                responseData = Serializer.GetInstance().Serialize<List<string>>(members);
 
                 return responseData;
             }
