@@ -97,7 +97,7 @@ internal partial class BeaconMessageType : MessageHeader, ICloneable
     }
 
 
-    #region IMessageHeader 成员
+    #region MessageHeader 成员
 
     /// <summary>
     /// Priority

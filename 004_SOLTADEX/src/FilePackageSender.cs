@@ -4,7 +4,7 @@ class FilePackageSender : FileSenderBase
 {
     private String ownerId;
     private ChannelManager channelManager;
-    private IMessageSerializer serializer;
+    private MessageCodec serializer;
     private Int32 messageType;
     private ChannelClients.IChannelClient channelClient;
 

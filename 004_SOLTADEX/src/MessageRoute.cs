@@ -1,5 +1,5 @@
 using System;
-using Addressing;
+using SOLTADEX.Communication.Basic;
 
 /// <summary>
 /// Source and destination user, message type and message ID of a message.

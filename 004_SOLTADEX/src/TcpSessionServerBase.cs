@@ -11,7 +11,7 @@ using SOLTADEX.Communication.Basic;
 using Networking;
 using ProxyConnector;
 using Resources;
-using Message = Messages3.Message;
+using Message = Message;
 
 /// <summary>
 /// Client TCP connection that dials directly or through a SOCKS5 connector, sends within size and

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using Message = AI60my7z2fMBgF4HrnV.Message;
+using Message = SOLTADEX.Communication.Basic.Message;
 using IMessageTransformer = MessageTransform.IMessageTransformer;
 
 namespace ChainedHandling

@@ -1,5 +1,4 @@
 using AB27K3HI5iSx2A42etB;
-using AI60my7z2fMBgF4HrnV;
 using ClientNetworking;
 using KRenudlUR41nP4GXlDv;
 using l3TRl47BmNrMobqICGo;
@@ -28,9 +27,9 @@ namespace ChannelMessaging
             this.messageTyper = value;
         }
 
-        private IMessageSerializer messageFactory;
+        private MessageCodec messageFactory;
 
-        public void SetMessageFactory(IMessageSerializer value)
+        public void SetMessageFactory(MessageCodec value)
         {
             this.messageFactory = value;
         }

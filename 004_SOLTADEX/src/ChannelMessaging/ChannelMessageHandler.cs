@@ -34,7 +34,7 @@ namespace ChannelMessaging
 			channelName = name;
 		}
 
-		protected override void uwrGq3qS4qk(N4HcmvZz7Ioumo6fWEF.Message message, IEnumerable<string> destUserIDs, bool post, ActionTypeOnChannelIsBusy action)
+		protected override void uwrGq3qS4qk(Message message, IEnumerable<string> destUserIDs, bool post, ActionTypeOnChannelIsBusy action)
 		{
 			try
 			{
@@ -47,7 +47,7 @@ namespace ChannelMessaging
 			}
 		}
 
-		protected override bool uwrGq3qS4qk(N4HcmvZz7Ioumo6fWEF.Message message, string destUserID, bool post, ActionTypeOnChannelIsBusy action)
+		protected override bool uwrGq3qS4qk(Message message, string destUserID, bool post, ActionTypeOnChannelIsBusy action)
 		{
 			try
 			{
@@ -62,7 +62,7 @@ namespace ChannelMessaging
 			}
 		}
 
-		protected override bool uwrGq3qS4qk(N4HcmvZz7Ioumo6fWEF.Message message, string destUserID, string destAddress, int timeout, bool post)
+		protected override bool uwrGq3qS4qk(Message message, string destUserID, string destAddress, int timeout, bool post)
 		{
 			try
 			{
@@ -75,7 +75,7 @@ namespace ChannelMessaging
 			}
 		}
 
-		protected override void ForwardEnvelope(N4HcmvZz7Ioumo6fWEF.Message message)
+		protected override void ForwardEnvelope(Message message)
 		{
 			try
 			{
@@ -87,7 +87,7 @@ namespace ChannelMessaging
 			}
 		}
 
-		public void ForwardToDestination(N4HcmvZz7Ioumo6fWEF.Message message)
+		public void ForwardToDestination(Message message)
 		{
 			// Sends to the header's own destination with post set and Continue when busy; the
 			// returned result is discarded.

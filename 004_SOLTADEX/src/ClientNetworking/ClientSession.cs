@@ -32,7 +32,7 @@ namespace ClientNetworking
         private string passwordOrToken;
 
         private BasicMessageTypeRoom basicMessageType;
-        private IMessageSerializer messageSerializer;
+        private MessageCodec messageSerializer;
         private ChannelManager channelManager;
         #endregion
 
@@ -57,7 +57,7 @@ namespace ClientNetworking
             set { this.basicMessageType = value; }
         }
 
-        public IMessageSerializer MessageSerializer
+        public MessageCodec MessageSerializer
         {
             set { this.messageSerializer = value; }
         }
@@ -74,7 +74,7 @@ namespace ClientNetworking
         public int Ping()
         {
             DateTime stime = DateTime.Now;
-            Message task = this.messageSerializer.YvCBsr6jOlK<ContactMessage>(this.passwordOrToken, this.basicMessageType.PingByServer, null);
+            Message task = this.messageSerializer.CreateMessage<ContactMessage>(this.passwordOrToken, this.basicMessageType.PingByServer, null);
             Message response = this.channelManager.mXmBIvPe8VY(task, this.basicMessageType.PingAck);
             // The elapsed time runs from before the message is built until the PingAck arrives, so
             // serialization time is included along with the network round trip. DateTime.Now is
@@ -91,7 +91,7 @@ namespace ClientNetworking
         public int PingByServer(string userName)
         {
             DateTime stime = DateTime.Now;
-            Message task = this.messageSerializer.YvCBsr6jOlK<ContactMessage>(this.passwordOrToken, this.basicMessageType.PingByServer, null, userName);
+            Message task = this.messageSerializer.CreateMessage<ContactMessage>(this.passwordOrToken, this.basicMessageType.PingByServer, null, userName);
             // This takes a different channel-manager call from Ping, though it uses the same
             // request and ack types. The target user travels as an extra argument, and the result
             // is still the full round trip through the server.
@@ -114,7 +114,7 @@ namespace ClientNetworking
 
             ActionTypeOnChannelIsBusy onBusy = ActionTypeOnChannelIsBusy.Continue;
             DateTime stime = DateTime.Now;
-            Message task = this.messageSerializer.YvCBsr6jOlK<ContactMessage>(this.passwordOrToken, this.basicMessageType.PingByP2PChannel, null, userName);
+            Message task = this.messageSerializer.CreateMessage<ContactMessage>(this.passwordOrToken, this.basicMessageType.PingByP2PChannel, null, userName);
 
             // The P2P channel is checked before any timing starts, so a missing channel throws
             // without sending anything. If the channel is busy, Continue is passed so the ping is
@@ -136,9 +136,9 @@ namespace ClientNetworking
         /// <returns></returns>
         public System.Net.IPEndPoint GetMyIPE()
         {
-            Message task = this.messageSerializer.YvCBsr6jOlK(this.passwordOrToken, this.basicMessageType.GetMyIPE);
+            Message task = this.messageSerializer.CreateMessage(this.passwordOrToken, this.basicMessageType.GetMyIPE);
             Message response = this.channelManager.mXmBIvPe8VY(task, this.basicMessageType.GetMyIPE);
-            UserIpeResContract con = this.messageSerializer.IbuBsslxv7X<UserIpeResContract>(response);
+            UserIpeResContract con = this.messageSerializer.ParseBody<UserIpeResContract>(response);
             // There is no null check here, unlike GetUserIPE, so a missing IP from the server
             // surfaces as an exception.
             System.Net.IPEndPoint ipe = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(con.IP.Trim()), con.Port);
@@ -152,9 +152,9 @@ namespace ClientNetworking
         /// <returns></returns>
         public System.Net.IPEndPoint GetUserIPE(string userID)
         {
-            Message t = this.messageSerializer.YvCBsr6jOlK(this.passwordOrToken, this.basicMessageType.GetUserIPE, new QueryIPEContract(userID));
+            Message t = this.messageSerializer.CreateMessage(this.passwordOrToken, this.basicMessageType.GetUserIPE, new QueryIPEContract(userID));
             Message response = this.channelManager.mXmBIvPe8VY(t, this.basicMessageType.GetUserIPE);
-            UserIpeResContract con = this.messageSerializer.IbuBsslxv7X<UserIpeResContract>(response);
+            UserIpeResContract con = this.messageSerializer.ParseBody<UserIpeResContract>(response);
             // A null IP from the server means the user could not be resolved, so null is returned
             // instead of an endpoint.
             if (con.IP == null) return null;
@@ -170,10 +170,10 @@ namespace ClientNetworking
         /// <returns>返回所有在线用户的ID列表</returns>
         public List<string> GetAllOnlineUsers()
         {
-            Message onlineUsers = this.messageSerializer.YvCBsr6jOlK(this.passwordOrToken, this.basicMessageType.GetAllOnlineUsers);
+            Message onlineUsers = this.messageSerializer.CreateMessage(this.passwordOrToken, this.basicMessageType.GetAllOnlineUsers);
             Message response = this.channelManager.mXmBIvPe8VY(onlineUsers, this.basicMessageType.GetAllOnlineUsers);
 
-            ResUsersContract con = this.messageSerializer.IbuBsslxv7X<ResUsersContract>(response);
+            ResUsersContract con = this.messageSerializer.ParseBody<ResUsersContract>(response);
             return con.UserList;
         }
 
@@ -185,9 +185,9 @@ namespace ClientNetworking
         public bool IsUserOnline(string userID)
         {
             QueryOnlineContract con = new QueryOnlineContract(userID);
-            Message task = this.messageSerializer.YvCBsr6jOlK(this.passwordOrToken, this.basicMessageType.QueryOnline, con);
+            Message task = this.messageSerializer.CreateMessage(this.passwordOrToken, this.basicMessageType.QueryOnline, con);
             Message response = this.channelManager.mXmBIvPe8VY(task, this.basicMessageType.QueryOnline);
-            ResOnlineContract onCon = this.messageSerializer.IbuBsslxv7X<ResOnlineContract>(response);
+            ResOnlineContract onCon = this.messageSerializer.ParseBody<ResOnlineContract>(response);
 
             return onCon.Online;
         }
@@ -205,11 +205,11 @@ namespace ClientNetworking
                 return new Dictionary<string, bool>();
             }
 
-            Message task = this.messageSerializer.YvCBsr6jOlK(this.passwordOrToken, this.basicMessageType.QueryOnlines, userIDs);
+            Message task = this.messageSerializer.CreateMessage(this.passwordOrToken, this.basicMessageType.QueryOnlines, userIDs);
             Message response = this.channelManager.mXmBIvPe8VY(task, this.basicMessageType.QueryOnlines);
             // The server's answer is returned exactly as deserialized. The code does not ensure
             // that every requested ID appears as a key.
-            Dictionary<string, bool> onlines = this.messageSerializer.IbuBsslxv7X<Dictionary<string, bool>>(response);
+            Dictionary<string, bool> onlines = this.messageSerializer.ParseBody<Dictionary<string, bool>>(response);
             return onlines;
         }
 
@@ -226,9 +226,9 @@ namespace ClientNetworking
             // The product key is read from the license singleton on every logon, so it must be
             // available before Logon is called.
             ReqLogonContract con = new ReqLogonContract(aesPasswordToLogon, userID, LicenseChecker.GetInstance().ProductKey);
-            Message task = this.messageSerializer.YvCBsr6jOlK(this.passwordOrToken, this.basicMessageType.Logon, con);
+            Message task = this.messageSerializer.CreateMessage(this.passwordOrToken, this.basicMessageType.Logon, con);
             Message response = this.channelManager.mXmBIvPe8VY(task, this.basicMessageType.Logon);
-            ResLogonContract logCon = this.messageSerializer.IbuBsslxv7X<ResLogonContract>(response);
+            ResLogonContract logCon = this.messageSerializer.ParseBody<ResLogonContract>(response);
 
             // The contract becomes a LogonFullResponse through an implicit conversion, so callers
             // never see the wire contract type.
@@ -243,9 +243,9 @@ namespace ClientNetworking
         public string QueryBeforeLogin(int queryType, string content)
         {
             QueryBeforeLoginContract con = new QueryBeforeLoginContract() { Content = content, QueryType = queryType };
-            Message task = this.messageSerializer.YvCBsr6jOlK(this.passwordOrToken, this.basicMessageType.QueryBeforeLogin, con);
+            Message task = this.messageSerializer.CreateMessage(this.passwordOrToken, this.basicMessageType.QueryBeforeLogin, con);
             Message response = this.channelManager.mXmBIvPe8VY(task, this.basicMessageType.QueryBeforeLogin);
-            ResQueryBeforeLoginContract logCon = this.messageSerializer.IbuBsslxv7X<ResQueryBeforeLoginContract>(response);
+            ResQueryBeforeLoginContract logCon = this.messageSerializer.ParseBody<ResQueryBeforeLoginContract>(response);
 
             return logCon.Response;
         }
@@ -256,7 +256,7 @@ namespace ClientNetworking
         public void SendHeartBeat()
         {
             // The send does not wait for a reply, so a heartbeat reports no failure to the caller.
-            Message task = this.messageSerializer.YvCBsr6jOlK<ContactMessage>(this.passwordOrToken, this.basicMessageType.HeartBeat, null, ResourceCipher.ReadEmbeddedString(23612), 0);
+            Message task = this.messageSerializer.CreateMessage<ContactMessage>(this.passwordOrToken, this.basicMessageType.HeartBeat, null, ResourceCipher.ReadEmbeddedString(23612), 0);
             this.channelManager.Send(task, false, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -267,7 +267,7 @@ namespace ClientNetworking
         {
             // This follows the same fire-and-forget pattern as the heartbeat: no reply is read and
             // no result is returned.
-            Message task = this.messageSerializer.YvCBsr6jOlK(this.passwordOrToken, this.basicMessageType.KickOut,
+            Message task = this.messageSerializer.CreateMessage(this.passwordOrToken, this.basicMessageType.KickOut,
                 new KickOutContract(userAccount), ResourceCipher.ReadEmbeddedString(23612));
 
             this.channelManager.Send(task, false, ActionTypeOnChannelIsBusy.Continue);

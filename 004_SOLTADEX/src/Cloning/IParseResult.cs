@@ -1,5 +1,5 @@
 using System;
-using ChatMessages;
+using SOLTADEX.Communication.Basic;
 using Encoding2;
 
 namespace Cloning
@@ -7,7 +7,7 @@ namespace Cloning
     /// <summary>
     /// A cloneable message header that also reports a connection kind.
     /// </summary>
-    interface IParseResult : IMessageHeader, ICloneable
+    interface IParseResult : MessageHeader, ICloneable
     {
         ConnectionKind GetConnectionKind();
     }

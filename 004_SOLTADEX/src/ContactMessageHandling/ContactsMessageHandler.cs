@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
-using AI60my7z2fMBgF4HrnV;
+using SOLTADEX.Communication.Basic;
 using AB27K3HI5iSx2A42etB;
 using H0IT07PttxluCKhXbZc;
 using KRenudlUR41nP4GXlDv;
@@ -20,7 +20,7 @@ namespace ContactMessageHandling
     {
         private BlobAssembler blobAssembler;
         private SOLTADEX.Communication.Plus.Application.Contacts.ContactsMessageTypeRoom contactsRoom;
-        private IMessageSerializer messageSerializer;
+        private MessageCodec messageSerializer;
         private ContactsClient contactsClient;
 
         public void SetContactsRoom(SOLTADEX.Communication.Plus.Application.Contacts.ContactsMessageTypeRoom room) => contactsRoom = room;
@@ -28,7 +28,7 @@ namespace ContactMessageHandling
         /// <summary>
         /// Set message Formatter.
         /// </summary>
-        public void SetMessageDeserializer(IMessageSerializer serializer) => messageSerializer = serializer;
+        public void SetMessageDeserializer(MessageCodec serializer) => messageSerializer = serializer;
 
         public void SetContactNotifier(ContactsClient client) => contactsClient = client;
 

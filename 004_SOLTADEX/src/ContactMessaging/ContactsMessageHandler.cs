@@ -13,7 +13,7 @@ namespace ContactMessaging
 
 		private SOLTADEX.Communication.Plus.Application.Contacts.ContactsMessageTypeRoom contactsMessageTypes;
 
-		private Messaging7.MessageCodec contractExtractor;
+		private SOLTADEX.Communication.Basic.MessageCodec contractExtractor;
 
 		private HLgR5aKCRKlf9S82mBF.ContactsClient eventSink;
 
@@ -22,7 +22,7 @@ namespace ContactMessaging
 			contactsMessageTypes = a;
 		}
 
-		public void SetContractExtractor(Messaging7.MessageCodec a)
+		public void SetContractExtractor(SOLTADEX.Communication.Basic.MessageCodec a)
 		{
 			contractExtractor = a;
 		}
@@ -43,23 +43,23 @@ namespace ContactMessaging
 		/// <summary>
 		/// Every branch, including an unmatched type, returns null.
 		/// </summary>
-		public Messages3.Message ProcessMessage(Messages3.Message a)
+		public SOLTADEX.Communication.Basic.Message ProcessMessage(SOLTADEX.Communication.Basic.Message a)
 		{
 			if (a.Header.MessageType == contactsMessageTypes.ContactsConnectedNotify)
 			{
-				SOLTADEX.Communication.Plus.Application.Contacts.UserContract userContract = contractExtractor.iG6GooxFKEF<SOLTADEX.Communication.Plus.Application.Contacts.UserContract>(a);
+				SOLTADEX.Communication.Plus.Application.Contacts.UserContract userContract = contractExtractor.ParseBody<SOLTADEX.Communication.Plus.Application.Contacts.UserContract>(a);
 				eventSink.RaiseNotice(userContract.UserID);
 				return null;
 			}
 			if (a.Header.MessageType == contactsMessageTypes.ContactsOfflineNotify)
 			{
-				SOLTADEX.Communication.Plus.Application.Contacts.UserContract userContract2 = contractExtractor.iG6GooxFKEF<SOLTADEX.Communication.Plus.Application.Contacts.UserContract>(a);
+				SOLTADEX.Communication.Plus.Application.Contacts.UserContract userContract2 = contractExtractor.ParseBody<SOLTADEX.Communication.Plus.Application.Contacts.UserContract>(a);
 				eventSink.RaiseStatusChanged(userContract2.UserID);
 				return null;
 			}
 			if (a.Header.MessageType == contactsMessageTypes.BroadcastByServer)
 			{
-				SOLTADEX.Communication.Plus.Application.Contacts.BroadcastContract broadcastContract = contractExtractor.iG6GooxFKEF<SOLTADEX.Communication.Plus.Application.Contacts.BroadcastContract>(a);
+				SOLTADEX.Communication.Plus.Application.Contacts.BroadcastContract broadcastContract = contractExtractor.ParseBody<SOLTADEX.Communication.Plus.Application.Contacts.BroadcastContract>(a);
 				// A sender ID equal to a fixed resource string reaches the sink as null.
 				string broadcasterID = (a.Header.UserID == Resources.ResourceStringDecoder.DecodeResourceString(23612)) ? null : a.Header.UserID;
 				eventSink.RaiseBroadcastReceived(broadcasterID, broadcastContract.GroupID, broadcastContract.InformationType, broadcastContract.Content, broadcastContract.Tag);
@@ -71,7 +71,7 @@ namespace ContactMessaging
 				// still gets the raw header ID.
 				string sourceUserID = TextUtilities.PathResolver.IsEmptyOrRooted(a.Header.UserID) ? null : a.Header.UserID;
 				string destUserID = a.Header.DestUserID;
-				SOLTADEX.Communication.Plus.Application.BlobFragmentContract blobFragmentContract = contractExtractor.iG6GooxFKEF<SOLTADEX.Communication.Plus.Application.BlobFragmentContract>(a);
+				SOLTADEX.Communication.Plus.Application.BlobFragmentContract blobFragmentContract = contractExtractor.ParseBody<SOLTADEX.Communication.Plus.Application.BlobFragmentContract>(a);
 				KFW5LsESMVW70DwSYJG.BlobFragmentResult blobFragmentResult = blobFragmentAssembler.GkcDFK9S1O(a.Header.UserID, a.Header.DestUserID, blobFragmentContract);
 				// On a null result nothing is raised for this fragment.
 				if (blobFragmentResult != null)

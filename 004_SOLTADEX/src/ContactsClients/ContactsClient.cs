@@ -26,7 +26,7 @@ namespace ContactsClients
         /// <summary>
         /// 数据传输代理
         /// </summary>
-        private Messaging7.MessageCodec clientProxy;
+        private MessageCodec clientProxy;
 
         /// <summary>
         /// 异步等待器
@@ -56,7 +56,7 @@ namespace ContactsClients
             this.contactsMessageTypeRoom = room;
         }
 
-        public void SetMessageCodec(Messaging7.MessageCodec codec)
+        public void SetMessageCodec(MessageCodec codec)
         {
             this.clientProxy = codec;
         }
@@ -174,9 +174,9 @@ namespace ContactsClients
         private List<string> GetOnlineUserListByContractName(string contractName, bool getAll)
         {
             ReqContactsContract reqContract = new ReqContactsContract(getAll, contractName);
-            Messages3.Message rm = this.clientProxy.BWGGoq34MIv<ReqContactsContract>(this.myKey, this.contactsMessageTypeRoom.GetContracts, reqContract);
-            Messages3.Message returnMessage = this.syncWaitor.eeZGVwQK0Me(rm, this.contactsMessageTypeRoom.GetContracts);
-            ResContactsContract resContract = this.clientProxy.iG6GooxFKEF<ResContactsContract>(returnMessage);
+            Message rm = this.clientProxy.CreateMessage<ReqContactsContract>(this.myKey, this.contactsMessageTypeRoom.GetContracts, reqContract);
+            Message returnMessage = this.syncWaitor.eeZGVwQK0Me(rm, this.contactsMessageTypeRoom.GetContracts);
+            ResContactsContract resContract = this.clientProxy.ParseBody<ResContactsContract>(returnMessage);
             return resContract.UserList;
 
         }
@@ -192,9 +192,9 @@ namespace ContactsClients
             string user2;
             // 澄清渠道名称
             user2 = TextUtilities.PathResolver.PrefixWithSeparator(user);
-            Messages3.Message ret = this.clientProxy.BWGGoq34MIv<GroupContract>(this.myKey, this.contactsMessageTypeRoom.GetGroupMembers, new GroupContract(user), user2);
-            Messages3.Message returnMessage = this.syncWaitor.eeZGVwQK0Me(ret, this.contactsMessageTypeRoom.GetGroupMembers);
-            Groupmates g = this.clientProxy.iG6GooxFKEF<GroupmatesContract>(returnMessage);
+            Message ret = this.clientProxy.CreateMessage<GroupContract>(this.myKey, this.contactsMessageTypeRoom.GetGroupMembers, new GroupContract(user), user2);
+            Message returnMessage = this.syncWaitor.eeZGVwQK0Me(ret, this.contactsMessageTypeRoom.GetGroupMembers);
+            Groupmates g = this.clientProxy.ParseBody<GroupmatesContract>(returnMessage);
             return g;
 
         }
@@ -208,7 +208,7 @@ namespace ContactsClients
             string realChannel;
             // 澄清渠道名称
             realChannel = TextUtilities.PathResolver.PrefixWithSeparator(channel);
-            Messages3.Message ret = this.clientProxy.BWGGoq34MIv<BroadcastContract>(this.myKey, this.contactsMessageTypeRoom.BroadcastByServer, bc, realChannel);
+            Message ret = this.clientProxy.CreateMessage<BroadcastContract>(this.myKey, this.contactsMessageTypeRoom.BroadcastByServer, bc, realChannel);
             this.syncWaitor.mT0Go2njhuT(ret, true, actionType);
         }
 
@@ -275,7 +275,7 @@ namespace ContactsClients
                 // has the final flag set.
                 BlobFragmentContract bfc = new BlobFragmentContract(tagID, blobDataID, i, frag, (i == count - 1)); //多分片中的每一份数据
 
-                Messages3.Message ret = this.clientProxy.BWGGoq34MIv<BlobFragmentContract>(this.myKey, this.contactsMessageTypeRoom.BroadcastBlob, bfc, realChannel);
+                Message ret = this.clientProxy.CreateMessage<BlobFragmentContract>(this.myKey, this.contactsMessageTypeRoom.BroadcastBlob, bfc, realChannel);
                 bool b = this.syncWaitor.mT0Go2njhuT(ret, false, ActionTypeOnChannelIsBusy.Continue);
                 // A false result aborts the remaining fragments with an exception, and fragments
                 // already sent are not recalled.

@@ -12,9 +12,9 @@ namespace DynamicGroupHandlers
         private  DynamicGroupMessageTypeRoom messageTypes;
         [MethodImpl(MethodImplOptions.NoInlining)]
         public  void SetMessageTypes(DynamicGroupMessageTypeRoom  a){messageTypes =  a;}
-        private  Messaging7.MessageCodec decoder;
+        private  SOLTADEX.Communication.Basic.MessageCodec decoder;
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public  void SetDecoder( Messaging7.MessageCodec  a){decoder =  a;}
+        public  void SetDecoder( SOLTADEX.Communication.Basic.MessageCodec  a){decoder =  a;}
         private  App.DynamicGroups.DynamicGroupClient groupService;
         [MethodImpl(MethodImplOptions.NoInlining)]
         public  void SetGroupService( App.DynamicGroups.DynamicGroupClient  a){groupService =  a;}
@@ -23,7 +23,7 @@ namespace DynamicGroupHandlers
         public bool CanProcess(int a) => messageTypes.Contains(a);
     
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public  Messages3.Message ProcessMessage(Messages3.Message  a)
+        public  SOLTADEX.Communication.Basic.Message ProcessMessage(SOLTADEX.Communication.Basic.Message  a)
         {
         if(a.Header.MessageType == messageTypes.SomeoneJoinGroupNotify)
         {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using AB27K3HI5iSx2A42etB;
-using AI60my7z2fMBgF4HrnV;
 using BroadcastGroups;
 using ESBasic;
 using ESBasic.Loggers;
@@ -26,7 +25,7 @@ namespace DynamicGroupServer
 
 		private DynamicGroupMessageTypeRoom messageTypeRoom;
 
-		private IMessageSerializer serializer;
+		private MessageCodec serializer;
 
 		private IUserManager userManager;
 
@@ -63,7 +62,7 @@ namespace DynamicGroupServer
 			}
 		}
 
-		public IMessageSerializer Serializer
+		public MessageCodec Serializer
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
@@ -334,7 +333,7 @@ namespace DynamicGroupServer
 		private void OnUserConnected(string userID, string address)
 		{
 			List<string> peers = groupRegistry.GetPeers(userID);
-			Message notify = serializer.YvCBsr6jOlK<UserContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.GroupmateOnlineNotify, new UserContract(userID));
+			Message notify = serializer.CreateMessage<UserContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.GroupmateOnlineNotify, new UserContract(userID));
 			foreach (string peer in peers)
 			{
 				if (peer != userID)
@@ -349,7 +348,7 @@ namespace DynamicGroupServer
 		private void OnUserDisconnected(string userID, string address)
 		{
 			List<string> peers = groupRegistry.GetPeers(userID);
-			Message notify = serializer.YvCBsr6jOlK<UserContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.GroupmateOfflineNotify, new UserContract(userID));
+			Message notify = serializer.CreateMessage<UserContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.GroupmateOfflineNotify, new UserContract(userID));
 			foreach (string peer in peers)
 			{
 				if (peer != userID)
@@ -364,7 +363,7 @@ namespace DynamicGroupServer
 				if (groupRegistry.IsMarked(groupID))
 				{
 					groupRegistry.RemoveFromGroup(groupID, userID);
-					Message quitNotify = serializer.YvCBsr6jOlK<GroupNotifyContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.SomeoneQuitGroupNotify, new GroupNotifyContract(groupID, userID));
+					Message quitNotify = serializer.CreateMessage<GroupNotifyContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.SomeoneQuitGroupNotify, new GroupNotifyContract(groupID, userID));
 					foreach (string member in groupRegistry.GetMembers(groupID))
 					{
 						if (member != userID)
@@ -389,10 +388,10 @@ namespace DynamicGroupServer
 			Message result = null;
 			if (message.Header.MessageType == messageTypeRoom.JoinGroup)
 			{
-				GroupContract groupContract = serializer.IbuBsslxv7X<GroupContract>(message);
+				GroupContract groupContract = serializer.ParseBody<GroupContract>(message);
 				List<string> members = groupRegistry.GetMembers(groupContract.GroupID);
 				bool created = groupRegistry.AddToGroup(groupContract.GroupID, message.Header.UserID);
-				Message notify = serializer.YvCBsr6jOlK<GroupNotifyContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.SomeoneJoinGroupNotify, new GroupNotifyContract(groupContract.GroupID, message.Header.UserID));
+				Message notify = serializer.CreateMessage<GroupNotifyContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.SomeoneJoinGroupNotify, new GroupNotifyContract(groupContract.GroupID, message.Header.UserID));
 				if (members != null)
 				{
 					foreach (string member in members)
@@ -419,7 +418,7 @@ namespace DynamicGroupServer
 			}
 			else if (message.Header.MessageType == messageTypeRoom.SetGroupTag)
 			{
-				SetGroupTagContract setGroupTagContract = serializer.IbuBsslxv7X<SetGroupTagContract>(message);
+				SetGroupTagContract setGroupTagContract = serializer.ParseBody<SetGroupTagContract>(message);
 				ChangeGroupTag(setGroupTagContract.GroupID, setGroupTagContract.Tag, message.Header.UserID);
 				result = null;
 			}
@@ -427,11 +426,11 @@ namespace DynamicGroupServer
 			{
 				List<string> peers = groupRegistry.GetPeers(message.Header.UserID);
 				List<string> onlinePeers = connectionManager.MfZBruSgQGg(peers);
-				result = serializer.YvCBsr6jOlK<List<string>>(serializer.GY8BsiOY513(message.Header), onlinePeers);
+				result = serializer.CreateMessage<List<string>>(serializer.CreateResponseHeader(message.Header), onlinePeers);
 			}
 			else if (message.Header.MessageType == messageTypeRoom.Broadcast)
 			{
-				BroadcastContract2 broadcastContract = serializer.IbuBsslxv7X<BroadcastContract2>(message);
+				BroadcastContract2 broadcastContract = serializer.ParseBody<BroadcastContract2>(message);
 				if (BroadcastReceived != null)
 				{
 					BroadcastReceived(message.Header.UserID, broadcastContract.GroupID, broadcastContract.InformationType, broadcastContract.Content, broadcastContract.Tag);
@@ -452,7 +451,7 @@ namespace DynamicGroupServer
 			}
 			else if (message.Header.MessageType == messageTypeRoom.InviteJoinGroup)
 			{
-				RecruitOrFireContract recruitOrFireContract = serializer.IbuBsslxv7X<RecruitOrFireContract>(message);
+				RecruitOrFireContract recruitOrFireContract = serializer.ParseBody<RecruitOrFireContract>(message);
 				Group group = groupRegistry.GetGroup(recruitOrFireContract.GroupID);
 				if (group == null)
 				{
@@ -460,7 +459,7 @@ namespace DynamicGroupServer
 				}
 				else
 				{
-					Message notify = serializer.YvCBsr6jOlK<GroupNotifyContract2>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.InvitedJoinGroupNotify, new GroupNotifyContract2(group.ToGroupInformation(), recruitOrFireContract.OperatorID));
+					Message notify = serializer.CreateMessage<GroupNotifyContract2>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.InvitedJoinGroupNotify, new GroupNotifyContract2(group.ToGroupInformation(), recruitOrFireContract.OperatorID));
 					foreach (string member in recruitOrFireContract.Members)
 					{
 						notify.Header.DestUserID = member;
@@ -471,22 +470,22 @@ namespace DynamicGroupServer
 			}
 			else if (message.Header.MessageType == messageTypeRoom.PullIntoGroup)
 			{
-				RecruitOrFireContract recruitOrFireContract2 = serializer.IbuBsslxv7X<RecruitOrFireContract>(message);
+				RecruitOrFireContract recruitOrFireContract2 = serializer.ParseBody<RecruitOrFireContract>(message);
 				AddMembersToGroup(recruitOrFireContract2.GroupID, recruitOrFireContract2.Members, message.Header.UserID);
 				result = null;
 			}
 			else if (message.Header.MessageType == messageTypeRoom.RemoveFromGroup)
 			{
-				RecruitOrFireContract recruitOrFireContract3 = serializer.IbuBsslxv7X<RecruitOrFireContract>(message);
+				RecruitOrFireContract recruitOrFireContract3 = serializer.ParseBody<RecruitOrFireContract>(message);
 				RemoveMembersFromGroup(recruitOrFireContract3.GroupID, recruitOrFireContract3.Members, message.Header.UserID);
 				result = null;
 			}
 			else if (message.Header.MessageType == messageTypeRoom.QuitGroup)
 			{
-				GroupContract groupContract = serializer.IbuBsslxv7X<GroupContract>(message);
+				GroupContract groupContract = serializer.ParseBody<GroupContract>(message);
 				List<string> members = groupRegistry.GetMembers(groupContract.GroupID);
 				bool destroyed = groupRegistry.RemoveFromGroup(groupContract.GroupID, message.Header.UserID);
-				Message notify = serializer.YvCBsr6jOlK<GroupNotifyContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.SomeoneQuitGroupNotify, new GroupNotifyContract(groupContract.GroupID, message.Header.UserID));
+				Message notify = serializer.CreateMessage<GroupNotifyContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.SomeoneQuitGroupNotify, new GroupNotifyContract(groupContract.GroupID, message.Header.UserID));
 				if (members != null)
 				{
 					foreach (string member in members)
@@ -513,9 +512,9 @@ namespace DynamicGroupServer
 			}
 			else if (message.Header.MessageType == messageTypeRoom.GetGroupInfomation)
 			{
-				GroupContract groupContract2 = serializer.IbuBsslxv7X<GroupContract>(message);
+				GroupContract groupContract2 = serializer.ParseBody<GroupContract>(message);
 				Group group = groupRegistry.GetGroup(groupContract2.GroupID);
-				result = serializer.YvCBsr6jOlK<GroupInformation>(serializer.GY8BsiOY513(message.Header), group.ToGroupInformation());
+				result = serializer.CreateMessage<GroupInformation>(serializer.CreateResponseHeader(message.Header), group.ToGroupInformation());
 			}
 			else if (message.Header.MessageType == messageTypeRoom.GetMyGroups)
 			{
@@ -525,7 +524,7 @@ namespace DynamicGroupServer
 					List<string> moreGroups = memberDirectory.Fn3BrnYDCLK(message.Header.UserID);
 					groups.AddRange(moreGroups);
 				}
-				result = serializer.YvCBsr6jOlK<List<string>>(serializer.GY8BsiOY513(message.Header), groups);
+				result = serializer.CreateMessage<List<string>>(serializer.CreateResponseHeader(message.Header), groups);
 			}
 			else
 			{
@@ -549,7 +548,7 @@ namespace DynamicGroupServer
 			{
 				return;
 			}
-			Message notify = serializer.YvCBsr6jOlK<GroupTagChangedNotifyContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.GroupTagChangedNotify, new GroupTagChangedNotifyContract(groupID, tag, operatorID));
+			Message notify = serializer.CreateMessage<GroupTagChangedNotifyContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.GroupTagChangedNotify, new GroupTagChangedNotifyContract(groupID, tag, operatorID));
 			foreach (string member in members)
 			{
 				if (member != operatorID)
@@ -576,13 +575,13 @@ namespace DynamicGroupServer
 			List<string> list = groupRegistry.GetMembers(groupID);
 			bool flag = groupRegistry.AddGroupMembers(groupID, newMembers);
 			Group group = groupRegistry.GetGroup(groupID);
-			Message pulledNotify = serializer.YvCBsr6jOlK<GroupNotifyContract2>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.PullIntoGroupNotify, new GroupNotifyContract2(group.ToGroupInformation(), operatorID));
+			Message pulledNotify = serializer.CreateMessage<GroupNotifyContract2>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.PullIntoGroupNotify, new GroupNotifyContract2(group.ToGroupInformation(), operatorID));
 			foreach (string item in newMembers)
 			{
 				pulledNotify.Header.DestUserID = item;
 				channelHandler.SendMessage(true, pulledNotify, item, ActionTypeOnChannelIsBusy.Continue);
 			}
-			Message someonePulledNotify = serializer.YvCBsr6jOlK<RecruitOrFireContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.SomeonePullIntoGroupNotify, new RecruitOrFireContract(groupID, newMembers, operatorID));
+			Message someonePulledNotify = serializer.CreateMessage<RecruitOrFireContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.SomeonePullIntoGroupNotify, new RecruitOrFireContract(groupID, newMembers, operatorID));
 			if (list != null)
 			{
 				foreach (string item2 in list)
@@ -614,14 +613,14 @@ namespace DynamicGroupServer
 		private void RemoveMembersFromGroup(string groupID, List<string> removedMembers, string operatorID)
 		{
 			bool flag = groupRegistry.RemoveGroupMembers(groupID, removedMembers);
-			Message removedNotify = serializer.YvCBsr6jOlK<GroupNotifyContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.RemoveFromGroupNotify, new GroupNotifyContract(groupID, operatorID));
+			Message removedNotify = serializer.CreateMessage<GroupNotifyContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.RemoveFromGroupNotify, new GroupNotifyContract(groupID, operatorID));
 			foreach (string item in removedMembers)
 			{
 				removedNotify.Header.DestUserID = item;
 				channelHandler.SendMessage(true, removedNotify, item, ActionTypeOnChannelIsBusy.Continue);
 			}
 			List<string> list = groupRegistry.GetMembers(groupID);
-			Message someoneRemovedNotify = serializer.YvCBsr6jOlK<RecruitOrFireContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.SomeoneRemoveFromGroupNotify, new RecruitOrFireContract(groupID, removedMembers, operatorID));
+			Message someoneRemovedNotify = serializer.CreateMessage<RecruitOrFireContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.SomeoneRemoveFromGroupNotify, new RecruitOrFireContract(groupID, removedMembers, operatorID));
 			if (list != null)
 			{
 				foreach (string item2 in list)
@@ -683,7 +682,7 @@ namespace DynamicGroupServer
 			if (list != null && list.Count > 0)
 			{
 				BroadcastContract2 broadcastContract = new BroadcastContract2(groupID, informationType, content, tag);
-				Message message = serializer.YvCBsr6jOlK<BroadcastContract2>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.Broadcast, broadcastContract);
+				Message message = serializer.CreateMessage<BroadcastContract2>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.Broadcast, broadcastContract);
 				channelHandler.SendMessage(true, message, list, ActionTypeOnChannelIsBusy.Continue);
 			}
 		}

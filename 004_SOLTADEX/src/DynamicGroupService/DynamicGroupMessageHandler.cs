@@ -7,11 +7,9 @@ using SOLTADEX.Communication;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application.DynamicGroup;
 using App.Caching2;
-using Addressing;
 using Broadcasting;
 using Channels3;
 using Messages3;
-using Messaging7;
 using Processing;
 using ServerClients;
 
@@ -158,7 +156,7 @@ namespace DynamicGroupService
         void commuServer_UserConnected(string userID, string device)
         {
             List<string> groupIDs = this.groupPersistence.GetGroupsContaining(userID);
-            Message gSomeoneOnlineMsg = this.sender.CreateDispMessage<UserContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.GroupmateOnlineNotify, new UserContract(userID));
+            Message gSomeoneOnlineMsg = this.sender.CreateMessage<UserContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.GroupmateOnlineNotify, new UserContract(userID));
             foreach (string groupID in groupIDs)
             {
                 if (groupID != userID)
@@ -172,7 +170,7 @@ namespace DynamicGroupService
         void commuServer_UserDisconnected(string userID, string device)
         {
             List<string> groupIDs = this.groupPersistence.GetGroupsContaining(userID);
-            Message gSomeoneOfflineMsg = this.sender.CreateDispMessage<UserContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.GroupmateOfflineNotify, new UserContract(userID));
+            Message gSomeoneOfflineMsg = this.sender.CreateMessage<UserContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.GroupmateOfflineNotify, new UserContract(userID));
             foreach (string groupID in groupIDs)
             {
                 if (groupID != userID) //自己离线了，不用通知自己。
@@ -189,7 +187,7 @@ namespace DynamicGroupService
                 if (enabled)
                 {
                     this.groupPersistence.TryRemoveMember(groupID, userID);
-                    Message msg = this.sender.CreateDispMessage<GroupNotifyContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.SomeoneQuitGroupNotify, new GroupNotifyContract(groupID, userID));
+                    Message msg = this.sender.CreateMessage<GroupNotifyContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.SomeoneQuitGroupNotify, new GroupNotifyContract(groupID, userID));
                     List<string> members = this.groupPersistence.GetMembers(groupID);   //发送退群消息给群成员。
                     foreach (string m in members)
                     {
@@ -213,10 +211,10 @@ namespace DynamicGroupService
             #region 请求加入一个群
             if (recvMsg.Header.MessageType == this.roomConfig.JoinGroup)
             {
-                GroupContract group = this.sender.DeserializeBody<GroupContract>(recvMsg);
+                GroupContract group = this.sender.ParseBody<GroupContract>(recvMsg);
                 List<string> members = this.groupPersistence.GetMembers(group.GroupID);
                 bool bNewOne = this.groupPersistence.TryAddMember(group.GroupID, recvMsg.Header.UserID);
-                Message msg = this.sender.CreateDispMessage<GroupNotifyContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.SomeoneJoinGroupNotify, new GroupNotifyContract(group.GroupID, recvMsg.Header.UserID));
+                Message msg = this.sender.CreateMessage<GroupNotifyContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.SomeoneJoinGroupNotify, new GroupNotifyContract(group.GroupID, recvMsg.Header.UserID));
                 if (members != null)
                 {
                     foreach (string m in members)
@@ -248,10 +246,10 @@ namespace DynamicGroupService
             #region 退出一个群
             if (recvMsg.Header.MessageType == this.roomConfig.QuitGroup)
             {
-                GroupContract group = this.sender.DeserializeBody<GroupContract>(recvMsg);
+                GroupContract group = this.sender.ParseBody<GroupContract>(recvMsg);
                 List<string> gmates = this.groupPersistence.GetMembers(group.GroupID);
                 bool res = this.groupPersistence.TryRemoveMember(group.GroupID, recvMsg.Header.UserID);
-                Message msgRemovedFromGroup = this.sender.CreateDispMessage<GroupNotifyContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.SomeoneQuitGroupNotify, new GroupNotifyContract(group.GroupID, recvMsg.Header.UserID));
+                Message msgRemovedFromGroup = this.sender.CreateMessage<GroupNotifyContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.SomeoneQuitGroupNotify, new GroupNotifyContract(group.GroupID, recvMsg.Header.UserID));
                 if (gmates != null)
                 {
                     foreach (string u in gmates)
@@ -283,7 +281,7 @@ namespace DynamicGroupService
             #region 拉人出群
             if (recvMsg.Header.MessageType == this.roomConfig.RemoveFromGroup)
             {
-                RecruitOrFireContract recruit = this.sender.DeserializeBody<RecruitOrFireContract>(recvMsg);
+                RecruitOrFireContract recruit = this.sender.ParseBody<RecruitOrFireContract>(recvMsg);
                 this.RemoveMembersFromGroup(recruit.GroupID, recruit.Members, recvMsg.Header.UserID);
                 return null;
             }
@@ -292,7 +290,7 @@ namespace DynamicGroupService
             #region 拖人进入群
             if (recvMsg.Header.MessageType == this.roomConfig.PullIntoGroup)
             {
-                RecruitOrFireContract recruit = this.sender.DeserializeBody<RecruitOrFireContract>(recvMsg);
+                RecruitOrFireContract recruit = this.sender.ParseBody<RecruitOrFireContract>(recvMsg);
                 this.PullMembersInGroup(recruit.GroupID, recruit.Members, recvMsg.Header.UserID);
                 return null;
             }
@@ -301,14 +299,14 @@ namespace DynamicGroupService
             #region 邀请入群
             if (recvMsg.Header.MessageType == this.roomConfig.InviteJoinGroup)
             {
-                RecruitOrFireContract recruit = this.sender.DeserializeBody<RecruitOrFireContract>(recvMsg);
+                RecruitOrFireContract recruit = this.sender.ParseBody<RecruitOrFireContract>(recvMsg);
                 var group = this.groupPersistence.GetGroup(recruit.GroupID);
                 if (group == null)
                 {
                     return null;
                 }
 
-                Message invitedJoinMsg = this.sender.CreateDispMessage<GroupNotifyContract2>(CommunicationConstant.defaultReceiveKey, this.roomConfig.InvitedJoinGroupNotify, new GroupNotifyContract2(group.ToGroupInformation(), recruit.OperatorID));
+                Message invitedJoinMsg = this.sender.CreateMessage<GroupNotifyContract2>(CommunicationConstant.defaultReceiveKey, this.roomConfig.InvitedJoinGroupNotify, new GroupNotifyContract2(group.ToGroupInformation(), recruit.OperatorID));
                 foreach (string m in recruit.Members)
                 {
                     invitedJoinMsg.Header.DestUserID = m;
@@ -321,10 +319,10 @@ namespace DynamicGroupService
             #region 获取群组信息
             if (recvMsg.Header.MessageType == this.roomConfig.GetGroupInfomation)
             {
-                GroupContract group = this.sender.DeserializeBody<GroupContract>(recvMsg);
+                GroupContract group = this.sender.ParseBody<GroupContract>(recvMsg);
                 var groupInfomation = this.groupPersistence.GetGroup(group.GroupID);
                 MessageHeader header = this.sender.CreateResponseHeader(recvMsg.Header);
-                return this.sender.CreateDispMessage<GroupInformation>(header, groupInfomation.ToGroupInformation());
+                return this.sender.CreateMessage<GroupInformation>(header, groupInfomation.ToGroupInformation());
             }
             #endregion
 
@@ -337,7 +335,7 @@ namespace DynamicGroupService
                     groups.AddRange(this.memberRegistry.GetUserGroups(recvMsg.Header.UserID));
                 }
                 MessageHeader header = this.sender.CreateResponseHeader(recvMsg.Header);
-                return this.sender.CreateDispMessage<List<string>>(header, groups);
+                return this.sender.CreateMessage<List<string>>(header, groups);
             }
             #endregion
 
@@ -347,14 +345,14 @@ namespace DynamicGroupService
                 List<string> groupIDs = this.groupPersistence.GetGroupsContaining(recvMsg.Header.UserID);
                 List<string> onlineOnes = this.commuServer.GetOnlineUsers(groupIDs);
                 MessageHeader header = this.sender.CreateResponseHeader(recvMsg.Header);
-                return this.sender.CreateDispMessage<List<string>>(header, onlineOnes);
+                return this.sender.CreateMessage<List<string>>(header, onlineOnes);
             }
             #endregion
 
             #region 设置群的属性标签
             if (recvMsg.Header.MessageType == this.roomConfig.SetGroupTag)
             {
-                SetGroupTagContract sgt = this.sender.DeserializeBody<SetGroupTagContract>(recvMsg);
+                SetGroupTagContract sgt = this.sender.ParseBody<SetGroupTagContract>(recvMsg);
                 this.SetGroupTag(sgt.GroupID, sgt.Tag, recvMsg.Header.UserID);
 
                 return null;
@@ -364,7 +362,7 @@ namespace DynamicGroupService
             #region 广播
             if (recvMsg.Header.MessageType == this.roomConfig.Broadcast)
             {
-                BroadcastContract2 bc = this.sender.DeserializeBody<BroadcastContract2>(recvMsg);
+                BroadcastContract2 bc = this.sender.ParseBody<BroadcastContract2>(recvMsg);
                 if (this.BroadcastReceived != null)
                 {
                     this.BroadcastReceived(recvMsg.Header.UserID, bc.GroupID, bc.InformationType, bc.Content, bc.Tag);
@@ -413,7 +411,7 @@ namespace DynamicGroupService
                 return;
             }
 
-            Message msgTagChanged = this.sender.CreateDispMessage<GroupTagChangedNotifyContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.GroupTagChangedNotify, new GroupTagChangedNotifyContract(groupID, tag, changedBy));
+            Message msgTagChanged = this.sender.CreateMessage<GroupTagChangedNotifyContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.GroupTagChangedNotify, new GroupTagChangedNotifyContract(groupID, tag, changedBy));
             foreach (string m in memberIDs)
             {
                 if (m == changedBy)
@@ -452,14 +450,14 @@ namespace DynamicGroupService
             bool bNewMem = this.groupPersistence.AddMembers(groupID, members);
             var group = this.groupPersistence.GetGroup(groupID);
 
-            Message msg = this.sender.CreateDispMessage<GroupNotifyContract2>(CommunicationConstant.defaultReceiveKey, this.roomConfig.PullIntoGroupNotify, new GroupNotifyContract2(group.ToGroupInformation(), pulledBy));
+            Message msg = this.sender.CreateMessage<GroupNotifyContract2>(CommunicationConstant.defaultReceiveKey, this.roomConfig.PullIntoGroupNotify, new GroupNotifyContract2(group.ToGroupInformation(), pulledBy));
             foreach (string m in members)
             {
                 msg.Header.DestUserID = m;
                 this.starter.SendMessage(true, msg, m, ActionTypeOnChannelIsBusy.Continue);
             }
 
-            Message msg2 = this.sender.CreateDispMessage<RecruitOrFireContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.SomeonePullIntoGroupNotify, new RecruitOrFireContract(groupID, members, pulledBy));
+            Message msg2 = this.sender.CreateMessage<RecruitOrFireContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.SomeonePullIntoGroupNotify, new RecruitOrFireContract(groupID, members, pulledBy));
             foreach (string m in existOne)
             {
                 msg2.Header.DestUserID = m;
@@ -498,14 +496,14 @@ namespace DynamicGroupService
         {
             bool bLostMembers = this.groupPersistence.RemoveMembers(groupID, members);
 
-            Message msg = this.sender.CreateDispMessage<GroupNotifyContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.RemoveFromGroupNotify, new GroupNotifyContract(groupID, removedBy));
+            Message msg = this.sender.CreateMessage<GroupNotifyContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.RemoveFromGroupNotify, new GroupNotifyContract(groupID, removedBy));
             foreach (string m in members)
             {
                 msg.Header.DestUserID = m;
                 this.starter.SendMessage(true, msg, m, ActionTypeOnChannelIsBusy.Continue);
             }
             List<string> existOne = this.groupPersistence.GetMembers(groupID);
-            Message msg2 = this.sender.CreateDispMessage<RecruitOrFireContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.SomeoneRemoveFromGroupNotify, new RecruitOrFireContract(groupID, members, removedBy));
+            Message msg2 = this.sender.CreateMessage<RecruitOrFireContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.SomeoneRemoveFromGroupNotify, new RecruitOrFireContract(groupID, members, removedBy));
             if (existOne != null)
             {
                 foreach (string m in existOne)
@@ -586,7 +584,7 @@ namespace DynamicGroupService
                 return;
             }
             BroadcastContract2 bc = new BroadcastContract2(groupID, informationType, content, tag);
-            Message msg = this.sender.CreateDispMessage<BroadcastContract2>(CommunicationConstant.defaultReceiveKey, this.roomConfig.Broadcast, bc);
+            Message msg = this.sender.CreateMessage<BroadcastContract2>(CommunicationConstant.defaultReceiveKey, this.roomConfig.Broadcast, bc);
             this.starter.SendMessage(true, msg, gmates, ActionTypeOnChannelIsBusy.Continue);
         }
     }

@@ -14,7 +14,7 @@ namespace DynamicGroups
         private DynamicGroupMessageTypeRoom serviceRoom;
         private ClientSocket client;
         private ChannelManager channelManager;
-        private IMessageSerializer serializer;
+        private MessageCodec serializer;
         private bool sessionStarted;
         private string selfID;
 
@@ -35,7 +35,7 @@ namespace DynamicGroups
             this.channelManager = channelManager;
         }
 
-        public void SetContractSerializer(IMessageSerializer serializer)
+        public void SetContractSerializer(MessageCodec serializer)
         {
             this.serializer = serializer;
         }

@@ -36,7 +36,7 @@ namespace FileTransfer2
         ESBasic.Loggers.IAgileLogger logger;
         MjTTIKU6rsCeyV82nb5.Channel peerNetwork;
         Channels3.IChannel connection;
-        Messaging7.MessageCodec messageCodec;
+        SOLTADEX.Communication.Basic.MessageCodec messageCodec;
         lKlEcekSNMiPb66QtVL.ocluQ3kOSbkLXSiKl9H chunkPolicy;
         int retryCount;
         bool resumeEnabled;
@@ -130,7 +130,7 @@ namespace FileTransfer2
             connection = value;
         }
 
-        public void SetConfiguration(Messaging7.MessageCodec value)
+        public void SetConfiguration(SOLTADEX.Communication.Basic.MessageCodec value)
         {
             messageCodec = value;
         }

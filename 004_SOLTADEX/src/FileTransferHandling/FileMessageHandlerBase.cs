@@ -1,5 +1,5 @@
 using System;
-using AI60my7z2fMBgF4HrnV;
+using SOLTADEX.Communication.Basic;
 using Hh5C65KQ13ss39d91ns;
 using ESBasic.Helpers;
 using SOLTADEX.Communication.Plus.FileTransceiver;
@@ -19,7 +19,7 @@ namespace FileTransferHandling
     internal abstract class FileMessageHandlerBase
     {
         protected SOLTADEX.Communication.Plus.Application.FileTransfering.FileMessageTypeRoom MessageTypes;
-        protected IMessageSerializer messageParser;
+        protected MessageCodec messageParser;
         protected ITransferService fileSender;
         protected FileTransferServiceBase transferManager;
         private MessageComponentBase requestDispatcher;
@@ -29,7 +29,7 @@ namespace FileTransferHandling
             this.MessageTypes = a;
         }
 
-        public void SetMessageParser(IMessageSerializer a)
+        public void SetMessageParser(MessageCodec a)
         {
             this.messageParser = a;
         }

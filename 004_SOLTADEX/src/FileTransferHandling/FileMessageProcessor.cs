@@ -2,7 +2,7 @@ using App.Caching.Entries;
 using ESBasic.Helpers;
 using LBa93wfSmWtebUX6LGL;
 using Messages3;
-using Messaging7;
+using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application.FileTransfering;
 using SOLTADEX.Communication.Plus.FileTransceiver;
 using qNLBlIkB0x42OV71ZAS;
@@ -73,7 +73,7 @@ namespace FileTransferHandling
 
             if (rcvContractWrap.Header.MessageType == messageTypes.BeginSendFile)
             {
-                var recevingFile = this.contractSerializer.RcvTransContract<BeginSendFileContract>(rcvContractWrap);
+                var recevingFile = this.contractSerializer.ParseBody<BeginSendFileContract>(rcvContractWrap);
 
                 // The sender of the offer is the header's UserID and the local user is its
                 // DestUserID.
@@ -93,7 +93,7 @@ namespace FileTransferHandling
 
             if ((rcvContractWrap.Header.MessageType == messageTypes.RejectOrAcceptFile))
             {
-                RejectOrAcceptFileContract info = this.contractSerializer.RcvTransContract<RejectOrAcceptFileContract>(rcvContractWrap);
+                RejectOrAcceptFileContract info = this.contractSerializer.ParseBody<RejectOrAcceptFileContract>(rcvContractWrap);
                 CacheQuery p = this.sessionManager.GetFileSendingProject(info.ProjectID);
                 // An answer for a project that is not in the sending list is dropped without any
                 // reply.
@@ -124,7 +124,7 @@ namespace FileTransferHandling
             #region 收到一个文件包
             if (rcvContractWrap.Header.MessageType == messageTypes.FilePackageData)
             {
-                FilePackage filePack = this.contractSerializer.RcvTransContract<FilePackage>(rcvContractWrap);
+                FilePackage filePack = this.contractSerializer.ParseBody<FilePackage>(rcvContractWrap);
                 this.fileTransceiver.OnReceiveFilePackage(rcvContractWrap.Header.UserID, filePack);
                 return null;
             }
@@ -135,7 +135,7 @@ namespace FileTransferHandling
             // The peer cancelled its sending, so the local receiving project is cancelled.
             if (rcvContractWrap.Header.MessageType == messageTypes.CancelFileSending)
             {
-                CancelFileContract cancelFileContract = this.contractSerializer.RcvTransContract<CancelFileContract>(rcvContractWrap);
+                CancelFileContract cancelFileContract = this.contractSerializer.ParseBody<CancelFileContract>(rcvContractWrap);
                 // The cast relies on the numeric values of FileTransDisrupttedType. InnerError on
                 // the contract picks the other value.
                 int taskStatus = 2;
@@ -157,7 +157,7 @@ namespace FileTransferHandling
             // cause is mapped the same way as above.
             if (rcvContractWrap.Header.MessageType == messageTypes.CancelFileReceiving)
             {
-                CancelFileContract cancelFileContract = this.contractSerializer.RcvTransContract<CancelFileContract>(rcvContractWrap);
+                CancelFileContract cancelFileContract = this.contractSerializer.ParseBody<CancelFileContract>(rcvContractWrap);
                 int taskStatus = 2;
                 if (cancelFileContract.InnerError)
                 {
@@ -174,7 +174,7 @@ namespace FileTransferHandling
             #region 收到传输完单个文件通知
             if (rcvContractWrap.Header.MessageType == messageTypes.SingleFileRevFinishedNotify)
             {
-                SingleFileNotifyContract contract = this.contractSerializer.RcvTransContract<SingleFileNotifyContract>(rcvContractWrap);
+                SingleFileNotifyContract contract = this.contractSerializer.ParseBody<SingleFileNotifyContract>(rcvContractWrap);
                 this.sessionManager.NotifyReceivingFile(contract.ProjectID);
                 return null;
             }

@@ -4,7 +4,6 @@ using ESBasic;
 using System.Collections.Generic;
 using System.Net;
 using System.IO;
-using AI60my7z2fMBgF4HrnV;
 using BuildInfo;
 using daIgsm7GGwqK3N72hLj;
 using Framing2;

@@ -1,4 +1,4 @@
-using Messaging9;
+using SOLTADEX.Communication.Basic;
 using Channels2;
 
 namespace Handlers

@@ -2,7 +2,7 @@ using System;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using ESBasic.Loggers;
-using BL3QyVZ1R8AGB9oGEcq;
+using SOLTADEX.Communication.Basic;
 using ConnectionStreaming;
 using PatternReading;
 using r52lJYZGSv74CHVagNJ;

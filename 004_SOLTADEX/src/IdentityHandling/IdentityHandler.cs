@@ -1,4 +1,4 @@
-using Message = AI60my7z2fMBgF4HrnV.Message;
+using Message = SOLTADEX.Communication.Basic.Message;
 using IMessageTransformer = MessageTransform.IMessageTransformer;
 
 namespace IdentityHandling

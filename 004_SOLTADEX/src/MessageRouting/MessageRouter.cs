@@ -47,12 +47,12 @@ namespace MessageRouting
         /// </summary>
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private ESBasic.CbGeneric<string, int, byte[], string> messageReceived;
-        private IMessageSerializer serializer;
+        private MessageCodec serializer;
         private CustomizeMessageTypeRoom messageTypes;
         private IConnectionHost informationHandler;
         private ChannelManager sender;
         private TheilOig9aH02BoxD7l responder;
-        public IMessageSerializer Serializer { set { serializer = value; } }
+        public MessageCodec Serializer { set { serializer = value; } }
         public CustomizeMessageTypeRoom MessageTypes { get { return messageTypes; } set { messageTypes = value; } }
         public IConnectionHost InformationHandler { set { informationHandler = value; } }
         public ChannelManager Sender { set { sender = value; } }

@@ -8,7 +8,7 @@ using n3owHi5xwe7G90XLq0e;
 
 namespace MessageSerialization
 {
-    class XmlMessageCodec : I9dEbXNGS4JuGqLPxVI.IMessageCodec, BL3QyVZ1R8AGB9oGEcq.MessageCodec, JaJUjsZC8p47OPFkhvN.Payload, tfvxOy5aMpcWiVcgpFP.TextDecoder
+    class XmlMessageCodec : I9dEbXNGS4JuGqLPxVI.IMessageCodec, SOLTADEX.Communication.Basic.MessageCodec, JaJUjsZC8p47OPFkhvN.Payload, tfvxOy5aMpcWiVcgpFP.TextDecoder
     {
         private byte[] payloadBytes = null;
                 public override r52lJYZGSv74CHVagNJ.MessageType GetKind()
@@ -19,12 +19,12 @@ namespace MessageSerialization
                 /// The route built from the arguments also goes into the XML payload. The third
                 /// ReceiveContext argument is always null here.
                 /// </summary>
-                public override Messages3.Message CreateMessage<TData>(string userID, int messageType, TData data, string destUserID, int messageID)
+                public override SOLTADEX.Communication.Basic.Message CreateMessage<TData>(string userID, int messageType, TData data, string destUserID, int messageID)
         {
             MessageRoute route = new MessageRoute(userID, messageType, destUserID, messageID);
             return new ReceiveContext(route, BuildXml(route, data), null);
         }
-        private string BuildXml(Addressing.MessageHeader header, object data)
+        private string BuildXml(SOLTADEX.Communication.Basic.MessageHeader header, object data)
         {
             XmlDocument doc = new XmlDocument();
             // The template's first top-level node becomes the root that the message and data
@@ -56,7 +56,7 @@ namespace MessageSerialization
                 /// Throws InvalidCastException for a message that is not a ReceiveContext. TData
                 /// needs a public parameterless constructor for Activator.CreateInstance.
                 /// </summary>
-                public override TData ReadData<TData>(Messages3.Message message)
+                public override TData ReadData<TData>(SOLTADEX.Communication.Basic.Message message)
         {
             string queryMessageContent = ((ReceiveContext)message).Payload;
             XmlDocument doc = new XmlDocument();

@@ -1,4 +1,4 @@
-using ChatMessages;
+using SOLTADEX.Communication.Basic;
 using Localization;
 using System;
 using System.Net;
@@ -21,7 +21,7 @@ namespace Messages
             set { content = value; }
         }
 
-        public IMessageHeader Header
+        public MessageHeader Header
         {
             get { return header; }
         }

@@ -9,7 +9,6 @@ using Resources;
 using ojI95aK5uGUiVtrw1gy;
 using MjTTIKU6rsCeyV82nb5;
 using lt2XFJVi6owSJBav9MW;
-using N4HcmvZz7Ioumo6fWEF;
 using WEWOXrKbrOIMGvH76Qw;
 using dWYm4iU8b7YxcVW3go4;
 using JvhmvbZXYW7WRnNOK4i;
@@ -97,7 +96,7 @@ public bool Send(string targetUserID,int informationType,byte[] info,bool post,A
         messageType=this.messageTypeRoom.InformationByPost;
     }
 
-    Message message=messageCodec.BWGGoq34MIv<BinaryInformationContract>(this.currentUserID,messageType,new
+    Message message=messageCodec.CreateMessage<BinaryInformationContract>(this.currentUserID,messageType,new
 BinaryInformationContract(informationType,info),targetUserID);
 
     bool sent;
@@ -131,7 +130,7 @@ public bool SendByKind(string targetUserID,int informationType,byte[] info,Messa
         messageType=this.messageTypeRoom.InformationBySend;
     }
 
-    Message message=messageCodec.BWGGoq34MIv<BinaryInformationContract>(this.currentUserID,messageType,new
+    Message message=messageCodec.CreateMessage<BinaryInformationContract>(this.currentUserID,messageType,new
 BinaryInformationContract(informationType,info),targetUserID);
     // Always uses the per-kind channel path. A null targetUserID is not replaced.
     bool sent=channel.DHDG7coQxvm(message, kind, post, targetUserID, action);
@@ -142,7 +141,7 @@ public void SendImmediately(string targetUserID,int informationType,byte[] info)
 {
     // Unlike Send, a null targetUserID is not replaced here. The message type is always
     // InformationBySend.
-    Message message=messageCodec.BWGGoq34MIv<BinaryInformationContract>(this.currentUserID,this.messageTypeRoom.InformationBySend,new
+    Message message=messageCodec.CreateMessage<BinaryInformationContract>(this.currentUserID,this.messageTypeRoom.InformationBySend,new
 BinaryInformationContract(informationType,info),targetUserID);
     channel.H2GGV05RTbB(message, null);
 }
@@ -154,7 +153,7 @@ public void SendCertainly(string targetUserID,int informationType,byte[] info)
         targetUserID=ResourceStringDecoder.DecodeResourceString(23612);
     }
 
-    Message message=messageCodec.BWGGoq34MIv<BinaryInformationContract>(this.currentUserID,this.messageTypeRoom.InformationNeedAck,new
+    Message message=messageCodec.CreateMessage<BinaryInformationContract>(this.currentUserID,this.messageTypeRoom.InformationNeedAck,new
 BinaryInformationContract(informationType,info),targetUserID);
     channel.eeZGVwQK0Me(message, this.messageTypeRoom.Ack);
 }
@@ -166,7 +165,7 @@ public void SendCertainly(string targetUserID,int informationType,byte[] info,Re
         targetUserID=ResourceStringDecoder.DecodeResourceString(23612);
     }
 
-    Message message=messageCodec.BWGGoq34MIv<BinaryInformationContract>(this.currentUserID,this.messageTypeRoom.InformationNeedAck,new
+    Message message=messageCodec.CreateMessage<BinaryInformationContract>(this.currentUserID,this.messageTypeRoom.InformationNeedAck,new
 BinaryInformationContract(informationType,info),targetUserID);
     channel.eeZGVwQK0Me(message, this.messageTypeRoom.Ack,new
 ExceptionCallback(this.OnAckResult),new CallbackState<ResultHandler>(handler,
@@ -219,7 +218,7 @@ private int SendFragments(string targetUserID,int informationType,byte[] blob,in
         // The method then returns that message's ID.
         BlobFragmentContract emptyFragment=new
 BlobFragmentContract(blobID,informationType,0,null,true);
-        Message emptyMessage=messageCodec.BWGGoq34MIv<BlobFragmentContract>(currentUserID,messageType,emptyFragment,targetUserID);
+        Message emptyMessage=messageCodec.CreateMessage<BlobFragmentContract>(currentUserID,messageType,emptyFragment,targetUserID);
         if(!channel.mT0Go2njhuT(emptyMessage,false,ActionTypeOnChannelIsBusy.Continue))
         {
             throw new Exception(ResourceStringDecoder.DecodeResourceString(30734));
@@ -264,7 +263,7 @@ byte[blob.Length-index*fragmentSize];
         Buffer.BlockCopy(blob,index*fragmentSize,fragment,0,fragment.Length);
         BlobFragmentContract contract=new
 BlobFragmentContract(blobID,informationType,index,fragment,index==fragmentCount-1);
-        Message message=messageCodec.BWGGoq34MIv<BlobFragmentContract>(currentUserID,messageType,contract,targetUserID);
+        Message message=messageCodec.CreateMessage<BlobFragmentContract>(currentUserID,messageType,contract,targetUserID);
         lastMessageID=message.Header.MessageID;
         bool sent;
         if(targetUserID==ResourceStringDecoder.DecodeResourceString(23612)||mode==DeliveryMode.IfClosedUsePost)
@@ -328,10 +327,10 @@ public byte[] Query(string targetUserID,int informationType,byte[] info)
         targetUserID=ResourceStringDecoder.DecodeResourceString(23612);
     }
 
-    Message request=messageCodec.BWGGoq34MIv<BinaryInformationContract>(this.currentUserID,this.messageTypeRoom.Request,new
+    Message request=messageCodec.CreateMessage<BinaryInformationContract>(this.currentUserID,this.messageTypeRoom.Request,new
 BinaryInformationContract(informationType,info),targetUserID);
     Message response=channel.eeZGVwQK0Me(request, this.messageTypeRoom.Response);
-    BinaryInformationContract contract=messageCodec.iG6GooxFKEF<BinaryInformationContract>(response);
+    BinaryInformationContract contract=messageCodec.ParseBody<BinaryInformationContract>(response);
     // A response that does not decode is reported with the target and information type.
     if(contract==null)
     {
@@ -350,7 +349,7 @@ public void Query(string targetUserID,int informationType,byte[] info,CallbackHa
         targetUserID=ResourceStringDecoder.DecodeResourceString(23612);
     }
 
-    Message request=messageCodec.BWGGoq34MIv<BinaryInformationContract>(this.currentUserID,this.messageTypeRoom.Request,new
+    Message request=messageCodec.CreateMessage<BinaryInformationContract>(this.currentUserID,this.messageTypeRoom.Request,new
 BinaryInformationContract(informationType,info),targetUserID);
     channel.eeZGVwQK0Me(request, this.messageTypeRoom.Response,new
 ExceptionCallback(this.OnQueryResponse),new CallbackState<CallbackHandler>(handler,
@@ -366,7 +365,7 @@ private void OnQueryResponse(Exception error,Message response,object state)
     {
         // A response that does not decode is turned into an error, so the handler gets either an
         // error or a result, never both.
-        BinaryInformationContract contract=messageCodec.iG6GooxFKEF<BinaryInformationContract>(response);
+        BinaryInformationContract contract=messageCodec.ParseBody<BinaryInformationContract>(response);
         if(contract!=null)
         {
             result=contract.Content;

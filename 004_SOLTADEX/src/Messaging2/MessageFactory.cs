@@ -2,7 +2,7 @@ using r52lJYZGSv74CHVagNJ;
 using JaJUjsZC8p47OPFkhvN;
 using Packets;
 using Dt6SZSWf2FBuh1OLPRg;
-using BL3QyVZ1R8AGB9oGEcq;
+using SOLTADEX.Communication.Basic;
 using SNLNKFWxcqLXw2537t2;
 using hlObT5Zg6BDaOQ67xfn;
 

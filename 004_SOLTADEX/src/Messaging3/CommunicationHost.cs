@@ -664,7 +664,7 @@ namespace Messaging3
         /// 判断消息是否需要处理.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool ShouldHandleMessage(IPEndPoint a, SessionState.ChannelMessageType b, Messages3.Message c)
+        public bool ShouldHandleMessage(IPEndPoint a, SessionState.ChannelMessageType b, SOLTADEX.Communication.Basic.Message c)
         {
             if (b != SessionState.ChannelMessageType.Default)
             {

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using App.WorkDispatch;
-using ChatMessages;
 using ESBasic;
 using Hosting2;
 using Messaging8;
@@ -133,7 +132,7 @@ namespace Messaging6
 			this.contentProcessor = a;
 		}
 
-		public void SetMessageSerializer(IMessageSerializer a)
+		public void SetMessageSerializer(MessageCodec a)
 		{
 			this.messageSerializer = a;
 		}
@@ -780,7 +779,7 @@ namespace Messaging6
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private IContentProcessor contentProcessor;
 
-		private IMessageSerializer messageSerializer;
+		private MessageCodec messageSerializer;
 
 		private IChannelHandler sender;
 

@@ -10,7 +10,7 @@ using ESBasic.Security;
 using ESBasic.Helpers;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using Messaging.Routing;
-using ChatMessages;
+using SOLTADEX.Communication.Basic;
 using Messages;
 using Localization;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using VOm0KmZM0S6yWKAyVmZ;
 using e1qSZFUXtMk7IkOtcN8;
-using N4HcmvZz7Ioumo6fWEF;
 using kZ3DbUZAuvkMq9PHFak;
 using YAkNZUWU99LuPcALpKi;
 using jImvky0LGtnqTJS9LdI;

@@ -5,7 +5,6 @@ namespace P2PChannelManagement
     using System.Net;
     using System.Runtime.CompilerServices;
     using System.Threading.Tasks;
-    using AI60my7z2fMBgF4HrnV;
     using ESBasic;
     using ESBasic.Loggers;
     using ESBasic.ObjectManagement.Managers;
@@ -106,10 +105,10 @@ namespace P2PChannelManagement
             // link up and send over it.
             this.channelDictionary.Add(destUserID, sender);
             this.P2PChannelOpened(sender);
-            IMessageSerializer serializer = (IMessageSerializer)this.clientSocket.zTxBIepnjar();
+            MessageCodec serializer = (MessageCodec)this.clientSocket.zTxBIepnjar();
             // The test message is built with this user as sender and destUserID as receiver, so
             // the peer sees traffic on the new link right after it opens.
-            Message testMessage = serializer.YvCBsr6jOlK<ContactMessage>(this.userID, this.messageTypeRoom.TcpP2PChannelTest, null, destUserID);
+            Message testMessage = serializer.CreateMessage<ContactMessage>(this.userID, this.messageTypeRoom.TcpP2PChannelTest, null, destUserID);
             Message message = this.clientSocket.hJ3BI7BFoCw().KNIBsk1YAeQ().ostBzV7NIN7(testMessage);
             // Sent with critical false and Continue, so a busy link does not block the open
             // handler; a failure here only returns false.

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using IbjnqdCG31Zwv3Oi3O7;
-using AI60my7z2fMBgF4HrnV;
 using System.Net.Sockets;
 using lDuyR67nsDlbGkdjV0V;
 using Localization;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Plus.Application.P2PSession;
-using AI60my7z2fMBgF4HrnV;
 using b99ITbR6PwwhSCaOgZR;
 using ccHL0DP0Zq9wNfkXhwM;
 using ESBasic;

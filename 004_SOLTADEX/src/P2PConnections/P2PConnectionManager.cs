@@ -166,7 +166,7 @@ namespace P2PConnections
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public void Send(string userID, Messages3.Message message, bool flag, SOLTADEX.Communication.Basic.ActionTypeOnChannelIsBusy action)
+		public void Send(string userID, SOLTADEX.Communication.Basic.Message message, bool flag, SOLTADEX.Communication.Basic.ActionTypeOnChannelIsBusy action)
 		{
 			blmWqxZIPLdbK7lbOWC.ClientConnection connection = connectionDictionary.Get(userID);
 			if (connection == null)

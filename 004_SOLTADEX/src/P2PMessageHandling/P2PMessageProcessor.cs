@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net;
 using SOLTADEX.Communication.Plus.Application.P2PSession;
 using Messages3;
-using Messaging7;
+using SOLTADEX.Communication.Basic;
 using IdListMessages;
 namespace P2PMessageHandling
 {
@@ -91,7 +91,7 @@ namespace P2PMessageHandling
             {
                 // The body is decoded before the null check, so a malformed buffer throws even
                 // when there is no client manager.
-                ExpectedVacancyBodyContract vacantMsg = this.codec.iG6GooxFKEF<ExpectedVacancyBodyContract>(req);
+                ExpectedVacancyBodyContract vacantMsg = this.codec.ParseBody<ExpectedVacancyBodyContract>(req);
                 IdListPacket vacant = IdListPacket.Deserialize(vacantMsg.Buff, 0, vacantMsg.Buff.Length);
                 if (this.clientChannelManager != null)
                 {
@@ -102,7 +102,7 @@ namespace P2PMessageHandling
             {
                 if (this.clientChannelManager != null)
                 {
-                    PublicIPEResponseContract ipeMsg = this.codec.iG6GooxFKEF<PublicIPEResponseContract>(req);
+                    PublicIPEResponseContract ipeMsg = this.codec.ParseBody<PublicIPEResponseContract>(req);
                     // The IP text is parsed as received. An unparsable address throws out of
                     // ProcessMessage.
                     this.clientChannelManager.RaiseTextReceived(new IPEndPoint(IPAddress.Parse(ipeMsg.IP), ipeMsg.PublicPort), req.Header.UserID);
@@ -112,7 +112,7 @@ namespace P2PMessageHandling
             {
                 if (this.clientChannelManager != null)
                 {
-                    PublicIPEResponseContract ipeMsg = this.codec.iG6GooxFKEF<PublicIPEResponseContract>(req);
+                    PublicIPEResponseContract ipeMsg = this.codec.ParseBody<PublicIPEResponseContract>(req);
                     this.clientChannelManager.RaiseEndPointBound(req.Header.UserID, new IPEndPoint(IPAddress.Parse(ipeMsg.IP), ipeMsg.PublicPort));
                 }
             }
@@ -120,7 +120,7 @@ namespace P2PMessageHandling
             {
                 if (this.clientChannelManager != null)
                 {
-                    PMTUTestAckContract pmtuMsg = this.codec.iG6GooxFKEF<PMTUTestAckContract>(req);
+                    PMTUTestAckContract pmtuMsg = this.codec.ParseBody<PMTUTestAckContract>(req);
                     // The PMTU value from the ack is forwarded together with the sender's user ID.
                     this.clientChannelManager.RaisePortChanged(req.Header.UserID, pmtuMsg.Pmtu);
                 }

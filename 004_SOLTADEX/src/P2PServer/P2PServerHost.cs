@@ -7,7 +7,6 @@ using System.Security.Authentication;
 using SOLTADEX.Communication.Plus.Application.P2PSession;
 using lA8favCDlTjOfjdJ0WF;
 using System.Net;
-using AI60my7z2fMBgF4HrnV;
 using SOLTADEX.Communication.Basic;
 using lHuXgkCpdWbBllEGfUJ;
 using ConnectionStatus;

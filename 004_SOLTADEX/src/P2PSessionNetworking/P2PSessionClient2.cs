@@ -5,7 +5,6 @@ using System.Collections.Concurrent;
 using System.Net;
 using SOLTADEX.Communication.Plus.Application.P2PSession;
 using Messages3;
-using Messaging7;
 using IdListMessages;
 namespace P2PSessionNetworking
 {
@@ -71,7 +70,7 @@ namespace P2PSessionNetworking
             bool hasIntranetIP = address.PrivateIP != address.PublicIP;
             var content = new P2PLogonContract(address, hasIntranetIP);
 
-            this.connection.Send(this.codec.BWGGoq34MIv<P2PLogonContract>(this.sessionId, this.messageTypes.P2PLogon, content, Resources.ResourceStringDecoder.DecodeResourceString(23612)), false, ActionTypeOnChannelIsBusy.Continue);
+            this.connection.Send(this.codec.CreateMessage<P2PLogonContract>(this.sessionId, this.messageTypes.P2PLogon, content, Resources.ResourceStringDecoder.DecodeResourceString(23612)), false, ActionTypeOnChannelIsBusy.Continue);
         }
 
         #region 展示自己请求对方的P2P支持能力（"握手")
@@ -82,14 +81,14 @@ namespace P2PSessionNetworking
         public UserAddressInfo RequestUserAddress(string peerID) 
         {
             ReqUserDataContract contract = new ReqUserDataContract(peerID);
-            Message req = this.codec.BWGGoq34MIv<ReqUserDataContract>(this.sessionId, this.messageTypes.ReqUserData, contract);
+            Message req = this.codec.CreateMessage<ReqUserDataContract>(this.sessionId, this.messageTypes.ReqUserData, contract);
 
             // The request and its reply share the ReqUserData type. The reply is decoded as
             // ResUserDataContract and returned as UserAddressInfo.
             Message res = this.connection.eeZGVwQK0Me(req, this.messageTypes.ReqUserData);
 
 
-            ResUserDataContract c = this.codec.iG6GooxFKEF<ResUserDataContract>(res);
+            ResUserDataContract c = this.codec.ParseBody<ResUserDataContract>(res);
 
             return c;
         }
@@ -100,7 +99,7 @@ namespace P2PSessionNetworking
         public void SendTcpInvite(string peerID)
         {
             // Invitations carry no body. The peer ID goes in as the last codec argument.
-            Message res = this.codec.BWGGoq34MIv<EmptyContract>(this.sessionId, this.messageTypes.InviteTcpP2P, null, peerID);
+            Message res = this.codec.CreateMessage<EmptyContract>(this.sessionId, this.messageTypes.InviteTcpP2P, null, peerID);
 
             this.connection.H2GGV05RTbB(res, null);
         }
@@ -110,7 +109,7 @@ namespace P2PSessionNetworking
         /// </summary>
         public void SendUdpInvite(string peerID)
         {
-            Message res =  this.codec.BWGGoq34MIv<EmptyContract>(this.sessionId, this.messageTypes.InviteUdpP2P, null, peerID);
+            Message res =  this.codec.CreateMessage<EmptyContract>(this.sessionId, this.messageTypes.InviteUdpP2P, null, peerID);
 
             this.connection.H2GGV05RTbB(res, null);
         }
@@ -123,10 +122,10 @@ namespace P2PSessionNetworking
         {
             while (true)
             {
-                Message req = this.codec.BWGGoq34MIv(this.sessionId, this.messageTypes.GetMyPublicIPE);
+                Message req = this.codec.CreateMessage(this.sessionId, this.messageTypes.GetMyPublicIPE);
                 Message res = this.connection.eeZGVwQK0Me(req, this.messageTypes.GetMyPublicIPE);
 
-                PublicIPEResponseContract p = this.codec.iG6GooxFKEF<PublicIPEResponseContract>(res);
+                PublicIPEResponseContract p = this.codec.ParseBody<PublicIPEResponseContract>(res);
 
                 // Surrounding whitespace is trimmed before parsing. An address that still fails to
                 // parse throws FormatException.
@@ -146,7 +145,7 @@ namespace P2PSessionNetworking
             vacancy.WriteTo(bytes, 0);
 
             ExpectedVacancyBodyContract content = new ExpectedVacancyBodyContract(bytes);
-            Message req = this.codec.BWGGoq34MIv<ExpectedVacancyBodyContract>(this.sessionId, this.messageTypes.Help4UDP_FeedbackVacancy, content, (IdemtifyCode));
+            Message req = this.codec.CreateMessage<ExpectedVacancyBodyContract>(this.sessionId, this.messageTypes.Help4UDP_FeedbackVacancy, content, (IdemtifyCode));
 
             this.connection.H2GGV05RTbB(req, null);
         }      
@@ -155,7 +154,7 @@ namespace P2PSessionNetworking
         {
             // SynAck reuses the public-endpoint contract to carry the address and port of
             // agileIPE. serverName is not put into the message.
-            Message req = this.codec.BWGGoq34MIv<PublicIPEResponseContract>(this.sessionId, this.messageTypes.Help4UDP_SynAck, 
+            Message req = this.codec.CreateMessage<PublicIPEResponseContract>(this.sessionId, this.messageTypes.Help4UDP_SynAck, 
                 new PublicIPEResponseContract(agileIPE.IPAddress, agileIPE.Port), idemtifyCode);
 
             this.connection.H2GGV05RTbB(req, null);
@@ -164,7 +163,7 @@ namespace P2PSessionNetworking
         public void SendVicinageMsg(AgileIPE Port, string identificationCode)
         {
             // Exit also reuses PublicIPEResponseContract, here to carry the given endpoint.
-            Message req = this.codec.BWGGoq34MIv<PublicIPEResponseContract>(this.sessionId, this.messageTypes.Help4UDP_Exit, new PublicIPEResponseContract(Port.IPAddress, Port.Port), identificationCode);
+            Message req = this.codec.CreateMessage<PublicIPEResponseContract>(this.sessionId, this.messageTypes.Help4UDP_Exit, new PublicIPEResponseContract(Port.IPAddress, Port.Port), identificationCode);
 
             this.connection.H2GGV05RTbB(req, null);
         }
@@ -173,7 +172,7 @@ namespace P2PSessionNetworking
         {
             PMTUTestAckContract c = new PMTUTestAckContract(pmtu);
 
-            Message req = this.codec.BWGGoq34MIv<PMTUTestAckContract>(this.sessionId, this.messageTypes.Help4UDP_PMTUTestAck, c, idemtifyCode);
+            Message req = this.codec.CreateMessage<PMTUTestAckContract>(this.sessionId, this.messageTypes.Help4UDP_PMTUTestAck, c, idemtifyCode);
 
             this.connection.H2GGV05RTbB(req, null);
         }

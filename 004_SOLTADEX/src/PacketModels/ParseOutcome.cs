@@ -9,7 +9,7 @@ namespace PacketModels
     partial class ParseOutcome
     {
         private IPEndPoint remoteEndPoint;
-        private Messages3.Message payload;
+        private SOLTADEX.Communication.Basic.Message payload;
         private InvalidMessageInfo packetType;
 
         public IPEndPoint RemoteEndPoint
@@ -18,7 +18,7 @@ namespace PacketModels
             set { remoteEndPoint = value; }
         }
 
-        public Messages3.Message Payload
+        public SOLTADEX.Communication.Basic.Message Payload
         {
             get { return payload; }
             set { payload = value; }

@@ -4,7 +4,7 @@ using System.Net;
 using hlObT5Zg6BDaOQ67xfn;
 using PacketModels;
 using SNLNKFWxcqLXw2537t2;
-using uB9X1DZbULnH8Foavhs;
+using SOLTADEX.Communication.Basic;
 using Uol3cTZhsnpvR9tESk1;
 using W2QdXh53V5nU6c4Ri0N;
 

@@ -1,8 +1,7 @@
 using System.Net;
 using JaJUjsZC8p47OPFkhvN;
-using BL3QyVZ1R8AGB9oGEcq;
 using VOm0KmZM0S6yWKAyVmZ;
-using N4HcmvZz7Ioumo6fWEF;
+using SOLTADEX.Communication.Basic;
 using kZ3DbUZAuvkMq9PHFak;
 using YAkNZUWU99LuPcALpKi;
 using W2QdXh53V5nU6c4Ri0N;

@@ -7,8 +7,6 @@ using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Plus.Application.P2PSession;
 
-using MessageProcessing;
-using Messaging9;
 using Sessions6;
 using Channels2;
 using pmgaHvCHZxjucPnNI1b;
@@ -23,7 +21,7 @@ namespace PeerMessaging
     /// </summary>
     internal class MessageDispatcher : IMessageHandler
     {
-        private IMessageSerializer serializer;
+        private MessageCodec serializer;
         private P2PSessionMessageTypeRoom messageTypes;
         private IChannelHandler sender;
         private IUserManager addressBook;
@@ -42,7 +40,7 @@ namespace PeerMessaging
 
         #endregion
 
-        public void SetSerializer(IMessageSerializer serializer)
+        public void SetSerializer(MessageCodec serializer)
         {
             this.serializer = serializer;
         }

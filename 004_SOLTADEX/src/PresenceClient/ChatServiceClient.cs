@@ -4,7 +4,6 @@ namespace PresenceClient
     using HNUOgMf52eCCAsTPWfg;
     using Licensing;
     using Messages3;
-    using Messaging7;
     using MjTTIKU6rsCeyV82nb5;
     using SOLTADEX.Communication.Basic;
     using SOLTADEX.Communication.Plus.Application.Basic;
@@ -170,7 +169,7 @@ namespace PresenceClient
         public int MeasureServerPing()
         {
             DateTime start = DateTime.Now;
-            Message request = this.requestSender.BWGGoq34MIv<EmptyContract>(this.userID, this.messageTypes.PingByServer, null);
+            Message request = this.requestSender.CreateMessage<EmptyContract>(this.userID, this.messageTypes.PingByServer, null);
             Message response = this.channel.eeZGVwQK0Me(request, this.messageTypes.PingAck);
             TimeSpan span = DateTime.Now - start;
             // Wall-clock time from building the request to receiving the reply; the response
@@ -184,7 +183,7 @@ namespace PresenceClient
             DateTime start = DateTime.Now;
             // Unlike MeasureServerPing, destUserID is added to the request and the reply is
             // awaited through H2GGV05RTbB.
-            Message request = this.requestSender.BWGGoq34MIv<EmptyContract>(this.userID, this.messageTypes.PingByServer, null, destUserID);
+            Message request = this.requestSender.CreateMessage<EmptyContract>(this.userID, this.messageTypes.PingByServer, null, destUserID);
             Message response = this.channel.H2GGV05RTbB(request, this.messageTypes.PingAck);
             TimeSpan span = DateTime.Now - start;
             return (int) span.TotalMilliseconds;
@@ -200,7 +199,7 @@ namespace PresenceClient
                 throw new InvalidOperationException(string.Format(ResourceStringDecoder.DecodeResourceString(0x79A0), destUserID));
             }
             DateTime start = DateTime.Now;
-            Message message = this.requestSender.BWGGoq34MIv<EmptyContract>(this.userID, this.messageTypes.PingByP2PChannel, null, destUserID);
+            Message message = this.requestSender.CreateMessage<EmptyContract>(this.userID, this.messageTypes.PingByP2PChannel, null, destUserID);
             this.channel.DHDG7coQxvm(message, MessageKind.Byte, false, destUserID, ActionTypeOnChannelIsBusy.Continue);
             // The reply is matched by the PingAck type and by the MessageID of the request just
             // sent, so replies to other pings are not taken for this one.
@@ -212,9 +211,9 @@ namespace PresenceClient
         [MethodImpl(MethodImplOptions.NoInlining)]
         public IPEndPoint GetLocalEndPoint()
         {
-            Message request = this.requestSender.BWGGoq34MIv(this.userID, this.messageTypes.GetMyIPE);
+            Message request = this.requestSender.CreateMessage(this.userID, this.messageTypes.GetMyIPE);
             Message response = this.channel.eeZGVwQK0Me(request, this.messageTypes.GetMyIPE);
-            UserIpeResContract contract = this.requestSender.iG6GooxFKEF<UserIpeResContract>(response);
+            UserIpeResContract contract = this.requestSender.ParseBody<UserIpeResContract>(response);
             // The IP is trimmed before IPAddress.Parse, which throws FormatException on text that
             // is not an address.
             return new IPEndPoint(IPAddress.Parse(contract.IP.Trim()), contract.Port);
@@ -223,9 +222,9 @@ namespace PresenceClient
         [MethodImpl(MethodImplOptions.NoInlining)]
         public IPEndPoint GetUserEndPoint(string targetUserID)
         {
-            Message request = this.requestSender.BWGGoq34MIv<QueryIPEContract>(this.userID, this.messageTypes.GetUserIPE, new QueryIPEContract(targetUserID));
+            Message request = this.requestSender.CreateMessage<QueryIPEContract>(this.userID, this.messageTypes.GetUserIPE, new QueryIPEContract(targetUserID));
             Message response = this.channel.eeZGVwQK0Me(request, this.messageTypes.GetUserIPE);
-            UserIpeResContract contract = this.requestSender.iG6GooxFKEF<UserIpeResContract>(response);
+            UserIpeResContract contract = this.requestSender.ParseBody<UserIpeResContract>(response);
             // A null IP in the reply gives the caller null instead of a parse exception.
             if (contract.IP == null)
             {
@@ -237,9 +236,9 @@ namespace PresenceClient
         [MethodImpl(MethodImplOptions.NoInlining)]
         public List<string> GetOnlineUsers()
         {
-            Message request = this.requestSender.BWGGoq34MIv(this.userID, this.messageTypes.GetAllOnlineUsers);
+            Message request = this.requestSender.CreateMessage(this.userID, this.messageTypes.GetAllOnlineUsers);
             Message response = this.channel.eeZGVwQK0Me(request, this.messageTypes.GetAllOnlineUsers);
-            ResUsersContract contract = this.requestSender.iG6GooxFKEF<ResUsersContract>(response);
+            ResUsersContract contract = this.requestSender.ParseBody<ResUsersContract>(response);
             return contract.UserList;
         }
         
@@ -247,9 +246,9 @@ namespace PresenceClient
         public bool IsUserOnline(string targetUserID)
         {
             QueryOnlineContract contract = new QueryOnlineContract(targetUserID);
-            Message request = this.requestSender.BWGGoq34MIv<QueryOnlineContract>(this.userID, this.messageTypes.QueryOnline, contract);
+            Message request = this.requestSender.CreateMessage<QueryOnlineContract>(this.userID, this.messageTypes.QueryOnline, contract);
             Message response = this.channel.eeZGVwQK0Me(request, this.messageTypes.QueryOnline);
-            return this.requestSender.iG6GooxFKEF<ResOnlineContract>(response).Online;
+            return this.requestSender.ParseBody<ResOnlineContract>(response).Online;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -258,9 +257,9 @@ namespace PresenceClient
             // A null or empty list returns an empty dictionary without a server round trip.
             if ((userIDs != null) && (userIDs.Count != 0))
             {
-                Message request = this.requestSender.BWGGoq34MIv<List<string>>(this.userID, this.messageTypes.QueryOnlines, userIDs);
+                Message request = this.requestSender.CreateMessage<List<string>>(this.userID, this.messageTypes.QueryOnlines, userIDs);
                 Message response = this.channel.eeZGVwQK0Me(request, this.messageTypes.QueryOnlines);
-                return this.requestSender.iG6GooxFKEF<Dictionary<string, bool>>(response);
+                return this.requestSender.ParseBody<Dictionary<string, bool>>(response);
             }
             return new Dictionary<string, bool>();
         }
@@ -272,9 +271,9 @@ namespace PresenceClient
             // The contract carries the user logging on, while the message header carries
             // this.userID, which is whatever Initialize last set and may still be null.
             ReqLogonContract contract = new ReqLogonContract(logonUserID, pwd, LicenseManager.GetInstance().HostName);
-            Message request = this.requestSender.BWGGoq34MIv<ReqLogonContract>(this.userID, this.messageTypes.Logon, contract);
+            Message request = this.requestSender.CreateMessage<ReqLogonContract>(this.userID, this.messageTypes.Logon, contract);
             Message response = this.channel.eeZGVwQK0Me(request, this.messageTypes.Logon);
-            ResLogonContract contract2 = this.requestSender.iG6GooxFKEF<ResLogonContract>(response);
+            ResLogonContract contract2 = this.requestSender.ParseBody<ResLogonContract>(response);
             // The decoded ResLogonContract is returned as a LogonFullResponse.
             return contract2;
         }
@@ -286,9 +285,9 @@ namespace PresenceClient
                 Content = content,
                 QueryType = queryType
             };
-            Message request = this.requestSender.BWGGoq34MIv<QueryBeforeLoginContract>(this.userID, this.messageTypes.QueryBeforeLogin, contract);
+            Message request = this.requestSender.CreateMessage<QueryBeforeLoginContract>(this.userID, this.messageTypes.QueryBeforeLogin, contract);
             Message response = this.channel.eeZGVwQK0Me(request, this.messageTypes.QueryBeforeLogin);
-            ResQueryBeforeLoginContract contract2 = this.requestSender.iG6GooxFKEF<ResQueryBeforeLoginContract>(response);
+            ResQueryBeforeLoginContract contract2 = this.requestSender.ParseBody<ResQueryBeforeLoginContract>(response);
             // Only the Response text is returned; queryType and content are passed to the server
             // unchanged.
             return contract2.Response;
@@ -297,7 +296,7 @@ namespace PresenceClient
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SendHeartBeat()
         {
-            Message p = this.requestSender.BWGGoq34MIv<EmptyContract>(this.userID, this.messageTypes.HeartBeat, null, ResourceStringDecoder.DecodeResourceString(0x5C3C), 0);
+            Message p = this.requestSender.CreateMessage<EmptyContract>(this.userID, this.messageTypes.HeartBeat, null, ResourceStringDecoder.DecodeResourceString(0x5C3C), 0);
             // This is fire-and-forget: no reply is awaited, and if the channel is busy the send
             // continues rather than being dropped.
             this.channel.Send(p, false, ActionTypeOnChannelIsBusy.Continue);
@@ -306,7 +305,7 @@ namespace PresenceClient
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void KickOut(string targetUserID)
         {
-            Message p = this.requestSender.BWGGoq34MIv<KickOutContract>(this.userID, this.messageTypes.KickOut, new KickOutContract(targetUserID), ResourceStringDecoder.DecodeResourceString(0x5C3C));
+            Message p = this.requestSender.CreateMessage<KickOutContract>(this.userID, this.messageTypes.KickOut, new KickOutContract(targetUserID), ResourceStringDecoder.DecodeResourceString(0x5C3C));
             // This is sent without waiting for confirmation, so returning does not mean the target
             // was removed.
             this.channel.Send(p, false, ActionTypeOnChannelIsBusy.Continue);

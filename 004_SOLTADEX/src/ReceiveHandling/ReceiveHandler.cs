@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using ESBasic;
 using gYn0hGWYmZSDuWfkCS3;
 using BB3uqJWuBmCHSFdvCmP;
-using N4HcmvZz7Ioumo6fWEF;
+using SOLTADEX.Communication.Basic;
 
 namespace ReceiveHandling
 {

@@ -7,7 +7,7 @@ using hlObT5Zg6BDaOQ67xfn;
 using Identifiers2;
 using r52lJYZGSv74CHVagNJ;
 using Resources;
-using uB9X1DZbULnH8Foavhs;
+using SOLTADEX.Communication.Basic;
 using W2QdXh53V5nU6c4Ri0N;
 using zvOB9dZQhgReui1VU7Q;
 

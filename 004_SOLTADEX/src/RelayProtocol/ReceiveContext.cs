@@ -1,7 +1,7 @@
 using System;
 using System.Net;
 using System.Runtime.CompilerServices;
-using Addressing;
+using SOLTADEX.Communication.Basic;
 using Messages3;
 using Resources;
 using VOm0KmZM0S6yWKAyVmZ;

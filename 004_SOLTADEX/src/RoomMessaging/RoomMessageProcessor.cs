@@ -6,8 +6,6 @@ namespace RoomMessaging
 {
     using Processing;
     using Messages3;
-    using Addressing;
-    using Messaging7;
     using PresenceClient;
 
     /// <summary>

@@ -1,5 +1,4 @@
 using SOLTADEX.Communication.Basic;
-using Messaging9;
 using ConnectionStatus;
 using Protocol2;
 using esbasic = ESBasic;

@@ -24,7 +24,6 @@ using Resources;
 using PropertySerialization;
 using T9pKZcNDJJgiQqLQAUV;
 using Transports;
-using uB9X1DZbULnH8Foavhs;
 using uc5Aa2E8wqdlxlWO5SZ;
 using Uol3cTZhsnpvR9tESk1;
 using UserServiceClient;
@@ -254,9 +253,9 @@ namespace ServerConnectivity
             }
             if (messageType == 3)
             {
-                Messages3.Message receivedContract = channel.LogSink().BwJG9mWcaIU(content, 0);
+                Message receivedContract = channel.LogSink().BwJG9mWcaIU(content, 0);
                 // A null result means the listener produced no reply, and nothing is passed on.
-                Messages3.Message receive = channelListener.VmaGu5b5etl(receivedContract);
+                Message receive = channelListener.VmaGu5b5etl(receivedContract);
                 if (receive != null)
                 {
                     channelListener.lbnGq4Keuya(receive);
@@ -349,7 +348,7 @@ namespace ServerConnectivity
         /// 向指定的用户id发送信息. 
         /// destUserID, 发送时的目标用户ID，不一定是当前连接的用户的ID.
         /// </summary>
-        private bool SendDependentToLocalUser(Messages3.Message block, string destUserID, bool requireDelivery, string token4Log, int discardPostingCount, bool dependOnPre)
+        private bool SendDependentToLocalUser(Message block, string destUserID, bool requireDelivery, string token4Log, int discardPostingCount, bool dependOnPre)
         {
             IPEndPoint connectedPoint = userManager.U9vGuqIVQct(destUserID); //destUserID is either user id or Route object. may return null.
             if (connectedPoint == null)
@@ -361,7 +360,7 @@ namespace ServerConnectivity
            return succ;
         }
 
-        private bool SendToLocalUser(Messages3.Message block, string destUserID, bool requireDelivery, ActionTypeOnChannelIsBusy actionOnBusy)
+        private bool SendToLocalUser(Message block, string destUserID, bool requireDelivery, ActionTypeOnChannelIsBusy actionOnBusy)
         {
             // False means the user has no endpoint on this server, and nothing is sent.
             IPEndPoint connectedPoint = userManager.U9vGuqIVQct(destUserID); //destUserID is either user id or Route object. may return null.
@@ -378,7 +377,7 @@ namespace ServerConnectivity
         /// <summary>
         /// 向多个用户发送相同的信息. 目标用户可能属于不同的服务器。
         /// </summary>
-       public void SendToUsers(String applicationID, Messages3.Message block, IEnumerable<String> destList,
+       public void SendToUsers(String applicationID, Message block, IEnumerable<String> destList,
             bool requireDelivery, ActionTypeOnChannelIsBusy actionOnBusy)
         {
             // A null or empty list sends nothing.
@@ -414,14 +413,14 @@ namespace ServerConnectivity
         /// <summary>
         /// 向指定的用户id发送信息. 目标用户可能属于不同的服务器。
         /// </summary>
-       public bool SendToUser(string applicationID, Messages3.Message block, string destUserID,
+       public bool SendToUser(string applicationID, Message block, string destUserID,
             bool requireDelivery, ActionTypeOnChannelIsBusy actionOnBusy)
         {
             TransferedMessageContract dataContract = new TransferedMessageContract(block.lywG9r0kerX(), destUserID, requireDelivery, actionOnBusy);
             bool result = channel.RESGoseAnOt().Send((string)null, 0, Serializer.GetInstance().Serialize<TransferedMessageContract>(dataContract), true, actionOnBusy);
             return result;
         }
-        public bool SendDependentMessage(string applicationID, Messages3.Message block, string destUserID,
+        public bool SendDependentMessage(string applicationID, Message block, string destUserID,
             string token4RecordPosting, int discardPostingCount, bool dependOnPre)
         {
             TransferedDependentMessageContract dmc = new TransferedDependentMessageContract(block.lywG9r0kerX(), destUserID, token4RecordPosting, discardPostingCount, dependOnPre);
@@ -434,7 +433,7 @@ namespace ServerConnectivity
         /// <summary>
         /// 向所有与本Access Server连接的客户端发送信息
         /// </summary>
-        public bool SendSimpleRequest(string applicationID, Messages3.Message block)
+        public bool SendSimpleRequest(string applicationID, Message block)
         {
             return channel.RESGoseAnOt().Send((string)null, 3, block.lywG9r0kerX(), true, ActionTypeOnChannelIsBusy.Continue);
 

@@ -2,7 +2,7 @@ using System;
 using esbasic = ESBasic;
 using lA8favCDlTjOfjdJ0WF;
 using P2pChannels;
-using Messaging9;
+using SOLTADEX.Communication.Basic;
 using ConnectionStatus;
 using MessageChannels;
 using System.Collections.Generic;

@@ -159,7 +159,7 @@ namespace UserSessions2
             UnregisterUser(userID, reason);
         }
 
-        private void OnMessageSent(IPEndPoint endpoint, Messages3.Message package)
+        private void OnMessageSent(IPEndPoint endpoint, Message package)
         {
             string userID = userRepository.GetUserID(endpoint);
             if (userID == null)
@@ -173,7 +173,7 @@ namespace UserSessions2
             userDisplayer.OnMessageSent(userID, package.Header.MessageType);
         }
 
-        private void OnMessageReceived(SessionState.ChannelMessageType type, Messages3.Message package)
+        private void OnMessageReceived(SessionState.ChannelMessageType type, Message package)
         {
             if (type != SessionState.ChannelMessageType.Normal)
             {

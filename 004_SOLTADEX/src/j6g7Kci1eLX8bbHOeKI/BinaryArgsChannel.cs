@@ -4,7 +4,6 @@ using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
 using SOLTADEX.Communication.Basic;
 using System.Threading;
 using ADNbxQiRPf5HK4ScVJB;
-using AI60my7z2fMBgF4HrnV;
 using AJWr4X7ElkXGN5YTQ0H;
 using DataSending;
 using dTXUlJiG9nDGrFDGGjr;
@@ -23,7 +22,7 @@ namespace j6g7Kci1eLX8bbHOeKI
         private bool isRemote;
         private string remoteName;
         private CustomizeMessageTypeRoom messageType;
-        private IMessageSerializer messageSerializer;
+        private MessageCodec messageSerializer;
         private ChannelManager channelManager;
         private int fragmentSeed;
 
@@ -64,7 +63,7 @@ namespace j6g7Kci1eLX8bbHOeKI
             }
         }
 
-        public IMessageSerializer Builder
+        public MessageCodec Builder
         {
             set
             {
@@ -107,7 +106,7 @@ namespace j6g7Kci1eLX8bbHOeKI
                 opeInfoType = this.messageType.InformationBySend;
             }
 
-            Message packet = this.messageSerializer.CreatePacket<BinaryInformationContract>(this.remoteName, opeInfoType, new BinaryInformationContract(infoType, data), remoteContractName);
+            Message packet = this.messageSerializer.CreateMessage<BinaryInformationContract>(this.remoteName, opeInfoType, new BinaryInformationContract(infoType, data), remoteContractName);
             bool success;
             // The default destination name, or Speed priority, takes the preferred route; None
             // uses plain Send; any other priority tries P2P first toward the named contract.
@@ -139,7 +138,7 @@ namespace j6g7Kci1eLX8bbHOeKI
                 opeInfoType = this.messageType.InformationBySend;
             }
 
-            Message packet = this.messageSerializer.CreatePacket<BinaryInformationContract>(this.remoteName, opeInfoType, new BinaryInformationContract(infoType, data), remoteContractName);
+            Message packet = this.messageSerializer.CreateMessage<BinaryInformationContract>(this.remoteName, opeInfoType, new BinaryInformationContract(infoType, data), remoteContractName);
             bool success = this.channelManager.TrySend(packet, channelMode, postMode, remoteContractName, actionNoError);
 
             return success;
@@ -149,7 +148,7 @@ namespace j6g7Kci1eLX8bbHOeKI
         {
             // Unlike the other overloads this one keeps a null contract name as given and tags the
             // packet with the send type, though it is delivered by Post.
-            Message packet = this.messageSerializer.CreatePacket<BinaryInformationContract>(this.remoteName, this.messageType.InformationBySend, new BinaryInformationContract(infoType, data), remoteContractName);
+            Message packet = this.messageSerializer.CreateMessage<BinaryInformationContract>(this.remoteName, this.messageType.InformationBySend, new BinaryInformationContract(infoType, data), remoteContractName);
             this.channelManager.Post(packet, null);
         }
 
@@ -165,7 +164,7 @@ namespace j6g7Kci1eLX8bbHOeKI
             {
                 remoteContractName = ResourceCipher.ReadEmbeddedString(23612);
             }
-            Message packet = this.messageSerializer.CreatePacket<BinaryInformationContract>(this.remoteName, this.messageType.InformationNeedAck, new BinaryInformationContract(infoType, data), remoteContractName);
+            Message packet = this.messageSerializer.CreateMessage<BinaryInformationContract>(this.remoteName, this.messageType.InformationNeedAck, new BinaryInformationContract(infoType, data), remoteContractName);
             // Waits on the Ack message type with no callback, so delivery failure is not reported
             // to the caller.
             this.channelManager.Request(packet, this.messageType.Ack);
@@ -185,7 +184,7 @@ namespace j6g7Kci1eLX8bbHOeKI
             {
                 remoteContractName = ResourceCipher.ReadEmbeddedString(23612);
             }
-            Message packet = this.messageSerializer.CreatePacket<BinaryInformationContract>(this.remoteName, this.messageType.InformationNeedAck, new BinaryInformationContract(infoType, data), remoteContractName);
+            Message packet = this.messageSerializer.CreateMessage<BinaryInformationContract>(this.remoteName, this.messageType.InformationNeedAck, new BinaryInformationContract(infoType, data), remoteContractName);
             // The handler and its parameter travel in the callback state, so this channel keeps no
             // state per request.
             this.channelManager.Request(packet, this.messageType.Ack, new ResponseCallback(this.CallBackOfDependableSendResult), new CallbackState<ResultHandler>(handler, handlerParameter));
@@ -245,7 +244,7 @@ namespace j6g7Kci1eLX8bbHOeKI
             if (data == null || data.Length == 0)
             {
                 BlobFragmentContract emptyFragment = new BlobFragmentContract(blobID, infoType, 0, (byte[])null, true);
-                Message emptyPacket = this.messageSerializer.CreatePacket<BlobFragmentContract>(this.remoteName, blobMessageType, emptyFragment, remoteContractName);
+                Message emptyPacket = this.messageSerializer.CreateMessage<BlobFragmentContract>(this.remoteName, blobMessageType, emptyFragment, remoteContractName);
                 if (!this.channelManager.PreferSend(emptyPacket, false, ActionTypeOnChannelIsBusy.Continue))
                 {
                     throw new Exception(ResourceCipher.ReadEmbeddedString(30734));
@@ -291,7 +290,7 @@ namespace j6g7Kci1eLX8bbHOeKI
                 // The last-fragment flag is set only on index fragmentCount - 1, which tells the
                 // receiver to reassemble; indices run from 0 upward in send order.
                 BlobFragmentContract contract = new BlobFragmentContract(blobID, infoType, index, fragment, index == fragmentCount - 1);
-                Message packet = this.messageSerializer.CreatePacket<BlobFragmentContract>(this.remoteName, blobMessageType, contract, remoteContractName);
+                Message packet = this.messageSerializer.CreateMessage<BlobFragmentContract>(this.remoteName, blobMessageType, contract, remoteContractName);
                 lastMessageID = packet.Header.MessageID;
 
                 bool success;
@@ -396,11 +395,11 @@ namespace j6g7Kci1eLX8bbHOeKI
             {
                 remoteName = ResourceCipher.ReadEmbeddedString(23612);
             }
-            Message packet = this.messageSerializer.CreatePacket<BinaryInformationContract>(this.remoteName, this.messageType.Request, new BinaryInformationContract(infoType, data), remoteName);
+            Message packet = this.messageSerializer.CreateMessage<BinaryInformationContract>(this.remoteName, this.messageType.Request, new BinaryInformationContract(infoType, data), remoteName);
             // Blocks until the Response message arrives, or until whatever failure the channel
             // manager raises.
             Message rltPacket = this.channelManager.Request(packet, this.messageType.Response);
-            BinaryInformationContract ciJInsideMsg = this.messageSerializer.ParseContract<BinaryInformationContract>(rltPacket);
+            BinaryInformationContract ciJInsideMsg = this.messageSerializer.ParseBody<BinaryInformationContract>(rltPacket);
             // A reply whose content cannot be parsed into a binary contract raises a
             // ChannelException naming the destination and info type.
             if (ciJInsideMsg == null)
@@ -425,7 +424,7 @@ namespace j6g7Kci1eLX8bbHOeKI
             {
                 remoteName = ResourceCipher.ReadEmbeddedString(23612);
             }
-            Message packet = this.messageSerializer.CreatePacket<BinaryInformationContract>(this.remoteName, this.messageType.Request, new BinaryInformationContract(infoType, data), remoteName);
+            Message packet = this.messageSerializer.CreateMessage<BinaryInformationContract>(this.remoteName, this.messageType.Request, new BinaryInformationContract(infoType, data), remoteName);
             this.channelManager.Request(packet, this.messageType.Response, new ResponseCallback(this.ProcessCallbackOnRequest), new CallbackState<CallbackHandler>(handler, handlerParameter));
         }
 
@@ -437,7 +436,7 @@ namespace j6g7Kci1eLX8bbHOeKI
             // handler always gets either an error or content, never both.
             if (ex == null)
             {
-                BinaryInformationContract biData = this.messageSerializer.ParseContract<BinaryInformationContract>(packet);
+                BinaryInformationContract biData = this.messageSerializer.ParseBody<BinaryInformationContract>(packet);
                 if (biData == null)
                 {
                     ex = new ChannelException(ResourceCipher.ReadEmbeddedString(30516));

@@ -26,7 +26,7 @@ namespace App.DynamicGroups
         DynamicGroupMessageTypeRoom messageTypeRoom;
         ClientConnection connection;
         Channel channel;
-        Messaging7.MessageCodec codec;
+        MessageCodec codec;
         /// <summary>
         /// Only Initialize sets this, so IsConnected reports whether Initialize ran, not the live
         /// state of the connection.
@@ -40,7 +40,7 @@ namespace App.DynamicGroups
 
         public void SetChannel(Channel messageChannel) { channel = messageChannel; }
 
-        public void SetRequestFactory(Messaging7.MessageCodec messageCodec) { codec = messageCodec; }
+        public void SetRequestFactory(MessageCodec messageCodec) { codec = messageCodec; }
 
         public event CbGeneric<string, string, int, byte[], string> BroadcastReceived;
 
@@ -273,7 +273,7 @@ namespace App.DynamicGroups
             while(true)
             {
                 string prefix = TextUtilities.PathResolver.PrefixWithSeparator(groupID);
-                var request = codec.BWGGoq34MIv<GroupContract>(currentUserID, messageTypeRoom.JoinGroup, new GroupContract(groupID), prefix);
+                var request = codec.CreateMessage<GroupContract>(currentUserID, messageTypeRoom.JoinGroup, new GroupContract(groupID), prefix);
                 channel.Send(request, true, ActionTypeOnChannelIsBusy.Continue);
                 while(!groupCache.Contains(groupID))
                 {
@@ -293,7 +293,7 @@ namespace App.DynamicGroups
                 // if the send throws.
                 groupCache.Remove(groupID);
                 string prefix = TextUtilities.PathResolver.PrefixWithSeparator(groupID);
-                var request = codec.BWGGoq34MIv<GroupContract>(currentUserID, messageTypeRoom.QuitGroup, new GroupContract(groupID), prefix);
+                var request = codec.CreateMessage<GroupContract>(currentUserID, messageTypeRoom.QuitGroup, new GroupContract(groupID), prefix);
                 channel.Send(request, true, ActionTypeOnChannelIsBusy.Continue);
                 break;
             }
@@ -306,7 +306,7 @@ namespace App.DynamicGroups
         public void RecruitMembers(string groupID, List<string> members)
         {
             string prefix = TextUtilities.PathResolver.PrefixWithSeparator(groupID);
-            var request = codec.BWGGoq34MIv<RecruitOrFireContract>(currentUserID, messageTypeRoom.PullIntoGroup, new RecruitOrFireContract(groupID, members, currentUserID), prefix);
+            var request = codec.CreateMessage<RecruitOrFireContract>(currentUserID, messageTypeRoom.PullIntoGroup, new RecruitOrFireContract(groupID, members, currentUserID), prefix);
             channel.Send(request, true, ActionTypeOnChannelIsBusy.Continue);
             GroupInformation group = groupCache.Get(groupID);
             while(group != null)
@@ -323,7 +323,7 @@ namespace App.DynamicGroups
         public void FireMembers(string groupID, List<string> members)
         {
             string prefix = TextUtilities.PathResolver.PrefixWithSeparator(groupID);
-            var request = codec.BWGGoq34MIv<RecruitOrFireContract>(currentUserID, messageTypeRoom.RemoveFromGroup, new RecruitOrFireContract(groupID, members, currentUserID), prefix);
+            var request = codec.CreateMessage<RecruitOrFireContract>(currentUserID, messageTypeRoom.RemoveFromGroup, new RecruitOrFireContract(groupID, members, currentUserID), prefix);
             channel.Send(request, true, ActionTypeOnChannelIsBusy.Continue);
             GroupInformation group = groupCache.Get(groupID);
             while(group != null)
@@ -342,7 +342,7 @@ namespace App.DynamicGroups
         public void InviteMembers(string groupID, List<string> members)
         {
             string prefix = TextUtilities.PathResolver.PrefixWithSeparator(groupID);
-            var request = codec.BWGGoq34MIv<RecruitOrFireContract>(currentUserID, messageTypeRoom.InviteJoinGroup, new RecruitOrFireContract(groupID, members, currentUserID), prefix);
+            var request = codec.CreateMessage<RecruitOrFireContract>(currentUserID, messageTypeRoom.InviteJoinGroup, new RecruitOrFireContract(groupID, members, currentUserID), prefix);
             channel.Send(request, true, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -386,9 +386,9 @@ namespace App.DynamicGroups
             while(true)
             {
                 string prefix = TextUtilities.PathResolver.PrefixWithSeparator(groupID);
-                var request = codec.BWGGoq34MIv<GroupContract>(currentUserID, messageTypeRoom.GetGroupInfomation, new GroupContract(groupID), prefix);
+                var request = codec.CreateMessage<GroupContract>(currentUserID, messageTypeRoom.GetGroupInfomation, new GroupContract(groupID), prefix);
                 var reply = channel.eeZGVwQK0Me(request, messageTypeRoom.GetGroupInfomation);
-                var group = codec.iG6GooxFKEF<GroupInformation>(reply);
+                var group = codec.ParseBody<GroupInformation>(reply);
                 groupCache.Add(group.ID, group);
                 return group;
             }
@@ -398,17 +398,17 @@ namespace App.DynamicGroups
         {
             // No prefix is passed, unlike the per-group requests, because this request names no
             // group.
-            var request = codec.BWGGoq34MIv<EmptyContract>(currentUserID, messageTypeRoom.GetMyGroups, null);
+            var request = codec.CreateMessage<EmptyContract>(currentUserID, messageTypeRoom.GetMyGroups, null);
             var reply = channel.eeZGVwQK0Me(request, messageTypeRoom.GetMyGroups);
-            var groups = codec.iG6GooxFKEF<List<string>>(reply);
+            var groups = codec.ParseBody<List<string>>(reply);
             return groups;
         }
 
         public List<string> GetOnlineGroupmates()
         {
-            var request = codec.BWGGoq34MIv<EmptyContract>(currentUserID, messageTypeRoom.GetOnlineGroupmates, null);
+            var request = codec.CreateMessage<EmptyContract>(currentUserID, messageTypeRoom.GetOnlineGroupmates, null);
             var reply = channel.eeZGVwQK0Me(request, messageTypeRoom.GetOnlineGroupmates);
-            var groupmates = codec.iG6GooxFKEF<List<string>>(reply);
+            var groupmates = codec.ParseBody<List<string>>(reply);
             return groupmates;
         }
 
@@ -420,7 +420,7 @@ namespace App.DynamicGroups
             while(true)
             {
                 string prefix = TextUtilities.PathResolver.PrefixWithSeparator(groupID);
-                var request = codec.BWGGoq34MIv<SetGroupTagContract>(currentUserID, messageTypeRoom.SetGroupTag, new SetGroupTagContract(groupID, tag), prefix);
+                var request = codec.CreateMessage<SetGroupTagContract>(currentUserID, messageTypeRoom.SetGroupTag, new SetGroupTagContract(groupID, tag), prefix);
                 channel.Send(request, true, ActionTypeOnChannelIsBusy.Continue);
                 break;
             }
@@ -438,7 +438,7 @@ namespace App.DynamicGroups
             {
                 string prefix = TextUtilities.PathResolver.PrefixWithSeparator(groupID);
                 var contract = new BroadcastContract2(groupID, dataType, data, customString);
-                var request = codec.BWGGoq34MIv<BroadcastContract2>(currentUserID, messageTypeRoom.Broadcast, contract, prefix);
+                var request = codec.CreateMessage<BroadcastContract2>(currentUserID, messageTypeRoom.Broadcast, contract, prefix);
                 while(true)
                 {
                     channel.mT0Go2njhuT(request, true, ActionTypeOnChannelIsBusy.Continue);

@@ -5,9 +5,7 @@ using TextUtilities;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
-using Messaging7;
 using Processing;
-using Addressing;
 using ESBasic;
 
 namespace App.Messaging

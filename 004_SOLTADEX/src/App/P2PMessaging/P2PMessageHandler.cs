@@ -12,7 +12,7 @@ namespace App.P2PMessaging
     /// </summary>
     internal class P2PMessageHandler : Processing.IServerHandler
     {
-        private Messaging7.MessageCodec messageCodec;
+        private MessageCodec messageCodec;
         private P2PSessionMessageTypeRoom messageTypes;
         private Channels3.IChannel messageSender;
         private Resolvers.IUserManager addressRegistry;
@@ -20,7 +20,7 @@ namespace App.P2PMessaging
         protected ESBasic.Loggers.IAgileLogger logger;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetMessageCodec(Messaging7.MessageCodec codec) =>
+        public void SetMessageCodec(MessageCodec codec) =>
             this.messageCodec = codec;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -54,11 +54,11 @@ namespace App.P2PMessaging
             this.messageTypes.Contains(roomID);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Messages3.Message ProcessMessage(Messages3.Message message)
+        public Message ProcessMessage(Message message)
         {
             if (message.Header.MessageType == this.messageTypes.P2PLogon)
             {
-                P2PLogonContract logon = this.messageCodec.iG6GooxFKEF<P2PLogonContract>(message);
+                P2PLogonContract logon = this.messageCodec.ParseBody<P2PLogonContract>(message);
                 // The sender's peer address is stored under its own user ID, replacing any earlier
                 // entry for that user.
                 this.addressRegistry.lpaGqIVJHWn(message.Header.UserID, logon.P2PAddress);
@@ -71,12 +71,12 @@ namespace App.P2PMessaging
 
             if (message.Header.MessageType == this.messageTypes.ReqUserData)
             {
-                ReqUserDataContract reqUserData = this.messageCodec.iG6GooxFKEF<ReqUserDataContract>(message);
+                ReqUserDataContract reqUserData = this.messageCodec.ParseBody<ReqUserDataContract>(message);
                 UserData userData = this.userDirectory.Li6GqML8Mxm(reqUserData.FriendID);
-                Addressing.MessageHeader header = this.messageCodec.GCqGo9gujNu(message.Header);
+                MessageHeader header = this.messageCodec.CreateResponseHeader(message.Header);
                 // When the friend is not found, a reply is still built but its body is null; the
                 // requester must handle that case.
-                return this.messageCodec.BWGGoq34MIv<ResUserDataContract>(header, userData == null ? null : new ResUserDataContract(reqUserData.FriendID, userData.P2PAddress));
+                return this.messageCodec.CreateMessage<ResUserDataContract>(header, userData == null ? null : new ResUserDataContract(reqUserData.FriendID, userData.P2PAddress));
             }
 
             if (message.Header.MessageType == this.messageTypes.InviteTcpP2P)
@@ -89,7 +89,7 @@ namespace App.P2PMessaging
 
             if (message.Header.MessageType == this.messageTypes.GetMyPublicIPE)
             {
-                Addressing.MessageHeader header = this.messageCodec.GCqGo9gujNu(message.Header);
+                MessageHeader header = this.messageCodec.CreateResponseHeader(message.Header);
                 IPEndPoint endPoint = this.addressRegistry.U9vGuqIVQct(message.Header.UserID);
                 string endPointText = endPoint.ToString();
                 string ipAddress = endPoint.Address.ToString();
@@ -103,7 +103,7 @@ namespace App.P2PMessaging
                 }
                 // The address and port are sent separately so the client never has to parse the
                 // combined text.
-                return this.messageCodec.BWGGoq34MIv<PublicIPEResponseContract>(header, new PublicIPEResponseContract(ipAddress.Trim(), endPoint.Port));
+                return this.messageCodec.CreateMessage<PublicIPEResponseContract>(header, new PublicIPEResponseContract(ipAddress.Trim(), endPoint.Port));
             }
 
             if (message.Header.MessageType == this.messageTypes.Help4UDP_FeedbackVacancy)

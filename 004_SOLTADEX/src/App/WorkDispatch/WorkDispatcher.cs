@@ -1,6 +1,6 @@
 using ESBasic;
 using ESBasic.Threading.Engines;
-using AI60my7z2fMBgF4HrnV;
+using SOLTADEX.Communication.Basic;
 
 namespace App.WorkDispatch
 {
@@ -8,12 +8,12 @@ namespace App.WorkDispatch
     /// Queues messages on a worker engine and passes each one to the callback supplied at
     /// construction, on the engine's worker threads.
     /// </summary>
-    class WorkDispatcher : ESBasic.Threading.Engines.IWorkProcesser<AI60my7z2fMBgF4HrnV.Message>    
+    class WorkDispatcher : ESBasic.Threading.Engines.IWorkProcesser<Message>    
     {        
-        ESBasic.Threading.Engines.WorkerEngine<AI60my7z2fMBgF4HrnV.Message> mEngine;        
+        ESBasic.Threading.Engines.WorkerEngine<Message> mEngine;        
         ESBasic.CbGeneric<Message> mCallback;
 
-        public WorkDispatcher(int taskThreadCount, ESBasic.CbGeneric<AI60my7z2fMBgF4HrnV.Message> callback)        
+        public WorkDispatcher(int taskThreadCount, ESBasic.CbGeneric<Message> callback)        
         {
             mEngine = new ESBasic.Threading.Engines.WorkerEngine<Message>();
             this.mCallback = callback;
@@ -29,12 +29,12 @@ namespace App.WorkDispatch
         /// Runs on a worker thread, and several messages may be in the callback at once, so the
         /// callback must be thread-safe.
         /// </summary>
-        public void Process(AI60my7z2fMBgF4HrnV.Message obj)        
+        public void Process(Message obj)        
         {            
             mCallback(obj);
         }
 
-        public void AddWork(AI60my7z2fMBgF4HrnV.Message task)        
+        public void AddWork(Message task)        
         {          
             mEngine.AddWork(task);
         }

@@ -11,10 +11,8 @@ using ESBasic.Loggers;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 
-using Addressing;
 using Channels3;
 using Messages3;
-using Messaging7;
 using Processing;
 using Resolvers;
 using Resources;
@@ -180,14 +178,14 @@ namespace Communication.Relay
         {
             if (msg.Header.MessageType == this.messageTypeRoom.InformationBySend || msg.Header.MessageType == this.messageTypeRoom.InformationByPost)
             {
-                BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(msg);
+                BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(msg);
                 this.informationHandler.HandleInformation(msg.Header.UserID, contract.InformationType, contract.Content);
                 return;
             }
 
             if (msg.Header.MessageType == this.messageTypeRoom.BlobInformation || msg.Header.MessageType == this.messageTypeRoom.BlobByRapidEngine)
             {
-                BlobFragmentContract fragment = this.codec.iG6GooxFKEF<BlobFragmentContract>(msg);
+                BlobFragmentContract fragment = this.codec.ParseBody<BlobFragmentContract>(msg);
                 BlobFragmentResult blob = this.blobFragmentReceiver.GkcDFK9S1O(msg.Header.UserID, msg.Header.DestUserID, fragment);
                 // A null result means nothing is ready to deliver for this fragment, so it is
                 // consumed without further action.
@@ -215,7 +213,7 @@ namespace Communication.Relay
 
             if (msg.Header.MessageType == this.messageTypeRoom.BlobQuery)
             {
-                BlobFragmentContract fragment = this.codec.iG6GooxFKEF<BlobFragmentContract>(msg);
+                BlobFragmentContract fragment = this.codec.ParseBody<BlobFragmentContract>(msg);
                 BlobFragmentResult query = this.blobFragmentReceiver.GkcDFK9S1O(msg.Header.UserID, msg.Header.DestUserID, fragment);
                 if (query != null)
                 {
@@ -235,20 +233,20 @@ namespace Communication.Relay
             {
                 // The Ack goes out before the information is handled, so the sender's wait ends
                 // even if HandleInformation then throws.
-                MessageHeader ackHeader = this.codec.GCqGo9gujNu(msg.Header);
+                MessageHeader ackHeader = this.codec.CreateResponseHeader(msg.Header);
                 ackHeader.MessageType = this.messageTypeRoom.Ack;
-                Message ackMsg = this.codec.BWGGoq34MIv<EmptyContract>(ackHeader, null);
+                Message ackMsg = this.codec.CreateMessage<EmptyContract>(ackHeader, null);
                 this.channel.SendMessage(true, ackMsg, ActionTypeOnChannelIsBusy.Continue);
-                BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(msg);
+                BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(msg);
                 this.informationHandler.HandleInformation(msg.Header.UserID, contract.InformationType, contract.Content);
                 return;
             }
 
             if (msg.Header.MessageType == this.messageTypeRoom.Request)
             {
-                MessageHeader responseHeader = this.codec.GCqGo9gujNu(msg.Header);
+                MessageHeader responseHeader = this.codec.CreateResponseHeader(msg.Header);
                 responseHeader.MessageType = this.messageTypeRoom.Response;
-                BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(msg);
+                BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(msg);
                 BinaryInformationContract response = null;
                 // The finally block always sends a Response, even when HandleQuery throws. In that
                 // case the contract is null, and the requester turns that into a ChannelException
@@ -260,7 +258,7 @@ namespace Communication.Relay
                 }
                 finally
                 {
-                    Message responseMsg = this.codec.BWGGoq34MIv<BinaryInformationContract>(responseHeader, response);
+                    Message responseMsg = this.codec.CreateMessage<BinaryInformationContract>(responseHeader, response);
                     this.channel.SendMessage(true, responseMsg, msg.Header.UserID, ActionTypeOnChannelIsBusy.Continue);
                 }
             }
@@ -294,7 +292,7 @@ namespace Communication.Relay
                 && o.Header.MessageType != this.messageTypeRoom.BlobInformation
                 && o.Header.MessageType != this.messageTypeRoom.BlobByRapidEngine)
             {
-                BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(o);
+                BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(o);
                 BlobFragmentResult information = new BlobFragmentResult(o.Header.UserID, o.Header.DestUserID, contract.InformationType, contract.Content);
                 this.InformationReceived(information);
             }
@@ -313,7 +311,7 @@ namespace Communication.Relay
                 // message is still passed to ForwardMessage afterwards.
                 if (!this.userManager.IsUserOnLine(o.Header.DestUserID) && this.BlobTransport != null)
                 {
-                    BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(o);
+                    BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(o);
                     this.BlobTransport.eVQGiu7x2p9(o.Header.UserID, o.Header.DestUserID, contract.InformationType, contract.Content);
                 }
 
@@ -390,14 +388,14 @@ namespace Communication.Relay
                 // normal forwarding.
                 if (!this.userManager.IsUserOnLine(o.Header.DestUserID) && this.BlobTransport != null)
                 {
-                    BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(o);
+                    BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(o);
                     byte[] response = this.BlobTransport.RTrGiV6ZaDU(o.Header.UserID, o.Header.DestUserID, contract.InformationType, contract.Content);
                     if (response != null)
                     {
-                        MessageHeader responseHeader = this.codec.GCqGo9gujNu(o.Header);
+                        MessageHeader responseHeader = this.codec.CreateResponseHeader(o.Header);
                         responseHeader.MessageType = this.messageTypeRoom.Response;
                         BinaryInformationContract responseContract = new BinaryInformationContract(response);
-                        return this.codec.BWGGoq34MIv<BinaryInformationContract>(responseHeader, responseContract);
+                        return this.codec.CreateMessage<BinaryInformationContract>(responseHeader, responseContract);
                     }
                 }
 
@@ -439,7 +437,7 @@ namespace Communication.Relay
                 return;
             }
 
-            BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(msg);
+            BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(msg);
             BlobFragmentResult information = new BlobFragmentResult(msg.Header.UserID, msg.Header.DestUserID, contract.InformationType, contract.Content);
             if (this.BlobReceived != null)
             {
@@ -463,7 +461,7 @@ namespace Communication.Relay
         /// </summary>
         public void Send(string userID, int informationType, byte[] info)
         {
-            Message msg = this.codec.BWGGoq34MIv<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.InformationBySend, new BinaryInformationContract(informationType, info), userID);
+            Message msg = this.codec.CreateMessage<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.InformationBySend, new BinaryInformationContract(informationType, info), userID);
             this.channel.SendMessage(false, msg, userID, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -478,7 +476,7 @@ namespace Communication.Relay
                 throw new Exception(string.Format(ResourceStringDecoder.DecodeResourceString(30296), userID));
             }
 
-            Message msg = this.codec.BWGGoq34MIv<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.InformationNeedAck, new BinaryInformationContract(informationType, info), userID);
+            Message msg = this.codec.CreateMessage<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.InformationNeedAck, new BinaryInformationContract(informationType, info), userID);
             this.channel.SendMessage(false, msg, userID, ActionTypeOnChannelIsBusy.Continue);
             this.responseQueue.PickupResponse(this.messageTypeRoom.Ack, msg.Header.MessageID);
         }
@@ -490,7 +488,7 @@ namespace Communication.Relay
                 throw new Exception(string.Format(ResourceStringDecoder.DecodeResourceString(30296), userID));
             }
 
-            Message msg = this.codec.BWGGoq34MIv<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.InformationNeedAck, new BinaryInformationContract(informationType, info), userID);
+            Message msg = this.codec.CreateMessage<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.InformationNeedAck, new BinaryInformationContract(informationType, info), userID);
             // The callback is registered before sending, so an Ack that arrives immediately still
             // finds it.
             this.responseQueue.RegisterCallback(this.messageTypeRoom.Ack, msg.Header.MessageID, new ExceptionCallback(this.OnAckResult), new CallbackState<ResultHandler>(handler, tag));
@@ -516,7 +514,7 @@ namespace Communication.Relay
         public bool Send(string userID, int informationType, byte[] info, bool post, ActionTypeOnChannelIsBusy action)
         {
             int messageType = post ? this.messageTypeRoom.InformationByPost : this.messageTypeRoom.InformationBySend;
-            Message msg = this.codec.BWGGoq34MIv<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), messageType, new BinaryInformationContract(informationType, info), userID);
+            Message msg = this.codec.CreateMessage<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), messageType, new BinaryInformationContract(informationType, info), userID);
             return this.channel.SendMessage(post, msg, userID, action);
         }
 
@@ -525,7 +523,7 @@ namespace Communication.Relay
         /// </summary>
         public bool SendRouted(string userID, int informationType, byte[] info, string route, string sourceUserID, int fragmentSize, bool post)
         {
-            Message msg = this.codec.BWGGoq34MIv<BinaryInformationContract>(sourceUserID, this.messageTypeRoom.InformationBySend, new BinaryInformationContract(informationType, info), userID);
+            Message msg = this.codec.CreateMessage<BinaryInformationContract>(sourceUserID, this.messageTypeRoom.InformationBySend, new BinaryInformationContract(informationType, info), userID);
             return this.channel.eonGuseOKZu(msg, userID, route, fragmentSize, post);
         }
 
@@ -540,10 +538,10 @@ namespace Communication.Relay
                 throw new Exception(string.Format(ResourceStringDecoder.DecodeResourceString(30296), userID));
             }
 
-            Message request = this.codec.BWGGoq34MIv<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.Request, new BinaryInformationContract(informationType, info), userID);
+            Message request = this.codec.CreateMessage<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.Request, new BinaryInformationContract(informationType, info), userID);
             this.channel.SendMessage(false, request, userID, ActionTypeOnChannelIsBusy.Continue);
             Message response = this.responseQueue.PickupResponse(this.messageTypeRoom.Response, request.Header.MessageID);
-            BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(response);
+            BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(response);
             if (contract == null)
             {
                 string error = string.Format(ResourceStringDecoder.DecodeResourceString(30384), userID, informationType);
@@ -559,7 +557,7 @@ namespace Communication.Relay
                 throw new Exception(string.Format(ResourceStringDecoder.DecodeResourceString(30296), userID));
             }
 
-            Message request = this.codec.BWGGoq34MIv<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.Request, new BinaryInformationContract(informationType, info), userID);
+            Message request = this.codec.CreateMessage<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.Request, new BinaryInformationContract(informationType, info), userID);
             // The callback is registered before the request is sent, for the same reason as in
             // SendWithAckCallback.
             this.responseQueue.RegisterCallback(this.messageTypeRoom.Response, request.Header.MessageID, new ExceptionCallback(this.OnRequestResult), new CallbackState<CallbackHandler>(handler, tag));
@@ -572,7 +570,7 @@ namespace Communication.Relay
             byte[] content = null;
             if (ex == null)
             {
-                BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(response);
+                BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(response);
                 // A Response without content is reported to the handler as a ChannelException,
                 // with null content.
                 if (contract == null)
@@ -602,10 +600,10 @@ namespace Communication.Relay
                 return null;
             }
 
-            Message request = this.codec.BWGGoq34MIv<EmptyContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.GetClientTimeRequest, null, userID);
+            Message request = this.codec.CreateMessage<EmptyContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.GetClientTimeRequest, null, userID);
             this.channel.SendMessage(false, request, userID, ActionTypeOnChannelIsBusy.Continue);
             Message response = this.responseQueue.PickupResponse(this.messageTypeRoom.GetClientTimeResponse, request.Header.MessageID);
-            ResGetTimeContract contract = this.codec.iG6GooxFKEF<ResGetTimeContract>(response);
+            ResGetTimeContract contract = this.codec.ParseBody<ResGetTimeContract>(response);
             return contract.Time;
         }
 
@@ -662,7 +660,7 @@ namespace Communication.Relay
                 Buffer.BlockCopy(blob, i * fragmentSize, fragment, 0, fragment.Length);
 
                 BlobFragmentContract contract = new BlobFragmentContract(currentBlobID, informationType, i, fragment, i == fragmentCount - 1);
-                Message msg = this.codec.BWGGoq34MIv<BlobFragmentContract>(ResourceStringDecoder.DecodeResourceString(23612), messageType, contract, userID);
+                Message msg = this.codec.CreateMessage<BlobFragmentContract>(ResourceStringDecoder.DecodeResourceString(23612), messageType, contract, userID);
                 // Only the final fragment gets the caller's message ID. The earlier fragments keep
                 // the IDs the codec assigned.
                 if (i == fragmentCount - 1 && lastMessageID.HasValue)

@@ -16,7 +16,7 @@ namespace Contacts.Client
     using ChannelClients;
 
     using ESBasic;
-    using AI60my7z2fMBgF4HrnV;
+    using SOLTADEX.Communication.Basic;
 
     using Naming;
     using PropertySerialization;
@@ -27,7 +27,7 @@ namespace Contacts.Client
     class ContactsClient : IQtakmij04d8IugHioj
     {      
         ContactsMessageTypeRoom messageTypeRoom;
-        IMessageSerializer messageSerializer;
+        MessageCodec messageSerializer;
 
         ChannelManager channelManager;
         IChannelClient channelClient;
@@ -37,7 +37,7 @@ namespace Contacts.Client
             this.messageTypeRoom = messageRoom;
         }
 
-        public void SetTransport(IMessageSerializer serializer)
+        public void SetTransport(MessageCodec serializer)
         {
             this.messageSerializer = serializer;
         }
@@ -146,9 +146,9 @@ namespace Contacts.Client
         {
             ReqContactsContract qc = new ReqContactsContract(onlyOnline,contractID);
             // Each request is tagged with the same GetContracts type that the reply is awaited on.
-            Message exOut = this.messageSerializer.YvCBsr6jOlK<ReqContactsContract>(this.channelID, this.messageTypeRoom.GetContracts, qc);
+            Message exOut = this.messageSerializer.CreateMessage<ReqContactsContract>(this.channelID, this.messageTypeRoom.GetContracts, qc);
             Message exIn = this.channelManager.mXmBIvPe8VY(exOut, this.messageTypeRoom.GetContracts);
-            ResContactsContract rc = this.messageSerializer.IbuBsslxv7X<ResContactsContract>(exIn);
+            ResContactsContract rc = this.messageSerializer.ParseBody<ResContactsContract>(exIn);
             // Returns the server's list as is; it may be null if the server sent none.
             return rc.UserList;
         }
@@ -162,9 +162,9 @@ namespace Contacts.Client
             {
                 string randomID = PathUtil.PrependSeparator(groupmateName);
                 GroupContract gc = new GroupContract(groupmateName);
-                Message exOut = this.messageSerializer.YvCBsr6jOlK<GroupContract>(this.channelID, this.messageTypeRoom.GetGroupMembers, gc, randomID);
+                Message exOut = this.messageSerializer.CreateMessage<GroupContract>(this.channelID, this.messageTypeRoom.GetGroupMembers, gc, randomID);
                 Message exIn = this.channelManager.mXmBIvPe8VY(exOut, this.messageTypeRoom.GetGroupMembers);
-                return this.messageSerializer.IbuBsslxv7X<GroupmatesContract>(exIn);
+                return this.messageSerializer.ParseBody<GroupmatesContract>(exIn);
             }                    
         }
 
@@ -175,7 +175,7 @@ namespace Contacts.Client
                 // The busy-channel action goes both into the contract and to the send call.
                 BroadcastContract bcc = new BroadcastContract(sender, fragLength, info, contractID,action);
                 string randomID = PathUtil.PrependSeparator(sender);
-                Message exOut = this.messageSerializer.YvCBsr6jOlK<BroadcastContract>(this.channelID, this.messageTypeRoom.BroadcastByServer, bcc, randomID);
+                Message exOut = this.messageSerializer.CreateMessage<BroadcastContract>(this.channelID, this.messageTypeRoom.BroadcastByServer, bcc, randomID);
                 // The send result is ignored here, unlike in BroadcastBlob, so a failed send
                 // raises nothing.
                 this.channelManager.WmxBsX4wXG0(exOut, true, action);
@@ -233,7 +233,7 @@ namespace Contacts.Client
                     Buffer.BlockCopy(wholeBlob, fid * fragmentLen, fragment, 0, fragment.Length);
                     // The final flag marks the last fragment.
                     BlobFragmentContract bf = new BlobFragmentContract(pid, tagID, fid, fragment, fid == fragsTotalCount - 1);
-                    Message exOut = this.messageSerializer.YvCBsr6jOlK<BlobFragmentContract>(this.channelID, this.messageTypeRoom.BroadcastBlob, bf, randomID);
+                    Message exOut = this.messageSerializer.CreateMessage<BlobFragmentContract>(this.channelID, this.messageTypeRoom.BroadcastBlob, bf, randomID);
                     // A failed send aborts the remaining fragments with the same message as a lost
                     // connection.
                     if (!this.channelManager.WmxBsX4wXG0(exOut, false, SOLTADEX.Communication.Basic.ActionTypeOnChannelIsBusy.Continue))

@@ -8,7 +8,6 @@ namespace FileTransfer.Sender
     using System.Runtime.CompilerServices;
     using PackageSending;
     using iGNiF5UBatBEkC7QWHX;
-    using Messaging7;
     using MjTTIKU6rsCeyV82nb5;
     using Messages3;
     using SOLTADEX.Communication.Basic;
@@ -19,7 +18,7 @@ namespace FileTransfer.Sender
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SendFile(string destUserId, FilePackage filePackage)
         {
-            Message msg = this.codec.BWGGoq34MIv<FilePackage>(
+            Message msg = this.codec.CreateMessage<FilePackage>(
                 this.currentUserId, 
                 this.messageType, 
                 filePackage, 

@@ -3,7 +3,6 @@ using System.Net;
 using SOLTADEX.Communication.Basic;
 using App.Messaging2;
 using App.UdpTransport;
-using N4HcmvZz7Ioumo6fWEF;
 
 namespace Messaging.Channels
 {

@@ -18,7 +18,7 @@ namespace P2PSession.Client
 
         private ChannelManager messageTransport;
 
-        private IMessageSerializer p2pApp;
+        private MessageCodec p2pApp;
 
         private P2PSessionMessageTypeRoom m_MessageTypeR;
 
@@ -42,7 +42,7 @@ namespace P2PSession.Client
             set { messageTransport = value; }
         }
 
-        public IMessageSerializer MessageSerializer
+        public MessageCodec MessageSerializer
         {
             set { p2pApp = value; }
         }
@@ -65,7 +65,7 @@ namespace P2PSession.Client
 
                 // Sent without waiting for a reply; if the channel is busy, sending continues
                 // rather than being dropped.
-                messageTransport.Send(p2pApp.BuildP2PMessage(sessionID, m_MessageTypeR.P2PLogon, p2pData, Localization.ResourceCipher.ReadEmbeddedString(23612)), false, ActionTypeOnChannelIsBusy.Continue);
+                messageTransport.Send(p2pApp.CreateMessage(sessionID, m_MessageTypeR.P2PLogon, p2pData, Localization.ResourceCipher.ReadEmbeddedString(23612)), false, ActionTypeOnChannelIsBusy.Continue);
 
             } while (false);
         }
@@ -78,7 +78,7 @@ namespace P2PSession.Client
             do
             {
                 ReqUserDataContract reqUserIDContract = new ReqUserDataContract(userID);
-                var requestData = p2pApp.BuildP2PMessage(sessionID, m_MessageTypeR.ReqUserData, reqUserIDContract);
+                var requestData = p2pApp.CreateMessage(sessionID, m_MessageTypeR.ReqUserData, reqUserIDContract);
 
                 // Blocking request and reply, matched on the ReqUserData type, so the caller waits
                 // for the server's answer.
@@ -104,7 +104,7 @@ namespace P2PSession.Client
             {
                 // The invite has no body; the target user ID is the destination and the server
                 // relays it to that peer.
-                var requestData = p2pApp.BuildP2PMessage<ContactMessage>(sessionID, m_MessageTypeR.InviteTcpP2P, null, userID);
+                var requestData = p2pApp.CreateMessage<ContactMessage>(sessionID, m_MessageTypeR.InviteTcpP2P, null, userID);
 
                 messageTransport.Send(requestData, null);
 
@@ -115,7 +115,7 @@ namespace P2PSession.Client
         {
             do
             {
-                var requestData = p2pApp.BuildP2PMessage<ContactMessage>(sessionID, m_MessageTypeR.InviteUdpP2P, null, userID);
+                var requestData = p2pApp.CreateMessage<ContactMessage>(sessionID, m_MessageTypeR.InviteUdpP2P, null, userID);
 
                 messageTransport.Send(requestData, null);
 
@@ -127,7 +127,7 @@ namespace P2PSession.Client
         /// </summary>
         public System.Net.IPEndPoint GetPublicEndPoint()
         {
-            Message requestData = p2pApp.BuildP2PMessage(sessionID, m_MessageTypeR.GetMyPublicIPE);
+            Message requestData = p2pApp.CreateMessage(sessionID, m_MessageTypeR.GetMyPublicIPE);
 
             var dataPack = messageTransport.Request(requestData, m_MessageTypeR.GetMyPublicIPE);
 
@@ -147,7 +147,7 @@ namespace P2PSession.Client
 
             var body = new ExpectedVacancyBodyContract(buff);
 
-            var requestData = p2pApp.BuildP2PMessage(sessionID, m_MessageTypeR.Help4UDP_FeedbackVacancy, body, destSessionID);
+            var requestData = p2pApp.CreateMessage(sessionID, m_MessageTypeR.Help4UDP_FeedbackVacancy, body, destSessionID);
 
             messageTransport.Send(requestData, null);
         }
@@ -158,7 +158,7 @@ namespace P2PSession.Client
             // contract shape.
             PublicIPEResponseContract agileIpeResp = new PublicIPEResponseContract(agileIPE.IPAddress, agileIPE.Port);
 
-            var requestData = p2pApp.BuildP2PMessage(sessionID, m_MessageTypeR.Help4UDP_SynAck, agileIpeResp, destSessionID);
+            var requestData = p2pApp.CreateMessage(sessionID, m_MessageTypeR.Help4UDP_SynAck, agileIpeResp, destSessionID);
 
             messageTransport.Send(requestData, null);
         }
@@ -167,7 +167,7 @@ namespace P2PSession.Client
         {
             var ppResp = new PMTUTestAckContract(pmtu);
 
-            var requestData = p2pApp.BuildP2PMessage(sessionID, m_MessageTypeR.Help4UDP_PMTUTestAck, ppResp, destSessionID);
+            var requestData = p2pApp.CreateMessage(sessionID, m_MessageTypeR.Help4UDP_PMTUTestAck, ppResp, destSessionID);
 
             messageTransport.Send(requestData, null);
         }
@@ -176,7 +176,7 @@ namespace P2PSession.Client
         {
             PublicIPEResponseContract agileIpeResp = new PublicIPEResponseContract(agileIPE.IPAddress, agileIPE.Port);
 
-            var requestData = p2pApp.BuildP2PMessage(sessionID, m_MessageTypeR.Help4UDP_Exit, agileIpeResp, destSessionID);
+            var requestData = p2pApp.CreateMessage(sessionID, m_MessageTypeR.Help4UDP_Exit, agileIpeResp, destSessionID);
 
             messageTransport.Send(requestData, null);
         }

@@ -18,7 +18,7 @@ namespace P2PSession.Handlers
 
         P2PSessionMessageTypeRoom m_MessageTypeR;
 
-        private IMessageSerializer p2pApp;
+        private MessageCodec p2pApp;
 
         private PeerAddressProvider BaseP2PQueryUserData;
 
@@ -27,7 +27,7 @@ namespace P2PSession.Handlers
             set { m_MessageTypeR = value; }
         }
 
-        public IMessageSerializer MessageSerializer
+        public MessageCodec MessageSerializer
         {
             set { p2pApp = value; }
         }

@@ -26,7 +26,6 @@ using EventFiltering;
 using FileTransfer2;
 using FileTransfer3;
 using FileTransferHandling2;
-using MessageProcessing;
 using MessageProtocol;
 using Messaging;
 using P2PMessageHandling;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Net.Security;
 using System.Runtime.CompilerServices;
-using AI60my7z2fMBgF4HrnV;
 using BuildInfo;
 using daIgsm7GGwqK3N72hLj;
 using ESBasic;

@@ -4,7 +4,6 @@ using ESBasic;
 
 using SOLTADEX.Communication.Basic;
 using CloneableData;
-using ChatMessages;
 using Localization;
 
 namespace App.Messaging.Model

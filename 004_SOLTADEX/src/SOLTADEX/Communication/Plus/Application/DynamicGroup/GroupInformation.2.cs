@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using SOLTADEX.Packet.Message;
-using SOLTADEX.Packet;
+using Message;
+using SOLTADEX.Communication.Basic;
 
 namespace SOLTADEX.Communication.Plus.Application.DynamicGroup
 {

@@ -1,5 +1,5 @@
-using SOLTADEX.Packet;
-using SOLTADEX.Packet.Message;
+using SOLTADEX.Communication.Basic;
+using Message;
 
 namespace SOLTADEX.Communication.Plus.Application.DynamicGroup
 {

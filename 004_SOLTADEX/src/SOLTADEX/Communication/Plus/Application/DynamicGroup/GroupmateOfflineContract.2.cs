@@ -1,5 +1,5 @@
-using SOLTADEX.Packet.Message;
-using SOLTADEX.Packet;
+using Message;
+using SOLTADEX.Communication.Basic;
 
 namespace SOLTADEX.Communication.Plus.Application.DynamicGroup
 {

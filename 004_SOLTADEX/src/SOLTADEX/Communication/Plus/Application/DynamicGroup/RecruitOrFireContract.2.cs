@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using SOLTADEX.Packet;
-using SOLTADEX.Packet.Message;
+using SOLTADEX.Communication.Basic;
+using Message;
 
 namespace SOLTADEX.Communication.Plus.Application.DynamicGroup
 {
