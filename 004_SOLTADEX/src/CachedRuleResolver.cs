@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using ESBasic.Collections;
-using Processing;
+using SOLTADEX.Communication.Basic;
 
 /// <summary>
 /// Resolves a handler per message type and caches it, so the rule list is scanned only the first
@@ -9,29 +9,29 @@ using Processing;
 /// </summary>
 sealed class CachedRuleResolver:IHandlerRegistry
 {
-    SortedArray<int, IServerHandler> ruleCache;
+    SortedArray<int, IMessageHandler> ruleCache;
     object locker;
-    IList<IServerHandler> rules;
-    public CachedRuleResolver(IEnumerable<IServerHandler> handlers)
+    IList<IMessageHandler> rules;
+    public CachedRuleResolver(IEnumerable<IMessageHandler> handlers)
     {
-        ruleCache = new SortedArray<int, IServerHandler>();
+        ruleCache = new SortedArray<int, IMessageHandler>();
         locker = new object();
-        rules = new List<IServerHandler>();
-        rules = new List<IServerHandler>(handlers);
+        rules = new List<IMessageHandler>();
+        rules = new List<IMessageHandler>(handlers);
     }
-    public void SetRules(IList<IServerHandler> handlers)
+    public void SetRules(IList<IMessageHandler> handlers)
     {
         rules = handlers;
     }
-    public IServerHandler ResolveRule(int messageType)
+    public IMessageHandler ResolveRule(int messageType)
     {
         if(ruleCache.ContainsKey(messageType))
         {
             return ruleCache[messageType];
         }
-        IServerHandler handler = null;
+        IMessageHandler handler = null;
         // The first rule in list order that accepts the type wins.
-        foreach(IServerHandler rule in rules)
+        foreach(IMessageHandler rule in rules)
         {
             if(rule.CanProcess(messageType))
             {

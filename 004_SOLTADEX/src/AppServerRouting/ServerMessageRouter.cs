@@ -18,7 +18,7 @@ namespace AppServerRouting
     /// each is on. Incoming information types 0–3 relay messages, 12–13 and 103–109 update state,
     /// and HandleQuery answers types 101–117.
     /// </summary>
-    internal class ServerMessageRouter : IServerService, IMeetingEvents
+    internal class ServerMessageRouter : IServerService, IConnectionHost
     {
         protected IAgileLogger logger;
         private IServerTokenAssigner tokenAssigner ;

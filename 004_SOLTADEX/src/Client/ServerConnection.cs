@@ -32,7 +32,6 @@ using Messages3;
 using Messaging.Server;
 using NameFiltering;
 using Net.Handling;
-using Processing;
 using Relay;
 using Resolvers;
 using Resources;
@@ -384,7 +383,7 @@ namespace Client
         /// <summary>
         /// 初始化。
         /// </summary>
-        public void Initialize(int port, IMeetingEvents eventsHandler)
+        public void Initialize(int port, IConnectionHost eventsHandler)
         {
             this.Initialize(port, eventsHandler, null);
         }
@@ -392,7 +391,7 @@ namespace Client
         /// <summary>
         /// 初始化，可以指定信息处理器和验证器。
         /// </summary>
-        public void Initialize(int port, IMeetingEvents eventsHandler, IAuthenticator authenticator)
+        public void Initialize(int port, IConnectionHost eventsHandler, IAuthenticator authenticator)
         {
             // A logger set through SetLogger wins. Without one, a file logger is used if a path
             // was set, and otherwise an empty logger. Both must be set before Initialize to take
@@ -557,7 +556,7 @@ namespace Client
             this.dynamicGroupHandler.SetMemberRegistry(this.serverConnection.GetServerRegistry());
             this.dynamicGroupHandler.SubscribeConnectionEvents();
 
-            IServerHandler[] handlers = new IServerHandler[] { serverProcessor, relay, busyHandler, p2pHandler, this.mediaContext, this.dynamicGroupHandler };
+            IMessageHandler[] handlers = new IMessageHandler[] { serverProcessor, relay, busyHandler, p2pHandler, this.mediaContext, this.dynamicGroupHandler };
             // The resolver picks handlers from the array above, and the filter is the same one the
             // channel handler uses.
             MessageDispatcher dispatcher = new MessageDispatcher(new VersionedMessageHandler(new CachedRuleResolver(handlers), true), eventFilter);

@@ -12,7 +12,7 @@ using SOLTADEX.Communication.Basic.Server.UserManagement;
 using App.Discovery;
 using Authentication;
 using ChannelModel;
-using Communication.Hosting;
+using InformationHandling;
 using DynamicGroupServer;
 using EventFilters;
 using KeyAllocation;

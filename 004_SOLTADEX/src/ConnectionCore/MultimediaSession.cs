@@ -13,7 +13,7 @@ using SOLTADEX.Passive.ShortMessages;
 using SOLTADEX.Paint;
 using SOLTADEX.Communication.Basic;
 using Abstractions;
-using Hosting2;
+using InformationHandling;
 using Transport3;
 using Service;
 using GroupMessageRouting;

@@ -4,11 +4,11 @@ using ESBasic;
 using System.Runtime.CompilerServices;
 using SOLTADEX.CoursewareTransfer;
 using ItkI9cK8K682GxY3DEM;
-using oFQsc2K3LO49ZkAPTJc;
+using InformationHandling;
 
 namespace CoursewareTransferFallback
 {
-    class ClientSession : IMeetingServer, IMeetingEvents
+    class ClientSession : IMeetingServer, IConnectionHost
     {
         private CoursewareTransferTypes businessTypes;
         /// <summary>

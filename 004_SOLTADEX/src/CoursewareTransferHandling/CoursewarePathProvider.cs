@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 using SOLTADEX.CoursewareTransfer;
 using App.Caching.Entries;
 using ItkI9cK8K682GxY3DEM;
-using oFQsc2K3LO49ZkAPTJc;
+using InformationHandling;
 using jwquhdNga4nhY1lcJiG;
 using qdJiRNkWZcnXVXyFMWp;
 using Resources;
@@ -16,7 +16,7 @@ using PropertySerialization;
 
 namespace CoursewareTransferHandling
 {
-    class CoursewarePathProvider : IMeetingServer, IMeetingEvents
+    class CoursewarePathProvider : IMeetingServer, IConnectionHost
     {
         private CoursewareTransferTypes businessTypes;
         private string localRootPath;

@@ -10,13 +10,12 @@ using App.Caching2;
 using Broadcasting;
 using Channels3;
 using Messages3;
-using Processing;
 using ServerClients;
 
 namespace DynamicGroupService
 {
     //动态群组消息处理器
-    internal class DynamicGroupMessageHandler : IServerHandler, IBroadcaster
+    internal class DynamicGroupMessageHandler : IMessageHandler, IBroadcaster
     {
         public event CbGeneric<string, string, int, byte[], string> BroadcastReceived;
 

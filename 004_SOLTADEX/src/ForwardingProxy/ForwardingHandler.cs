@@ -10,10 +10,10 @@ namespace ForwardingProxy
     /// Implements all three service interfaces by passing each call to the handler given in
     /// SetHandlers. Each call is wrapped in BeginCall/EndCall so it is timed and counted.
     /// </summary>
-    internal class ForwardingHandler : IMeetingEvents, IAuthenticator, IOnlineUserService
+    internal class ForwardingHandler : IConnectionHost, IAuthenticator, IOnlineUserService
     {
         private CallTracker callTracker;
-        private IMeetingEvents meetingEvents;
+        private IConnectionHost meetingEvents;
         private IAuthenticator authenticator;
         private IOnlineUserService onlineUserService;
 
@@ -31,7 +31,7 @@ namespace ForwardingProxy
         /// be null; the list methods then return empty lists.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetHandlers(IMeetingEvents meetingEvents, IAuthenticator authenticator, IOnlineUserService onlineUserService)
+        public void SetHandlers(IConnectionHost meetingEvents, IAuthenticator authenticator, IOnlineUserService onlineUserService)
         {
             this.meetingEvents = meetingEvents;
             this.authenticator = authenticator;

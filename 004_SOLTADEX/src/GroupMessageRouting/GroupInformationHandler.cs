@@ -7,7 +7,7 @@ using SOLTADEX.Paint;
 using Networking2;
 using Abstractions;
 using System.Runtime.CompilerServices;
-using Hosting2;
+using InformationHandling;
 
 namespace GroupMessageRouting
 {

@@ -4,7 +4,7 @@ namespace InformationHandling
     /// <summary>
     /// Three ways to handle inbound information: answer it, forward it or consume it.
     /// </summary>
-    internal interface IInformationHandler
+    internal interface IInformationHandler : IConnectionHost
     {
 
         /// <summary>

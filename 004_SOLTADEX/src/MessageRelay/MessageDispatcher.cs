@@ -4,7 +4,6 @@ using System.Threading;
 using ESBasic.Loggers;
 using Messages3;
 using SOLTADEX.Communication.Basic;
-using Processing;
 using Resources;
 
 namespace MessageRelay
@@ -12,7 +11,7 @@ namespace MessageRelay
     /// <summary>
     /// 消息引擎（处理器线程）
     /// </summary>
-    internal sealed class MessageDispatcher : IServerHandler, ESBasic.Threading.Engines.IEngineActor, IDisposable
+    internal sealed class MessageDispatcher : IMessageHandler, ESBasic.Threading.Engines.IEngineActor, IDisposable
     {
         #region 成员变量
         /// <summary>
@@ -38,7 +37,7 @@ namespace MessageRelay
         /// <summary>
         /// 可以处理的消息处理器列表
         /// </summary>
-        private IList<IServerHandler> processors = new List<IServerHandler>();
+        private IList<IMessageHandler> processors = new List<IMessageHandler>();
 
         /// <summary>
         /// 消息响应器
@@ -82,15 +81,15 @@ namespace MessageRelay
         /// Copies the handlers, whereas SetHandlers keeps the caller's list, so later changes to
         /// that list are seen.
         /// </summary>
-        public MessageDispatcher(IEnumerable<IServerHandler> processors, IResponseQueue responseManager)
+        public MessageDispatcher(IEnumerable<IMessageHandler> processors, IResponseQueue responseManager)
         {
-            this.processors = new List<IServerHandler>(processors);
+            this.processors = new List<IMessageHandler>(processors);
             this.responseManager = responseManager;
         }
         #endregion
 
         #region 配置
-        public void SetHandlers(IList<IServerHandler> value)
+        public void SetHandlers(IList<IMessageHandler> value)
         {
             this.processors = value;
         }

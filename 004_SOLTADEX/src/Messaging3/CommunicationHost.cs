@@ -353,13 +353,13 @@ namespace Messaging3
         /// Same as the overload below with a null authenticator, so the default one is used.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Initialize(int a, IMeetingEvents b)
+        public void Initialize(int a, IConnectionHost b)
         {
             this.Initialize(a, b, null);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Initialize(int a, IMeetingEvents b, IAuthenticator c)
+        public void Initialize(int a, IConnectionHost b, IAuthenticator c)
         {
             // An explicit SetLogger wins. Otherwise a log path gives a file logger and no path
             // gives a logger that discards everything.

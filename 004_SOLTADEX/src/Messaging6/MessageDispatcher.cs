@@ -4,7 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using App.WorkDispatch;
 using ESBasic;
-using Hosting2;
+using InformationHandling;
 using Messaging8;
 using Naming;
 using PropertySerialization;

@@ -12,7 +12,7 @@ namespace PaintCollaboration
     /// <summary>
     ///     Handle The messages send to the work. 
     /// </summary>
-    internal class PaintMessageHandler : IMeetingServer, IMeetingEvents
+    internal class PaintMessageHandler : IMeetingServer, IConnectionHost
     {
 
         #region construct out

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using SOLTADEX.Communication.Basic;
-using Hosting2;
+using InformationHandling;
 using hcgyL6Kle6ENwcRC2vw;
 using UserRegistry;
 using SessionTracking;

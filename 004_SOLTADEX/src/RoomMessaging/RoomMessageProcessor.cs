@@ -4,7 +4,6 @@ using ServiceMonitoring;
 
 namespace RoomMessaging
 {
-    using Processing;
     using Messages3;
     using PresenceClient;
 
@@ -12,7 +11,7 @@ namespace RoomMessaging
     /// Handles the room's control message types. Every setter must be called before CanProcess or
     /// ProcessMessage is used.
     /// </summary>
-    internal class RoomMessageProcessor : IServerHandler
+    internal class RoomMessageProcessor : IMessageHandler
     {
         private BasicMessageTypeRoom messageTypes;
         private MessageCodec messageCodec;

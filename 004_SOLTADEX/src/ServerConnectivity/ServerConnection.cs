@@ -11,7 +11,7 @@ using InformationHandlers;
 using JJpBNMUabshSZ8OfgT2;
 using jwquhdNga4nhY1lcJiG;
 using NameFiltering;
-using oFQsc2K3LO49ZkAPTJc;
+using InformationHandling;
 using SOLTADEX;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
@@ -36,7 +36,7 @@ namespace ServerConnectivity
     /// Outgoing codes 0, 1, 2, 3, 13 and 123 match the codes HandleInformation dispatches on, so a
     /// change to one side must be made on the other.
     /// </summary>
-    internal class ServerConnection : IMeetingEvents, IMessageForwarder
+    internal class ServerConnection : IConnectionHost, IMessageForwarder
     {
         #region 上层应用逻辑相关
 

@@ -5,12 +5,11 @@ using TextUtilities;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
-using Processing;
 using ESBasic;
 
 namespace App.Messaging
 {
-    class MessageHandler : IServerHandler
+    class MessageHandler : IMessageHandler
     {
         private BlobFragmentAssembler fragmentAssembler;
 
@@ -26,8 +25,8 @@ namespace App.Messaging
             set { this.messageTypes = value; }
         }
 
-        private IMeetingEvents informationHandler;
-        public IMeetingEvents InformationHandler { set { this.informationHandler = value; } }
+        private IConnectionHost informationHandler;
+        public IConnectionHost InformationHandler { set { this.informationHandler = value; } }
 
         private Channel channel;
         public Channel Channel { set { this.channel = value; } }

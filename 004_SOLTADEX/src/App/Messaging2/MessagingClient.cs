@@ -24,7 +24,7 @@ using DataSending;
 using DynamicGroups;
 using EventFilters;
 using ExtendedParameterModel;
-using Hosting2;
+using InformationHandling;
 using KeyAllocation;
 using Localization;
 using MessageDispatch;

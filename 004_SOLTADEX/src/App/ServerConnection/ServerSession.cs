@@ -12,7 +12,6 @@ using SOLTADEX.Communication.Platform.Core;
 using SOLTADEX.Communication.Plus.Application.Basic;
 using App.Messaging2;
 using BuildInfo;
-using Hosting2;
 using InformationHandling;
 using Localization;
 using Network.Handlers;

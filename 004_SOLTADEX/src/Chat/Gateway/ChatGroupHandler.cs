@@ -18,7 +18,7 @@ using System.Threading.Tasks;
 
 namespace Chat.Gateway
 {
-    internal class ChatGroupHandler : IMeetingServer, IMeetingEvents, MediaSender, IDisposable
+    internal class ChatGroupHandler : IMeetingServer, IConnectionHost, MediaSender, IDisposable
     {
         private ISink sink;
         private SOLTADEXConfiguration configuration;

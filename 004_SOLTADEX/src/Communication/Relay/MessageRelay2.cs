@@ -13,7 +13,6 @@ using SOLTADEX.Communication.Basic.Server.UserManagement;
 
 using Channels3;
 using Messages3;
-using Processing;
 using Resolvers;
 using Resources;
 using ServerClients;
@@ -27,7 +26,7 @@ namespace Communication.Relay
     /// DestUserID) is handled here, and everything else is forwarded to the recipient. Large
     /// payloads are split into numbered fragments on send and rebuilt on receipt.
     /// </summary>
-    internal class MessageRelay2 : IServerHandler, IMessageProcessor
+    internal class MessageRelay2 : IMessageHandler, IMessageProcessor
     {
         internal event CbGeneric<string, int, byte[], string> MessageReceived;
         private event CbGeneric<BlobFragmentResult> InformationReceived;
@@ -38,7 +37,7 @@ namespace Communication.Relay
         private MessageCodec codec;
         private IChannel channel;
         private CustomizeMessageTypeRoom messageTypeRoom;
-        private IMeetingEvents informationHandler;
+        private IConnectionHost informationHandler;
         private IUserManager userManager;
         private int channelId;
         private IOnlineUserRegistry userRegistry;
@@ -85,7 +84,7 @@ namespace Communication.Relay
             set { messageTypeRoom = value; }
         }
 
-        public IMeetingEvents InformationHandler
+        public IConnectionHost InformationHandler
         {
             set { informationHandler = value; }
         }

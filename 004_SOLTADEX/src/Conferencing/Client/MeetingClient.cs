@@ -17,7 +17,7 @@ using Resources;
 using PropertySerialization;
 using Transports;
 using ItkI9cK8K682GxY3DEM;
-using oFQsc2K3LO49ZkAPTJc;
+using InformationHandling;
 using JFmbrxx7jYF0myIjJVm;
 using LawSnWxxvsMeMMYgYkW;
 using aMHDJbEUOk2vxZCfGRQ;
@@ -36,7 +36,7 @@ namespace Conferencing.Client
     /// Meeting client that serves each operation locally when the target is the local login name,
     /// and otherwise over the connection, either through a direct channel or through the server.
     /// </summary>
-    internal class MeetingClient : IMeetingServer, IMeetingEvents
+    internal class MeetingClient : IMeetingServer, IConnectionHost
     {
         private bool logEnabled = true;
         private ESBasic.Loggers.IAgileLogger logger = null;

@@ -12,7 +12,7 @@ using LSwgsDKItTn5GJxITfF;
 using SOLTADEX.CoursewareTransfer;
 using Localization;
 using FileCaching.Items;
-using Hosting2;
+using InformationHandling;
 using FileCaching.Queries;
 using YHSMfGK3aYW7Xi1O9S7;
 

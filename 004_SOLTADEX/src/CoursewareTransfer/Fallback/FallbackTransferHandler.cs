@@ -1,7 +1,7 @@
 using Abstractions;
 using ESBasic;
 using SOLTADEX.CoursewareTransfer;
-using Hosting2;
+using InformationHandling;
 using System;
 using System.Text;
 

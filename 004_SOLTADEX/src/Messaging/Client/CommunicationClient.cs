@@ -36,7 +36,6 @@ using EventFilters;
 using Filters;
 using Handlers;
 using Hosting;
-using Hosting2;
 using HostNetworking;
 using InformationHandling;
 using KeyAllocation;

@@ -14,7 +14,7 @@ using PropertySerialization;
 namespace Messaging.Routing2{ 
 
     
-    internal class UserInfo: IMeetingServer, IMeetingEvents
+    internal class UserInfo: IMeetingServer, IConnectionHost
     {	
 	    /// <summary>
 	    /// The only message type this receiver accepts; CanHandle and HandleInformation both

@@ -2,12 +2,11 @@ using Channels3;
 using FileTransferHandling;
 using Messages3;
 using SOLTADEX.Communication.Basic;
-using Processing;
 using TextUtilities;
 
 namespace Net.Handling
 {
-	internal class BusyChannelHandler : FileMessageProcessor, IServerHandler
+	internal class BusyChannelHandler : FileMessageProcessor, IMessageHandler
 	{
 		private IChannel sender;
 

@@ -32,7 +32,6 @@ using P2PMessageHandling;
 using P2PSessionClient;
 using P2PSessionNetworking;
 using PresenceClient;
-using Processing;
 using ProxyConnector;
 using Resources;
 using RoomKeyManagement;
@@ -324,7 +323,7 @@ namespace Soltadex.Client
         /// <param name="port">服务器端口</param>
         /// <param name="informationHandler">信息处理器</param>
         /// <returns></returns>
-        public LogonResponse Initialize(string userID, string password, string svrAddr, int port, IMeetingEvents informationHandler)
+        public LogonResponse Initialize(string userID, string password, string svrAddr, int port, IConnectionHost informationHandler)
         {
             // Null or empty IDs are rejected, as are IDs starting with either of two reserved
             // prefixes.
@@ -491,7 +490,7 @@ namespace Soltadex.Client
 
             // Every inbound handler the dispatcher can route to. A handler left out of this array
             // gets no messages.
-            IServerHandler[] handlers = new IServerHandler[] { roomProcessor, messageHandler, p2pProcessor, fileProcessor, contactsHandler, groupHandler };
+            IMessageHandler[] handlers = new IMessageHandler[] { roomProcessor, messageHandler, p2pProcessor, fileProcessor, contactsHandler, groupHandler };
 
             _MsgDispatcher = new MessageRelay.MessageDispatcher(handlers, _responseKey);
             // Dispatching is on only when the debug flag is set and P2P-server mode is off.
@@ -968,7 +967,7 @@ namespace Soltadex.Client
             groupHandler.SetDecoder(_contractCodec);
             groupHandler.SetGroupService(_groupClient);
 
-            IServerHandler[] handlers = new IServerHandler[] { roomProcessor, messageHandler, p2pProcessor, fileProcessor, contactsHandler, groupHandler };
+            IMessageHandler[] handlers = new IMessageHandler[] { roomProcessor, messageHandler, p2pProcessor, fileProcessor, contactsHandler, groupHandler };
 
             _MsgDispatcher = new MessageRelay.MessageDispatcher(handlers, _responseKey);
             _MsgDispatcher.SetIsEnabled(_advanced.GetIsDebug() && !_useP2PServer);

@@ -3,7 +3,7 @@ using App.Relations;
 using Chat.Membership;
 using ESBasic;
 using ESBasic.Loggers;
-using Hosting2;
+using InformationHandling;
 using Media.Devices;
 using PropertySerialization;
 using SOLTADEX;
