@@ -33,7 +33,6 @@ using Messaging.Server;
 using NameFiltering;
 using Net.Handling;
 using Relay;
-using Resolvers;
 using Resources;
 using RoomKeyManagement;
 using ServerClients;

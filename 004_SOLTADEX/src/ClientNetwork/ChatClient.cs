@@ -696,7 +696,7 @@ namespace ClientNetwork
             bool allowed = messageType == this.logonMessageType || messageType == this.heartBeatMessageType || messageType == this.queryBeforeLoginMessageType || messageType == 100;
             if (!allowed)
             {
-                string text = string.Format(ResourceCipher.ReadEmbeddedString(23662), remoteEndPoint, message.Header.MessageType, message.Header.UserID, (int)message.Header.GetTransactionType());
+                string text = string.Format(ResourceCipher.ReadEmbeddedString(23662), remoteEndPoint, message.Header.MessageType, message.Header.UserID, (int)message.Header.GetClientType());
                 this.logger.LogWithTime(text);
             }
 

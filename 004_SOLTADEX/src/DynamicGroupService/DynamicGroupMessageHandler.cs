@@ -41,8 +41,8 @@ namespace DynamicGroupService
             this.sender = value;
         }
 
-        Resolvers.IUserManager userStatusNotifier;
-        public void SetUserStatusNotifier(Resolvers.IUserManager value)
+        SOLTADEX.Communication.Basic.Server.UserManagement.IUserManager userStatusNotifier;
+        public void SetUserStatusNotifier(SOLTADEX.Communication.Basic.Server.UserManagement.IUserManager value)
         {
             this.userStatusNotifier = value;
         }

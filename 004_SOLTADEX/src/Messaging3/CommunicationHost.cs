@@ -122,7 +122,7 @@ namespace Messaging3
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Resolvers.IUserManager GetUserManager()
+        public IUserManager GetUserManager()
         {
             return this.userSessionManager;
         }

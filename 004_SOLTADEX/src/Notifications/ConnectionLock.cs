@@ -1,4 +1,4 @@
-using lA8favCDlTjOfjdJ0WF;
+using SOLTADEX.Communication.Basic.Server.UserManagement;
 using esbasic = ESBasic;
 using Protocol2;
 using SOLTADEX.Communication.Basic;

@@ -12,7 +12,7 @@ namespace OnlineUsers
     /// </summary>
     internal class OnlineUserTracker : ServerClients.IOnlineUserRegistry
     {       
-        private Resolvers.IUserManager userManager;
+        private IUserManager userManager;
 
         public event CbGeneric<string, string> UserDisconnected;
         public event CbGeneric<string, string> UserConnected;
@@ -27,7 +27,7 @@ namespace OnlineUsers
         /// until then. Each call adds another pair of handlers.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Initialize(Resolvers.IUserManager commService)
+        public void Initialize(IUserManager commService)
         {
             this.userManager = commService;
             userManager.SomeOneConnected += new ESBasic.CbGeneric<SOLTADEX.Communication.Basic.Server.UserManagement.UserData>(this.OnSomeOneConnected);

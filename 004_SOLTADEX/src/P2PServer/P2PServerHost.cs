@@ -5,7 +5,7 @@ using BDcDs37mRXwbWvtFOuG;
 using UserSessions2;
 using System.Security.Authentication;
 using SOLTADEX.Communication.Plus.Application.P2PSession;
-using lA8favCDlTjOfjdJ0WF;
+using SOLTADEX.Communication.Basic.Server.UserManagement;
 using System.Net;
 using SOLTADEX.Communication.Basic;
 using lHuXgkCpdWbBllEGfUJ;

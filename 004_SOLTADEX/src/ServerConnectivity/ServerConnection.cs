@@ -19,7 +19,6 @@ using SOLTADEX.Communication.Plus.Application.Basic;
 using SOLTADEX.Communication.Platform.Core;
 using Soltadex.Client;
 using Pjb72xxzr2N1T6RXThx;
-using Resolvers;
 using Resources;
 using PropertySerialization;
 using T9pKZcNDJJgiQqLQAUV;

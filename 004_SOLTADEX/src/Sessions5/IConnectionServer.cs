@@ -1,6 +1,6 @@
 using System;
 using esbasic = ESBasic;
-using lA8favCDlTjOfjdJ0WF;
+using SOLTADEX.Communication.Basic.Server.UserManagement;
 using P2pChannels;
 using SOLTADEX.Communication.Basic;
 using ConnectionStatus;

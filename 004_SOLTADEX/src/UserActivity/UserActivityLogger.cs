@@ -1,5 +1,4 @@
 using ESBasic.Loggers;
-using Resolvers;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using JJpBNMUabshSZ8OfgT2;
 using Resources;

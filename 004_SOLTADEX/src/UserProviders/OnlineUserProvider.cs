@@ -10,7 +10,7 @@ namespace UserProviders
 
         #region 内部变量区
 
-        private Resolvers.IUserManager appClient;
+        private SOLTADEX.Communication.Basic.Server.UserManagement.IUserManager appClient;
 
         #endregion 内部变量区
 
@@ -28,7 +28,7 @@ namespace UserProviders
         /// Must be called before either query method, because appClient is used there without a
         /// null check.
         /// </summary>
-        public void SetUserSource(Resolvers.IUserManager appClient)
+        public void SetUserSource(SOLTADEX.Communication.Basic.Server.UserManagement.IUserManager appClient)
         {
             this.appClient = appClient;
         }

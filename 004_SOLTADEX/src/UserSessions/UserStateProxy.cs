@@ -10,7 +10,7 @@ namespace UserSessions
     internal class UserStateProxy : ServerClients.IOnlineUserRegistry
     {
         private ServerClients.IOnlineUserRegistry source;
-        private Resolvers.IUserManager userManager;
+        private IUserManager userManager;
 
         public event ESBasic.CbGeneric<string, string> UserDisconnected;
         public event ESBasic.CbGeneric<string, string> UserConnected;
@@ -20,7 +20,7 @@ namespace UserSessions
         /// </summary>
         /// <param name="source"></param>
         /// <param name="userManager"></param>
-        public void BindSource(ServerClients.IOnlineUserRegistry source, Resolvers.IUserManager userManager)
+        public void BindSource(ServerClients.IOnlineUserRegistry source, IUserManager userManager)
         {
             // Must run before any other member is used, since they all dereference these fields.
             // Repeated calls add handlers without removing earlier ones.

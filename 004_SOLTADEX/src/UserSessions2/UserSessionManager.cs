@@ -11,7 +11,7 @@ using SOLTADEX.Communication.Basic.Server.UserManagement;
 
 namespace UserSessions2
 {
-    internal class UserSessionManager : Resolvers.IUserManager, IDisposable
+    internal class UserSessionManager : IUserManager, IDisposable
     {
         private DateTime startTime;
         private bool natDetected;

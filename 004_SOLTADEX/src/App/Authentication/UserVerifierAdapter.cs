@@ -1,5 +1,5 @@
 using eSBstifVeeDOcybvlX2;
-using Resolvers;
+using SOLTADEX.Communication.Basic.Server.UserManagement;
 using ESBasic.Loggers;
 using SOLTADEX.Communication.Basic;
 using Resources;

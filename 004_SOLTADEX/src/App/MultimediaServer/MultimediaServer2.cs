@@ -16,7 +16,6 @@ namespace App.MultimediaServer
     using App.Devices;
     using f0oUYlq2NQOL1qoifHe;
     using bAgfUTPQr20pgvTsJg1;
-    using lA8favCDlTjOfjdJ0WF;
     using PropertySerialization;
 
     /// <summary>

@@ -15,7 +15,7 @@ namespace App.P2PMessaging
         private MessageCodec messageCodec;
         private P2PSessionMessageTypeRoom messageTypes;
         private Channels3.IChannel messageSender;
-        private Resolvers.IUserManager addressRegistry;
+        private IUserManager addressRegistry;
         private ServerClients.IOnlineUserRegistry userDirectory;
         protected ESBasic.Loggers.IAgileLogger logger;
 
@@ -32,7 +32,7 @@ namespace App.P2PMessaging
             this.messageSender = channel;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetAddressRegistry(Resolvers.IUserManager registry) =>
+        public void SetAddressRegistry(IUserManager registry) =>
             this.addressRegistry = registry;
 
         [MethodImpl(MethodImplOptions.NoInlining)]

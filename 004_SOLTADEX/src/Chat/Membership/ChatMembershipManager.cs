@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using SOLTADEX.Contracts;
 using f0oUYlq2NQOL1qoifHe;
-using lA8favCDlTjOfjdJ0WF;
 
 namespace Chat.Membership
 {

@@ -13,7 +13,6 @@ using SOLTADEX.Communication.Basic.Server.UserManagement;
 
 using Channels3;
 using Messages3;
-using Resolvers;
 using Resources;
 using ServerClients;
 using TextUtilities;

@@ -16,7 +16,7 @@ using YC81hoHubybD2sVV90h;
 using daIgsm7GGwqK3N72hLj;
 using jTrLam7WTZ6mnj6nwSq;
 using l5BZ1K7oLA57dfTLcRg;
-using lA8favCDlTjOfjdJ0WF;
+using SOLTADEX.Communication.Basic.Server.UserManagement;
 
 namespace Streaming.Transport
 {
