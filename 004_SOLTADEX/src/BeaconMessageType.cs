@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
-using ChatMessages;
+using SOLTADEX.Communication.Basic;
 using Resources;
 
 /// <summary>
@@ -97,7 +97,7 @@ internal partial class BeaconMessageType : MessageHeader, ICloneable
     }
 
 
-    #region IMessageHeader 成员
+    #region MessageHeader 成员
 
     /// <summary>
     /// Priority

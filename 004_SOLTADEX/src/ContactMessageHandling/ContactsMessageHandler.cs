@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
-using AI60my7z2fMBgF4HrnV;
+using SOLTADEX.Communication.Basic;
 using AB27K3HI5iSx2A42etB;
 using H0IT07PttxluCKhXbZc;
 using KRenudlUR41nP4GXlDv;
@@ -8,7 +8,7 @@ using Contacts.Client;
 using Localization;
 using Messaging8;
 using Naming;
-using ObjectSerialization;
+using PropertySerialization;
 
 namespace ContactMessageHandling
 {
@@ -20,7 +20,7 @@ namespace ContactMessageHandling
     {
         private BlobAssembler blobAssembler;
         private SOLTADEX.Communication.Plus.Application.Contacts.ContactsMessageTypeRoom contactsRoom;
-        private IMessageSerializer messageSerializer;
+        private MessageCodec messageSerializer;
         private ContactsClient contactsClient;
 
         public void SetContactsRoom(SOLTADEX.Communication.Plus.Application.Contacts.ContactsMessageTypeRoom room) => contactsRoom = room;
@@ -28,7 +28,7 @@ namespace ContactMessageHandling
         /// <summary>
         /// Set message Formatter.
         /// </summary>
-        public void SetMessageDeserializer(IMessageSerializer serializer) => messageSerializer = serializer;
+        public void SetMessageDeserializer(MessageCodec serializer) => messageSerializer = serializer;
 
         public void SetContactNotifier(ContactsClient client) => contactsClient = client;
 
@@ -102,7 +102,7 @@ namespace ContactMessageHandling
                 if (assembled != null) 
                 {
                     // The assembled payload is read from offset zero as a blob and tag pair.
-                    SOLTADEX.Communication.Plus.Application.BlobAndTagContract blobAndTag = ReflectionObjectSerializer.GetInstance().Deserialize<SOLTADEX.Communication.Plus.Application.BlobAndTagContract>(assembled.GetPayload(), 0);
+                    SOLTADEX.Communication.Plus.Application.BlobAndTagContract blobAndTag = Serializer.GetInstance().Deserialize<SOLTADEX.Communication.Plus.Application.BlobAndTagContract>(assembled.GetPayload(), 0);
 
                     // The destination user ID is passed where a group ID goes for plain
                     // broadcasts.

@@ -4,17 +4,14 @@ using ServiceMonitoring;
 
 namespace RoomMessaging
 {
-    using Processing;
     using Messages3;
-    using Addressing;
-    using Messaging7;
     using PresenceClient;
 
     /// <summary>
     /// Handles the room's control message types. Every setter must be called before CanProcess or
     /// ProcessMessage is used.
     /// </summary>
-    internal class RoomMessageProcessor : IServerHandler
+    internal class RoomMessageProcessor : IMessageHandler
     {
         private BasicMessageTypeRoom messageTypes;
         private MessageCodec messageCodec;

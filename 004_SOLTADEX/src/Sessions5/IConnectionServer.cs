@@ -1,8 +1,8 @@
 using System;
 using esbasic = ESBasic;
-using lA8favCDlTjOfjdJ0WF;
+using SOLTADEX.Communication.Basic.Server.UserManagement;
 using P2pChannels;
-using Messaging9;
+using SOLTADEX.Communication.Basic;
 using ConnectionStatus;
 using MessageChannels;
 using System.Collections.Generic;
