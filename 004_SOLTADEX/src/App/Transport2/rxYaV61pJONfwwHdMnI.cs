@@ -75,4 +75,3 @@ namespace App.Transport2
         }
     }
 }
-namespace SOLTADEX.Communication.Basic.Engine.Tcp.StriveServer { public class DefaultTextContractHelper : ITextContractHelper { private System.Collections.Generic.List<byte[]> endTokens; public System.Collections.Generic.List<byte[]> EndTokens { get { return endTokens; } } } }

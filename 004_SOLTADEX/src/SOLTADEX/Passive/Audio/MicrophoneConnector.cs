@@ -254,7 +254,7 @@ namespace SOLTADEX.Passive.Audio
             // Each packet adds EncodedAudioFrameCountInPackage frames, so FPS counts frames, not
             // packets. Packets dropped above are never counted, so a muted channel that raises no
             // events drops toward quality 0.
-            this.totalEncodedFrameCount += (ulong)AdvancedOptions.Instance().EncodedAudioFrameCountInPackage;
+            this.totalEncodedFrameCount += (ulong)AdvancedOptions.GetInstance().EncodedAudioFrameCountInPackage;
         }
 
         private void UnitMultimediaDataReceived(string controlID, MultimediaDeviceType multimediaDeviceType, int type, byte[] data)
