@@ -126,7 +126,7 @@ namespace SOLTADEX.Passive.Audio
             List<byte[]> pcmList = new List<byte[]>();
             // In All mode no ranking happens, so ownerID stays null and maxDB stays 0 even when
             // audio is mixed.
-            if (AdvancedOptions.Instance().AudioMixedStrategy == AudioMixedStrategy.All)
+            if (AdvancedOptions.GetInstance().AudioMixedStrategy == AudioMixedStrategy.All)
             {
                 pcmList = new List<byte[]>(dic.Values);
             }
@@ -149,7 +149,7 @@ namespace SOLTADEX.Passive.Audio
 
                 // Any strategy other than All and DecibelTop2 mixes up to three. With five
                 // speakers, Top2 mixes the two loudest and drops three.
-                if (AdvancedOptions.Instance().AudioMixedStrategy == AudioMixedStrategy.DecibelTop2)
+                if (AdvancedOptions.GetInstance().AudioMixedStrategy == AudioMixedStrategy.DecibelTop2)
                 {
                     if (entityList.Count >= 2)
                     {

@@ -593,7 +593,7 @@ namespace SOLTADEX.Passive.Core
 
             // Feedback is only considered when the option is on and the decode queue holds more
             // than slowQueueThreshold frames after this packet.
-            if (!AdvancedOptions.Instance().VideoDecodeSlowFeedbackEnabled || currentIndex <= this.slowQueueThreshold)
+            if (!AdvancedOptions.GetInstance().VideoDecodeSlowFeedbackEnabled || currentIndex <= this.slowQueueThreshold)
                 return;
 
             TimeSpan ts = DateTime.Now - this.lastFeedBackTime;
