@@ -64,7 +64,7 @@ namespace ChatGroups
 			{
 				list.Add(item.MemberID);
 			}
-			ChatGroupContract contract = new ChatGroupContract
+			SOLTADEX.Service4Web.ChatGroupContract contract = new SOLTADEX.Service4Web.ChatGroupContract
 			{
 				ChatType = ctType,
 				GroupID = chatGroup.GroupID,

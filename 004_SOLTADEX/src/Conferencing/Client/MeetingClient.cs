@@ -269,7 +269,7 @@ namespace Conferencing.Client
             // someone is subscribed.
             if (infoType == this.soltadexInfoTypes.BroadcastNotify && this.NotifyReceived != null)
             {
-                NotifyContract contract = Serializer.V7O77tq4E().oMZG17kg42W<NotifyContract>(info, 0);
+                SOLTADEX.Contracts.NotifyContract contract = Serializer.V7O77tq4E().oMZG17kg42W<SOLTADEX.Contracts.NotifyContract>(info, 0);
                 this.NotifyReceived(source, contract.MultimediaDeviceType, contract.NotifyType, contract.Content);
             }
         }
@@ -553,8 +553,8 @@ namespace Conferencing.Client
         /// </summary>
         public void BroadcastNotify(string source, MultimediaDeviceType mdType, int nType, byte[] content, bool bSync)
         {
-            NotifyContract contract = new NotifyContract(mdType, nType, content);
-            byte[] buff = Serializer.V7O77tq4E().ym4G1uetg7B<NotifyContract>(contract);
+            SOLTADEX.Contracts.NotifyContract contract = new SOLTADEX.Contracts.NotifyContract(mdType, nType, content);
+            byte[] buff = Serializer.V7O77tq4E().ym4G1uetg7B<SOLTADEX.Contracts.NotifyContract>(contract);
             this.broadcastChannel.Broadcast(source, this.soltadexInfoTypes.BroadcastNotify, buff, ActionTypeOnChannelIsBusy.Continue);
             if (bSync && this.NotifyReceived != null)
             {

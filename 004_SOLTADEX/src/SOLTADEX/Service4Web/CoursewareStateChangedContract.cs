@@ -7,6 +7,6 @@ namespace SOLTADEX.Service4Web
         /// <summary>
         /// Takes CoursewareProcessState values, so new enum members reach clients too.
         /// </summary>
-        public CoursewareProcessState State { get; set; }
+        public SOLTADEX.Passive.WhiteBoard.CoursewareProcessState State { get; set; }
     }
 }
