@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using SOLTADEX.Passive;
-using SOLTADEX.Passive.Processes;
 using ESBasic;
 
 namespace SOLTADEX.Paint

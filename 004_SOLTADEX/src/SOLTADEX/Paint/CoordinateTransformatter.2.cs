@@ -1,6 +1,5 @@
 using System.Drawing;
 using SOLTADEX.Passive;
-using SOLTADEX.Passive.Processes;
 using ESBasic;
 using ESBasic.Geometry;
 

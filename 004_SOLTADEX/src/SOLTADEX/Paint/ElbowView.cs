@@ -126,15 +126,15 @@ namespace SOLTADEX.Paint
                 // Outer segments are passed bend-first and endpoint-second. The start segment gets
                 // an arrow only for Bidirection; the end segment gets one for any style other than
                 // None.
-                g.DrawLine(color, this.LineWidth, new Point(turningPointCoordination, start.Y), start, false, this.lineArrowStyle == LineArrowStyle.Bidirection ? LineArrowStyle.Unidirection : LineArrowStyle.None);
+                g.DrawLine(color, this.LineWidth, new Point(turningPointCoordination, start.Y), start, false, this.lineArrowStyle == LineArrowStyle.Bidirection ? LineArrowStyle.Direction : LineArrowStyle.None);
                 g.DrawLine(color, this.LineWidth, new Point(turningPointCoordination, start.Y), new Point(turningPointCoordination, end.Y), false, LineArrowStyle.None);
-                g.DrawLine(color, this.LineWidth, new Point(turningPointCoordination, end.Y), end, false, this.lineArrowStyle == LineArrowStyle.None ? LineArrowStyle.None : LineArrowStyle.Unidirection);
+                g.DrawLine(color, this.LineWidth, new Point(turningPointCoordination, end.Y), end, false, this.lineArrowStyle == LineArrowStyle.None ? LineArrowStyle.None : LineArrowStyle.Direction);
             }
             else
             {
-                g.DrawLine(color, this.LineWidth, new Point(start.X, turningPointCoordination), start, false, this.lineArrowStyle == LineArrowStyle.Bidirection ? LineArrowStyle.Unidirection : LineArrowStyle.None);
+                g.DrawLine(color, this.LineWidth, new Point(start.X, turningPointCoordination), start, false, this.lineArrowStyle == LineArrowStyle.Bidirection ? LineArrowStyle.Direction : LineArrowStyle.None);
                 g.DrawLine(color, this.LineWidth, new Point(start.X, turningPointCoordination), new Point(end.X, turningPointCoordination), false, LineArrowStyle.None);
-                g.DrawLine(color, this.LineWidth, new Point(end.X, turningPointCoordination), end, false, this.lineArrowStyle == LineArrowStyle.None ? LineArrowStyle.None : LineArrowStyle.Unidirection);
+                g.DrawLine(color, this.LineWidth, new Point(end.X, turningPointCoordination), end, false, this.lineArrowStyle == LineArrowStyle.None ? LineArrowStyle.None : LineArrowStyle.Direction);
             }
 
             // Handles are drawn only for the committed shape, never on a drag or resize preview.
