@@ -12,7 +12,7 @@ using SOLTADEX.Communication.Basic.Server.UserManagement;
 using App.Discovery;
 using Authentication;
 using ChannelModel;
-using Communication.Hosting;
+using InformationHandling;
 using DynamicGroupServer;
 using EventFilters;
 using KeyAllocation;
@@ -696,7 +696,7 @@ namespace ClientNetwork
             bool allowed = messageType == this.logonMessageType || messageType == this.heartBeatMessageType || messageType == this.queryBeforeLoginMessageType || messageType == 100;
             if (!allowed)
             {
-                string text = string.Format(ResourceCipher.ReadEmbeddedString(23662), remoteEndPoint, message.Header.MessageType, message.Header.UserID, (int)message.Header.GetTransactionType());
+                string text = string.Format(ResourceCipher.ReadEmbeddedString(23662), remoteEndPoint, message.Header.MessageType, message.Header.UserID, (int)message.Header.GetClientType());
                 this.logger.LogWithTime(text);
             }
 

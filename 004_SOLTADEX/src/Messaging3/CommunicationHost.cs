@@ -122,7 +122,7 @@ namespace Messaging3
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Resolvers.IUserManager GetUserManager()
+        public IUserManager GetUserManager()
         {
             return this.userSessionManager;
         }
@@ -353,13 +353,13 @@ namespace Messaging3
         /// Same as the overload below with a null authenticator, so the default one is used.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Initialize(int a, IMeetingEvents b)
+        public void Initialize(int a, IConnectionHost b)
         {
             this.Initialize(a, b, null);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Initialize(int a, IMeetingEvents b, IAuthenticator c)
+        public void Initialize(int a, IConnectionHost b, IAuthenticator c)
         {
             // An explicit SetLogger wins. Otherwise a log path gives a file logger and no path
             // gives a logger that discards everything.
@@ -664,7 +664,7 @@ namespace Messaging3
         /// 判断消息是否需要处理.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool ShouldHandleMessage(IPEndPoint a, SessionState.ChannelMessageType b, Messages3.Message c)
+        public bool ShouldHandleMessage(IPEndPoint a, SessionState.ChannelMessageType b, SOLTADEX.Communication.Basic.Message c)
         {
             if (b != SessionState.ChannelMessageType.Default)
             {

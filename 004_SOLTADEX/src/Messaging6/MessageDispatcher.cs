@@ -3,12 +3,11 @@ using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using App.WorkDispatch;
-using ChatMessages;
 using ESBasic;
-using Hosting2;
+using InformationHandling;
 using Messaging8;
 using Naming;
-using ObjectSerialization;
+using PropertySerialization;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Plus.Application;
@@ -133,7 +132,7 @@ namespace Messaging6
 			this.contentProcessor = a;
 		}
 
-		public void SetMessageSerializer(IMessageSerializer a)
+		public void SetMessageSerializer(MessageCodec a)
 		{
 			this.messageSerializer = a;
 		}
@@ -293,7 +292,7 @@ namespace Messaging6
 						{
 							// For this type, SendBlobByRapidEngine wrapped the payload and tag
 							// together, so they are unpacked here before the event is raised.
-							BlobAndTagContract bat = ReflectionObjectSerializer.GetInstance().Deserialize<BlobAndTagContract>(informationMessage.GetPayload(), 0);
+							BlobAndTagContract bat = Serializer.GetInstance().Deserialize<BlobAndTagContract>(informationMessage.GetPayload(), 0);
 							this.messageReceived(localData.Message.Header.UserID, informationMessage.GetRetryCount(), bat.Message, bat.Tag);
 						}
 					}
@@ -543,7 +542,7 @@ namespace Messaging6
 		internal void SendBlobByRapidEngine(string a, int b, byte[] c, string d, int e)
 		{
 			BlobAndTagContract contract = new BlobAndTagContract(c, d);
-			byte[] messageBytes = ReflectionObjectSerializer.GetInstance().Serialize<BlobAndTagContract>(contract);
+			byte[] messageBytes = Serializer.GetInstance().Serialize<BlobAndTagContract>(contract);
 			this.SendFragmented(a, b, messageBytes, e, this.messageTypes.BlobByRapidEngine, null);
 		}
 
@@ -780,7 +779,7 @@ namespace Messaging6
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private IContentProcessor contentProcessor;
 
-		private IMessageSerializer messageSerializer;
+		private MessageCodec messageSerializer;
 
 		private IChannelHandler sender;
 

@@ -5,14 +5,11 @@ using TextUtilities;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
-using Messaging7;
-using Processing;
-using Addressing;
 using ESBasic;
 
 namespace App.Messaging
 {
-    class MessageHandler : IServerHandler
+    class MessageHandler : IMessageHandler
     {
         private BlobFragmentAssembler fragmentAssembler;
 
@@ -28,8 +25,8 @@ namespace App.Messaging
             set { this.messageTypes = value; }
         }
 
-        private IMeetingEvents informationHandler;
-        public IMeetingEvents InformationHandler { set { this.informationHandler = value; } }
+        private IConnectionHost informationHandler;
+        public IConnectionHost InformationHandler { set { this.informationHandler = value; } }
 
         private Channel channel;
         public Channel Channel { set { this.channel = value; } }
@@ -81,7 +78,7 @@ namespace App.Messaging
                     }
                     else if (this.MessageReceived != null)
                     {
-                        BlobAndTagContract blobAndTag = Serialization.Serializer.GetInstance().Deserialize<BlobAndTagContract>(blobResult.GetBlob(), 0);
+                        BlobAndTagContract blobAndTag = PropertySerialization.Serializer.GetInstance().Deserialize<BlobAndTagContract>(blobResult.GetBlob(), 0);
 
                         this.MessageReceived(sourceUserID, blobResult.GetInformationType(),
                                         blobAndTag.Message, blobAndTag.Tag);

@@ -11,12 +11,8 @@ using ESBasic.Loggers;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 
-using Addressing;
 using Channels3;
 using Messages3;
-using Messaging7;
-using Processing;
-using Resolvers;
 using Resources;
 using ServerClients;
 using TextUtilities;
@@ -29,7 +25,7 @@ namespace Communication.Relay
     /// DestUserID) is handled here, and everything else is forwarded to the recipient. Large
     /// payloads are split into numbered fragments on send and rebuilt on receipt.
     /// </summary>
-    internal class MessageRelay2 : IServerHandler, IMessageProcessor
+    internal class MessageRelay2 : IMessageHandler, IMessageProcessor
     {
         internal event CbGeneric<string, int, byte[], string> MessageReceived;
         private event CbGeneric<BlobFragmentResult> InformationReceived;
@@ -40,7 +36,7 @@ namespace Communication.Relay
         private MessageCodec codec;
         private IChannel channel;
         private CustomizeMessageTypeRoom messageTypeRoom;
-        private IMeetingEvents informationHandler;
+        private IConnectionHost informationHandler;
         private IUserManager userManager;
         private int channelId;
         private IOnlineUserRegistry userRegistry;
@@ -87,7 +83,7 @@ namespace Communication.Relay
             set { messageTypeRoom = value; }
         }
 
-        public IMeetingEvents InformationHandler
+        public IConnectionHost InformationHandler
         {
             set { informationHandler = value; }
         }
@@ -180,14 +176,14 @@ namespace Communication.Relay
         {
             if (msg.Header.MessageType == this.messageTypeRoom.InformationBySend || msg.Header.MessageType == this.messageTypeRoom.InformationByPost)
             {
-                BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(msg);
+                BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(msg);
                 this.informationHandler.HandleInformation(msg.Header.UserID, contract.InformationType, contract.Content);
                 return;
             }
 
             if (msg.Header.MessageType == this.messageTypeRoom.BlobInformation || msg.Header.MessageType == this.messageTypeRoom.BlobByRapidEngine)
             {
-                BlobFragmentContract fragment = this.codec.iG6GooxFKEF<BlobFragmentContract>(msg);
+                BlobFragmentContract fragment = this.codec.ParseBody<BlobFragmentContract>(msg);
                 BlobFragmentResult blob = this.blobFragmentReceiver.GkcDFK9S1O(msg.Header.UserID, msg.Header.DestUserID, fragment);
                 // A null result means nothing is ready to deliver for this fragment, so it is
                 // consumed without further action.
@@ -207,7 +203,7 @@ namespace Communication.Relay
                 // exists.
                 if (this.MessageReceived != null)
                 {
-                    BlobAndTagContract blobAndTag = global::Serialization.Serializer.V7O77tq4E().oMZG17kg42W<BlobAndTagContract>(blob.Rb4SkguNI7(), 0);
+                    BlobAndTagContract blobAndTag = global::PropertySerialization.Serializer.GetInstance().Deserialize<BlobAndTagContract>(blob.Rb4SkguNI7(), 0);
                     this.MessageReceived(msg.Header.UserID, blob.WydS75VnIt(), blobAndTag.Message, blobAndTag.Tag);
                 }
                 return;
@@ -215,7 +211,7 @@ namespace Communication.Relay
 
             if (msg.Header.MessageType == this.messageTypeRoom.BlobQuery)
             {
-                BlobFragmentContract fragment = this.codec.iG6GooxFKEF<BlobFragmentContract>(msg);
+                BlobFragmentContract fragment = this.codec.ParseBody<BlobFragmentContract>(msg);
                 BlobFragmentResult query = this.blobFragmentReceiver.GkcDFK9S1O(msg.Header.UserID, msg.Header.DestUserID, fragment);
                 if (query != null)
                 {
@@ -235,20 +231,20 @@ namespace Communication.Relay
             {
                 // The Ack goes out before the information is handled, so the sender's wait ends
                 // even if HandleInformation then throws.
-                MessageHeader ackHeader = this.codec.GCqGo9gujNu(msg.Header);
+                MessageHeader ackHeader = this.codec.CreateResponseHeader(msg.Header);
                 ackHeader.MessageType = this.messageTypeRoom.Ack;
-                Message ackMsg = this.codec.BWGGoq34MIv<EmptyContract>(ackHeader, null);
+                Message ackMsg = this.codec.CreateMessage<EmptyContract>(ackHeader, null);
                 this.channel.SendMessage(true, ackMsg, ActionTypeOnChannelIsBusy.Continue);
-                BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(msg);
+                BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(msg);
                 this.informationHandler.HandleInformation(msg.Header.UserID, contract.InformationType, contract.Content);
                 return;
             }
 
             if (msg.Header.MessageType == this.messageTypeRoom.Request)
             {
-                MessageHeader responseHeader = this.codec.GCqGo9gujNu(msg.Header);
+                MessageHeader responseHeader = this.codec.CreateResponseHeader(msg.Header);
                 responseHeader.MessageType = this.messageTypeRoom.Response;
-                BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(msg);
+                BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(msg);
                 BinaryInformationContract response = null;
                 // The finally block always sends a Response, even when HandleQuery throws. In that
                 // case the contract is null, and the requester turns that into a ChannelException
@@ -260,7 +256,7 @@ namespace Communication.Relay
                 }
                 finally
                 {
-                    Message responseMsg = this.codec.BWGGoq34MIv<BinaryInformationContract>(responseHeader, response);
+                    Message responseMsg = this.codec.CreateMessage<BinaryInformationContract>(responseHeader, response);
                     this.channel.SendMessage(true, responseMsg, msg.Header.UserID, ActionTypeOnChannelIsBusy.Continue);
                 }
             }
@@ -294,7 +290,7 @@ namespace Communication.Relay
                 && o.Header.MessageType != this.messageTypeRoom.BlobInformation
                 && o.Header.MessageType != this.messageTypeRoom.BlobByRapidEngine)
             {
-                BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(o);
+                BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(o);
                 BlobFragmentResult information = new BlobFragmentResult(o.Header.UserID, o.Header.DestUserID, contract.InformationType, contract.Content);
                 this.InformationReceived(information);
             }
@@ -313,7 +309,7 @@ namespace Communication.Relay
                 // message is still passed to ForwardMessage afterwards.
                 if (!this.userManager.IsUserOnLine(o.Header.DestUserID) && this.BlobTransport != null)
                 {
-                    BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(o);
+                    BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(o);
                     this.BlobTransport.eVQGiu7x2p9(o.Header.UserID, o.Header.DestUserID, contract.InformationType, contract.Content);
                 }
 
@@ -390,14 +386,14 @@ namespace Communication.Relay
                 // normal forwarding.
                 if (!this.userManager.IsUserOnLine(o.Header.DestUserID) && this.BlobTransport != null)
                 {
-                    BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(o);
+                    BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(o);
                     byte[] response = this.BlobTransport.RTrGiV6ZaDU(o.Header.UserID, o.Header.DestUserID, contract.InformationType, contract.Content);
                     if (response != null)
                     {
-                        MessageHeader responseHeader = this.codec.GCqGo9gujNu(o.Header);
+                        MessageHeader responseHeader = this.codec.CreateResponseHeader(o.Header);
                         responseHeader.MessageType = this.messageTypeRoom.Response;
                         BinaryInformationContract responseContract = new BinaryInformationContract(response);
-                        return this.codec.BWGGoq34MIv<BinaryInformationContract>(responseHeader, responseContract);
+                        return this.codec.CreateMessage<BinaryInformationContract>(responseHeader, responseContract);
                     }
                 }
 
@@ -439,7 +435,7 @@ namespace Communication.Relay
                 return;
             }
 
-            BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(msg);
+            BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(msg);
             BlobFragmentResult information = new BlobFragmentResult(msg.Header.UserID, msg.Header.DestUserID, contract.InformationType, contract.Content);
             if (this.BlobReceived != null)
             {
@@ -454,7 +450,7 @@ namespace Communication.Relay
         internal void SendBlobAndTag(string userID, int informationType, byte[] blob, string tag, int fragmentSize)
         {
             BlobAndTagContract contract = new BlobAndTagContract(blob, tag);
-            byte[] content = global::Serialization.Serializer.V7O77tq4E().ym4G1uetg7B<BlobAndTagContract>(contract);
+            byte[] content = global::PropertySerialization.Serializer.GetInstance().Serialize<BlobAndTagContract>(contract);
             this.SendBlobFragments(userID, informationType, content, fragmentSize, this.messageTypeRoom.BlobByRapidEngine, null);
         }
 
@@ -463,7 +459,7 @@ namespace Communication.Relay
         /// </summary>
         public void Send(string userID, int informationType, byte[] info)
         {
-            Message msg = this.codec.BWGGoq34MIv<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.InformationBySend, new BinaryInformationContract(informationType, info), userID);
+            Message msg = this.codec.CreateMessage<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.InformationBySend, new BinaryInformationContract(informationType, info), userID);
             this.channel.SendMessage(false, msg, userID, ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -478,7 +474,7 @@ namespace Communication.Relay
                 throw new Exception(string.Format(ResourceStringDecoder.DecodeResourceString(30296), userID));
             }
 
-            Message msg = this.codec.BWGGoq34MIv<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.InformationNeedAck, new BinaryInformationContract(informationType, info), userID);
+            Message msg = this.codec.CreateMessage<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.InformationNeedAck, new BinaryInformationContract(informationType, info), userID);
             this.channel.SendMessage(false, msg, userID, ActionTypeOnChannelIsBusy.Continue);
             this.responseQueue.PickupResponse(this.messageTypeRoom.Ack, msg.Header.MessageID);
         }
@@ -490,7 +486,7 @@ namespace Communication.Relay
                 throw new Exception(string.Format(ResourceStringDecoder.DecodeResourceString(30296), userID));
             }
 
-            Message msg = this.codec.BWGGoq34MIv<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.InformationNeedAck, new BinaryInformationContract(informationType, info), userID);
+            Message msg = this.codec.CreateMessage<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.InformationNeedAck, new BinaryInformationContract(informationType, info), userID);
             // The callback is registered before sending, so an Ack that arrives immediately still
             // finds it.
             this.responseQueue.RegisterCallback(this.messageTypeRoom.Ack, msg.Header.MessageID, new ExceptionCallback(this.OnAckResult), new CallbackState<ResultHandler>(handler, tag));
@@ -516,7 +512,7 @@ namespace Communication.Relay
         public bool Send(string userID, int informationType, byte[] info, bool post, ActionTypeOnChannelIsBusy action)
         {
             int messageType = post ? this.messageTypeRoom.InformationByPost : this.messageTypeRoom.InformationBySend;
-            Message msg = this.codec.BWGGoq34MIv<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), messageType, new BinaryInformationContract(informationType, info), userID);
+            Message msg = this.codec.CreateMessage<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), messageType, new BinaryInformationContract(informationType, info), userID);
             return this.channel.SendMessage(post, msg, userID, action);
         }
 
@@ -525,7 +521,7 @@ namespace Communication.Relay
         /// </summary>
         public bool SendRouted(string userID, int informationType, byte[] info, string route, string sourceUserID, int fragmentSize, bool post)
         {
-            Message msg = this.codec.BWGGoq34MIv<BinaryInformationContract>(sourceUserID, this.messageTypeRoom.InformationBySend, new BinaryInformationContract(informationType, info), userID);
+            Message msg = this.codec.CreateMessage<BinaryInformationContract>(sourceUserID, this.messageTypeRoom.InformationBySend, new BinaryInformationContract(informationType, info), userID);
             return this.channel.eonGuseOKZu(msg, userID, route, fragmentSize, post);
         }
 
@@ -540,10 +536,10 @@ namespace Communication.Relay
                 throw new Exception(string.Format(ResourceStringDecoder.DecodeResourceString(30296), userID));
             }
 
-            Message request = this.codec.BWGGoq34MIv<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.Request, new BinaryInformationContract(informationType, info), userID);
+            Message request = this.codec.CreateMessage<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.Request, new BinaryInformationContract(informationType, info), userID);
             this.channel.SendMessage(false, request, userID, ActionTypeOnChannelIsBusy.Continue);
             Message response = this.responseQueue.PickupResponse(this.messageTypeRoom.Response, request.Header.MessageID);
-            BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(response);
+            BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(response);
             if (contract == null)
             {
                 string error = string.Format(ResourceStringDecoder.DecodeResourceString(30384), userID, informationType);
@@ -559,7 +555,7 @@ namespace Communication.Relay
                 throw new Exception(string.Format(ResourceStringDecoder.DecodeResourceString(30296), userID));
             }
 
-            Message request = this.codec.BWGGoq34MIv<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.Request, new BinaryInformationContract(informationType, info), userID);
+            Message request = this.codec.CreateMessage<BinaryInformationContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.Request, new BinaryInformationContract(informationType, info), userID);
             // The callback is registered before the request is sent, for the same reason as in
             // SendWithAckCallback.
             this.responseQueue.RegisterCallback(this.messageTypeRoom.Response, request.Header.MessageID, new ExceptionCallback(this.OnRequestResult), new CallbackState<CallbackHandler>(handler, tag));
@@ -572,7 +568,7 @@ namespace Communication.Relay
             byte[] content = null;
             if (ex == null)
             {
-                BinaryInformationContract contract = this.codec.iG6GooxFKEF<BinaryInformationContract>(response);
+                BinaryInformationContract contract = this.codec.ParseBody<BinaryInformationContract>(response);
                 // A Response without content is reported to the handler as a ChannelException,
                 // with null content.
                 if (contract == null)
@@ -602,10 +598,10 @@ namespace Communication.Relay
                 return null;
             }
 
-            Message request = this.codec.BWGGoq34MIv<EmptyContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.GetClientTimeRequest, null, userID);
+            Message request = this.codec.CreateMessage<EmptyContract>(ResourceStringDecoder.DecodeResourceString(23612), this.messageTypeRoom.GetClientTimeRequest, null, userID);
             this.channel.SendMessage(false, request, userID, ActionTypeOnChannelIsBusy.Continue);
             Message response = this.responseQueue.PickupResponse(this.messageTypeRoom.GetClientTimeResponse, request.Header.MessageID);
-            ResGetTimeContract contract = this.codec.iG6GooxFKEF<ResGetTimeContract>(response);
+            ResGetTimeContract contract = this.codec.ParseBody<ResGetTimeContract>(response);
             return contract.Time;
         }
 
@@ -662,7 +658,7 @@ namespace Communication.Relay
                 Buffer.BlockCopy(blob, i * fragmentSize, fragment, 0, fragment.Length);
 
                 BlobFragmentContract contract = new BlobFragmentContract(currentBlobID, informationType, i, fragment, i == fragmentCount - 1);
-                Message msg = this.codec.BWGGoq34MIv<BlobFragmentContract>(ResourceStringDecoder.DecodeResourceString(23612), messageType, contract, userID);
+                Message msg = this.codec.CreateMessage<BlobFragmentContract>(ResourceStringDecoder.DecodeResourceString(23612), messageType, contract, userID);
                 // Only the final fragment gets the caller's message ID. The earlier fragments keep
                 // the IDs the codec assigned.
                 if (i == fragmentCount - 1 && lastMessageID.HasValue)
