@@ -14,11 +14,11 @@ internal class EncodingRegistry
 
 	public string DecodeText(byte[] buffer, int offset, int count)
 	{
-		return Encoding.UTF8.GetString(buffer, offset, count);
+		return System.Text.Encoding.UTF8.GetString(buffer, offset, count);
 	}
 
 	public byte[] EncodeText(string text)
 	{
-		return text == null ? new byte[0] : Encoding.UTF8.GetBytes(text);
+		return text == null ? new byte[0] : System.Text.Encoding.UTF8.GetBytes(text);
 	}
 }

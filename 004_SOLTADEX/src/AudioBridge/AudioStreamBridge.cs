@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using NativeDecoding;
+using App.Platform;
 using SOLTADEX.Passive.Core;
 
 namespace AudioBridge {
@@ -31,7 +31,7 @@ namespace AudioBridge {
             audioOut = new CbAudioOut(OnPlaybackData);
 
             // isRunning is set only after this succeeds, so a failed start can be retried.
-            if (!PlatformFactory.CurrentPlatform().Pc7GHdLaSJf(audioIn, audioOut))
+            if (!PlatformLocator.Platform().BindAudioCallbacks(audioIn, audioOut))
                 throw new Exception("Cannot start audio modules.");
 
             isRunning = true;
@@ -42,13 +42,13 @@ namespace AudioBridge {
             // Always takes frameSize bytes, whatever size the native side reports.
             Marshal.Copy(buffer, frame, 0, frameSize);
             if (bufferHandler != null) {
-                bufferHandler.dITGPybDqDZ(frame);
+                bufferHandler.PushRawAudio(frame);
             }
         }
         public static void OnPlaybackData(nint buffer, ref int size) {
             byte[] frame = null;
             if (bufferHandler != null)
-                frame = bufferHandler.OQYGPtLKRI5();
+                frame = bufferHandler.PullEncodedPacket();
 
             if (frame == null)
                 frame = silentFrame;
