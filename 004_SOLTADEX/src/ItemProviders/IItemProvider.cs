@@ -1,3 +1,5 @@
+using SOLTADEX.Communication.Basic;
+
 namespace ItemProviders
 {
 

@@ -2,7 +2,7 @@ using ESBasic.Collections;
 using System.Collections.Generic;
 
 using IItemProvider = ItemProviders.IItemProvider;
-using IMessageHandler = AB27K3HI5iSx2A42etB.IMessageHandler;
+using IMessageHandler = SOLTADEX.Communication.Basic.IMessageHandler;
 
 namespace ProcessorCaching
 {

@@ -1,5 +1,5 @@
 using System.Runtime.CompilerServices;
-using MessageHandling3;
+using InformationHandling;
 namespace QueryHandlers
 {
   internal class DefaultQueryHandler : IConnectionHost

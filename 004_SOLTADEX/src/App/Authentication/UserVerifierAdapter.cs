@@ -1,4 +1,4 @@
-using eSBstifVeeDOcybvlX2;
+using Authentication;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using ESBasic.Loggers;
 using SOLTADEX.Communication.Basic;

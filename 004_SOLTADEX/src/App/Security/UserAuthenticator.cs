@@ -1,6 +1,6 @@
 namespace App.Security
 {
-    class UserAuthenticator : eSBstifVeeDOcybvlX2.IAuthenticator
+    class UserAuthenticator : global::Authentication.IAuthenticator
     {
         public bool VerifyUser(string userID, string password, string extraInfo, out string failureCause)
         {

@@ -1,0 +1,10 @@
+namespace Abstractions
+{
+	/// <summary>
+	/// An application handler of customised information that says which information types it takes.
+	/// </summary>
+	internal interface IRequestHandler
+	{
+		bool CanHandle(int informationType);
+	}
+}
