@@ -109,7 +109,7 @@ namespace GALREDEX.ServerLinux
                 ChatGroup group = chatGroupManager.Get(tag);
 
                 string extension = JsonConvert.SerializeObject(group.Extension);
-                byte[] buffer = Encoding.UTF8.GetBytes(extension);
+                byte[] buffer = System.Text.Encoding.UTF8.GetBytes(extension);
                 multimediaServer.SendCustomizedMessage(destID, chatType, buffer, tag);
             }
             else if (chatType == 52)

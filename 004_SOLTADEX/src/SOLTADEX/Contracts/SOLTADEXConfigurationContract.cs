@@ -11,5 +11,11 @@ namespace SOLTADEX.Contracts
         {
         }
 
+        public SOLTADEXConfigurationContract(SOLTADEXConfiguration configuration)
+        {
+            this.SystemToken = configuration.SystemToken;
+            this.Code = configuration.Code;
+        }
+
     }
 }

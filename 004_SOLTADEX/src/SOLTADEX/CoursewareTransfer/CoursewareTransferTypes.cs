@@ -14,6 +14,10 @@ namespace SOLTADEX.CoursewareTransfer
         {
         }
 
+        private CoursewareTransferTypes(int startKey) : base(startKey)
+        {
+        }
+
         public int ReqDirectoryInfo
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

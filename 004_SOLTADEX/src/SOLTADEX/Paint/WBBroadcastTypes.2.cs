@@ -7,6 +7,10 @@ namespace SOLTADEX.Paint
     /// </summary>
     public class WBBroadcastTypes : SOLTADEX.Communication.Plus.Application.CustomizeInfo.BaseInformationTypes
     {
+        public WBBroadcastTypes() : base(400)
+        {
+        }
+
         public int AddView { get; set; }
         public int RemoveView { get; set; }
         public int MoveViews { get; set; }

@@ -13,7 +13,7 @@ using SOLTADEX.Communication.Plus;
 using SOLTADEX.Communication.Plus.Application;
 using SOLTADEX.Contracts;
 using SOLTADEX.Server;
-using Permissions;
+using Policies;
 using RemoteSessions;
 using System;
 using System.Collections.Generic;
@@ -358,7 +358,7 @@ namespace Soltadex.Server.Chat
             if (infoType == _infoTypes.GetAuthorization)
             {
 
-                AuthorizationContract auth = new AuthorizationContract(AccessPolicy.BuildAuthorization());
+                AuthorizationContract auth = new AuthorizationContract(DeviceAccessGate.BuildAllPermissions());
                 responseData = Serializer.GetInstance().Serialize<AuthorizationContract>(auth);
 
                 return responseData;
