@@ -7,6 +7,15 @@ namespace SOLTADEX.Contracts
     /// </summary>
     public class AuthorizationContract
     {
+        public AuthorizationContract()
+        {
+        }
+
+        public AuthorizationContract(Authorization authorization)
+        {
+            this.Authorization = authorization;
+        }
+
         public Authorization Authorization { get; set; }
 
     }

@@ -5,6 +5,16 @@ namespace SOLTADEX.Contracts
     /// </summary>
     public class ChatGroupContract
     {
+        public ChatGroupContract()
+        {
+        }
+
+        public ChatGroupContract(string groupID, ChatType chatType)
+        {
+            this.GroupID = groupID;
+            this.ChatType = chatType;
+        }
+
         public string GroupID { get; set; }
 
         public ChatType ChatType { get; set; }

@@ -5,6 +5,17 @@ namespace SOLTADEX.Contracts
     /// </summary>
     public class ChatGroupNotifyContract
     {
+        public ChatGroupNotifyContract()
+        {
+        }
+
+        public ChatGroupNotifyContract(string userID, string groupID, ChatType chatType)
+        {
+            this.UserID = userID;
+            this.GroupID = groupID;
+            this.ChatType = chatType;
+        }
+
         public string UserID { get; set; }
 
         public string GroupID { get; set; }

@@ -9,6 +9,15 @@ namespace SOLTADEX.Contracts
     /// </summary>
     public class ConnectResponseContract
     {
+        public ConnectResponseContract()
+        {
+        }
+
+        public ConnectResponseContract(ConnectResult result)
+        {
+            this.Result = result;
+        }
+
         public ConnectResult Result { get; set; }
 
         public Size VideoSize { get; set; }

@@ -325,6 +325,15 @@ namespace SOLTADEX.Contracts
     /// </summary>
     public class SessionBuiltContract
     {
+        public SessionBuiltContract()
+        {
+        }
+
+        public SessionBuiltContract(string destUserID)
+        {
+            this.DestUserID = destUserID;
+        }
+
         private string _destUserID;
 
         /// <summary>
@@ -342,6 +351,16 @@ namespace SOLTADEX.Contracts
     /// </summary>
     public class SessionBuiltContract2
     {
+        public SessionBuiltContract2()
+        {
+        }
+
+        public SessionBuiltContract2(string ownerUserID, string guestUserID)
+        {
+            this.OwnerUserID = ownerUserID;
+            this.GuestUserID = guestUserID;
+        }
+
         private string _ownerUserID;
         /// <summary>
         /// 会话创建者UserID
@@ -368,6 +387,18 @@ namespace SOLTADEX.Contracts
     /// </summary>
     public class VideoFrameContract
     {
+        public VideoFrameContract()
+        {
+        }
+
+        public VideoFrameContract(MultimediaDeviceType multimediaDeviceType, short frameIndex, byte videoQuality, byte[] frameData)
+        {
+            this.MultimediaDeviceType = multimediaDeviceType;
+            this.FrameIndex = frameIndex;
+            this.VideoQuality = videoQuality;
+            this.FrameData = frameData;
+        }
+
         private MultimediaDeviceType _multimediaType;
 
         /// <summary>
@@ -429,6 +460,18 @@ namespace SOLTADEX.Contracts
     /// </summary>
     public class BroadcastVideoFrameContract
     {
+        public BroadcastVideoFrameContract()
+        {
+        }
+
+        public BroadcastVideoFrameContract(string groupID, short frameIndex, byte videoQuality, byte[] frameData)
+        {
+            this.GroupID = groupID;
+            this.FrameIndex = frameIndex;
+            this.VideoQuality = videoQuality;
+            this.FrameData = frameData;
+        }
+
         /// <summary>
         /// Unlike VideoFrameContract, this carries a group ID instead of a device type. The device
         /// of a broadcast frame is not recorded in the contract.
@@ -498,6 +541,22 @@ namespace SOLTADEX.Contracts
     /// </summary>
     public class CurrentCoursewareFileInfo
     {
+        public CurrentCoursewareFileInfo(string fileNameOrUrl, string managerUserID)
+        {
+            this.FileNameOrUrl = fileNameOrUrl;
+            this.ManagerUserID = managerUserID;
+        }
+
+        /// <summary>
+        /// Reads what ToTagString wrote: the user ID up to the first slash, the file name or URL after it.
+        /// </summary>
+        public CurrentCoursewareFileInfo(string tagString)
+        {
+            int slash = tagString == null ? -1 : tagString.IndexOf('/');
+            this.ManagerUserID = slash < 0 ? tagString : tagString.Substring(0, slash);
+            this.FileNameOrUrl = slash < 0 ? null : tagString.Substring(slash + 1);
+        }
+
         /// <summary>
         /// 该文件共享操作者的UserID
         /// </summary>

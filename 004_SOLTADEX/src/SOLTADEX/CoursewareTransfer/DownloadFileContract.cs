@@ -4,6 +4,12 @@ namespace SOLTADEX.CoursewareTransfer
 {
     public class DownloadFileContract
     {
+        public DownloadFileContract(string serverRelativeDir, string fileRelativePath)
+        {
+            this.ServerRelativeDir = serverRelativeDir;
+            this.FileRelativePath = fileRelativePath;
+        }
+
         private string serverRelativeDir;
         private string fileRelativePath;
 

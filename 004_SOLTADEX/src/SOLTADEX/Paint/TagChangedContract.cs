@@ -9,6 +9,12 @@ namespace SOLTADEX.Paint
 	/// </summary>
 	public class TagChangedContract
 	{
+		public TagChangedContract(int tagType, string tag)
+		{
+			this.TagType = tagType;
+			this.Tag = tag;
+		}
+
 		/// <summary>
 		/// 构造函数。
 		/// </summary>

@@ -5,6 +5,18 @@ namespace SOLTADEX.Communication.Plus.Application.DynamicGroup
     /// </summary>
     public class BroadcastContract2
     {
+        public BroadcastContract2()
+        {
+        }
+
+        public BroadcastContract2(string groupID, int informationType, byte[] content, string tag)
+        {
+            this.GroupID = groupID;
+            this.InformationType = informationType;
+            this.Content = content;
+            this.Tag = tag;
+        }
+
         /// <summary>
         /// 群组ID
         /// </summary>

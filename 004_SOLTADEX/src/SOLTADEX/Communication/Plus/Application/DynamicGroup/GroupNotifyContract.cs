@@ -5,6 +5,16 @@ namespace SOLTADEX.Communication.Plus.Application.DynamicGroup
     /// </summary>
     public class GroupNotifyContract
     {
+        public GroupNotifyContract()
+        {
+        }
+
+        public GroupNotifyContract(string groupID, string userID)
+        {
+            this.GroupID = groupID;
+            this.UserID = userID;
+        }
+
 
         /// <summary>
         ///  群组ID。

@@ -5,6 +5,16 @@ namespace SOLTADEX.Communication.Plus.Application.DynamicGroup
     /// </summary>
     public class GroupNotifyContract2
     {
+        public GroupNotifyContract2()
+        {
+        }
+
+        public GroupNotifyContract2(GroupInformation groupInformation, string userID)
+        {
+            this.GroupInformation = groupInformation;
+            this.UserID = userID;
+        }
+
 
         /// <summary>
         ///  群组信息。

@@ -9,6 +9,17 @@ namespace SOLTADEX.Communication.Plus.Application.DynamicGroup
     /// </summary>
     public class GroupTagChangedNotifyContract
     {
+        public GroupTagChangedNotifyContract()
+        {
+        }
+
+        public GroupTagChangedNotifyContract(string groupID, string tag, string operatorID)
+        {
+            this.GroupID = groupID;
+            this.Tag = tag;
+            this.OperatorID = operatorID;
+        }
+
         public string GroupID { get; set; }
         /// <summary>
         /// 标签

@@ -5,6 +5,11 @@ namespace SOLTADEX.Communication.Plus.Application.DynamicGroup
     /// </summary>
     public class UserContract
     {
+        public UserContract(string userID)
+        {
+            this.UserID = userID;
+        }
+
         /// <summary>
         /// 构造器。
         /// </summary>
