@@ -37,8 +37,13 @@ internal partial class BeaconMessageType : MessageHeader, ICloneable
     {
     }
 
+    /// <summary>
+    /// The first byte carries the header version, which the transport compares with the codec's
+    /// (App.Messaging.Model.AcmsDefaults, a repeat of this header, calls it the head identifier 15).
+    /// </summary>
     public BeaconMessageType(string userID, int messageType, int bodyLength, string destUserID, int messageID)
     {
+        this.priority = Version;
         this.UserID = userID;
         this.MessageType = messageType;
         this.bodyLength = bodyLength;

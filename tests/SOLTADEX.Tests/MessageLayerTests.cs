@@ -34,6 +34,8 @@ namespace SOLTADEX.Tests
 		{
 			PacketCodec codec = new PacketCodec();
 			BeaconMessageType header = codec.ParsePacket(bytes, 0);
+			// The transport drops a header whose first byte is not the codec's version.
+			Assert.Equal(codec.GetVersion(), header.GetPriority());
 			Assert.Equal(bytes.Length, header.GetPacketSize() + header.GetBodyLength());
 			return new MessageBuffer(header, bytes, header.GetPacketSize(), new IPEndPoint(IPAddress.Loopback, 4000));
 		}

@@ -12,11 +12,11 @@ namespace AsyncNetwork
 {
     /// <summary>
     /// Receives messages on each connection: a fixed-length header first, then the body it
-    /// announces, using the PacketReader set through SetContext.
+    /// announces, using the ByteReader set through SetContext.
     /// </summary>
     internal class AsyncSocketConnection : ServerBase
     {
-        private PacketReader packetReader;
+        private ByteReader packetReader;
 
         public override MessageType GetKind()
         {
@@ -25,8 +25,8 @@ namespace AsyncNetwork
 
         public override void SetContext(Payload context)
         {
-            // Any context that is not a PacketReader, including null, is rejected.
-            PacketReader reader = context as PacketReader;
+            // Any context that is not a ByteReader, including null, is rejected.
+            ByteReader reader = context as ByteReader;
             if (reader == null)
             {
                 throw new ArgumentException(ResourceStringDecoder.DecodeResourceString(45096));
@@ -41,7 +41,7 @@ namespace AsyncNetwork
 
         internal override ClientSession CreateOperation(NetworkStream stream, IPEndPoint endPoint)
         {
-            return new ReceiveHandler(stream, endPoint, packetReader.GetHeaderLength(), sessionOptions, GetReceiveOptions());
+            return new ReceiveHandler(stream, endPoint, packetReader.GetFixedSize(), sessionOptions, GetReceiveOptions());
         }
 
         public override void Initialize()
@@ -65,7 +65,7 @@ namespace AsyncNetwork
             try
             {
                 ReceiveHandler handler = (ReceiveHandler)session;
-                session.GetStream().BeginRead(handler.GetReceiveBuffer(), 0, packetReader.GetHeaderLength(), new AsyncCallback(OnReadCompleted), session);
+                session.GetStream().BeginRead(handler.GetReceiveBuffer(), 0, packetReader.GetFixedSize(), new AsyncCallback(OnReadCompleted), session);
             }
             catch (Exception ex)
             {
@@ -91,18 +91,18 @@ namespace AsyncNetwork
                 return null;
             }
 
-            int headerLength = packetReader.GetHeaderLength();
+            int headerLength = packetReader.GetFixedSize();
             // EndRead can return only part of the header. For a 24-byte header with 10 bytes
             // received, 14 more are read synchronously into the buffer from offset 10.
             int remaining = headerLength - received;
             IdentifierProvider.FillBuffer(handler.GetStream(), handler.GetReceiveBuffer(), received, remaining);
             OnHeaderReceived(handler, handler.GetReceiveBuffer());
-            MessageKind header = packetReader.ParseHeader(handler.GetReceiveBuffer(), 0);
+            BeaconMessageType header = packetReader.ParsePacket(handler.GetReceiveBuffer(), 0);
 
             // The size limit covers header plus body. A 24-byte header with a 90-byte body against
             // a limit of 100 totals 114 and is rejected.
             bool invalid = header == null
-                || header.GetToken() != packetReader.GetToken()
+                || header.GetPriority() != packetReader.GetVersion()
                 || headerLength + header.GetBodyLength() > GetMaxMessageSize();
             if (invalid)
             {
@@ -110,7 +110,7 @@ namespace AsyncNetwork
                 if (header != null)
                 {
                     // A header whose token matches can only have failed the size test.
-                    info = header.GetToken() == packetReader.GetToken() ? InvalidMessageInfo.MessageTooLong : InvalidMessageInfo.TokenMismatch;
+                    info = header.GetPriority() == packetReader.GetVersion() ? InvalidMessageInfo.MessageTooLong : InvalidMessageInfo.TokenMismatch;
                 }
                 CloseSession(handler, ConnectionContext.InvalidMessage);
                 Logger2.Log(ResourceStringDecoder.DecodeResourceString(40202), string.Format(ResourceStringDecoder.DecodeResourceString(40230), handler.GetRemoteEndPoint(), info), ResourceStringDecoder.DecodeResourceString(45354), ErrorLevel.Standard);
@@ -159,7 +159,7 @@ namespace AsyncNetwork
                     {
                         // The next header read is issued before this message is enqueued, so
                         // socket reads overlap with queueing.
-                        handler.GetStream().BeginRead(handler.GetReceiveBuffer(), 0, packetReader.GetHeaderLength(), new AsyncCallback(OnReadCompleted), handler);
+                        handler.GetStream().BeginRead(handler.GetReceiveBuffer(), 0, packetReader.GetFixedSize(), new AsyncCallback(OnReadCompleted), handler);
                     }
                     handler.GetMessageQueue().Enqueue(message);
                     return;
@@ -174,7 +174,7 @@ namespace AsyncNetwork
                     {
                         return;
                     }
-                    handler.GetStream().BeginRead(handler.GetReceiveBuffer(), 0, packetReader.GetHeaderLength(), new AsyncCallback(OnReadCompleted), handler);
+                    handler.GetStream().BeginRead(handler.GetReceiveBuffer(), 0, packetReader.GetFixedSize(), new AsyncCallback(OnReadCompleted), handler);
                 }
             }
             catch (Exception ex)

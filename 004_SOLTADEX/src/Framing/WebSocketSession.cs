@@ -154,7 +154,7 @@ namespace Framing
         /// 从当前包中截取一个包
         /// </summary>
         /// <returns></returns>
-        public DataPacket ReceiveFrame()
+        public MessageBuffer ReceiveFrame()
         {
             if (!_bIncludeWS.HasValue)
             {
@@ -218,21 +218,21 @@ namespace Framing
                     }
                 }
                 _frames.Clear();
-                AcmsDefaults wsHead = AcmsDefaults.OOVwUl3tnw(data, 0);
+                BeaconMessageType wsHead = BeaconMessageType.Parse(data, 0);
                 if (wsHead.GetClientType() != ClientType.WxSocket)
                 {
                     wsHead.SetClientType(ClientType.WebSocket);
                 }
                 OnBufferConsumed();
-                DataPacket webSocketPack =
-                    new DataPacket((ByteSegment)wsHead, data, wsHead.lhJBiKG33L1(), GetRemoteEndPoint());
+                MessageBuffer webSocketPack =
+                    new MessageBuffer((BeaconMessageType)wsHead, data, wsHead.lhJBiKG33L1(), GetRemoteEndPoint());
                 return webSocketPack;
             }
             //接收到的数据不足包头
             if (_receivedLength < _initReceivingBufferSize)
                 return null;
-            AcmsDefaults head = AcmsDefaults.OOVwUl3tnw(_receivingBuffer, 0);
-            int bodyLength = head.ThyBiEPuCm2();
+            BeaconMessageType head = BeaconMessageType.Parse(_receivingBuffer, 0);
+            int bodyLength = head.GetBodyLength();
             int headLength = head.lhJBiKG33L1();
             if (bodyLength < 0
                 || headLength < 0
@@ -246,7 +246,7 @@ namespace Framing
                 if (_receivedLength < headLength)
                     return null;
                 RemoveReceived(headLength);
-                return new DataPacket((ByteSegment)head, (DataBuffer)null, GetRemoteEndPoint());
+                return new MessageBuffer((BeaconMessageType)head, (DataBuffer)null, GetRemoteEndPoint());
             }
             //判断包是否完整.
             if (_receivedLength < (long)_initReceivingBufferSize + bodyLength
@@ -258,8 +258,8 @@ namespace Framing
                 body, 0, bodyLength);
             RemoveReceived(headLength + bodyLength);
             OnBufferConsumed();
-            DataPacket webPack =
-                new DataPacket((ByteSegment)head, body, 0, GetRemoteEndPoint());
+            MessageBuffer webPack =
+                new MessageBuffer((BeaconMessageType)head, body, 0, GetRemoteEndPoint());
             return webPack;
         }
 

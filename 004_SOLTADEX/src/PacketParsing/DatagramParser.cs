@@ -14,7 +14,7 @@ namespace PacketParsing
 {
     class DatagramParser : ParseResult
     {
-        private PacketReader packetReader;
+        private ByteReader packetReader;
         private int maxPacketLength;
         private string tag;
 
@@ -34,12 +34,12 @@ namespace PacketParsing
                 return new ParseOutcome(remoteEndPoint, InvalidMessageInfo.TooLong);
             }
 
-            if (buffer.Length < this.packetReader.HeaderLength)
+            if (buffer.Length < this.packetReader.GetFixedSize())
             {
                 return new ParseOutcome(remoteEndPoint, InvalidMessageInfo.Incomplete);//数据长度太小。
             }
 
-            MessageKind header = this.packetReader.ParseHeader(buffer, 0);//解析协议,返回为null表示无法解析。
+            BeaconMessageType header = this.packetReader.ParsePacket(buffer, 0);//解析协议,返回为null表示无法解析。
             if (header == null)
             {
                 return new ParseOutcome(remoteEndPoint, InvalidMessageInfo.InvalidHeader);//解析失败
@@ -52,8 +52,8 @@ namespace PacketParsing
 
             // For example, a 16-byte header with BodyLength 40 needs 56 bytes. Negative lengths
             // are rejected next, before this sum is used.
-            int totalLength = this.packetReader.HeaderLength + header.BodyLength;
-            if (header.BodyLength < 0)
+            int totalLength = this.packetReader.GetFixedSize() + header.GetBodyLength();
+            if (header.GetBodyLength() < 0)
             {
                 return new ParseOutcome(remoteEndPoint, InvalidMessageInfo.InvalidHeader);
             }
@@ -65,10 +65,10 @@ namespace PacketParsing
 
             byte[] body = null;
             // Bytes past the declared body are ignored, and a zero-length body leaves body null.
-            if (header.BodyLength > 0)
+            if (header.GetBodyLength() > 0)
             {
-                body = new byte[header.BodyLength];
-                System.Buffer.BlockCopy(buffer, this.packetReader.HeaderLength, body, 0, header.BodyLength);
+                body = new byte[header.GetBodyLength()];
+                System.Buffer.BlockCopy(buffer, this.packetReader.GetFixedSize(), body, 0, header.GetBodyLength());
             }
 
             MessageBuffer message = new MessageBuffer(header, body, 0, remoteEndPoint);

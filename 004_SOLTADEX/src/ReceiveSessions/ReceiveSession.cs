@@ -24,7 +24,7 @@ namespace ReceiveSessions
         protected override void OnConnected()
         {
             reader = (ByteReader)GetCompressor();
-            headerBuffer = new byte[reader.GetHeaderLength()];
+            headerBuffer = new byte[reader.GetFixedSize()];
             networkStream.BeginRead(headerBuffer, 0, headerBuffer.Length, new AsyncCallback(OnHeaderRead), networkStream);
         }
 
@@ -41,10 +41,10 @@ namespace ReceiveSessions
                 }
 
                 //读取消息头剩余的部分
-                int headerLength = reader.GetHeaderLength();
+                int headerLength = reader.GetFixedSize();
                 NetworkUtil.ReadFully(stream, headerBuffer, readCount, headerLength - readCount);
 
-                ByteSegment header = reader.ParseHeader(headerBuffer, 0);
+                BeaconMessageType header = reader.ParsePacket(headerBuffer, 0);
                 if (header == null)
                 {
                     RaiseInvalidMessage(RemoteEndPoint, InvalidMessage.InvalidHeader);
@@ -57,7 +57,7 @@ namespace ReceiveSessions
                     body = NetworkUtil.ReadExactBytes(stream, header.GetBodyLength());
                 }
 
-                DataPacket packet = new DataPacket(header, body, 0, RemoteEndPoint);
+                MessageBuffer packet = new MessageBuffer(header, body, 0, RemoteEndPoint);
                 DispatchMessage(packet);
 
                 stream.BeginRead(headerBuffer, 0, headerBuffer.Length, new AsyncCallback(OnHeaderRead), stream);

@@ -18,7 +18,7 @@ namespace Receiving2
     /// </summary>
     internal class AsyncReceiver : BridgeBase
     {
-        private PacketReader packetReader;
+        private ByteReader packetReader;
 
         private byte[] buffer = null;
 
@@ -36,7 +36,7 @@ namespace Receiving2
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         protected override void OnConnected()
         {
-            packetReader = (PacketReader)GetConnectionState();
+            packetReader = (ByteReader)GetConnectionState();
             buffer = new byte[packetReader.HeaderByteTotalLength()];
             #region Read Block
             DataStream.BeginRead(buffer, 0, buffer.Length, new AsyncCallback(ReadCallback), DataStream);
@@ -58,7 +58,7 @@ namespace Receiving2
                 #region Read Head
                 int headerLength = packetReader.HeaderByteTotalLength();
                 IdentifierProvider.ReadFully(networkStream, buffer, receiveNumber, headerLength - receiveNumber);
-                var decoder = packetReader.Decode(buffer, 0);
+                var decoder = packetReader.WrapPacket(buffer, 0);
                 if (decoder == null)
                 {
                     OnException(ServerEndPoint, InvalidMessageInfo.ParseFailed);

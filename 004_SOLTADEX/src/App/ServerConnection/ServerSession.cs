@@ -216,20 +216,20 @@ namespace App.ServerConnection
                 case 0:
                     {
                         TransferedMessageContract transferedMessageContract = Serializer.GetInstance().Deserialize<TransferedMessageContract>(info, 0);
-                        AcmsDefaults messageHeader = AcmsDefaults.Parse(transferedMessageContract.Msg, 0);
+                        BeaconMessageType messageHeader = BeaconMessageType.Parse(transferedMessageContract.Msg, 0);
                         // The payload is wrapped in the received byte array without copying, using
                         // the lengths from the header that was just parsed from that same array.
                         DataBuffer dataBuffer = new DataBuffer(transferedMessageContract.Msg, messageHeader.GetDataValidLen(), messageHeader.GetPrivateLen());
-                        DataPacket receivedMessage = new DataPacket(messageHeader, dataBuffer, null);
+                        MessageBuffer receivedMessage = new MessageBuffer(messageHeader, dataBuffer, null);
                         SendMessage(receivedMessage, transferedMessageContract.DestUserID, true, transferedMessageContract.Action);
                         break;
                     }
                 case 1:
                     {
                         TransferedMessageContract2 transferedMessageContract2 = Serializer.GetInstance().Deserialize<TransferedMessageContract2>(info, 0);
-                        AcmsDefaults messageHeader = AcmsDefaults.Parse(transferedMessageContract2.Msg, 0);
+                        BeaconMessageType messageHeader = BeaconMessageType.Parse(transferedMessageContract2.Msg, 0);
                         DataBuffer dataBuffer = new DataBuffer(transferedMessageContract2.Msg, messageHeader.GetDataValidLen(), messageHeader.GetPrivateLen());
-                        DataPacket receivedMessage = new DataPacket(messageHeader, dataBuffer, null);
+                        MessageBuffer receivedMessage = new MessageBuffer(messageHeader, dataBuffer, null);
                         // One parsed packet is reused for every target. A target that is not
                         // online on this node is skipped without any error.
                         foreach (string current in transferedMessageContract2.DestUserIDList)
@@ -242,9 +242,9 @@ namespace App.ServerConnection
                 case 2:
                     {
                         TransferedDependentMessageContract transferedDependentMessageContract = Serializer.GetInstance().Deserialize<TransferedDependentMessageContract>(info, 0);
-                        AcmsDefaults messageHeader = AcmsDefaults.Parse(transferedDependentMessageContract.Msg, 0);
+                        BeaconMessageType messageHeader = BeaconMessageType.Parse(transferedDependentMessageContract.Msg, 0);
                         DataBuffer dataBuffer = new DataBuffer(transferedDependentMessageContract.Msg, messageHeader.GetDataValidLen(), messageHeader.GetPrivateLen());
-                        DataPacket receivedMessage = new DataPacket(messageHeader, dataBuffer, null);
+                        MessageBuffer receivedMessage = new MessageBuffer(messageHeader, dataBuffer, null);
                         DeliverDependentMessage(receivedMessage, transferedDependentMessageContract.DestUserID, true, transferedDependentMessageContract.Token4RecordPosting, transferedDependentMessageContract.DiscardPostingCount, transferedDependentMessageContract.DependOnPre);
                         break;
                     }

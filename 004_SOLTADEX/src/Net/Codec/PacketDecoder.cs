@@ -20,23 +20,23 @@ namespace Net.Codec {
             }
             // This must precede reading the header, so the reader never sees fewer bytes than a
             // full header.
-            if (data.Length < headerReader.L5FBivDmpvK()) {
+            if (data.Length < headerReader.GetFixedSize()) {
                 Envelope tooShort = new Envelope(remoteEndPoint, InvalidMessage.LengthError);
                 return tooShort;
             }
-            ByteSegment header = headerReader.UZOBikOI6nt(data, 0);
+            BeaconMessageType header = headerReader.ParsePacket(data, 0);
             if (header == null) {
                 Envelope noHeader = new Envelope(remoteEndPoint, InvalidMessage.ParseHeaderError);
                 return noHeader;
             }
-            if (header.sSgBsLSlAGY() != headerReader.FVQBiJv848s()) {
+            if (header.GetPriority() != headerReader.GetVersion()) {
                 Envelope badToken = new Envelope(remoteEndPoint, InvalidMessage.TokenError);
                 return badToken;
             }
             // Summed before the sign check; a negative body length is rejected next and never
             // reaches the copy.
-            int totalLength = headerReader.L5FBivDmpvK() + header.ThyBiEPuCm2();
-            if (header.ThyBiEPuCm2() < 0) {
+            int totalLength = headerReader.GetFixedSize() + header.GetBodyLength();
+            if (header.GetBodyLength() < 0) {
                 Envelope badBodyLength = new Envelope(remoteEndPoint, InvalidMessage.ParseHeaderError);
                 return badBodyLength;
             }
@@ -48,11 +48,11 @@ namespace Net.Codec {
             }
             // An empty body stays null rather than a zero-length array.
             byte[] body = null;
-            if (header.ThyBiEPuCm2() > 0) {
-                body = new byte[header.ThyBiEPuCm2()];
-                Buffer.BlockCopy(data, headerReader.L5FBivDmpvK(), body, 0, header.ThyBiEPuCm2());
+            if (header.GetBodyLength() > 0) {
+                body = new byte[header.GetBodyLength()];
+                Buffer.BlockCopy(data, headerReader.GetFixedSize(), body, 0, header.GetBodyLength());
             }
-            DataPacket packet = new DataPacket(header, body, 0, remoteEndPoint);
+            MessageBuffer packet = new MessageBuffer(header, body, 0, remoteEndPoint);
             Envelope envelope = new Envelope(remoteEndPoint, packet);
             return envelope;
         }

@@ -46,7 +46,7 @@ namespace Streaming.Transport
 
         internal override AsyncOperation CreateSession(NetworkStream a, IPEndPoint b)
         {
-            return new BufferedReceiver(a, b, this.byteReader.L5FBivDmpvK(), base.messageHandler, base.GetMaxMessageSize());
+            return new BufferedReceiver(a, b, this.byteReader.GetFixedSize(), base.messageHandler, base.GetMaxMessageSize());
         }
 
         public override void Initialize()
@@ -68,7 +68,7 @@ namespace Streaming.Transport
             try
             {
                 BufferedReceiver receiver = (BufferedReceiver)a;
-                a.GetStream().BeginRead(receiver.ReceiveBuffer, 0, this.byteReader.L5FBivDmpvK(), new AsyncCallback(this.EndAccept), a);
+                a.GetStream().BeginRead(receiver.ReceiveBuffer, 0, this.byteReader.GetFixedSize(), new AsyncCallback(this.EndAccept), a);
             }
             catch (Exception ex)
             {
@@ -88,7 +88,7 @@ namespace Streaming.Transport
         /// header declares. Returns null after it has already disconnected the client, so callers
         /// only need to stop.
         /// </summary>
-        private DataPacket ReadPacket(IAsyncResult a)
+        private MessageBuffer ReadPacket(IAsyncResult a)
         {
             BufferedReceiver xp = (BufferedReceiver)a.AsyncState;
             int bytesRead = xp.GetStream().EndRead(a);
@@ -100,19 +100,19 @@ namespace Streaming.Transport
                 return null;
             }
 
-            int headerSize = byteReader.L5FBivDmpvK();
+            int headerSize = byteReader.GetFixedSize();
             // The first read may return only part of the header. For example, with a 12-byte
             // header and 5 bytes read, the remaining 7 are read from offset 5.
             int remaining = headerSize - bytesRead;
             NetworkUtil.ReadFully(xp.GetStream(), xp.ReceiveBuffer, bytesRead, remaining);
             VerifyHandshake(xp, xp.ReceiveBuffer);
-            ByteSegment header = byteReader.UZOBikOI6nt(xp.ReceiveBuffer, 0);
+            BeaconMessageType header = byteReader.ParsePacket(xp.ReceiveBuffer, 0);
 
             // The size check counts header and body together. With a 12-byte header and a limit of
             // 1000, a declared body of 989 is rejected and 988 passes.
             bool invalid = header == null
-                || header.sSgBsLSlAGY() != byteReader.FVQBiJv848s()
-                || headerSize + header.ThyBiEPuCm2() > GetRetryCount();
+                || header.GetPriority() != byteReader.GetVersion()
+                || headerSize + header.GetBodyLength() > GetRetryCount();
             if (invalid)
             {
                 // A failed parse gives no token to compare, so the reason stays HeaderParseFailed.
@@ -120,7 +120,7 @@ namespace Streaming.Transport
                 InvalidMessage reason = InvalidMessage.HeaderParseFailed;
                 if (header != null)
                 {
-                    reason = (header.sSgBsLSlAGY() == byteReader.FVQBiJv848s()) ? InvalidMessage.MessageSizeOverflow : InvalidMessage.TokenMismatch;
+                    reason = (header.GetPriority() == byteReader.GetVersion()) ? InvalidMessage.MessageSizeOverflow : InvalidMessage.TokenMismatch;
                 }
                 // The client is disconnected before the report is logged and raised, so it cannot
                 // send more data on this connection.
@@ -132,18 +132,18 @@ namespace Streaming.Transport
 
             byte[] tmpBytes = null;
             // A zero-length body leaves tmpBytes null, and the packet is built with a header only.
-            if (header.ThyBiEPuCm2() > 0)
+            if (header.GetBodyLength() > 0)
             {
-                if (header.ThyBiEPuCm2() > GetRetryCount())
+                if (header.GetBodyLength() > GetRetryCount())
                 {
-                    string text = string.Format(ResourceCipher.ReadEmbeddedString(45490), header.ThyBiEPuCm2(), xp.GetRemoteEndPoint());
+                    string text = string.Format(ResourceCipher.ReadEmbeddedString(45490), header.GetBodyLength(), xp.GetRemoteEndPoint());
                     ArxxAwQeL4R.Log(ResourceCipher.ReadEmbeddedString(45638), text, ResourceCipher.ReadEmbeddedString(45680), ErrorLevel.Standard);
                     base.JHexADSujS3(xp, DisconnectReason.MessageInvalid);
                     return null;
                 }
-                tmpBytes = NetworkUtil.ReadExactBytes(xp.GetStream(), header.ThyBiEPuCm2());
+                tmpBytes = NetworkUtil.ReadExactBytes(xp.GetStream(), header.GetBodyLength());
             }
-            return new DataPacket(header, tmpBytes, 0, xp.GetRemoteEndPoint());
+            return new MessageBuffer(header, tmpBytes, 0, xp.GetRemoteEndPoint());
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace Streaming.Transport
             }
             try
             {
-                DataPacket packet = this.ReadPacket(a);
+                MessageBuffer packet = this.ReadPacket(a);
                 if (packet == null)
                 {
                     return;
@@ -172,7 +172,7 @@ namespace Streaming.Transport
                     b.GetPortWatcher().wgJxZeNXJTo();
                     if (!isDisposed && !b.WG0BxEexifs())
                     {
-                        b.GetStream().BeginRead(b.ReceiveBuffer, 0, byteReader.L5FBivDmpvK(), new AsyncCallback(EndAccept), b);
+                        b.GetStream().BeginRead(b.ReceiveBuffer, 0, byteReader.GetFixedSize(), new AsyncCallback(EndAccept), b);
                     }
                     b.GetPortWatcher().oLxxZnY96Dj(packet);
                 }
@@ -183,7 +183,7 @@ namespace Streaming.Transport
                     DispatchMessage(b, packet);
                     if (!isDisposed && !b.WG0BxEexifs() && ShouldDropSession(b))
                     {
-                        b.GetStream().BeginRead(b.ReceiveBuffer, 0, byteReader.L5FBivDmpvK(), new AsyncCallback(EndAccept), b);
+                        b.GetStream().BeginRead(b.ReceiveBuffer, 0, byteReader.GetFixedSize(), new AsyncCallback(EndAccept), b);
                     }
                 }
             }

@@ -87,7 +87,7 @@ namespace Transport.Framing
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public DataPacket ReadFrame()
+        public MessageBuffer ReadFrame()
         {
             if (!isWebSocket.HasValue)
             {
@@ -152,23 +152,23 @@ namespace Transport.Framing
                 }
                 fragments.Clear();
 
-                AcmsDefaults frameHeader = AcmsDefaults.Parse(payload, 0);
+                BeaconMessageType frameHeader = BeaconMessageType.Parse(payload, 0);
                 if (frameHeader.GetClientType() != ClientType.WxSocket)
                 {
                     frameHeader.SetClientType(GetStream() is SslStream ? ClientType.SslWebSocket : ClientType.WebSocket);
                 }
-                return new DataPacket(frameHeader, payload, frameHeader.GetHeaderLength(), GetRemoteEndPoint());
+                return new MessageBuffer(frameHeader, payload, frameHeader.GetPacketSize(), GetRemoteEndPoint());
             }
 
             if (bufferedLength < headerLength)
             {
                 return null;
             }
-            AcmsDefaults header = AcmsDefaults.Parse(buffer, 0);
+            BeaconMessageType header = BeaconMessageType.Parse(buffer, 0);
             if (header.GetBodyLength() == 0)
             {
-                Discard(header.GetHeaderLength());
-                return new DataPacket(header, (DataBuffer)null, GetRemoteEndPoint());
+                Discard(header.GetPacketSize());
+                return new MessageBuffer(header, (DataBuffer)null, GetRemoteEndPoint());
             }
             if (bufferedLength < headerLength + header.GetBodyLength())
             {
@@ -179,9 +179,9 @@ namespace Transport.Framing
                 return null;
             }
             byte[] body = new byte[header.GetBodyLength()];
-            Buffer.BlockCopy(buffer, header.GetHeaderLength(), body, 0, header.GetBodyLength());
-            Discard(header.GetHeaderLength() + header.GetBodyLength());
-            return new DataPacket(header, body, 0, GetRemoteEndPoint());
+            Buffer.BlockCopy(buffer, header.GetPacketSize(), body, 0, header.GetBodyLength());
+            Discard(header.GetPacketSize() + header.GetBodyLength());
+            return new MessageBuffer(header, body, 0, GetRemoteEndPoint());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
