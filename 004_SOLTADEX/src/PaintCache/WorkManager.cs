@@ -6,26 +6,34 @@ namespace PaintCache {
     using System.Linq;
     using System.Net.Sockets;
     using System.Runtime.CompilerServices;
-    using ApjCPhPZRUuLlerPbCV;
+    using Broadcasting2;
     using CoursewareTransfer.Client;
     using ESBasic;
     using ESBasic.Helpers;
-    using KNEAO2PlIfykqvaco9O;
+    using BroadcastGroups;
     using Newtonsoft.Json;
     using SOLTADEX.Communication.Basic;
     using SOLTADEX.Contracts;
     using SOLTADEX.Paint;
     using TagModel;
-    using XmToOIZ2b9TeKFh3JRm;
 
     internal class WorkManager : PaintHostBase {
         private SortedDictionary<string, Work> workDictionary;
         private Size workSize;
         private SOLTADEXInfoTypes infoTypes;
         private Broadcaster broadcaster;
-        private ActionChannel actionChannel;
+        private IBroadcastHub actionChannel;
         private WBBroadcastTypes broadcastTypes;
         private CoursewareTransferHandler coursewareTransferHandler;
+
+        public WorkManager(Size workSize, SOLTADEXInfoTypes infoTypes, Broadcaster broadcaster, WBBroadcastTypes broadcastTypes, CoursewareTransferHandler coursewareTransferHandler) {
+            this.workDictionary = new SortedDictionary<string, Work>();
+            this.workSize = workSize;
+            this.infoTypes = infoTypes;
+            this.broadcaster = broadcaster;
+            this.broadcastTypes = broadcastTypes;
+            this.coursewareTransferHandler = coursewareTransferHandler;
+        }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CheckWorkTag(string workName, string fileName) {
             Work work;
@@ -71,7 +79,7 @@ namespace PaintCache {
         private Coursewares GetCoursewares(string workName) {
             Coursewares coursewares;
             List<string> files;
-            string directory = string.Concat(coursewareTransferHandler.LocalDirectory(), workName, FileHelper.GetFilePathSeparatorChar().ToString());
+            string directory = string.Concat(coursewareTransferHandler.LocalDirectory, workName, FileHelper.GetFilePathSeparatorChar().ToString());
             coursewares = new Coursewares();
             // A folder outside the root or missing yields an empty list rather than an error.
             if (!IsWithinLocalDirectory(directory) || !Directory.Exists(directory)) {
@@ -92,7 +100,7 @@ namespace PaintCache {
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Work GetOrCreateWork(string workName) {
+        public override Work GetWork(string workName) {
             // The lock makes concurrent callers share one Work per name, and only the first caller
             // builds it.
             lock (workDictionary) {
@@ -127,7 +135,7 @@ namespace PaintCache {
                 if (tagIndex == 0) {
                     Coursewares coursewares = Coursewares.Deserialize(tag);
                     string workName = work.Name;
-                    string directory = string.Concat(coursewareTransferHandler.LocalDirectory(), workName, FileHelper.GetFilePathSeparatorChar().ToString());
+                    string directory = string.Concat(coursewareTransferHandler.LocalDirectory, workName, FileHelper.GetFilePathSeparatorChar().ToString());
                     // Deletion runs only inside the courseware root, which keeps a crafted work
                     // name from reaching other folders.
                     if (!IsWithinLocalDirectory(directory) || !Directory.Exists(directory)) {
@@ -156,7 +164,7 @@ namespace PaintCache {
         /// </summary>
         private bool IsWithinLocalDirectory(string directory) {
             try {
-                string root = coursewareTransferHandler.LocalDirectory();
+                string root = coursewareTransferHandler.LocalDirectory;
                 // An empty or null root falls back to the process working directory.
                 root = Path.GetFullPath(string.IsNullOrEmpty(root) ? Directory.GetCurrentDirectory() : root);
                 if (!root.EndsWith(Path.DirectorySeparatorChar.ToString())) {

@@ -9,13 +9,12 @@ using SOLTADEX.Server.ExDeviceInput;
 
 namespace App.MultimediaServer
 {
-    using aOPcaDPp2Cxfdg2SuaY;
+    using PaintCache;
     using Soltadex.Server.Chat;
-    using ieFrOUUBTwQZb4YVx6T;
+    using Messaging8;
     using CoursewareTransfer.Client;
     using App.Devices;
     using f0oUYlq2NQOL1qoifHe;
-    using bAgfUTPQr20pgvTsJg1;
     using PropertySerialization;
 
     /// <summary>
@@ -45,12 +44,12 @@ namespace App.MultimediaServer
         /// handler.
         /// </summary>
         public string CoursewaresRootPath {
-            get { return coursewareTransferHandler.LocalDirectory(); }
-            set { coursewareTransferHandler.LocalDirectory(value); }
+            get { return coursewareTransferHandler.LocalDirectory; }
+            set { coursewareTransferHandler.LocalDirectory = value; }
         }
         public IGuestFilter GuestFilter {
-            get { return chatSessionHandler.GuestFilter(); }
-            set { chatSessionHandler.SetGuestFilter(value); }
+            get { return chatSessionHandler.GuestFilter; }
+            set { chatSessionHandler.GuestFilter = value; }
         }
         public bool AgileChannelBusyGuesserEnabled{
             get { return true; }

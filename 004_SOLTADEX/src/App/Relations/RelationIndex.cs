@@ -9,6 +9,11 @@ namespace App.Relations
     {
         SortedArray<string, SortedArray<string>> relations;
 
+        public RelationIndex()
+        {
+            relations = new SortedArray<string, SortedArray<string>>();
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public List<string> GetRelated(string key, string context)
         {

@@ -1,5 +1,6 @@
 using Abstractions;
 using App.Relations;
+using BroadcastGroups;
 using Chat.Membership;
 using ESBasic;
 using ESBasic.Loggers;
@@ -21,14 +22,14 @@ using System.Threading.Tasks;
 
 namespace Soltadex.Server.Chat
 {
-    internal class ChatSessionHandler : IRequestHandler, IConnectionHost, IMessageHandler, IDisposable
+    internal class ChatSessionHandler : IRequestHandler, IConnectionHost, MediaSender, IDisposable
     {
         private ChatHost _server;
         private SOLTADEXConfiguration _soltadexConfiguration;
         private SOLTADEXInfoTypes _infoTypes;
         private RelationIndex _clientSessionManager;
         private ChatMembershipManager _chatGroupManager;
-        private ActionChannel _broadcasterManager;
+        private IBroadcastHub _broadcasterManager;
         private DeviceDetectionEngine _frameController;
         private IGuestFilter iGuestFilter;
         public IGuestFilter GuestFilter
@@ -68,14 +69,14 @@ namespace Soltadex.Server.Chat
         public event CbGeneric<ChatType, string, string> ChatGroupExited;
         #endregion
 
-        public void Initialize(ChatHost server, SOLTADEXInfoTypes infoTypes, SOLTADEXConfiguration soltadexConfiguration, RelationIndex sessionManager, ActionChannel broadcasterManager, ESBasic.Loggers.IAgileLogger logger)
+        public void Initialize(ChatHost server, SOLTADEXInfoTypes infoTypes, SOLTADEXConfiguration soltadexConfiguration, RelationIndex sessionManager, IBroadcastHub broadcasterManager, ESBasic.Loggers.IAgileLogger logger)
         {
             this._server = server;
             this._soltadexConfiguration = soltadexConfiguration;
             this._infoTypes = infoTypes;
             this._clientSessionManager = sessionManager;
             this._broadcasterManager = broadcasterManager;
-            this._chatGroupManager = new ChatMembershipManager(100);
+            this._chatGroupManager = new ChatMembershipManager();
 
             this._chatGroupManager.AttachServer(this._server);
             this._chatGroupManager.AddLeftHandler(this.ExitChatUpdateInternal);
@@ -239,7 +240,7 @@ namespace Soltadex.Server.Chat
                 BroadcastVideoFrameContract bvfc = Serializer.GetInstance().Deserialize<BroadcastVideoFrameContract>(body, 0);
                 VideoFrameContract vfc = new VideoFrameContract(MultimediaDeviceType.Camera, bvfc.FrameIndex, bvfc.VideoQuality, bvfc.FrameData);
                 byte[] dataBytes = Serializer.GetInstance().Serialize<VideoFrameContract>(vfc);
-                List<string> idList = this._broadcasterManager.GetGroupMemberIDs(bvfc.GroupID);
+                List<string> idList = this._broadcasterManager.GetGroupMembers(bvfc.GroupID);
 
                 if (this.iGuestFilter != null)
                 {
@@ -264,7 +265,7 @@ namespace Soltadex.Server.Chat
                 BroadcastVideoFrameContract bvfc = Serializer.GetInstance().Deserialize<BroadcastVideoFrameContract>(body, 0);
                 VideoFrameContract vfc = new VideoFrameContract(MultimediaDeviceType.Desktop, bvfc.FrameIndex, bvfc.VideoQuality, bvfc.FrameData);
                 byte[] dataBytes = Serializer.GetInstance().Serialize<VideoFrameContract>(vfc);
-                List<string> idList = this._broadcasterManager.GetGroupMemberIDs(bvfc.GroupID);
+                List<string> idList = this._broadcasterManager.GetGroupMembers(bvfc.GroupID);
 
                 if (this.iGuestFilter != null)
                 {
@@ -289,7 +290,7 @@ namespace Soltadex.Server.Chat
             {
                 BlobAndTagContract ctm = Serializer.GetInstance().Deserialize<BlobAndTagContract>(body, 0);
                 string chatGroupID = ctm.Tag;
-                List<string> idList = this._broadcasterManager.GetGroupMemberIDs(chatGroupID);
+                List<string> idList = this._broadcasterManager.GetGroupMembers(chatGroupID);
                 if (this.iGuestFilter != null)
                 {
                     idList = this.iGuestFilter.Filter4Broadcast(MultimediaDeviceType.Microphone, id, idList);
