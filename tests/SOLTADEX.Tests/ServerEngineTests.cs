@@ -1,10 +1,29 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Abstractions;
 using App.Authentication;
+using EventFilters;
 using InformationHandling;
+using ItemProviders;
+using Messaging.Handlers;
+using Messaging6;
+using Messaging8;
+using MessageDispatch;
+using ProcessorCaching;
 using Resources;
+using Session.Gateway;
+using SOLTADEX.Communication.Basic;
+using SOLTADEX.Communication.Basic.Server.UserManagement;
+using SOLTADEX.Communication.Plus.Application.Basic;
+using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
 using SOLTADEX.Server;
+using StateModels;
+using Streaming.Transport;
+using UserSessions2;
 using Xunit;
 
 namespace SOLTADEX.Tests
@@ -58,6 +77,244 @@ namespace SOLTADEX.Tests
 			Assert.Empty(b.Seen);
 			Assert.Equal(new byte[] { 65 }, host.HandleQuery("u2", 321, new byte[0]));
 			Assert.Null(host.HandleQuery("u2", 999, new byte[0]));
+		}
+	
+		// The engine's parts wired as ChatClient.Initialize wires them, listening on an ephemeral
+		// loopback port (Initialize itself stops at the build-date check before it gets here).
+		private class Engine : IDisposable
+		{
+			public PacketCodec Codec = new PacketCodec();
+			public BasicMessageTypeRoom Basic = new BasicMessageTypeRoom();
+			public CustomizeMessageTypeRoom Customize = new CustomizeMessageTypeRoom();
+			public AsyncStreamReader Server = new AsyncStreamReader();
+			public UserSessionManager Users = new UserSessionManager();
+			public MessageDispatcher Customizer = new MessageDispatcher();
+			public BlockingCollection<string> Events = new BlockingCollection<string>();
+
+			public Engine(IConnectionHost host, IUserVerifier verifier, ServerMode mode)
+			{
+				this.Basic.Initialize();
+				this.Customize.Initialize();
+				this.Users.ServerMode = mode;
+				this.Users.P2PServer = this.Server;
+				this.Users.Initialize();
+				this.Users.SomeOneConnected += u => this.Events.Add("connected " + u.UserID);
+				this.Users.SomeOneDisconnected += (u, r) => this.Events.Add("disconnected " + u.UserID + " " + r);
+				UserOnlineChecker checker = new UserOnlineChecker();
+				checker.SetUserManager(this.Users);
+				EventFilter filter = new EventFilter();
+				MessageHandlerBase channel = new MessageHandlerBase();
+				channel.SetUserManager(this.Users);
+				channel.SetEventFilter(filter);
+				channel.SetConnectionServer(this.Server);
+				UserVerifierAdapter authenticator = new UserVerifierAdapter();
+				authenticator.Initialize(verifier, this.Users, null);
+				UserSessionHandler logon = new UserSessionHandler { MessageTypes = this.Basic, Serializer = this.Codec, UserManager = this.Users, MessageChannel = channel, Authenticator = authenticator, OnlineChecker = checker };
+				logon.UserEndPointReported += (user, endPoint) => this.Server.BindUserToEndPoint(endPoint, user);
+				logon.Initialize();
+				this.Customizer.SetMessageSerializer(this.Codec);
+				this.Customizer.SetRequestHandler(host);
+				this.Customizer.SetMessageTypes(this.Customize);
+				this.Customizer.SetSender(channel);
+				this.Customizer.SetUserConnections(this.Users);
+				this.Customizer.SetUserOnlineChecker(checker);
+				this.Customizer.Initialize(ChannelState.ServerSide, 2);
+				ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer }), true), filter);
+				this.Server.SetRemoteAddress("127.0.0.1");
+				this.Server.SetMaxRetries(0);
+				this.Server.SetRetryCount(SOLTADEX.GlobalUtil.MaxLengthOfMessage);
+				this.Server.SetCompressor(this.Codec);
+				this.Server.SetDispatcher(dispatcher);
+				this.Server.Initialize();
+			}
+
+			public string NextEvent()
+			{
+				string e;
+				Assert.True(this.Events.TryTake(out e, 5000), "no user event within 5 s");
+				return e;
+			}
+
+			public void Dispose()
+			{
+				this.Server.Dispose();
+				this.Users.Dispose();
+			}
+		}
+
+		// A client speaking the engine's protocol through the project's own codec.
+		private class Client : IDisposable
+		{
+			private Engine engine;
+			private TcpClient tcp = new TcpClient();
+			public string UserID;
+
+			public Client(Engine engine, string userID)
+			{
+				this.engine = engine;
+				this.UserID = userID;
+				this.tcp.ReceiveTimeout = 5000;
+				this.tcp.Connect(IPAddress.Loopback, engine.Server.Port);
+			}
+
+			public void Send<T>(int type, T body, string dest = null)
+			{
+				byte[] bytes = this.engine.Codec.CreateMessage<T>(this.UserID, type, body, dest).ToBytes();
+				this.tcp.GetStream().Write(bytes, 0, bytes.Length);
+			}
+
+			public Message Receive()
+			{
+				byte[] head = NetworkUtil.ReadExactBytes(this.tcp.GetStream(), BeaconMessageType.FixedSize);
+				BeaconMessageType header = BeaconMessageType.Parse(head, 0);
+				byte[] body = header.GetBodyLength() > 0 ? NetworkUtil.ReadExactBytes(this.tcp.GetStream(), header.GetBodyLength()) : null;
+				return new MessageBuffer(header, body, 0, null);
+			}
+
+			public ResLogonContract Logon(string password)
+			{
+				this.Send(this.engine.Basic.Logon, new ReqLogonContract(password, this.UserID, ClientType));
+				Message reply = this.Receive();
+				Assert.Equal(this.engine.Basic.Logon, reply.Header.MessageType);
+				return this.engine.Codec.ParseBody<ResLogonContract>(reply);
+			}
+
+			public void Dispose()
+			{
+				this.tcp.Close();
+			}
+		}
+
+		[Fact]
+		public void ALogonAnnouncesTheUserAndClosingTheConnectionTakesHimOff()
+		{
+			using (Engine engine = new Engine(new Handler(), new Verifier(), ServerMode.ReplaceOld))
+			{
+				Client client = new Client(engine, "alice");
+				ResLogonContract result = client.Logon("pw");
+				Assert.Equal(LogonResult.Succeed, result.LogonResult);
+				Assert.Equal("connected alice", engine.NextEvent());
+				Assert.True(engine.Users.IsUserOnLine("alice"));
+				client.Dispose();
+				Assert.Equal("disconnected alice NetworkInterrupted", engine.NextEvent());
+				Assert.False(engine.Users.IsUserOnLine("alice"));
+			}
+		}
+
+		[Fact]
+		public void ARefusedLogonGetsTheRefusalAndNoUserIsAnnounced()
+		{
+			using (Engine engine = new Engine(new Handler(), new Verifier(), ServerMode.ReplaceOld))
+			using (Client client = new Client(engine, "bob"))
+			{
+				ResLogonContract result = client.Logon("wrong");
+				Assert.Equal(LogonResult.Failed, result.LogonResult);
+				Assert.Equal(ResourceStringDecoder.DecodeResourceString(19960), result.FailureCause);
+				Assert.Equal(0, engine.Users.UserCount);
+			}
+		}
+
+		private class Recorder : IConnectionHost, IRequestHandler
+		{
+			public BlockingCollection<string> Seen = new BlockingCollection<string>();
+			public bool CanHandle(int informationType) { return informationType == 340; }
+			public void HandleInformation(string sourceID, int informationType, byte[] info) { this.Seen.Add(sourceID + " " + informationType + " " + BitConverter.ToString(info)); }
+			public byte[] HandleQuery(string sourceID, int informationType, byte[] info) { return new byte[] { info[0], (byte)(info[0] + 1) }; }
+		}
+
+		[Fact]
+		public void CustomisedInformationReachesTheHandlerThatClaimsItsTypeAndAQueryIsAnswered()
+		{
+			Recorder recorder = new Recorder();
+			using (Engine engine = new Engine(new CompositeConnectionHost(new Handler { Type = 1 }, recorder), null, ServerMode.ReplaceOld))
+			using (Client client = new Client(engine, "carol"))
+			{
+				Assert.Equal(LogonResult.Succeed, client.Logon("any").LogonResult);
+				client.Send(engine.Customize.InformationBySend, new BinaryInformationContract(340, new byte[] { 7, 8 }));
+				string seen;
+				Assert.True(recorder.Seen.TryTake(out seen, 5000));
+				Assert.Equal("carol 340 07-08", seen);
+
+				client.Send(engine.Customize.Request, new BinaryInformationContract(340, new byte[] { 41 }));
+				Message reply = client.Receive();
+				Assert.Equal(engine.Customize.Response, reply.Header.MessageType);
+				Assert.Equal("carol", reply.Header.DestUserID);
+				Assert.Equal(new byte[] { 41, 42 }, engine.Codec.ParseBody<BinaryInformationContract>(reply).Content);
+			}
+		}
+
+		[Fact]
+		public void InformationToAnOfflineUserComesBackAsTheRelayEnvelope()
+		{
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
+			using (Client client = new Client(engine, "dave"))
+			{
+				BlockingCollection<Envelope> failed = new BlockingCollection<Envelope>();
+				engine.Customizer.AddRelayHandler(e => failed.Add(e));
+				client.Logon("x");
+				client.Send(engine.Customize.InformationBySend, new BinaryInformationContract(340, new byte[] { 5 }), "erin");
+				Envelope envelope;
+				Assert.True(failed.TryTake(out envelope, 5000));
+				Assert.Equal("dave", envelope.GetLabel());
+				Assert.Equal("erin", envelope.DestID);
+				Assert.Equal(340, envelope.GetRetryCount());
+				Assert.Equal(new byte[] { 5 }, envelope.GetPayload());
+			}
+		}
+
+		[Fact]
+		public void InformationToAnOnlineUserIsRelayedToHisConnection()
+		{
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
+			using (Client sender = new Client(engine, "fay"))
+			using (Client receiver = new Client(engine, "gus"))
+			{
+				sender.Logon("x");
+				receiver.Logon("x");
+				sender.Send(engine.Customize.InformationBySend, new BinaryInformationContract(340, new byte[] { 9 }), "gus");
+				Message relayed = receiver.Receive();
+				Assert.Equal("fay", relayed.Header.UserID);
+				Assert.Equal(new byte[] { 9 }, engine.Codec.ParseBody<BinaryInformationContract>(relayed).Content);
+			}
+		}
+
+		[Fact]
+		public void ALogonOfTheSameUserReplacesTheOldOneInReplaceOldModeAndIsRefusedOtherwise()
+		{
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
+			using (Client first = new Client(engine, "hal"))
+			using (Client second = new Client(engine, "hal"))
+			{
+				first.Logon("x");
+				Assert.Equal("connected hal", engine.NextEvent());
+				IPEndPoint old = engine.Users.GetUserAddress("hal");
+				second.Logon("x");
+				Assert.Equal("disconnected hal BeingPushedOut", engine.NextEvent());
+				Assert.Equal("connected hal", engine.NextEvent());
+				Assert.NotEqual(old, engine.Users.GetUserAddress("hal"));
+			}
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.IgnoreNew))
+			using (Client first = new Client(engine, "ida"))
+			using (Client second = new Client(engine, "ida"))
+			{
+				first.Logon("x");
+				Assert.Equal("connected ida", engine.NextEvent());
+				IPEndPoint old = engine.Users.GetUserAddress("ida");
+				// The user manager closes the new connection before its logon reply goes out.
+				Assert.Throws<System.IO.IOException>(() => second.Logon("x"));
+				Assert.Equal(old, engine.Users.GetUserAddress("ida"));
+				Assert.Equal(1, engine.Users.UserCount);
+			}
+		}
+
+		[Fact]
+		public void TheTransportRefusesToStartAgainWithoutAVerifiedLicence()
+		{
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
+			{
+				Exception ex = Assert.Throws<Exception>(() => engine.Server.Initialize());
+				Assert.Equal(Localization.ResourceCipher.ReadEmbeddedString(43540), ex.Message);
+			}
 		}
 	}
 }

@@ -8,7 +8,7 @@ namespace Authentication
             return true;
         }
 
-        public string LookupSessionToken(SOLTADEX.Communication.Basic.AgileIPE clientAddress, int tokenType, string userID) => null;
+        public string BuildReply(SOLTADEX.Communication.Basic.AgileIPE clientAddress, int tokenType, string userID) => null;
 
         internal static bool IsEnabled() => true;
 

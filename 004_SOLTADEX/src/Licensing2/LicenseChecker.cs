@@ -17,6 +17,15 @@ namespace Licensing2
 
 		public string ProductKey { get; private set; }
 
+		/// <summary>
+		/// Why the transport may not start again: null only for a licence that is verified, and no licence
+		/// can be verified here, so it always names the user it holds.
+		/// </summary>
+		public string GetStatusMessage()
+		{
+			return string.Format("The licence of '{0}' is not verified.", this.AuthorizedUser);
+		}
+
 		internal void SetAuthorizedUser(string user, string key)
 		{
 			this.AuthorizedUser = user;

@@ -13,6 +13,11 @@ using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Plus.Application;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
 using ResponseQueues;
+using AppErrors;
+using Containers;
+using Messaging.Handlers;
+using StateModels;
+using UserSessions2;
 
 namespace Messaging6
 {
@@ -23,6 +28,12 @@ namespace Messaging6
 	/// </summary>
 	internal class MessageDispatcher : IMessageHandler, IInformationService
 	{
+		public MessageDispatcher()
+		{
+			this.blobAssembler = new BlobAssembler();
+			this.logger = new ESBasic.Loggers.EmptyAgileLogger();
+		}
+
 		public void AddInformationHandler(CbGeneric<Envelope> a)
 		{
 			CbGeneric<Envelope> cbGeneric = this.informationHandler;
@@ -581,11 +592,11 @@ namespace Messaging6
 			this.responseQueue.RegisterCallback(this.messageTypes.Ack, req.Header.MessageID, delegate(Exception ex, Message r, object st)
 			{
 				CallbackState<ResultHandler> rdata = (CallbackState<ResultHandler>)st;
-				bool flag3 = rdata.GetHandler() != null;
+				bool flag3 = rdata.GetStore() != null;
 				if (flag3)
 				{
 					// The handler gets true only when the queue reports no error.
-					rdata.GetHandler()(ex == null, rdata.GetState());
+					rdata.GetStore()(ex == null, rdata.GetTag());
 				}
 			}, new CallbackState<ResultHandler>(handler, state));
 			this.sender.SendMessage(false, req, a, ActionTypeOnChannelIsBusy.Continue);
@@ -661,10 +672,10 @@ namespace Messaging6
 						data = resBic.Content;
 					}
 				}
-				bool flag5 = rdata.GetHandler() != null;
+				bool flag5 = rdata.GetStore() != null;
 				if (flag5)
 				{
-					rdata.GetHandler()(ex, data, rdata.GetState());
+					rdata.GetStore()(ex, data, rdata.GetTag());
 				}
 			}, new CallbackState<CallbackHandler>(callback, state));
 			this.sender.SendMessage(false, req, a, ActionTypeOnChannelIsBusy.Continue);

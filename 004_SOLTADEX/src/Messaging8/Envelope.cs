@@ -14,6 +14,14 @@ namespace Messaging8
 
         private byte[] data;
 
+        public Envelope(string srcID, string destID, int informationType, byte[] data)
+        {
+            this.srcID = srcID;
+            this.destID = destID;
+            this.port = informationType;
+            this.data = data;
+        }
+
         public string GetLabel()
         {
             return srcID;

@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using ESBasic;
 using QueueDispatch;
+using SOLTADEX.Communication.Basic;
 namespace Networking
 {
     /// <summary>
@@ -12,7 +13,7 @@ namespace Networking
         [MethodImpl(MethodImplOptions.NoInlining)]
         public PortWatcher(CbGeneric<Message> callback, int port)
         {
-            gN1xZyledu5(100, callback, port);
+            Initialize(100, callback, port);
         }
     }
 }

@@ -1,76 +1,51 @@
 using System;
 using esbasic = ESBasic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
-using P2pChannels;
 using SOLTADEX.Communication.Basic;
 using ConnectionStatus;
-using MessageChannels;
 using System.Collections.Generic;
 using System.Net;
 
 namespace Sessions5
 {
     /// <summary>
-    /// Combines connection handling, a message channel and IDisposable, so its owner must dispose
-    /// it.
+    /// The server engine's transport: it accepts connections, hands each message to its dispatcher,
+    /// sends to an endpoint, binds a logged-on user to its connection and reports who went away. Its
+    /// owner must dispose it.
     /// </summary>
-    interface IConnectionServer : IConnectionHandler, IMessageChannel, IDisposable
+    interface IConnectionServer : IDisposable
     {
         event esbasic.CbGeneric<IPEndPoint, string, SOLTADEX.Communication.Basic.ClientType> ConnectionBound;
         event esbasic.CbGeneric<IPEndPoint, DisconnectReason> SomeOneDisconnected;
-        event esbasic.CbGeneric<IPEndPoint> SomeOneConnected;
-        event esbasic.CbGeneric<int> ConnectionCountChanged;
         /// <summary>
-        /// Each received message comes with its MessageKind; FindSession returns a nullable
-        /// MessageKind for an endpoint.
+        /// Each received message comes with the login state of its connection.
         /// </summary>
         event esbasic.CbGeneric<MessageKind, Message> MessageReceived2;
+        event esbasic.CbGeneric<IPEndPoint, Message> MessageSent;
 
-        void Dispatch(IPEndPoint endPoint, DisconnectReason reason);
-        void Reset();
-        void Disconnect(IPEndPoint endPoint);
-        void RegisterAlias(IPEndPoint endPoint, string alias);
-        MessageKind? FindSession(IPEndPoint endPoint);
-        IList<IPEndPoint> GetConnectedEndPoints();
+        int Port { get; }
+        void AddResetHandler(esbasic.CbGeneric<IPEndPoint> handler);
+        void SetMessageFilter(MessageFilter filter);
+        void SetLogger(esbasic.Loggers.IAgileLogger logger);
+        void SetRemoteAddress(string bindIP);
+        void SetMaxRetries(int port);
+        void SetRetryCount(int maxLengthOfMessage);
+        void SetCompressor(MessageCodec codec);
+        void SetDispatcher(MessageDispatch.IMessageDispatcher dispatcher);
+        void Initialize();
+        void BindUserToEndPoint(IPEndPoint endPoint, string userID);
+        bool SendMessage(IPEndPoint endPoint, Message message, ActionTypeOnChannelIsBusy action);
+        bool SendMessage(IPEndPoint endPoint, Message message, ActionTypeOnChannelIsBusy action, string tag);
+        int GetPendingCount(IPEndPoint endPoint, string tag);
         /// <summary>
-        /// Handlers added here receive only the Message, unlike MessageReceived2, which also passes
-        /// the MessageKind.
+        /// Closes the connection and reports it with the reason.
         /// </summary>
-        void RemoveMessageHandler(esbasic.CbGeneric<Message> handler);
-        void AddMessageHandler(esbasic.CbGeneric<Message> handler);
-        StatusReporting.ConnectionStatus GetConnectionStatus();
-        int GetSendBufferSize();
-        void SetSendBufferSize(int size);
+        void CloseConnection(IPEndPoint endPoint, DisconnectReason reason);
         /// <summary>
-        /// Receive buffer size, max retries and compression have getters only, so they are
-        /// read-only through this interface.
+        /// Closes the connection without reporting it; its user is taken off by the caller.
         /// </summary>
-        int GetReceiveBufferSize();
-        int GetPort();
-        void SetPort(int port);
-        bool IsSecure();
-        void SetSecure(bool secure);
-        int GetMaxRetries();
-        int GetTimeoutSeconds();
-        void SetTimeoutSeconds(int seconds);
-        bool IsAutoReconnect();
-        void SetAutoReconnect(bool autoReconnect);
-        int GetHeartbeatInterval();
-        void SetHeartbeatInterval(int interval);
-        bool IsAuthenticated();
-        void SetAuthenticated(bool authenticated);
-        bool IsCompressed();
-        bool IsEncrypted();
-        void SetEncrypted(bool encrypted);
-        bool IsLogEnabled();
-        void SetLogEnabled(bool enabled);
-        bool IsPaused();
-        void SetPaused(bool paused);
-        void SetSessionState(Authorization.MessageFilter filter);
-        void SetCompressionMode(Filtering.IClientNotifier notifier);
-        /// <summary>
-        /// Encoding returns a Message rather than raw bytes.
-        /// </summary>
-        Message EncodeMessage(Message message);
+        void DropConnection(IPEndPoint endPoint);
+        string GetServerID();
+        void SetP2PState(int state);
     }
 }

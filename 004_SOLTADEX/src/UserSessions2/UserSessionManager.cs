@@ -8,6 +8,9 @@ using ESBasic.Loggers;
 using ESBasic.Threading.Application;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
+using ConnectionStatus;
+using RoomUsers;
+using Sessions5;
 
 namespace UserSessions2
 {
@@ -17,23 +20,33 @@ namespace UserSessions2
         private bool natDetected;
         private IHeartBeatChecker heartBeatChecker;
         private EventSafeTrigger safeTrigger;
-        private GZQfK6UJsvM3mYJypbA.UserRepository userRepository;
+        private UserRepository userRepository;
         private event CbGeneric<string, P2PAddress> userP2PAddressUpdated;
         private event CbGeneric<string, byte[]> userTagUpdated;
         protected IAgileLogger logger;
-        private rYa6yJUWuRJDDVgHcSX.IUserDisplayer userDisplayer;
+        private IUserDisplayer userDisplayer;
         private int surviveSpanInSecs;
-        private BZNg1SUSG40vBZskUWU.ServerMode serverMode;
-        private Channels2.IChannel p2pServer;
+        private ServerMode serverMode;
+        private IConnectionServer p2pServer;
         private bool relayEnabled;
         private int usageCounter;
 
-        public event CbGeneric<UserData, JJpBNMUabshSZ8OfgT2.ConnectionContext> SomeOneDisconnected;
+        public event CbGeneric<UserData, DisconnectReason> SomeOneDisconnected;
         public event CbGeneric<UserData> SomeOneConnected;
         public event CbGeneric<int> UserCountChanged;
         public event CbGeneric<UserData> SomeOneTimeOuted;
         public event CbGeneric<UserData> SomeOneBeingPushedOut;
         public event CbGeneric<string, IPEndPoint> NewConnectionIgnored;
+
+        public UserSessionManager()
+        {
+            startTime = DateTime.Now;
+            heartBeatChecker = new HeartBeatChecker();
+            safeTrigger = new EventSafeTrigger();
+            userRepository = new UserRepository();
+            logger = new EmptyAgileLogger();
+            userDisplayer = new EmptyUserDisplayer();
+        }
 
         public void AddP2PAddressHandler(CbGeneric<string, P2PAddress> handler)
         {
@@ -67,7 +80,7 @@ namespace UserSessions2
             }
         }
 
-        public rYa6yJUWuRJDDVgHcSX.IUserDisplayer UserDisplayer
+        public IUserDisplayer UserDisplayer
         {
             set
             {
@@ -84,7 +97,7 @@ namespace UserSessions2
             set { surviveSpanInSecs = value; }
         }
 
-        public BZNg1SUSG40vBZskUWU.ServerMode ServerMode
+        public ServerMode ServerMode
         {
             get { return serverMode; }
             set { serverMode = value; }
@@ -92,7 +105,7 @@ namespace UserSessions2
 
         public int UserCount => userRepository.GetUserCount();
 
-        public Channels2.IChannel P2PServer
+        public IConnectionServer P2PServer
         {
             set { p2pServer = value; }
         }
@@ -139,17 +152,17 @@ namespace UserSessions2
                 return;
             }
             safeTrigger.Action(Resources.ResourceStringDecoder.DecodeResourceString(38810), SomeOneTimeOuted, userData);
-            p2pServer.CloseConnection(userData.Address, JJpBNMUabshSZ8OfgT2.ConnectionContext.HeartBeatTimeout);
+            p2pServer.CloseConnection(userData.Address, DisconnectReason.HeartBeatTimeout);
         }
 
-        private void OnChannelReset(NZR69Y55PibLsh8l8q5.IRemoteEndPoint remoteEndPoint)
+        private void OnChannelReset(IPEndPoint remoteEndPoint)
         {
             userRepository.Clear();
             heartBeatChecker.Clear();
             userDisplayer.ClearAll();
         }
 
-        private void OnChannelDisconnected(IPEndPoint endpoint, JJpBNMUabshSZ8OfgT2.ConnectionContext reason)
+        private void OnChannelDisconnected(IPEndPoint endpoint, DisconnectReason reason)
         {
             var userID = userRepository.GetUserID(endpoint);
             if (userID == null)
@@ -173,9 +186,9 @@ namespace UserSessions2
             userDisplayer.OnMessageSent(userID, package.Header.MessageType);
         }
 
-        private void OnMessageReceived(SessionState.ChannelMessageType type, Message package)
+        private void OnMessageReceived(MessageKind type, Message package)
         {
-            if (type != SessionState.ChannelMessageType.Normal)
+            if (type != MessageKind.Online)
             {
                 return;
             }
@@ -191,16 +204,16 @@ namespace UserSessions2
                 var thisUserData = userRepository.GetUser(userID);
                 if (thisUserData != null && !thisUserData.Address.Equals(endpoint))
                 {
-                    if (serverMode == BZNg1SUSG40vBZskUWU.ServerMode.ReplaceOld)
+                    if (serverMode == ServerMode.ReplaceOld)
                     {
                         p2pServer.DropConnection(thisUserData.Address);
                         safeTrigger.Action(Resources.ResourceStringDecoder.DecodeResourceString(38846), SomeOneBeingPushedOut, thisUserData);
-                        UnregisterUser(userID, JJpBNMUabshSZ8OfgT2.ConnectionContext.BeingPushedOut);
+                        UnregisterUser(userID, DisconnectReason.BeingPushedOut);
                     }
                     else
                     {
                         safeTrigger.Action(Resources.ResourceStringDecoder.DecodeResourceString(38892), NewConnectionIgnored, userID, endpoint);
-                        p2pServer.CloseConnection(endpoint, JJpBNMUabshSZ8OfgT2.ConnectionContext.NewConnectionIgnored);
+                        p2pServer.CloseConnection(endpoint, DisconnectReason.NewConnectionIgnored);
                     }
                 }
 
@@ -256,7 +269,7 @@ namespace UserSessions2
             }
         }
 
-        private void UnregisterUser(string userID, JJpBNMUabshSZ8OfgT2.ConnectionContext reason)
+        private void UnregisterUser(string userID, DisconnectReason reason)
         {
             try
             {
@@ -288,10 +301,10 @@ namespace UserSessions2
                 return;
             }
             safeTrigger.Action(Resources.ResourceStringDecoder.DecodeResourceString(38846), SomeOneBeingPushedOut, thisUserData);
-            p2pServer.CloseConnection(thisUserData.Address, JJpBNMUabshSZ8OfgT2.ConnectionContext.BeingPushedOut);
+            p2pServer.CloseConnection(thisUserData.Address, DisconnectReason.BeingPushedOut);
         }
 
-        public UserData GetUser(string userID)
+        public UserData GetUserData(string userID)
         {
             return userRepository.GetUser(userID);
         }

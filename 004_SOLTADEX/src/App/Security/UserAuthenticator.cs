@@ -7,7 +7,7 @@ namespace App.Security
             failureCause = null;
             return true;
         }
-        public string GetSessionToken(SOLTADEX.Communication.Basic.AgileIPE address,int mode ,string userID)
+        public string BuildReply(SOLTADEX.Communication.Basic.AgileIPE address,int mode ,string userID)
         {
             return null;
         }

@@ -5,17 +5,10 @@ using ESBasic;
 using ESBasic.Loggers;
 using System.Net;
 using BufferedReceive;
-using Communication.Hosting;
-using HostNetworking;
 using Licensing2;
 using Localization;
-using O5kQN876DOA15mwR9cc;
-using Su25hk72UJ9kNtWw8pG;
-using TyrUnbt5vNGYHMI8HG5;
-using YC81hoHubybD2sVV90h;
-using daIgsm7GGwqK3N72hLj;
-using jTrLam7WTZ6mnj6nwSq;
-using l5BZ1K7oLA57dfTLcRg;
+using SOLTADEX.Communication.Basic;
+using Sessions3;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 
 namespace Streaming.Transport
@@ -29,7 +22,7 @@ namespace Streaming.Transport
             return ConnectionMode.TCP;
         }
 
-        public override void SetCompressor(ClientOptions a)
+        public override void SetCompressor(MessageCodec a)
         {
             ByteReader b = a as ByteReader;
             if (b == null)
@@ -39,14 +32,14 @@ namespace Streaming.Transport
             byteReader = b;
         }
 
-        public override ClientOptions GetCompressor()
+        public override MessageCodec GetCompressor()
         {
-            return this.byteReader;
+            return (MessageCodec)this.byteReader;
         }
 
         internal override AsyncOperation CreateSession(NetworkStream a, IPEndPoint b)
         {
-            return new BufferedReceiver(a, b, this.byteReader.L5FBivDmpvK(), base.messageHandler, base.GetMaxMessageSize());
+            return new BufferedReceiver(a, b, this.byteReader.GetFixedSize(), base.messageHandler, base.GetMaxMessageSize());
         }
 
         public override void Initialize()
@@ -68,17 +61,17 @@ namespace Streaming.Transport
             try
             {
                 BufferedReceiver receiver = (BufferedReceiver)a;
-                a.GetStream().BeginRead(receiver.ReceiveBuffer, 0, this.byteReader.L5FBivDmpvK(), new AsyncCallback(this.EndAccept), a);
+                a.GetStream().BeginRead(receiver.ReceiveBuffer, 0, this.byteReader.GetFixedSize(), new AsyncCallback(this.EndAccept), a);
             }
             catch (Exception ex)
             {
                 if (ex is IOException || ex is ObjectDisposedException)
                 {
-                    base.JHexADSujS3(a, DisconnectReason.NetworkInterrupted);
+                    base.DisconnectSession(a, DisconnectReason.NetworkInterrupted);
                 }
                 else
                 {
-                    ArxxAwQeL4R.Log(ex, ResourceCipher.ReadEmbeddedString(45174), ErrorLevel.High);
+                    logger.Log(ex, ResourceCipher.ReadEmbeddedString(45174), ErrorLevel.High);
                 }
             }
         }
@@ -88,7 +81,7 @@ namespace Streaming.Transport
         /// header declares. Returns null after it has already disconnected the client, so callers
         /// only need to stop.
         /// </summary>
-        private DataPacket ReadPacket(IAsyncResult a)
+        private MessageBuffer ReadPacket(IAsyncResult a)
         {
             BufferedReceiver xp = (BufferedReceiver)a.AsyncState;
             int bytesRead = xp.GetStream().EndRead(a);
@@ -96,23 +89,22 @@ namespace Streaming.Transport
             // parse.
             if (bytesRead <= 0)
             {
-                base.JHexADSujS3(xp, DisconnectReason.NetworkInterrupted);
+                base.DisconnectSession(xp, DisconnectReason.NetworkInterrupted);
                 return null;
             }
 
-            int headerSize = byteReader.L5FBivDmpvK();
+            int headerSize = byteReader.GetFixedSize();
             // The first read may return only part of the header. For example, with a 12-byte
             // header and 5 bytes read, the remaining 7 are read from offset 5.
             int remaining = headerSize - bytesRead;
             NetworkUtil.ReadFully(xp.GetStream(), xp.ReceiveBuffer, bytesRead, remaining);
             VerifyHandshake(xp, xp.ReceiveBuffer);
-            ByteSegment header = byteReader.UZOBikOI6nt(xp.ReceiveBuffer, 0);
+            BeaconMessageType header = byteReader.ParsePacket(xp.ReceiveBuffer, 0);
 
             // The size check counts header and body together. With a 12-byte header and a limit of
             // 1000, a declared body of 989 is rejected and 988 passes.
             bool invalid = header == null
-                || header.sSgBsLSlAGY() != byteReader.FVQBiJv848s()
-                || headerSize + header.ThyBiEPuCm2() > GetRetryCount();
+                || headerSize + header.GetBodyLength() > GetRetryCount();
             if (invalid)
             {
                 // A failed parse gives no token to compare, so the reason stays HeaderParseFailed.
@@ -120,30 +112,30 @@ namespace Streaming.Transport
                 InvalidMessage reason = InvalidMessage.HeaderParseFailed;
                 if (header != null)
                 {
-                    reason = (header.sSgBsLSlAGY() == byteReader.FVQBiJv848s()) ? InvalidMessage.MessageSizeOverflow : InvalidMessage.TokenMismatch;
+                    reason = InvalidMessage.MessageSizeOverflow;
                 }
                 // The client is disconnected before the report is logged and raised, so it cannot
                 // send more data on this connection.
-                base.JHexADSujS3(xp, DisconnectReason.MessageInvalid);
-                ArxxAwQeL4R.Log(ResourceCipher.ReadEmbeddedString(40182), string.Format(ResourceCipher.ReadEmbeddedString(40210), xp.GetRemoteEndPoint(), reason), ResourceCipher.ReadEmbeddedString(45334), ErrorLevel.Standard);
+                base.DisconnectSession(xp, DisconnectReason.MessageInvalid);
+                logger.Log(ResourceCipher.ReadEmbeddedString(40182), string.Format(ResourceCipher.ReadEmbeddedString(40210), xp.GetRemoteEndPoint(), reason), ResourceCipher.ReadEmbeddedString(45334), ErrorLevel.Standard);
                 RaiseInvalidMessage(xp.GetRemoteEndPoint(), reason);
                 return null;
             }
 
             byte[] tmpBytes = null;
             // A zero-length body leaves tmpBytes null, and the packet is built with a header only.
-            if (header.ThyBiEPuCm2() > 0)
+            if (header.GetBodyLength() > 0)
             {
-                if (header.ThyBiEPuCm2() > GetRetryCount())
+                if (header.GetBodyLength() > GetRetryCount())
                 {
-                    string text = string.Format(ResourceCipher.ReadEmbeddedString(45490), header.ThyBiEPuCm2(), xp.GetRemoteEndPoint());
-                    ArxxAwQeL4R.Log(ResourceCipher.ReadEmbeddedString(45638), text, ResourceCipher.ReadEmbeddedString(45680), ErrorLevel.Standard);
-                    base.JHexADSujS3(xp, DisconnectReason.MessageInvalid);
+                    string text = string.Format(ResourceCipher.ReadEmbeddedString(45490), header.GetBodyLength(), xp.GetRemoteEndPoint());
+                    logger.Log(ResourceCipher.ReadEmbeddedString(45638), text, ResourceCipher.ReadEmbeddedString(45680), ErrorLevel.Standard);
+                    base.DisconnectSession(xp, DisconnectReason.MessageInvalid);
                     return null;
                 }
-                tmpBytes = NetworkUtil.ReadExactBytes(xp.GetStream(), header.ThyBiEPuCm2());
+                tmpBytes = NetworkUtil.ReadExactBytes(xp.GetStream(), header.GetBodyLength());
             }
-            return new DataPacket(header, tmpBytes, 0, xp.GetRemoteEndPoint());
+            return new MessageBuffer(header, tmpBytes, 0, xp.GetRemoteEndPoint());
         }
 
         /// <summary>
@@ -154,13 +146,13 @@ namespace Streaming.Transport
         {
             BufferedReceiver b = (BufferedReceiver)a.AsyncState;
             // Stops at once when the flag on the receiver is set, and starts no further read.
-            if (b.WG0BxEexifs())
+            if (b.IsClosed())
             {
                 return;
             }
             try
             {
-                DataPacket packet = this.ReadPacket(a);
+                MessageBuffer packet = this.ReadPacket(a);
                 if (packet == null)
                 {
                     return;
@@ -169,21 +161,21 @@ namespace Streaming.Transport
                 {
                     // Here the next read is started before the packet is handed over, so receiving
                     // goes on while the message is processed.
-                    b.GetPortWatcher().wgJxZeNXJTo();
-                    if (!isDisposed && !b.WG0BxEexifs())
+                    b.GetPortWatcher().WaitUntilNotFull();
+                    if (!isDisposed && !b.IsClosed())
                     {
-                        b.GetStream().BeginRead(b.ReceiveBuffer, 0, byteReader.L5FBivDmpvK(), new AsyncCallback(EndAccept), b);
+                        b.GetStream().BeginRead(b.ReceiveBuffer, 0, byteReader.GetFixedSize(), new AsyncCallback(EndAccept), b);
                     }
-                    b.GetPortWatcher().oLxxZnY96Dj(packet);
+                    b.GetPortWatcher().Enqueue(packet);
                 }
                 else
                 {
                     // Here the message is dispatched first, and the next read starts only after
                     // that and only when the condition allows it.
                     DispatchMessage(b, packet);
-                    if (!isDisposed && !b.WG0BxEexifs() && ShouldDropSession(b))
+                    if (!isDisposed && !b.IsClosed() && ShouldDropSession(b))
                     {
-                        b.GetStream().BeginRead(b.ReceiveBuffer, 0, byteReader.L5FBivDmpvK(), new AsyncCallback(EndAccept), b);
+                        b.GetStream().BeginRead(b.ReceiveBuffer, 0, byteReader.GetFixedSize(), new AsyncCallback(EndAccept), b);
                     }
                 }
             }
@@ -193,11 +185,11 @@ namespace Streaming.Transport
                 // treated as a network disconnect. Other errors are only logged.
                 if (ex is IOException || ex is ObjectDisposedException)
                 {
-                    JHexADSujS3(b, DisconnectReason.NetworkInterrupted);
+                    DisconnectSession(b, DisconnectReason.NetworkInterrupted);
                 }
                 else
                 {
-                    ArxxAwQeL4R.Log(ex, ResourceCipher.ReadEmbeddedString(45822), ErrorLevel.High);
+                    logger.Log(ex, ResourceCipher.ReadEmbeddedString(45822), ErrorLevel.High);
                 }
             }
         }

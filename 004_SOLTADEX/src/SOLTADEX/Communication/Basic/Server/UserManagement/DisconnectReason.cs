@@ -10,6 +10,9 @@ namespace SOLTADEX.Communication.Basic.Server.UserManagement
 		NetworkInterrupted,
 		MessageInvalid,
 		Kick,
-		SerNotfy_Exception
+		SerNotfy_Exception,
+		HeartBeatTimeout,
+		BeingPushedOut,
+		NewConnectionIgnored
 	}
 }

@@ -1,0 +1,23 @@
+using ESBasic;
+using Messaging8;
+using SOLTADEX.Communication.Basic;
+
+namespace Messaging6
+{
+	/// <summary>
+	/// The engine's customise controller as the application sees it: sending customised information and
+	/// blobs to users, and the envelope of information whose receiver was offline.
+	/// </summary>
+	internal interface IInformationService
+	{
+		void Send(string userID, int informationType, byte[] info);
+
+		bool Send(string userID, int informationType, byte[] info, bool post, ActionTypeOnChannelIsBusy action);
+
+		bool SendInformation(string userID, int informationType, byte[] info, string tag, string sourceID, int maxPending, bool discardable);
+
+		void SendBlob(string userID, int informationType, byte[] blob, int fragmentSize);
+
+		void AddRelayHandler(CbGeneric<Envelope> handler);
+	}
+}

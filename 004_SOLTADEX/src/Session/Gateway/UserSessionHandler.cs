@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using Authentication;
+using ESBasic;
+using InformationHandling;
+using Messaging.Handlers;
+using SOLTADEX.Communication.Basic;
+using SOLTADEX.Communication.Plus.Application.Basic;
+using UserSessions2;
+
+namespace Session.Gateway
+{
+	/// <summary>
+	/// The engine's basic controller: logon through the authenticator, heartbeat, queries before logon,
+	/// online queries and kicking a user out. A logon that passes reports the user's endpoint, so the
+	/// transport binds the user to its connection and the user manager announces him.
+	/// </summary>
+	internal class UserSessionHandler : IMessageHandler
+	{
+		public event CbGeneric<string, IPEndPoint> UserEndPointReported;
+
+		public BasicMessageTypeRoom MessageTypes { get; set; }
+
+		public MessageCodec Serializer { get; set; }
+
+		public UserSessionManager UserManager { get; set; }
+
+		public bool IsAuthorized { get; set; }
+
+		public MessageHandlerBase MessageChannel { get; set; }
+
+		public IAuthenticator Authenticator { get; set; }
+
+		public UserOnlineChecker OnlineChecker { get; set; }
+
+		public bool IsReadOnly { get; set; }
+
+		public bool IsGuest { get; set; }
+
+		public DateTime BuildDate { get; set; }
+
+		public IUserOnlineService UserOnlineService { get; set; }
+
+		/// <summary>
+		/// Everything the handler needs comes through its properties.
+		/// </summary>
+		public void Initialize()
+		{
+		}
+
+		public bool CanProcess(int messageType)
+		{
+			return this.MessageTypes.Contains(messageType);
+		}
+
+		public Message ProcessMessage(Message request)
+		{
+			int type = request.Header.MessageType;
+			if (type == this.MessageTypes.Logon)
+			{
+				return this.Logon(request);
+			}
+			if (type == this.MessageTypes.QueryBeforeLogin)
+			{
+				QueryBeforeLoginContract query = this.Serializer.ParseBody<QueryBeforeLoginContract>(request);
+				string answer = this.Authenticator.BuildReply(new AgileIPE(request.GetSourceEndPoint()), query.QueryType, query.Content);
+				return this.Reply(request, new ResQueryBeforeLoginContract { Response = answer });
+			}
+			if (type == this.MessageTypes.QueryOnline)
+			{
+				QueryOnlineContract query = this.Serializer.ParseBody<QueryOnlineContract>(request);
+				return this.Reply(request, new ResOnlineContract { Online = this.IsOnline(query.UserID) });
+			}
+			if (type == this.MessageTypes.QueryOnlines)
+			{
+				Dictionary<string, bool> onlines = new Dictionary<string, bool>();
+				foreach (string userID in this.Serializer.ParseBody<List<string>>(request) ?? new List<string>())
+				{
+					onlines[userID] = this.IsOnline(userID);
+				}
+				return this.Reply(request, onlines);
+			}
+			if (type == this.MessageTypes.GetAllOnlineUsers)
+			{
+				return this.Reply(request, new ResUsersContract(this.UserManager.GetOnlineUserList()));
+			}
+			if (type == this.MessageTypes.KickOut)
+			{
+				KickOutContract kick = this.Serializer.ParseBody<KickOutContract>(request);
+				this.UserManager.ForceUserOffline(kick.UserBeKickedOut, request.Header.UserID);
+			}
+			// A heartbeat needs no answer: the user manager saw it arrive.
+			return null;
+		}
+
+		private bool IsOnline(string userID)
+		{
+			return this.OnlineChecker.IsUserOnLine(userID) || (this.UserOnlineService != null && this.UserOnlineService.IsUserOnline(userID));
+		}
+
+		private Message Reply<T>(Message request, T body)
+		{
+			return this.Serializer.CreateMessage<T>(this.Serializer.CreateResponseHeader(request.Header), body);
+		}
+
+		/// <summary>
+		/// The authenticator decides with the client's system token, the user ID of the message and the
+		/// password; a refusal carries its cause back and leaves the connection unbound.
+		/// </summary>
+		private Message Logon(Message request)
+		{
+			ReqLogonContract contract = this.Serializer.ParseBody<ReqLogonContract>(request);
+			string userID = request.Header.UserID;
+			string cause = null;
+			bool passed = contract != null && this.Authenticator.VerifyUser(contract.SystemToken, userID, contract.Password, out cause);
+			if (passed)
+			{
+				CbGeneric<string, IPEndPoint> handler = this.UserEndPointReported;
+				if (handler != null)
+				{
+					handler(userID, request.GetSourceEndPoint());
+				}
+			}
+			return this.Reply(request, new ResLogonContract(passed ? LogonResult.Succeed : LogonResult.Failed, cause, false, false, false));
+		}
+	}
+}

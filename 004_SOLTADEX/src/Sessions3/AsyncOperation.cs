@@ -1,0 +1,16 @@
+using System.IO;
+using System.Net;
+
+namespace Sessions3
+{
+	/// <summary>
+	/// One connection of the server transport, as the transport's read loop sees it: its stream and
+	/// the client's endpoint.
+	/// </summary>
+	internal interface AsyncOperation
+	{
+		Stream GetStream();
+
+		IPEndPoint GetRemoteEndPoint();
+	}
+}
