@@ -118,6 +118,27 @@ namespace SOLTADEX.Tests
 		}
 
 		[Fact]
+		public void BlobFragmentsJoinIntoOneInformationOnceTheLastHasCome()
+		{
+			BlobAssembler assembler = new BlobAssembler();
+			Assert.Null(assembler.AddFragment("alice", "bob", new BlobFragmentContract(9, 341, 0, new byte[] { 1, 2 }, false)));
+			// Another sender's blob with the same ID stays apart.
+			Assert.Null(assembler.AddFragment("carol", "bob", new BlobFragmentContract(9, 341, 0, new byte[] { 7 }, false)));
+			Assert.Null(assembler.AddFragment("alice", "bob", new BlobFragmentContract(9, 341, 1, new byte[] { 3 }, false)));
+			Messaging8.Envelope whole = assembler.AddFragment("alice", "bob", new BlobFragmentContract(9, 341, 2, new byte[] { 4, 5 }, true));
+			Assert.Equal("alice", whole.GetLabel());
+			Assert.Equal("bob", whole.DestID);
+			Assert.Equal(341, whole.GetRetryCount());
+			Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, whole.GetPayload());
+
+			// A blob whose middle fragment is missing is not given; one the sender dropped by going offline neither.
+			Assert.Null(assembler.AddFragment("alice", "bob", new BlobFragmentContract(10, 341, 0, new byte[] { 1 }, false)));
+			Assert.Null(assembler.AddFragment("alice", "bob", new BlobFragmentContract(10, 341, 2, new byte[] { 3 }, true)));
+			assembler.RemoveUser("carol");
+			Assert.Null(assembler.AddFragment("carol", "bob", new BlobFragmentContract(9, 341, 1, new byte[] { 8 }, true)));
+		}
+
+		[Fact]
 		public void ContractSerializerRoundTripsACustomMessage()
 		{
 			CumtomMessageContract sent = new CumtomMessageContract { MsgType = 7, Msg = new byte[] { 1, 2, 250 }, Tag = "room-1" };

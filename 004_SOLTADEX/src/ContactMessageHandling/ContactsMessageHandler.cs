@@ -97,7 +97,7 @@ namespace ContactMessageHandling
                 SOLTADEX.Communication.Plus.Application.BlobFragmentContract fragment = messageSerializer.Deserialize<SOLTADEX.Communication.Plus.Application.BlobFragmentContract>(message);
                 // Assemble returns null until every fragment for this sender and destination pair
                 // has arrived. Only then is the blob raised.
-                Envelope assembled = blobAssembler.Assemble(message.Header.UserID, message.Header.DestUserID, fragment);
+                Envelope assembled = blobAssembler.AddFragment(message.Header.UserID, message.Header.DestUserID, fragment);
 
                 if (assembled != null) 
                 {

@@ -14,7 +14,7 @@ using KRenudlUR41nP4GXlDv;
 using Localization;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application.DynamicGroup;
-using pmgaHvCHZxjucPnNI1b;
+using SOLTADEX.Communication.Basic.Server.UserManagement;
 using S9D1JhCZDljUoESUysa;
 
 namespace DynamicGroupServer

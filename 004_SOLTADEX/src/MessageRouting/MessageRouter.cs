@@ -1,6 +1,9 @@
 using System;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
 using j6g7Kci1eLX8bbHOeKI;
+using InformationHandling;
+using SOLTADEX.Communication.Basic;
+using SOLTADEX.Communication.Plus.Application;
 
 namespace MessageRouting
 {

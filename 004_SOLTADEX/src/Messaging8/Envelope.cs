@@ -14,6 +14,18 @@ namespace Messaging8
 
         private byte[] data;
 
+        public Envelope()
+        {
+        }
+
+        public Envelope(string srcID, string destID, int port, byte[] data)
+        {
+            this.srcID = srcID;
+            this.destID = destID;
+            this.port = port;
+            this.data = data;
+        }
+
         public string GetLabel()
         {
             return srcID;
