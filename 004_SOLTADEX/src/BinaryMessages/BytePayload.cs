@@ -4,13 +4,18 @@ namespace BinaryMessages
 
     using ESBasic;
 
-    internal partial class BytePayload : cCGv10nxi1n1oY75ed0.IPayload
+    internal partial class BytePayload : Messages.IPayload
     {
+        public BytePayload(byte[] data)
+        {
+            this.data = data;
+        }
+
         private byte[] data;
         
         public byte[] GetData() => data;
 
-        public int GetSerializedLength() => data.Length;
+        public int GetSize() => data.Length;
         public void WriteTo(byte[] buffer, int offset)
         {
             System.Buffer.BlockCopy(data, 0, buffer, offset, data.Length);

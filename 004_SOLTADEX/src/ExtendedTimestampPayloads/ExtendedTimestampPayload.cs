@@ -1,11 +1,20 @@
 using System;
 using System.Runtime.CompilerServices;
-using cCGv10nxi1n1oY75ed0;
+using Messages;
 
 namespace ExtendedTimestampPayloads
 {
 internal partial class ExtendedTimestampPayload : IPayload
 {
+    public ExtendedTimestampPayload(DateTime timestamp, ulong sessionId, ulong streamId, uint flags, int retryCount)
+    {
+        this.timestamp = timestamp;
+        this.sessionId = sessionId;
+        this.streamId = streamId;
+        this.flags = flags;
+        this.retryCount = retryCount;
+    }
+
     private DateTime timestamp;
     private ulong sessionId;
     private ulong streamId;

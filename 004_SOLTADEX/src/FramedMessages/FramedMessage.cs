@@ -4,7 +4,7 @@ namespace FramedMessages
     using System.Text;
     using ESBasic;
 
-    internal partial class FramedMessage : cCGv10nxi1n1oY75ed0.IPayload
+    internal partial class FramedMessage : Messages.IPayload
     {
         /// <summary>
         /// 12.
@@ -17,7 +17,7 @@ namespace FramedMessages
 
         private DataBuffer body;
 
-        public int GetSerializedLength() => body.Length + HeaderSize;
+        public int GetSize() => body.Length + HeaderSize;
 
         public ulong GetMessageId() => messageId;
 

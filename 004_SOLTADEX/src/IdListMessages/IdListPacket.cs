@@ -4,8 +4,15 @@ namespace IdListMessages
     using System.Text;
     using ESBasic;
 
-    internal partial class IdListPacket : cCGv10nxi1n1oY75ed0.IPayload
+    internal partial class IdListPacket : Messages.IPayload
     {
+        public IdListPacket(ulong sourceId, ulong targetId, ulong[] ids)
+        {
+            this.sourceId = sourceId;
+            this.targetId = targetId;
+            this.ids = ids;
+        }
+
         private ulong sourceId;
 
         private ulong targetId;
@@ -21,7 +28,7 @@ namespace IdListMessages
         public ulong[] GetIds() => ids;
         public void SetIds(ulong[] value) => ids = value;
 
-        public int GetSerializedLength()
+        public int GetSize()
         {
             return ids.Length * 8 + 4 + 16 + 4;
         }

@@ -1,11 +1,16 @@
 using System;
 using System.Runtime.CompilerServices;
-using cCGv10nxi1n1oY75ed0;
+using Messages;
 
 namespace IntPayloads
 {
 internal partial class IntPayload : IPayload
 {
+    public IntPayload(int value)
+    {
+        this.value = value;
+    }
+
     private int value;
     [MethodImpl(MethodImplOptions.NoInlining)]
     public int GetValue()

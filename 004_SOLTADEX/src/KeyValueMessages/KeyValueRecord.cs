@@ -5,8 +5,15 @@ namespace KeyValueMessages
 
     using ESBasic;
 
-    internal partial class KeyValueRecord : cCGv10nxi1n1oY75ed0.IPayload
+    internal partial class KeyValueRecord : Messages.IPayload
     {       
+        public KeyValueRecord(string key, string value, int version)
+        {
+            this.key = key;
+            this.value = value;
+            this.version = version;
+        }
+
         private string key;
         
         private string value;
@@ -23,7 +30,7 @@ namespace KeyValueMessages
         public void SetVersion(int value) => version = value;
 
 
-        public int GetSerializedLength()
+        public int GetSize()
         {
             byte[] v = Encoding.UTF8.GetBytes(value);
             byte[] k = Encoding.UTF8.GetBytes(key);        

@@ -10,7 +10,7 @@ internal partial class Packet
     /// </summary>
     private static byte headerToken;
     private Wmn8mWnaroNiVYE2KJI.PacketHeader header;
-    private cCGv10nxi1n1oY75ed0.IPayload body;
+    private Messages.IPayload body;
     public Wmn8mWnaroNiVYE2KJI.PacketHeader Header
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -19,7 +19,7 @@ internal partial class Packet
             return header;
         }
     }
-    public cCGv10nxi1n1oY75ed0.IPayload Body
+    public Messages.IPayload Body
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         get
@@ -45,7 +45,7 @@ internal partial class Packet
         FramedMessages.FramedMessage framedMessage = new FramedMessages.FramedMessage(sessionID, dataBuff, encType);
         // Type 2. The length field is a ushort, so a body above 65535 bytes wraps; 65536 is stored
         // as 0.
-        Wmn8mWnaroNiVYE2KJI.PacketHeader packetHeader = new Wmn8mWnaroNiVYE2KJI.PacketHeader(2, headerToken, (ushort)framedMessage.GetSerializedLength());
+        Wmn8mWnaroNiVYE2KJI.PacketHeader packetHeader = new Wmn8mWnaroNiVYE2KJI.PacketHeader(2, headerToken, (ushort)framedMessage.GetSize());
         return new Packet(packetHeader, framedMessage);
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -55,7 +55,7 @@ internal partial class Packet
         // IPv4.
         KeyValueMessages.KeyValueRecord keyValueRecord = new KeyValueMessages.KeyValueRecord(serverDescription, serverEP.Address.ToString(), serverEP.Port);
         // Type 0.
-        Wmn8mWnaroNiVYE2KJI.PacketHeader packetHeader = new Wmn8mWnaroNiVYE2KJI.PacketHeader(0, headerToken, (ushort)keyValueRecord.GetSerializedLength());
+        Wmn8mWnaroNiVYE2KJI.PacketHeader packetHeader = new Wmn8mWnaroNiVYE2KJI.PacketHeader(0, headerToken, (ushort)keyValueRecord.GetSize());
         return new Packet(packetHeader, keyValueRecord);
     }
 
@@ -64,7 +64,7 @@ internal partial class Packet
     {
         TextMessages.TextPayload textPayload = new TextMessages.TextPayload(clientDescription);
         // Type 1.
-        Wmn8mWnaroNiVYE2KJI.PacketHeader packetHeader = new Wmn8mWnaroNiVYE2KJI.PacketHeader(1, headerToken, (ushort)textPayload.GetSerializedLength());
+        Wmn8mWnaroNiVYE2KJI.PacketHeader packetHeader = new Wmn8mWnaroNiVYE2KJI.PacketHeader(1, headerToken, (ushort)textPayload.GetSize());
         return new Packet(packetHeader, textPayload);
     }
 
@@ -73,7 +73,7 @@ internal partial class Packet
     {
         IdListMessages.IdListPacket idListPacket = new IdListMessages.IdListPacket(enterpriseID, logonID, vistorIDs);
         // Type 4. Longer ID lists grow the body and must stay within the ushort length.
-        Wmn8mWnaroNiVYE2KJI.PacketHeader packetHeader = new Wmn8mWnaroNiVYE2KJI.PacketHeader(4, headerToken, (ushort)idListPacket.GetSerializedLength());
+        Wmn8mWnaroNiVYE2KJI.PacketHeader packetHeader = new Wmn8mWnaroNiVYE2KJI.PacketHeader(4, headerToken, (ushort)idListPacket.GetSize());
         return new Packet(packetHeader, idListPacket);
     }
 

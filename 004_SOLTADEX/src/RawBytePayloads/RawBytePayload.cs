@@ -1,11 +1,16 @@
 using System;
 using System.Runtime.CompilerServices;
-using cCGv10nxi1n1oY75ed0;
+using Messages;
 
 namespace RawBytePayloads
 {
 internal partial class RawBytePayload : IPayload
 {
+    public RawBytePayload(ushort size)
+    {
+        this.data = new byte[size];
+    }
+
     private byte[] data;
     [MethodImpl(MethodImplOptions.NoInlining)]
     public byte[] GetData()

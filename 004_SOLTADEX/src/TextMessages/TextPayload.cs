@@ -5,14 +5,19 @@ namespace TextMessages
 
     using ESBasic;
 
-    internal partial class TextPayload : cCGv10nxi1n1oY75ed0.IPayload
+    internal partial class TextPayload : Messages.IPayload
     {
+        public TextPayload(string text)
+        {
+            this.text = text;
+        }
+
         private string text;
 
         public string GetText() => text;
         public void SetText(string value) => text = value;
 
-        public int GetSerializedLength()
+        public int GetSize()
         {
             int i;
             if (string.IsNullOrEmpty(text))

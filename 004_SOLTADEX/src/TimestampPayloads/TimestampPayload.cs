@@ -1,11 +1,16 @@
 using System;
 using System.Runtime.CompilerServices;
-using cCGv10nxi1n1oY75ed0;
+using Messages;
 
 namespace TimestampPayloads
 {
 internal partial class TimestampPayload : IPayload
 {
+    public TimestampPayload(DateTime timestamp)
+    {
+        this.timestamp = timestamp;
+    }
+
     private DateTime timestamp;
     [MethodImpl(MethodImplOptions.NoInlining)]
     public DateTime GetTimestamp()

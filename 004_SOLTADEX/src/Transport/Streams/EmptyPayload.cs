@@ -1,4 +1,4 @@
-using cCGv10nxi1n1oY75ed0;
+using Messages;
 
 namespace Transport.Streams
 {
@@ -7,12 +7,12 @@ namespace Transport.Streams
     /// </summary>
     class EmptyPayload : IPayload
     {
-        public int GetPosition()
+        public int GetSize()
         {
             return 0;
         }
 
-        public void WriteBytes(byte[] buffer, int offset)
+        public void WriteTo(byte[] buffer, int offset)
         {
         }
 
