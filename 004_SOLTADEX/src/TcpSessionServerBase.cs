@@ -247,7 +247,7 @@ internal abstract class TcpSessionServerBase : ClientConnection, ISendable, IRem
 
     public event CbGeneric<Message> MessageReceived;
     public event CbGeneric<IPEndPoint, Message> MessageSent;
-    public event CbGeneric<IPEndPoint, InvalidMessageInfo> InvalidMessageReceived;
+    public event CbGeneric<IPEndPoint, InvalidMessage> InvalidMessageReceived;
     public event CbGeneric ConnectionInterrupted;
     public event CbGeneric ConnectionRebuildStart;
     public event CbGeneric ConnectionRebuildFailure;
@@ -625,9 +625,9 @@ internal abstract class TcpSessionServerBase : ClientConnection, ISendable, IRem
         }
     }
 
-    protected void OnInvalidMessage(IPEndPoint remoteEndPoint, InvalidMessageInfo info)
+    protected void OnInvalidMessage(IPEndPoint remoteEndPoint, InvalidMessage info)
     {
-        this.eventSt.Action<IPEndPoint, InvalidMessageInfo>(ResourceStringDecoder.DecodeResourceString(40466), this.InvalidMessageReceived, remoteEndPoint, info);
+        this.eventSt.Action<IPEndPoint, InvalidMessage>(ResourceStringDecoder.DecodeResourceString(40466), this.InvalidMessageReceived, remoteEndPoint, info);
     }
 
     public void RequestStop()

@@ -106,11 +106,11 @@ namespace AsyncNetwork
                 || headerLength + header.GetBodyLength() > GetMaxMessageSize();
             if (invalid)
             {
-                InvalidMessageInfo info = InvalidMessageInfo.HeaderUnrecognized;
+                InvalidMessage info = InvalidMessage.HeaderParseFailed;
                 if (header != null)
                 {
                     // A header whose token matches can only have failed the size test.
-                    info = header.GetPriority() == packetReader.GetVersion() ? InvalidMessageInfo.MessageTooLong : InvalidMessageInfo.TokenMismatch;
+                    info = header.GetPriority() == packetReader.GetVersion() ? InvalidMessage.MessageSizeOverflow : InvalidMessage.TokenMismatch;
                 }
                 CloseSession(handler, ConnectionContext.InvalidMessage);
                 Logger2.Log(ResourceStringDecoder.DecodeResourceString(40202), string.Format(ResourceStringDecoder.DecodeResourceString(40230), handler.GetRemoteEndPoint(), info), ResourceStringDecoder.DecodeResourceString(45354), ErrorLevel.Standard);

@@ -71,22 +71,22 @@ namespace Handshaking
                 while (text != null)
                 {
                     DecodedMessage decoded = null;
-                    InvalidMessageInfo result = InvalidMessageInfo.None;
+                    InvalidMessage result = InvalidMessage.None;
                     if (!codec.IsValidText(text))
                     {
-                        result = InvalidMessageInfo.ValidationFailed;
+                        result = InvalidMessage.ProtocolIncorrect;
                     }
                     else
                     {
                         decoded = codec.Decode(text);
                         if (decoded == null)
                         {
-                            result = InvalidMessageInfo.ParseFailed;
+                            result = InvalidMessage.HeaderParseFailed;
                         }
                     }
-                    if (result != InvalidMessageInfo.None)
+                    if (result != InvalidMessage.None)
                     {
-                        OnException(ServerEndPoint, InvalidMessageInfo.ParseFailed);
+                        OnException(ServerEndPoint, InvalidMessage.HeaderParseFailed);
                         return;
                     }
                     ReceiveContext message = new ReceiveContext(decoded, text, ServerEndPoint);

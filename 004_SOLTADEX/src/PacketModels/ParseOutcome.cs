@@ -10,7 +10,7 @@ namespace PacketModels
     {
         private IPEndPoint remoteEndPoint;
         private SOLTADEX.Communication.Basic.Message payload;
-        private InvalidMessageInfo packetType;
+        private InvalidMessage packetType;
 
         public IPEndPoint RemoteEndPoint
         {
@@ -24,7 +24,7 @@ namespace PacketModels
             set { payload = value; }
         }
 
-        public InvalidMessageInfo PacketType
+        public InvalidMessage PacketType
         {
             get { return packetType; }
             set { packetType = value; }
@@ -36,7 +36,7 @@ namespace PacketModels
         /// </summary>
         public bool IsEmpty
         {
-            get { return packetType == InvalidMessageInfo.None; }
+            get { return packetType == InvalidMessage.None; }
         }
     }
 }

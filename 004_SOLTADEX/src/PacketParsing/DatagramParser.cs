@@ -31,23 +31,23 @@ namespace PacketParsing
 
             if (buffer.Length > this.maxPacketLength)
             {
-                return new ParseOutcome(remoteEndPoint, InvalidMessageInfo.TooLong);
+                return new ParseOutcome(remoteEndPoint, InvalidMessage.MessageSizeOverflow);
             }
 
             if (buffer.Length < this.packetReader.GetFixedSize())
             {
-                return new ParseOutcome(remoteEndPoint, InvalidMessageInfo.Incomplete);//数据长度太小。
+                return new ParseOutcome(remoteEndPoint, InvalidMessage.LengthError);//数据长度太小。
             }
 
             BeaconMessageType header = this.packetReader.ParsePacket(buffer, 0);//解析协议,返回为null表示无法解析。
             if (header == null)
             {
-                return new ParseOutcome(remoteEndPoint, InvalidMessageInfo.InvalidHeader);//解析失败
+                return new ParseOutcome(remoteEndPoint, InvalidMessage.InvalidHeader);//解析失败
             }
 
             if (!(header.Token == this.packetReader.Token))
             {
-                return new ParseOutcome(remoteEndPoint, InvalidMessageInfo.TokenMismatch);
+                return new ParseOutcome(remoteEndPoint, InvalidMessage.TokenMismatch);
             }
 
             // For example, a 16-byte header with BodyLength 40 needs 56 bytes. Negative lengths
@@ -55,12 +55,12 @@ namespace PacketParsing
             int totalLength = this.packetReader.GetFixedSize() + header.GetBodyLength();
             if (header.GetBodyLength() < 0)
             {
-                return new ParseOutcome(remoteEndPoint, InvalidMessageInfo.InvalidHeader);
+                return new ParseOutcome(remoteEndPoint, InvalidMessage.InvalidHeader);
             }
 
             if (totalLength > buffer.Length)
             {//数据不完整，等后续数据到达
-                return new ParseOutcome(remoteEndPoint, InvalidMessageInfo.Incomplete);
+                return new ParseOutcome(remoteEndPoint, InvalidMessage.LengthError);
             }
 
             byte[] body = null;

@@ -61,7 +61,7 @@ namespace Receiving2
                 var decoder = packetReader.WrapPacket(buffer, 0);
                 if (decoder == null)
                 {
-                    OnException(ServerEndPoint, InvalidMessageInfo.ParseFailed);
+                    OnException(ServerEndPoint, InvalidMessage.HeaderParseFailed);
                     return;
                 }
                 #endregion

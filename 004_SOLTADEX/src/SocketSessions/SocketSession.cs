@@ -80,8 +80,8 @@ namespace SocketSessions
                     // are dropped.
                     if (message == null) {
                         CloseSession(reader, ConnectionContext.InvalidMessage);
-                        Logger2.Log(ResourceStringDecoder.DecodeResourceString(40202), string.Format(ResourceStringDecoder.DecodeResourceString(40230), reader.GetRemoteEndPoint(), InvalidMessageInfo.Unparsable), ResourceStringDecoder.DecodeResourceString(46238), ErrorLevel.High);
-                        ReportInvalidMessage(reader.GetRemoteEndPoint(), InvalidMessageInfo.Unparsable);
+                        Logger2.Log(ResourceStringDecoder.DecodeResourceString(40202), string.Format(ResourceStringDecoder.DecodeResourceString(40230), reader.GetRemoteEndPoint(), InvalidMessage.HeaderParseFailed), ResourceStringDecoder.DecodeResourceString(46238), ErrorLevel.High);
+                        ReportInvalidMessage(reader.GetRemoteEndPoint(), InvalidMessage.HeaderParseFailed);
                         return;
                     }
                     ReceiveContext receiveContext = new ReceiveContext(message, text, reader.GetRemoteEndPoint());
@@ -100,8 +100,8 @@ namespace SocketSessions
                     return;
                 }
                 CloseSession(reader, ConnectionContext.InvalidMessage);
-                Logger2.Log(ResourceStringDecoder.DecodeResourceString(40202), string.Format(ResourceStringDecoder.DecodeResourceString(40230), reader.GetRemoteEndPoint(), InvalidMessageInfo.Oversized), ResourceStringDecoder.DecodeResourceString(46238), ErrorLevel.High);
-                ReportInvalidMessage(reader.GetRemoteEndPoint(), InvalidMessageInfo.Oversized);
+                Logger2.Log(ResourceStringDecoder.DecodeResourceString(40202), string.Format(ResourceStringDecoder.DecodeResourceString(40230), reader.GetRemoteEndPoint(), InvalidMessage.MessageSizeOverflow), ResourceStringDecoder.DecodeResourceString(46238), ErrorLevel.High);
+                ReportInvalidMessage(reader.GetRemoteEndPoint(), InvalidMessage.MessageSizeOverflow);
             } catch (Exception ex) {
                 // Only I/O and disposal errors close the session; any other error is just logged.
                 if (ex is IOException || ex is ObjectDisposedException) {
