@@ -14,11 +14,15 @@ namespace Messaging8
 
         private byte[] data;
 
-        public Envelope(string srcID, string destID, int informationType, byte[] data)
+        public Envelope()
+        {
+        }
+
+        public Envelope(string srcID, string destID, int port, byte[] data)
         {
             this.srcID = srcID;
             this.destID = destID;
-            this.port = informationType;
+            this.port = port;
             this.data = data;
         }
 

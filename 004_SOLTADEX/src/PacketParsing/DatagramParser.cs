@@ -14,7 +14,7 @@ namespace PacketParsing
 {
     class DatagramParser : ParseResult
     {
-        private PacketReader packetReader;
+        private ByteReader packetReader;
         private int maxPacketLength;
         private string tag;
 
@@ -31,44 +31,44 @@ namespace PacketParsing
 
             if (buffer.Length > this.maxPacketLength)
             {
-                return new ParseOutcome(remoteEndPoint, InvalidMessageInfo.TooLong);
+                return new ParseOutcome(remoteEndPoint, InvalidMessage.MessageSizeOverflow);
             }
 
-            if (buffer.Length < this.packetReader.HeaderLength)
+            if (buffer.Length < this.packetReader.GetFixedSize())
             {
-                return new ParseOutcome(remoteEndPoint, InvalidMessageInfo.Incomplete);//数据长度太小。
+                return new ParseOutcome(remoteEndPoint, InvalidMessage.LengthError);//数据长度太小。
             }
 
-            MessageKind header = this.packetReader.ParseHeader(buffer, 0);//解析协议,返回为null表示无法解析。
+            BeaconMessageType header = this.packetReader.ParsePacket(buffer, 0);//解析协议,返回为null表示无法解析。
             if (header == null)
             {
-                return new ParseOutcome(remoteEndPoint, InvalidMessageInfo.InvalidHeader);//解析失败
+                return new ParseOutcome(remoteEndPoint, InvalidMessage.InvalidHeader);//解析失败
             }
 
             if (!(header.Token == this.packetReader.Token))
             {
-                return new ParseOutcome(remoteEndPoint, InvalidMessageInfo.TokenMismatch);
+                return new ParseOutcome(remoteEndPoint, InvalidMessage.TokenMismatch);
             }
 
             // For example, a 16-byte header with BodyLength 40 needs 56 bytes. Negative lengths
             // are rejected next, before this sum is used.
-            int totalLength = this.packetReader.HeaderLength + header.BodyLength;
-            if (header.BodyLength < 0)
+            int totalLength = this.packetReader.GetFixedSize() + header.GetBodyLength();
+            if (header.GetBodyLength() < 0)
             {
-                return new ParseOutcome(remoteEndPoint, InvalidMessageInfo.InvalidHeader);
+                return new ParseOutcome(remoteEndPoint, InvalidMessage.InvalidHeader);
             }
 
             if (totalLength > buffer.Length)
             {//数据不完整，等后续数据到达
-                return new ParseOutcome(remoteEndPoint, InvalidMessageInfo.Incomplete);
+                return new ParseOutcome(remoteEndPoint, InvalidMessage.LengthError);
             }
 
             byte[] body = null;
             // Bytes past the declared body are ignored, and a zero-length body leaves body null.
-            if (header.BodyLength > 0)
+            if (header.GetBodyLength() > 0)
             {
-                body = new byte[header.BodyLength];
-                System.Buffer.BlockCopy(buffer, this.packetReader.HeaderLength, body, 0, header.BodyLength);
+                body = new byte[header.GetBodyLength()];
+                System.Buffer.BlockCopy(buffer, this.packetReader.GetFixedSize(), body, 0, header.GetBodyLength());
             }
 
             MessageBuffer message = new MessageBuffer(header, body, 0, remoteEndPoint);

@@ -104,6 +104,7 @@ namespace Streaming.Transport
             // The size check counts header and body together. With a 12-byte header and a limit of
             // 1000, a declared body of 989 is rejected and 988 passes.
             bool invalid = header == null
+                || header.GetPriority() != byteReader.GetVersion()
                 || headerSize + header.GetBodyLength() > GetRetryCount();
             if (invalid)
             {
@@ -112,7 +113,7 @@ namespace Streaming.Transport
                 InvalidMessage reason = InvalidMessage.HeaderParseFailed;
                 if (header != null)
                 {
-                    reason = InvalidMessage.MessageSizeOverflow;
+                    reason = (header.GetPriority() == byteReader.GetVersion()) ? InvalidMessage.MessageSizeOverflow : InvalidMessage.TokenMismatch;
                 }
                 // The client is disconnected before the report is logged and raised, so it cannot
                 // send more data on this connection.
