@@ -12,7 +12,6 @@ namespace App.MultimediaServer
 {
     using PaintCache;
     using Soltadex.Server.Chat;
-    using Messaging8;
     using CoursewareTransfer.Client;
     using App.Devices;
     using f0oUYlq2NQOL1qoifHe;
@@ -31,6 +30,49 @@ namespace App.MultimediaServer
         ChatHost chatHost;
         SOLTADEXInfoTypes infoTypes;
         SOLTADEX.Paint.WBBroadcastTypes broadcastTypes;
+
+        /// <summary>
+        /// Builds the engine and the application handlers over it and starts listening on the port.
+        /// Application handlers are ready before the first client is let in.
+        /// </summary>
+        internal MultimediaServer2(bool appRunningInWindows, WssOption wssOption, string currentServerID, string acmsIP, int acmsPort, int port, IUserVerifier userVerifier, bool securityLogEnabled, ESBasic.Loggers.IAgileLogger logger)
+        {
+            this.configStore = new ServerConfigStore(new SOLTADEX.SOLTADEXConfiguration());
+            this.infoTypes = new SOLTADEXInfoTypes();
+            this.broadcastTypes = new SOLTADEX.Paint.WBBroadcastTypes();
+            App.Relations.RelationIndex relationIndex = new App.Relations.RelationIndex();
+
+            ClientNetwork.ChatClient engine = new ClientNetwork.ChatClient();
+            engine.SetLogger(logger);
+            engine.SecurityLogEnabled = securityLogEnabled;
+            if (wssOption != null)
+            {
+                engine.SetProxySettings(new SecuritySettings(wssOption.X509Certificate2, wssOption.SslProtocols, false));
+                engine.SetUseEncryption(true);
+            }
+            this.chatHost = engine;
+
+            this.chatSessionHandler = new ChatSessionHandler();
+            this.coursewareTransferHandler = new CoursewareTransferHandler();
+            this.coursewareTransferHandler.TransferTypes = new SOLTADEX.CoursewareTransfer.CoursewareTransferTypes();
+            this.coursewareTransferHandler.LocalDirectory = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Coursewares");
+            App.Authentication.UserVerifierAdapter basicHandler = new App.Authentication.UserVerifierAdapter();
+            basicHandler.Initialize(userVerifier, null, logger);
+            engine.Initialize(port, new InformationHandling.CompositeConnectionHost(this.chatSessionHandler, this.coursewareTransferHandler), basicHandler);
+
+            this.chatSessionHandler.Initialize(this.chatHost, this.infoTypes, this.configStore.Configuration, relationIndex, engine.GetRoomManager(), logger);
+            this.coursewareTransferHandler.BindSession(this.chatHost);
+            this.workManager = new WorkManager(System.Drawing.Size.Empty, this.infoTypes, engine.GetRoomManager() as Broadcasting2.Broadcaster, this.broadcastTypes, this.coursewareTransferHandler);
+
+            this.chatHost.Ud9BrUsnuKG().SomeOneConnected += this.OnUserConnected;
+            this.chatHost.Ud9BrUsnuKG().SomeOneDisconnected += this.OnUserDisconnected;
+            this.chatSessionHandler.CustomMessageReceived += this.OnCustomizedMessageReceived;
+            this.chatSessionHandler.ChatGroupJoined += this.OnSomeoneJoinChatGroup;
+            this.chatSessionHandler.ChatGroupExited += this.OnSomeoneQuitChatGroup;
+            this.chatSessionHandler.FrameDiscarded += this.OnFrameDiscarded;
+            this.chatSessionHandler.InformationReceived += this.OnWebrtcMessageReceived;
+            this.chatHost.QR3BrfgVJLj().AddRelayHandler(this.OnPostFailed);
+        }
 
         internal ChatHost GetMediaHost() => chatHost;
 
