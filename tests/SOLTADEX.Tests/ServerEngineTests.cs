@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Threading;
 using Abstractions;
 using App.Authentication;
+using DynamicGroupServer;
 using EventFilters;
 using InformationHandling;
 using ItemProviders;
@@ -20,6 +21,7 @@ using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Plus.Application.Basic;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
+using SOLTADEX.Communication.Plus.Application.DynamicGroup;
 using SOLTADEX.Server;
 using StateModels;
 using Streaming.Transport;
@@ -89,12 +91,15 @@ namespace SOLTADEX.Tests
 			public AsyncStreamReader Server = new AsyncStreamReader();
 			public UserSessionManager Users = new UserSessionManager();
 			public MessageDispatcher Customizer = new MessageDispatcher();
+			public DynamicGroupMessageTypeRoom Groups = new DynamicGroupMessageTypeRoom();
+			public DynamicGroupService GroupService = new DynamicGroupService();
 			public BlockingCollection<string> Events = new BlockingCollection<string>();
 
 			public Engine(IConnectionHost host, IUserVerifier verifier, ServerMode mode)
 			{
 				this.Basic.Initialize();
 				this.Customize.Initialize();
+				this.Groups.Initialize();
 				this.Users.ServerMode = mode;
 				this.Users.P2PServer = this.Server;
 				this.Users.Initialize();
@@ -119,7 +124,13 @@ namespace SOLTADEX.Tests
 				this.Customizer.SetUserConnections(this.Users);
 				this.Customizer.SetUserOnlineChecker(checker);
 				this.Customizer.Initialize(ChannelState.ServerSide, 2);
-				ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer }), true), filter);
+				this.GroupService.MessageTypeRoom = this.Groups;
+				this.GroupService.Serializer = this.Codec;
+				this.GroupService.UserManager = this.Users;
+				this.GroupService.ConnectionManager = checker;
+				this.GroupService.ChannelHandler = channel;
+				this.GroupService.Initialize();
+				ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer, this.GroupService }), true), filter);
 				this.Server.SetRemoteAddress("127.0.0.1");
 				this.Server.SetMaxRetries(0);
 				this.Server.SetRetryCount(SOLTADEX.GlobalUtil.MaxLengthOfMessage);
@@ -314,6 +325,39 @@ namespace SOLTADEX.Tests
 			{
 				Exception ex = Assert.Throws<Exception>(() => engine.Server.Initialize());
 				Assert.Equal(Localization.ResourceCipher.ReadEmbeddedString(43540), ex.Message);
+			}
+		}
+	
+		[Fact]
+		public void AGroupBroadcastReachesTheOtherMembersWhoHearOfJoinsAndOfflineGroupmates()
+		{
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
+			using (Client ann = new Client(engine, "ann"))
+			{
+				Client ben = new Client(engine, "ben");
+				ann.Logon("x");
+				ben.Logon("x");
+				BlockingCollection<string> heard = new BlockingCollection<string>();
+				engine.GroupService.BroadcastReceived += (from, group, type, content, tag) => heard.Add(from + " " + group + " " + type + " " + tag);
+				ann.Send(engine.Groups.JoinGroup, new GroupContract { GroupID = "g1" });
+				Assert.True(SpinWait.SpinUntil(() => engine.GroupService.GetGroupsOfUser("ann").Count == 1, 5000));
+				ben.Send(engine.Groups.JoinGroup, new GroupContract { GroupID = "g1" });
+				Message joined = ann.Receive();
+				Assert.Equal(engine.Groups.SomeoneJoinGroupNotify, joined.Header.MessageType);
+				Assert.Equal("ben", engine.Codec.ParseBody<GroupNotifyContract>(joined).UserID);
+
+				ben.Send(engine.Groups.Broadcast, new BroadcastContract2("g1", 77, new byte[] { 1, 2 }, "t"));
+				Message broadcast = ann.Receive();
+				Assert.Equal(engine.Groups.Broadcast, broadcast.Header.MessageType);
+				Assert.Equal(new byte[] { 1, 2 }, engine.Codec.ParseBody<BroadcastContract2>(broadcast).Content);
+				string e;
+				Assert.True(heard.TryTake(out e, 5000));
+				Assert.Equal("ben g1 77 t", e);
+
+				ben.Dispose();
+				Message offline = ann.Receive();
+				Assert.Equal(engine.Groups.GroupmateOfflineNotify, offline.Header.MessageType);
+				Assert.Equal(new[] { "g1" }, engine.GroupService.GetGroupsOfUser("ann").ToArray());
 			}
 		}
 	}

@@ -2,25 +2,28 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using AB27K3HI5iSx2A42etB;
 using BroadcastGroups;
 using ESBasic;
 using ESBasic.Loggers;
 using GroupMembership;
 using GroupModel;
-using h9mBUkCKSCEAEGC4Fu8;
-using hLybwsPhim67wo8FTCN;
-using KRenudlUR41nP4GXlDv;
+using Messaging.Handlers;
 using Localization;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application.DynamicGroup;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
-using S9D1JhCZDljUoESUysa;
+using UserSessions2;
 
 namespace DynamicGroupServer
 {
 	internal class DynamicGroupService : IMessageHandler, IBroadcastHub
 	{
+		public DynamicGroupService()
+		{
+			this.groupRegistry = new GroupRegistry();
+			this.logger = new EmptyAgileLogger();
+		}
+
 		private GroupRegistry groupRegistry;
 
 		private DynamicGroupMessageTypeRoom messageTypeRoom;
@@ -425,7 +428,7 @@ namespace DynamicGroupServer
 			else if (message.Header.MessageType == messageTypeRoom.GetOnlineGroupmates)
 			{
 				List<string> peers = groupRegistry.GetPeers(message.Header.UserID);
-				List<string> onlinePeers = connectionManager.MfZBruSgQGg(peers);
+				List<string> onlinePeers = connectionManager.FilterOnlineUsers(peers);
 				result = serializer.CreateMessage<List<string>>(serializer.CreateResponseHeader(message.Header), onlinePeers);
 			}
 			else if (message.Header.MessageType == messageTypeRoom.Broadcast)
@@ -521,7 +524,7 @@ namespace DynamicGroupServer
 				List<string> groups = groupRegistry.GetGroupsOfMember(message.Header.UserID);
 				if (memberDirectory != null)
 				{
-					List<string> moreGroups = memberDirectory.Fn3BrnYDCLK(message.Header.UserID);
+					List<string> moreGroups = memberDirectory.GetGroupsOfMember(message.Header.UserID);
 					groups.AddRange(moreGroups);
 				}
 				result = serializer.CreateMessage<List<string>>(serializer.CreateResponseHeader(message.Header), groups);

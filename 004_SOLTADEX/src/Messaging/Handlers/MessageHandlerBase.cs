@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Net;
 using ESBasic.Loggers;
 using EventFilters;
@@ -19,6 +20,11 @@ namespace Messaging.Handlers
 		void SendMessage(bool post, Message message, ActionTypeOnChannelIsBusy action);
 
 		bool SendMessage(bool post, Message message, string destUserID, ActionTypeOnChannelIsBusy action);
+
+		/// <summary>
+		/// The same message to each of the users.
+		/// </summary>
+		void SendMessage(bool post, Message message, IEnumerable<string> destUserIDs, ActionTypeOnChannelIsBusy action);
 
 		bool SendWithHandler(Message message, string destUserID, string tag, int maxPending, bool discardable);
 	}
@@ -72,6 +78,14 @@ namespace Messaging.Handlers
 				return false;
 			}
 			return this.connectionServer.SendMessage(address, message, action);
+		}
+
+		public void SendMessage(bool post, Message message, IEnumerable<string> destUserIDs, ActionTypeOnChannelIsBusy action)
+		{
+			foreach (string destUserID in destUserIDs)
+			{
+				this.SendMessage(post, message, destUserID, action);
+			}
 		}
 
 		/// <summary>
