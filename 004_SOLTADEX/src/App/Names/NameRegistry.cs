@@ -10,6 +10,13 @@ namespace App.Names
         List<string> currentNames;
         object syncLocker;
 
+        public NameRegistry()
+        {
+            pendingNames = new List<string>();
+            currentNames = new List<string>();
+            syncLocker = new object();
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void AddName(string name, string context)
         {

@@ -24,6 +24,20 @@ namespace Media.Devices
 
         private IAgileLogger logger;
 
+        /// <summary>
+        /// Starts at once: every second the owners whose frames were dropped are asked for a key frame.
+        /// </summary>
+        public DeviceDetectionEngine(ChatHost chatHost, SOLTADEXInfoTypes typeInfo, IAgileLogger logger)
+        {
+            this.cameraRegistry = new NameRegistry();
+            this.desktopRegistry = new NameRegistry();
+            this.chatHost = chatHost;
+            this.typeInfo = typeInfo;
+            this.logger = logger;
+            base.DetectSpanInSecs = 1;
+            base.Start();
+        }
+
         
         protected override bool DoDetect()
         {
