@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Threading;
 using Abstractions;
 using App.Authentication;
+using App.P2PMessaging;
 using DynamicGroupServer;
 using EventFilters;
 using InformationHandling;
@@ -22,6 +23,7 @@ using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Plus.Application.Basic;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
 using SOLTADEX.Communication.Plus.Application.DynamicGroup;
+using SOLTADEX.Communication.Plus.Application.P2PSession;
 using SOLTADEX.Server;
 using StateModels;
 using Streaming.Transport;
@@ -93,6 +95,7 @@ namespace SOLTADEX.Tests
 			public MessageDispatcher Customizer = new MessageDispatcher();
 			public DynamicGroupMessageTypeRoom Groups = new DynamicGroupMessageTypeRoom();
 			public DynamicGroupService GroupService = new DynamicGroupService();
+			public P2PSessionMessageTypeRoom P2P = new P2PSessionMessageTypeRoom();
 			public BlockingCollection<string> Events = new BlockingCollection<string>();
 
 			public Engine(IConnectionHost host, IUserVerifier verifier, ServerMode mode)
@@ -100,6 +103,7 @@ namespace SOLTADEX.Tests
 				this.Basic.Initialize();
 				this.Customize.Initialize();
 				this.Groups.Initialize();
+				this.P2P.Initialize();
 				this.Users.ServerMode = mode;
 				this.Users.P2PServer = this.Server;
 				this.Users.Initialize();
@@ -130,7 +134,14 @@ namespace SOLTADEX.Tests
 				this.GroupService.ConnectionManager = checker;
 				this.GroupService.ChannelHandler = channel;
 				this.GroupService.Initialize();
-				ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer, this.GroupService }), true), filter);
+				P2PMessageHandler p2p = new P2PMessageHandler();
+				p2p.SetMessageTypes(this.P2P);
+				p2p.SetSerializer(this.Codec);
+				p2p.SetMessageChannel(channel);
+				p2p.SetUserManager(this.Users);
+				p2p.SetOnlineChecker(checker);
+				p2p.SetLogger(new ESBasic.Loggers.EmptyAgileLogger());
+				ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer, p2p, this.GroupService }), true), filter);
 				this.Server.SetRemoteAddress("127.0.0.1");
 				this.Server.SetMaxRetries(0);
 				this.Server.SetRetryCount(SOLTADEX.GlobalUtil.MaxLengthOfMessage);
@@ -159,6 +170,8 @@ namespace SOLTADEX.Tests
 			private Engine engine;
 			private TcpClient tcp = new TcpClient();
 			public string UserID;
+
+			public IPEndPoint Local { get { return (IPEndPoint)this.tcp.Client.LocalEndPoint; } }
 
 			public Client(Engine engine, string userID)
 			{
@@ -358,6 +371,30 @@ namespace SOLTADEX.Tests
 				Message offline = ann.Receive();
 				Assert.Equal(engine.Groups.GroupmateOfflineNotify, offline.Header.MessageType);
 				Assert.Equal(new[] { "g1" }, engine.GroupService.GetGroupsOfUser("ann").ToArray());
+			}
+		}
+	
+		[Fact]
+		public void TheP2PHandlerKeepsAUsersP2PAddressForOthersAndTellsHimHisPublicEndPoint()
+		{
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
+			using (Client jo = new Client(engine, "jo"))
+			using (Client kim = new Client(engine, "kim"))
+			{
+				jo.Logon("x");
+				kim.Logon("x");
+				jo.Send(engine.P2P.P2PLogon, new P2PLogonContract { P2PAddress = new P2PAddress("127.0.0.1", "127.0.0.1", 1, 2, 3, 4) });
+				Assert.True(SpinWait.SpinUntil(() => engine.Users.GetUserData("jo").P2PAddress != null, 5000));
+
+				kim.Send(engine.P2P.ReqUserData, new ReqUserDataContract { FriendID = "jo" });
+				ResUserDataContract data = engine.Codec.ParseBody<ResUserDataContract>(kim.Receive());
+				Assert.Equal("jo", data.UserID);
+				Assert.Equal(4, data.P2PAddress.PublicUdpPort);
+
+				kim.Send<ContactMessage>(engine.P2P.GetMyPublicIPE, null);
+				PublicIPEResponseContract ipe = engine.Codec.ParseBody<PublicIPEResponseContract>(kim.Receive());
+				Assert.Equal("127.0.0.1", ipe.IP);
+				Assert.Equal(kim.Local.Port, ipe.PublicPort);
 			}
 		}
 	}

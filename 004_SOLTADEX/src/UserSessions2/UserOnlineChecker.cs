@@ -57,6 +57,11 @@ namespace UserSessions2
 			}
 		}
 
+		public UserData GetUserData(string userID)
+		{
+			return this.userManager.GetUserData(userID);
+		}
+
 		public List<string> FilterOnlineUsers(List<string> userIDs)
 		{
 			List<string> online = new List<string>();

@@ -10,17 +10,17 @@ namespace App.P2PMessaging
     /// Handles peer-to-peer session control messages whose type belongs to the configured type
     /// room. Each setter must run before messages arrive; every branch dereferences these fields.
     /// </summary>
-    internal class P2PMessageHandler : Processing.IServerHandler
+    internal class P2PMessageHandler : IMessageHandler
     {
         private MessageCodec messageCodec;
         private P2PSessionMessageTypeRoom messageTypes;
-        private Channels3.IChannel messageSender;
-        private IUserManager addressRegistry;
-        private ServerClients.IOnlineUserRegistry userDirectory;
+        private Messaging.Handlers.IChannelHandler messageSender;
+        private UserSessions2.UserSessionManager addressRegistry;
+        private UserSessions2.UserOnlineChecker userDirectory;
         protected ESBasic.Loggers.IAgileLogger logger;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetMessageCodec(MessageCodec codec) =>
+        public void SetSerializer(MessageCodec codec) =>
             this.messageCodec = codec;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -28,15 +28,15 @@ namespace App.P2PMessaging
             this.messageTypes = typeRoom;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetMessageSender(Channels3.IChannel channel) =>
+        public void SetMessageChannel(Messaging.Handlers.IChannelHandler channel) =>
             this.messageSender = channel;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetAddressRegistry(IUserManager registry) =>
+        public void SetUserManager(UserSessions2.UserSessionManager registry) =>
             this.addressRegistry = registry;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetUserDirectory(ServerClients.IOnlineUserRegistry directory) =>
+        public void SetOnlineChecker(UserSessions2.UserOnlineChecker directory) =>
             this.userDirectory = directory;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -61,18 +61,14 @@ namespace App.P2PMessaging
                 P2PLogonContract logon = this.messageCodec.ParseBody<P2PLogonContract>(message);
                 // The sender's peer address is stored under its own user ID, replacing any earlier
                 // entry for that user.
-                this.addressRegistry.lpaGqIVJHWn(message.Header.UserID, logon.P2PAddress);
-                if (logon.IsPublicIP)
-                {
-                    this.messageSender.Tag = logon.IsPublicIP;
-                }
+                this.addressRegistry.SetUserP2PAddress(message.Header.UserID, logon.P2PAddress);
                 return null;
             }
 
             if (message.Header.MessageType == this.messageTypes.ReqUserData)
             {
                 ReqUserDataContract reqUserData = this.messageCodec.ParseBody<ReqUserDataContract>(message);
-                UserData userData = this.userDirectory.Li6GqML8Mxm(reqUserData.FriendID);
+                UserData userData = this.userDirectory.GetUserData(reqUserData.FriendID);
                 MessageHeader header = this.messageCodec.CreateResponseHeader(message.Header);
                 // When the friend is not found, a reply is still built but its body is null; the
                 // requester must handle that case.
@@ -90,7 +86,7 @@ namespace App.P2PMessaging
             if (message.Header.MessageType == this.messageTypes.GetMyPublicIPE)
             {
                 MessageHeader header = this.messageCodec.CreateResponseHeader(message.Header);
-                IPEndPoint endPoint = this.addressRegistry.U9vGuqIVQct(message.Header.UserID);
+                IPEndPoint endPoint = this.addressRegistry.GetUserAddress(message.Header.UserID);
                 string endPointText = endPoint.ToString();
                 string ipAddress = endPoint.Address.ToString();
                 // For IPv6, IPEndPoint.ToString wraps the address in brackets, for example

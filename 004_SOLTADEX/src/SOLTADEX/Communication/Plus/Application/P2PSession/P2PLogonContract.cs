@@ -1,4 +1,3 @@
-using SOLTADEX.Communication.Server.Peer;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Basic;
 

@@ -2,6 +2,16 @@ namespace SOLTADEX.Communication.Plus.Application.P2PSession
 {
     public class PublicIPEResponseContract
     {
+        public PublicIPEResponseContract()
+        {
+        }
+
+        public PublicIPEResponseContract(string ip, int publicPort)
+        {
+            this.IP = ip;
+            this.PublicPort = publicPort;
+        }
+
         public string IP { get; set; }
 
         /// <summary>

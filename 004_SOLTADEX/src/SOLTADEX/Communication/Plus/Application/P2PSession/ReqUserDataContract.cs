@@ -1,4 +1,3 @@
-using SOLTADEX.Communication.Server.Peer;
 
 namespace SOLTADEX.Communication.Plus.Application.P2PSession
 {

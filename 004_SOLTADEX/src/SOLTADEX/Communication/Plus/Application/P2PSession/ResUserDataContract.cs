@@ -14,5 +14,11 @@ namespace SOLTADEX.Communication.Plus.Application.P2PSession
         public ResUserDataContract()
         {
         }
+
+        public ResUserDataContract(string userID, SOLTADEX.Communication.Basic.Server.UserManagement.P2PAddress address)
+        {
+            this.UserID = userID;
+            this.P2PAddress = address;
+        }
     }
 }
