@@ -26,6 +26,14 @@ using Relay;
 using Session.Gateway;
 using UserAuditing;
 using UserSessions2;
+using App.P2PMessaging;
+using ConnectionStatus;
+using QueryHandlers;
+using Sessions5;
+using SOLTADEX.Communication.Basic;
+using UserRegistry;
+using BroadcastGroups;
+using ErrorTexts;
 
 namespace ClientNetwork
 {
@@ -65,7 +73,7 @@ namespace ClientNetwork
         private UserSessionManager userSessionManager;
         private UserOnlineChecker onlineChecker;
         private ISessionService sessionService;
-        private IProtocolHandler protocolHandler;
+        private IInformationService protocolHandler;
         private DiscoveryBroadcaster discoveryBroadcaster;
         private int connectionLimit;
         private bool reconnectEnabled;
@@ -80,6 +88,16 @@ namespace ClientNetwork
         private bool useEncryption;
 
         #endregion Private Members
+
+        public ChatClient()
+        {
+            this.onlineChecker = new UserOnlineChecker();
+            this.messageCodec = new PacketCodec();
+            this.channelEntry = new ChannelEntry();
+            this.relayHandler = new RelayHandler();
+            this.mediaEngine = new MediaEngineHandle();
+            this.dynamicGroupService = new DynamicGroupService();
+        }
 
         #region Public Properties
 
@@ -149,7 +167,7 @@ namespace ClientNetwork
             return this.sessionService;
         }
 
-        public IProtocolHandler GetProtocolHandler()
+        public IInformationService GetProtocolHandler()
         {
             return this.protocolHandler;
         }
@@ -400,11 +418,11 @@ namespace ClientNetwork
             #endregion Create Private members
 
             this.userSessionManager = new UserSessionManager();
-            this.userSessionManager.SetRunMode(ConnectionStatus.Client);
+            this.userSessionManager.ServerMode = ServerMode.ReplaceOld;
             // The connection limit is used as the session survive span in seconds.
-            this.userSessionManager.SetSurviveSpanInSecs(this.connectionLimit);
-            this.userSessionManager.SetLogger(this.logger);
-            this.userSessionManager.SetConnectionServer(this.connectionServer);
+            this.userSessionManager.SurviveSpanInSecs = this.connectionLimit;
+            this.userSessionManager.Logger = this.logger;
+            this.userSessionManager.P2PServer = this.connectionServer;
             this.userSessionManager.Initialize();
             this.onlineChecker.SetUserManager(this.userSessionManager);
 
@@ -439,11 +457,11 @@ namespace ClientNetwork
 
             if (connectionHost == null)
             {
-                connectionHost = new DefaultConnectionHost();
+                connectionHost = new DefaultQueryHandler();
             }
 
             MessageDispatcher messageDispatcher = new MessageDispatcher();
-            messageDispatcher.SetSerializer(this.messageCodec);
+            messageDispatcher.SetMessageSerializer(this.messageCodec);
             messageDispatcher.SetLogger(this.logger);
             messageDispatcher.SetRequestHandler(this.channelEntry.GetIsRunning() ? this.relayHandler : connectionHost);
             messageDispatcher.SetMessageTypes(customizeMessageTypeRoom);
@@ -460,7 +478,7 @@ namespace ClientNetwork
             this.channelEntry.Initialize(this.connectionServer, this.channelEntry.GetIsRunning() ? this.relayHandler.Registry() : null, messageDispatcher.GetPollingWorker());
             this.protocolHandler = messageDispatcher;
 
-            P2PSessionHandler p2PSessionHandler = new P2PSessionHandler();
+            P2PMessageHandler p2PSessionHandler = new P2PMessageHandler();
             p2PSessionHandler.SetMessageTypes(p2PSessionMessageTypeRoom);
             p2PSessionHandler.SetSerializer(this.messageCodec);
             p2PSessionHandler.SetMessageChannel(messageHandler);
@@ -513,12 +531,12 @@ namespace ClientNetwork
             this.mediaEngine.SetOnlineChecker(this.onlineChecker);
             this.mediaEngine.Initialize();
 
-            this.dynamicGroupService.SetMessageTypes(dynamicGroupMessageTypeRoom);
-            this.dynamicGroupService.SetSerializer(this.messageCodec);
-            this.dynamicGroupService.SetMessageChannel(messageHandler);
-            this.dynamicGroupService.SetUserManager(this.userSessionManager);
-            this.dynamicGroupService.SetOnlineChecker(this.onlineChecker);
-            this.dynamicGroupService.SetGroupManager(null);
+            this.dynamicGroupService.MessageTypeRoom = dynamicGroupMessageTypeRoom;
+            this.dynamicGroupService.Serializer = this.messageCodec;
+            this.dynamicGroupService.ChannelHandler = messageHandler;
+            this.dynamicGroupService.UserManager = this.userSessionManager;
+            this.dynamicGroupService.ConnectionManager = this.onlineChecker;
+            this.dynamicGroupService.MemberDirectory = null;
             this.dynamicGroupService.Initialize();
 
             // Every handler built above must appear here, or its message types will never reach
@@ -526,7 +544,7 @@ namespace ClientNetwork
             IMessageHandler[] handlers = new IMessageHandler[] { userSessionHandler, messageDispatcher, messageRouter, p2PSessionHandler, this.mediaEngine, this.dynamicGroupService };
             // The handler order in the array is the order given to the resolver, so reordering it
             // can change which handler claims a message first.
-            ChainedDispatcher chainedDispatcher = new ChainedDispatcher(new ybZkRWHtQKaxOSjGL7C.ProcessorPipeline(new CachedProcessorResolver(handlers), true), eventFilter);
+            ChainedDispatcher chainedDispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(handlers), true), eventFilter);
             chainedDispatcher.SetLogger(this.logger);
             userSessionHandler.BuildDate = chainedDispatcher.GetNextHandler().GetBuildDate();
             // The result is compared with DateTime.Now, which is local time.
