@@ -504,7 +504,7 @@ internal abstract class TcpSessionServerBase : ClientConnection, ISendable, IRem
             return false;
         }
 
-        byte[] buffer = message.GetBytes();
+        byte[] buffer = message.ToBytes();
         // The limit applies to the serialized bytes, not the message object.
         if (buffer.Length > this.maxMessageSize)
         {

@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using ESBasic;
 using QueueDispatch;
+using SOLTADEX.Communication.Basic;
 namespace Networking
 {
     /// <summary>

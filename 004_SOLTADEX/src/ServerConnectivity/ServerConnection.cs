@@ -403,7 +403,7 @@ namespace ServerConnectivity
                 return;
             }
 
-            TransferedMessageContract2 dataContract = new TransferedMessageContract2(block.lywG9r0kerX(), list, requireDelivery, actionOnBusy);
+            TransferedMessageContract2 dataContract = new TransferedMessageContract2(block.ToBytes(), list, requireDelivery, actionOnBusy);
             // Multi-recipient traffic goes to the logon server with no application ID, which
             // routes it to each user's server.
             channel.RESGoseAnOt().Send((string)null, 1, Serializer.GetInstance().Serialize<TransferedMessageContract2>(dataContract), true, actionOnBusy);
@@ -415,14 +415,14 @@ namespace ServerConnectivity
        public bool SendToUser(string applicationID, Message block, string destUserID,
             bool requireDelivery, ActionTypeOnChannelIsBusy actionOnBusy)
         {
-            TransferedMessageContract dataContract = new TransferedMessageContract(block.lywG9r0kerX(), destUserID, requireDelivery, actionOnBusy);
+            TransferedMessageContract dataContract = new TransferedMessageContract(block.ToBytes(), destUserID, requireDelivery, actionOnBusy);
             bool result = channel.RESGoseAnOt().Send((string)null, 0, Serializer.GetInstance().Serialize<TransferedMessageContract>(dataContract), true, actionOnBusy);
             return result;
         }
         public bool SendDependentMessage(string applicationID, Message block, string destUserID,
             string token4RecordPosting, int discardPostingCount, bool dependOnPre)
         {
-            TransferedDependentMessageContract dmc = new TransferedDependentMessageContract(block.lywG9r0kerX(), destUserID, token4RecordPosting, discardPostingCount, dependOnPre);
+            TransferedDependentMessageContract dmc = new TransferedDependentMessageContract(block.ToBytes(), destUserID, token4RecordPosting, discardPostingCount, dependOnPre);
             // Dependent messages always use Continue when the channel is busy.
             bool result = channel.RESGoseAnOt().Send((string)null, 2, Serializer.GetInstance().Serialize<TransferedDependentMessageContract>(dmc), true, ActionTypeOnChannelIsBusy.Continue);
             return result;
@@ -434,7 +434,7 @@ namespace ServerConnectivity
         /// </summary>
         public bool SendSimpleRequest(string applicationID, Message block)
         {
-            return channel.RESGoseAnOt().Send((string)null, 3, block.lywG9r0kerX(), true, ActionTypeOnChannelIsBusy.Continue);
+            return channel.RESGoseAnOt().Send((string)null, 3, block.ToBytes(), true, ActionTypeOnChannelIsBusy.Continue);
 
         }
         /// <summary>

@@ -792,7 +792,7 @@ namespace Messaging.Client
         /// Screens messages from connections with no recorded status. Any other message kind passes
         /// through without a type check.
         /// </summary>
-        public bool ValidateMessage(IPEndPoint remoteIP, ConnectionStatus.MessageKind messageKind, Messages.Message basicRequest)
+        public bool ValidateMessage(IPEndPoint remoteIP, ConnectionStatus.MessageKind messageKind, Message basicRequest)
         {
             if (messageKind != ConnectionStatus.MessageKind.None)
             {
