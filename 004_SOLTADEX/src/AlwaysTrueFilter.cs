@@ -1,4 +1,4 @@
-using Messages3;
+using SOLTADEX.Communication.Basic;
 
 /// <summary>
 /// Matches every message, both directly and recursively.

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Messages3;
+using SOLTADEX.Communication.Basic;
 
 /// <summary>
 /// Passes a message only if every child passes it.

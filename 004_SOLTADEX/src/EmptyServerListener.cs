@@ -2,7 +2,7 @@ using System.Runtime.CompilerServices;
 using ESBasic.Loggers;
 using Routing;
 using EventFiltering;
-using Messages3;
+using SOLTADEX.Communication.Basic;
 
 /// <summary>
 /// Listener whose members do nothing: setters ignore their argument, CreateConnection returns a new

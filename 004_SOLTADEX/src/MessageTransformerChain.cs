@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using Messages3;
+using SOLTADEX.Communication.Basic;
 
 sealed class MessageTransformerChain: IMessageSink
 {
