@@ -9,7 +9,7 @@ namespace Serialization2
     /// <summary>
     /// Adds a session token and session lookup by ID to client options and a connection kind.
     /// </summary>
-    interface IMessageCodec : SOLTADEX.Communication.Basic.ClientOptions, Encoding2.ConnectionKind
+    interface IMessageCodec : jTrLam7WTZ6mnj6nwSq.ClientOptions, Encoding2.ConnectionKind
     {
         byte[] GetSessionToken();
         IParseResult ResolveSession(string sessionID);

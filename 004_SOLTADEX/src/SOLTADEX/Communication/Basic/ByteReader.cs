@@ -4,7 +4,7 @@ namespace SOLTADEX.Communication.Basic
 	/// What the transport reads with, taken from the codec: the binary header's version and fixed size,
 	/// and the header or whole message parsed from received bytes.
 	/// </summary>
-	internal interface ByteReader : ClientOptions
+	internal interface ByteReader
 	{
 		byte GetVersion();
 

@@ -6,7 +6,7 @@ namespace SOLTADEX.Communication.Basic
 	/// The contract codec both engines hand their messages to: it builds a message from a contract and
 	/// reads the contract back from a message's body.
 	/// </summary>
-	internal abstract class MessageCodec : ClientOptions
+	internal abstract class MessageCodec
 	{
 		private static int lastMessageID;
 
