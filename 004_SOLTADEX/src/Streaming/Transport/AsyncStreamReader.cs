@@ -11,7 +11,7 @@ using Licensing2;
 using Localization;
 using O5kQN876DOA15mwR9cc;
 using Su25hk72UJ9kNtWw8pG;
-using SOLTADEX.Communication.Basic;
+using TyrUnbt5vNGYHMI8HG5;
 using YC81hoHubybD2sVV90h;
 using daIgsm7GGwqK3N72hLj;
 using jTrLam7WTZ6mnj6nwSq;
