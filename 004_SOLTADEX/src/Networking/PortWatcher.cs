@@ -13,7 +13,7 @@ namespace Networking
         [MethodImpl(MethodImplOptions.NoInlining)]
         public PortWatcher(CbGeneric<Message> callback, int port)
         {
-            gN1xZyledu5(100, callback, port);
+            Initialize(100, callback, port);
         }
     }
 }

@@ -1,13 +1,13 @@
 namespace App.Security
 {
-    class UserAuthenticator : eSBstifVeeDOcybvlX2.IAuthenticator
+    class UserAuthenticator : global::Authentication.IAuthenticator
     {
         public bool VerifyUser(string userID, string password, string extraInfo, out string failureCause)
         {
             failureCause = null;
             return true;
         }
-        public string GetSessionToken(SOLTADEX.Communication.Basic.AgileIPE address,int mode ,string userID)
+        public string BuildReply(SOLTADEX.Communication.Basic.AgileIPE address,int mode ,string userID)
         {
             return null;
         }

@@ -5,17 +5,10 @@ using ESBasic;
 using ESBasic.Loggers;
 using System.Net;
 using BufferedReceive;
-using Communication.Hosting;
-using HostNetworking;
 using Licensing2;
 using Localization;
-using O5kQN876DOA15mwR9cc;
-using Su25hk72UJ9kNtWw8pG;
-using TyrUnbt5vNGYHMI8HG5;
-using YC81hoHubybD2sVV90h;
-using daIgsm7GGwqK3N72hLj;
-using jTrLam7WTZ6mnj6nwSq;
-using l5BZ1K7oLA57dfTLcRg;
+using SOLTADEX.Communication.Basic;
+using Sessions3;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 
 namespace Streaming.Transport
@@ -29,7 +22,7 @@ namespace Streaming.Transport
             return ConnectionMode.TCP;
         }
 
-        public override void SetCompressor(ClientOptions a)
+        public override void SetCompressor(MessageCodec a)
         {
             ByteReader b = a as ByteReader;
             if (b == null)
@@ -39,9 +32,9 @@ namespace Streaming.Transport
             byteReader = b;
         }
 
-        public override ClientOptions GetCompressor()
+        public override MessageCodec GetCompressor()
         {
-            return this.byteReader;
+            return (MessageCodec)this.byteReader;
         }
 
         internal override AsyncOperation CreateSession(NetworkStream a, IPEndPoint b)
@@ -74,11 +67,11 @@ namespace Streaming.Transport
             {
                 if (ex is IOException || ex is ObjectDisposedException)
                 {
-                    base.JHexADSujS3(a, DisconnectReason.NetworkInterrupted);
+                    base.DisconnectSession(a, DisconnectReason.NetworkInterrupted);
                 }
                 else
                 {
-                    ArxxAwQeL4R.Log(ex, ResourceCipher.ReadEmbeddedString(45174), ErrorLevel.High);
+                    logger.Log(ex, ResourceCipher.ReadEmbeddedString(45174), ErrorLevel.High);
                 }
             }
         }
@@ -96,7 +89,7 @@ namespace Streaming.Transport
             // parse.
             if (bytesRead <= 0)
             {
-                base.JHexADSujS3(xp, DisconnectReason.NetworkInterrupted);
+                base.DisconnectSession(xp, DisconnectReason.NetworkInterrupted);
                 return null;
             }
 
@@ -124,8 +117,8 @@ namespace Streaming.Transport
                 }
                 // The client is disconnected before the report is logged and raised, so it cannot
                 // send more data on this connection.
-                base.JHexADSujS3(xp, DisconnectReason.MessageInvalid);
-                ArxxAwQeL4R.Log(ResourceCipher.ReadEmbeddedString(40182), string.Format(ResourceCipher.ReadEmbeddedString(40210), xp.GetRemoteEndPoint(), reason), ResourceCipher.ReadEmbeddedString(45334), ErrorLevel.Standard);
+                base.DisconnectSession(xp, DisconnectReason.MessageInvalid);
+                logger.Log(ResourceCipher.ReadEmbeddedString(40182), string.Format(ResourceCipher.ReadEmbeddedString(40210), xp.GetRemoteEndPoint(), reason), ResourceCipher.ReadEmbeddedString(45334), ErrorLevel.Standard);
                 RaiseInvalidMessage(xp.GetRemoteEndPoint(), reason);
                 return null;
             }
@@ -137,8 +130,8 @@ namespace Streaming.Transport
                 if (header.GetBodyLength() > GetRetryCount())
                 {
                     string text = string.Format(ResourceCipher.ReadEmbeddedString(45490), header.GetBodyLength(), xp.GetRemoteEndPoint());
-                    ArxxAwQeL4R.Log(ResourceCipher.ReadEmbeddedString(45638), text, ResourceCipher.ReadEmbeddedString(45680), ErrorLevel.Standard);
-                    base.JHexADSujS3(xp, DisconnectReason.MessageInvalid);
+                    logger.Log(ResourceCipher.ReadEmbeddedString(45638), text, ResourceCipher.ReadEmbeddedString(45680), ErrorLevel.Standard);
+                    base.DisconnectSession(xp, DisconnectReason.MessageInvalid);
                     return null;
                 }
                 tmpBytes = NetworkUtil.ReadExactBytes(xp.GetStream(), header.GetBodyLength());
@@ -154,7 +147,7 @@ namespace Streaming.Transport
         {
             BufferedReceiver b = (BufferedReceiver)a.AsyncState;
             // Stops at once when the flag on the receiver is set, and starts no further read.
-            if (b.WG0BxEexifs())
+            if (b.IsClosed())
             {
                 return;
             }
@@ -169,19 +162,19 @@ namespace Streaming.Transport
                 {
                     // Here the next read is started before the packet is handed over, so receiving
                     // goes on while the message is processed.
-                    b.GetPortWatcher().wgJxZeNXJTo();
-                    if (!isDisposed && !b.WG0BxEexifs())
+                    b.GetPortWatcher().WaitUntilNotFull();
+                    if (!isDisposed && !b.IsClosed())
                     {
                         b.GetStream().BeginRead(b.ReceiveBuffer, 0, byteReader.GetFixedSize(), new AsyncCallback(EndAccept), b);
                     }
-                    b.GetPortWatcher().oLxxZnY96Dj(packet);
+                    b.GetPortWatcher().Enqueue(packet);
                 }
                 else
                 {
                     // Here the message is dispatched first, and the next read starts only after
                     // that and only when the condition allows it.
                     DispatchMessage(b, packet);
-                    if (!isDisposed && !b.WG0BxEexifs() && ShouldDropSession(b))
+                    if (!isDisposed && !b.IsClosed() && ShouldDropSession(b))
                     {
                         b.GetStream().BeginRead(b.ReceiveBuffer, 0, byteReader.GetFixedSize(), new AsyncCallback(EndAccept), b);
                     }
@@ -193,11 +186,11 @@ namespace Streaming.Transport
                 // treated as a network disconnect. Other errors are only logged.
                 if (ex is IOException || ex is ObjectDisposedException)
                 {
-                    JHexADSujS3(b, DisconnectReason.NetworkInterrupted);
+                    DisconnectSession(b, DisconnectReason.NetworkInterrupted);
                 }
                 else
                 {
-                    ArxxAwQeL4R.Log(ex, ResourceCipher.ReadEmbeddedString(45822), ErrorLevel.High);
+                    logger.Log(ex, ResourceCipher.ReadEmbeddedString(45822), ErrorLevel.High);
                 }
             }
         }
