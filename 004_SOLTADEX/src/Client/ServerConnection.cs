@@ -435,7 +435,7 @@ namespace Client
             groupTypes.Initialize();
             // All message type rooms must be initialized before the registry is built, and
             // RebuildKeys runs after the set is complete.
-            this.roomRegistry = new RoomRegistry(new MessageRoomBase[] { basicTypes, customizeTypes, fileTypes, p2pTypes, contactsTypes, groupTypes }, null);
+            this.roomRegistry = new RoomRegistry(new KeyAllocation.KeyRange[] { basicTypes, customizeTypes, fileTypes, p2pTypes, contactsTypes, groupTypes }, null);
             this.roomRegistry.RebuildKeys();
 
             this.userSessionManager = new UserSessionManager();

@@ -403,7 +403,7 @@ namespace Messaging3
             room6.Initialize();
             // The registry holds all six rooms, and keys are rebuilt only after each room has been
             // initialized.
-            this.roomRegistry = new RoomKeyManagement.RoomRegistry(new MessageRoomBase[] { room, room2, room3, room4, room5, room6 }, null);
+            this.roomRegistry = new RoomKeyManagement.RoomRegistry(new KeyAllocation.KeyRange[] { room, room2, room3, room4, room5, room6 }, null);
             this.roomRegistry.RebuildKeys();
             this.userSessionManager = new UserSessions2.UserSessionManager();
             this.userSessionManager.SetServerMode(ServerMode.Server);

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using MessageRelay;
 using System.Reflection;
-using QpeMpRVDeiIFPLL9lWE;
+using KeyAllocation;
 using JLRYVgVyYFYxU9fse4Z;
 using Resources;
 
@@ -11,10 +11,10 @@ namespace RoomKeyManagement
     class RoomRegistry : ConverterBase
     {
         private IDictionary<int, string> keyNames;
-                private List<MessageRoomBase> rooms;
-        public void SetRooms(List<MessageRoomBase> value)
+                private List<KeyRange> rooms;
+        public void SetRooms(List<KeyRange> value)
         {
-            rooms = value == null ? new List<MessageRoomBase>() : value;
+            rooms = value == null ? new List<KeyRange>() : value;
         }
 
         private MessageDispatcher sink;
@@ -27,13 +27,13 @@ namespace RoomKeyManagement
                 /// The room list is copied, so later changes to roomList have no effect. A null
                 /// roomList makes the List constructor throw.
                 /// </summary>
-                public RoomRegistry(IEnumerable<MessageRoomBase> roomList, MessageDispatcher dispatcher)
+                public RoomRegistry(IEnumerable<KeyRange> roomList, MessageDispatcher dispatcher)
         {
             keyNames = new Dictionary<int, string>();
-            rooms = new List<MessageRoomBase>();
+            rooms = new List<KeyRange>();
             sink = null;
 
-            rooms = new List<MessageRoomBase>(roomList);
+            rooms = new List<KeyRange>(roomList);
             sink = dispatcher;
         }
 
@@ -45,12 +45,12 @@ namespace RoomKeyManagement
         {
             for (int i = 0; i < rooms.Count; i++)
             {
-                MessageRoomBase room1 = rooms[i];
+                KeyRange room1 = rooms[i];
                 // Ranges use StartKey and MaxKeyValue as they stand at call time.
                 ESBasic.Collections.KeyScope scope1 = new ESBasic.Collections.KeyScope(room1.StartKey, room1.MaxKeyValue);
                 for (int j = i + 1; j < rooms.Count; j++)
                 {
-                    MessageRoomBase room2 = rooms[j];
+                    KeyRange room2 = rooms[j];
                     bool overlap = scope1.Intersect(new ESBasic.Collections.KeyScope(room2.StartKey, room2.MaxKeyValue));
                     if (!overlap)
                     {
@@ -61,7 +61,7 @@ namespace RoomKeyManagement
             }
 
             //添加Room类的名字.
-            foreach (MessageRoomBase room in rooms)
+            foreach (KeyRange room in rooms)
             {
                 Type type = room.GetType();
                 string className = ESBasic.Helpers.TypeHelper.GetClassSimpleName(type);
@@ -90,7 +90,7 @@ namespace RoomKeyManagement
             {
                 return;
             }
-            foreach (MessageRoomBase pushRoom in rooms)
+            foreach (KeyRange pushRoom in rooms)
             {
                 foreach (int key in pushRoom.PushKeyList)
                 {

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace Sessions6
 {
     /// <summary>
-    /// Builds and unpacks Messaging9.Message values. Each shorter Resolve overload leaves off
+    /// Builds and unpacks SOLTADEX.Communication.Basic.Message values. Each shorter Resolve overload leaves off
     /// trailing arguments, so pick the overload that matches the fields you actually have.
     /// </summary>
     internal interface IMessageSerializer : ClientOptions
@@ -15,12 +15,12 @@ namespace Sessions6
         /// The new() constraint means every body type read back here needs a public parameterless
         /// constructor.
         /// </summary>
-        TResult Create<TResult>(Messaging9.Message message) where TResult : class, new();
-        Messaging9.Message Resolve<TBody>(ChatMessages.DeviceKind kind, TBody body) where TBody : class;
-        Messaging9.Message Resolve<TBody>(string userID, int informationType, TBody body, string destUserID, int tag) where TBody : class;
-        Messaging9.Message Resolve<TBody>(string userID, int informationType, TBody body, string destUserID) where TBody : class;
-        Messaging9.Message Resolve<TBody>(string userID, int informationType, TBody body) where TBody : class;
-        Messaging9.Message Resolve(string userID, int informationType);
+        TResult Create<TResult>(SOLTADEX.Communication.Basic.Message message) where TResult : class, new();
+        SOLTADEX.Communication.Basic.Message Resolve<TBody>(ChatMessages.DeviceKind kind, TBody body) where TBody : class;
+        SOLTADEX.Communication.Basic.Message Resolve<TBody>(string userID, int informationType, TBody body, string destUserID, int tag) where TBody : class;
+        SOLTADEX.Communication.Basic.Message Resolve<TBody>(string userID, int informationType, TBody body, string destUserID) where TBody : class;
+        SOLTADEX.Communication.Basic.Message Resolve<TBody>(string userID, int informationType, TBody body) where TBody : class;
+        SOLTADEX.Communication.Basic.Message Resolve(string userID, int informationType);
         ChatMessages.DeviceKind MapDeviceKind(ChatMessages.DeviceKind kind);
 
     }
@@ -108,12 +108,12 @@ namespace Connections2
         void AddOnlineListener(MessageFiltering.IMessageFilter filter);
         [System.Runtime.CompilerServices.SpecialName]
         void RemoveOnlineListener(MessageFiltering.IMessageFilter filter);
-        Messaging9.Message Transform(Messaging9.Message message);
-        Messaging9.Message Wrap(Messaging9.Message message);
+        SOLTADEX.Communication.Basic.Message Transform(SOLTADEX.Communication.Basic.Message message);
+        SOLTADEX.Communication.Basic.Message Wrap(SOLTADEX.Communication.Basic.Message message);
         [System.Runtime.CompilerServices.SpecialName]
-        void AddStatusListener(ESBasic.CbGeneric<Messaging9.Message> handler);
+        void AddStatusListener(ESBasic.CbGeneric<SOLTADEX.Communication.Basic.Message> handler);
         [System.Runtime.CompilerServices.SpecialName]
-        void RemoveStatusListener(ESBasic.CbGeneric<Messaging9.Message> handler);
+        void RemoveStatusListener(ESBasic.CbGeneric<SOLTADEX.Communication.Basic.Message> handler);
 
     }
 }

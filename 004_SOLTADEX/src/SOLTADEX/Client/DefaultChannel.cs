@@ -501,7 +501,7 @@ namespace Soltadex.Client
 
             // Registers all six type rooms with the dispatcher, so each room's message types reach
             // the handlers above.
-            RoomRegistry roomRegistry = new RoomRegistry(new MessageRoomBase[] { basicTR, customizeTR, fileTR, p2pSessionTR, contactsTR, dynamicGroupTR }, _MsgDispatcher);
+            RoomRegistry roomRegistry = new RoomRegistry(new KeyAllocation.KeyRange[] { basicTR, customizeTR, fileTR, p2pSessionTR, contactsTR, dynamicGroupTR }, _MsgDispatcher);
             roomRegistry.RebuildKeys();
 
             MessageDispatch.MessageDispatcher dispatcher = new MessageDispatch.MessageDispatcher(new VersionedMessageHandler(new CachedRuleResolver(_MsgDispatcher), false), eventFilter);
@@ -975,7 +975,7 @@ namespace Soltadex.Client
             _MsgDispatcher.SetLogger(_agileLogger);
             _MsgDispatcher.StartEngine();
 
-            RoomRegistry roomRegistry = new RoomRegistry(new MessageRoomBase[] { basicTR, customizeTR, fileTR, p2pSessionTR, contactsTR, dynamicGroupTR }, _MsgDispatcher);
+            RoomRegistry roomRegistry = new RoomRegistry(new KeyAllocation.KeyRange[] { basicTR, customizeTR, fileTR, p2pSessionTR, contactsTR, dynamicGroupTR }, _MsgDispatcher);
             roomRegistry.RebuildKeys();
 
             MessageDispatch.MessageDispatcher dispatcher = new MessageDispatch.MessageDispatcher(new VersionedMessageHandler(new CachedRuleResolver(_MsgDispatcher), false), eventFilter);
