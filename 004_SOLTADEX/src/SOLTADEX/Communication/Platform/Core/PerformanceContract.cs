@@ -9,6 +9,17 @@ namespace SOLTADEX.Communication.Platform.Core
 	/// </summary>
     public class PerformanceContract
 	{
+		public PerformanceContract()
+		{
+		}
+
+		public PerformanceContract(float cpuUsage, float memoryUsage, int onlineCount)
+		{
+			this.CpuUsage = cpuUsage;
+			this.MemoryUsage = memoryUsage;
+			this.OnlineCount = onlineCount;
+		}
+
         /// <summary>
         /// CPU的使用率(保留 1 位小数，范围[0,100])
         /// </summary>

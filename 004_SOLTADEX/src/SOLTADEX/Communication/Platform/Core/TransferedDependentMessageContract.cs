@@ -11,6 +11,19 @@ namespace SOLTADEX.Communication.Platform.Core
     /// </summary>
     public class TransferedDependentMessageContract
     {
+        public TransferedDependentMessageContract()
+        {
+        }
+
+        public TransferedDependentMessageContract(byte[] msg, string destUserID, string token4RecordPosting, int discardPostingCount, bool dependOnPre)
+        {
+            this.Msg = msg;
+            this.DestUserID = destUserID;
+            this.Token4RecordPosting = token4RecordPosting;
+            this.DiscardPostingCount = discardPostingCount;
+            this.DependOnPre = dependOnPre;
+        }
+
 
         /// <summary>
         /// 消息

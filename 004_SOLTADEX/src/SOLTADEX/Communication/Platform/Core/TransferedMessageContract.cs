@@ -14,6 +14,18 @@ namespace SOLTADEX.Communication.Platform.Core
     /// </summary>
     public class TransferedMessageContract
     {
+        public TransferedMessageContract()
+        {
+        }
+
+        public TransferedMessageContract(byte[] msg, string destUserID, bool post, ActionTypeOnChannelIsBusy action)
+        {
+            this.Msg = msg;
+            this.DestUserID = destUserID;
+            this.Post = post;
+            this.Action = action;
+        }
+
         /// <summary>
         /// 消息
         /// </summary>

@@ -5,6 +5,15 @@ namespace SOLTADEX.Communication.Plus.Application.Basic
 	/// </summary>
 	public class KickOutContract
 	{
+		public KickOutContract()
+		{
+		}
+
+		public KickOutContract(string userBeKickedOut)
+		{
+			this.UserBeKickedOut = userBeKickedOut;
+		}
+
 		private string userBeKickedOut;
 
 		public string UserBeKickedOut

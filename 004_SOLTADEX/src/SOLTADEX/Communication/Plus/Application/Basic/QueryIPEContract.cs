@@ -5,6 +5,15 @@ namespace SOLTADEX.Communication.Plus.Application.Basic
 	/// </summary>
 	public class QueryIPEContract
 	{
+		public QueryIPEContract()
+		{
+		}
+
+		public QueryIPEContract(string userID)
+		{
+			this.UserID = userID;
+		}
+
 		private string userID;
 
 		public string UserID

@@ -5,6 +5,16 @@ namespace SOLTADEX.Communication.Plus.Application.Contacts
     /// </summary>
     public class ReqContactsContract
     {
+        public ReqContactsContract()
+        {
+        }
+
+        public ReqContactsContract(bool justOnline, string tag)
+        {
+            this.JustOnline = justOnline;
+            this.Tag = tag;
+        }
+
         /// <summary>
         /// 只获取在线的好友
         /// </summary>

@@ -4,6 +4,15 @@ namespace SOLTADEX.Communication.Plus.Application.CustomizeInfo
 {
     public class ResGetTimeContract
     {
+        public ResGetTimeContract()
+        {
+        }
+
+        public ResGetTimeContract(System.DateTime time)
+        {
+            this.Time = time;
+        }
+
         private  System.DateTime zdw4MyVaKQg;
 
 		public  System.DateTime Time

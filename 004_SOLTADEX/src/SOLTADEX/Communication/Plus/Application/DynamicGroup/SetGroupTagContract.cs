@@ -5,6 +5,16 @@ namespace SOLTADEX.Communication.Plus.Application.DynamicGroup
     /// </summary>
     public class SetGroupTagContract
     {
+        public SetGroupTagContract()
+        {
+        }
+
+        public SetGroupTagContract(string groupID, string tag)
+        {
+            this.GroupID = groupID;
+            this.Tag = tag;
+        }
+
         /// <summary>
         /// 群ID。
         /// </summary>
