@@ -1,5 +1,5 @@
 /// <summary>
-/// How a connection carries messages. Tcp (also named Default, TCP and Binary, and the default value)
+/// How a connection carries messages. Tcp (also named Default, TCP, Binary and Stream, and the default value)
 /// carries binary messages with the BeaconMessageType header over TCP, which server and client both
 /// choose; Text (also StreamSocket and Xml) carries text messages.
 /// </summary>
@@ -9,6 +9,7 @@ public enum ConnectionMode
 	Default = Tcp,
 	TCP = Tcp,
 	Binary = Tcp,
+	Stream = Tcp,
 	Text = 1,
 	StreamSocket = Text,
 	Xml = Text

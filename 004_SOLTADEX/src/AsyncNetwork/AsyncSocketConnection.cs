@@ -18,9 +18,9 @@ namespace AsyncNetwork
     {
         private ByteReader packetReader;
 
-        public override MessageType GetKind()
+        public override ConnectionMode GetKind()
         {
-            return MessageType.Stream;
+            return ConnectionMode.Stream;
         }
 
         public override void SetContext(Payload context)

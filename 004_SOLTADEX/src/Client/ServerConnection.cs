@@ -416,7 +416,7 @@ namespace Client
             // The channel reads keep-alive and TLS options only here. SetKeepAliveEnabled and
             // SetCredentials are not locked, but calling them after Initialize does not change the
             // running channel. Without credentials, default TlsOptions are used.
-            this.channel = ChannelFactory.CreateSslAuthenticator(MessageType.Tcp, this.keepAliveEnabled, options.Certificate(), options.Protocols(), options.RequireClientCertificate());
+            this.channel = ChannelFactory.CreateSslAuthenticator(ConnectionMode.Tcp, this.keepAliveEnabled, options.Certificate(), options.Protocols(), options.RequireClientCertificate());
 
             BasicMessageTypeRoom basicTypes = new BasicMessageTypeRoom();
             basicTypes.Initialize();

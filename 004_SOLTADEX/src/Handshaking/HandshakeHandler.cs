@@ -5,7 +5,6 @@ using ESBasic.Loggers;
 using SOLTADEX.Communication.Basic;
 using ConnectionStreaming;
 using PatternReading;
-using r52lJYZGSv74CHVagNJ;
 using RelayProtocol;
 using Resources;
 using tfvxOy5aMpcWiVcgpFP;
@@ -29,9 +28,9 @@ namespace Handshaking
         }
 
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
-        public override MessageType GetSettings()
+        public override ConnectionMode GetSettings()
         {
-            return MessageType.Text;
+            return ConnectionMode.Text;
         }
 
         [MethodImplAttribute(MethodImplOptions.NoInlining)]

@@ -11,9 +11,9 @@ namespace MessageSerialization
     class XmlMessageCodec : I9dEbXNGS4JuGqLPxVI.IMessageCodec, SOLTADEX.Communication.Basic.MessageCodec, JaJUjsZC8p47OPFkhvN.Payload, tfvxOy5aMpcWiVcgpFP.TextDecoder
     {
         private byte[] payloadBytes = null;
-                public override r52lJYZGSv74CHVagNJ.MessageType GetKind()
+                public override ConnectionMode GetKind()
         {
-            return r52lJYZGSv74CHVagNJ.MessageType.Xml;
+            return ConnectionMode.Xml;
         }
                 /// <summary>
                 /// The route built from the arguments also goes into the XML payload. The third

@@ -1,4 +1,3 @@
-using r52lJYZGSv74CHVagNJ;
 using JaJUjsZC8p47OPFkhvN;
 using Packets;
 using Dt6SZSWf2FBuh1OLPRg;
@@ -12,11 +11,11 @@ namespace Messaging2
     {
         
 
-			 public static ParseResult Create(MessageType type, Payload payload, int maxLength, string token)
+			 public static ParseResult Create(ConnectionMode type, Payload payload, int maxLength, string token)
         {
 			// Only Binary gets BinaryDatagramParser; every other type gets DatagramParser, which
 			// needs payload to be a MessageCodec.
-			bool useBinary = type == MessageType.Binary;
+			bool useBinary = type == ConnectionMode.Binary;
 			ParseResult vue;
 			if (useBinary)
 			{

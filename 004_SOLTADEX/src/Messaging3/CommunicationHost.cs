@@ -385,7 +385,7 @@ namespace Messaging3
             {
                 e = new Tls.TlsOptions();
             }
-            this.channel = App.Channels.ChannelFactory.CreateSslAuthenticator(MessageType.Tcp, this.useSsl, e.Certificate(), e.Protocols(), e.RequireClientCertificate());
+            this.channel = App.Channels.ChannelFactory.CreateSslAuthenticator(ConnectionMode.Tcp, this.useSsl, e.Certificate(), e.Protocols(), e.RequireClientCertificate());
             BasicMessageTypeRoom room = new BasicMessageTypeRoom();
             room.Initialize();
             this.logonMessageType = room.Logon;

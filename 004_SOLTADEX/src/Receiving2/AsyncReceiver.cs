@@ -5,7 +5,6 @@ using ESBasic;
 using ESBasic.Loggers;
 using hlObT5Zg6BDaOQ67xfn;
 using Identifiers2;
-using r52lJYZGSv74CHVagNJ;
 using Resources;
 using SOLTADEX.Communication.Basic;
 using W2QdXh53V5nU6c4Ri0N;
@@ -28,9 +27,9 @@ namespace Receiving2
         }
 
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
-        public override MessageType GetSettings()
+        public override ConnectionMode GetSettings()
         {
-            return MessageType.Stream;
+            return ConnectionMode.Stream;
         }
 
         [MethodImplAttribute(MethodImplOptions.NoInlining)]

@@ -14,8 +14,8 @@ namespace SocketSessions
     {
         private MessageCodec codec;
 
-        public override MessageType GetKind() {
-            return MessageType.Text;
+        public override ConnectionMode GetKind() {
+            return ConnectionMode.Text;
         }
         public override void SetContext(Payload context) {
             MessageCodec messageCodec = context as MessageCodec;

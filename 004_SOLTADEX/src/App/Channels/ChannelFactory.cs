@@ -16,13 +16,13 @@ namespace App.Channels
     /// </summary>
     internal static class ChannelFactory
     {
-        public static IChannel CreateSslAuthenticator(MessageType type,
+        public static IChannel CreateSslAuthenticator(ConnectionMode type,
                                                       bool useSsl,
                                                       X509Certificate2 certificate,
                                                       SslProtocols protocols,
                                                       bool checkCertificateRevocation)
         {
-            if (type == MessageType.Tcp)
+            if (type == ConnectionMode.Tcp)
             {
                 // TLS applies only to Tcp. For other types the certificate, protocols and
                 // revocation flag are ignored.
@@ -35,9 +35,9 @@ namespace App.Channels
             return new SocketSession();
         }
 
-        public static ClientConnection CreateConnectionState(MessageType type)
+        public static ClientConnection CreateConnectionState(ConnectionMode type)
         {
-            if (type == MessageType.Tcp)
+            if (type == ConnectionMode.Tcp)
                 return new AsyncReceiver();
 
             return new HandshakeHandler();

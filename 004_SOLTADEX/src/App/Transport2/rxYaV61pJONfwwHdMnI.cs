@@ -10,7 +10,7 @@ namespace App.Transport2
         private SOLTADEX.Communication.Basic.Engine.Tcp.StriveServer.ITextContractHelper contractHelper;
         public SOLTADEX.Communication.Basic.Engine.Tcp.StriveServer.ITextContractHelper GetContractHelper() { return contractHelper; }
         public void SetContractHelper(SOLTADEX.Communication.Basic.Engine.Tcp.StriveServer.ITextContractHelper helper) { contractHelper = helper; }
-        public override r52lJYZGSv74CHVagNJ.MessageType GetProtocol() { return r52lJYZGSv74CHVagNJ.MessageType.Text; }
+        public override ConnectionMode GetProtocol() { return ConnectionMode.Text; }
         public override void Initialize()
         {
             // The licence is checked only when auto-reconnect is off. A non-null status message

@@ -362,7 +362,7 @@ namespace Soltadex.Client
             _password = password;
 
             EventFilter eventFilter = new EventFilter();
-            _basic = ChannelFactory.CreateConnectionState(MessageType.Default);
+            _basic = ChannelFactory.CreateConnectionState(ConnectionMode.Default);
             // Retry count is 0 only when the paused flag and the P2P-server flag are both set;
             // otherwise it is 10.
             int retryCount = (_advanced.GetIsPaused() && _useP2PServer) ? 0 : 10;
@@ -850,7 +850,7 @@ namespace Soltadex.Client
             string sessionUserID = "";
 
             EventFilter eventFilter = new EventFilter();
-            _basic = ChannelFactory.CreateConnectionState(MessageType.Default);
+            _basic = ChannelFactory.CreateConnectionState(ConnectionMode.Default);
             int retryCount = (_advanced.GetIsPaused() && _useP2PServer) ? 0 : 10;
             _responseKey = new ResponseKey(retryCount, _heartbeatInterval);
             _responseKey.SetConnection(_basic);
