@@ -1,7 +1,26 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using App.Authentication;
+using BroadcastGroups;
+using Chat.Membership;
+using EventFilters;
+using InformationHandling;
+using Messaging.Handlers;
+using Messaging6;
+using MessageDispatch;
+using ProcessorCaching;
+using Resources;
+using Session.Gateway;
+using SOLTADEX.Communication.Basic;
+using SOLTADEX.Communication.Basic.Server.UserManagement;
+using SOLTADEX.Communication.Plus.Application.Basic;
+using Streaming.Transport;
+using UserSessions2;
 using SOLTADEX.Contracts;
 using SOLTADEX.CoursewareTransfer;
 using SOLTADEX.Paint;
@@ -38,6 +57,103 @@ namespace SOLTADEX.Tests
 			Assert.Equal(codes.Count, codes.Distinct().Count());
 			Assert.Equal(codes, Codes(new WBBroadcastTypes()));
 			Assert.DoesNotContain(0, codes);
+		}
+
+		// The engine's transport, user manager and logon handler wired as ChatClient.Initialize wires them
+		// (Initialize itself stops at the build-date check), on an ephemeral loopback port; the server's
+		// handlers see it as their ChatHost.
+		private class Engine : ChatHost, IDisposable
+		{
+			public PacketCodec Codec = new PacketCodec();
+			public BasicMessageTypeRoom Basic = new BasicMessageTypeRoom();
+			public AsyncStreamReader Server = new AsyncStreamReader();
+			public UserSessionManager Users = new UserSessionManager();
+
+			public Engine()
+			{
+				this.Basic.Initialize();
+				this.Users.ServerMode = ServerMode.ReplaceOld;
+				this.Users.P2PServer = this.Server;
+				this.Users.Initialize();
+				UserOnlineChecker checker = new UserOnlineChecker();
+				checker.SetUserManager(this.Users);
+				EventFilter filter = new EventFilter();
+				MessageHandlerBase channel = new MessageHandlerBase();
+				channel.SetUserManager(this.Users);
+				channel.SetEventFilter(filter);
+				channel.SetConnectionServer(this.Server);
+				UserVerifierAdapter authenticator = new UserVerifierAdapter();
+				authenticator.Initialize(null, this.Users, null);
+				UserSessionHandler logon = new UserSessionHandler { MessageTypes = this.Basic, Serializer = this.Codec, UserManager = this.Users, MessageChannel = channel, Authenticator = authenticator, OnlineChecker = checker };
+				logon.UserEndPointReported += (user, endPoint) => this.Server.BindUserToEndPoint(endPoint, user);
+				logon.Initialize();
+				this.Server.SetRemoteAddress("127.0.0.1");
+				this.Server.SetMaxRetries(0);
+				this.Server.SetRetryCount(SOLTADEX.GlobalUtil.MaxLengthOfMessage);
+				this.Server.SetCompressor(this.Codec);
+				this.Server.SetDispatcher(new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon }), true), filter));
+				this.Server.Initialize();
+			}
+
+			public int Port { get { return this.Server.Port; } }
+			public void Close() { this.Dispose(); }
+			public IInformationService GetProtocolHandler() { return null; }
+			public IUserManager GetConnectionInfo() { return this.Users; }
+			public IBroadcastHub GetRoomManager() { return null; }
+			public void SendSessionPacket(IContentProcessor contentProcessor, IUserOnlineService userOnlineService) { }
+
+			// A client that logs on over loopback and stays until disposed.
+			public TcpClient LogOn(string userID)
+			{
+				TcpClient tcp = new TcpClient();
+				tcp.ReceiveTimeout = 5000;
+				tcp.Connect(IPAddress.Loopback, this.Server.Port);
+				byte[] bytes = this.Codec.CreateMessage(userID, this.Basic.Logon, new ReqLogonContract("pw", userID, ResourceStringDecoder.DecodeResourceString(6310)), null).ToBytes();
+				tcp.GetStream().Write(bytes, 0, bytes.Length);
+				NetworkUtil.ReadExactBytes(tcp.GetStream(), BeaconMessageType.FixedSize);
+				return tcp;
+			}
+
+			public void Dispose()
+			{
+				this.Server.Dispose();
+				this.Users.Dispose();
+			}
+		}
+
+		[Fact]
+		public void TheFirstVideoJoinCreatesTheRoomAndAMemberWhoGoesIsTakenOutOfIt()
+		{
+			using (Engine engine = new Engine())
+			{
+				BlockingCollection<string> events = new BlockingCollection<string>();
+				ChatMembershipManager rooms = new ChatMembershipManager();
+				rooms.AttachServer(engine);
+				rooms.AddJoinedHandler((room, user, members, type) => events.Add("joined " + room + " " + user + " " + string.Join(",", members) + " " + type));
+				rooms.AddLeftHandler((room, user, members, type) => events.Add("left " + room + " " + user + " " + string.Join(",", members) + " " + type));
+
+				using (TcpClient ann = engine.LogOn("ann"))
+				using (TcpClient bob = engine.LogOn("bob"))
+				{
+					Assert.Null(rooms.GetGroupMembers(ChatType.Video, "r1"));
+					Assert.Equal(new[] { "ann" }, rooms.JoinGroup("ann", "r1", ChatType.Video));
+					Assert.Equal(new[] { "ann", "bob" }, rooms.JoinGroup("bob", "r1", ChatType.Video));
+					Assert.Equal(new[] { "ann", "bob" }, rooms.JoinGroup("bob", "r1", ChatType.Video));
+					Assert.Null(rooms.GetGroupMembers(ChatType.Audio, "r1"));
+					string e;
+					Assert.True(events.TryTake(out e, 1000)); Assert.Equal("joined r1 ann ann Video", e);
+					Assert.True(events.TryTake(out e, 1000)); Assert.Equal("joined r1 bob ann,bob Video", e);
+					Assert.False(events.TryTake(out e, 100));
+
+					bob.Close();
+					Assert.True(events.TryTake(out e, 5000), "no left event within 5 s"); Assert.Equal("left r1 bob ann Video", e);
+					Assert.Equal(new[] { "ann" }, rooms.GetGroupMembers(ChatType.Video, "r1"));
+
+					rooms.LeaveGroup("ann", "r1", ChatType.Video);
+					Assert.True(events.TryTake(out e, 1000)); Assert.Equal("left r1 ann  Video", e);
+					Assert.Null(rooms.GetGroupMembers(ChatType.Video, "r1"));
+				}
+			}
 		}
 	}
 }

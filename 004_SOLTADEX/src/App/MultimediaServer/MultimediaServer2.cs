@@ -14,7 +14,6 @@ namespace App.MultimediaServer
     using Soltadex.Server.Chat;
     using CoursewareTransfer.Client;
     using App.Devices;
-    using f0oUYlq2NQOL1qoifHe;
     using PropertySerialization;
 
     /// <summary>
@@ -64,14 +63,14 @@ namespace App.MultimediaServer
             this.coursewareTransferHandler.BindSession(this.chatHost);
             this.workManager = new WorkManager(System.Drawing.Size.Empty, this.infoTypes, engine.GetRoomManager() as Broadcasting2.Broadcaster, this.broadcastTypes, this.coursewareTransferHandler);
 
-            this.chatHost.Ud9BrUsnuKG().SomeOneConnected += this.OnUserConnected;
-            this.chatHost.Ud9BrUsnuKG().SomeOneDisconnected += this.OnUserDisconnected;
+            this.chatHost.GetConnectionInfo().SomeOneConnected += this.OnUserConnected;
+            this.chatHost.GetConnectionInfo().SomeOneDisconnected += this.OnUserDisconnected;
             this.chatSessionHandler.CustomMessageReceived += this.OnCustomizedMessageReceived;
             this.chatSessionHandler.ChatGroupJoined += this.OnSomeoneJoinChatGroup;
             this.chatSessionHandler.ChatGroupExited += this.OnSomeoneQuitChatGroup;
             this.chatSessionHandler.FrameDiscarded += this.OnFrameDiscarded;
             this.chatSessionHandler.InformationReceived += this.OnWebrtcMessageReceived;
-            this.chatHost.QR3BrfgVJLj().AddRelayHandler(this.OnPostFailed);
+            this.chatHost.GetProtocolHandler().AddRelayHandler(this.OnPostFailed);
         }
 
         internal ChatHost GetMediaHost() => chatHost;
@@ -166,7 +165,7 @@ namespace App.MultimediaServer
         public void SendAudioMessage(string receivedUserID, AudioMessage message)
         {
             byte[] b = Serializer.GetInstance().Serialize<AudioMessage>(message);
-            chatHost.QR3BrfgVJLj().H7eBga2dVFO(receivedUserID, infoTypes.AudioMessage, b, 10240);
+            chatHost.GetProtocolHandler().SendBlob(receivedUserID, infoTypes.AudioMessage, b, 10240);
         }
         public void SendCustomizedMessage(string receivedUserID, int msgType, byte[] msg, string tag)
         {
@@ -181,7 +180,7 @@ namespace App.MultimediaServer
                     MsgType = msgType,  Msg = msg, Tag = tag,
                 }; 
                 byte[] outMsg = Serializer.GetInstance().Serialize<CumtomMessageContract>(output);
-                chatHost.QR3BrfgVJLj().Send(receivedUserID, infoTypes.CumtomMessage, outMsg);
+                chatHost.GetProtocolHandler().Send(receivedUserID, infoTypes.CumtomMessage, outMsg);
                 break;
             }
         }
@@ -189,7 +188,7 @@ namespace App.MultimediaServer
         {
             // The caller's bytes and information type go out as given, with no serialization or
             // wrapping.
-            chatHost.QR3BrfgVJLj().Send(userID, informationType, message);
+            chatHost.GetProtocolHandler().Send(userID, informationType, message);
         }
         public void RefreshCoursewares(string workName)
         {
@@ -208,18 +207,18 @@ namespace App.MultimediaServer
         }
 
         public int Port { get { return chatHost.Port; } }
-        public int UserCount { get { return chatHost.Ud9BrUsnuKG().UserCount; } }
+        public int UserCount { get { return chatHost.GetConnectionInfo().UserCount; } }
         /// <summary>
         /// Online state is asked of the chat host on each call, so the answer reflects only the
         /// moment of the call.
         /// </summary>
         public bool IsUserOnLine(string userID)
         {
-            return chatHost.Ud9BrUsnuKG().IsUserOnLine(userID);
+            return chatHost.GetConnectionInfo().IsUserOnLine(userID);
         }
         public List<string> GetOnlineUserList()
         {
-            return chatHost.Ud9BrUsnuKG().GetOnlineUserList();
+            return chatHost.GetConnectionInfo().GetOnlineUserList();
         }
         public List<string> GetMultiChatMembers(SOLTADEX.Contracts.ChatType chatType, string groupID)
         {
@@ -246,9 +245,9 @@ namespace App.MultimediaServer
             // Each call with a non-null gateway builds a new hub from the current info types, user
             // manager and session handler.
             mediaDeviceHub = new MediaDeviceHub(infoTypes,
-                chatHost.Ud9BrUsnuKG(), gateway, chatHost.Gl6BrNOjaOb(), chatSessionHandler);
+                chatHost.GetConnectionInfo(), gateway, chatHost.GetAuthenticator(), chatSessionHandler);
             // The same hub instance is passed for both parameters.
-            chatHost.p0pBsJ7AXaW(mediaDeviceHub, mediaDeviceHub);
+            chatHost.SendSessionPacket(mediaDeviceHub, mediaDeviceHub);
         }
     }
 }

@@ -5,7 +5,6 @@ using SOLTADEX.Communication.Basic.Server.UserManagement;
 using System;
 using System.Collections.Generic;
 using SOLTADEX.Contracts;
-using f0oUYlq2NQOL1qoifHe;
 
 namespace Chat.Membership
 {
@@ -75,7 +74,7 @@ namespace Chat.Membership
             serverRef = server;
             // Subscribes once per call, so attaching twice would clear a dropped user twice; the
             // second pass finds nothing and raises no events.
-            serverRef.QueryFacade.SomeOneDisconnected += new CbGeneric<UserData, DisconnectReason>(QueryFacade_SomeOneDisconnected);
+            serverRef.GetConnectionInfo().SomeOneDisconnected += new CbGeneric<UserData, DisconnectReason>(QueryFacade_SomeOneDisconnected);
         }
 
         /// <summary>

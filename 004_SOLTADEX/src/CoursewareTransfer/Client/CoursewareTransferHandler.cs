@@ -6,7 +6,6 @@ using PropertySerialization;
 using Abstractions;
 using ESBasic;
 using ESBasic.Helpers;
-using f0oUYlq2NQOL1qoifHe;
 using g8GGFRNtKICexklR29D;
 using LSwgsDKItTn5GJxITfF;
 using SOLTADEX.CoursewareTransfer;
@@ -65,8 +64,8 @@ namespace CoursewareTransfer.Client
 			{
 				Directory.CreateDirectory(this.localDirectory);
 			}
-			this.chatHost.mobBrQ6O2Hd().FileRequestReceived += this.OnFileRequestReceived;
-			this.chatHost.mobBrQ6O2Hd().FileReceivingEvents.FileTransCompleted += this.OnFileTransCompleted;
+			this.chatHost.GetDataSender().FileRequestReceived += this.OnFileRequestReceived;
+			this.chatHost.GetDataSender().FileReceivingEvents.FileTransCompleted += this.OnFileTransCompleted;
 		}
 
 		private void OnFileTransCompleted(FileTransferInfo info)
@@ -94,7 +93,7 @@ namespace CoursewareTransfer.Client
 				return;
 			}
 			FileHelper.EnsureDirectoryExist(text);
-			((IMessageHandler)this.chatHost.mobBrQ6O2Hd()).BeginReceiveFile(fileID, text);
+			((IMessageHandler)this.chatHost.GetDataSender()).BeginReceiveFile(fileID, text);
 		}
 
 		public bool CanHandle(int messageType)
@@ -121,14 +120,14 @@ namespace CoursewareTransfer.Client
 			if (!this.IsUnderLocalDirectory(text) || !File.Exists(text))
 			{
 				string fileNameNoPath = FileHelper.GetFileNameNoPath(text);
-				this.chatHost.QR3BrfgVJLj().Send(sourceUserID, this.transferTypes.FileNotExistNotify, Encoding.UTF8.GetBytes(fileNameNoPath));
+				this.chatHost.GetProtocolHandler().Send(sourceUserID, this.transferTypes.FileNotExistNotify, Encoding.UTF8.GetBytes(fileNameNoPath));
 				return;
 			}
 			// The comment carries the relative path so the receiving side can rebuild the same
 			// folder layout.
 			string text2 = Comment4CoursewareTransfer.BuildComment(downloadFileContract.FileRelativePath, "");
 			string fileID;
-			((IRunnable)this.chatHost.mobBrQ6O2Hd()).BeginSendFile(sourceUserID, text, text2, out fileID);
+			((IRunnable)this.chatHost.GetDataSender()).BeginSendFile(sourceUserID, text, text2, out fileID);
 		}
 
 		public byte[] HandleQuery(string sourceUserID, int queryType, byte[] query)

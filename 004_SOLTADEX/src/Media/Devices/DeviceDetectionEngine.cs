@@ -5,7 +5,6 @@ using SOLTADEX;
 using SOLTADEX.Contracts;
 using App.Names;
 using Localization;
-using f0oUYlq2NQOL1qoifHe;
 
 namespace Media.Devices
 {
@@ -53,7 +52,7 @@ namespace Media.Devices
                     byte[] vessel = BitConverter.GetBytes(0);
                     foreach (string roomId in roomIdTable)
                     {                        
-                        this.chatHost.ForwardChannel.Send(roomId, typeInfo.ForceIFrameNotify, vessel);
+                        this.chatHost.GetProtocolHandler().Send(roomId, typeInfo.ForceIFrameNotify, vessel);
                     }
                 }
 
@@ -63,7 +62,7 @@ namespace Media.Devices
                     byte[] vessel = BitConverter.GetBytes(2);
                     foreach (string roomId in roomIdTable)
                     {
-                        this.chatHost.ForwardChannel.Send(roomId, typeInfo.ForceIFrameNotify, vessel);
+                        this.chatHost.GetProtocolHandler().Send(roomId, typeInfo.ForceIFrameNotify, vessel);
                     }
                 }
             }

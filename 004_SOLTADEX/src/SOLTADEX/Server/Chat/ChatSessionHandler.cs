@@ -116,7 +116,7 @@ namespace Soltadex.Server.Chat
             {
                 if (memberID != byWhom)
                 {
-                    this._server.GetCustomizeController().Send(memberID, _infoTypes.JoinChatGroupNotify, infoBytes, true, ActionTypeOnChannelIsBusy.Continue);
+                    this._server.GetProtocolHandler().Send(memberID, _infoTypes.JoinChatGroupNotify, infoBytes, true, ActionTypeOnChannelIsBusy.Continue);
                 }
             }
         }
@@ -138,7 +138,7 @@ namespace Soltadex.Server.Chat
             {
                 if (memberID != byWhom)
                 {
-                    this._server.GetCustomizeController().Send(memberID, _infoTypes.ExitChatGroupNotify, infoBytes, true, ActionTypeOnChannelIsBusy.Continue);
+                    this._server.GetProtocolHandler().Send(memberID, _infoTypes.ExitChatGroupNotify, infoBytes, true, ActionTypeOnChannelIsBusy.Continue);
                 }
             }
         }
@@ -178,7 +178,7 @@ namespace Soltadex.Server.Chat
                 SessionBuiltContract sbc = Serializer.GetInstance().Deserialize<SessionBuiltContract>(body, 0);
                 this._clientSessionManager.AddRelation(id, sbc.DestUserID);
 
-                bool destIsOnline = this._server.GetUserManager().IsUserOnLine(sbc.DestUserID);
+                bool destIsOnline = this._server.GetConnectionInfo().IsUserOnLine(sbc.DestUserID);
                 if (destIsOnline)
                 {
                     this._clientSessionManager.AddRelation(sbc.DestUserID, id);
@@ -318,7 +318,7 @@ namespace Soltadex.Server.Chat
                 first = frame.FrameIndex == 0;
             }
             
-            bool hasSent = this._server.GetCustomizeController().SendDiscardable(toUserID, _infoTypes.VideoFrameData, frameDataBytes, tag, fromUserID, unCompletedCount4Discard, !first.Value);
+            bool hasSent = this._server.GetProtocolHandler().SendInformation(toUserID, _infoTypes.VideoFrameData, frameDataBytes, tag, fromUserID, unCompletedCount4Discard, !first.Value);
 
             if (!hasSent)
             {
@@ -333,7 +333,7 @@ namespace Soltadex.Server.Chat
 
         public void SendAudioFrame(string fromUserID, string toUserID, byte[] micInfoBytes)
         {
-           bool hasSent=this._server.GetCustomizeController().SendDiscardable(toUserID, _infoTypes.AudioFrameData, micInfoBytes, Localization.ResourceCipher.ReadEmbeddedString(20348), fromUserID, SOLTADEX.Server.ServerAdvancedOptions.Singleton.UnCompletedCount4DiscardAudioFrame, false);
+           bool hasSent=this._server.GetProtocolHandler().SendInformation(toUserID, _infoTypes.AudioFrameData, micInfoBytes, Localization.ResourceCipher.ReadEmbeddedString(20348), fromUserID, SOLTADEX.Server.ServerAdvancedOptions.Singleton.UnCompletedCount4DiscardAudioFrame, false);
            if(!hasSent)
            {
             if (this.FrameDiscarded != null)
