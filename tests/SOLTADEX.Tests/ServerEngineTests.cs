@@ -20,6 +20,7 @@ using Resources;
 using Session.Gateway;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
+using SOLTADEX.Communication.Plus.Application;
 using SOLTADEX.Communication.Plus.Application.Basic;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
 using SOLTADEX.Communication.Plus.Application.DynamicGroup;
@@ -395,6 +396,42 @@ namespace SOLTADEX.Tests
 				PublicIPEResponseContract ipe = engine.Codec.ParseBody<PublicIPEResponseContract>(kim.Receive());
 				Assert.Equal("127.0.0.1", ipe.IP);
 				Assert.Equal(kim.Local.Port, ipe.PublicPort);
+			}
+		}
+	
+		[Fact]
+		public void BlobFragmentsAreJoinedBeforeTheHandlerSeesThem()
+		{
+			Recorder recorder = new Recorder();
+			using (Engine engine = new Engine(recorder, null, ServerMode.ReplaceOld))
+			using (Client client = new Client(engine, "lou"))
+			{
+				client.Logon("x");
+				client.Send(engine.Customize.BlobInformation, new BlobFragmentContract(1, 340, 0, new byte[] { 1, 2 }, false));
+				client.Send(engine.Customize.BlobInformation, new BlobFragmentContract(1, 340, 1, new byte[] { 3 }, true));
+				string seen;
+				Assert.True(recorder.Seen.TryTake(out seen, 5000));
+				Assert.Equal("lou 340 01-02-03", seen);
+			}
+		}
+
+		[Fact]
+		public void TheLogonControllerAnswersWhoIsOnline()
+		{
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
+			using (Client max = new Client(engine, "max"))
+			using (Client ned = new Client(engine, "ned"))
+			{
+				max.Logon("x");
+				ned.Logon("x");
+				max.Send(engine.Basic.QueryOnline, new QueryOnlineContract { UserID = "ned" });
+				Assert.True(engine.Codec.ParseBody<ResOnlineContract>(max.Receive()).Online);
+				max.Send(engine.Basic.QueryOnline, new QueryOnlineContract { UserID = "zoe" });
+				Assert.False(engine.Codec.ParseBody<ResOnlineContract>(max.Receive()).Online);
+				max.Send(engine.Basic.GetAllOnlineUsers, new ContactMessage());
+				List<string> users = engine.Codec.ParseBody<ResUsersContract>(max.Receive()).UserList;
+				users.Sort();
+				Assert.Equal(new[] { "max", "ned" }, users.ToArray());
 			}
 		}
 	}

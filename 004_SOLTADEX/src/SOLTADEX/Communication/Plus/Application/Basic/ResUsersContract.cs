@@ -18,6 +18,10 @@ namespace SOLTADEX.Communication.Plus.Application.Basic
 			}
 		}
 
+		public ResUsersContract()
+		{
+		}
+
 		/// <summary>
 		/// The given list is stored as is, not copied; null stays null.
 		/// </summary>
