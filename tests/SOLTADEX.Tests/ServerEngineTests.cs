@@ -434,5 +434,35 @@ namespace SOLTADEX.Tests
 				Assert.Equal(new[] { "max", "ned" }, users.ToArray());
 			}
 		}
+	
+		[Fact]
+		public void TheHeartBeatCheckerReportsOnlyUsersSilentLongerThanTheSurviveSpan()
+		{
+			HeartBeatChecker checker = new HeartBeatChecker { DetectSpanInSecs = 1, SurviveSpanInSecs = 1 };
+			BlockingCollection<string> timedOut = new BlockingCollection<string>();
+			checker.SomeOneTimeOuted += timedOut.Add;
+			checker.Initialize();
+			try
+			{
+				checker.RegisterOrActivate("quiet");
+				checker.RegisterOrActivate("busy");
+				checker.RegisterOrActivate("gone");
+				checker.Unregister("gone");
+				DateTime end = DateTime.Now.AddSeconds(2.5);
+				while (DateTime.Now < end)
+				{
+					checker.RegisterOrActivate("busy");
+					Thread.Sleep(200);
+				}
+				string user;
+				Assert.True(timedOut.TryTake(out user, 1000));
+				Assert.Equal("quiet", user);
+				Assert.False(timedOut.TryTake(out user, 100));
+			}
+			finally
+			{
+				checker.Stop();
+			}
+		}
 	}
 }
