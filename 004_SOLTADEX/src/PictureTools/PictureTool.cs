@@ -23,10 +23,10 @@ namespace PictureTools
 			{
 				// A null result, such as a cancelled dialog, adds nothing. Otherwise the dragged
 				// rectangle becomes the picture's bounds.
-				string fileToOpen = SOLTADEX.GlobalUtil.CursorHelper.GetFileToOpen(this.paintPanel.ParentWindow, Resources.ResourceStringDecoder.DecodeResourceString(20730));
+				string fileToOpen = SOLTADEX.GlobalUtil.UiDispatcher.GetFileToOpen(this.paintPanel.ParentWindow, Resources.ResourceStringDecoder.DecodeResourceString(20730));
 				if (fileToOpen != null)
 				{
-					SoltadexImage image = SOLTADEX.GlobalUtil.CursorHelper.LoadImage(fileToOpen);
+					SoltadexImage image = SOLTADEX.GlobalUtil.UiDispatcher.LoadImage(fileToOpen);
 					Rectangle rectangle = ESBasic.Geometry.GeometryHelper.CreateRectangle(this.startPoint, point);
 					this.page.NewView(new PictureView(rectangle, image));
 				}

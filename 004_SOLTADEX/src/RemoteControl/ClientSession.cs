@@ -738,15 +738,15 @@ namespace RemoteControl
                 if (messageType == 74)
                 {
                     GetZoomImageDataContract contract = JsonConvert.DeserializeObject<GetZoomImageDataContract>(msg);
-                    SoltadexImage image = SOLTADEX.GlobalUtil.ksDLwrT3m.ConvertBase64StringToImage(contract.ImageData4Base64);
+                    SoltadexImage image = SOLTADEX.GlobalUtil.UiDispatcher.ConvertBase64StringToImage(contract.ImageData4Base64);
                     if (image == null)
                     {
                         contract.ImageData4Base64 = "";
                     }
                     else
                     {
-                        SoltadexImage smallImage = SOLTADEX.GlobalUtil.ksDLwrT3m.Zoom(image, contract.MaxLength);
-                        contract.ImageData4Base64 = SOLTADEX.GlobalUtil.ksDLwrT3m.ConvertImageToBase64String(smallImage);
+                        SoltadexImage smallImage = SOLTADEX.GlobalUtil.UiDispatcher.Zoom(image, contract.MaxLength);
+                        contract.ImageData4Base64 = SOLTADEX.GlobalUtil.UiDispatcher.ConvertImageToBase64String(smallImage);
                     }
                     messageSender.UtSLfxopPp(client, messageType, contract);
                     return;
@@ -1661,7 +1661,7 @@ namespace RemoteControl
                 DateTime now = DateTime.Now;
                 string fileName = now.ToString("HH：mm : ss") + ".jpg";
 
-                SOLTADEX.GlobalUtil.ksDLwrT3m.SaveImage(image, Path.Combine(
+                SOLTADEX.GlobalUtil.UiDispatcher.SaveImage(image, Path.Combine(
                       Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), fileName));
                 base64StringImage = fileName;
             }

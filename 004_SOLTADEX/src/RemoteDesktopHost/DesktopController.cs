@@ -175,7 +175,7 @@ namespace RemoteDesktopHost
                 return;
 
             byte[] data = imageData;
-            SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract desktopFrameContract = new SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract(SOLTADEX.GlobalUtil.CursorHelper.GetCursorPosition(), data);
+            SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract desktopFrameContract = new SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract(SOLTADEX.GlobalUtil.UiDispatcher.GetCursorPosition(), data);
             byte[] frameBytes = Serializer.GetInstance().Serialize<SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract>(desktopFrameContract);
             this.meetingClient.SendVideoFrame(MultimediaDeviceType, this.ownerId, 0, 0, frameBytes);
         }
@@ -212,7 +212,7 @@ namespace RemoteDesktopHost
                 this.frameIndex++;
 
             byte[] data = key;
-            SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract desktopFrameContract = new SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract(SOLTADEX.GlobalUtil.CursorHelper.GetCursorPosition(), data);
+            SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract desktopFrameContract = new SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract(SOLTADEX.GlobalUtil.UiDispatcher.GetCursorPosition(), data);
             byte[] frameBytes = Serializer.GetInstance().Serialize<SOLTADEX.Passive.RemoteDesktop.DesktopFrameContract>(desktopFrameContract);
 
             if (this.guestCounter.ContainsCurrentKey() && !SOLTADEX.Passive.AdvancedOptions.GetInstance().UseOriginImage4Myself)

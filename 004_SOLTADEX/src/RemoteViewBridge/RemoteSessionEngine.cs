@@ -144,7 +144,7 @@ namespace RemoteViewBridge
                 // snapshot of the frame.
                 FrameMessage newFrameReceived = this.PendingFrame;
 
-                SoltadexImage image = SOLTADEX.GlobalUtil.ksDLwrT3m.ConstructARGB32Bitmap(newFrameReceived.uU5y8jRcFk(), newFrameReceived.yUYy5sZYTx().Width, newFrameReceived.yUYy5sZYTx().Height);
+                SoltadexImage image = SOLTADEX.GlobalUtil.UiDispatcher.ConstructARGB32Bitmap(newFrameReceived.uU5y8jRcFk(), newFrameReceived.yUYy5sZYTx().Width, newFrameReceived.yUYy5sZYTx().Height);
                 // Only frames tagged 43 carry a cursor position, and only
                 // DesktopConnector_NewFrameReceived2 sets one. The cursor is drawn before encoding
                 // so it is part of the image that is sent.
@@ -153,11 +153,11 @@ namespace RemoteViewBridge
                     Nullable<Point> cursorLocation = newFrameReceived.E2NyurR2oj();
                     if (cursorLocation.HasValue)
                     {
-                        SOLTADEX.GlobalUtil.ksDLwrT3m.DrawMouseCursorOnImage(image, cursorLocation.Value);
+                        SOLTADEX.GlobalUtil.UiDispatcher.DrawMouseCursorOnImage(image, cursorLocation.Value);
                     }
                 }
 
-                string base64 = SOLTADEX.GlobalUtil.ksDLwrT3m.ConvertImageToBase64String(image);
+                string base64 = SOLTADEX.GlobalUtil.UiDispatcher.ConvertImageToBase64String(image);
                 // An empty conversion result drops the frame without sending anything, and the
                 // slot is still freed.
                 if (string.IsNullOrEmpty(base64))
@@ -170,7 +170,7 @@ namespace RemoteViewBridge
                 contract.OwnerID = newFrameReceived.MvjyXwU1IC();
                 contract.Base64 = base64;
                 this.messageSender.UtSLfxopPp(this.watchEndPoint, newFrameReceived.MessageType, contract);
-                SOLTADEX.GlobalUtil.ksDLwrT3m.DiposeImage(image);
+                SOLTADEX.GlobalUtil.UiDispatcher.DiposeImage(image);
                 this.PendingFrame = null;
             }
             catch (Exception ex)
@@ -1103,7 +1103,7 @@ namespace RemoteViewBridge
             DynamicWhiteBoardConnector connector = this.whiteBoardConnectorManager.Get(destID);
             if (connector != null)
             {
-                return SOLTADEX.GlobalUtil.ksDLwrT3m.GetCurrentPageImage(connector);
+                return SOLTADEX.GlobalUtil.UiDispatcher.GetCurrentPageImage(connector);
             }
             return null;
         }

@@ -131,7 +131,7 @@ namespace ScreenCapture2
         private void InitCapturingRegionInner(int screenIndex, Rectangle? region, float remoteScale)
         {
             this.currentScreenIndex = screenIndex;
-            Rectangle screenBounds = CursorHelper.GetScreenBounds4Capture(this.currentScreenIndex);
+            Rectangle screenBounds = UiDispatcher.GetScreenBounds4Capture(this.currentScreenIndex);
             
             Console.WriteLine($"capture screen size: [{screenBounds.Width},{screenBounds.Height}]");
             this.desktopSize = screenBounds.Size;

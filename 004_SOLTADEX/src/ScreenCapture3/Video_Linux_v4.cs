@@ -31,7 +31,7 @@ namespace ScreenCapture3
             var rect = _region;
             // InternalUpdate reports back only through the _image field, so the check below reads
             // that field after this call returns.
-            CursorHelper.ActionOnUISync(new CbGeneric(InternalUpdate));
+            UiDispatcher.ActionOnUISync(new CbGeneric(InternalUpdate));
             // Zero means XGetImage returned no image, so nothing is copied and the region size is
             // reported instead.
             if (_image == IntPtr.Zero)

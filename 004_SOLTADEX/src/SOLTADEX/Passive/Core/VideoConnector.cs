@@ -604,7 +604,7 @@ namespace SOLTADEX.Passive.Core
             {
                 return null;
             }
-            return GlobalUtil.CursorHelper.ConstructARGB32Bitmap(this.currentImageData, this.VideoSize.Width, this.VideoSize.Height);
+            return GlobalUtil.UiDispatcher.ConstructARGB32Bitmap(this.currentImageData, this.VideoSize.Width, this.VideoSize.Height);
         }
     }
 }

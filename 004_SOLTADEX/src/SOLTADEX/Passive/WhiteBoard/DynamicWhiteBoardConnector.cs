@@ -781,7 +781,7 @@ namespace SOLTADEX.Passive.WhiteBoard
         {
             // The frame is read as ARGB32 at the connector's VideoSize, 4 bytes per pixel. For
             // example, 640x480 means 1,228,800 bytes.
-            SoltadexImage image = GlobalUtil.ksDLwrT3m.ConstructARGB32Bitmap(frame, this.backVideoConnector.VideoSize.Width, this.backVideoConnector.VideoSize.Height);
+            SoltadexImage image = GlobalUtil.UiDispatcher.ConstructARGB32Bitmap(frame, this.backVideoConnector.VideoSize.Width, this.backVideoConnector.VideoSize.Height);
             this.backVideoFrame = image;
             this.whiteBoardControl?.RefreshWhiteboard();
         }
