@@ -385,7 +385,7 @@ namespace Messaging3
             {
                 e = new Tls.TlsOptions();
             }
-            this.channel = App.Channels.ChannelFactory.CreateSslAuthenticator(MessageType.Tcp, this.useSsl, e.Certificate(), e.Protocols(), e.RequireClientCertificate());
+            this.channel = App.Channels.ChannelFactory.CreateSslAuthenticator(ConnectionMode.Tcp, this.useSsl, e.Certificate(), e.Protocols(), e.RequireClientCertificate());
             BasicMessageTypeRoom room = new BasicMessageTypeRoom();
             room.Initialize();
             this.logonMessageType = room.Logon;
@@ -403,7 +403,7 @@ namespace Messaging3
             room6.Initialize();
             // The registry holds all six rooms, and keys are rebuilt only after each room has been
             // initialized.
-            this.roomRegistry = new RoomKeyManagement.RoomRegistry(new MessageRoomBase[] { room, room2, room3, room4, room5, room6 }, null);
+            this.roomRegistry = new RoomKeyManagement.RoomRegistry(new KeyAllocation.KeyRange[] { room, room2, room3, room4, room5, room6 }, null);
             this.roomRegistry.RebuildKeys();
             this.userSessionManager = new UserSessions2.UserSessionManager();
             this.userSessionManager.SetServerMode(ServerMode.Server);
