@@ -19,6 +19,8 @@ using Session.Gateway;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Plus.Application.Basic;
+using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
+using StateModels;
 using Streaming.Transport;
 using UserSessions2;
 using SOLTADEX.Contracts;
@@ -68,10 +70,13 @@ namespace SOLTADEX.Tests
 			public BasicMessageTypeRoom Basic = new BasicMessageTypeRoom();
 			public AsyncStreamReader Server = new AsyncStreamReader();
 			public UserSessionManager Users = new UserSessionManager();
+			public CustomizeMessageTypeRoom Customize = new CustomizeMessageTypeRoom();
+			public MessageDispatcher Customizer = new MessageDispatcher();
 
-			public Engine()
+			public Engine(IConnectionHost host)
 			{
 				this.Basic.Initialize();
+				this.Customize.Initialize();
 				this.Users.ServerMode = ServerMode.ReplaceOld;
 				this.Users.P2PServer = this.Server;
 				this.Users.Initialize();
@@ -87,17 +92,24 @@ namespace SOLTADEX.Tests
 				UserSessionHandler logon = new UserSessionHandler { MessageTypes = this.Basic, Serializer = this.Codec, UserManager = this.Users, MessageChannel = channel, Authenticator = authenticator, OnlineChecker = checker };
 				logon.UserEndPointReported += (user, endPoint) => this.Server.BindUserToEndPoint(endPoint, user);
 				logon.Initialize();
+				this.Customizer.SetMessageSerializer(this.Codec);
+				this.Customizer.SetRequestHandler(host);
+				this.Customizer.SetMessageTypes(this.Customize);
+				this.Customizer.SetSender(channel);
+				this.Customizer.SetUserConnections(this.Users);
+				this.Customizer.SetUserOnlineChecker(checker);
+				this.Customizer.Initialize(ChannelState.ServerSide, 2);
 				this.Server.SetRemoteAddress("127.0.0.1");
 				this.Server.SetMaxRetries(0);
 				this.Server.SetRetryCount(SOLTADEX.GlobalUtil.MaxLengthOfMessage);
 				this.Server.SetCompressor(this.Codec);
-				this.Server.SetDispatcher(new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon }), true), filter));
+				this.Server.SetDispatcher(new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer }), true), filter));
 				this.Server.Initialize();
 			}
 
 			public int Port { get { return this.Server.Port; } }
 			public void Close() { this.Dispose(); }
-			public IInformationService GetProtocolHandler() { return null; }
+			public IInformationService GetProtocolHandler() { return this.Customizer; }
 			public IUserManager GetConnectionInfo() { return this.Users; }
 			public IBroadcastHub GetRoomManager() { return null; }
 			public void SendSessionPacket(IContentProcessor contentProcessor, IUserOnlineService userOnlineService) { }
@@ -124,7 +136,7 @@ namespace SOLTADEX.Tests
 		[Fact]
 		public void TheFirstVideoJoinCreatesTheRoomAndAMemberWhoGoesIsTakenOutOfIt()
 		{
-			using (Engine engine = new Engine())
+			using (Engine engine = new Engine(null))
 			{
 				BlockingCollection<string> events = new BlockingCollection<string>();
 				ChatMembershipManager rooms = new ChatMembershipManager();
