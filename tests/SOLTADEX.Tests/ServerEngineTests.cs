@@ -464,5 +464,26 @@ namespace SOLTADEX.Tests
 				checker.Stop();
 			}
 		}
+	
+		[Fact]
+		public void AKickedOutUserIsToldAndTakenOff()
+		{
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
+			using (Client oz = new Client(engine, "oz"))
+			using (Client pat = new Client(engine, "pat"))
+			{
+				oz.Logon("x");
+				pat.Logon("x");
+				Assert.Equal("connected oz", engine.NextEvent());
+				Assert.Equal("connected pat", engine.NextEvent());
+				oz.Send(engine.Basic.KickOut, new KickOutContract { UserBeKickedOut = "pat" });
+				Message notify = pat.Receive();
+				Assert.Equal(engine.Basic.BeingKickedOutNotify, notify.Header.MessageType);
+				Assert.Equal("oz", notify.Header.UserID);
+				Assert.Equal("disconnected pat BeingPushedOut", engine.NextEvent());
+				Assert.Throws<System.IO.IOException>(() => pat.Receive());
+				Assert.True(engine.Users.IsUserOnLine("oz"));
+			}
+		}
 	}
 }

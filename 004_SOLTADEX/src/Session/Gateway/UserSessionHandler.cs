@@ -87,7 +87,10 @@ namespace Session.Gateway
 			}
 			if (type == this.MessageTypes.KickOut)
 			{
+				// The user hears why before his connection is closed.
 				KickOutContract kick = this.Serializer.ParseBody<KickOutContract>(request);
+				Message notify = this.Serializer.CreateMessage<ContactMessage>(request.Header.UserID, this.MessageTypes.BeingKickedOutNotify, null, kick.UserBeKickedOut);
+				this.MessageChannel.SendMessage(true, notify, kick.UserBeKickedOut, ActionTypeOnChannelIsBusy.Continue);
 				this.UserManager.ForceUserOffline(kick.UserBeKickedOut, request.Header.UserID);
 			}
 			// A heartbeat needs no answer: the user manager saw it arrive.
