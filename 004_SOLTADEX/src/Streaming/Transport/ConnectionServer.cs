@@ -164,12 +164,24 @@ namespace Streaming.Transport
 				}
 				return;
 			}
-			this.listener.BeginAcceptTcpClient(new AsyncCallback(this.OnAccept), null);
-			client.NoDelay = true;
-			IPEndPoint endPoint = (IPEndPoint)client.Client.RemoteEndPoint;
-			AsyncOperation session = this.CreateSession(client.GetStream(), endPoint);
-			this.sessions[endPoint] = (ClientSession)session;
-			this.CloseSession(session);
+			try
+			{
+				this.listener.BeginAcceptTcpClient(new AsyncCallback(this.OnAccept), null);
+				client.NoDelay = true;
+				IPEndPoint endPoint = (IPEndPoint)client.Client.RemoteEndPoint;
+				AsyncOperation session = this.CreateSession(client.GetStream(), endPoint);
+				this.sessions[endPoint] = (ClientSession)session;
+				this.CloseSession(session);
+			}
+			catch (Exception ex)
+			{
+				// The listener was stopped, or the client went away before its session started.
+				client.Close();
+				if (!this.isDisposed)
+				{
+					this.logger.Log(ex, "ConnectionServer.OnAccept", ErrorLevel.Standard);
+				}
+			}
 		}
 
 		/// <summary>
