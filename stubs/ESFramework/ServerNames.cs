@@ -1,0 +1,121 @@
+// Stand-in: the communication framework's server-side names that 001's demo calls; written from 001's calls only.
+// Each hands on to 004's own engine and classes (licence state, authenticator, connection host); no second engine.
+using Authentication;
+using ESBasic;
+using InformationHandling;
+using SOLTADEX.Communication.Basic.Server.UserManagement;
+
+namespace ESPlus
+{
+	public static class GlobalUtil
+	{
+		/// <summary>
+		/// Stores the licensee where 004's licence checks read it; it grants nothing.
+		/// </summary>
+		public static void SetAuthorizedUser(string user, string key)
+		{
+			SOLTADEX.GlobalUtil.SetAuthorizedUser(user, key);
+		}
+	}
+}
+
+namespace ESPlus.Application.Basic.Server
+{
+	/// <summary>
+	/// The application's logon check, asked by the engine for each user that logs on.
+	/// </summary>
+	public interface IBasicHandler
+	{
+		bool VerifyUser(string systemToken, string userID, string password, out string failureCause);
+	}
+
+	/// <summary>
+	/// Hands the engine's logon check (004's IAuthenticator) to the application's handler.
+	/// </summary>
+	internal class BasicHandlerAuthenticator : IAuthenticator
+	{
+		private IBasicHandler basicHandler;
+
+		public BasicHandlerAuthenticator(IBasicHandler basicHandler)
+		{
+			this.basicHandler = basicHandler;
+		}
+
+		public bool VerifyUser(string clientType, string userID, string password, out string failureCause)
+		{
+			return this.basicHandler.VerifyUser(clientType, userID, password, out failureCause);
+		}
+	}
+}
+
+namespace ESPlus.Application.CustomizeInfo
+{
+	/// <summary>
+	/// The application's handler of customised information and queries.
+	/// </summary>
+	public interface ICustomizeHandler
+	{
+		void HandleInformation(string sourceUserID, int informationType, byte[] info);
+
+		byte[] HandleQuery(string sourceUserID, int informationType, byte[] info);
+	}
+
+	/// <summary>
+	/// Hands the engine's connection host (004's IConnectionHost) to the application's handler.
+	/// </summary>
+	internal class CustomizeHandlerHost : IConnectionHost
+	{
+		private ICustomizeHandler customizeHandler;
+
+		public CustomizeHandlerHost(ICustomizeHandler customizeHandler)
+		{
+			this.customizeHandler = customizeHandler;
+		}
+
+		public void HandleInformation(string sourceID, int informationType, byte[] info)
+		{
+			this.customizeHandler.HandleInformation(sourceID, informationType, info);
+		}
+
+		public byte[] HandleQuery(string sourceID, int informationType, byte[] info)
+		{
+			return this.customizeHandler.HandleQuery(sourceID, informationType, info);
+		}
+	}
+}
+
+namespace ESPlus.Application.Contacts.Server
+{
+	/// <summary>
+	/// Whether the engine tells a user's contacts when the user comes online and goes offline.
+	/// </summary>
+	public interface IContactsController
+	{
+		bool ContactsConnectedNotifyEnabled { set; }
+
+		bool ContactsDisconnectedNotifyEnabled { set; }
+	}
+}
+
+namespace ESFramework.Server.UserManagement
+{
+	/// <summary>
+	/// What the engine does when a user logs on again while still online: ForceNew drops the old connection.
+	/// </summary>
+	public enum RelogonMode
+	{
+		ForceNew
+	}
+
+	/// <summary>
+	/// The engine's online users: its relogon mode and its events of users coming and going.
+	/// </summary>
+	public interface IUserManager
+	{
+		RelogonMode RelogonMode { set; }
+
+		event CbGeneric<UserData> SomeOneConnected;
+
+		event CbGeneric<UserData, DisconnectReason> SomeOneDisconnected;
+	}
+}
