@@ -1,9 +1,16 @@
 // Stand-in: the communication framework's server-side names that 001's demo calls; written from 001's calls only.
-// Each hands on to 004's own engine and classes (licence state, authenticator, connection host); no second engine.
+// Each hands on to 004's own engine and classes (licence state, authenticator, connection host, user manager,
+// contacts registry); no second engine.
 using Authentication;
 using ESBasic;
+using ESFramework.Server.UserManagement;
+using ESPlus.Application.Basic.Server;
+using ESPlus.Application.Contacts.Server;
+using ESPlus.Application.CustomizeInfo;
 using InformationHandling;
+using OnlineUsers;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
+using UserSessions2;
 
 namespace ESPlus
 {
@@ -44,6 +51,14 @@ namespace ESPlus.Application.Basic.Server
 		public bool VerifyUser(string clientType, string userID, string password, out string failureCause)
 		{
 			return this.basicHandler.VerifyUser(clientType, userID, password, out failureCause);
+		}
+
+		/// <summary>
+		/// The framework's handler answers no query before logon.
+		/// </summary>
+		public string BuildReply(SOLTADEX.Communication.Basic.AgileIPE clientAddress, int queryType, string content)
+		{
+			return null;
 		}
 	}
 }
@@ -95,6 +110,19 @@ namespace ESPlus.Application.Contacts.Server
 
 		bool ContactsDisconnectedNotifyEnabled { set; }
 	}
+
+	/// <summary>
+	/// Contacts for the contacts controller: every online user is everyone's contact (004's OnlineUserService).
+	/// </summary>
+	public class DefaultContactsManager
+	{
+		internal OnlineUserService Registry = new OnlineUserService();
+
+		public ESFramework.Server.UserManagement.IUserManager UserManager
+		{
+			set { this.Registry.SetUserSource(((UserManagerOfEngine)value).Manager); }
+		}
+	}
 }
 
 namespace ESFramework.Server.UserManagement
@@ -117,5 +145,56 @@ namespace ESFramework.Server.UserManagement
 		event CbGeneric<UserData> SomeOneConnected;
 
 		event CbGeneric<UserData, DisconnectReason> SomeOneDisconnected;
+	}
+
+	/// <summary>
+	/// The engine's own user manager under the framework's names: its events are the engine's events.
+	/// </summary>
+	internal class UserManagerOfEngine : IUserManager
+	{
+		internal UserSessionManager Manager;
+
+		public UserManagerOfEngine(UserSessionManager manager)
+		{
+			this.Manager = manager;
+		}
+
+		/// <summary>
+		/// ForceNew, the one mode the framework names, is the engine's ReplaceOld.
+		/// </summary>
+		public RelogonMode RelogonMode
+		{
+			set { this.Manager.ServerMode = ServerMode.ReplaceOld; }
+		}
+
+		public event CbGeneric<UserData> SomeOneConnected
+		{
+			add { this.Manager.SomeOneConnected += value; }
+			remove { this.Manager.SomeOneConnected -= value; }
+		}
+
+		public event CbGeneric<UserData, DisconnectReason> SomeOneDisconnected
+		{
+			add { this.Manager.SomeOneDisconnected += value; }
+			remove { this.Manager.SomeOneDisconnected -= value; }
+		}
+	}
+}
+
+namespace ESPlus.Rapid
+{
+	public interface IRapidServerEngine
+	{
+		event CbGeneric<string, int, byte[], string> MessageReceived;
+
+		DefaultContactsManager ContactsManager { set; }
+
+		ESFramework.Server.UserManagement.IUserManager UserManager { get; }
+
+		IContactsController ContactsController { get; }
+
+		int Port { get; }
+
+		void Initialize(int port, ICustomizeHandler customizeHandler, IBasicHandler basicHandler);
 	}
 }

@@ -2,7 +2,7 @@ namespace OnlineUsers
 {
     using System.Collections.Generic;
 
-    using pmgaHvCHZxjucPnNI1b;
+    using SOLTADEX.Communication.Basic.Server.UserManagement;
 
     using UserRegistry;
     /// <summary>
