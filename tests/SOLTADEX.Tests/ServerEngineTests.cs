@@ -6,6 +6,8 @@ using System.Net.Sockets;
 using System.Threading;
 using Abstractions;
 using App.Authentication;
+using App.P2PMessaging;
+using DynamicGroupServer;
 using EventFilters;
 using InformationHandling;
 using ItemProviders;
@@ -18,8 +20,11 @@ using Resources;
 using Session.Gateway;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
+using SOLTADEX.Communication.Plus.Application;
 using SOLTADEX.Communication.Plus.Application.Basic;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
+using SOLTADEX.Communication.Plus.Application.DynamicGroup;
+using SOLTADEX.Communication.Plus.Application.P2PSession;
 using SOLTADEX.Server;
 using StateModels;
 using Streaming.Transport;
@@ -89,12 +94,17 @@ namespace SOLTADEX.Tests
 			public AsyncStreamReader Server = new AsyncStreamReader();
 			public UserSessionManager Users = new UserSessionManager();
 			public MessageDispatcher Customizer = new MessageDispatcher();
+			public DynamicGroupMessageTypeRoom Groups = new DynamicGroupMessageTypeRoom();
+			public DynamicGroupService GroupService = new DynamicGroupService();
+			public P2PSessionMessageTypeRoom P2P = new P2PSessionMessageTypeRoom();
 			public BlockingCollection<string> Events = new BlockingCollection<string>();
 
 			public Engine(IConnectionHost host, IUserVerifier verifier, ServerMode mode)
 			{
 				this.Basic.Initialize();
 				this.Customize.Initialize();
+				this.Groups.Initialize();
+				this.P2P.Initialize();
 				this.Users.ServerMode = mode;
 				this.Users.P2PServer = this.Server;
 				this.Users.Initialize();
@@ -119,7 +129,20 @@ namespace SOLTADEX.Tests
 				this.Customizer.SetUserConnections(this.Users);
 				this.Customizer.SetUserOnlineChecker(checker);
 				this.Customizer.Initialize(ChannelState.ServerSide, 2);
-				ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer }), true), filter);
+				this.GroupService.MessageTypeRoom = this.Groups;
+				this.GroupService.Serializer = this.Codec;
+				this.GroupService.UserManager = this.Users;
+				this.GroupService.ConnectionManager = checker;
+				this.GroupService.ChannelHandler = channel;
+				this.GroupService.Initialize();
+				P2PMessageHandler p2p = new P2PMessageHandler();
+				p2p.SetMessageTypes(this.P2P);
+				p2p.SetSerializer(this.Codec);
+				p2p.SetMessageChannel(channel);
+				p2p.SetUserManager(this.Users);
+				p2p.SetOnlineChecker(checker);
+				p2p.SetLogger(new ESBasic.Loggers.EmptyAgileLogger());
+				ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer, p2p, this.GroupService }), true), filter);
 				this.Server.SetRemoteAddress("127.0.0.1");
 				this.Server.SetMaxRetries(0);
 				this.Server.SetRetryCount(SOLTADEX.GlobalUtil.MaxLengthOfMessage);
@@ -148,6 +171,8 @@ namespace SOLTADEX.Tests
 			private Engine engine;
 			private TcpClient tcp = new TcpClient();
 			public string UserID;
+
+			public IPEndPoint Local { get { return (IPEndPoint)this.tcp.Client.LocalEndPoint; } }
 
 			public Client(Engine engine, string userID)
 			{
@@ -314,6 +339,99 @@ namespace SOLTADEX.Tests
 			{
 				Exception ex = Assert.Throws<Exception>(() => engine.Server.Initialize());
 				Assert.Equal(Localization.ResourceCipher.ReadEmbeddedString(43540), ex.Message);
+			}
+		}
+	
+		[Fact]
+		public void AGroupBroadcastReachesTheOtherMembersWhoHearOfJoinsAndOfflineGroupmates()
+		{
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
+			using (Client ann = new Client(engine, "ann"))
+			{
+				Client ben = new Client(engine, "ben");
+				ann.Logon("x");
+				ben.Logon("x");
+				BlockingCollection<string> heard = new BlockingCollection<string>();
+				engine.GroupService.BroadcastReceived += (from, group, type, content, tag) => heard.Add(from + " " + group + " " + type + " " + tag);
+				ann.Send(engine.Groups.JoinGroup, new GroupContract { GroupID = "g1" });
+				Assert.True(SpinWait.SpinUntil(() => engine.GroupService.GetGroupsOfUser("ann").Count == 1, 5000));
+				ben.Send(engine.Groups.JoinGroup, new GroupContract { GroupID = "g1" });
+				Message joined = ann.Receive();
+				Assert.Equal(engine.Groups.SomeoneJoinGroupNotify, joined.Header.MessageType);
+				Assert.Equal("ben", engine.Codec.ParseBody<GroupNotifyContract>(joined).UserID);
+
+				ben.Send(engine.Groups.Broadcast, new BroadcastContract2("g1", 77, new byte[] { 1, 2 }, "t"));
+				Message broadcast = ann.Receive();
+				Assert.Equal(engine.Groups.Broadcast, broadcast.Header.MessageType);
+				Assert.Equal(new byte[] { 1, 2 }, engine.Codec.ParseBody<BroadcastContract2>(broadcast).Content);
+				string e;
+				Assert.True(heard.TryTake(out e, 5000));
+				Assert.Equal("ben g1 77 t", e);
+
+				ben.Dispose();
+				Message offline = ann.Receive();
+				Assert.Equal(engine.Groups.GroupmateOfflineNotify, offline.Header.MessageType);
+				Assert.Equal(new[] { "g1" }, engine.GroupService.GetGroupsOfUser("ann").ToArray());
+			}
+		}
+	
+		[Fact]
+		public void TheP2PHandlerKeepsAUsersP2PAddressForOthersAndTellsHimHisPublicEndPoint()
+		{
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
+			using (Client jo = new Client(engine, "jo"))
+			using (Client kim = new Client(engine, "kim"))
+			{
+				jo.Logon("x");
+				kim.Logon("x");
+				jo.Send(engine.P2P.P2PLogon, new P2PLogonContract { P2PAddress = new P2PAddress("127.0.0.1", "127.0.0.1", 1, 2, 3, 4) });
+				Assert.True(SpinWait.SpinUntil(() => engine.Users.GetUserData("jo").P2PAddress != null, 5000));
+
+				kim.Send(engine.P2P.ReqUserData, new ReqUserDataContract { FriendID = "jo" });
+				ResUserDataContract data = engine.Codec.ParseBody<ResUserDataContract>(kim.Receive());
+				Assert.Equal("jo", data.UserID);
+				Assert.Equal(4, data.P2PAddress.PublicUdpPort);
+
+				kim.Send<ContactMessage>(engine.P2P.GetMyPublicIPE, null);
+				PublicIPEResponseContract ipe = engine.Codec.ParseBody<PublicIPEResponseContract>(kim.Receive());
+				Assert.Equal("127.0.0.1", ipe.IP);
+				Assert.Equal(kim.Local.Port, ipe.PublicPort);
+			}
+		}
+	
+		[Fact]
+		public void BlobFragmentsAreJoinedBeforeTheHandlerSeesThem()
+		{
+			Recorder recorder = new Recorder();
+			using (Engine engine = new Engine(recorder, null, ServerMode.ReplaceOld))
+			using (Client client = new Client(engine, "lou"))
+			{
+				client.Logon("x");
+				client.Send(engine.Customize.BlobInformation, new BlobFragmentContract(1, 340, 0, new byte[] { 1, 2 }, false));
+				client.Send(engine.Customize.BlobInformation, new BlobFragmentContract(1, 340, 1, new byte[] { 3 }, true));
+				string seen;
+				Assert.True(recorder.Seen.TryTake(out seen, 5000));
+				Assert.Equal("lou 340 01-02-03", seen);
+			}
+		}
+
+		[Fact]
+		public void TheLogonControllerAnswersWhoIsOnline()
+		{
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
+			using (Client max = new Client(engine, "max"))
+			using (Client ned = new Client(engine, "ned"))
+			{
+				max.Logon("x");
+				ned.Logon("x");
+				max.Send(engine.Basic.QueryOnline, new QueryOnlineContract { UserID = "ned" });
+				Assert.True(engine.Codec.ParseBody<ResOnlineContract>(max.Receive()).Online);
+				max.Send(engine.Basic.QueryOnline, new QueryOnlineContract { UserID = "zoe" });
+				Assert.False(engine.Codec.ParseBody<ResOnlineContract>(max.Receive()).Online);
+				max.Send(engine.Basic.GetAllOnlineUsers, new ContactMessage());
+				List<string> users = engine.Codec.ParseBody<ResUsersContract>(max.Receive()).UserList;
+				users.Sort();
+				Assert.Equal(new[] { "max", "ned" }, users.ToArray());
 			}
 		}
 	}
