@@ -16,6 +16,7 @@ using MessageDispatch;
 using ProcessorCaching;
 using Resources;
 using Session.Gateway;
+using Soltadex.Server.Chat;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Plus.Application.Basic;
@@ -122,7 +123,7 @@ namespace SOLTADEX.Tests
 				tcp.Connect(IPAddress.Loopback, this.Server.Port);
 				byte[] bytes = this.Codec.CreateMessage(userID, this.Basic.Logon, new ReqLogonContract("pw", userID, ResourceStringDecoder.DecodeResourceString(6310)), null).ToBytes();
 				tcp.GetStream().Write(bytes, 0, bytes.Length);
-				NetworkUtil.ReadExactBytes(tcp.GetStream(), BeaconMessageType.FixedSize);
+				Receive(tcp);
 				return tcp;
 			}
 
@@ -164,6 +165,66 @@ namespace SOLTADEX.Tests
 					rooms.LeaveGroup("ann", "r1", ChatType.Video);
 					Assert.True(events.TryTake(out e, 1000)); Assert.Equal("left r1 ann  Video", e);
 					Assert.Null(rooms.GetGroupMembers(ChatType.Video, "r1"));
+				}
+			}
+		}
+
+		private static byte[] Bytes<T>(T o) { return PropertySerialization.Serializer.GetInstance().Serialize<T>(o); }
+
+		private static T Body<T>(Engine engine, Message message)
+		{
+			return PropertySerialization.Serializer.GetInstance().Deserialize<T>(engine.Codec.ParseBody<BinaryInformationContract>(message).Content, 0);
+		}
+
+		private static Message Receive(TcpClient tcp)
+		{
+			BeaconMessageType header = BeaconMessageType.Parse(NetworkUtil.ReadExactBytes(tcp.GetStream(), BeaconMessageType.FixedSize), 0);
+			byte[] body = header.GetBodyLength() > 0 ? NetworkUtil.ReadExactBytes(tcp.GetStream(), header.GetBodyLength()) : null;
+			return new MessageBuffer(header, body, 0, null);
+		}
+
+		private static void Send(Engine engine, TcpClient tcp, string userID, int type, int informationType, byte[] info)
+		{
+			byte[] bytes = engine.Codec.CreateMessage(userID, type, new BinaryInformationContract(informationType, info), null).ToBytes();
+			tcp.GetStream().Write(bytes, 0, bytes.Length);
+		}
+
+		[Fact]
+		public void JoiningAVideoRoomIsAnnouncedToTheOthersAndARoomMessageReachesTheServer()
+		{
+			ChatSessionHandler handler = new ChatSessionHandler();
+			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
+			using (Engine engine = new Engine(new CompositeConnectionHost(handler)))
+			{
+				handler.Initialize(engine, types, new SOLTADEXConfiguration(), new App.Relations.RelationIndex(), null, null);
+				BlockingCollection<string> events = new BlockingCollection<string>();
+				handler.ChatGroupJoined += (type, user, room) => events.Add("joined " + type + " " + user + " " + room);
+				handler.ChatGroupExited += (type, user, room) => events.Add("exited " + type + " " + user + " " + room);
+				handler.CustomMessageReceived += (user, type, msg, tag) => events.Add("message " + user + " " + type + " " + BitConverter.ToString(msg) + " " + tag);
+
+				using (TcpClient ann = engine.LogOn("ann"))
+				using (TcpClient bob = engine.LogOn("bob"))
+				{
+					Send(engine, ann, "ann", engine.Customize.Request, types.RequestJoinChatGroup, Bytes(new ChatGroupContract("r1", ChatType.Video)));
+					Assert.Equal(new List<string> { "ann" }, Body<List<string>>(engine, Receive(ann)));
+					string e;
+					Assert.True(events.TryTake(out e, 5000)); Assert.Equal("joined Video ann r1", e);
+
+					Send(engine, bob, "bob", engine.Customize.Request, types.RequestJoinChatGroup, Bytes(new ChatGroupContract("r1", ChatType.Video)));
+					Assert.Equal(new List<string> { "ann", "bob" }, Body<List<string>>(engine, Receive(bob)));
+					Message notice = Receive(ann);
+					Assert.Equal(types.JoinChatGroupNotify, engine.Codec.ParseBody<BinaryInformationContract>(notice).InformationType);
+					Assert.Equal("bob", Body<ChatGroupNotifyContract>(engine, notice).UserID);
+					Assert.True(events.TryTake(out e, 5000)); Assert.Equal("joined Video bob r1", e);
+
+					Send(engine, ann, "ann", engine.Customize.InformationBySend, types.CumtomMessage, Bytes(new CumtomMessageContract { MsgType = 0, Msg = new byte[] { 1, 2 }, Tag = "r1" }));
+					Assert.True(events.TryTake(out e, 5000)); Assert.Equal("message ann 0 01-02 r1", e);
+
+					bob.Close();
+					Assert.True(events.TryTake(out e, 5000)); Assert.Equal("exited Video bob r1", e);
+					notice = Receive(ann);
+					Assert.Equal(types.ExitChatGroupNotify, engine.Codec.ParseBody<BinaryInformationContract>(notice).InformationType);
+					Assert.Equal(new List<string> { "ann" }, handler.GetChatGroupMembers(ChatType.Video, "r1"));
 				}
 			}
 		}
