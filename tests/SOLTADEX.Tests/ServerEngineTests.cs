@@ -188,6 +188,11 @@ namespace SOLTADEX.Tests
 				this.tcp.GetStream().Write(bytes, 0, bytes.Length);
 			}
 
+			public void Send(byte[] bytes)
+			{
+				this.tcp.GetStream().Write(bytes, 0, bytes.Length);
+			}
+
 			public Message Receive()
 			{
 				byte[] head = NetworkUtil.ReadExactBytes(this.tcp.GetStream(), BeaconMessageType.FixedSize);
@@ -483,6 +488,49 @@ namespace SOLTADEX.Tests
 				Assert.Equal("disconnected pat BeingPushedOut", engine.NextEvent());
 				Assert.Throws<System.IO.IOException>(() => pat.Receive());
 				Assert.True(engine.Users.IsUserOnLine("oz"));
+			}
+		}
+	
+		private class OfflineProcessor : IContentProcessor
+		{
+			public BlockingCollection<string> Seen = new BlockingCollection<string>();
+			public void ProcessInformation(string sourceID, string destID, int informationType, byte[] info) { this.Seen.Add(sourceID + ">" + destID + " " + informationType); }
+			public byte[] ProcessQuery(string sourceID, string destID, int informationType, byte[] query) { return new byte[] { 99 }; }
+		}
+
+		[Fact]
+		public void AQueryToAnOfflineUserIsAnsweredByTheContentProcessorAndAQueryBetweenUsersIsRelayedBothWays()
+		{
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
+			using (Client quin = new Client(engine, "quin"))
+			using (Client rex = new Client(engine, "rex"))
+			{
+				OfflineProcessor processor = new OfflineProcessor();
+				engine.Customizer.SetContentProcessor(processor);
+				quin.Logon("x");
+				rex.Logon("x");
+
+				quin.Send(engine.Customize.InformationBySend, new BinaryInformationContract(340, new byte[] { 1 }), "cam1");
+				string seen;
+				Assert.True(processor.Seen.TryTake(out seen, 5000));
+				Assert.Equal("quin>cam1 340", seen);
+				quin.Send(engine.Customize.Request, new BinaryInformationContract(340, new byte[] { 1 }), "cam1");
+				Message answer = quin.Receive();
+				Assert.Equal(engine.Customize.Response, answer.Header.MessageType);
+				Assert.Equal(new byte[] { 99 }, engine.Codec.ParseBody<BinaryInformationContract>(answer).Content);
+
+				quin.Send(engine.Customize.Request, new BinaryInformationContract(340, new byte[] { 5 }), "rex");
+				Message request = rex.Receive();
+				Assert.Equal(engine.Customize.Request, request.Header.MessageType);
+				Assert.Equal("quin", request.Header.UserID);
+				Message reply = engine.Codec.CreateMessage(engine.Codec.CreateResponseHeader(request.Header), new BinaryInformationContract(new byte[] { 6 }));
+				reply.Header.MessageType = engine.Customize.Response;
+				byte[] bytes = reply.ToBytes();
+				rex.Send(bytes);
+				Message relayed = quin.Receive();
+				Assert.Equal(engine.Customize.Response, relayed.Header.MessageType);
+				Assert.Equal(request.Header.MessageID, relayed.Header.MessageID);
+				Assert.Equal(new byte[] { 6 }, engine.Codec.ParseBody<BinaryInformationContract>(relayed).Content);
 			}
 		}
 	}
