@@ -228,5 +228,41 @@ namespace SOLTADEX.Tests
 				}
 			}
 		}
+
+		private class NoAudioTo : SOLTADEX.Server.IGuestFilter
+		{
+			public string Guest;
+			public List<string> Filter4Broadcast(MultimediaDeviceType type, string ownerID, List<string> guestList) { return guestList; }
+			public bool Filter(MultimediaDeviceType type, string ownerID, string guestID) { return !(type == MultimediaDeviceType.Microphone && guestID == this.Guest); }
+		}
+
+		[Fact]
+		public void TheChatHandlerLeavesWhiteboardWorkToThePaintRelayAndItsGuestFilterStopsAFrame()
+		{
+			ChatSessionHandler handler = new ChatSessionHandler();
+			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
+			using (Engine engine = new Engine(new CompositeConnectionHost(handler)))
+			{
+				handler.Initialize(engine, types, new SOLTADEXConfiguration(), new App.Relations.RelationIndex(), null, null);
+				Assert.True(handler.CanHandle(types.RequestJoinChatGroup));
+				Assert.False(handler.CanHandle(types.GetWhiteboardWork));
+				Assert.Equal(ESBasic.Security.SecurityHelper.MD5String("ann"), PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEXConfigurationContract>(handler.HandleQuery("ann", types.GetConfiguration, null), 0).Code);
+
+				handler.GuestFilter = new NoAudioTo { Guest = "bob" };
+				using (TcpClient ann = engine.LogOn("ann"))
+				using (TcpClient bob = engine.LogOn("bob"))
+				using (TcpClient cat = engine.LogOn("cat"))
+				{
+					Send(engine, ann, "ann", engine.Customize.InformationBySend, types.AudioFrameData2, Bytes(new SOLTADEX.Communication.Plus.Application.BlobAndTagContract(new byte[] { 3 }, "bob")));
+					Send(engine, ann, "ann", engine.Customize.InformationBySend, types.AudioFrameData2, Bytes(new SOLTADEX.Communication.Plus.Application.BlobAndTagContract(new byte[] { 4 }, "cat")));
+					Message frame = Receive(cat);
+					Assert.Equal(types.AudioFrameData, engine.Codec.ParseBody<BinaryInformationContract>(frame).InformationType);
+					Assert.Equal(new byte[] { 4 }, engine.Codec.ParseBody<BinaryInformationContract>(frame).Content);
+					Assert.Equal("ann", frame.Header.UserID);
+					bob.Client.ReceiveTimeout = 300;
+					Assert.Throws<System.IO.IOException>(() => Receive(bob));
+				}
+			}
+		}
 	}
 }
