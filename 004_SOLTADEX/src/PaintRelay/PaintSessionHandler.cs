@@ -3,11 +3,13 @@ using System.Threading.Tasks;
 using ESBasic;
 using PropertySerialization;
 using SOLTADEX.Paint;
+using Broadcasting2;
+using Messaging6;
 using BroadCast = SOLTADEX.Paint.WBBroadcastTypes;
 
 namespace PaintRelay
 {
-    class PaintSessionHandler : Abstractions.IRequestHandler, Hosting2.IConnectionHost
+    class PaintSessionHandler : Abstractions.IRequestHandler, InformationHandling.IConnectionHost
     {
         BroadCast broadcastTypes;
         int protocol;
@@ -15,8 +17,8 @@ namespace PaintRelay
         PaintHostBase resolver;
 
         Broadcaster wbClient2;
-        WBBroadcastEventClient wbClient;
-        public void Init(int argument1, BroadCast argument2, PaintHostBase argument3, Broadcaster argument4, WBBroadcastEventClient argument5)
+        IInformationService wbClient;
+        public void Init(int argument1, BroadCast argument2, PaintHostBase argument3, Broadcaster argument4, IInformationService argument5)
         {
             protocol = argument1;
             broadcastTypes = argument2;
@@ -176,7 +178,7 @@ namespace PaintRelay
 
             if (buffer.Length <= 2048)
             {
-                wbClient.Send(peerIP, this.protocol, buffer, 2048);
+                wbClient.SendBlob(peerIP, this.protocol, buffer, 2048);
             }
             else 
             {
@@ -185,7 +187,7 @@ namespace PaintRelay
         }
         void SendBroadcast(string destIP, byte[] buffer)
         {
-            wbClient.Send(destIP, this.protocol, buffer, 2048);
+            wbClient.SendBlob(destIP, this.protocol, buffer, 2048);
         }
 
         public byte[] HandleQuery(string peerIP, int protocol, byte[] data)

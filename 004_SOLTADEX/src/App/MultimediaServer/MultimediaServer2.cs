@@ -55,13 +55,16 @@ namespace App.MultimediaServer
             this.coursewareTransferHandler = new CoursewareTransferHandler();
             this.coursewareTransferHandler.TransferTypes = new SOLTADEX.CoursewareTransfer.CoursewareTransferTypes();
             this.coursewareTransferHandler.LocalDirectory = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Coursewares");
+            PaintRelay.PaintSessionHandler paintSessionHandler = new PaintRelay.PaintSessionHandler();
             App.Authentication.UserVerifierAdapter basicHandler = new App.Authentication.UserVerifierAdapter();
             basicHandler.Initialize(userVerifier, null, logger);
-            engine.Initialize(port, new InformationHandling.CompositeConnectionHost(this.chatSessionHandler, this.coursewareTransferHandler), basicHandler);
+            engine.Initialize(port, new InformationHandling.CompositeConnectionHost(this.chatSessionHandler, this.coursewareTransferHandler, paintSessionHandler), basicHandler);
 
-            this.chatSessionHandler.Initialize(this.chatHost, this.infoTypes, this.configStore.Configuration, relationIndex, engine.GetRoomManager(), logger);
+            this.chatSessionHandler.Initialize(this.chatHost, this.infoTypes, this.configStore.Configuration, relationIndex, this.chatHost.GetRoomManager(), logger);
             this.coursewareTransferHandler.BindSession(this.chatHost);
-            this.workManager = new WorkManager(System.Drawing.Size.Empty, this.infoTypes, engine.GetRoomManager() as Broadcasting2.Broadcaster, this.broadcastTypes, this.coursewareTransferHandler);
+            Broadcasting2.Broadcaster broadcaster = this.chatHost.GetRoomManager() as Broadcasting2.Broadcaster;
+            this.workManager = new WorkManager(System.Drawing.Size.Empty, this.infoTypes, broadcaster, this.broadcastTypes, this.coursewareTransferHandler);
+            paintSessionHandler.Init(this.infoTypes.GetWhiteboardWork, this.broadcastTypes, this.workManager, broadcaster, this.chatHost.GetProtocolHandler());
 
             this.chatHost.GetConnectionInfo().SomeOneConnected += this.OnUserConnected;
             this.chatHost.GetConnectionInfo().SomeOneDisconnected += this.OnUserDisconnected;
