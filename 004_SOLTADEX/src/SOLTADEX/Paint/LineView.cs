@@ -43,6 +43,13 @@ namespace SOLTADEX.Paint
         {
         }
 
+        public LineView(Point pt1, Point pt2, LineArrowStyle lineArrowStyle)
+        {
+            this.start = pt1;
+            this.end = pt2;
+            this.lineArrowStyle = lineArrowStyle;
+        }
+
         #endregion
 
         /// <summary>

@@ -66,6 +66,23 @@ namespace SOLTADEX.Paint
 		{
 		}
 
+		public PictureView(SoltadexImage image) : this(image, new Point(0, 0))
+		{
+		}
+
+		public PictureView(SoltadexImage image, Point location) : this(new Rectangle(location, image.Size), image)
+		{
+		}
+
+		/// <summary>
+		/// The picture keeps the image and its bytes, which are what goes over the network.
+		/// </summary>
+		public PictureView(Rectangle rectangle, SoltadexImage image) : base(rectangle)
+		{
+			this.img = image;
+			this.imgData = GlobalUtil.UiDispatcher.ConvertImageToBytes(image);
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void Draw(ISysRender g)
 		{

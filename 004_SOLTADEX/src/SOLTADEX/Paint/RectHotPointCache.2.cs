@@ -26,6 +26,25 @@ namespace SOLTADEX.Paint
         public Rectangle BotMid { get; set; }
 
         /// <summary>
+        /// The handles sit on the corners and the edge midpoints of the rectangle.
+        /// </summary>
+        public RectHotPointCache(Rectangle rectangle, bool lockRatio)
+        {
+            this.m_rectangle = rectangle;
+            this.m_lockRatio = lockRatio;
+            int midX = rectangle.Left + rectangle.Width / 2;
+            int midY = rectangle.Top + rectangle.Height / 2;
+            this.LeftTop = Handles.HandleHelper.GetHandleBounds(new Point(rectangle.Left, rectangle.Top));
+            this.RightTop = Handles.HandleHelper.GetHandleBounds(new Point(rectangle.Right, rectangle.Top));
+            this.LeftBot = Handles.HandleHelper.GetHandleBounds(new Point(rectangle.Left, rectangle.Bottom));
+            this.RightBot = Handles.HandleHelper.GetHandleBounds(new Point(rectangle.Right, rectangle.Bottom));
+            this.LeftMid = Handles.HandleHelper.GetHandleBounds(new Point(rectangle.Left, midY));
+            this.RightMid = Handles.HandleHelper.GetHandleBounds(new Point(rectangle.Right, midY));
+            this.TopMid = Handles.HandleHelper.GetHandleBounds(new Point(midX, rectangle.Top));
+            this.BotMid = Handles.HandleHelper.GetHandleBounds(new Point(midX, rectangle.Bottom));
+        }
+
+        /// <summary>
         /// Handles are tested in a fixed order, corners before edge midpoints, and the first match
         /// wins. Where a corner handle overlaps an edge handle, the corner is reported. Returns
         /// null when the point is on no handle.

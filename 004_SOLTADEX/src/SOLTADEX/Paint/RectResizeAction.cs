@@ -9,6 +9,18 @@ namespace SOLTADEX.Paint
     [Serializable]
     public class RectResizeAction : BaseResizeAction
     {
+        public RectResizeAction()
+        {
+        }
+
+        public RectResizeAction(IView view, RectHotPointPosition rectHotPointPosition, SOLTADEX.Passive.SoltadexCursor cursor)
+        {
+            this.Target = view;
+            this.ViewID = view.ID;
+            this.RectHotPointPosition = rectHotPointPosition;
+            this.Cursor = cursor;
+        }
+
         #region Property
         /// <summary>
         /// 改变了矩形的哪个点。

@@ -9,6 +9,17 @@ namespace SOLTADEX.Paint
     [Serializable]
     public class SinglePointResizeAction : BaseResizeAction
     {
+        public SinglePointResizeAction()
+        {
+        }
+
+        public SinglePointResizeAction(IView view, int singlePointIndex)
+        {
+            this.Target = view;
+            this.ViewID = view.ID;
+            this.SinglePointIndex = singlePointIndex;
+        }
+
         #region Property
 
         /// <summary>
