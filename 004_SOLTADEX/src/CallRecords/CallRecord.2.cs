@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using SQx2cQlWDVGtsNZFKMp;
 using Localization;
 
 namespace CallRecords
@@ -10,6 +9,14 @@ namespace CallRecords
 	/// </summary>
 	internal class CallRecord
 	{
+		public CallRecord(int callId, int messageType, CallKind kind)
+		{
+			this.messageType = messageType;
+			this.kind = kind;
+			this.startTime = DateTime.Now;
+			this.stopwatch = Stopwatch.StartNew();
+		}
+
 		internal void StopTimer()
 		{
 			stopwatch.Stop();

@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using SOLTADEX.Communication.Basic;
 using InformationHandling;
-using hcgyL6Kle6ENwcRC2vw;
 using UserRegistry;
 using SessionTracking;
-using SQx2cQlWDVGtsNZFKMp;
+using Authentication;
 
 namespace Relay
 {
@@ -94,7 +93,7 @@ namespace Relay
             return result;
         }
 
-        public string ExchangeToken(AgileIPE endPoint, int code, string token)
+        public string BuildReply(AgileIPE endPoint, int code, string token)
         {
             // Token exchanges are counted under -10006, separately from the -10000 login checks,
             // although both use CallKind.Verification.
@@ -103,7 +102,7 @@ namespace Relay
             string result;
             try
             {
-                result = authenticator.ExchangeToken(endPoint, code, token);
+                result = authenticator.BuildReply(endPoint, code, token);
             }
             catch
             {
@@ -171,7 +170,7 @@ namespace Relay
             return sessionRegistry;
         }
 
-        private SessionRegistry sessionRegistry;
+        private SessionRegistry sessionRegistry = new SessionRegistry();
 
         private IConnectionHost connectionHost;
 

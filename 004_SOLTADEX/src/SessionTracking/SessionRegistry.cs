@@ -4,12 +4,10 @@ using ESBasic.ObjectManagement.Managers;
 using CallRecords;
 using Statistics;
 using Counters;
-using SQx2cQlWDVGtsNZFKMp;
-using TDZ1w2lJo42Dd9jSynx;
 
 namespace SessionTracking
 {
-    internal class SessionRegistry : ManagerBase
+    internal class SessionRegistry
     {
         /// <summary>
         /// Opens a timed record for one call; the returned id must be handed to EndCall exactly
@@ -56,10 +54,10 @@ namespace SessionTracking
             return new CounterSnapshot();
         }
 
-        private SafeDictionary<int, CallStatistics> statistics;
+        private SafeDictionary<int, CallStatistics> statistics = new SafeDictionary<int, CallStatistics>();
 
         private int callIdSeed;
 
-        private SafeDictionary<int, CallRecord> activeCalls;
+        private SafeDictionary<int, CallRecord> activeCalls = new SafeDictionary<int, CallRecord>();
     }
 }

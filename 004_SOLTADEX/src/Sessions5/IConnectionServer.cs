@@ -32,6 +32,16 @@ namespace Sessions5
         void SetRetryCount(int maxLengthOfMessage);
         void SetCompressor(MessageCodec codec);
         void SetDispatcher(MessageDispatch.IMessageDispatcher dispatcher);
+        void SetSendBufferSize(int size);
+        void SetTimeout(int responseTimeout);
+        void SetWriteTimeout(int milliseconds);
+        void SetMaxBusyRetries(int retries);
+        void SetCompressed(bool compressed);
+        void SetEncrypted(bool encrypted);
+        void SetMaxMessageSize(int value);
+        int GetSessionCount();
+        int GetPoolCapacity();
+        string GetServiceName();
         void Initialize();
         void BindUserToEndPoint(IPEndPoint endPoint, string userID);
         bool SendMessage(IPEndPoint endPoint, Message message, ActionTypeOnChannelIsBusy action);

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading;
 using ESBasic.ObjectManagement;
 using CallRecords;
-using SQx2cQlWDVGtsNZFKMp;
 using Localization;
 
 namespace Statistics
@@ -12,6 +11,13 @@ namespace Statistics
 	/// </summary>
 	internal class CallStatistics
 	{
+		public CallStatistics(int messageType, CallKind kind)
+		{
+			this.count = messageType;
+			this.callKind = kind;
+			this.recentCalls = new CircleQueue<CallRecord>();
+		}
+
 		public int GetCount()
 		{
 			return count;

@@ -37,6 +37,12 @@ namespace Streaming.Transport
 		private int maxLengthOfMessage = SOLTADEX.GlobalUtil.MaxLengthOfMessage;
 		private int maxMessageSize = -1;
 		private int p2pState;
+		private int sendBufferSize;
+		private int responseTimeout;
+		private int writeTimeout = -1;
+		private int maxBusyRetries;
+		private bool compressed;
+		private bool encrypted;
 		private event CbGeneric<IPEndPoint> reset;
 
 		public event CbGeneric<IPEndPoint, string, ClientType> ConnectionBound;
@@ -124,6 +130,68 @@ namespace Streaming.Transport
 			return this.maxMessageSize;
 		}
 
+		/// <summary>
+		/// The send buffer of each accepted socket; zero or less keeps the system's size.
+		/// </summary>
+		public void SetSendBufferSize(int size)
+		{
+			this.sendBufferSize = size;
+		}
+
+		public void SetTimeout(int responseTimeout)
+		{
+			this.responseTimeout = responseTimeout;
+		}
+
+		/// <summary>
+		/// Milliseconds a write to a connection may block; -1 for no limit.
+		/// </summary>
+		public void SetWriteTimeout(int milliseconds)
+		{
+			this.writeTimeout = milliseconds;
+		}
+
+		public void SetMaxBusyRetries(int retries)
+		{
+			this.maxBusyRetries = retries;
+		}
+
+		public void SetCompressed(bool compressed)
+		{
+			this.compressed = compressed;
+		}
+
+		public void SetEncrypted(bool encrypted)
+		{
+			this.encrypted = encrypted;
+		}
+
+		public int GetSessionCount()
+		{
+			return this.sessions.Count;
+		}
+
+		public int GetPoolCapacity()
+		{
+			return this.sendBufferSize;
+		}
+
+		/// <summary>
+		/// The address the listener is bound to; null or empty for every address.
+		/// </summary>
+		public string GetServiceName()
+		{
+			return this.bindIP;
+		}
+
+		/// <summary>
+		/// True before Initialize and after Dispose: no listener accepts connections.
+		/// </summary>
+		public bool IsListenerMissing()
+		{
+			return this.listener == null || this.isDisposed;
+		}
+
 		public void SetDispatcher(IMessageDispatcher dispatcher)
 		{
 			this.dispatcher = dispatcher;
@@ -168,6 +236,11 @@ namespace Streaming.Transport
 			{
 				this.listener.BeginAcceptTcpClient(new AsyncCallback(this.OnAccept), null);
 				client.NoDelay = true;
+				if (this.sendBufferSize > 0)
+				{
+					client.SendBufferSize = this.sendBufferSize;
+				}
+				client.GetStream().WriteTimeout = this.writeTimeout <= 0 ? -1 : this.writeTimeout;
 				IPEndPoint endPoint = (IPEndPoint)client.Client.RemoteEndPoint;
 				AsyncOperation session = this.CreateSession(client.GetStream(), endPoint);
 				this.sessions[endPoint] = (ClientSession)session;
