@@ -293,6 +293,21 @@ namespace SOLTADEX.Tests
 		}
 
 		[Fact]
+		public void InformationTheServerSendsReachesTheUserFromTheServersOwnID()
+		{
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
+			using (Client client = new Client(engine, "hal"))
+			{
+				client.Logon("x");
+				engine.Customizer.Send("hal", 340, new byte[] { 3 });
+				Message sent = client.Receive();
+				Assert.Equal(engine.Customize.InformationBySend, sent.Header.MessageType);
+				Assert.Equal(Localization.ResourceCipher.ReadEmbeddedString(23612), sent.Header.UserID);
+				Assert.Equal(new byte[] { 3 }, engine.Codec.ParseBody<BinaryInformationContract>(sent).Content);
+			}
+		}
+
+		[Fact]
 		public void InformationToAnOnlineUserIsRelayedToHisConnection()
 		{
 			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
