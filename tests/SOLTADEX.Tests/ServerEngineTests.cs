@@ -302,7 +302,7 @@ namespace SOLTADEX.Tests
 				engine.Customizer.Send("hal", 340, new byte[] { 3 });
 				Message sent = client.Receive();
 				Assert.Equal(engine.Customize.InformationBySend, sent.Header.MessageType);
-				Assert.Equal(Localization.ResourceCipher.ReadEmbeddedString(23612), sent.Header.UserID);
+				Assert.Equal(ResourceStringDecoder.DecodeResourceString(23612), sent.Header.UserID);
 				Assert.Equal(new byte[] { 3 }, engine.Codec.ParseBody<BinaryInformationContract>(sent).Content);
 			}
 		}

@@ -559,7 +559,7 @@ namespace Messaging6
 
 		public void Send(string a, int b, byte[] c)
 		{
-			Message req = this.messageSerializer.CreateMessage<BinaryInformationContract>(Localization.ResourceCipher.ReadEmbeddedString(23612), this.messageTypes.InformationBySend, new BinaryInformationContract(b, c), a);
+			Message req = this.messageSerializer.CreateMessage<BinaryInformationContract>(Resources.ResourceStringDecoder.DecodeResourceString(23612), this.messageTypes.InformationBySend, new BinaryInformationContract(b, c), a);
 			this.sender.SendMessage(false, req, a, ActionTypeOnChannelIsBusy.Continue);
 		}
 
@@ -574,7 +574,7 @@ namespace Messaging6
 			{
 				throw new Exception(string.Format("用户{0}不在线。", a));
 			}
-			Message req = this.messageSerializer.CreateMessage<BinaryInformationContract>(Localization.ResourceCipher.ReadEmbeddedString(23612), this.messageTypes.InformationNeedAck, new BinaryInformationContract(b, c), a);
+			Message req = this.messageSerializer.CreateMessage<BinaryInformationContract>(Resources.ResourceStringDecoder.DecodeResourceString(23612), this.messageTypes.InformationNeedAck, new BinaryInformationContract(b, c), a);
 			this.sender.SendMessage(false, req, a, ActionTypeOnChannelIsBusy.Continue);
 			this.responseQueue.PickupResponse(this.messageTypes.Ack, req.Header.MessageID);
 		}
@@ -586,7 +586,7 @@ namespace Messaging6
 			{
 				throw new Exception(string.Format("用户{0}不在线。", a));
 			}
-			Message req = this.messageSerializer.CreateMessage<BinaryInformationContract>(Localization.ResourceCipher.ReadEmbeddedString(23612), this.messageTypes.InformationNeedAck, new BinaryInformationContract(b, c), a);
+			Message req = this.messageSerializer.CreateMessage<BinaryInformationContract>(Resources.ResourceStringDecoder.DecodeResourceString(23612), this.messageTypes.InformationNeedAck, new BinaryInformationContract(b, c), a);
 			// The callback is registered before sending, so an ack that arrives very quickly still
 			// finds it.
 			this.responseQueue.RegisterCallback(this.messageTypes.Ack, req.Header.MessageID, delegate(Exception ex, Message r, object st)
@@ -613,7 +613,7 @@ namespace Messaging6
 			{
 				msgType = this.messageTypes.InformationByPost;
 			}
-			Message req = this.messageSerializer.CreateMessage<BinaryInformationContract>(Localization.ResourceCipher.ReadEmbeddedString(23612), msgType, new BinaryInformationContract(b, c), a);
+			Message req = this.messageSerializer.CreateMessage<BinaryInformationContract>(Resources.ResourceStringDecoder.DecodeResourceString(23612), msgType, new BinaryInformationContract(b, c), a);
 			return this.sender.SendMessage(waitAck, req, a, action);
 		}
 
@@ -630,7 +630,7 @@ namespace Messaging6
 			{
 				throw new Exception(string.Format("用户{0}不在线。", a));
 			}
-			Message req = this.messageSerializer.CreateMessage<BinaryInformationContract>(Localization.ResourceCipher.ReadEmbeddedString(23612), this.messageTypes.Request, new BinaryInformationContract(b, c), a);
+			Message req = this.messageSerializer.CreateMessage<BinaryInformationContract>(Resources.ResourceStringDecoder.DecodeResourceString(23612), this.messageTypes.Request, new BinaryInformationContract(b, c), a);
 			this.sender.SendMessage(false, req, a, ActionTypeOnChannelIsBusy.Continue);
 			// Waits for the response that has the same message id as this request.
 			Message response = this.responseQueue.PickupResponse(this.messageTypes.Response, req.Header.MessageID);
@@ -651,7 +651,7 @@ namespace Messaging6
 			{
 				throw new Exception(string.Format("用户{0}不在线。", a));
 			}
-			Message req = this.messageSerializer.CreateMessage<BinaryInformationContract>(Localization.ResourceCipher.ReadEmbeddedString(23612), this.messageTypes.Request, new BinaryInformationContract(b, c), a);
+			Message req = this.messageSerializer.CreateMessage<BinaryInformationContract>(Resources.ResourceStringDecoder.DecodeResourceString(23612), this.messageTypes.Request, new BinaryInformationContract(b, c), a);
 			// Registered before the send, for the same reason as in SendWithAckCallback. A reply
 			// with no body is reported as a ChannelException.
 			this.responseQueue.RegisterCallback(this.messageTypes.Response, req.Header.MessageID, delegate(Exception ex, Message r, object st)
@@ -695,7 +695,7 @@ namespace Messaging6
 			}
 			else
 			{
-				Message req = this.messageSerializer.CreateMessage<ContactMessage>(Localization.ResourceCipher.ReadEmbeddedString(23612), this.messageTypes.GetClientTimeRequest, null, a);
+				Message req = this.messageSerializer.CreateMessage<ContactMessage>(Resources.ResourceStringDecoder.DecodeResourceString(23612), this.messageTypes.GetClientTimeRequest, null, a);
 				this.sender.SendMessage(false, req, a, ActionTypeOnChannelIsBusy.Continue);
 				Message response = this.responseQueue.PickupResponse(this.messageTypes.GetClientTimeResponse, req.Header.MessageID);
 				ResGetTimeContract resBic = this.messageSerializer.ParseBody<ResGetTimeContract>(response);
@@ -759,7 +759,7 @@ namespace Messaging6
 							// The final flag marks the last fragment, after which the receiver's
 							// assembler returns the whole payload.
 							BlobFragmentContract fragmentInfo = new BlobFragmentContract(blobTransNo, b, i, data, i == count - 1);
-							Message req = this.messageSerializer.CreateMessage<BlobFragmentContract>(Localization.ResourceCipher.ReadEmbeddedString(23612), msgType, fragmentInfo, a);
+							Message req = this.messageSerializer.CreateMessage<BlobFragmentContract>(Resources.ResourceStringDecoder.DecodeResourceString(23612), msgType, fragmentInfo, a);
 							// Only the last fragment carries the caller's id, because that is the
 							// fragment on which the receiver completes the transfer.
 							bool flag7 = i == count - 1 && mid != null;
