@@ -264,5 +264,20 @@ namespace SOLTADEX.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void AnOwnerWhoseFramesWereDroppedIsAskedForAKeyFrame()
+		{
+			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
+			using (Engine engine = new Engine(null))
+			using (TcpClient ann = engine.LogOn("ann"))
+			using (Media.Devices.DeviceDetectionEngine recovery = new Media.Devices.DeviceDetectionEngine(engine, types, null))
+			{
+				recovery.RegisterDevice(MultimediaDeviceType.Desktop, "ann", "bob");
+				Message request = Receive(ann);
+				Assert.Equal(types.ForceIFrameNotify, engine.Codec.ParseBody<BinaryInformationContract>(request).InformationType);
+				Assert.Equal(BitConverter.GetBytes(2), engine.Codec.ParseBody<BinaryInformationContract>(request).Content);
+			}
+		}
 	}
 }
