@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -22,12 +23,14 @@ using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Plus.Application;
 using SOLTADEX.Communication.Plus.Application.Basic;
+using ContactsApi = SOLTADEX.Communication.Plus.Application.Contacts;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
 using SOLTADEX.Communication.Plus.Application.DynamicGroup;
 using SOLTADEX.Communication.Plus.Application.P2PSession;
 using SOLTADEX.Server;
 using StateModels;
 using Streaming.Transport;
+using UserRegistry;
 using UserSessions2;
 using Xunit;
 
@@ -97,11 +100,13 @@ namespace SOLTADEX.Tests
 			public DynamicGroupMessageTypeRoom Groups = new DynamicGroupMessageTypeRoom();
 			public DynamicGroupService GroupService = new DynamicGroupService();
 			public P2PSessionMessageTypeRoom P2P = new P2PSessionMessageTypeRoom();
+			public ContactsApi.ContactsMessageTypeRoom Contacts = new ContactsApi.ContactsMessageTypeRoom();
 			public BlockingCollection<string> Events = new BlockingCollection<string>();
 
-			public Engine(IConnectionHost host, IUserVerifier verifier, ServerMode mode)
+			public Engine(IConnectionHost host, IUserVerifier verifier, ServerMode mode, IUserRegistry contacts = null)
 			{
 				this.Basic.Initialize();
+				this.Contacts.Initialize();
 				this.Customize.Initialize();
 				this.Groups.Initialize();
 				this.P2P.Initialize();
@@ -142,7 +147,15 @@ namespace SOLTADEX.Tests
 				p2p.SetUserManager(this.Users);
 				p2p.SetOnlineChecker(checker);
 				p2p.SetLogger(new ESBasic.Loggers.EmptyAgileLogger());
-				ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer, p2p, this.GroupService }), true), filter);
+				ContactsApi.MediaEngineHandle contactsController = new ContactsApi.MediaEngineHandle();
+				contactsController.SetMessageTypes(this.Contacts);
+				contactsController.SetSerializer(this.Codec);
+				contactsController.SetMessageChannel(channel);
+				contactsController.SetUserManager(this.Users);
+				contactsController.SetUserRegistry(contacts);
+				contactsController.SetOnlineChecker(checker);
+				contactsController.Initialize();
+				ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer, p2p, contactsController, this.GroupService }), true), filter);
 				this.Server.SetRemoteAddress("127.0.0.1");
 				this.Server.SetMaxRetries(0);
 				this.Server.SetRetryCount(SOLTADEX.GlobalUtil.MaxLengthOfMessage);
@@ -228,6 +241,39 @@ namespace SOLTADEX.Tests
 				client.Dispose();
 				Assert.Equal("disconnected alice NetworkInterrupted", engine.NextEvent());
 				Assert.False(engine.Users.IsUserOnLine("alice"));
+			}
+		}
+
+		[Fact]
+		public void AUsersContactsHearHimComeAndGoAndGetTheContactsAndGroupBroadcastsFromTheRegistry()
+		{
+			OnlineUsers.OnlineUserService registry = new OnlineUsers.OnlineUserService();
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld, registry))
+			using (Client ann = new Client(engine, "ann"))
+			{
+				registry.SetUserSource(engine.Users);
+				ann.Logon("x");
+				Client ben = new Client(engine, "ben");
+				ben.Logon("x");
+				Message notice = ann.Receive();
+				Assert.Equal(engine.Contacts.ContactsConnectedNotify, notice.Header.MessageType);
+				Assert.Equal("ben", engine.Codec.ParseBody<ContactsApi.UserContract>(notice).UserID);
+
+				ann.Send(engine.Contacts.GetContracts, new ContactsApi.ReqContactsContract(true, null));
+				Message reply = ann.Receive();
+				Assert.Equal(engine.Contacts.GetContracts, reply.Header.MessageType);
+				Assert.Equal(new[] { "ann", "ben" }, engine.Codec.ParseBody<ContactsApi.ResContactsContract>(reply).UserList.OrderBy(u => u));
+
+				ben.Send(engine.Contacts.BroadcastByServer, new BinaryInformationContract(7, new byte[] { 1 }), "#111");
+				Message relayed = ann.Receive();
+				Assert.Equal(engine.Contacts.BroadcastByServer, relayed.Header.MessageType);
+				Assert.Equal("ben", relayed.Header.UserID);
+				Assert.Equal("#111", relayed.Header.DestUserID);
+
+				ben.Dispose();
+				notice = ann.Receive();
+				Assert.Equal(engine.Contacts.ContactsOfflineNotify, notice.Header.MessageType);
+				Assert.Equal("ben", engine.Codec.ParseBody<ContactsApi.UserContract>(notice).UserID);
 			}
 		}
 

@@ -7,6 +7,10 @@ namespace SOLTADEX.Communication.Plus.Application.Contacts
     /// </summary>
     public class ResContactsContract
     {
+        public ResContactsContract()
+        {
+        }
+
         /// <summary>
         /// 构造一个<see cref="ResContactsContract"/>实例
         /// </summary>
