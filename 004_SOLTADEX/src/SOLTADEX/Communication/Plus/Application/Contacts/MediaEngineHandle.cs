@@ -11,13 +11,6 @@ using UserSessions2;
 namespace SOLTADEX.Communication.Plus.Application.Contacts
 {
 	/// <summary>
-	/// The server engine's contacts controller, as the engine exposes it.
-	/// </summary>
-	internal interface IMediaEngine
-	{
-	}
-
-	/// <summary>
 	/// The server engine's contacts controller: tells a user's online contacts when he comes online or
 	/// goes offline, answers the contacts and group-members queries from the contacts registry, and
 	/// relays broadcasts and blob fragments to the group's online members (the group ID rides in the
@@ -58,6 +51,15 @@ namespace SOLTADEX.Communication.Plus.Application.Contacts
 		private List<string> Members(string groupID)
 		{
 			return this.userRegistry == null ? new List<string>() : (this.userRegistry.GetOnlineUsers(groupID) ?? new List<string>());
+		}
+
+		/// <summary>
+		/// Tells one user that another (a user or a capture device) has gone offline.
+		/// </summary>
+		public void NotifyContactOffline(string destUserID, string offlineUserID)
+		{
+			Message notify = this.serializer.CreateMessage<UserContract>(ResourceCipher.ReadEmbeddedString(23612), this.messageTypes.ContactsOfflineNotify, new UserContract { UserID = offlineUserID }, destUserID);
+			this.channel.SendMessage(true, notify, destUserID, ActionTypeOnChannelIsBusy.Continue);
 		}
 
 		private void Notify(string userID, int messageType)
