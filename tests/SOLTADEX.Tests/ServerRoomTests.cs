@@ -279,5 +279,56 @@ namespace SOLTADEX.Tests
 				Assert.Equal(BitConverter.GetBytes(2), engine.Codec.ParseBody<BinaryInformationContract>(request).Content);
 			}
 		}
+
+		private class Gateway : SOLTADEX.Server.ExDeviceInput.ICaptureDeviceGateway
+		{
+			public List<string> Requests = new List<string>();
+			public event ESBasic.CbGeneric<string, SOLTADEX.Server.ExDeviceInput.DeviceParas> DeviceLogin;
+			public event ESBasic.CbGeneric<string> DeviceLogout;
+			public event ESBasic.CbGeneric<string, int, System.Drawing.Size, byte[]> CameraDataReceived;
+			public event ESBasic.CbGeneric<string, List<byte[]>> MicDataReceived;
+			public void RequestStartCamera(string deviceID) { this.Requests.Add("start camera " + deviceID); }
+			public void RequestStopCamera(string deviceID) { this.Requests.Add("stop camera " + deviceID); }
+			public void RequestStartMic(string deviceID) { this.Requests.Add("start mic " + deviceID); }
+			public void RequestStopMic(string deviceID) { this.Requests.Add("stop mic " + deviceID); }
+			public bool Invite(string deviceID) { return false; }
+			public void Login(string id) { this.DeviceLogin(id, new SOLTADEX.Server.ExDeviceInput.DeviceParas { CameraVideoSize = new System.Drawing.Size(320, 240) }); }
+			public void Frame(string id, int index) { this.CameraDataReceived(id, index, new System.Drawing.Size(320, 240), new byte[] { 9 }); }
+		}
+
+		private class Frames : Media.Devices.MediaSender
+		{
+			public List<string> Sent = new List<string>();
+			public void SendVideoFrame(MultimediaDeviceType deviceType, string fromUserID, string toUserID, bool? first, byte[] frameDataBytes) { this.Sent.Add(deviceType + " " + fromUserID + ">" + toUserID + " " + first); }
+			public void SendAudioFrame(string fromUserID, string toUserID, byte[] micInfoBytes) { this.Sent.Add("audio " + fromUserID + ">" + toUserID); }
+		}
+
+		[Fact]
+		public void ACaptureDeviceCapturesWhileItHasSubscribersAndItsFramesReachThem()
+		{
+			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
+			Gateway gateway = new Gateway();
+			Frames frames = new Frames();
+			using (Engine engine = new Engine(null))
+			{
+				App.Devices.MediaDeviceHub hub = new App.Devices.MediaDeviceHub(types, engine.Users, gateway, null, frames);
+				byte[] camera = Bytes(new DeviceTypeContract { MultimediaDeviceType = MultimediaDeviceType.Camera });
+				Assert.Null(hub.ProcessQuery("ann", "cam1", types.Connect, camera));
+				Assert.False(hub.IsUserOnline("cam1"));
+
+				gateway.Login("cam1");
+				Assert.True(hub.IsUserOnline("cam1"));
+				ConnectResponseContract answer = PropertySerialization.Serializer.GetInstance().Deserialize<ConnectResponseContract>(hub.ProcessQuery("ann", "cam1", types.Connect, camera), 0);
+				Assert.Equal(new System.Drawing.Size(320, 240), answer.VideoSize);
+				hub.ProcessQuery("bob", "cam1", types.Connect, camera);
+				gateway.Frame("cam1", 0);
+				gateway.Frame("cam1", 1);
+				Assert.Equal(new[] { "Camera cam1>ann True", "Camera cam1>bob True", "Camera cam1>ann False", "Camera cam1>bob False" }, frames.Sent);
+
+				hub.ProcessInformation("ann", "cam1", types.Disconnect, camera);
+				hub.ProcessInformation("bob", "cam1", types.Disconnect, camera);
+				Assert.Equal(new[] { "start camera cam1", "stop camera cam1" }, gateway.Requests);
+			}
+		}
 	}
 }

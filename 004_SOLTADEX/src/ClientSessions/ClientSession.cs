@@ -22,6 +22,12 @@ namespace ClientSessions
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private SortedArray<string> micSubscribers;
 
+        public ClientSession()
+        {
+            cameraSubscribers = new SortedArray<string>();
+            micSubscribers = new SortedArray<string>();
+        }
+
         public DeviceParas GetDeviceParams()
         {
             return deviceParams;

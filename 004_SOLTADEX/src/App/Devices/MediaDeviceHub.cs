@@ -9,6 +9,7 @@ using PropertySerialization;
 using SOLTADEX;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Contracts;
+using SOLTADEX.Passive;
 using SOLTADEX.Passive.Audio;
 using SOLTADEX.Server;
 using SOLTADEX.Server.ExDeviceInput;
@@ -86,7 +87,7 @@ namespace App.Devices
 			{
 				return;
 			}
-			byte[] data = Serializer.GetInstance().Serialize(new AudioFrameBufferContract { FrameList = frames });
+			byte[] data = Serializer.GetInstance().Serialize(new AudioFrameBufferContract(frames));
 			foreach (string subscriber in session.GetMicSubscribers().GetAllReadonly())
 			{
 				this.mediaSender.SendAudioFrame(deviceID, subscriber, data);
