@@ -4,9 +4,11 @@ using System.Net;
 using Authentication;
 using ESBasic;
 using InformationHandling;
+using Localization;
 using Messaging.Handlers;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application.Basic;
+using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
 using UserSessions2;
 
 namespace Session.Gateway
@@ -16,7 +18,7 @@ namespace Session.Gateway
 	/// online queries and kicking a user out. A logon that passes reports the user's endpoint, so the
 	/// transport binds the user to its connection and the user manager announces him.
 	/// </summary>
-	internal class UserSessionHandler : IMessageHandler
+	internal class UserSessionHandler : IMessageHandler, ISessionService
 	{
 		public event CbGeneric<string, IPEndPoint> UserEndPointReported;
 
@@ -95,6 +97,21 @@ namespace Session.Gateway
 			}
 			// A heartbeat needs no answer: the user manager saw it arrive.
 			return null;
+		}
+
+		/// <summary>
+		/// As the routers of the tree broadcast it: the text as UTF-8 in a customised information of
+		/// type 121 from the server's own ID to every online user.
+		/// </summary>
+		public void BroadcastMessageToUsers(string info)
+		{
+			CustomizeMessageTypeRoom customize = new CustomizeMessageTypeRoom();
+			customize.Initialize();
+			foreach (string userID in this.UserManager.GetOnlineUserList())
+			{
+				Message message = this.Serializer.CreateMessage<BinaryInformationContract>(ResourceCipher.ReadEmbeddedString(23612), customize.InformationBySend, new BinaryInformationContract(121, System.Text.Encoding.UTF8.GetBytes(info)), userID);
+				this.MessageChannel.SendMessage(true, message, userID, ActionTypeOnChannelIsBusy.Continue);
+			}
 		}
 
 		private bool IsOnline(string userID)
