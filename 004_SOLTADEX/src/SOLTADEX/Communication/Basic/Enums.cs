@@ -192,7 +192,9 @@ namespace SOLTADEX.Communication.Basic
     public enum ActionTypeOnChannelIsBusy
     {
         Continue = 0,
-        Discard = 1
+        Discard = 1,
+        // The broadcast contract's default; the senders treat every value but Discard as Continue.
+        Jucdge = 2
     }
 
 }

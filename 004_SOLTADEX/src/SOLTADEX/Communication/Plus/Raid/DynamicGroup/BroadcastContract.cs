@@ -1,10 +1,23 @@
-namespace SOLTADEX.Communication.Plus.Raid.DynamicGroup
+namespace SOLTADEX.Communication.Plus.Application.Contacts
 {
     /// <summary>
     /// A message contract to broadcast information to a group.
     /// </summary>
     public class BroadcastContract
     {
+        public BroadcastContract()
+        {
+        }
+
+        public BroadcastContract(string groupID, int informationType, byte[] content, string tag, SOLTADEX.Communication.Basic.ActionTypeOnChannelIsBusy action)
+        {
+            this.GroupID = groupID;
+            this.InformationType = informationType;
+            this.Content = content;
+            this.Tag = tag;
+            this.ActionTypeOnChannelIsBusy = action;
+        }
+
         /// <summary>
         /// The ID of the broadcaster.
         /// </summary>
@@ -24,6 +37,10 @@ namespace SOLTADEX.Communication.Plus.Raid.DynamicGroup
         /// The content.
         /// </summary>
         public byte[] Content { get; set; }
+        /// <summary>
+        /// The sender's tag.
+        /// </summary>
+        public string Tag { get; set; }
 
         /// <summary>
         /// What action will it take if the target channel is busy.
