@@ -5,7 +5,6 @@ using ESBasic.Loggers;
 using SOLTADEX.Communication.Basic;
 using ConnectionStreaming;
 using PatternReading;
-using r52lJYZGSv74CHVagNJ;
 using RelayProtocol;
 using Resources;
 using tfvxOy5aMpcWiVcgpFP;
@@ -29,9 +28,9 @@ namespace Handshaking
         }
 
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
-        public override MessageType GetSettings()
+        public override ConnectionMode GetSettings()
         {
-            return MessageType.Text;
+            return ConnectionMode.Text;
         }
 
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
@@ -71,22 +70,22 @@ namespace Handshaking
                 while (text != null)
                 {
                     DecodedMessage decoded = null;
-                    InvalidMessageInfo result = InvalidMessageInfo.None;
+                    InvalidMessage result = InvalidMessage.None;
                     if (!codec.IsValidText(text))
                     {
-                        result = InvalidMessageInfo.ValidationFailed;
+                        result = InvalidMessage.ProtocolIncorrect;
                     }
                     else
                     {
                         decoded = codec.Decode(text);
                         if (decoded == null)
                         {
-                            result = InvalidMessageInfo.ParseFailed;
+                            result = InvalidMessage.HeaderParseFailed;
                         }
                     }
-                    if (result != InvalidMessageInfo.None)
+                    if (result != InvalidMessage.None)
                     {
-                        OnException(ServerEndPoint, InvalidMessageInfo.ParseFailed);
+                        OnException(ServerEndPoint, InvalidMessage.HeaderParseFailed);
                         return;
                     }
                     ReceiveContext message = new ReceiveContext(decoded, text, ServerEndPoint);

@@ -5,7 +5,6 @@ using ESBasic;
 using ESBasic.Loggers;
 using hlObT5Zg6BDaOQ67xfn;
 using Identifiers2;
-using r52lJYZGSv74CHVagNJ;
 using Resources;
 using SOLTADEX.Communication.Basic;
 using W2QdXh53V5nU6c4Ri0N;
@@ -18,7 +17,7 @@ namespace Receiving2
     /// </summary>
     internal class AsyncReceiver : BridgeBase
     {
-        private PacketReader packetReader;
+        private ByteReader packetReader;
 
         private byte[] buffer = null;
 
@@ -28,15 +27,15 @@ namespace Receiving2
         }
 
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
-        public override MessageType GetSettings()
+        public override ConnectionMode GetSettings()
         {
-            return MessageType.Stream;
+            return ConnectionMode.Stream;
         }
 
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         protected override void OnConnected()
         {
-            packetReader = (PacketReader)GetConnectionState();
+            packetReader = (ByteReader)GetConnectionState();
             buffer = new byte[packetReader.HeaderByteTotalLength()];
             #region Read Block
             DataStream.BeginRead(buffer, 0, buffer.Length, new AsyncCallback(ReadCallback), DataStream);
@@ -58,10 +57,10 @@ namespace Receiving2
                 #region Read Head
                 int headerLength = packetReader.HeaderByteTotalLength();
                 IdentifierProvider.ReadFully(networkStream, buffer, receiveNumber, headerLength - receiveNumber);
-                var decoder = packetReader.Decode(buffer, 0);
+                var decoder = packetReader.WrapPacket(buffer, 0);
                 if (decoder == null)
                 {
-                    OnException(ServerEndPoint, InvalidMessageInfo.ParseFailed);
+                    OnException(ServerEndPoint, InvalidMessage.HeaderParseFailed);
                     return;
                 }
                 #endregion

@@ -6,16 +6,16 @@ using SOLTADEX.Paint;
 using SOLTADEX.Passive.ShortMessages;
 using SOLTADEX.Server;
 using SOLTADEX.Server.ExDeviceInput;
+using Messaging8;
 
 namespace App.MultimediaServer
 {
-    using aOPcaDPp2Cxfdg2SuaY;
+    using PaintCache;
     using Soltadex.Server.Chat;
-    using ieFrOUUBTwQZb4YVx6T;
+    using Messaging8;
     using CoursewareTransfer.Client;
     using App.Devices;
     using f0oUYlq2NQOL1qoifHe;
-    using bAgfUTPQr20pgvTsJg1;
     using PropertySerialization;
 
     /// <summary>
@@ -45,12 +45,12 @@ namespace App.MultimediaServer
         /// handler.
         /// </summary>
         public string CoursewaresRootPath {
-            get { return coursewareTransferHandler.LocalDirectory(); }
-            set { coursewareTransferHandler.LocalDirectory(value); }
+            get { return coursewareTransferHandler.LocalDirectory; }
+            set { coursewareTransferHandler.LocalDirectory = value; }
         }
         public IGuestFilter GuestFilter {
-            get { return chatSessionHandler.GuestFilter(); }
-            set { chatSessionHandler.SetGuestFilter(value); }
+            get { return chatSessionHandler.GuestFilter; }
+            set { chatSessionHandler.GuestFilter = value; }
         }
         public bool AgileChannelBusyGuesserEnabled{
             get { return true; }

@@ -362,7 +362,7 @@ namespace Soltadex.Client
             _password = password;
 
             EventFilter eventFilter = new EventFilter();
-            _basic = ChannelFactory.CreateConnectionState(MessageType.Default);
+            _basic = ChannelFactory.CreateConnectionState(ConnectionMode.Default);
             // Retry count is 0 only when the paused flag and the P2P-server flag are both set;
             // otherwise it is 10.
             int retryCount = (_advanced.GetIsPaused() && _useP2PServer) ? 0 : 10;
@@ -501,7 +501,7 @@ namespace Soltadex.Client
 
             // Registers all six type rooms with the dispatcher, so each room's message types reach
             // the handlers above.
-            RoomRegistry roomRegistry = new RoomRegistry(new MessageRoomBase[] { basicTR, customizeTR, fileTR, p2pSessionTR, contactsTR, dynamicGroupTR }, _MsgDispatcher);
+            RoomRegistry roomRegistry = new RoomRegistry(new KeyAllocation.KeyRange[] { basicTR, customizeTR, fileTR, p2pSessionTR, contactsTR, dynamicGroupTR }, _MsgDispatcher);
             roomRegistry.RebuildKeys();
 
             MessageDispatch.MessageDispatcher dispatcher = new MessageDispatch.MessageDispatcher(new VersionedMessageHandler(new CachedRuleResolver(_MsgDispatcher), false), eventFilter);
@@ -850,7 +850,7 @@ namespace Soltadex.Client
             string sessionUserID = "";
 
             EventFilter eventFilter = new EventFilter();
-            _basic = ChannelFactory.CreateConnectionState(MessageType.Default);
+            _basic = ChannelFactory.CreateConnectionState(ConnectionMode.Default);
             int retryCount = (_advanced.GetIsPaused() && _useP2PServer) ? 0 : 10;
             _responseKey = new ResponseKey(retryCount, _heartbeatInterval);
             _responseKey.SetConnection(_basic);
@@ -975,7 +975,7 @@ namespace Soltadex.Client
             _MsgDispatcher.SetLogger(_agileLogger);
             _MsgDispatcher.StartEngine();
 
-            RoomRegistry roomRegistry = new RoomRegistry(new MessageRoomBase[] { basicTR, customizeTR, fileTR, p2pSessionTR, contactsTR, dynamicGroupTR }, _MsgDispatcher);
+            RoomRegistry roomRegistry = new RoomRegistry(new KeyAllocation.KeyRange[] { basicTR, customizeTR, fileTR, p2pSessionTR, contactsTR, dynamicGroupTR }, _MsgDispatcher);
             roomRegistry.RebuildKeys();
 
             MessageDispatch.MessageDispatcher dispatcher = new MessageDispatch.MessageDispatcher(new VersionedMessageHandler(new CachedRuleResolver(_MsgDispatcher), false), eventFilter);
