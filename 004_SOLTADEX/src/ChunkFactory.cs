@@ -1,8 +1,15 @@
 using System;
+using Bounds;
+using Routing;
 
 class ChunkFactory : ChunkFactoryBase
 {
     private Int32 chunkSize;
+
+    public ChunkFactory(Int32 chunkSize)
+    {
+        this.chunkSize = chunkSize;
+    }
 
 
     
@@ -14,7 +21,7 @@ class ChunkFactory : ChunkFactoryBase
     /// The argument is ignored; every chunk takes the current chunkSize as its first value and 0 as
     /// its second.
     /// </summary>
-    public Bounds.BoundsPair CreateChunk(string value)
+    public BoundsPair GetBounds(string value)
     {
         return new Bounds.BoundsPair(this.chunkSize, 0);
     }

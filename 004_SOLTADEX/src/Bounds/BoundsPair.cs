@@ -5,6 +5,12 @@ namespace Bounds
 	/// </summary>
 	internal class BoundsPair
 	{
+		public BoundsPair(int lower, int upper)
+		{
+			this.lower = lower;
+			this.upper = upper;
+		}
+
 		public int GetLower()
 		{
 			return lower;
