@@ -26,6 +26,8 @@ namespace SOLTADEX.Communication.Basic
         /// <param name="filename">文件名</param>
         public MW_FILE_PROPERTY(string filename)
         {
+            ContractRuntime.Bootstrapper.Prepare();
+
             ucValidate = 0;
             usPrivilege = 0;
             ucType = 0;
