@@ -77,7 +77,7 @@ namespace FileCaching
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void Remove2(FileCaching.Items.CacheFileItem item , bool deleteFile)
+        public void Remove(FileCaching.Items.CacheFileItem item , bool deleteFile)
         {
             // With caching off or a null item there is nothing to remove.
             while (ttl4ResumedFileItem <= 0  || 
@@ -138,7 +138,7 @@ namespace FileCaching
                     }
 
                     if (candidate.GetSize() !=
-                           task.Qj2BLFE4jV4())
+                           task.GetTotalBytes())
                     {
                         continue;
                     }
@@ -213,7 +213,7 @@ namespace FileCaching
                     }
                 }
                 // Rebuilds the map without empty lists, but only when something expired, so empty
-                // lists from Remove2 can linger.
+                // lists from Remove can linger.
                 if (removeCount > 0)
                 {
                     var temp = itemsByKey;

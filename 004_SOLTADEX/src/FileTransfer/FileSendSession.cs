@@ -159,6 +159,7 @@ namespace FileTransfer
   public bool IsTransferring() { return false; }
   public string GetLocalPath() { return localPath; }
   public ulong GetTotalSize() { return totalSize; }
+  public ulong GetFileSize() { return totalSize; }
   bool checkStarted;
   int lastCheckedCount;
   public void ProcessPending()

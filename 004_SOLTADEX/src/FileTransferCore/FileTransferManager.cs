@@ -137,7 +137,7 @@ namespace FileTransferCore
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public CacheFileItem CreateStatus(FileTransferTask task) => 
-            this.fileCache.rWNBLUdTUc1(task);
+            this.fileCache.Find(task);
 
         /// <summary>
         /// Registers a transfer whose offer has been answered and builds the object that moves its
@@ -171,7 +171,7 @@ namespace FileTransferCore
                 }
                 else
                 {
-                    client = new FileTransferClient(this.logger, task.GetSourcePath(), task.GetFileFullPath(), task.Qj2BLFE4jV4(), TransferTag);
+                    client = new FileTransferClient(this.logger, task.GetSourcePath(), task.GetFileFullPath(), task.GetTotalBytes(), TransferTag);
                 }
                 // Only the client kind reports the separate "stopped" notification; the other two
                 // kinds never raise fileTransStopped.
@@ -183,7 +183,7 @@ namespace FileTransferCore
                 FileSendSession session;
                 if (!resumed)
                 {
-                    session = new FileSendSession(this.logger, task.GetSourcePath(), task.GetFileFullPath(), task.Qj2BLFE4jV4(), TransferTag);
+                    session = new FileSendSession(this.logger, task.GetSourcePath(), task.GetFileFullPath(), task.GetTotalBytes(), TransferTag);
                 }
                 else
                 {
@@ -193,7 +193,7 @@ namespace FileTransferCore
             }
             else
             {
-                transfer = new FileSender(this.logger, task.GetSourcePath(), task.GetResumeStream(), task.Qj2BLFE4jV4());
+                transfer = new FileSender(this.logger, task.GetSourcePath(), task.GetResumeStream(), task.GetTotalBytes());
             }
             // The handlers are attached before the object goes into transceivers. Once it is
             // there, DeliverPackage and CancelTask can reach it, and its callbacks must already be
@@ -203,7 +203,7 @@ namespace FileTransferCore
             transfer.AddFileSendedListener(new CbFileSendedProgress(this.OnFileSendedProgress));
             this.transceivers.Add(task.GetSourcePath(), transfer);
             // The second argument is true exactly when this is a fresh start rather than a resume.
-            this.fileCache.w3IBLOQmToo(cacheItem, !resumed);
+            this.fileCache.Remove(cacheItem, !resumed);
             // A resumed transfer is reported as started right away. A fresh one is reported as
             // offered, so listeners see exactly one of the two events.
             if (resumed)
@@ -414,7 +414,7 @@ namespace FileTransferCore
                     enumerator.Current.ProcessPending();
                 }
             }
-            this.fileCache.ClWBL39oFiE();
+            this.fileCache.Purge();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -657,13 +657,13 @@ namespace FileTransferCore
             if (transfer.IsTransferring())
             {
                 FileTransferClient client = (FileTransferClient) transfer;
-                cacheItem = new CacheFileItem(task.GetFallbackUserId(), task.GetLocalFilePath(), task.Qj2BLFE4jV4(), task.GetStartTime(), transfer.GetSourceAddress(), transfer.GetFileName(), transfer.GetTransferredBytes(), client.RelativeFilePath(), client.FileLength(), client.FileSentBytes());
+                cacheItem = new CacheFileItem(task.GetFallbackUserId(), task.GetLocalFilePath(), task.GetTotalBytes(), task.GetStartTime(), transfer.GetSourceAddress(), transfer.GetFileName(), transfer.GetTransferredBytes(), client.RelativeFilePath(), client.FileLength(), client.FileSentBytes());
             }
             else
             {
-                cacheItem = new CacheFileItem(task.GetFallbackUserId(), task.GetLocalFilePath(), task.Qj2BLFE4jV4(), task.GetStartTime(), transfer.GetSourceAddress(), transfer.GetFileName(), transfer.GetTransferredBytes());
+                cacheItem = new CacheFileItem(task.GetFallbackUserId(), task.GetLocalFilePath(), task.GetTotalBytes(), task.GetStartTime(), transfer.GetSourceAddress(), transfer.GetFileName(), transfer.GetTransferredBytes());
             }
-            this.fileCache.LVuBLb9cyri(cacheItem);
+            this.fileCache.Store(cacheItem);
             // Both maps are cleared before the event fires, so a Disrupted handler that looks the
             // task up finds it gone and can restart it without hitting the duplicate check in
             // HandleTransferRequest.

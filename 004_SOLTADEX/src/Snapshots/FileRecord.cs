@@ -12,6 +12,13 @@ namespace Snapshots
         private String fileName;
         private UInt64 fileSize;
         private UInt64 chunkOffset;
+
+        public FileRecord(String fileName, UInt64 fileSize, UInt64 chunkOffset)
+        {
+            this.fileName = fileName;
+            this.fileSize = fileSize;
+            this.chunkOffset = chunkOffset;
+        }
         
     
         

@@ -263,6 +263,8 @@ namespace App.FileTransfer
             return this.fileLength;
         }
 
+        public ulong GetFileSize() { return this.fileLength; }
+
         /// <summary>
         /// 超时、网速检测。
         /// </summary>

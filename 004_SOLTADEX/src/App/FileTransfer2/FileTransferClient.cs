@@ -10,7 +10,7 @@ namespace App.FileTransfer2
     using ESBasic.Loggers;
     using ESBasic.Helpers;
     using PropertySerialization;
-    using FileTransfer;
+    using global::FileTransfer;
     using Snapshots;
     class FileTransferClient: IFileTransferObserver
     {
@@ -283,6 +283,7 @@ namespace App.FileTransfer2
         {
             return totalLength;
         }
+        public ulong GetFileSize() { return totalLength; }
         public void ProcessPending()
         {
             session.ProcessPending();

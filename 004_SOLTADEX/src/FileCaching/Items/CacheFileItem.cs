@@ -19,7 +19,7 @@ namespace FileCaching.Items
         string key;
         string url;
         /// <summary>
-        /// Find compares this with the task's Qj2BLFE4jV4 value, so it must be set the same way for
+        /// Find compares this with the task's GetTotalBytes value, so it must be set the same way for
         /// a resume to match.
         /// </summary>
         ulong size;
@@ -29,7 +29,7 @@ namespace FileCaching.Items
         /// </summary>
         DateTime modifiedAt;
         /// <summary>
-        /// The on-disk file; Store, Remove2, Purge and Dispose may delete it, and Find drops the
+        /// The on-disk file; Store, Remove, Purge and Dispose may delete it, and Find drops the
         /// item once it no longer exists.
         /// </summary>
         string filePath;
