@@ -19,6 +19,30 @@ namespace FileTransfer
   string localPath;
   CbFileSendedProgress fileSendedProgress;
   CbFileTransDisruptted fileTransDisruptted;
+  // Receives into fileName plus the temporary suffix; the finished file is moved to fileName.
+  public FileSendSession(IAgileLogger logger, string projectID, string fileName, ulong totalSize, string tempSuffix)
+  {
+   this.Init(logger, projectID, fileName, fileName + tempSuffix, totalSize);
+   fileStream = new System.IO.FileStream(tempFilePath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+  }
+  // Resumes a cached partial file: the bytes already on disk count as transferred.
+  public FileSendSession(IAgileLogger logger, string projectID, FileCaching.Items.CacheFileItem item)
+  {
+   this.Init(logger, projectID, item.GetETag(), item.GetFilePath(), item.GetSize());
+   fileStream = new System.IO.FileStream(tempFilePath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
+   transferredBytes = (ulong)fileStream.Length;
+  }
+  void Init(IAgileLogger logger, string projectID, string fileName, string tempFilePath, ulong totalSize)
+  {
+   this.logger = logger;
+   this.projectID = projectID;
+   this.fileName = fileName;
+   this.localPath = fileName;
+   this.tempFilePath = tempFilePath;
+   this.totalSize = totalSize;
+   eventSafeTrigger = new EventSafeTrigger();
+   eventSafeTrigger.AgileLogger = logger;
+  }
   public string GetFileName() { return fileName; }
   public string GetSourceAddress() { return tempFilePath; }
   public ulong GetTransferredBytes() { return transferredBytes; }

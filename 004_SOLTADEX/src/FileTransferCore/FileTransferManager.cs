@@ -7,6 +7,8 @@ namespace FileTransferCore
     using ESBasic.ObjectManagement.Managers;
     using FileCaching.Items;
     using FileCaching.Queries;
+    using i374OEN0h2Ig4eWwRsC;
+    using ServerInfo;
     using FileTransfer;
     using Localization;
     using SOLTADEX.Communication.Plus;

@@ -157,7 +157,7 @@ namespace App.FileTransfer2
                     // A session whose transferred bytes are below its total length is still
                     // unfinished when the next file is announced. It gets a log entry and is then
                     // replaced, not cancelled.
-                    bool unfinished = session != null && session.GetTotalLength() > session.GetTransferredBytes();
+                    bool unfinished = session != null && session.GetTotalSize() > session.GetTransferredBytes();
                     if (unfinished)
                     {
                         logger.LogWithTime(string.Format("开始接收文件{0}", session.GetLocalPath()));
@@ -232,7 +232,7 @@ namespace App.FileTransfer2
 
             // The file's length is added once, when sended reaches total. This value is the base
             // for the progress of the next file.
-            completedBytes += session.GetTotalLength();
+            completedBytes += session.GetTotalSize();
         }
         void OnFileTransCompleted(string projectId)
         {
@@ -251,7 +251,7 @@ namespace App.FileTransfer2
             // getters reflect that file.
             fileSentBytes = session.GetTransferredBytes();
 
-            fileLength = session.GetTotalLength();
+            fileLength = session.GetTotalSize();
             sourceAddress = session.GetSourceAddress();
 
             // This assumes the session's file name starts with rootPath, so cutting off

@@ -43,6 +43,29 @@ namespace FileCaching.Items
         /// choice in Find, so it should be local time too.
         /// </summary>
         DateTime createdAt;
+
+        // key, url, size and modifiedAt are what Find matches a later task by; filePath is the
+        // partial file on disk and eTag the name it is saved under.
+        public CacheFileItem(string key, string url, ulong size, DateTime modifiedAt, string filePath, string eTag, ulong bytesDownloaded)
+        {
+            this.key = key;
+            this.url = url;
+            this.size = size;
+            this.modifiedAt = modifiedAt;
+            this.filePath = filePath;
+            this.eTag = eTag;
+            this.bytesDownloaded = bytesDownloaded;
+            this.createdAt = DateTime.Now;
+        }
+
+        // A folder transfer also keeps the current file's relative path, length and sent bytes.
+        public CacheFileItem(string key, string url, ulong size, DateTime modifiedAt, string filePath, string eTag, ulong bytesDownloaded, string id, ulong bytesExpected, ulong crc)
+            : this(key, url, size, modifiedAt, filePath, eTag, bytesDownloaded)
+        {
+            this.id = id;
+            this.bytesExpected = bytesExpected;
+            this.crc = crc;
+        }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public string GetId()
         {

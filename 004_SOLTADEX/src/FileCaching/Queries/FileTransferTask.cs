@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using ESBasic.Helpers;
+using ServerInfo;
 
 namespace FileCaching.Queries
 {

@@ -1,4 +1,4 @@
-namespace FileCaching.Queries
+namespace ServerInfo
 {
     /// <summary>
     /// What the transfer events hand their handlers; every handler casts it to the
