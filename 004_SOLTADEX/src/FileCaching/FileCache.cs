@@ -16,6 +16,12 @@ namespace FileCaching
         object syncLocker;
         ESBasic.Threading.Engines.AgileCycleEngine cycleEngine;
         int ttl4ResumedFileItem;
+
+        public FileCache()
+        {
+            itemsByKey = new CacheItemMap();
+            syncLocker = new object();
+        }
         public int TTL4ResumedFileItem
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

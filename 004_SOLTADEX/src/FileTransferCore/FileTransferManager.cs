@@ -42,6 +42,15 @@ namespace FileTransferCore
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private CbGeneric<FileTransferInfo> fileTransAccepted = delegate { };
 
+        public FileTransferManager()
+        {
+            this.transceivers = new ObjectManager<string, FileTransfer5.IFileTransferObserver>();
+            this.runningTasks = new ObjectManager<string, FileTransferTask>();
+            this.pendingTasks = new ObjectManager<string, FileTransferTask>();
+            this.fileCache = new FileCaching.FileCache();
+            this.logger = new EmptyAgileLogger();
+        }
+
         /// <summary>
         /// A null logger is replaced with EmptyAgileLogger, so the logger field is never null after
         /// this call and the sessions created later always get a usable logger.
@@ -112,6 +121,14 @@ namespace FileTransferCore
         /// Queues the task under its source path until the peer answers. Adding a second task with
         /// the same source path reuses that key.
         /// </summary>
+        void ITransferService.ReceiveFilePackage(string sourceUserID, FilePackage package) => this.DeliverPackage(sourceUserID, package);
+
+        CacheFileItem ITransferService.PrepareReceiving(FileTransferTask task) => this.CreateStatus(task);
+
+        void ITransferService.AddTask(FileTransferTask task) => this.AddOutgoingTask(task);
+
+        void ITransferService.CancelReceiving(string projectID, FileTransDisrupttedType type, string cause) => this.CancelTask(projectID, type, cause);
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddOutgoingTask(FileTransferTask task)
         {

@@ -25,6 +25,18 @@ namespace App.FileTransfer
         private bool started;
         #endregion
 
+        // Receives into a stream the caller opened; fileLength bytes complete it.
+        public FileSender(ESBasic.Loggers.IAgileLogger logger, string projectID, System.IO.Stream stream, ulong fileLength)
+        {
+            this.logger = logger;
+            this.projectID = projectID;
+            this.stream = stream;
+            this.fileLength = fileLength;
+            this.packageCaches = new SOLTADEX.Communication.Plus.FileTransceiver.FilePackage[256];
+            this.eventSafeTrigger = new ESBasic.Helpers.EventSafeTrigger();
+            this.eventSafeTrigger.AgileLogger = logger;
+        }
+
         /// <summary>
         /// 文件名称。
         /// </summary>

@@ -31,6 +31,33 @@ namespace App.FileTransfer2
         CbFileSendedProgress fileSendedProgress;
         CbFileTransDisruptted fileTransDisruptted;
         CbGeneric<string> transCompleted;
+        // Receives a folder under rootPath; each file's session is made when its first package is announced.
+        public FileTransferClient(IAgileLogger logger, string sessionId, string rootPath, ulong totalLength, string password)
+        {
+            this.logger = logger;
+            this.sessionId = sessionId;
+            this.rootPath = rootPath;
+            this.localPath = rootPath;
+            this.totalLength = totalLength;
+            this.password = password;
+            eventSafeTrigger = new EventSafeTrigger();
+            eventSafeTrigger.AgileLogger = logger;
+        }
+        // Resumes a folder from its cache item: the interrupted file goes on from the bytes its partial file holds.
+        public FileTransferClient(IAgileLogger logger, string sessionId, string password, FileCaching.Items.CacheFileItem item)
+            : this(logger, sessionId, item.GetETag(), item.GetSize(), password)
+        {
+            transferredBytes = item.GetBytesDownloaded();
+            sourceAddress = item.GetFilePath();
+            relativeFilePath = item.GetId();
+            fileLength = item.GetBytesExpected();
+            fileSentBytes = item.GetCrc();
+            completedBytes = transferredBytes - fileSentBytes;
+            session = new FileSendSession(logger, sessionId, new FileCaching.Items.CacheFileItem(null, null, fileLength, DateTime.MinValue, sourceAddress, rootPath + relativeFilePath, fileSentBytes));
+            session.AddFileTransDisruptedListener(OnFileTransDisruptted);
+            session.FileTransCompleted += OnFileTransCompleted;
+            session.AddFileSendedListener(OnFileSendedProgress);
+        }
         public string GetFileName()
         {
             // This returns the root folder path, not a single file name.
