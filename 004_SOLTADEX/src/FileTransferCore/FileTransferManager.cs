@@ -7,6 +7,8 @@ namespace FileTransferCore
     using ESBasic.ObjectManagement.Managers;
     using FileCaching.Items;
     using FileCaching.Queries;
+    using i374OEN0h2Ig4eWwRsC;
+    using ServerInfo;
     using FileTransfer;
     using Localization;
     using SOLTADEX.Communication.Plus;
@@ -39,6 +41,15 @@ namespace FileTransferCore
         private CbGeneric<FileTransferInfo> fileTransOffered = delegate { };
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private CbGeneric<FileTransferInfo> fileTransAccepted = delegate { };
+
+        public FileTransferManager()
+        {
+            this.transceivers = new ObjectManager<string, FileTransfer5.IFileTransferObserver>();
+            this.runningTasks = new ObjectManager<string, FileTransferTask>();
+            this.pendingTasks = new ObjectManager<string, FileTransferTask>();
+            this.fileCache = new FileCaching.FileCache();
+            this.logger = new EmptyAgileLogger();
+        }
 
         /// <summary>
         /// A null logger is replaced with EmptyAgileLogger, so the logger field is never null after
@@ -110,6 +121,14 @@ namespace FileTransferCore
         /// Queues the task under its source path until the peer answers. Adding a second task with
         /// the same source path reuses that key.
         /// </summary>
+        void ITransferService.ReceiveFilePackage(string sourceUserID, FilePackage package) => this.DeliverPackage(sourceUserID, package);
+
+        CacheFileItem ITransferService.PrepareReceiving(FileTransferTask task) => this.CreateStatus(task);
+
+        void ITransferService.AddTask(FileTransferTask task) => this.AddOutgoingTask(task);
+
+        void ITransferService.CancelReceiving(string projectID, FileTransDisrupttedType type, string cause) => this.CancelTask(projectID, type, cause);
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddOutgoingTask(FileTransferTask task)
         {
@@ -137,7 +156,7 @@ namespace FileTransferCore
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public CacheFileItem CreateStatus(FileTransferTask task) => 
-            this.fileCache.rWNBLUdTUc1(task);
+            this.fileCache.Find(task);
 
         /// <summary>
         /// Registers a transfer whose offer has been answered and builds the object that moves its
@@ -171,7 +190,7 @@ namespace FileTransferCore
                 }
                 else
                 {
-                    client = new FileTransferClient(this.logger, task.GetSourcePath(), task.GetFileFullPath(), task.Qj2BLFE4jV4(), TransferTag);
+                    client = new FileTransferClient(this.logger, task.GetSourcePath(), task.GetFileFullPath(), task.GetTotalBytes(), TransferTag);
                 }
                 // Only the client kind reports the separate "stopped" notification; the other two
                 // kinds never raise fileTransStopped.
@@ -183,7 +202,7 @@ namespace FileTransferCore
                 FileSendSession session;
                 if (!resumed)
                 {
-                    session = new FileSendSession(this.logger, task.GetSourcePath(), task.GetFileFullPath(), task.Qj2BLFE4jV4(), TransferTag);
+                    session = new FileSendSession(this.logger, task.GetSourcePath(), task.GetFileFullPath(), task.GetTotalBytes(), TransferTag);
                 }
                 else
                 {
@@ -193,7 +212,7 @@ namespace FileTransferCore
             }
             else
             {
-                transfer = new FileSender(this.logger, task.GetSourcePath(), task.GetResumeStream(), task.Qj2BLFE4jV4());
+                transfer = new FileSender(this.logger, task.GetSourcePath(), task.GetResumeStream(), task.GetTotalBytes());
             }
             // The handlers are attached before the object goes into transceivers. Once it is
             // there, DeliverPackage and CancelTask can reach it, and its callbacks must already be
@@ -203,7 +222,7 @@ namespace FileTransferCore
             transfer.AddFileSendedListener(new CbFileSendedProgress(this.OnFileSendedProgress));
             this.transceivers.Add(task.GetSourcePath(), transfer);
             // The second argument is true exactly when this is a fresh start rather than a resume.
-            this.fileCache.w3IBLOQmToo(cacheItem, !resumed);
+            this.fileCache.Remove(cacheItem, !resumed);
             // A resumed transfer is reported as started right away. A fresh one is reported as
             // offered, so listeners see exactly one of the two events.
             if (resumed)
@@ -414,7 +433,7 @@ namespace FileTransferCore
                     enumerator.Current.ProcessPending();
                 }
             }
-            this.fileCache.ClWBL39oFiE();
+            this.fileCache.Purge();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -657,13 +676,13 @@ namespace FileTransferCore
             if (transfer.IsTransferring())
             {
                 FileTransferClient client = (FileTransferClient) transfer;
-                cacheItem = new CacheFileItem(task.GetFallbackUserId(), task.GetLocalFilePath(), task.Qj2BLFE4jV4(), task.GetStartTime(), transfer.GetSourceAddress(), transfer.GetFileName(), transfer.GetTransferredBytes(), client.RelativeFilePath(), client.FileLength(), client.FileSentBytes());
+                cacheItem = new CacheFileItem(task.GetFallbackUserId(), task.GetLocalFilePath(), task.GetTotalBytes(), task.GetStartTime(), transfer.GetSourceAddress(), transfer.GetFileName(), transfer.GetTransferredBytes(), client.RelativeFilePath(), client.FileLength(), client.FileSentBytes());
             }
             else
             {
-                cacheItem = new CacheFileItem(task.GetFallbackUserId(), task.GetLocalFilePath(), task.Qj2BLFE4jV4(), task.GetStartTime(), transfer.GetSourceAddress(), transfer.GetFileName(), transfer.GetTransferredBytes());
+                cacheItem = new CacheFileItem(task.GetFallbackUserId(), task.GetLocalFilePath(), task.GetTotalBytes(), task.GetStartTime(), transfer.GetSourceAddress(), transfer.GetFileName(), transfer.GetTransferredBytes());
             }
-            this.fileCache.LVuBLb9cyri(cacheItem);
+            this.fileCache.Store(cacheItem);
             // Both maps are cleared before the event fires, so a Disrupted handler that looks the
             // task up finds it gone and can restart it without hitting the duplicate check in
             // HandleTransferRequest.

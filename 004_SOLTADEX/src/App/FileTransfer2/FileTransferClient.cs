@@ -10,7 +10,7 @@ namespace App.FileTransfer2
     using ESBasic.Loggers;
     using ESBasic.Helpers;
     using PropertySerialization;
-    using FileTransfer;
+    using global::FileTransfer;
     using Snapshots;
     class FileTransferClient: IFileTransferObserver
     {
@@ -31,6 +31,33 @@ namespace App.FileTransfer2
         CbFileSendedProgress fileSendedProgress;
         CbFileTransDisruptted fileTransDisruptted;
         CbGeneric<string> transCompleted;
+        // Receives a folder under rootPath; each file's session is made when its first package is announced.
+        public FileTransferClient(IAgileLogger logger, string sessionId, string rootPath, ulong totalLength, string password)
+        {
+            this.logger = logger;
+            this.sessionId = sessionId;
+            this.rootPath = rootPath;
+            this.localPath = rootPath;
+            this.totalLength = totalLength;
+            this.password = password;
+            eventSafeTrigger = new EventSafeTrigger();
+            eventSafeTrigger.AgileLogger = logger;
+        }
+        // Resumes a folder from its cache item: the interrupted file goes on from the bytes its partial file holds.
+        public FileTransferClient(IAgileLogger logger, string sessionId, string password, FileCaching.Items.CacheFileItem item)
+            : this(logger, sessionId, item.GetETag(), item.GetSize(), password)
+        {
+            transferredBytes = item.GetBytesDownloaded();
+            sourceAddress = item.GetFilePath();
+            relativeFilePath = item.GetId();
+            fileLength = item.GetBytesExpected();
+            fileSentBytes = item.GetCrc();
+            completedBytes = transferredBytes - fileSentBytes;
+            session = new FileSendSession(logger, sessionId, new FileCaching.Items.CacheFileItem(null, null, fileLength, DateTime.MinValue, sourceAddress, rootPath + relativeFilePath, fileSentBytes));
+            session.AddFileTransDisruptedListener(OnFileTransDisruptted);
+            session.FileTransCompleted += OnFileTransCompleted;
+            session.AddFileSendedListener(OnFileSendedProgress);
+        }
         public string GetFileName()
         {
             // This returns the root folder path, not a single file name.
@@ -157,7 +184,7 @@ namespace App.FileTransfer2
                     // A session whose transferred bytes are below its total length is still
                     // unfinished when the next file is announced. It gets a log entry and is then
                     // replaced, not cancelled.
-                    bool unfinished = session != null && session.GetTotalLength() > session.GetTransferredBytes();
+                    bool unfinished = session != null && session.GetTotalSize() > session.GetTransferredBytes();
                     if (unfinished)
                     {
                         logger.LogWithTime(string.Format("开始接收文件{0}", session.GetLocalPath()));
@@ -232,7 +259,7 @@ namespace App.FileTransfer2
 
             // The file's length is added once, when sended reaches total. This value is the base
             // for the progress of the next file.
-            completedBytes += session.GetTotalLength();
+            completedBytes += session.GetTotalSize();
         }
         void OnFileTransCompleted(string projectId)
         {
@@ -251,7 +278,7 @@ namespace App.FileTransfer2
             // getters reflect that file.
             fileSentBytes = session.GetTransferredBytes();
 
-            fileLength = session.GetTotalLength();
+            fileLength = session.GetTotalSize();
             sourceAddress = session.GetSourceAddress();
 
             // This assumes the session's file name starts with rootPath, so cutting off
@@ -283,6 +310,7 @@ namespace App.FileTransfer2
         {
             return totalLength;
         }
+        public ulong GetFileSize() { return totalLength; }
         public void ProcessPending()
         {
             session.ProcessPending();
