@@ -10,6 +10,7 @@ namespace FileTransferCore
     using i374OEN0h2Ig4eWwRsC;
     using ServerInfo;
     using FileTransfer;
+    using FileTransferEvents;
     using Localization;
     using SOLTADEX.Communication.Plus;
     using SOLTADEX.Communication.Plus.FileTransceiver;
@@ -128,6 +129,27 @@ namespace FileTransferCore
         void ITransferService.AddTask(FileTransferTask task) => this.AddOutgoingTask(task);
 
         void ITransferService.CancelReceiving(string projectID, FileTransDisrupttedType type, string cause) => this.CancelTask(projectID, type, cause);
+
+        // IFileTransferService lists its stages in the order the other notifier holds them (started, accepted, offered, progress, disrupted).
+        void IFileTransferService.AddFileSentListener(CbGeneric<FileTransferInfo> handler) => this.AddStartedHandler(handler);
+
+        void IFileTransferService.RemoveFileSentListener(CbGeneric<FileTransferInfo> handler) => this.RemoveStartedHandler(handler);
+
+        void IFileTransferService.AddFileReceivedListener(CbGeneric<FileTransferInfo> handler) => this.AddAcceptedHandler(handler);
+
+        void IFileTransferService.RemoveFileReceivedListener(CbGeneric<FileTransferInfo> handler) => this.RemoveAcceptedHandler(handler);
+
+        void IFileTransferService.AddFileCompletedListener(CbGeneric<FileTransferInfo> handler) => this.AddOfferHandler(handler);
+
+        void IFileTransferService.RemoveFileCompletedListener(CbGeneric<FileTransferInfo> handler) => this.RemoveOfferHandler(handler);
+
+        void IFileTransferService.AddProgressListener(CbFileSendedProgress handler) => this.AddProgressHandler(handler);
+
+        void IFileTransferService.RemoveProgressListener(CbFileSendedProgress handler) => this.RemoveProgressHandler(handler);
+
+        void IFileTransferService.AddDisruptionListener(CbGeneric<FileTransferInfo, FileTransDisrupttedType> handler) => this.AddDisruptedHandler(handler);
+
+        void IFileTransferService.RemoveDisruptionListener(CbGeneric<FileTransferInfo, FileTransDisrupttedType> handler) => this.RemoveDisruptedHandler(handler);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddOutgoingTask(FileTransferTask task)
