@@ -9,29 +9,6 @@ using ESPlus.Application.Contacts.Server;
 using ESPlus.Application.CustomizeInfo;
 using UserSessions2;
 
-namespace ESPlus.Application.Contacts.Server
-{
-	internal class ContactsControllerOfEngine : IContactsController
-	{
-		private IMediaEngine contactsController;
-
-		public ContactsControllerOfEngine(IMediaEngine contactsController)
-		{
-			this.contactsController = contactsController;
-		}
-
-		public bool ContactsConnectedNotifyEnabled
-		{
-			set { this.contactsController.ContactsConnectedNotifyEnabled = value; }
-		}
-
-		public bool ContactsDisconnectedNotifyEnabled
-		{
-			set { this.contactsController.ContactsDisconnectedNotifyEnabled = value; }
-		}
-	}
-}
-
 namespace ESPlus.Rapid
 {
 	public static class RapidEngineFactory

@@ -10,6 +10,7 @@ using ESPlus.Application.CustomizeInfo;
 using InformationHandling;
 using OnlineUsers;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
+using SOLTADEX.Communication.Plus.Application.Contacts;
 using UserSessions2;
 
 namespace ESPlus
@@ -121,6 +122,29 @@ namespace ESPlus.Application.Contacts.Server
 		public ESFramework.Server.UserManagement.IUserManager UserManager
 		{
 			set { this.Registry.SetUserSource(((UserManagerOfEngine)value).Manager); }
+		}
+	}
+
+	/// <summary>
+	/// The engine's own contacts controller under the framework's names: the switches are its switches.
+	/// </summary>
+	internal class ContactsControllerOfEngine : IContactsController
+	{
+		private MediaEngineHandle contactsController;
+
+		public ContactsControllerOfEngine(IMediaEngine contactsController)
+		{
+			this.contactsController = (MediaEngineHandle)contactsController;
+		}
+
+		public bool ContactsConnectedNotifyEnabled
+		{
+			set { this.contactsController.ContactsConnectedNotifyEnabled = value; }
+		}
+
+		public bool ContactsDisconnectedNotifyEnabled
+		{
+			set { this.contactsController.ContactsDisconnectedNotifyEnabled = value; }
 		}
 	}
 }

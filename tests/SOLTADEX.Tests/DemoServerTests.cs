@@ -18,6 +18,7 @@ using Session.Gateway;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application;
 using SOLTADEX.Communication.Plus.Application.Basic;
+using SOLTADEX.Communication.Plus.Application.Contacts;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
 using StateModels;
 using Streaming.Transport;
@@ -40,6 +41,9 @@ namespace SOLTADEX.Tests
 			public AsyncStreamReader Server = new AsyncStreamReader();
 			public UserSessionManager Users = new UserSessionManager();
 			public MessageDispatcher Customizer = new MessageDispatcher();
+			public ContactsMessageTypeRoom ContactsTypes = new ContactsMessageTypeRoom();
+			public DefaultContactsManager ContactsManager = new DefaultContactsManager();
+			public IContactsController ContactsController;
 			public IUserManager UserManager;
 			public BlockingCollection<string> Events = new BlockingCollection<string>();
 
@@ -47,6 +51,7 @@ namespace SOLTADEX.Tests
 			{
 				this.Basic.Initialize();
 				this.Customize.Initialize();
+				this.ContactsTypes.Initialize();
 				this.Users.ServerMode = mode;
 				this.Users.P2PServer = this.Server;
 				this.Users.Initialize();
@@ -72,7 +77,17 @@ namespace SOLTADEX.Tests
 				this.Customizer.SetUserConnections(this.Users);
 				this.Customizer.SetUserOnlineChecker(checker);
 				this.Customizer.Initialize(ChannelState.ServerSide, 2);
-				ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer }), true), filter);
+				this.ContactsManager.UserManager = this.UserManager;
+				MediaEngineHandle contactsController = new MediaEngineHandle();
+				contactsController.SetMessageTypes(this.ContactsTypes);
+				contactsController.SetSerializer(this.Codec);
+				contactsController.SetMessageChannel(channel);
+				contactsController.SetUserManager(this.Users);
+				contactsController.SetUserRegistry(this.ContactsManager.Registry);
+				contactsController.SetOnlineChecker(checker);
+				contactsController.Initialize();
+				this.ContactsController = new ContactsControllerOfEngine(contactsController);
+				ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer, contactsController }), true), filter);
 				this.Server.SetRemoteAddress("127.0.0.1");
 				this.Server.SetMaxRetries(0);
 				this.Server.SetRetryCount(SOLTADEX.GlobalUtil.MaxLengthOfMessage);
@@ -127,6 +142,11 @@ namespace SOLTADEX.Tests
 			{
 				this.Send(this.demo.Basic.Logon, new ReqLogonContract(password, this.UserID, ServerEngineTests.ClientType));
 				return this.demo.Codec.ParseBody<ResLogonContract>(this.Receive());
+			}
+
+			public bool HasData(int milliseconds)
+			{
+				return this.tcp.Client.Poll(milliseconds * 1000, SelectMode.SelectRead);
 			}
 
 			public void Dispose()
@@ -201,19 +221,31 @@ namespace SOLTADEX.Tests
 		}
 
 		[Fact]
-		public void TheDefaultContactsManagerGivesEveryOnlineUserAsAContact()
+		public void ContactsHearAUserComeAndGoWhileTheSwitchesAreOn()
 		{
 			using (Demo demo = new Demo(new BasicHandler(), new CustomizeHandler(), ServerMode.ReplaceOld))
 			using (Client alice = new Client(demo, "alice"))
-			using (Client bob = new Client(demo, "bob"))
 			{
-				DefaultContactsManager contacts = new DefaultContactsManager();
-				contacts.UserManager = demo.UserManager;
+				demo.ContactsController.ContactsConnectedNotifyEnabled = true;
+				demo.ContactsController.ContactsDisconnectedNotifyEnabled = true;
 				alice.Logon("x");
+				Client bob = new Client(demo, "bob");
 				bob.Logon("x");
-				demo.NextEvent();
-				demo.NextEvent();
-				Assert.Equal(new[] { "alice", "bob" }, contacts.Registry.FindUsers("alice").OrderBy(u => u));
+				Message online = alice.Receive();
+				Assert.Equal(demo.ContactsTypes.ContactsConnectedNotify, online.Header.MessageType);
+				Assert.Equal("bob", demo.Codec.ParseBody<UserContract>(online).UserID);
+				bob.Dispose();
+				Message offline = alice.Receive();
+				Assert.Equal(demo.ContactsTypes.ContactsOfflineNotify, offline.Header.MessageType);
+				Assert.Equal("bob", demo.Codec.ParseBody<UserContract>(offline).UserID);
+				// Switched off, nothing more reaches alice when carol comes.
+				demo.ContactsController.ContactsConnectedNotifyEnabled = false;
+				using (Client carol = new Client(demo, "carol"))
+				{
+					carol.Logon("x");
+					Assert.Equal(new[] { "alice", "carol" }, demo.ContactsManager.Registry.FindUsers("alice").OrderBy(u => u));
+					Assert.False(alice.HasData(300));
+				}
 			}
 		}
 	}

@@ -37,10 +37,17 @@ namespace SOLTADEX.Communication.Plus.Application.Contacts
 
 		public void SetOnlineChecker(UserOnlineChecker onlineChecker) { this.onlineChecker = onlineChecker; }
 
+		/// <summary>
+		/// Whether contacts hear a user come online / go offline (the framework's switches; on unless turned off).
+		/// </summary>
+		public bool ContactsConnectedNotifyEnabled { get; set; } = true;
+
+		public bool ContactsDisconnectedNotifyEnabled { get; set; } = true;
+
 		public void Initialize()
 		{
-			this.userManager.SomeOneConnected += user => this.Notify(user.UserID, this.messageTypes.ContactsConnectedNotify);
-			this.userManager.SomeOneDisconnected += (user, reason) => this.Notify(user.UserID, this.messageTypes.ContactsOfflineNotify);
+			this.userManager.SomeOneConnected += user => { if (this.ContactsConnectedNotifyEnabled) this.Notify(user.UserID, this.messageTypes.ContactsConnectedNotify); };
+			this.userManager.SomeOneDisconnected += (user, reason) => { if (this.ContactsDisconnectedNotifyEnabled) this.Notify(user.UserID, this.messageTypes.ContactsOfflineNotify); };
 		}
 
 		private List<string> Contacts(string userID)
