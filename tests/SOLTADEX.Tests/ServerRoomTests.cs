@@ -1,7 +1,29 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using App.Authentication;
+using BroadcastGroups;
+using Chat.Membership;
+using EventFilters;
+using InformationHandling;
+using Messaging.Handlers;
+using Messaging6;
+using MessageDispatch;
+using ProcessorCaching;
+using Resources;
+using Session.Gateway;
+using Soltadex.Server.Chat;
+using SOLTADEX.Communication.Basic;
+using SOLTADEX.Communication.Basic.Server.UserManagement;
+using SOLTADEX.Communication.Plus.Application.Basic;
+using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
+using StateModels;
+using Streaming.Transport;
+using UserSessions2;
 using SOLTADEX.Contracts;
 using SOLTADEX.CoursewareTransfer;
 using SOLTADEX.Paint;
@@ -38,6 +60,275 @@ namespace SOLTADEX.Tests
 			Assert.Equal(codes.Count, codes.Distinct().Count());
 			Assert.Equal(codes, Codes(new WBBroadcastTypes()));
 			Assert.DoesNotContain(0, codes);
+		}
+
+		// The engine's transport, user manager and logon handler wired as ChatClient.Initialize wires them
+		// (Initialize itself stops at the build-date check), on an ephemeral loopback port; the server's
+		// handlers see it as their ChatHost.
+		private class Engine : ChatHost, IDisposable
+		{
+			public PacketCodec Codec = new PacketCodec();
+			public BasicMessageTypeRoom Basic = new BasicMessageTypeRoom();
+			public AsyncStreamReader Server = new AsyncStreamReader();
+			public UserSessionManager Users = new UserSessionManager();
+			public CustomizeMessageTypeRoom Customize = new CustomizeMessageTypeRoom();
+			public MessageDispatcher Customizer = new MessageDispatcher();
+
+			public Engine(IConnectionHost host)
+			{
+				this.Basic.Initialize();
+				this.Customize.Initialize();
+				this.Users.ServerMode = ServerMode.ReplaceOld;
+				this.Users.P2PServer = this.Server;
+				this.Users.Initialize();
+				UserOnlineChecker checker = new UserOnlineChecker();
+				checker.SetUserManager(this.Users);
+				EventFilter filter = new EventFilter();
+				MessageHandlerBase channel = new MessageHandlerBase();
+				channel.SetUserManager(this.Users);
+				channel.SetEventFilter(filter);
+				channel.SetConnectionServer(this.Server);
+				UserVerifierAdapter authenticator = new UserVerifierAdapter();
+				authenticator.Initialize(null, this.Users, null);
+				UserSessionHandler logon = new UserSessionHandler { MessageTypes = this.Basic, Serializer = this.Codec, UserManager = this.Users, MessageChannel = channel, Authenticator = authenticator, OnlineChecker = checker };
+				logon.UserEndPointReported += (user, endPoint) => this.Server.BindUserToEndPoint(endPoint, user);
+				logon.Initialize();
+				this.Customizer.SetMessageSerializer(this.Codec);
+				this.Customizer.SetRequestHandler(host);
+				this.Customizer.SetMessageTypes(this.Customize);
+				this.Customizer.SetSender(channel);
+				this.Customizer.SetUserConnections(this.Users);
+				this.Customizer.SetUserOnlineChecker(checker);
+				this.Customizer.Initialize(ChannelState.ServerSide, 2);
+				this.Server.SetRemoteAddress("127.0.0.1");
+				this.Server.SetMaxRetries(0);
+				this.Server.SetRetryCount(SOLTADEX.GlobalUtil.MaxLengthOfMessage);
+				this.Server.SetCompressor(this.Codec);
+				this.Server.SetDispatcher(new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer }), true), filter));
+				this.Server.Initialize();
+			}
+
+			public int Port { get { return this.Server.Port; } }
+			public void Close() { this.Dispose(); }
+			public IInformationService GetProtocolHandler() { return this.Customizer; }
+			public IUserManager GetConnectionInfo() { return this.Users; }
+			public IBroadcastHub GetRoomManager() { return null; }
+			public void SendSessionPacket(IContentProcessor contentProcessor, IUserOnlineService userOnlineService) { }
+
+			// A client that logs on over loopback and stays until disposed.
+			public TcpClient LogOn(string userID)
+			{
+				TcpClient tcp = new TcpClient();
+				tcp.ReceiveTimeout = 5000;
+				tcp.Connect(IPAddress.Loopback, this.Server.Port);
+				byte[] bytes = this.Codec.CreateMessage(userID, this.Basic.Logon, new ReqLogonContract("pw", userID, ResourceStringDecoder.DecodeResourceString(6310)), null).ToBytes();
+				tcp.GetStream().Write(bytes, 0, bytes.Length);
+				Receive(tcp);
+				return tcp;
+			}
+
+			public void Dispose()
+			{
+				this.Server.Dispose();
+				this.Users.Dispose();
+			}
+		}
+
+		[Fact]
+		public void TheFirstVideoJoinCreatesTheRoomAndAMemberWhoGoesIsTakenOutOfIt()
+		{
+			using (Engine engine = new Engine(null))
+			{
+				BlockingCollection<string> events = new BlockingCollection<string>();
+				ChatMembershipManager rooms = new ChatMembershipManager();
+				rooms.AttachServer(engine);
+				rooms.AddJoinedHandler((room, user, members, type) => events.Add("joined " + room + " " + user + " " + string.Join(",", members) + " " + type));
+				rooms.AddLeftHandler((room, user, members, type) => events.Add("left " + room + " " + user + " " + string.Join(",", members) + " " + type));
+
+				using (TcpClient ann = engine.LogOn("ann"))
+				using (TcpClient bob = engine.LogOn("bob"))
+				{
+					Assert.Null(rooms.GetGroupMembers(ChatType.Video, "r1"));
+					Assert.Equal(new[] { "ann" }, rooms.JoinGroup("ann", "r1", ChatType.Video));
+					Assert.Equal(new[] { "ann", "bob" }, rooms.JoinGroup("bob", "r1", ChatType.Video));
+					Assert.Equal(new[] { "ann", "bob" }, rooms.JoinGroup("bob", "r1", ChatType.Video));
+					Assert.Null(rooms.GetGroupMembers(ChatType.Audio, "r1"));
+					string e;
+					Assert.True(events.TryTake(out e, 1000)); Assert.Equal("joined r1 ann ann Video", e);
+					Assert.True(events.TryTake(out e, 1000)); Assert.Equal("joined r1 bob ann,bob Video", e);
+					Assert.False(events.TryTake(out e, 100));
+
+					bob.Close();
+					Assert.True(events.TryTake(out e, 5000), "no left event within 5 s"); Assert.Equal("left r1 bob ann Video", e);
+					Assert.Equal(new[] { "ann" }, rooms.GetGroupMembers(ChatType.Video, "r1"));
+
+					rooms.LeaveGroup("ann", "r1", ChatType.Video);
+					Assert.True(events.TryTake(out e, 1000)); Assert.Equal("left r1 ann  Video", e);
+					Assert.Null(rooms.GetGroupMembers(ChatType.Video, "r1"));
+				}
+			}
+		}
+
+		private static byte[] Bytes<T>(T o) { return PropertySerialization.Serializer.GetInstance().Serialize<T>(o); }
+
+		private static T Body<T>(Engine engine, Message message)
+		{
+			return PropertySerialization.Serializer.GetInstance().Deserialize<T>(engine.Codec.ParseBody<BinaryInformationContract>(message).Content, 0);
+		}
+
+		private static Message Receive(TcpClient tcp)
+		{
+			BeaconMessageType header = BeaconMessageType.Parse(NetworkUtil.ReadExactBytes(tcp.GetStream(), BeaconMessageType.FixedSize), 0);
+			byte[] body = header.GetBodyLength() > 0 ? NetworkUtil.ReadExactBytes(tcp.GetStream(), header.GetBodyLength()) : null;
+			return new MessageBuffer(header, body, 0, null);
+		}
+
+		private static void Send(Engine engine, TcpClient tcp, string userID, int type, int informationType, byte[] info)
+		{
+			byte[] bytes = engine.Codec.CreateMessage(userID, type, new BinaryInformationContract(informationType, info), null).ToBytes();
+			tcp.GetStream().Write(bytes, 0, bytes.Length);
+		}
+
+		[Fact]
+		public void JoiningAVideoRoomIsAnnouncedToTheOthersAndARoomMessageReachesTheServer()
+		{
+			ChatSessionHandler handler = new ChatSessionHandler();
+			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
+			using (Engine engine = new Engine(new CompositeConnectionHost(handler)))
+			{
+				handler.Initialize(engine, types, new SOLTADEXConfiguration(), new App.Relations.RelationIndex(), null, null);
+				BlockingCollection<string> events = new BlockingCollection<string>();
+				handler.ChatGroupJoined += (type, user, room) => events.Add("joined " + type + " " + user + " " + room);
+				handler.ChatGroupExited += (type, user, room) => events.Add("exited " + type + " " + user + " " + room);
+				handler.CustomMessageReceived += (user, type, msg, tag) => events.Add("message " + user + " " + type + " " + BitConverter.ToString(msg) + " " + tag);
+
+				using (TcpClient ann = engine.LogOn("ann"))
+				using (TcpClient bob = engine.LogOn("bob"))
+				{
+					Send(engine, ann, "ann", engine.Customize.Request, types.RequestJoinChatGroup, Bytes(new ChatGroupContract("r1", ChatType.Video)));
+					Assert.Equal(new List<string> { "ann" }, Body<List<string>>(engine, Receive(ann)));
+					string e;
+					Assert.True(events.TryTake(out e, 5000)); Assert.Equal("joined Video ann r1", e);
+
+					Send(engine, bob, "bob", engine.Customize.Request, types.RequestJoinChatGroup, Bytes(new ChatGroupContract("r1", ChatType.Video)));
+					Assert.Equal(new List<string> { "ann", "bob" }, Body<List<string>>(engine, Receive(bob)));
+					Message notice = Receive(ann);
+					Assert.Equal(types.JoinChatGroupNotify, engine.Codec.ParseBody<BinaryInformationContract>(notice).InformationType);
+					Assert.Equal("bob", Body<ChatGroupNotifyContract>(engine, notice).UserID);
+					Assert.True(events.TryTake(out e, 5000)); Assert.Equal("joined Video bob r1", e);
+
+					Send(engine, ann, "ann", engine.Customize.InformationBySend, types.CumtomMessage, Bytes(new CumtomMessageContract { MsgType = 0, Msg = new byte[] { 1, 2 }, Tag = "r1" }));
+					Assert.True(events.TryTake(out e, 5000)); Assert.Equal("message ann 0 01-02 r1", e);
+
+					bob.Close();
+					Assert.True(events.TryTake(out e, 5000)); Assert.Equal("exited Video bob r1", e);
+					notice = Receive(ann);
+					Assert.Equal(types.ExitChatGroupNotify, engine.Codec.ParseBody<BinaryInformationContract>(notice).InformationType);
+					Assert.Equal(new List<string> { "ann" }, handler.GetChatGroupMembers(ChatType.Video, "r1"));
+				}
+			}
+		}
+
+		private class NoAudioTo : SOLTADEX.Server.IGuestFilter
+		{
+			public string Guest;
+			public List<string> Filter4Broadcast(MultimediaDeviceType type, string ownerID, List<string> guestList) { return guestList; }
+			public bool Filter(MultimediaDeviceType type, string ownerID, string guestID) { return !(type == MultimediaDeviceType.Microphone && guestID == this.Guest); }
+		}
+
+		[Fact]
+		public void TheChatHandlerLeavesWhiteboardWorkToThePaintRelayAndItsGuestFilterStopsAFrame()
+		{
+			ChatSessionHandler handler = new ChatSessionHandler();
+			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
+			using (Engine engine = new Engine(new CompositeConnectionHost(handler)))
+			{
+				handler.Initialize(engine, types, new SOLTADEXConfiguration(), new App.Relations.RelationIndex(), null, null);
+				Assert.True(handler.CanHandle(types.RequestJoinChatGroup));
+				Assert.False(handler.CanHandle(types.GetWhiteboardWork));
+				Assert.Equal(ESBasic.Security.SecurityHelper.MD5String("ann"), PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEXConfigurationContract>(handler.HandleQuery("ann", types.GetConfiguration, null), 0).Code);
+
+				handler.GuestFilter = new NoAudioTo { Guest = "bob" };
+				using (TcpClient ann = engine.LogOn("ann"))
+				using (TcpClient bob = engine.LogOn("bob"))
+				using (TcpClient cat = engine.LogOn("cat"))
+				{
+					Send(engine, ann, "ann", engine.Customize.InformationBySend, types.AudioFrameData2, Bytes(new SOLTADEX.Communication.Plus.Application.BlobAndTagContract(new byte[] { 3 }, "bob")));
+					Send(engine, ann, "ann", engine.Customize.InformationBySend, types.AudioFrameData2, Bytes(new SOLTADEX.Communication.Plus.Application.BlobAndTagContract(new byte[] { 4 }, "cat")));
+					Message frame = Receive(cat);
+					Assert.Equal(types.AudioFrameData, engine.Codec.ParseBody<BinaryInformationContract>(frame).InformationType);
+					Assert.Equal(new byte[] { 4 }, engine.Codec.ParseBody<BinaryInformationContract>(frame).Content);
+					Assert.Equal("ann", frame.Header.UserID);
+					bob.Client.ReceiveTimeout = 300;
+					Assert.Throws<System.IO.IOException>(() => Receive(bob));
+				}
+			}
+		}
+
+		[Fact]
+		public void AnOwnerWhoseFramesWereDroppedIsAskedForAKeyFrame()
+		{
+			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
+			using (Engine engine = new Engine(null))
+			using (TcpClient ann = engine.LogOn("ann"))
+			using (Media.Devices.DeviceDetectionEngine recovery = new Media.Devices.DeviceDetectionEngine(engine, types, null))
+			{
+				recovery.RegisterDevice(MultimediaDeviceType.Desktop, "ann", "bob");
+				Message request = Receive(ann);
+				Assert.Equal(types.ForceIFrameNotify, engine.Codec.ParseBody<BinaryInformationContract>(request).InformationType);
+				Assert.Equal(BitConverter.GetBytes(2), engine.Codec.ParseBody<BinaryInformationContract>(request).Content);
+			}
+		}
+
+		private class Gateway : SOLTADEX.Server.ExDeviceInput.ICaptureDeviceGateway
+		{
+			public List<string> Requests = new List<string>();
+			public event ESBasic.CbGeneric<string, SOLTADEX.Server.ExDeviceInput.DeviceParas> DeviceLogin;
+			public event ESBasic.CbGeneric<string> DeviceLogout;
+			public event ESBasic.CbGeneric<string, int, System.Drawing.Size, byte[]> CameraDataReceived;
+			public event ESBasic.CbGeneric<string, List<byte[]>> MicDataReceived;
+			public void RequestStartCamera(string deviceID) { this.Requests.Add("start camera " + deviceID); }
+			public void RequestStopCamera(string deviceID) { this.Requests.Add("stop camera " + deviceID); }
+			public void RequestStartMic(string deviceID) { this.Requests.Add("start mic " + deviceID); }
+			public void RequestStopMic(string deviceID) { this.Requests.Add("stop mic " + deviceID); }
+			public bool Invite(string deviceID) { return false; }
+			public void Login(string id) { this.DeviceLogin(id, new SOLTADEX.Server.ExDeviceInput.DeviceParas { CameraVideoSize = new System.Drawing.Size(320, 240) }); }
+			public void Frame(string id, int index) { this.CameraDataReceived(id, index, new System.Drawing.Size(320, 240), new byte[] { 9 }); }
+		}
+
+		private class Frames : Media.Devices.MediaSender
+		{
+			public List<string> Sent = new List<string>();
+			public void SendVideoFrame(MultimediaDeviceType deviceType, string fromUserID, string toUserID, bool? first, byte[] frameDataBytes) { this.Sent.Add(deviceType + " " + fromUserID + ">" + toUserID + " " + first); }
+			public void SendAudioFrame(string fromUserID, string toUserID, byte[] micInfoBytes) { this.Sent.Add("audio " + fromUserID + ">" + toUserID); }
+		}
+
+		[Fact]
+		public void ACaptureDeviceCapturesWhileItHasSubscribersAndItsFramesReachThem()
+		{
+			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
+			Gateway gateway = new Gateway();
+			Frames frames = new Frames();
+			using (Engine engine = new Engine(null))
+			{
+				App.Devices.MediaDeviceHub hub = new App.Devices.MediaDeviceHub(types, engine.Users, gateway, null, frames);
+				byte[] camera = Bytes(new DeviceTypeContract { MultimediaDeviceType = MultimediaDeviceType.Camera });
+				Assert.Null(hub.ProcessQuery("ann", "cam1", types.Connect, camera));
+				Assert.False(hub.IsUserOnline("cam1"));
+
+				gateway.Login("cam1");
+				Assert.True(hub.IsUserOnline("cam1"));
+				ConnectResponseContract answer = PropertySerialization.Serializer.GetInstance().Deserialize<ConnectResponseContract>(hub.ProcessQuery("ann", "cam1", types.Connect, camera), 0);
+				Assert.Equal(new System.Drawing.Size(320, 240), answer.VideoSize);
+				hub.ProcessQuery("bob", "cam1", types.Connect, camera);
+				gateway.Frame("cam1", 0);
+				gateway.Frame("cam1", 1);
+				Assert.Equal(new[] { "Camera cam1>ann True", "Camera cam1>bob True", "Camera cam1>ann False", "Camera cam1>bob False" }, frames.Sent);
+
+				hub.ProcessInformation("ann", "cam1", types.Disconnect, camera);
+				hub.ProcessInformation("bob", "cam1", types.Disconnect, camera);
+				Assert.Equal(new[] { "start camera cam1", "stop camera cam1" }, gateway.Requests);
+			}
 		}
 	}
 }
