@@ -10,6 +10,7 @@ namespace FileTransferCore
     using i374OEN0h2Ig4eWwRsC;
     using ServerInfo;
     using FileTransfer;
+    using FileTransferEvents;
     using Localization;
     using SOLTADEX.Communication.Plus;
     using SOLTADEX.Communication.Plus.FileTransceiver;
@@ -41,6 +42,15 @@ namespace FileTransferCore
         private CbGeneric<FileTransferInfo> fileTransOffered = delegate { };
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private CbGeneric<FileTransferInfo> fileTransAccepted = delegate { };
+
+        public FileTransferManager()
+        {
+            this.transceivers = new ObjectManager<string, FileTransfer5.IFileTransferObserver>();
+            this.runningTasks = new ObjectManager<string, FileTransferTask>();
+            this.pendingTasks = new ObjectManager<string, FileTransferTask>();
+            this.fileCache = new FileCaching.FileCache();
+            this.logger = new EmptyAgileLogger();
+        }
 
         /// <summary>
         /// A null logger is replaced with EmptyAgileLogger, so the logger field is never null after
@@ -112,6 +122,35 @@ namespace FileTransferCore
         /// Queues the task under its source path until the peer answers. Adding a second task with
         /// the same source path reuses that key.
         /// </summary>
+        void ITransferService.ReceiveFilePackage(string sourceUserID, FilePackage package) => this.DeliverPackage(sourceUserID, package);
+
+        CacheFileItem ITransferService.PrepareReceiving(FileTransferTask task) => this.CreateStatus(task);
+
+        void ITransferService.AddTask(FileTransferTask task) => this.AddOutgoingTask(task);
+
+        void ITransferService.CancelReceiving(string projectID, FileTransDisrupttedType type, string cause) => this.CancelTask(projectID, type, cause);
+
+        // IFileTransferService lists its stages in the order the other notifier holds them (started, accepted, offered, progress, disrupted).
+        void IFileTransferService.AddFileSentListener(CbGeneric<FileTransferInfo> handler) => this.AddStartedHandler(handler);
+
+        void IFileTransferService.RemoveFileSentListener(CbGeneric<FileTransferInfo> handler) => this.RemoveStartedHandler(handler);
+
+        void IFileTransferService.AddFileReceivedListener(CbGeneric<FileTransferInfo> handler) => this.AddAcceptedHandler(handler);
+
+        void IFileTransferService.RemoveFileReceivedListener(CbGeneric<FileTransferInfo> handler) => this.RemoveAcceptedHandler(handler);
+
+        void IFileTransferService.AddFileCompletedListener(CbGeneric<FileTransferInfo> handler) => this.AddOfferHandler(handler);
+
+        void IFileTransferService.RemoveFileCompletedListener(CbGeneric<FileTransferInfo> handler) => this.RemoveOfferHandler(handler);
+
+        void IFileTransferService.AddProgressListener(CbFileSendedProgress handler) => this.AddProgressHandler(handler);
+
+        void IFileTransferService.RemoveProgressListener(CbFileSendedProgress handler) => this.RemoveProgressHandler(handler);
+
+        void IFileTransferService.AddDisruptionListener(CbGeneric<FileTransferInfo, FileTransDisrupttedType> handler) => this.AddDisruptedHandler(handler);
+
+        void IFileTransferService.RemoveDisruptionListener(CbGeneric<FileTransferInfo, FileTransDisrupttedType> handler) => this.RemoveDisruptedHandler(handler);
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddOutgoingTask(FileTransferTask task)
         {
