@@ -32,6 +32,11 @@ internal interface ChatHost
 	IBroadcastHub GetRoomManager();
 
 	/// <summary>
+	/// The contacts controller (null until a credential is set).
+	/// </summary>
+	IMediaEngine GetAuthenticator();
+
+	/// <summary>
 	/// Hands information and queries for users who are not online to the processor, and lets the logon
 	/// controller count the users the online service keeps online.
 	/// </summary>

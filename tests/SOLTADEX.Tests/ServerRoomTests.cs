@@ -113,6 +113,7 @@ namespace SOLTADEX.Tests
 			public IInformationService GetProtocolHandler() { return this.Customizer; }
 			public IUserManager GetConnectionInfo() { return this.Users; }
 			public IBroadcastHub GetRoomManager() { return null; }
+			public IMediaEngine GetAuthenticator() { return null; }
 			public void SendSessionPacket(IContentProcessor contentProcessor, IUserOnlineService userOnlineService) { }
 
 			// A client that logs on over loopback and stays until disposed.

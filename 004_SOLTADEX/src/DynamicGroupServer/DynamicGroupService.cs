@@ -16,7 +16,7 @@ using UserSessions2;
 
 namespace DynamicGroupServer
 {
-	internal class DynamicGroupService : IMessageHandler, IBroadcastHub
+	internal class DynamicGroupService : IMessageHandler, IBroadcastHub, Broadcasting2.Broadcaster
 	{
 		public DynamicGroupService()
 		{
@@ -55,6 +55,18 @@ namespace DynamicGroupServer
 		private CbGeneric<string, string, string> groupTagChanged;
 
 		public event CbGeneric<string, string, int, byte[], string> BroadcastReceived;
+
+		private CbGeneric<string, string, int, byte[]> broadcastReceived4;
+
+		event CbGeneric<string, string, int, byte[]> Broadcasting2.Broadcaster.BroadcastReceived
+		{
+			add { broadcastReceived4 += value; }
+			remove { broadcastReceived4 -= value; }
+		}
+
+		bool Broadcasting2.Broadcaster.GroupNotifyEnabled { get; set; }
+
+		bool Broadcasting2.Broadcaster.UseGroupNotifyThread { get; set; }
 
 		public DynamicGroupMessageTypeRoom MessageTypeRoom
 		{
@@ -438,6 +450,10 @@ namespace DynamicGroupServer
 				{
 					BroadcastReceived(message.Header.UserID, broadcastContract.GroupID, broadcastContract.InformationType, broadcastContract.Content, broadcastContract.Tag);
 				}
+				if (broadcastReceived4 != null)
+				{
+					broadcastReceived4(message.Header.UserID, broadcastContract.GroupID, broadcastContract.InformationType, broadcastContract.Content);
+				}
 				List<string> members = groupRegistry.GetMembers(broadcastContract.GroupID);
 				if (members != null)
 				{
@@ -687,6 +703,16 @@ namespace DynamicGroupServer
 				BroadcastContract2 broadcastContract = new BroadcastContract2(groupID, informationType, content, tag);
 				Message message = serializer.CreateMessage<BroadcastContract2>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.Broadcast, broadcastContract);
 				channelHandler.SendMessage(true, message, list, ActionTypeOnChannelIsBusy.Continue);
+			}
+		}
+
+		void Broadcasting2.Broadcaster.Broadcast(string prefix, int pipeID, byte[] bytes, ActionTypeOnChannelIsBusy actionOnChannelIsBusy)
+		{
+			List<string> list = groupRegistry.GetMembers(prefix);
+			if (list != null && list.Count > 0)
+			{
+				Message message = serializer.CreateMessage<BroadcastContract2>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.Broadcast, new BroadcastContract2(prefix, pipeID, bytes, null));
+				channelHandler.SendMessage(true, message, list, actionOnChannelIsBusy);
 			}
 		}
 	}
