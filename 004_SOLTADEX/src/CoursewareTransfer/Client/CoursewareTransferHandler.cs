@@ -120,7 +120,7 @@ namespace CoursewareTransfer.Client
 			if (!this.IsUnderLocalDirectory(text) || !File.Exists(text))
 			{
 				string fileNameNoPath = FileHelper.GetFileNameNoPath(text);
-				this.chatHost.GetProtocolHandler().Send(sourceUserID, this.transferTypes.FileNotExistNotify, Encoding.UTF8.GetBytes(fileNameNoPath));
+				this.chatHost.GetProtocolHandler().Send(sourceUserID, this.transferTypes.FileNotExistNotify, System.Text.Encoding.UTF8.GetBytes(fileNameNoPath));
 				return;
 			}
 			// The comment carries the relative path so the receiving side can rebuild the same
@@ -136,7 +136,7 @@ namespace CoursewareTransfer.Client
 			{
 				return null;
 			}
-			string text = string.Format(ResourceCipher.ReadEmbeddedString(21050), this.localDirectory, Encoding.UTF8.GetString(query), FileHelper.GetFilePathSeparatorChar());
+			string text = string.Format(ResourceCipher.ReadEmbeddedString(21050), this.localDirectory, System.Text.Encoding.UTF8.GetString(query), FileHelper.GetFilePathSeparatorChar());
 			if (!this.IsUnderLocalDirectory(text))
 			{
 				return null;
