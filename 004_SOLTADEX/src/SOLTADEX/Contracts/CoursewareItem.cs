@@ -7,6 +7,17 @@ namespace SOLTADEX.Contracts
     /// </summary>
     public class CoursewareItem
     {
+       public CoursewareItem()
+       {
+       }
+
+       public CoursewareItem(string fileName, DateTime uploadTime, int size)
+       {
+           this.FileName = fileName;
+           this.UploadTime = uploadTime;
+           this.Size = size;
+       }
+
        public string FileName { get; set; }
        public DateTime UploadTime { get; set; }
        /// <summary>

@@ -10,6 +10,13 @@ namespace SOLTADEX.Contracts
     public class Coursewares
     {
         /// <summary>
+        /// An empty list, which the server's work manager fills from the room's folder.
+        /// </summary>
+        public Coursewares() : this(new List<CoursewareItem>())
+        {
+        }
+
+        /// <summary>
         /// Items becomes the passed list itself, not a copy; a null list leaves Items null.
         /// </summary>
         public Coursewares(List<CoursewareItem> list)

@@ -9,6 +9,16 @@ namespace SOLTADEX.Paint
     [Serializable]
     public class ResponseWorkContract
     {
+        public ResponseWorkContract()
+        {
+        }
+
+        public ResponseWorkContract(string groupID, Work work)
+        {
+            this.groupID = groupID;
+            this.work = work;
+        }
+
         private string groupID;
 
         public string GroupID

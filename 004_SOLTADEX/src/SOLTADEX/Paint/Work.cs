@@ -357,6 +357,13 @@ namespace SOLTADEX.Paint
 
         #region 构造函数
         /// <summary>
+        /// Keeps the field defaults: a new ViewIDCreator and no page ID creator.
+        /// </summary>
+        public Work()
+        {
+        }
+
+        /// <summary>
         /// 构造函数
         /// </summary>
         /// <param name="_viewIDCreator">用于创建ViewID的对象</param>
