@@ -37,6 +37,11 @@ internal interface ChatHost
 	IMediaEngine GetAuthenticator();
 
 	/// <summary>
+	/// The file controller: offered files, the receiving events, and receiving a file.
+	/// </summary>
+	App.Discovery.IDiscoveryService GetDataSender();
+
+	/// <summary>
 	/// Hands information and queries for users who are not online to the processor, and lets the logon
 	/// controller count the users the online service keeps online.
 	/// </summary>

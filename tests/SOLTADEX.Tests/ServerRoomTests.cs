@@ -114,6 +114,7 @@ namespace SOLTADEX.Tests
 			public IUserManager GetConnectionInfo() { return this.Users; }
 			public IBroadcastHub GetRoomManager() { return null; }
 			public IMediaEngine GetAuthenticator() { return null; }
+			public App.Discovery.IDiscoveryService GetDataSender() { return null; }
 			public void SendSessionPacket(IContentProcessor contentProcessor, IUserOnlineService userOnlineService) { }
 
 			// A client that logs on over loopback and stays until disposed.
