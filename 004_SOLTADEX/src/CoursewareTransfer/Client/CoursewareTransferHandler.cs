@@ -7,7 +7,6 @@ using Abstractions;
 using ESBasic;
 using ESBasic.Helpers;
 using ServerInfo;
-using FileTransfer6;
 using SOLTADEX.CoursewareTransfer;
 using Localization;
 using FileCaching.Items;
@@ -93,7 +92,7 @@ namespace CoursewareTransfer.Client
 				return;
 			}
 			FileHelper.EnsureDirectoryExist(text);
-			((IMessageHandler)this.chatHost.GetDataSender()).BeginReceiveFile(fileID, text);
+			this.chatHost.GetDataSender().BeginReceiveFile(fileID, text);
 		}
 
 		public bool CanHandle(int messageType)
