@@ -6,8 +6,7 @@ using PropertySerialization;
 using Abstractions;
 using ESBasic;
 using ESBasic.Helpers;
-using g8GGFRNtKICexklR29D;
-using LSwgsDKItTn5GJxITfF;
+using ServerInfo;
 using SOLTADEX.CoursewareTransfer;
 using Localization;
 using FileCaching.Items;
@@ -93,7 +92,7 @@ namespace CoursewareTransfer.Client
 				return;
 			}
 			FileHelper.EnsureDirectoryExist(text);
-			((IMessageHandler)this.chatHost.GetDataSender()).BeginReceiveFile(fileID, text);
+			this.chatHost.GetDataSender().BeginReceiveFile(fileID, text);
 		}
 
 		public bool CanHandle(int messageType)
@@ -120,7 +119,7 @@ namespace CoursewareTransfer.Client
 			if (!this.IsUnderLocalDirectory(text) || !File.Exists(text))
 			{
 				string fileNameNoPath = FileHelper.GetFileNameNoPath(text);
-				this.chatHost.GetProtocolHandler().Send(sourceUserID, this.transferTypes.FileNotExistNotify, Encoding.UTF8.GetBytes(fileNameNoPath));
+				this.chatHost.GetProtocolHandler().Send(sourceUserID, this.transferTypes.FileNotExistNotify, System.Text.Encoding.UTF8.GetBytes(fileNameNoPath));
 				return;
 			}
 			// The comment carries the relative path so the receiving side can rebuild the same
@@ -136,7 +135,7 @@ namespace CoursewareTransfer.Client
 			{
 				return null;
 			}
-			string text = string.Format(ResourceCipher.ReadEmbeddedString(21050), this.localDirectory, Encoding.UTF8.GetString(query), FileHelper.GetFilePathSeparatorChar());
+			string text = string.Format(ResourceCipher.ReadEmbeddedString(21050), this.localDirectory, System.Text.Encoding.UTF8.GetString(query), FileHelper.GetFilePathSeparatorChar());
 			if (!this.IsUnderLocalDirectory(text))
 			{
 				return null;
