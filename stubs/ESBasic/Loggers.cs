@@ -49,7 +49,7 @@ namespace ESBasic.Loggers
 	/// Appends timestamped entries to a text file, creating its directory. When the file reaches
 	/// MaxLength4ChangeFile bytes it is renamed with a time suffix and a new file is started.
 	/// </summary>
-	public class FileAgileLogger : IAgileLogger
+	public class FileAgileLogger : IAgileLogger, ISecurityLogger
 	{
 		private readonly string filePath;
 		private readonly object locker = new object();
@@ -75,6 +75,11 @@ namespace ESBasic.Loggers
 		public void LogWithTime(string msg)
 		{
 			this.Write(msg);
+		}
+
+		public void Log(string userID, string source, string msg, string comment)
+		{
+			this.Write(string.Format("{0} {1} {2} {3}", userID, source, msg, comment));
 		}
 
 		private void Write(string text)

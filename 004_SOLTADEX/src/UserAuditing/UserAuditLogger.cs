@@ -15,6 +15,18 @@ namespace UserAuditing
         private IUserManager userManager;
         private ESBasic.Loggers.ISecurityLogger securityLogger;
 
+        /// <summary>
+        /// Writes to SecurityLog.txt beside the program; each handler is hooked to the user-manager
+        /// event of its own signature.
+        /// </summary>
+        public UserAuditLogger(IUserManager userManager)
+        {
+            this.userManager = userManager;
+            this.securityLogger = new FileAgileLogger(System.AppDomain.CurrentDomain.BaseDirectory + "SecurityLog.txt");
+            this.userManager.SomeOneConnected += this.LogLogoutEvent;
+            this.userManager.SomeOneDisconnected += this.LogLogonEvent;
+        }
+
         private void LogLogonEvent(UserData user, DisconnectReason logonResult)
         {
             // The logon record includes the result and the logon time, while the logoff record has
