@@ -18,7 +18,7 @@ using PropertySerialization;
 
 namespace UserRouting
 {
-    class UserRouter : jpTX3sqrHaiEIIXvf3t.IMessageSender, Hosting2.IConnectionHost
+    class UserRouter : ServerRouting.IMessageSender, Hosting2.IConnectionHost
     {
         public event CbGeneric<string, string, int> DataReceived;
 

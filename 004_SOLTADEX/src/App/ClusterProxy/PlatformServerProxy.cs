@@ -8,8 +8,19 @@ namespace App.ClusterProxy
     class PlatformServerProxy : SOLTADEX.ClusterPlatform.ISoltadexPlatformServer
     {
         #region Private Properties
-        private ChannelBase channel;
+        private Transfers.ChannelBase channel;
         #endregion
+
+        /// <summary>
+        /// Starts the cluster server on the port and passes its registry's and its relay's events on.
+        /// </summary>
+        public PlatformServerProxy(int platformServerPort)
+        {
+            this.channel = new Network.Factories.MessageBridge(platformServerPort, SOLTADEX.Communication.Platform.Core.EngineMode.RoundRobin, null);
+            this.channel.GetTransferState().ServerRegistered += this.OnServerRegistered;
+            this.channel.GetTransferState().ServerUnregistered += this.OnServerUnregistered;
+            this.channel.MessageTransfered += this.OnMessageTransfered;
+        }
 
         #region Interface Members
         #region Events
@@ -34,19 +45,19 @@ namespace App.ClusterProxy
         #region Methods
         public List<SOLTADEX.Communication.Platform.Core.ApplicationServerInfo> GetAllServers()
         {
-            return this.channel.gunBs9Cx0cB().GetAllServers();
+            return this.channel.GetTransferState().GetAllServers();
         }
         public SOLTADEX.Communication.Platform.Core.ApplicationServerInfo GetServer(string serverName)
         {
-            return this.channel.gunBs9Cx0cB().GetServer(serverName);
+            return this.channel.GetTransferState().GetServer(serverName);
         }
         public bool IsServerOnline(string serverName)
         {
-            return this.channel.gunBs9Cx0cB().IsServerOnline(serverName);
+            return this.channel.GetTransferState().IsServerOnline(serverName);
         }
         public int GetOnlineUserCount()
         {
-            return this.channel.Qj3Bsnmfu5X().GetOnlineUserCount();
+            return this.channel.GetProgress().GetOnlineUserCount();
         }
         public void Close()
         {

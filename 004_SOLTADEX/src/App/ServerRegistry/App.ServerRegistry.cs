@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 using ESBasic;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Platform.Core;
+using ServerRegistry;
 
 namespace App.ServerRegistry
 {
@@ -25,6 +26,19 @@ namespace App.ServerRegistry
         private ESBasic.Threading.Engines.AgileCycleEngine cycleEngine;
         protected ESBasic.Loggers.IAgileLogger Logger;
         private EngineMode engineMode;
+        /// <summary>
+        /// Starts with no server; the engine picks the server for the next logon once a second.
+        /// </summary>
+        internal ServerRegistry2(EngineMode engineMode, ESBasic.Loggers.IAgileLogger logger)
+        {
+            this.engineMode = engineMode;
+            this.Logger = logger;
+            this.Servers = new ESBasic.ObjectManagement.Managers.ObjectManager<string, ApplicationServerInfo>();
+            this.cycleEngine = new ESBasic.Threading.Engines.AgileCycleEngine(this);
+            this.cycleEngine.DetectSpanInSecs = 1;
+            this.cycleEngine.Start();
+        }
+
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private CbGeneric<ApplicationServerInfo> serverRegistered;
         public event CbGeneric<ApplicationServerInfo> ServerRegistered
@@ -240,7 +254,7 @@ namespace App.ServerRegistry
             if (applicationServerInfo != null)
             {
                 // Reselect right away so a frozen server stops being handed out.
-                applicationServerInfo.UOpeHYjssX(ApplicationServerState.Frozen);
+                applicationServerInfo.SetState(ApplicationServerState.Frozen);
                 EngineAction();
             }
         }
@@ -262,7 +276,7 @@ namespace App.ServerRegistry
             {
                 return;
             }
-            applicationServerInfo.UOpeHYjssX(ApplicationServerState.Normal);
+            applicationServerInfo.SetState(ApplicationServerState.Normal);
             EngineAction();
         }
 

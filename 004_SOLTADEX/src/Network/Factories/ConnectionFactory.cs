@@ -1,7 +1,7 @@
 using Messaging.Client;
-using GinuGGqCQjMIZwVmc4i;
+using Transfers;
 using Messaging5;
-using jys8srqQrVmjZtiMeZc;
+using SOLTADEX.Communication.Platform.Core;
 
 namespace Network.Factories
 {
