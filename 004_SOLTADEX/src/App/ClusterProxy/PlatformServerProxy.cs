@@ -12,7 +12,8 @@ namespace App.ClusterProxy
         #endregion
 
         /// <summary>
-        /// Starts the cluster server on the port and passes its registry's and its relay's events on.
+        /// Starts the cluster server on the port (as ConnectionFactory.CreateServerContext builds it, with no
+        /// token assigner) and passes its registry's and its relay's events on.
         /// </summary>
         public PlatformServerProxy(int platformServerPort)
         {

@@ -21,9 +21,9 @@ namespace Network.Factories
 		/// <exception cref="SocketException">The port cannot be bound.</exception>
 		internal MessageBridge(int localPort, EngineMode engineMode, IServerTokenAssigner serverTokenAssigner)
 		{
-			this.serverRegistry = new ServerRegistry2(engineMode, new ESBasic.Loggers.EmptyAgileLogger());
 			this.listener = new TcpListener(IPAddress.Any, localPort);
 			this.listener.Start();
+			this.serverRegistry = new ServerRegistry2(engineMode, new ESBasic.Loggers.EmptyAgileLogger());
 		}
 
 		public global::ServerRegistry.Connection GetTransferState()
