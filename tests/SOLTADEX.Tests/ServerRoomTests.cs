@@ -296,6 +296,7 @@ namespace SOLTADEX.Tests
 			public bool Invite(string deviceID) { return false; }
 			public void Login(string id) { this.DeviceLogin(id, new SOLTADEX.Server.ExDeviceInput.DeviceParas { CameraVideoSize = new System.Drawing.Size(320, 240) }); }
 			public void Frame(string id, int index) { this.CameraDataReceived(id, index, new System.Drawing.Size(320, 240), new byte[] { 9 }); }
+			public void Mic(string id) { this.MicDataReceived(id, new List<byte[]> { new byte[] { 1 } }); }
 		}
 
 		private class Frames : Media.Devices.MediaSender
@@ -330,6 +331,10 @@ namespace SOLTADEX.Tests
 				hub.ProcessInformation("ann", "cam1", types.Disconnect, camera);
 				hub.ProcessInformation("bob", "cam1", types.Disconnect, camera);
 				Assert.Equal(new[] { "start camera cam1", "stop camera cam1" }, gateway.Requests);
+
+				hub.ProcessQuery("bob", "cam1", types.Connect, Bytes(new DeviceTypeContract { MultimediaDeviceType = MultimediaDeviceType.Microphone }));
+				gateway.Mic("cam1");
+				Assert.Equal("audio cam1>bob", frames.Sent[frames.Sent.Count - 1]);
 			}
 		}
 	}

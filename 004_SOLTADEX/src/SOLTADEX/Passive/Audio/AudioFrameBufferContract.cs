@@ -4,6 +4,8 @@ namespace SOLTADEX.Passive.Audio {
     public class AudioFrameBufferContract {
         private List<byte[]> frameList = new List<byte[]>();
 
+        public AudioFrameBufferContract() { }
+
         /// <summary>
         /// Keeps the caller's list itself, so changes through either reference are shared.
         /// </summary>
