@@ -1,8 +1,7 @@
 using System;
 using SOLTADEX.Communication.Basic;
-using Encoding2;
 
-namespace Cloning
+namespace Messages
 {
     /// <summary>
     /// A cloneable message header that also reports a connection kind.

@@ -15,6 +15,16 @@ namespace Messages
         private IParseResult header;
         private IPEndPoint remoteEndPoint;
 
+        /// <summary>
+        /// The content is the message's whole text, its delimiter included as it was received.
+        /// </summary>
+        public MessageEnvelope(IParseResult header, string content, IPEndPoint remoteEndPoint)
+        {
+            this.header = header;
+            this.content = content;
+            this.remoteEndPoint = remoteEndPoint;
+        }
+
         public string Content
         {
             get { return content; }
@@ -31,6 +41,16 @@ namespace Messages
             get { return remoteEndPoint; }
         }
 
+        public IPEndPoint GetSourceEndPoint()
+        {
+            return remoteEndPoint;
+        }
+
+        public byte[] ToBytes()
+        {
+            return GetContentBytes();
+        }
+
         public int ContentLength()
         {
             return content.Length;
@@ -38,7 +58,7 @@ namespace Messages
 
         public byte[] GetContentBytes()
         {
-            return header.GetEncoder().GetBytes(content);
+            return header.GetConnectionKind().EncodeText(content);
         }
 
         public object ShallowCopy()

@@ -1,18 +1,17 @@
 using SOLTADEX.Communication.Basic;
 using ConnectionStatus;
-using Protocol2;
 using esbasic = ESBasic;
-using Cloning;
 
-namespace Serialization2
+namespace Messages
 {
     /// <summary>
-    /// Adds a session token and session lookup by ID to client options and a connection kind.
+    /// The text protocol's codec: the delimiter that ends each message, a message's header parsed from
+    /// its text (null when it cannot be), and the text encoding.
     /// </summary>
-    interface IMessageCodec : jTrLam7WTZ6mnj6nwSq.ClientOptions, Encoding2.ConnectionKind
+    interface IMessageCodec : ConnectionKind
     {
-        byte[] GetSessionToken();
-        IParseResult ResolveSession(string sessionID);
-        bool IsRegistered(string sessionID);
+        byte[] GetDelimiter();
+        IParseResult Parse(string text);
+        bool IsValid(string text);
     }
 }

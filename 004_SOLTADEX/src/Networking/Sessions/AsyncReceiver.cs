@@ -3,8 +3,9 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using ESBasic.Loggers;
-using Communication.Hosting;
-using ConnectionState;
+using SOLTADEX.Communication.Basic;
+using Sessions3;
+using SOLTADEX.Communication.Basic.Server.UserManagement;
 using DelimitedFraming;
 using Licensing2;
 using Localization;
@@ -17,7 +18,7 @@ namespace Networking.Sessions
     /// and dispatches it; a parse failure or a full buffer with no delimiter disconnects the
     /// client.
     /// </summary>
-    internal class AsyncReceiver : ConnectionServer
+    internal class AsyncReceiver : Streaming.Transport.ConnectionServer
     {
         #region abstract method implement
 
@@ -28,7 +29,7 @@ namespace Networking.Sessions
             return ConnectionMode.StreamSocket;
         }
 
-        public override void SetCompressor(ClientOptions options)
+        public override void SetCompressor(MessageCodec options)
         {
             // The options must also implement IMessageCodec, since sessions take their delimiter
             // and parser from it.
@@ -40,9 +41,9 @@ namespace Networking.Sessions
             messageCodec = codec;
         }
 
-        public override ClientOptions GetCompressor()
+        public override MessageCodec GetCompressor()
         {
-            return messageCodec;
+            return (MessageCodec)messageCodec;
         }
 
         internal override AsyncOperation CreateSession(NetworkStream stream, IPEndPoint remoteEndPoint)
@@ -87,7 +88,7 @@ namespace Networking.Sessions
                 }
                 else
                 {
-                    Logger.Log(ex, ResourceCipher.ReadEmbeddedString(46062), ErrorLevel.High);
+                    logger.Log(ex, ResourceCipher.ReadEmbeddedString(46062), ErrorLevel.High);
                 }
             }
         }
@@ -97,7 +98,7 @@ namespace Networking.Sessions
             DelimitedReceiver receiver = (DelimitedReceiver)result.AsyncState;
             // The session may have been disconnected while this read was pending; its stream must
             // not be touched then.
-            if (receiver.IsDisconnected())
+            if (receiver.IsClosed())
             {
                 return;
             }
@@ -121,7 +122,7 @@ namespace Networking.Sessions
                     if (parsed == null)
                     {
                         DisconnectSession(receiver, DisconnectReason.SerNotfy_Exception);
-                        Logger.Log(ResourceCipher.ReadEmbeddedString(40182), string.Format(ResourceCipher.ReadEmbeddedString(40210), receiver.GetRemoteEndPoint(), InvalidMessage.ProtocolIncorrect), ResourceCipher.ReadEmbeddedString(46218), ErrorLevel.Standard);
+                        logger.Log(ResourceCipher.ReadEmbeddedString(40182), string.Format(ResourceCipher.ReadEmbeddedString(40210), receiver.GetRemoteEndPoint(), InvalidMessage.ProtocolIncorrect), ResourceCipher.ReadEmbeddedString(46218), ErrorLevel.Standard);
                         RaiseInvalidMessage(receiver.GetRemoteEndPoint(), InvalidMessage.ProtocolIncorrect);
                         return;
                     }
@@ -132,7 +133,7 @@ namespace Networking.Sessions
 
                 // A dispatched message may have closed this session or the server, so no further
                 // read is posted then.
-                if (isDisposed || receiver.IsDisconnected())
+                if (isDisposed || receiver.IsClosed())
                 {
                     return;
                 }
@@ -142,7 +143,7 @@ namespace Networking.Sessions
                 if (receiver.IsComplete())
                 {
                     DisconnectSession(receiver, DisconnectReason.SerNotfy_Exception);
-                    Logger.Log(ResourceCipher.ReadEmbeddedString(40182), string.Format(ResourceCipher.ReadEmbeddedString(40210), receiver.GetRemoteEndPoint(), InvalidMessage.MessageSizeOverflow), ResourceCipher.ReadEmbeddedString(46218), ErrorLevel.Standard);
+                    logger.Log(ResourceCipher.ReadEmbeddedString(40182), string.Format(ResourceCipher.ReadEmbeddedString(40210), receiver.GetRemoteEndPoint(), InvalidMessage.MessageSizeOverflow), ResourceCipher.ReadEmbeddedString(46218), ErrorLevel.Standard);
                     RaiseInvalidMessage(receiver.GetRemoteEndPoint(), InvalidMessage.MessageSizeOverflow);
                     return;
                 }
@@ -157,7 +158,7 @@ namespace Networking.Sessions
                 }
                 else
                 {
-                    Logger.Log(ex, ResourceCipher.ReadEmbeddedString(46218), ErrorLevel.High);
+                    logger.Log(ex, ResourceCipher.ReadEmbeddedString(46218), ErrorLevel.High);
                 }
             }
         }

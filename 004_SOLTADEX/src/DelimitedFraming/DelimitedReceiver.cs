@@ -1,35 +1,49 @@
 using System;
+using System.Net;
+using ESBasic;
 using ESBasic.Arithmetic;
-using ConnectionStreaming;
-using BB3uqJWuBmCHSFdvCmP;
+using BufferedReceive;
+using SOLTADEX.Communication.Basic;
+using Sessions3;
 
-namespace PatternReading
+namespace DelimitedFraming
 {
-    internal sealed class PatternReader : ReceiverBase
+    /// <summary>
+    /// A connection of the text transport: its buffer, as large as the largest message, gathers the
+    /// bytes read until the delimiter arrives.
+    /// </summary>
+    internal sealed class DelimitedReceiver : BufferedReceiver
     {
+        public DelimitedReceiver(ConnectionContext context, IPEndPoint endPoint, CbGeneric<AsyncOperation, Message> callback, int maxPending)
+            : base(context.GetStream(), endPoint, context.GetBufferOffset(), callback, maxPending)
+        {
+            this.stream = context;
+            this.buffer = this.ReceiveBuffer;
+        }
+
         public byte[] GetBuffer()
         {
             return this.buffer;
         }
 
-        public int GetReadCount()
+        public int ReceivedCount
         {
-            return this.readCount;
+            get { return this.readCount; }
         }
 
-        public int GetRemaining()
+        public int PendingCount
         {
-            // Bytes between the read count and the stream's buffer offset. IsFull is the case
+            // Bytes between the read count and the stream's buffer offset. IsComplete is the case
             // where this is zero.
-            return this.stream.GetBufferOffset() - this.readCount;
+            get { return this.stream.GetBufferOffset() - this.readCount; }
         }
 
-        public void AddReadCount(int length)
+        public void AddReceived(int length)
         {
             this.readCount += length;
         }
 
-        public string ReadUntilPattern()
+        public string ReadMessage()
         {
             // Searches only the first readCount bytes. A negative result means the pattern has not
             // arrived yet, and the bytes stay buffered.
@@ -48,7 +62,7 @@ namespace PatternReading
                 Buffer.BlockCopy(this.buffer, array.Length, this.buffer, 0, this.readCount - array.Length);
             }
             this.readCount -= array.Length;
-            return this.stream.GetDecoder().GetString(array, 0, array.Length);
+            return this.stream.GetDecoder().DecodeText(array, 0, array.Length);
         }
 
         public string ReadPlaceholder()
@@ -56,7 +70,7 @@ namespace PatternReading
             return null;
         }
 
-        public bool IsFull()
+        public bool IsComplete()
         {
             return this.stream.GetBufferOffset() == this.readCount;
         }
@@ -66,7 +80,7 @@ namespace PatternReading
             this.readCount = 0;
         }
 
-        private ConnectionStream stream;
+        private ConnectionContext stream;
 
         private int readCount;
 

@@ -1,20 +1,28 @@
-using tfvxOy5aMpcWiVcgpFP;
+using Messages;
 using System.Net.Sockets;
 
-namespace ConnectionStreaming
+namespace DelimitedFraming
 {
     /// <summary>
-    /// Per-connection settings read by PatternReader: the delimiter pattern, the decoder for
-    /// complete frames, and the buffer offset it compares against its read count.
+    /// Per-connection settings read by DelimitedReceiver: the delimiter pattern, the decoder for
+    /// complete frames, and the buffer offset (the buffer's size) it compares against its read count.
     /// </summary>
-    internal sealed class ConnectionStream
+    internal sealed class ConnectionContext
     {
-        public TextDecoder GetDecoder()
+        public ConnectionContext(NetworkStream networkStream, int bufferOffset, byte[] pattern, ConnectionKind decoder)
+        {
+            this.networkStream = networkStream;
+            this.bufferOffset = bufferOffset;
+            this.pattern = pattern;
+            this.decoder = decoder;
+        }
+
+        public ConnectionKind GetDecoder()
         {
             return this.decoder;
         }
 
-        public void SetDecoder(TextDecoder value)
+        public void SetDecoder(ConnectionKind value)
         {
             this.decoder = value;
         }
@@ -49,7 +57,7 @@ namespace ConnectionStreaming
             this.bufferOffset = value;
         }
 
-        private TextDecoder decoder;
+        private ConnectionKind decoder;
 
         private NetworkStream networkStream;
 
