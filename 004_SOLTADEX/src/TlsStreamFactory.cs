@@ -7,6 +7,7 @@ using Networking.Sessions;
 using ProxyTunnels;
 using ReceiveSessions;
 using SslServer;
+using Sessions5;
 using Streaming.Transport;
 
 internal static class TlsStreamFactory
