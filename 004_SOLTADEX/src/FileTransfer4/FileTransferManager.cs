@@ -1,11 +1,15 @@
 namespace FileTransfer4
 {
+	using System;
 	using System.Collections.Generic;
+	using System.IO;
+	using System.Threading;
 	using ESBasic.Loggers;
 	using ESBasic.ObjectManagement.Managers;
 	using FileCaching.Queries;
 	using Messaging.Handlers;
 	using SOLTADEX.Communication.Basic;
+	using SOLTADEX.Communication.Plus.FileTransceiver;
 
 	/// <summary>
 	/// The server's sending side of file transfer, as ChatClient sets it up: it holds the outgoing
@@ -20,7 +24,7 @@ namespace FileTransfer4
 		private int transferPriority;
 		private ChunkFactory pathResolver;
 		private bool paused;
-		private string rootPath;
+		private string currentUserID;
 		private int packageDataType;
 		private IObjectManager<string, FileTransferTask> outgoingTasks = new ObjectManager<string, FileTransferTask>();
 
@@ -58,13 +62,102 @@ namespace FileTransfer4
 		}
 
 		/// <summary>
-		/// rootPath is where sent files are read from; packageDataType is the message type file
-		/// packages travel under.
+		/// currentUserID is the server's own user ID that sent packages carry as their sender;
+		/// packageDataType is the message type file packages travel under.
 		/// </summary>
-		public void Initialize(string rootPath, int packageDataType)
+		public void Initialize(string currentUserID, int packageDataType)
 		{
-			this.rootPath = rootPath;
+			this.currentUserID = currentUserID;
 			this.packageDataType = packageDataType;
+		}
+
+		public FileTransferTask GetTask(string projectID)
+		{
+			return this.outgoingTasks.Get(projectID);
+		}
+
+		/// <summary>
+		/// The receiver accepted: the task's file is sent from the receivedCount bytes it already
+		/// holds, one package of transferPriority bytes per message, on a thread of its own. Only
+		/// single files are sent, so the folder-resume arguments are not read.
+		/// </summary>
+		public void StartTransfer(string projectID, ulong receivedCount, string disrupttedFileRelativePath, ulong disrupttedFileReceivedCount)
+		{
+			FileTransferTask task = this.outgoingTasks.Get(projectID);
+			if (task == null)
+			{
+				return;
+			}
+			FileStream stream = new FileStream(task.GetLocalFilePath(), FileMode.Open, FileAccess.Read, FileShare.Read);
+			stream.Seek((long)receivedCount, SeekOrigin.Begin);
+			task.SetDataStream(stream);
+			Thread thread = new Thread(() => this.SendPackages(task, stream));
+			thread.IsBackground = true;
+			thread.Start();
+		}
+
+		/// <summary>
+		/// The receiver numbers packages from 1 (its last index starts at 0) and wraps as a byte.
+		/// Sending stops when the task is disrupted, which closes the stream under it.
+		/// </summary>
+		private void SendPackages(FileTransferTask task, FileStream stream)
+		{
+			byte index = 0;
+			byte[] buffer = new byte[this.transferPriority];
+			try
+			{
+				int read;
+				while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+				{
+					FilePackage package = new FilePackage();
+					package.ProjectID = task.GetSourcePath();
+					package.Index = ++index;
+					package.Data = buffer.AsSpan(0, read).ToArray();
+					package.PackageType = PackageType.FileTransferingPackage;
+					Message message = this.options.CreateMessage<FilePackage>(this.currentUserID, this.packageDataType, package, task.GetDestUserId());
+					this.sender.SendMessage(false, message, task.GetDestUserId(), ActionTypeOnChannelIsBusy.Continue);
+				}
+			}
+			catch (ObjectDisposedException)
+			{
+				return;
+			}
+			stream.Close();
+		}
+
+		/// <summary>
+		/// The transfer ends on the receiver's side (refused, cancelled or failed there): the task
+		/// is dropped and its file closed, which also stops a running send.
+		/// </summary>
+		public void DisruptTransfer(string projectID, FileTransDisrupttedType type, string cause)
+		{
+			if (this.EndTask(projectID))
+			{
+				this.logger.LogWithTime(string.Format("{0} {1} {2}", projectID, type, cause));
+			}
+		}
+
+		/// <summary>
+		/// The receiver holds the whole file, so the outgoing task is done.
+		/// </summary>
+		public void OnSingleFileReceived(string projectID)
+		{
+			this.EndTask(projectID);
+		}
+
+		private bool EndTask(string projectID)
+		{
+			FileTransferTask task = this.outgoingTasks.Get(projectID);
+			if (task == null)
+			{
+				return false;
+			}
+			this.outgoingTasks.Remove(projectID);
+			if (task.GetDataStream() != null)
+			{
+				task.GetDataStream().Close();
+			}
+			return true;
 		}
 
 		/// <summary>

@@ -1,11 +1,7 @@
 using System;
 using SOLTADEX.Communication.Basic;
-using Hh5C65KQ13ss39d91ns;
 using ESBasic.Helpers;
 using SOLTADEX.Communication.Plus.FileTransceiver;
-using KRenudlUR41nP4GXlDv;
-using XGrYPFNYjo4Ia45PA1j;
-using RhjEA7Nw9CoIaEBkQwd;
 using FileCaching.Queries;
 using FileCaching.Items;
 using SOLTADEX.Communication.Plus.Application.FileTransfering;
@@ -21,8 +17,8 @@ namespace FileTransferHandling
         protected SOLTADEX.Communication.Plus.Application.FileTransfering.FileMessageTypeRoom MessageTypes;
         protected MessageCodec messageParser;
         protected ITransferService fileSender;
-        protected FileTransferServiceBase transferManager;
-        private MessageComponentBase requestDispatcher;
+        protected FileTransfer4.FileTransferManager transferManager;
+        private App.Discovery.DiscoveryBroadcaster requestDispatcher;
 
         public void SetMessageTypes(SOLTADEX.Communication.Plus.Application.FileTransfering.FileMessageTypeRoom a)
         {
@@ -39,12 +35,12 @@ namespace FileTransferHandling
             this.fileSender = a;
         }
 
-        public void SetTransferManager(FileTransferServiceBase a)
+        public void SetTransferManager(FileTransfer4.FileTransferManager a)
         {
             this.transferManager = a;
         }
 
-        public void SetRequestDispatcher(MessageComponentBase a)
+        public void SetRequestDispatcher(App.Discovery.DiscoveryBroadcaster a)
         {
             this.requestDispatcher = a;
         }
@@ -67,7 +63,7 @@ namespace FileTransferHandling
             Message result = null;
             if (a.Header.MessageType == this.MessageTypes.FilePackageData)
             {
-                FilePackage a2 = this.messageParser.Deserialize<FilePackage>(a);
+                FilePackage a2 = this.messageParser.ParseBody<FilePackage>(a);
                 // Data packages go straight to the transfer service keyed by the sending user,
                 // with no task lookup here.
                 this.fileSender.ReceiveFilePackage(a.Header.UserID, a2);
@@ -76,7 +72,7 @@ namespace FileTransferHandling
             {
                 if (a.Header.MessageType == this.MessageTypes.RejectOrAcceptFile)
                 {
-                    RejectOrAcceptFileContract rejectOrAcceptFileContract = this.messageParser.Deserialize<RejectOrAcceptFileContract>(a);
+                    RejectOrAcceptFileContract rejectOrAcceptFileContract = this.messageParser.ParseBody<RejectOrAcceptFileContract>(a);
                     FileTransferTask file = this.transferManager.GetTask(rejectOrAcceptFileContract.ProjectID);
                     // A reply for a task no longer known locally is dropped without raising any
                     // event.
@@ -106,7 +102,7 @@ namespace FileTransferHandling
                 }
                 if (a.Header.MessageType == this.MessageTypes.BeginSendFile)
                 {
-                    BeginSendFileContract beginSendFileContract = this.messageParser.Deserialize<BeginSendFileContract>(a);
+                    BeginSendFileContract beginSendFileContract = this.messageParser.ParseBody<BeginSendFileContract>(a);
                     // The local user (DestUserID) and the offering user (UserID) come from the
                     // header, not the contract.
                     FileTransferTask file2 = new FileTransferTask(beginSendFileContract.ProjectID, beginSendFileContract.IsFolder, beginSendFileContract.OriginPath, beginSendFileContract.LastUpdateTime, a.Header.DestUserID, a.Header.UserID, beginSendFileContract.TotalSize, false, beginSendFileContract.Comment);
@@ -120,7 +116,7 @@ namespace FileTransferHandling
                 {
                     if (a.Header.MessageType == this.MessageTypes.CancelFileSending)
                     {
-                        CancelFileContract cancelFileContract = this.messageParser.Deserialize<CancelFileContract>(a);
+                        CancelFileContract cancelFileContract = this.messageParser.ParseBody<CancelFileContract>(a);
                         // The sending side cancelled, so the receive side is stopped; the flag
                         // picks inner error over plain cancel.
                         this.fileSender.CancelReceiving(cancelFileContract.ProjectID, (cancelFileContract.InnerError ? FileTransDisrupttedType.DestInnerError : FileTransDisrupttedType.DestCancel), cancelFileContract.Cause);
@@ -129,7 +125,7 @@ namespace FileTransferHandling
                     {
                         if (a.Header.MessageType == this.MessageTypes.CancelFileReceiving)
                         {
-                            CancelFileContract cancelFileContract2 = this.messageParser.Deserialize<CancelFileContract>(a);
+                            CancelFileContract cancelFileContract2 = this.messageParser.ParseBody<CancelFileContract>(a);
                             // The receiving side cancelled, so the outgoing transfer is disrupted
                             // with the same mapping.
                             this.transferManager.DisruptTransfer(cancelFileContract2.ProjectID, (cancelFileContract2.InnerError ? FileTransDisrupttedType.DestInnerError : FileTransDisrupttedType.DestCancel), cancelFileContract2.Cause);
@@ -140,7 +136,7 @@ namespace FileTransferHandling
                             {
                                 return result;
                             }
-                            SingleFileNotifyContract singleFileNotifyContract = this.messageParser.Deserialize<SingleFileNotifyContract>(a);
+                            SingleFileNotifyContract singleFileNotifyContract = this.messageParser.ParseBody<SingleFileNotifyContract>(a);
                             this.transferManager.OnSingleFileReceived(singleFileNotifyContract.ProjectID);
                         }
                     }

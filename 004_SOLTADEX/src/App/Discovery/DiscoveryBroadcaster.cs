@@ -27,6 +27,12 @@ namespace App.Discovery
 
 		public event FileSendCallback FileRequestReceived;
 
+		/// <summary>
+		/// A peer's answer to an offer of an outgoing task: the task, with its reject cause as status
+		/// text, and whether it was accepted.
+		/// </summary>
+		public event ESBasic.CbGeneric<FileTransferTask, bool> FileResponseReceived;
+
 		public DiscoveryBroadcaster(int socketPort)
 		{
 			this.socketPort = socketPort;
@@ -92,10 +98,27 @@ namespace App.Discovery
 			this.coreTransferManager.HandleTransferRequest(task, this.coreTransferManager.CreateStatus(task), true);
 		}
 
+		public void RaiseFileRequestReceived(string projectID, string senderID, string fileName, ulong totalSize, CacheFileItem resumedItem, string comment)
+		{
+			if (this.FileRequestReceived != null)
+			{
+				this.FileRequestReceived(projectID, senderID, fileName, totalSize, resumedItem, comment);
+			}
+		}
+
+		public void OnFileResponded(FileTransferTask task, bool agree)
+		{
+			if (this.FileResponseReceived != null)
+			{
+				this.FileResponseReceived(task, agree);
+			}
+		}
+
 		public void Dispose()
 		{
 			// The managers are disposed by their owner; only this service's listeners are let go.
 			this.FileRequestReceived = null;
+			this.FileResponseReceived = null;
 		}
 	}
 }

@@ -28,6 +28,26 @@ namespace FileCaching.Queries
         private String errorMessage;
         private String statusText;
         private Object tag;
+
+        public FileTransferTask()
+        {
+        }
+
+        /// <summary>
+        /// A task as an offer describes it: isCompleted holds isFolder and isPaused holds isSender,
+        /// as the transfer choice and ResolveFileName read them; the comment is not kept.
+        /// </summary>
+        public FileTransferTask(string projectID, bool isFolder, string originPath, DateTime lastUpdateTime, string destUserID, string senderID, ulong totalSize, bool isSender, string comment)
+        {
+            this.sourcePath = projectID;
+            this.isCompleted = isFolder;
+            this.localFilePath = originPath;
+            this.startTime = lastUpdateTime;
+            this.destUserId = destUserID;
+            this.fallbackUserId = senderID;
+            this.totalBytes = totalSize;
+            this.isPaused = isSender;
+        }
        
        
         
