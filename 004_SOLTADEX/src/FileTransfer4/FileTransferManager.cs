@@ -71,6 +71,14 @@ namespace FileTransfer4
 			this.packageDataType = packageDataType;
 		}
 
+		/// <summary>
+		/// An offered file waiting for its receiver's answer, keyed by its project ID.
+		/// </summary>
+		public void AddTask(FileTransferTask task)
+		{
+			this.outgoingTasks.Add(task.GetSourcePath(), task);
+		}
+
 		public FileTransferTask GetTask(string projectID)
 		{
 			return this.outgoingTasks.Get(projectID);

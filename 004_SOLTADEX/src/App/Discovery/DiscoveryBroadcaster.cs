@@ -1,6 +1,7 @@
 namespace App.Discovery
 {
 	using System;
+	using System.IO;
 	using ESBasic.Loggers;
 	using FileCaching.Items;
 	using FileCaching.Queries;
@@ -13,7 +14,7 @@ namespace App.Discovery
 	/// The server's file service: it tells its users of offered files and hands receiving to
 	/// FileTransferCore.FileTransferManager and sending to FileTransfer4.FileTransferManager.
 	/// </summary>
-	internal class DiscoveryBroadcaster : IDiscoveryService, IDisposable
+	internal class DiscoveryBroadcaster : IDiscoveryService, IRunnable, IDisposable
 	{
 		private int socketPort;
 		private int port;
@@ -23,7 +24,7 @@ namespace App.Discovery
 		private FileTransferCore.FileTransferManager coreTransferManager;
 		private MessageCodec serializer;
 		private IChannelHandler messageChannel;
-		private string rootPath;
+		private string currentUserID;
 
 		public event FileSendCallback FileRequestReceived;
 
@@ -73,9 +74,13 @@ namespace App.Discovery
 			this.messageChannel = value;
 		}
 
+		/// <summary>
+		/// ChatClient passes the server's own user ID here (the token the server's messages carry
+		/// as their sender), the same value FileTransfer4.FileTransferManager.Initialize gets.
+		/// </summary>
 		public void SetRootPath(string value)
 		{
-			this.rootPath = value;
+			this.currentUserID = value;
 		}
 
 		public FileTransferEvents.IFileTransferService FileReceivingEvents
@@ -96,6 +101,26 @@ namespace App.Discovery
 			}
 			task.SetFileFullPath(savePath);
 			this.coreTransferManager.HandleTransferRequest(task, this.coreTransferManager.CreateStatus(task), true);
+		}
+
+		/// <summary>
+		/// The task waits with the sending manager until the user answers (MessageRouter hands the
+		/// answer on); the offer goes to the user at once.
+		/// </summary>
+		public void BeginSendFile(string destUserID, string filePath, string comment, out string projectID)
+		{
+			projectID = Guid.NewGuid().ToString();
+			FileInfo file = new FileInfo(filePath);
+			this.transferManager.AddTask(new FileTransferTask(projectID, false, filePath, file.LastWriteTime, destUserID, this.currentUserID, (ulong)file.Length, true, comment));
+			BeginSendFileContract offer = new BeginSendFileContract();
+			offer.ProjectID = projectID;
+			offer.IsFolder = false;
+			offer.OriginPath = filePath;
+			offer.LastUpdateTime = file.LastWriteTime;
+			offer.TotalSize = (ulong)file.Length;
+			offer.Comment = comment;
+			Message message = this.serializer.CreateMessage<BeginSendFileContract>(this.currentUserID, this.fileMessageTypes.BeginSendFile, offer, destUserID);
+			this.messageChannel.SendMessage(false, message, destUserID, ActionTypeOnChannelIsBusy.Continue);
 		}
 
 		public void RaiseFileRequestReceived(string projectID, string senderID, string fileName, ulong totalSize, CacheFileItem resumedItem, string comment)
