@@ -1,7 +1,7 @@
 using ESBasic.Loggers;
-using HostNetworking;
+using Streaming.Transport;
 using Localization;
-using SocketClient;
+using SOLTADEX.Communication.Basic;
 using System;
 using System.IO;
 using System.Net.Sockets;
@@ -11,7 +11,7 @@ namespace ReceiveSessions
     /// <summary>
     /// 接收带有固定长度消息头的二进制数据包的会话。
     /// </summary>
-    internal class ReceiveSession : AgileClientBase
+    internal class ReceiveSession : ClientSocket
     {
         private ByteReader reader;
         private byte[] headerBuffer;

@@ -1,0 +1,281 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using ESBasic;
+using ESBasic.Loggers;
+using MessageDispatch;
+using SOLTADEX.Communication.Basic;
+
+/// <summary>
+/// Base of the client transports: connects to the server, writes each message the codec built, hands
+/// each received message to the dispatcher and sends its reply back, and after the connection breaks
+/// rebuilds it while AutoReconnect is on. A subclass reads the frames from networkStream.
+/// </summary>
+internal abstract class ClientSocket : IDisposable
+{
+	private const int RebuildDelay = 1000;
+
+	protected NetworkStream networkStream;
+	protected IPEndPoint RemoteEndPoint;
+	protected IAgileLogger logger = new EmptyAgileLogger();
+
+	private TcpClient tcpClient;
+	private AgileIPE serverEndPoint;
+	private MessageCodec codec;
+	private IMessageDispatcher dispatcher;
+	private int maxLengthOfMessage = SOLTADEX.GlobalUtil.MaxLengthOfMessage;
+	private int maxMessageSize = -1;
+	private volatile bool disposed;
+
+	public bool AutoReconnect { get; set; }
+
+	public event CbGeneric ConnectionInterrupted;
+	public event CbGeneric ConnectionRebuildStart;
+	public event CbGeneric ConnectionRebuildSucceed;
+	public event CbGeneric<IPEndPoint, InvalidMessage> InvalidMessageReceived;
+
+	public abstract ConnectionMode GetTransportInfo();
+
+	/// <summary>
+	/// Starts reading the new connection.
+	/// </summary>
+	protected abstract void OnConnected();
+
+	public void SetLogger(IAgileLogger logger)
+	{
+		if (logger != null)
+		{
+			this.logger = logger;
+		}
+	}
+
+	/// <summary>
+	/// The server's address, which Initialize connects to.
+	/// </summary>
+	public void SetLocalEndPoint(AgileIPE endPoint)
+	{
+		this.serverEndPoint = endPoint;
+	}
+
+	public AgileIPE GetRemoteEndPoint()
+	{
+		return this.serverEndPoint;
+	}
+
+	public void SetCompressor(MessageCodec codec)
+	{
+		this.codec = codec;
+	}
+
+	public MessageCodec GetCompressor()
+	{
+		return this.codec;
+	}
+
+	public void SetDispatcher(IMessageDispatcher dispatcher)
+	{
+		this.dispatcher = dispatcher;
+	}
+
+	/// <summary>
+	/// The largest message, header and body together.
+	/// </summary>
+	public void SetRetryCount(int maxLengthOfMessage)
+	{
+		this.maxLengthOfMessage = maxLengthOfMessage;
+	}
+
+	protected int GetRetryCount()
+	{
+		return this.maxLengthOfMessage;
+	}
+
+	public void SetMaxMessageSize(int value)
+	{
+		this.maxMessageSize = value;
+	}
+
+	protected int GetMaxMessageSize()
+	{
+		return this.maxMessageSize;
+	}
+
+	public bool Connected
+	{
+		get { return this.IsConnected(); }
+	}
+
+	public bool IsConnected()
+	{
+		return this.networkStream != null;
+	}
+
+	/// <summary>
+	/// Connects to the server; a failed connection throws.
+	/// </summary>
+	public void Initialize()
+	{
+		this.Connect();
+	}
+
+	private void Connect()
+	{
+		TcpClient client = new TcpClient();
+		try
+		{
+			client.Connect(this.serverEndPoint.IPEndPoint);
+		}
+		catch
+		{
+			client.Dispose();
+			throw;
+		}
+		client.NoDelay = true;
+		this.tcpClient = client;
+		this.RemoteEndPoint = (IPEndPoint)client.Client.RemoteEndPoint;
+		this.networkStream = client.GetStream();
+		this.OnConnected();
+	}
+
+	/// <summary>
+	/// Writes the message; false when the connection is down, or busy with another write and the action is
+	/// Discard.
+	/// </summary>
+	public bool TrySendMessage(Message message, bool checkBusy, ActionTypeOnChannelIsBusy action)
+	{
+		NetworkStream stream = this.networkStream;
+		if (stream == null)
+		{
+			return false;
+		}
+		byte[] bytes = message.ToBytes();
+		bool locked = false;
+		try
+		{
+			if (checkBusy && action == ActionTypeOnChannelIsBusy.Discard)
+			{
+				Monitor.TryEnter(stream, ref locked);
+				if (!locked)
+				{
+					return false;
+				}
+			}
+			else
+			{
+				Monitor.Enter(stream, ref locked);
+			}
+			stream.Write(bytes, 0, bytes.Length);
+			return true;
+		}
+		catch (Exception ex)
+		{
+			if (ex is IOException || ex is ObjectDisposedException)
+			{
+				this.CloseStream(stream, true);
+				return false;
+			}
+			throw;
+		}
+		finally
+		{
+			if (locked)
+			{
+				Monitor.Exit(stream);
+			}
+		}
+	}
+
+	/// <summary>
+	/// A received message goes to the dispatcher, and its reply back to the server.
+	/// </summary>
+	protected void DispatchMessage(Message message)
+	{
+		try
+		{
+			Message reply = this.dispatcher == null ? null : this.dispatcher.DispatchMessage(message);
+			if (reply != null)
+			{
+				this.TrySendMessage(reply, false, ActionTypeOnChannelIsBusy.Continue);
+			}
+		}
+		catch (Exception ex)
+		{
+			this.logger.Log(ex, "ClientSocket.DispatchMessage", ErrorLevel.High);
+		}
+	}
+
+	/// <summary>
+	/// A frame that cannot be read leaves the stream out of step, so the connection is closed as broken.
+	/// </summary>
+	protected void RaiseInvalidMessage(IPEndPoint endPoint, InvalidMessage reason)
+	{
+		this.logger.LogWithTime(string.Format("Invalid message from {0}: {1}.", endPoint, reason));
+		CbGeneric<IPEndPoint, InvalidMessage> handler = this.InvalidMessageReceived;
+		if (handler != null)
+		{
+			handler(endPoint, reason);
+		}
+		this.CloseStream(this.networkStream, true);
+	}
+
+	/// <summary>
+	/// Closes the connection once, however many paths see it go; when it broke rather than was closed here,
+	/// ConnectionInterrupted is raised and, with AutoReconnect on, the connection is rebuilt.
+	/// </summary>
+	protected void CloseStream(NetworkStream stream, bool interrupted)
+	{
+		if (stream == null || Interlocked.CompareExchange(ref this.networkStream, null, stream) != stream)
+		{
+			return;
+		}
+		this.tcpClient.Close();
+		if (!interrupted || this.disposed)
+		{
+			return;
+		}
+		CbGeneric handler = this.ConnectionInterrupted;
+		if (handler != null)
+		{
+			handler();
+		}
+		if (this.AutoReconnect)
+		{
+			new Thread(this.Rebuild) { IsBackground = true }.Start();
+		}
+	}
+
+	private void Rebuild()
+	{
+		CbGeneric start = this.ConnectionRebuildStart;
+		if (start != null)
+		{
+			start();
+		}
+		while (this.AutoReconnect && !this.disposed)
+		{
+			Thread.Sleep(RebuildDelay);
+			try
+			{
+				this.Connect();
+			}
+			catch (SocketException)
+			{
+				continue;
+			}
+			CbGeneric succeed = this.ConnectionRebuildSucceed;
+			if (succeed != null)
+			{
+				succeed();
+			}
+			return;
+		}
+	}
+
+	public void Dispose()
+	{
+		this.disposed = true;
+		this.CloseStream(this.networkStream, false);
+	}
+}
