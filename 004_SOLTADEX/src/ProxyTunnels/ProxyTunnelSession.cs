@@ -1,9 +1,8 @@
-using ConnectionState;
 using DelimitedFraming;
 using ESBasic.Loggers;
 using Localization;
 using Messages;
-using SocketClient;
+using SOLTADEX.Communication.Basic;
 using System;
 using System.IO;
 using System.Net.Sockets;
@@ -13,7 +12,7 @@ namespace ProxyTunnels
     /// <summary>
     /// 接收以分隔符分帧的文本消息的会话。
     /// </summary>
-    internal class ProxyTunnelSession : AgileClientBase
+    internal class ProxyTunnelSession : ClientSocket
     {
         private IMessageCodec codec;
         private DelimitedReceiver receiver;
@@ -26,7 +25,7 @@ namespace ProxyTunnels
         protected override void OnConnected()
         {
             codec = (IMessageCodec)GetCompressor();
-            ConnectionContext context = new ConnectionContext(networkStream, GetRetryCount(), codec.GetEncoding(), (ConnectionKind)codec);
+            ConnectionContext context = new ConnectionContext(networkStream, GetRetryCount(), codec.GetDelimiter(), (ConnectionKind)codec);
             receiver = new DelimitedReceiver(context, RemoteEndPoint, null, GetMaxMessageSize());
             networkStream.BeginRead(receiver.ReceiveBuffer, receiver.ReceivedCount, receiver.PendingCount, new AsyncCallback(OnDataRead), networkStream);
         }
@@ -55,7 +54,7 @@ namespace ProxyTunnels
                     }
                     else
                     {
-                        header = codec.ParseHeader(text);
+                        header = codec.Parse(text);
                         if (header == null)
                         {
                             invalidMessage = InvalidMessage.InvalidHeader;
