@@ -264,6 +264,11 @@ internal abstract class ClientSocket : IDisposable
 			{
 				continue;
 			}
+			if (this.disposed)
+			{
+				this.CloseStream(this.networkStream, false);
+				return;
+			}
 			CbGeneric succeed = this.ConnectionRebuildSucceed;
 			if (succeed != null)
 			{

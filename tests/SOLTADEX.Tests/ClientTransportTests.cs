@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using MessageDispatch;
+using ReceiveSessions;
 using SOLTADEX.Communication.Basic;
 using Streaming.Transport;
 using Xunit;
@@ -22,43 +23,97 @@ namespace SOLTADEX.Tests
 			}
 		}
 
+		private PacketCodec codec = new PacketCodec();
+		private Dispatcher onClient = new Dispatcher();
+		private BlockingCollection<string> events = new BlockingCollection<string>();
+
+		// A server that answers each message with its text and "!", as the next message type.
+		private AsyncStreamReader StartServer(int port)
+		{
+			Dispatcher onServer = new Dispatcher();
+			onServer.Reply = m => this.codec.CreateMessage<string>("_0", m.Header.MessageType + 1, this.codec.ParseBody<string>(m) + "!", m.Header.UserID, m.Header.MessageID);
+			AsyncStreamReader server = new AsyncStreamReader();
+			server.SetRemoteAddress("127.0.0.1");
+			server.SetMaxRetries(port);
+			server.SetCompressor(this.codec);
+			server.SetDispatcher(onServer);
+			server.Initialize();
+			return server;
+		}
+
+		private ReceiveSession Connect(int port, bool autoReconnect)
+		{
+			// What TlsStreamFactory.CreateClientSocket gives for ConnectionMode.Tcp.
+			ReceiveSession client = new ReceiveSession();
+			client.ConnectionInterrupted += () => this.events.Add("interrupted");
+			client.ConnectionRebuildStart += () => this.events.Add("rebuilding");
+			client.ConnectionRebuildSucceed += () => this.events.Add("rebuilt");
+			client.SetLocalEndPoint(new AgileIPE("127.0.0.1", port));
+			client.SetCompressor(this.codec);
+			client.SetDispatcher(this.onClient);
+			client.AutoReconnect = autoReconnect;
+			client.Initialize();
+			return client;
+		}
+
+		private void Exchange(ClientSocket client, string text, int id)
+		{
+			Assert.True(client.TrySendMessage(this.codec.CreateMessage<string>("ann", 7, text, "_0", id), true, ActionTypeOnChannelIsBusy.Discard));
+			Message got;
+			Assert.True(this.onClient.Seen.TryTake(out got, 5000));
+			Assert.Equal(8, got.Header.MessageType);
+			Assert.Equal(id, got.Header.MessageID);
+			Assert.Equal("ann", got.Header.DestUserID);
+			Assert.Equal(text + "!", this.codec.ParseBody<string>(got));
+		}
+
+		private void Expect(string expected)
+		{
+			string e;
+			Assert.True(this.events.TryTake(out e, 5000), "no event within 5 s");
+			Assert.Equal(expected, e);
+		}
+
 		[Fact]
 		public void AMessageGoesToTheServerAndItsReplyComesBackToTheClientsDispatcher()
 		{
-			PacketCodec codec = new PacketCodec();
-			Dispatcher onServer = new Dispatcher();
-			onServer.Reply = m => codec.CreateMessage<string>("_0", m.Header.MessageType + 1, codec.ParseBody<string>(m) + "!", m.Header.UserID, m.Header.MessageID);
-			AsyncStreamReader server = new AsyncStreamReader();
-			server.SetRemoteAddress("127.0.0.1");
-			server.SetCompressor(codec);
-			server.SetDispatcher(onServer);
-			server.Initialize();
-			Dispatcher onClient = new Dispatcher();
-			ReceiveSessions.ReceiveSession client = new ReceiveSessions.ReceiveSession();
-			BlockingCollection<string> events = new BlockingCollection<string>();
-			client.ConnectionInterrupted += () => events.Add("interrupted");
+			AsyncStreamReader server = this.StartServer(0);
+			ReceiveSession client = this.Connect(server.Port, false);
 			try
 			{
-				client.SetLocalEndPoint(new AgileIPE("127.0.0.1", server.Port));
-				client.SetCompressor(codec);
-				client.SetDispatcher(onClient);
-				client.Initialize();
-				Assert.True(client.TrySendMessage(codec.CreateMessage<string>("ann", 7, "hello", "_0", 12), true, ActionTypeOnChannelIsBusy.Discard));
-
-				Message got;
-				Assert.True(onClient.Seen.TryTake(out got, 5000));
-				Assert.Equal(8, got.Header.MessageType);
-				Assert.Equal(12, got.Header.MessageID);
-				Assert.Equal("ann", got.Header.DestUserID);
-				Assert.Equal("hello!", codec.ParseBody<string>(got));
+				this.Exchange(client, "hello", 12);
 
 				// The server going away breaks the connection, and the client says so once.
 				server.Dispose();
-				string e;
-				Assert.True(events.TryTake(out e, 5000));
-				Assert.Equal("interrupted", e);
+				this.Expect("interrupted");
 				Assert.False(client.Connected);
-				Assert.False(client.TrySendMessage(got, false, ActionTypeOnChannelIsBusy.Continue));
+				Assert.False(client.TrySendMessage(this.codec.CreateMessage<string>("ann", 7, "late"), false, ActionTypeOnChannelIsBusy.Continue));
+				Assert.False(this.events.TryTake(out _, 300));
+			}
+			finally
+			{
+				client.Dispose();
+				server.Dispose();
+			}
+		}
+
+		[Fact]
+		public void WithAutoReconnectABrokenConnectionIsRebuiltOnceTheServerIsBack()
+		{
+			AsyncStreamReader server = this.StartServer(0);
+			int port = server.Port;
+			ReceiveSession client = this.Connect(port, true);
+			try
+			{
+				// Once a message went both ways the server holds the connection, and its Dispose closes it.
+				this.Exchange(client, "hello", 12);
+				server.Dispose();
+				this.Expect("interrupted");
+				this.Expect("rebuilding");
+				server = this.StartServer(port);
+				this.Expect("rebuilt");
+				Assert.True(client.Connected);
+				this.Exchange(client, "again", 13);
 			}
 			finally
 			{
