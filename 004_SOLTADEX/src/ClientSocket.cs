@@ -18,7 +18,7 @@ internal abstract class ClientSocket : IDisposable
 	private const int RebuildDelay = 1000;
 
 	protected NetworkStream networkStream;
-	protected IPEndPoint RemoteEndPoint;
+	protected IPEndPoint RemoteEndPoint { get; private set; }
 	protected IAgileLogger logger = new EmptyAgileLogger();
 
 	private TcpClient tcpClient;
@@ -102,14 +102,21 @@ internal abstract class ClientSocket : IDisposable
 		return this.maxMessageSize;
 	}
 
+	/// <summary>
+	/// Whether the connection is up.
+	/// </summary>
 	public bool Connected
 	{
-		get { return this.IsConnected(); }
+		get { return this.networkStream != null; }
 	}
 
+	/// <summary>
+	/// True once disposed, as the channel contract's IsConnected reads (the readers log errors only until
+	/// then); Connected tells whether the connection is up.
+	/// </summary>
 	public bool IsConnected()
 	{
-		return this.networkStream != null;
+		return this.disposed;
 	}
 
 	/// <summary>
