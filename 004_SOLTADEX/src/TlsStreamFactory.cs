@@ -1,8 +1,6 @@
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 
-using Messaging4;
-using MessagingContracts;
 using Networking.Sessions;
 using ProxyTunnels;
 using ReceiveSessions;
@@ -10,7 +8,7 @@ using SslServer;
 using Sessions5;
 using Streaming.Transport;
 
-internal static class TlsStreamFactory
+internal static partial class TlsStreamFactory
 {
     #region AboutServer
 
@@ -36,19 +34,6 @@ internal static class TlsStreamFactory
             return new ReceiveSession();
         }
         return new ProxyTunnelSession();
-    }
-
-    /// <summary>
-    /// Each call returns a new instance.
-    /// </summary>
-    public static IMessageQueue CreateStreamContext()
-    {
-        return new ChannelSender();
-    }
-
-    public static IMessagingEndpoint CreateServerVerifier()
-    {
-        return new DefaultServerVerifier();
     }
 
     #endregion
