@@ -12,7 +12,7 @@ using Localization;
 using FileCaching.Items;
 using InformationHandling;
 using FileCaching.Queries;
-using YHSMfGK3aYW7Xi1O9S7;
+using App.Discovery;
 
 namespace CoursewareTransfer.Client
 {
