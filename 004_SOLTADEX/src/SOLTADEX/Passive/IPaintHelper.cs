@@ -5,8 +5,10 @@ namespace SOLTADEX.Passive
 {
     /// <summary>
     /// UI platform operations that the core calls without depending on a UI framework.
+    /// GetCurrentPageImage, which takes the client's whiteboard connector, is in
+    /// IPaintHelper.WhiteBoard.cs and comes into the build with DynamicWhiteBoardConnector.
     /// </summary>
-    public interface IPaintHelper
+    public partial interface IPaintHelper
     {
         Rectangle GetScreenBounds4Capture(int screenIndex);
 
@@ -45,8 +47,6 @@ namespace SOLTADEX.Passive
         string ConvertImageToBase64String(SoltadexImage bmp);
 
         SoltadexImage ConvertBase64StringToImage(string strbase64);
-
-        SoltadexImage GetCurrentPageImage(WhiteBoard.DynamicWhiteBoardConnector connector);
 
         string GetFileToOpen(object parentWindow, string tip);
 

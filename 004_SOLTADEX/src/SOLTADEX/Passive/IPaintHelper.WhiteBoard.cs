@@ -1,0 +1,7 @@
+namespace SOLTADEX.Passive
+{
+    public partial interface IPaintHelper
+    {
+        SoltadexImage GetCurrentPageImage(WhiteBoard.DynamicWhiteBoardConnector connector);
+    }
+}
