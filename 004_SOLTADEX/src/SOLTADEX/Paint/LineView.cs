@@ -39,6 +39,13 @@ namespace SOLTADEX.Paint
 
         #region 构造函数
 
+        /// <summary>
+        /// For the contract serializer, which sets the ends and arrow style afterwards.
+        /// </summary>
+        public LineView()
+        {
+        }
+
         public LineView(Point pt1, Point pt2):this(pt1, pt2, LineArrowStyle.None)
         {
         }

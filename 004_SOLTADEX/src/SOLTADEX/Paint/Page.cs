@@ -66,6 +66,14 @@ namespace SOLTADEX.Paint
             get { return viewList.Count; }
         }
 
+        /// <summary>
+        /// Keeps the field defaults; the contract serializer builds a page with it before it sets
+        /// the properties.
+        /// </summary>
+        public Page()
+        {
+        }
+
         /// <param name="_pageID">此页面的ID</param>
         /// <param name="_viewIDCreator">创建新图元的ID。为null时，采用默认值</param>
         public Page(int _pageID, ICreator<string> _viewIDCreator)
