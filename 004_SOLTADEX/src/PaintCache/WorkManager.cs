@@ -33,6 +33,7 @@ namespace PaintCache {
             this.broadcaster = broadcaster;
             this.broadcastTypes = broadcastTypes;
             this.coursewareTransferHandler = coursewareTransferHandler;
+            this.coursewareTransferHandler.TransferCompleted += new CbGeneric<string>(PublishWorkOfFile);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CheckWorkTag(string workName, string fileName) {
