@@ -85,13 +85,5 @@ namespace FileTransfer4
 				}
 			}
 		}
-
-		/// <summary>
-		/// Keeps an offered outgoing task under its project ID until the receiver answers.
-		/// </summary>
-		public void AddTask(FileTransferTask task)
-		{
-			this.outgoingTasks.Add(task.GetSourcePath(), task);
-		}
 	}
 }

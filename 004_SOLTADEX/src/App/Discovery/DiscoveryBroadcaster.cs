@@ -97,26 +97,5 @@ namespace App.Discovery
 			// The managers are disposed by their owner; only this service's listeners are let go.
 			this.FileRequestReceived = null;
 		}
-
-		/// <summary>
-		/// Registers the outgoing task with the sending manager under a new ID and offers the file to
-		/// the user; the packages go out when the user accepts. The offer carries the ID held in
-		/// rootPath (resource 23612), the ID the server's own messages carry.
-		/// </summary>
-		public void BeginSendFile(string destUserID, string filePath, string comment, out string fileID)
-		{
-			fileID = Guid.NewGuid().ToString("N");
-			System.IO.FileInfo info = new System.IO.FileInfo(filePath);
-			FileTransferTask task = new FileTransferTask();
-			task.SetSourcePath(fileID);
-			task.SetFileFullPath(filePath);
-			task.SetTotalBytes((ulong)info.Length);
-			task.SetDestUserId(destUserID);
-			task.SetStartTime(DateTime.Now);
-			this.transferManager.AddTask(task);
-			BeginSendFileContract contract = new BeginSendFileContract { ProjectID = fileID, IsFolder = false, OriginPath = filePath, LastUpdateTime = info.LastWriteTime, TotalSize = (ulong)info.Length, Comment = comment };
-			Message message = this.serializer.CreateMessage<BeginSendFileContract>(this.rootPath, this.fileMessageTypes.BeginSendFile, contract, destUserID);
-			this.messageChannel.SendMessage(false, message, destUserID, ActionTypeOnChannelIsBusy.Continue);
-		}
 	}
 }

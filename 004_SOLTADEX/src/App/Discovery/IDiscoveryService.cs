@@ -3,7 +3,7 @@ namespace App.Discovery
 	/// <summary>
 	/// The server's file service as its users reach it through ChatClient.GetDataSender().
 	/// </summary>
-	internal interface IDiscoveryService : IRunnable
+	internal interface IDiscoveryService
 	{
 		event FileSendCallbacks.FileSendCallback FileRequestReceived;
 

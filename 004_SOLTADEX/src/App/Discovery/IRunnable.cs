@@ -1,11 +1,14 @@
 namespace App.Discovery
 {
 	/// <summary>
-	/// The sending half of a file service: offers a file to a user and gives back the ID of the
-	/// transfer; the file goes out once the user accepts.
+	/// The sending side of a file service, as the courseware handler reaches it.
 	/// </summary>
 	internal interface IRunnable
 	{
-		void BeginSendFile(string destUserID, string filePath, string comment, out string fileID);
+		/// <summary>
+		/// Offers the file to the user; its bytes go once the user accepts. projectID names the
+		/// transfer in every later message.
+		/// </summary>
+		void BeginSendFile(string destUserID, string filePath, string comment, out string projectID);
 	}
 }

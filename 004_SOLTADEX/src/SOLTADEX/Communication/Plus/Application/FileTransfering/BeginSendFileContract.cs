@@ -1,8 +1,9 @@
+using System;
+
 namespace SOLTADEX.Communication.Plus.Application.FileTransfering
 {
     /// <summary>
-    /// The offer of a file to a user: the transfer's ID, the path on the sending side, its last
-    /// change, its size and the sender's comment.
+    /// The offer of a file or folder that the sender makes before any package goes out.
     /// </summary>
     public class BeginSendFileContract
     {
@@ -10,9 +11,15 @@ namespace SOLTADEX.Communication.Plus.Application.FileTransfering
 
         public bool IsFolder { get; set; }
 
+        /// <summary>
+        /// The path on the sender's side; the receiver shows its file name.
+        /// </summary>
         public string OriginPath { get; set; }
 
-        public System.DateTime LastUpdateTime { get; set; }
+        /// <summary>
+        /// With OriginPath and TotalSize, what a resume matches a cached partial file by.
+        /// </summary>
+        public DateTime LastUpdateTime { get; set; }
 
         public ulong TotalSize { get; set; }
 

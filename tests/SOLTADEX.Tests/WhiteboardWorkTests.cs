@@ -1,11 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using ESBasic;
 using PropertySerialization;
 using SOLTADEX.Communication.Basic;
-using SOLTADEX.Communication.Plus.Application.FileTransfering;
 using SOLTADEX.Contracts;
 using SOLTADEX.Paint;
 using Xunit;
@@ -13,9 +11,8 @@ using Xunit;
 namespace SOLTADEX.Tests
 {
 	// The server keeps each room's whiteboard work from the room's broadcasts (PaintSessionHandler over
-	// WorkManager, as MultimediaServer2 joins them) and hands it to a member who asks for it; the
-	// courseware handler sends a file to a user through the server's file service.
-	public class PaintAndCoursewareTests
+	// WorkManager, as MultimediaServer2 joins them) and hands it to a member who asks for it.
+	public class WhiteboardWorkTests
 	{
 		private sealed class Broadcasts : Broadcasting2.Broadcaster
 		{
@@ -36,50 +33,6 @@ namespace SOLTADEX.Tests
 			public bool SendInformation(string userID, int informationType, byte[] info, string tag, string sourceID, int maxPending, bool discardable) { return true; }
 			public void SendBlob(string userID, int informationType, byte[] blob, int fragmentSize) { this.UserID = userID; this.InformationType = informationType; this.Blob = blob; }
 			public void AddRelayHandler(CbGeneric<Messaging8.Envelope> handler) { }
-		}
-
-		private sealed class Channel : Messaging.Handlers.IChannelHandler
-		{
-			public List<(Message, string)> Sent = new List<(Message, string)>();
-			public void SendMessage(bool post, Message message, ActionTypeOnChannelIsBusy action) { }
-			public bool SendMessage(bool post, Message message, string destUserID, ActionTypeOnChannelIsBusy action) { this.Sent.Add((message, destUserID)); return true; }
-			public void SendMessage(bool post, Message message, IEnumerable<string> destUserIDs, ActionTypeOnChannelIsBusy action) { }
-			public bool SendWithHandler(Message message, string destUserID, string tag, int maxPending, bool discardable) { return true; }
-		}
-
-		[Fact]
-		public void AFileSentToAUserIsOfferedToHimFromTheServerUnderItsID()
-		{
-			string path = Path.GetTempFileName();
-			File.WriteAllBytes(path, new byte[1234]);
-			try
-			{
-				FileMessageTypeRoom types = new FileMessageTypeRoom();
-				PacketCodec codec = new PacketCodec();
-				Channel channel = new Channel();
-				FileTransfer4.FileTransferManager sending = new FileTransfer4.FileTransferManager();
-				App.Discovery.DiscoveryBroadcaster service = new App.Discovery.DiscoveryBroadcaster(4530);
-				service.SetTransferManager(sending);
-				service.SetFileMessageTypes(types);
-				service.SetSerializer(codec);
-				service.SetMessageChannel(channel);
-				service.SetRootPath("server");
-				string fileID;
-				((App.Discovery.IRunnable)service).BeginSendFile("u1", path, "dir/a.ppt", out fileID);
-
-				(Message message, string dest) = Assert.Single(channel.Sent);
-				Assert.Equal("u1", dest);
-				Assert.Equal(types.BeginSendFile, message.Header.MessageType);
-				Assert.Equal("server", message.Header.UserID);
-				BeginSendFileContract offer = codec.ParseBody<BeginSendFileContract>(message);
-				Assert.Equal(fileID, offer.ProjectID);
-				Assert.Equal(1234UL, offer.TotalSize);
-				Assert.Equal("dir/a.ppt", offer.Comment);
-			}
-			finally
-			{
-				File.Delete(path);
-			}
 		}
 
 		[Fact]
@@ -106,6 +59,7 @@ namespace SOLTADEX.Tests
 
 				handler.HandleInformation("u2", infoTypes.GetWhiteboardWork, Serializer.GetInstance().Serialize<RequestWorkContract>(new RequestWorkContract { GroupID = "room1" }));
 				Assert.Equal("u2", sent.UserID);
+				Assert.Equal(infoTypes.GetWhiteboardWork, sent.InformationType);
 				ResponseWorkContract response = Serializer.GetInstance().Deserialize<ResponseWorkContract>(sent.Blob, 0);
 				Assert.Equal("room1", response.GroupID);
 				Assert.Equal(2, response.Work.PageCount);
