@@ -231,6 +231,114 @@ namespace SOLTADEX.Tests
 			}
 		}
 
+		// MultimediaServer2 as its constructor builds it over the engine, from the line after the engine's
+		// Initialize (which stops the real constructor at the build-date check); 009's CustomizeInfoHandler
+		// joined to it as Program joins it.
+		private static App.MultimediaServer.MultimediaServer2 ServerBehindTheCheck(Engine engine, ChatSessionHandler chat)
+		{
+			App.MultimediaServer.MultimediaServer2 server = (App.MultimediaServer.MultimediaServer2)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(App.MultimediaServer.MultimediaServer2));
+			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
+			foreach (var field in new Dictionary<string, object> { { "chatHost", engine }, { "chatSessionHandler", chat }, { "infoTypes", types } })
+			{
+				typeof(App.MultimediaServer.MultimediaServer2).GetField(field.Key, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(server, field.Value);
+			}
+			Func<Type, string, Delegate> on = (type, name) => typeof(App.MultimediaServer.MultimediaServer2).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).CreateDelegate(type, server);
+			engine.Users.SomeOneConnected += (ESBasic.CbGeneric<UserData>)on(typeof(ESBasic.CbGeneric<UserData>), "OnUserConnected");
+			engine.Users.SomeOneDisconnected += (ESBasic.CbGeneric<UserData, DisconnectReason>)on(typeof(ESBasic.CbGeneric<UserData, DisconnectReason>), "OnUserDisconnected");
+			chat.Initialize(engine, types, new SOLTADEXConfiguration(), new App.Relations.RelationIndex(), null, null);
+			chat.CustomMessageReceived += (ESBasic.CbGeneric<string, int, byte[], string>)on(typeof(ESBasic.CbGeneric<string, int, byte[], string>), "OnCustomizedMessageReceived");
+			chat.ChatGroupJoined += (ESBasic.CbGeneric<ChatType, string, string>)on(typeof(ESBasic.CbGeneric<ChatType, string, string>), "OnSomeoneJoinChatGroup");
+			return server;
+		}
+
+		// The next room message relayed to this client (join notices skipped), or null when none comes.
+		private static CumtomMessageContract Relayed(Engine engine, TcpClient tcp, int wait = 5000)
+		{
+			tcp.Client.ReceiveTimeout = wait;
+			try
+			{
+				while (true)
+				{
+					BinaryInformationContract info = engine.Codec.ParseBody<BinaryInformationContract>(Receive(tcp));
+					if (info.InformationType == new SOLTADEXInfoTypes().CumtomMessage)
+					{
+						return PropertySerialization.Serializer.GetInstance().Deserialize<CumtomMessageContract>(info.Content, 0);
+					}
+				}
+			}
+			catch (System.IO.IOException)
+			{
+				return null;
+			}
+		}
+
+		[Fact]
+		public void TheConferenceServerKeepsItsRoomsAndRelaysEachRoomMessageAsItsHandlerSays()
+		{
+			ChatSessionHandler chat = new ChatSessionHandler();
+			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
+			using (Engine engine = new Engine(new CompositeConnectionHost(chat)))
+			{
+				App.MultimediaServer.MultimediaServer2 server = ServerBehindTheCheck(engine, chat);
+				BlockingCollection<string> users = new BlockingCollection<string>();
+				server.UserConnected += user => users.Add("on " + user);
+				new GALREDEX.ServerLinux.CustomizeInfoHandler().Initialize(server);
+				server.UserDisconnected += user => users.Add("off " + user);
+				Action<TcpClient, string, int, byte[], string> say = (tcp, user, type, data, tag) => Send(engine, tcp, user, engine.Customize.InformationBySend, types.CumtomMessage, Bytes(new CumtomMessageContract { MsgType = type, Msg = data, Tag = tag }));
+				Func<TcpClient, string, GALREDEX.LinuxCore.GroupExtension> settings = (tcp, user) =>
+				{
+					say(tcp, user, 101, new byte[0], "r1");
+					return Newtonsoft.Json.JsonConvert.DeserializeObject<GALREDEX.LinuxCore.GroupExtension>(System.Text.Encoding.UTF8.GetString(Relayed(engine, tcp).Msg));
+				};
+
+				using (TcpClient ann = engine.LogOn("ann"))
+				using (TcpClient bob = engine.LogOn("bob"))
+				using (TcpClient cat = engine.LogOn("cat"))
+				{
+					string e;
+					foreach (string user in new[] { "ann", "bob", "cat" })
+					{
+						Assert.True(users.TryTake(out e, 5000)); Assert.Equal("on " + user, e);
+					}
+					foreach (var member in new[] { Tuple.Create(ann, "ann"), Tuple.Create(bob, "bob"), Tuple.Create(cat, "cat") })
+					{
+						Send(engine, member.Item1, member.Item2, engine.Customize.Request, types.RequestJoinChatGroup, Bytes(new ChatGroupContract("r1", ChatType.Video)));
+						Receive(member.Item1);
+					}
+					Assert.Equal("ann", settings(cat, "cat").ModeratorID);
+
+					say(ann, "ann", 0, new byte[] { 7 }, "r1");
+					Assert.Equal(new byte[] { 7 }, Relayed(engine, bob).Msg);
+					Assert.Equal("r1", Relayed(engine, cat).Tag);
+					say(bob, "bob", 1, BitConverter.GetBytes(true), "r1");
+					Assert.Equal("r1-bob", Relayed(engine, ann).Tag);
+					Assert.Equal("r1-bob", Relayed(engine, cat).Tag);
+					say(cat, "cat", 2, BitConverter.GetBytes(true), "r1");
+					say(ann, "ann", 2, BitConverter.GetBytes(true), "r1");
+					CumtomMessageContract board = Relayed(engine, bob);
+					Assert.Equal(Tuple.Create(2, "r1"), Tuple.Create(board.MsgType, board.Tag));
+					Assert.Equal(2, Relayed(engine, cat).MsgType);
+					say(ann, "ann", 52, new byte[] { 5 }, "r1-bob");
+					CumtomMessageContract control = Relayed(engine, bob);
+					Assert.Equal(Tuple.Create(52, "r1-ann"), Tuple.Create(control.MsgType, control.Tag));
+					say(cat, "cat", 102, new byte[] { 1 }, "r1");
+					Assert.Equal("r1-cat", Relayed(engine, ann).Tag);
+					Assert.Equal("r1-cat", Relayed(engine, bob).Tag);
+					Assert.Null(Relayed(engine, ann, 300));
+					Assert.Null(Relayed(engine, cat, 300));
+					GALREDEX.LinuxCore.GroupExtension room = settings(cat, "cat");
+					Assert.Equal(Tuple.Create("bob", true), Tuple.Create(room.DesktopSharedUserID, room.IsModeratorWhiteBoardNow));
+
+					bob.Close();
+					Assert.True(users.TryTake(out e, 5000)); Assert.Equal("off bob", e);
+					ann.Close();
+					Assert.True(users.TryTake(out e, 5000)); Assert.Equal("off ann", e);
+					room = settings(cat, "cat");
+					Assert.Equal(Tuple.Create((string)null, false), Tuple.Create(room.DesktopSharedUserID, room.IsModeratorWhiteBoardNow));
+				}
+			}
+		}
+
 		private class NoAudioTo : SOLTADEX.Server.IGuestFilter
 		{
 			public string Guest;

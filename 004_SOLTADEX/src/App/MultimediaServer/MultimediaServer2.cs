@@ -59,6 +59,10 @@ namespace App.MultimediaServer
             App.Authentication.UserVerifierAdapter basicHandler = new App.Authentication.UserVerifierAdapter();
             basicHandler.Initialize(userVerifier, null, logger);
             engine.Initialize(port, new InformationHandling.CompositeConnectionHost(this.chatSessionHandler, this.coursewareTransferHandler, paintSessionHandler), basicHandler);
+            // Hooked before the chat groups hook the same events, so a user who leaves is reported while
+            // still a member of the rooms the application keeps state for.
+            this.chatHost.GetConnectionInfo().SomeOneConnected += this.OnUserConnected;
+            this.chatHost.GetConnectionInfo().SomeOneDisconnected += this.OnUserDisconnected;
 
             this.chatSessionHandler.Initialize(this.chatHost, this.infoTypes, this.configStore.Configuration, relationIndex, this.chatHost.GetRoomManager(), logger);
             this.coursewareTransferHandler.BindSession(this.chatHost);
@@ -66,8 +70,6 @@ namespace App.MultimediaServer
             this.workManager = new WorkManager(System.Drawing.Size.Empty, this.infoTypes, broadcaster, this.broadcastTypes, this.coursewareTransferHandler);
             paintSessionHandler.Init(this.infoTypes.GetWhiteboardWork, this.broadcastTypes, this.workManager, broadcaster, this.chatHost.GetProtocolHandler());
 
-            this.chatHost.GetConnectionInfo().SomeOneConnected += this.OnUserConnected;
-            this.chatHost.GetConnectionInfo().SomeOneDisconnected += this.OnUserDisconnected;
             this.chatSessionHandler.CustomMessageReceived += this.OnCustomizedMessageReceived;
             this.chatSessionHandler.ChatGroupJoined += this.OnSomeoneJoinChatGroup;
             this.chatSessionHandler.ChatGroupExited += this.OnSomeoneQuitChatGroup;
