@@ -23,16 +23,30 @@ using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
 using StateModels;
 using Streaming.Transport;
 using UserSessions2;
+using UserData = SOLTADEX.Communication.Basic.Server.UserManagement.UserData;
+using DisconnectReason = SOLTADEX.Communication.Basic.Server.UserManagement.DisconnectReason;
 using Xunit;
 
 namespace SOLTADEX.Tests
 {
-	// The demo server (001) on the framework's names, which stubs/ESFramework hands on to 004's engine. Its Program
-	// waits on ChatClient (pending); until then the demo's two handler classes are compiled in here, and the engine's
-	// parts are wired as ChatClient.Initialize wires them, on an ephemeral loopback port (Initialize itself stops at
-	// the build-date check before it listens).
+	// The demo server (001) on the framework's names, which stubs/ESFramework hands on to 004's engine. Its Main stops
+	// at the engine's build-date check (ProgramStartTests), so the engine's parts are wired here as
+	// ChatClient.Initialize wires them, on an ephemeral loopback port, with the demo's handlers and the lines its
+	// Program writes for them.
 	public class DemoServerTests
 	{
+		private static readonly System.IO.StringWriter Output = new System.IO.StringWriter();
+
+		static DemoServerTests()
+		{
+			Console.SetOut(System.IO.TextWriter.Synchronized(Output));
+		}
+
+		private static T ProgramHandler<T>(string name) where T : class
+		{
+			return typeof(Program).GetMethod(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).CreateDelegate(typeof(T)) as T;
+		}
+
 		private class Demo : IDisposable
 		{
 			public PacketCodec Codec = new PacketCodec();
@@ -55,8 +69,11 @@ namespace SOLTADEX.Tests
 				this.Users.ServerMode = mode;
 				this.Users.P2PServer = this.Server;
 				this.Users.Initialize();
-				// The demo's subscriptions, through the framework's names.
+				// The demo's subscriptions, through the framework's names, as its Main makes them.
 				this.UserManager = new UserManagerOfEngine(this.Users);
+				this.UserManager.SomeOneConnected += ProgramHandler<ESBasic.CbGeneric<UserData>>("UserManager_SomeOneConnected");
+				this.UserManager.SomeOneDisconnected += ProgramHandler<ESBasic.CbGeneric<UserData, DisconnectReason>>("UserManager_SomeOneDisconnected");
+				this.Customizer.MessageReceived += ProgramHandler<ESBasic.CbGeneric<string, int, byte[], string>>("RapidServerEngine_MessageReceived");
 				this.UserManager.SomeOneConnected += u => this.Events.Add("connected " + u.UserID);
 				this.UserManager.SomeOneDisconnected += (u, r) => this.Events.Add("disconnected " + u.UserID + " " + r.ToString());
 				this.Customizer.MessageReceived += (source, type, info, tag) => this.Events.Add("received " + source + " " + type + " " + BitConverter.ToString(info) + " " + tag);
@@ -172,8 +189,10 @@ namespace SOLTADEX.Tests
 				Client client = new Client(demo, "alice");
 				Assert.Equal(LogonResult.Succeed, client.Logon("any").LogonResult);
 				Assert.Equal("connected alice", demo.NextEvent());
+				Assert.Contains("alice已连接！", Output.ToString());
 				client.Dispose();
 				Assert.Equal("disconnected alice NetworkInterrupted", demo.NextEvent());
+				Assert.Contains("alice断开连接！原因：NetworkInterrupted", Output.ToString());
 			}
 		}
 
@@ -217,6 +236,7 @@ namespace SOLTADEX.Tests
 				byte[] blob = Serializer.GetInstance().Serialize<BlobAndTagContract>(new BlobAndTagContract(new byte[] { 1, 2, 3 }, "t"));
 				client.Send(demo.Customize.BlobByRapidEngine, new BlobFragmentContract(1, 77, 0, blob, true));
 				Assert.Equal("received carol 77 01-02-03 t", demo.NextEvent());
+				Assert.Contains("收到MessageReceived消息号：77", Output.ToString());
 			}
 		}
 
