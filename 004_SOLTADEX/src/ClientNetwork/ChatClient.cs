@@ -109,7 +109,7 @@ namespace ClientNetwork
             {
                 return true;
             }
-            return ((ConnectionServer)this.connectionServer).IsListenerMissing();
+            return ((Streaming.Transport.ConnectionServer)this.connectionServer).IsListenerMissing();
         }
 
         internal MessageCodec GetLocalUser()

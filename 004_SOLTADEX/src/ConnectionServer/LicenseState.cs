@@ -9,10 +9,7 @@ using ESBasic.Helpers;
 using ESBasic.Loggers;
 using ESBasic.Security;
 using ESBasic.Threading.Engines;
-using Gd4ooJfFLaoeHIDouOI;
-using tfErqZfvhMaSh98U9QO;
-using ServiceMonitoring;
-using Diagnostics;
+using LicenseCheck;
 using MachineCode;
 using Resources;
 using ChannelState = StateModels.ChannelState;
@@ -47,7 +44,7 @@ namespace ConnectionServer
 		/// <summary>
 		/// 授权监视器
 		/// </summary>
-		private LicenseMonitor licenseMonitor;
+		private AuthorizationMonitor licenseMonitor;
 
 		/// <summary>
 		/// 异常日志
@@ -230,7 +227,7 @@ receiveBufferSize = size;
 		public bool IsConnectionAllowed()
 		{
 // Only the licence is checked here. The connection limit is not.
-return licenseMonitor.IsLicensed();
+return licenseMonitor.IsActive();
 }
 
 		/// <summary>
@@ -243,7 +240,7 @@ return licenseMonitor.IsLicensed();
 			// before the listeners or the engine start.
 			if (!skipLicenseCheck)
 			{
-				if (licenseStatus == LicenseStatus.Online && !licenseMonitor.CanReachService())
+				if (licenseStatus == LicenseStatus.Online && !licenseMonitor.TryFetchServerTime())
 				{
 					runtimeLogger.LogWithTime(ResourceStringDecoder.DecodeResourceString(32870));
 					return;
@@ -293,7 +290,7 @@ return licenseMonitor.IsLicensed();
 				{
 					// Listening stops when unlicensed or when the counter reaches
 					// maxConnectionCount. It resumes on a later cycle once both conditions clear.
-					flag = licenseMonitor.IsLicensed() && connectionCounter.rB4GuScrFeY() < maxConnectionCount;
+					flag = licenseMonitor.IsActive() && connectionCounter.GetConnectionCount() < maxConnectionCount;
 				}
 
 				if (!flag)
@@ -391,7 +388,7 @@ return licenseMonitor.IsLicensed();
 		public StatusSnapshot GetStatusSnapshot()
 		{
 			// The limit flag uses the same threshold as DoDetect: count >= maxConnectionCount.
-			return new StatusSnapshot(lastDetectTime, isListening, licenseMonitor.IsLicensed(), connectionCounter.rB4GuScrFeY() >= maxConnectionCount, base.IsRunning, channelState);
+			return new StatusSnapshot(lastDetectTime, isListening, licenseMonitor.IsActive(), connectionCounter.GetConnectionCount() >= maxConnectionCount, base.IsRunning, channelState);
 		}
 
 		/// <summary>

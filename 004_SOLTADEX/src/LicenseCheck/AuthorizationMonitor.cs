@@ -215,12 +215,12 @@ namespace LicenseCheck
       if (!this.deviceChecked)
       {
         this.deviceChecked = true;
-        bool found = DeviceAccess.DeviceSession.TryGetLabel(this.LicenseKey, out label);
+        bool found = DongleLicensing.DongleAccess.TryGetKey(this.LicenseKey, out label);
         if (found)
           this.deviceFound = true;
         return found;
       }
-      if (DeviceAccess.DeviceSession.TryGetLabel(this.LicenseKey, out label))
+      if (DongleLicensing.DongleAccess.TryGetKey(this.LicenseKey, out label))
       {
         this.deviceFound = true;
         this.deviceMissCount = 0;
@@ -256,7 +256,7 @@ namespace LicenseCheck
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal void ReportError(int a, string b, int c)
     {
-      b = string.Format(Localization.ResourceCipher.ReadEmbeddedString(35626), (object) b, (object) BuildInfo.AcmsDefaults.BuildTag);
+      b = string.Format(Localization.ResourceCipher.ReadEmbeddedString(35626), (object) b, (object) BeaconMessageType.FixedSize);
       try
       {
         RemoteCalls.RemoteCaller.SendRequest(this.PrimaryAddress, Localization.ResourceCipher.ReadEmbeddedString(35644), new object[5]{ (object) ConfigHolder.EndpointSelector.ServerUrl, (object) Licensing2.LicenseChecker.GetInstance().ProductKey, (object) a, (object) b, (object) c });

@@ -6,9 +6,8 @@ using System.Threading;
 using ESBasic.Loggers;
 using ESBasic.Helpers;
 using Resources;
-using ServiceRequests;
-using ServiceConfiguration;
-using vu7esP0a5hZ3PGiYPvu;
+using RemoteCalls;
+using ConfigHolder;
 
 namespace Licensing2
 {
@@ -157,11 +156,11 @@ namespace Licensing2
 
         private bool AllowStartNewInstance(string wsAddr)
         {
-            return (bool)ServiceClient.Query(
+            return (bool)RemoteCaller.SendRequest(
                 wsAddr,
                 ResourceStringDecoder.DecodeResourceString(35020),
                 new object[] {
-                        RuntimeProfile.ActiveProfile,
+                        EndpointSelector.ServerUrl,
                         applicationId }
                 );
         }
@@ -172,7 +171,7 @@ namespace Licensing2
             DateTime time = DateTime.Now;
             try
             {
-                time = (DateTime)ServiceClient.Query(ResourceStringDecoder.DecodeResourceString(33612), ResourceStringDecoder.DecodeResourceString(35066), null);
+                time = (DateTime)RemoteCaller.SendRequest(ResourceStringDecoder.DecodeResourceString(33612), ResourceStringDecoder.DecodeResourceString(35066), null);
             }
             catch (Exception) { }
 
