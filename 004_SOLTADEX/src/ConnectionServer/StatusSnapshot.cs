@@ -8,26 +8,21 @@ namespace ConnectionServer
 	/// </summary>
 	internal class StatusSnapshot
 	{
+		private readonly DateTime lastDetectTime;
+		private readonly bool isListening;
+		private readonly bool isLicensed;
+		private readonly bool isConnectionLimitReached;
+		private readonly bool isRunning;
+		private readonly ChannelState channelState;
+
 		public StatusSnapshot(DateTime lastDetectTime, bool isListening, bool isLicensed, bool isConnectionLimitReached, bool isRunning, ChannelState channelState)
 		{
-			this.LastDetectTime = lastDetectTime;
-			this.IsListening = isListening;
-			this.IsLicensed = isLicensed;
-			this.IsConnectionLimitReached = isConnectionLimitReached;
-			this.IsRunning = isRunning;
-			this.ChannelState = channelState;
+			this.lastDetectTime = lastDetectTime;
+			this.isListening = isListening;
+			this.isLicensed = isLicensed;
+			this.isConnectionLimitReached = isConnectionLimitReached;
+			this.isRunning = isRunning;
+			this.channelState = channelState;
 		}
-
-		public DateTime LastDetectTime { get; }
-
-		public bool IsListening { get; }
-
-		public bool IsLicensed { get; }
-
-		public bool IsConnectionLimitReached { get; }
-
-		public bool IsRunning { get; }
-
-		public ChannelState ChannelState { get; }
 	}
 }
