@@ -16,6 +16,8 @@ namespace Messaging6
 
 		bool SendInformation(string userID, int informationType, byte[] info, string tag, string sourceID, int maxPending, bool discardable);
 
+		byte[] RequestWithResponse(string userID, int informationType, byte[] info);
+
 		void SendBlob(string userID, int informationType, byte[] blob, int fragmentSize);
 
 		void AddRelayHandler(CbGeneric<Envelope> handler);

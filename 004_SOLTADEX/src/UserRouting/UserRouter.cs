@@ -18,7 +18,9 @@ using PropertySerialization;
 
 namespace UserRouting
 {
-    class UserRouter : ServerRouting.IMessageSender, Hosting2.IConnectionHost
+    using Encoding = System.Text.Encoding;
+
+    class UserRouter : ServerRouting.IMessageSender, InformationHandling.IConnectionHost
     {
         public event CbGeneric<string, string, int> DataReceived;
 
@@ -38,7 +40,7 @@ namespace UserRouting
             DataReceived = (CbGeneric<string, string, int>)Delegate.Remove(DataReceived, handler);
         }
 
-        private void OnServerUserDisconnected(UserData user, lA8favCDlTjOfjdJ0WF.DisconnectReason reason)
+        private void OnServerUserDisconnected(UserData user, DisconnectReason reason)
         {
             serverRegistry.UnregisterServer(user.UserID);
         }
@@ -132,7 +134,7 @@ namespace UserRouting
                 {
                     return;
                 }
-                var tokenMessage = chatClient.GetLocalUser().UZOBikOI6nt(theInfo, 0);
+                var tokenMessage = ((ByteReader)chatClient.GetLocalUser()).ParsePacket(theInfo, 0);
                 string destUserID = tokenMessage.DestUserID;
                 string serverIDByToken = serverTokenAssigner.GetServerIDByToken(aIP, destUserID);
                 chatClient.GetProtocolHandler().Send(serverIDByToken, 3, theInfo, true, ActionTypeOnChannelIsBusy.Continue);
@@ -274,7 +276,7 @@ namespace UserRouting
                 {
                     if (serverID2 != aIP)
                     {
-                        byte[] result = chatClient.GetProtocolHandler().qxhBgRDjUP2(serverID2, 126, theInfo);
+                        byte[] result = chatClient.GetProtocolHandler().RequestWithResponse(serverID2, 126, theInfo);
                         List<string> serverUserIDs = Serializer.GetInstance().Deserialize<List<string>>(result, 0);
                         allUserIDs.AddRange(serverUserIDs);
                     }
@@ -286,7 +288,7 @@ namespace UserRouting
 
         public AcmsBaseInfo CreateAcmsBaseInfo()
         {
-            return new AcmsBaseInfo(BuildInfo.AcmsDefaults.BuildTag, GlobalUtil.MaxLengthOfMessage);
+            return new AcmsBaseInfo(BeaconMessageType.FixedSize, GlobalUtil.MaxLengthOfMessage);
         }
 
         public void RegisterUser(UserData user)
@@ -299,7 +301,7 @@ namespace UserRouting
             byte[] info2 = Serializer.GetInstance().Serialize(userServerContract);
             UserData userData = userManager.Get(user.UserID);
             userManager.Add(user.UserID, user);
-            user.VCkx4QEsYIQ(new CbGeneric<UserData>(SendUserTag));
+            user.AddTagChangedHandler(new CbGeneric<UserData>(SendUserTag));
             if (userData != null)
             {
                 ApplicationServerInfo server = serverRegistry.GetServer(userData.AppServerID);
@@ -351,7 +353,7 @@ namespace UserRouting
             UserData user = userManager.Get(userID);
             if (user != null)
             {
-                user.U2Qx4Cb7I6u(tag);
+                user.SetTag(tag);
             }
         }
 
@@ -463,7 +465,7 @@ namespace UserRouting
                 Info = theInfo
             };
             byte[] info = Serializer.GetInstance().Serialize(information2ServerContract);
-            byte[] array = chatClient.GetProtocolHandler().qxhBgRDjUP2(aServerID, 122, info);
+            byte[] array = chatClient.GetProtocolHandler().RequestWithResponse(aServerID, 122, info);
             return array;
         }
 

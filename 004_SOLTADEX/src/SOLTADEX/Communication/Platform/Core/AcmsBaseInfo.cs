@@ -13,6 +13,16 @@ namespace SOLTADEX.Communication.Platform.Core
     [Serializable]
     public class AcmsBaseInfo
     {
+        public AcmsBaseInfo()
+        {
+        }
+
+        public AcmsBaseInfo(int messageHeaderLen, int maxLengthOfMessage)
+        {
+            this.messageHeaderLen = messageHeaderLen;
+            this.maxLengthOfMessage = maxLengthOfMessage;
+        }
+
         /// <summary>
         /// 用于消息的传输的消息头的长度
         /// </summary>
