@@ -44,6 +44,7 @@ namespace App.MultimediaServer
             ClientNetwork.ChatClient engine = new ClientNetwork.ChatClient();
             engine.SetLogger(logger);
             engine.SecurityLogEnabled = securityLogEnabled;
+            engine.SetActiveCredential(new Chat.Delivery.ChatAdapter(engine.GetRoomManager(), relationIndex));
             if (wssOption != null)
             {
                 engine.SetProxySettings(new SecuritySettings(wssOption.X509Certificate2, wssOption.SslProtocols, false));

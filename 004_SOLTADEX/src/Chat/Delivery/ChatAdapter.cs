@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UserRegistry;
-using Caching;
+using BroadcastGroups;
 using App.Relations;
 
 namespace Chat.Delivery
@@ -10,9 +10,15 @@ namespace Chat.Delivery
     /// </summary>
     internal class ChatAdapter : IUserRegistry
     {
-        private KeyedValueCache onlineUserCache;
+        private IBroadcastHub onlineUserCache;
 
         private RelationIndex relationIndex;
+
+        public ChatAdapter(IBroadcastHub onlineUserCache, RelationIndex relationIndex)
+        {
+            this.onlineUserCache = onlineUserCache;
+            this.relationIndex = relationIndex;
+        }
 
         public void RegisterUser(string userID)
         {
@@ -28,7 +34,7 @@ namespace Chat.Delivery
 
         public List<string> GetOnlineUsers(string key)
         {
-            return this.onlineUserCache.GetValues(key);
+            return this.onlineUserCache.GetGroupMembers(key);
         }
     }
 }
