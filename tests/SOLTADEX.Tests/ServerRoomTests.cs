@@ -284,6 +284,7 @@ namespace SOLTADEX.Tests
 				server.UserConnected += user => users.Add("on " + user);
 				new GALREDEX.ServerLinux.CustomizeInfoHandler().Initialize(server);
 				server.UserDisconnected += user => users.Add("off " + user);
+				server.SomeoneJoinChatGroup += (type, user, room) => users.Add("joined " + user);
 				Action<TcpClient, string, int, byte[], string> say = (tcp, user, type, data, tag) => Send(engine, tcp, user, engine.Customize.InformationBySend, types.CumtomMessage, Bytes(new CumtomMessageContract { MsgType = type, Msg = data, Tag = tag }));
 				Func<TcpClient, string, GALREDEX.LinuxCore.GroupExtension> settings = (tcp, user) =>
 				{
@@ -304,6 +305,8 @@ namespace SOLTADEX.Tests
 					{
 						Send(engine, member.Item1, member.Item2, engine.Customize.Request, types.RequestJoinChatGroup, Bytes(new ChatGroupContract("r1", ChatType.Video)));
 						Receive(member.Item1);
+						// The join is announced on another task; the room is made when the first one is.
+						Assert.True(users.TryTake(out e, 5000)); Assert.Equal("joined " + member.Item2, e);
 					}
 					Assert.Equal("ann", settings(cat, "cat").ModeratorID);
 
