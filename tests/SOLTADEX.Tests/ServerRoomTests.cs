@@ -248,6 +248,7 @@ namespace SOLTADEX.Tests
 			chat.Initialize(engine, types, new SOLTADEXConfiguration(), new App.Relations.RelationIndex(), null, null);
 			chat.CustomMessageReceived += (ESBasic.CbGeneric<string, int, byte[], string>)on(typeof(ESBasic.CbGeneric<string, int, byte[], string>), "OnCustomizedMessageReceived");
 			chat.ChatGroupJoined += (ESBasic.CbGeneric<ChatType, string, string>)on(typeof(ESBasic.CbGeneric<ChatType, string, string>), "OnSomeoneJoinChatGroup");
+			engine.Customizer.AddRelayHandler((ESBasic.CbGeneric<Messaging8.Envelope>)on(typeof(ESBasic.CbGeneric<Messaging8.Envelope>), "OnPostFailed"));
 			return server;
 		}
 
@@ -339,6 +340,34 @@ namespace SOLTADEX.Tests
 					room = settings(cat, "cat");
 					Assert.Equal(Tuple.Create((string)null, false), Tuple.Create(room.DesktopSharedUserID, room.IsModeratorWhiteBoardNow));
 				}
+			}
+		}
+
+		[Fact]
+		public void AnAudioMessageGoesToAMemberAsABlobAndOneForAnOfflineUserIsReportedNotPosted()
+		{
+			ChatSessionHandler chat = new ChatSessionHandler();
+			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
+			using (Engine engine = new Engine(new CompositeConnectionHost(chat)))
+			using (TcpClient ann = engine.LogOn("ann"))
+			using (TcpClient bob = engine.LogOn("bob"))
+			{
+				App.MultimediaServer.MultimediaServer2 server = ServerBehindTheCheck(engine, chat);
+				BlockingCollection<string> failed = new BlockingCollection<string>();
+				server.AudioMessagePostFailed += (dest, source, message) => failed.Add(dest + " " + source + " " + message.CreatorID + " " + message.SpanInMSecs);
+				SOLTADEX.Passive.ShortMessages.AudioMessage note = new SOLTADEX.Passive.ShortMessages.AudioMessage(1, "ann", 3, new List<byte[]> { new byte[] { 1, 2 } });
+
+				server.SendAudioMessage("bob", note);
+				Message blob = Receive(bob);
+				Assert.Equal(engine.Customize.BlobInformation, blob.Header.MessageType);
+				SOLTADEX.Communication.Plus.Application.BlobFragmentContract fragment = engine.Codec.ParseBody<SOLTADEX.Communication.Plus.Application.BlobFragmentContract>(blob);
+				Assert.Equal(Tuple.Create(types.AudioMessage, true), Tuple.Create(fragment.InformationType, fragment.IsLast));
+				Assert.Equal(new byte[] { 1, 2 }, PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Passive.ShortMessages.AudioMessage>(fragment.Fragment, 0).AudioList[0]);
+
+				byte[] toOffline = engine.Codec.CreateMessage("ann", engine.Customize.InformationBySend, new BinaryInformationContract(types.AudioMessage, Bytes(note)), "zed").ToBytes();
+				ann.GetStream().Write(toOffline, 0, toOffline.Length);
+				string e;
+				Assert.True(failed.TryTake(out e, 5000)); Assert.Equal("zed ann ann 3", e);
 			}
 		}
 

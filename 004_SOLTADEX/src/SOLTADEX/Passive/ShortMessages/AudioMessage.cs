@@ -222,6 +222,13 @@ namespace SOLTADEX.Passive.ShortMessages
             }
         }
 
+        /// <summary>
+        /// The contract serializer creates the message this way before it sets the properties.
+        /// </summary>
+        public AudioMessage()
+        {
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public AudioMessage(int id, string creator, int span, List<byte[]> audio)
         {
