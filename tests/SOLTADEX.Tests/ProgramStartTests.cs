@@ -10,7 +10,7 @@ namespace SOLTADEX.Tests
 	{
 		private static string Run(string assembly)
 		{
-			ProcessStartInfo start = new ProcessStartInfo("dotnet", assembly) { WorkingDirectory = AppContext.BaseDirectory, RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false };
+			ProcessStartInfo start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", assembly) { WorkingDirectory = AppContext.BaseDirectory, RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false };
 			using (Process process = Process.Start(start))
 			{
 				process.StandardInput.Close();
