@@ -154,6 +154,7 @@ namespace SOLTADEX.Tests
 				contactsController.SetUserManager(this.Users);
 				contactsController.SetUserRegistry(contacts);
 				contactsController.SetOnlineChecker(checker);
+				contactsController.ContactsConnectedNotifyEnabled = contactsController.ContactsDisconnectedNotifyEnabled = true;
 				contactsController.Initialize();
 				ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer, p2p, contactsController, this.GroupService }), true), filter);
 				this.Server.SetRemoteAddress("127.0.0.1");

@@ -38,11 +38,12 @@ namespace SOLTADEX.Communication.Plus.Application.Contacts
 		public void SetOnlineChecker(UserOnlineChecker onlineChecker) { this.onlineChecker = onlineChecker; }
 
 		/// <summary>
-		/// Whether contacts hear a user come online / go offline (the framework's switches; on unless turned off).
+		/// Whether contacts hear a user come online / go offline (the framework's switches; off until turned on,
+		/// as the demo server turns them on to enable the notices).
 		/// </summary>
-		public bool ContactsConnectedNotifyEnabled { get; set; } = true;
+		public bool ContactsConnectedNotifyEnabled { get; set; }
 
-		public bool ContactsDisconnectedNotifyEnabled { get; set; } = true;
+		public bool ContactsDisconnectedNotifyEnabled { get; set; }
 
 		public void Initialize()
 		{
