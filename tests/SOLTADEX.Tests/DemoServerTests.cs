@@ -47,28 +47,23 @@ namespace SOLTADEX.Tests
 			return typeof(Program).GetMethod(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).CreateDelegate(typeof(T)) as T;
 		}
 
-		private class Demo : IDisposable
+		// The loopback engine (as ChatClient.Initialize wires it) behind the framework's names, with the demo's
+		// handlers.
+		private class Demo : LoopbackEngine
 		{
-			public PacketCodec Codec = new PacketCodec();
-			public BasicMessageTypeRoom Basic = new BasicMessageTypeRoom();
-			public CustomizeMessageTypeRoom Customize = new CustomizeMessageTypeRoom();
-			public AsyncStreamReader Server = new AsyncStreamReader();
-			public UserSessionManager Users = new UserSessionManager();
-			public MessageDispatcher Customizer = new MessageDispatcher();
-			public ContactsMessageTypeRoom ContactsTypes = new ContactsMessageTypeRoom();
-			public DefaultContactsManager ContactsManager = new DefaultContactsManager();
+			public DefaultContactsManager ContactsManager;
 			public IContactsController ContactsController;
 			public IUserManager UserManager;
 			public BlockingCollection<string> Events = new BlockingCollection<string>();
 
 			public Demo(IBasicHandler basicHandler, ICustomizeHandler customizeHandler, ServerMode mode)
+				: this(basicHandler, customizeHandler, mode, new DefaultContactsManager())
 			{
-				this.Basic.Initialize();
-				this.Customize.Initialize();
-				this.ContactsTypes.Initialize();
-				this.Users.ServerMode = mode;
-				this.Users.P2PServer = this.Server;
-				this.Users.Initialize();
+			}
+
+			private Demo(IBasicHandler basicHandler, ICustomizeHandler customizeHandler, ServerMode mode, DefaultContactsManager contactsManager)
+				: base(new CustomizeHandlerHost(customizeHandler), users => new BasicHandlerAuthenticator(basicHandler), mode, contactsManager.Registry)
+			{
 				// The demo's subscriptions, through the framework's names, as its Main makes them.
 				this.UserManager = new UserManagerOfEngine(this.Users);
 				this.UserManager.SomeOneConnected += ProgramHandler<ESBasic.CbGeneric<UserData>>("UserManager_SomeOneConnected");
@@ -77,40 +72,9 @@ namespace SOLTADEX.Tests
 				this.UserManager.SomeOneConnected += u => this.Events.Add("connected " + u.UserID);
 				this.UserManager.SomeOneDisconnected += (u, r) => this.Events.Add("disconnected " + u.UserID + " " + r.ToString());
 				this.Customizer.MessageReceived += (source, type, info, tag) => this.Events.Add("received " + source + " " + type + " " + BitConverter.ToString(info) + " " + tag);
-				UserOnlineChecker checker = new UserOnlineChecker();
-				checker.SetUserManager(this.Users);
-				EventFilter filter = new EventFilter();
-				MessageHandlerBase channel = new MessageHandlerBase();
-				channel.SetUserManager(this.Users);
-				channel.SetEventFilter(filter);
-				channel.SetConnectionServer(this.Server);
-				UserSessionHandler logon = new UserSessionHandler { MessageTypes = this.Basic, Serializer = this.Codec, UserManager = this.Users, MessageChannel = channel, Authenticator = new BasicHandlerAuthenticator(basicHandler), OnlineChecker = checker };
-				logon.UserEndPointReported += (user, endPoint) => this.Server.BindUserToEndPoint(endPoint, user);
-				logon.Initialize();
-				this.Customizer.SetMessageSerializer(this.Codec);
-				this.Customizer.SetRequestHandler(new CustomizeHandlerHost(customizeHandler));
-				this.Customizer.SetMessageTypes(this.Customize);
-				this.Customizer.SetSender(channel);
-				this.Customizer.SetUserConnections(this.Users);
-				this.Customizer.SetUserOnlineChecker(checker);
-				this.Customizer.Initialize(ChannelState.ServerSide, 2);
+				this.ContactsManager = contactsManager;
 				this.ContactsManager.UserManager = this.UserManager;
-				MediaEngineHandle contactsController = new MediaEngineHandle();
-				contactsController.SetMessageTypes(this.ContactsTypes);
-				contactsController.SetSerializer(this.Codec);
-				contactsController.SetMessageChannel(channel);
-				contactsController.SetUserManager(this.Users);
-				contactsController.SetUserRegistry(this.ContactsManager.Registry);
-				contactsController.SetOnlineChecker(checker);
-				contactsController.Initialize();
-				this.ContactsController = new ContactsControllerOfEngine(contactsController);
-				ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer, contactsController }), true), filter);
-				this.Server.SetRemoteAddress("127.0.0.1");
-				this.Server.SetMaxRetries(0);
-				this.Server.SetRetryCount(SOLTADEX.GlobalUtil.MaxLengthOfMessage);
-				this.Server.SetCompressor(this.Codec);
-				this.Server.SetDispatcher(dispatcher);
-				this.Server.Initialize();
+				this.ContactsController = new ContactsControllerOfEngine(this.MediaEngine);
 			}
 
 			public string NextEvent()
@@ -119,56 +83,12 @@ namespace SOLTADEX.Tests
 				Assert.True(this.Events.TryTake(out e, 5000), "no event within 5 s");
 				return e;
 			}
-
-			public void Dispose()
-			{
-				this.Server.Dispose();
-				this.Users.Dispose();
-			}
 		}
 
-		private class Client : IDisposable
+		private class Client : LoopbackClient
 		{
-			private Demo demo;
-			private TcpClient tcp = new TcpClient();
-			public string UserID;
-
-			public Client(Demo demo, string userID)
+			public Client(Demo demo, string userID) : base(demo, userID)
 			{
-				this.demo = demo;
-				this.UserID = userID;
-				this.tcp.ReceiveTimeout = 5000;
-				this.tcp.Connect(IPAddress.Loopback, demo.Server.Port);
-			}
-
-			public void Send<T>(int type, T body)
-			{
-				byte[] bytes = this.demo.Codec.CreateMessage<T>(this.UserID, type, body, null).ToBytes();
-				this.tcp.GetStream().Write(bytes, 0, bytes.Length);
-			}
-
-			public Message Receive()
-			{
-				byte[] head = NetworkUtil.ReadExactBytes(this.tcp.GetStream(), BeaconMessageType.FixedSize);
-				BeaconMessageType header = BeaconMessageType.Parse(head, 0);
-				byte[] body = header.GetBodyLength() > 0 ? NetworkUtil.ReadExactBytes(this.tcp.GetStream(), header.GetBodyLength()) : null;
-				return new MessageBuffer(header, body, 0, null);
-			}
-
-			public ResLogonContract Logon(string password)
-			{
-				this.Send(this.demo.Basic.Logon, new ReqLogonContract(password, this.UserID, ServerEngineTests.ClientType));
-				return this.demo.Codec.ParseBody<ResLogonContract>(this.Receive());
-			}
-
-			public bool HasData(int milliseconds)
-			{
-				return this.tcp.Client.Poll(milliseconds * 1000, SelectMode.SelectRead);
-			}
-
-			public void Dispose()
-			{
-				this.tcp.Close();
 			}
 		}
 
@@ -252,11 +172,11 @@ namespace SOLTADEX.Tests
 				Client bob = new Client(demo, "bob");
 				bob.Logon("x");
 				Message online = alice.Receive();
-				Assert.Equal(demo.ContactsTypes.ContactsConnectedNotify, online.Header.MessageType);
+				Assert.Equal(demo.Contacts.ContactsConnectedNotify, online.Header.MessageType);
 				Assert.Equal("bob", demo.Codec.ParseBody<UserContract>(online).UserID);
 				bob.Dispose();
 				Message offline = alice.Receive();
-				Assert.Equal(demo.ContactsTypes.ContactsOfflineNotify, offline.Header.MessageType);
+				Assert.Equal(demo.Contacts.ContactsOfflineNotify, offline.Header.MessageType);
 				Assert.Equal("bob", demo.Codec.ParseBody<UserContract>(offline).UserID);
 				// Switched off, nothing more reaches alice when carol comes.
 				demo.ContactsController.ContactsConnectedNotifyEnabled = false;

@@ -8,6 +8,7 @@ using System.Threading;
 using Abstractions;
 using App.Authentication;
 using App.P2PMessaging;
+using Authentication;
 using DynamicGroupServer;
 using EventFilters;
 using InformationHandling;
@@ -53,24 +54,22 @@ namespace SOLTADEX.Tests
 			public byte[] HandleQuery(string sourceID, int informationType, byte[] info) { return new byte[] { (byte)this.Type }; }
 		}
 
-		internal static string ClientType { get { return ResourceStringDecoder.DecodeResourceString(6310); } }
-
 		[Fact]
 		public void TheVerifierChainAcceptsTheRightPasswordAndRefusesOthers()
 		{
 			UserVerifierAdapter adapter = new UserVerifierAdapter();
 			adapter.Initialize(new Verifier(), null, null);
 			string cause;
-			Assert.True(adapter.VerifyUser(ClientType, "u1", "pw", out cause));
+			Assert.True(adapter.VerifyUser(LoopbackClient.ClientType, "u1", "pw", out cause));
 			Assert.Null(cause);
-			Assert.False(adapter.VerifyUser(ClientType, "u1", "bad", out cause));
+			Assert.False(adapter.VerifyUser(LoopbackClient.ClientType, "u1", "bad", out cause));
 			Assert.Equal(ResourceStringDecoder.DecodeResourceString(19960), cause);
 			// A client type without the expected prefix is refused before the verifier is asked.
 			Assert.False(adapter.VerifyUser("other", "u1", "pw", out cause));
 			Assert.Equal(ResourceStringDecoder.DecodeResourceString(19846), cause);
 			// No verifier given: the default one lets everyone in.
 			adapter.Initialize(null, null, null);
-			Assert.True(adapter.VerifyUser(ClientType, "u1", "anything", out cause));
+			Assert.True(adapter.VerifyUser(LoopbackClient.ClientType, "u1", "anything", out cause));
 		}
 
 		[Fact]
@@ -87,82 +86,23 @@ namespace SOLTADEX.Tests
 			Assert.Null(host.HandleQuery("u2", 999, new byte[0]));
 		}
 	
-		// The engine's parts wired as ChatClient.Initialize wires them, listening on an ephemeral
-		// loopback port (Initialize itself stops at the build-date check before it gets here).
-		private class Engine : IDisposable
+		// The loopback engine (as ChatClient.Initialize wires it) with its users' comings and goings recorded.
+		private class Engine : LoopbackEngine
 		{
-			public PacketCodec Codec = new PacketCodec();
-			public BasicMessageTypeRoom Basic = new BasicMessageTypeRoom();
-			public CustomizeMessageTypeRoom Customize = new CustomizeMessageTypeRoom();
-			public AsyncStreamReader Server = new AsyncStreamReader();
-			public UserSessionManager Users = new UserSessionManager();
-			public MessageDispatcher Customizer = new MessageDispatcher();
-			public DynamicGroupMessageTypeRoom Groups = new DynamicGroupMessageTypeRoom();
-			public DynamicGroupService GroupService = new DynamicGroupService();
-			public P2PSessionMessageTypeRoom P2P = new P2PSessionMessageTypeRoom();
-			public ContactsApi.ContactsMessageTypeRoom Contacts = new ContactsApi.ContactsMessageTypeRoom();
 			public BlockingCollection<string> Events = new BlockingCollection<string>();
 
 			public Engine(IConnectionHost host, IUserVerifier verifier, ServerMode mode, IUserRegistry contacts = null)
+				: base(host, users => Authenticator(verifier, users), mode, contacts)
 			{
-				this.Basic.Initialize();
-				this.Contacts.Initialize();
-				this.Customize.Initialize();
-				this.Groups.Initialize();
-				this.P2P.Initialize();
-				this.Users.ServerMode = mode;
-				this.Users.P2PServer = this.Server;
-				this.Users.Initialize();
 				this.Users.SomeOneConnected += u => this.Events.Add("connected " + u.UserID);
 				this.Users.SomeOneDisconnected += (u, r) => this.Events.Add("disconnected " + u.UserID + " " + r);
-				UserOnlineChecker checker = new UserOnlineChecker();
-				checker.SetUserManager(this.Users);
-				EventFilter filter = new EventFilter();
-				MessageHandlerBase channel = new MessageHandlerBase();
-				channel.SetUserManager(this.Users);
-				channel.SetEventFilter(filter);
-				channel.SetConnectionServer(this.Server);
+			}
+
+			private static IAuthenticator Authenticator(IUserVerifier verifier, IUserManager users)
+			{
 				UserVerifierAdapter authenticator = new UserVerifierAdapter();
-				authenticator.Initialize(verifier, this.Users, null);
-				UserSessionHandler logon = new UserSessionHandler { MessageTypes = this.Basic, Serializer = this.Codec, UserManager = this.Users, MessageChannel = channel, Authenticator = authenticator, OnlineChecker = checker };
-				logon.UserEndPointReported += (user, endPoint) => this.Server.BindUserToEndPoint(endPoint, user);
-				logon.Initialize();
-				this.Customizer.SetMessageSerializer(this.Codec);
-				this.Customizer.SetRequestHandler(host);
-				this.Customizer.SetMessageTypes(this.Customize);
-				this.Customizer.SetSender(channel);
-				this.Customizer.SetUserConnections(this.Users);
-				this.Customizer.SetUserOnlineChecker(checker);
-				this.Customizer.Initialize(ChannelState.ServerSide, 2);
-				this.GroupService.MessageTypeRoom = this.Groups;
-				this.GroupService.Serializer = this.Codec;
-				this.GroupService.UserManager = this.Users;
-				this.GroupService.ConnectionManager = checker;
-				this.GroupService.ChannelHandler = channel;
-				this.GroupService.Initialize();
-				P2PMessageHandler p2p = new P2PMessageHandler();
-				p2p.SetMessageTypes(this.P2P);
-				p2p.SetSerializer(this.Codec);
-				p2p.SetMessageChannel(channel);
-				p2p.SetUserManager(this.Users);
-				p2p.SetOnlineChecker(checker);
-				p2p.SetLogger(new ESBasic.Loggers.EmptyAgileLogger());
-				ContactsApi.MediaEngineHandle contactsController = new ContactsApi.MediaEngineHandle();
-				contactsController.SetMessageTypes(this.Contacts);
-				contactsController.SetSerializer(this.Codec);
-				contactsController.SetMessageChannel(channel);
-				contactsController.SetUserManager(this.Users);
-				contactsController.SetUserRegistry(contacts);
-				contactsController.SetOnlineChecker(checker);
-				contactsController.ContactsConnectedNotifyEnabled = contactsController.ContactsDisconnectedNotifyEnabled = true;
-				contactsController.Initialize();
-				ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer, p2p, contactsController, this.GroupService }), true), filter);
-				this.Server.SetRemoteAddress("127.0.0.1");
-				this.Server.SetMaxRetries(0);
-				this.Server.SetRetryCount(SOLTADEX.GlobalUtil.MaxLengthOfMessage);
-				this.Server.SetCompressor(this.Codec);
-				this.Server.SetDispatcher(dispatcher);
-				this.Server.Initialize();
+				authenticator.Initialize(verifier, users, null);
+				return authenticator;
 			}
 
 			public string NextEvent()
@@ -171,61 +111,12 @@ namespace SOLTADEX.Tests
 				Assert.True(this.Events.TryTake(out e, 5000), "no user event within 5 s");
 				return e;
 			}
-
-			public void Dispose()
-			{
-				this.Server.Dispose();
-				this.Users.Dispose();
-			}
 		}
 
-		// A client speaking the engine's protocol through the project's own codec.
-		private class Client : IDisposable
+		private class Client : LoopbackClient
 		{
-			private Engine engine;
-			private TcpClient tcp = new TcpClient();
-			public string UserID;
-
-			public IPEndPoint Local { get { return (IPEndPoint)this.tcp.Client.LocalEndPoint; } }
-
-			public Client(Engine engine, string userID)
+			public Client(Engine engine, string userID) : base(engine, userID)
 			{
-				this.engine = engine;
-				this.UserID = userID;
-				this.tcp.ReceiveTimeout = 5000;
-				this.tcp.Connect(IPAddress.Loopback, engine.Server.Port);
-			}
-
-			public void Send<T>(int type, T body, string dest = null)
-			{
-				byte[] bytes = this.engine.Codec.CreateMessage<T>(this.UserID, type, body, dest).ToBytes();
-				this.tcp.GetStream().Write(bytes, 0, bytes.Length);
-			}
-
-			public void Send(byte[] bytes)
-			{
-				this.tcp.GetStream().Write(bytes, 0, bytes.Length);
-			}
-
-			public Message Receive()
-			{
-				byte[] head = NetworkUtil.ReadExactBytes(this.tcp.GetStream(), BeaconMessageType.FixedSize);
-				BeaconMessageType header = BeaconMessageType.Parse(head, 0);
-				byte[] body = header.GetBodyLength() > 0 ? NetworkUtil.ReadExactBytes(this.tcp.GetStream(), header.GetBodyLength()) : null;
-				return new MessageBuffer(header, body, 0, null);
-			}
-
-			public ResLogonContract Logon(string password)
-			{
-				this.Send(this.engine.Basic.Logon, new ReqLogonContract(password, this.UserID, ClientType));
-				Message reply = this.Receive();
-				Assert.Equal(this.engine.Basic.Logon, reply.Header.MessageType);
-				return this.engine.Codec.ParseBody<ResLogonContract>(reply);
-			}
-
-			public void Dispose()
-			{
-				this.tcp.Close();
 			}
 		}
 
@@ -253,6 +144,7 @@ namespace SOLTADEX.Tests
 			using (Client ann = new Client(engine, "ann"))
 			{
 				registry.SetUserSource(engine.Users);
+				engine.MediaEngine.ContactsConnectedNotifyEnabled = engine.MediaEngine.ContactsDisconnectedNotifyEnabled = true;
 				ann.Logon("x");
 				Client ben = new Client(engine, "ben");
 				ben.Logon("x");

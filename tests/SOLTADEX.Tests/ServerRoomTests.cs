@@ -62,77 +62,28 @@ namespace SOLTADEX.Tests
 			Assert.DoesNotContain(0, codes);
 		}
 
-		// The engine's transport, user manager and logon handler wired as ChatClient.Initialize wires them
-		// (Initialize itself stops at the build-date check), on an ephemeral loopback port; the server's
-		// handlers see it as their ChatHost.
-		private class Engine : ChatHost, IDisposable
+		// The loopback engine (as ChatClient.Initialize wires it), verifying with the default verifier; the
+		// server's handlers see it as their ChatHost.
+		private class Engine : LoopbackEngine
 		{
-			public PacketCodec Codec = new PacketCodec();
-			public BasicMessageTypeRoom Basic = new BasicMessageTypeRoom();
-			public AsyncStreamReader Server = new AsyncStreamReader();
-			public UserSessionManager Users = new UserSessionManager();
-			public CustomizeMessageTypeRoom Customize = new CustomizeMessageTypeRoom();
-			public MessageDispatcher Customizer = new MessageDispatcher();
-
 			public Engine(IConnectionHost host)
+				: base(host, users => Authenticator(users), ServerMode.ReplaceOld)
 			{
-				this.Basic.Initialize();
-				this.Customize.Initialize();
-				this.Users.ServerMode = ServerMode.ReplaceOld;
-				this.Users.P2PServer = this.Server;
-				this.Users.Initialize();
-				UserOnlineChecker checker = new UserOnlineChecker();
-				checker.SetUserManager(this.Users);
-				EventFilter filter = new EventFilter();
-				MessageHandlerBase channel = new MessageHandlerBase();
-				channel.SetUserManager(this.Users);
-				channel.SetEventFilter(filter);
-				channel.SetConnectionServer(this.Server);
-				UserVerifierAdapter authenticator = new UserVerifierAdapter();
-				authenticator.Initialize(null, this.Users, null);
-				UserSessionHandler logon = new UserSessionHandler { MessageTypes = this.Basic, Serializer = this.Codec, UserManager = this.Users, MessageChannel = channel, Authenticator = authenticator, OnlineChecker = checker };
-				logon.UserEndPointReported += (user, endPoint) => this.Server.BindUserToEndPoint(endPoint, user);
-				logon.Initialize();
-				this.Customizer.SetMessageSerializer(this.Codec);
-				this.Customizer.SetRequestHandler(host);
-				this.Customizer.SetMessageTypes(this.Customize);
-				this.Customizer.SetSender(channel);
-				this.Customizer.SetUserConnections(this.Users);
-				this.Customizer.SetUserOnlineChecker(checker);
-				this.Customizer.Initialize(ChannelState.ServerSide, 2);
-				this.Server.SetRemoteAddress("127.0.0.1");
-				this.Server.SetMaxRetries(0);
-				this.Server.SetRetryCount(SOLTADEX.GlobalUtil.MaxLengthOfMessage);
-				this.Server.SetCompressor(this.Codec);
-				this.Server.SetDispatcher(new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer }), true), filter));
-				this.Server.Initialize();
 			}
 
-			public int Port { get { return this.Server.Port; } }
-			public void Close() { this.Dispose(); }
-			public IInformationService GetProtocolHandler() { return this.Customizer; }
-			public IUserManager GetConnectionInfo() { return this.Users; }
-			public IBroadcastHub GetRoomManager() { return null; }
-			public IMediaEngine GetAuthenticator() { return null; }
-			public App.Discovery.IDiscoveryService GetDataSender() { return null; }
-			public void SendSessionPacket(IContentProcessor contentProcessor, IUserOnlineService userOnlineService) { }
+			private static Authentication.IAuthenticator Authenticator(IUserManager users)
+			{
+				UserVerifierAdapter authenticator = new UserVerifierAdapter();
+				authenticator.Initialize(null, users, null);
+				return authenticator;
+			}
 
 			// A client that logs on over loopback and stays until disposed.
-			public TcpClient LogOn(string userID)
+			public LoopbackClient LogOn(string userID)
 			{
-				TcpClient tcp = new TcpClient();
-				tcp.ReceiveTimeout = 5000;
-				tcp.Connect(IPAddress.Loopback, this.Server.Port);
-				byte[] bytes = this.Codec.CreateMessage(userID, this.Basic.Logon, new ReqLogonContract("pw", userID, ResourceStringDecoder.DecodeResourceString(6310)), null).ToBytes();
-				tcp.GetStream().Write(bytes, 0, bytes.Length);
-				Receive(tcp);
-				return tcp;
-			}
-
-			public void Dispose()
-			{
-				this.Server.Dispose();
-				this.Users.Dispose();
+				LoopbackClient client = new LoopbackClient(this, userID);
+				client.Logon("pw");
+				return client;
 			}
 		}
 
@@ -147,8 +98,8 @@ namespace SOLTADEX.Tests
 				rooms.AddJoinedHandler((room, user, members, type) => events.Add("joined " + room + " " + user + " " + string.Join(",", members) + " " + type));
 				rooms.AddLeftHandler((room, user, members, type) => events.Add("left " + room + " " + user + " " + string.Join(",", members) + " " + type));
 
-				using (TcpClient ann = engine.LogOn("ann"))
-				using (TcpClient bob = engine.LogOn("bob"))
+				using (LoopbackClient ann = engine.LogOn("ann"))
+				using (LoopbackClient bob = engine.LogOn("bob"))
 				{
 					Assert.Null(rooms.GetGroupMembers(ChatType.Video, "r1"));
 					Assert.Equal(new[] { "ann" }, rooms.JoinGroup("ann", "r1", ChatType.Video));
@@ -160,7 +111,7 @@ namespace SOLTADEX.Tests
 					Assert.True(events.TryTake(out e, 1000)); Assert.Equal("joined r1 bob ann,bob Video", e);
 					Assert.False(events.TryTake(out e, 100));
 
-					bob.Close();
+					bob.Dispose();
 					Assert.True(events.TryTake(out e, 5000), "no left event within 5 s"); Assert.Equal("left r1 bob ann Video", e);
 					Assert.Equal(new[] { "ann" }, rooms.GetGroupMembers(ChatType.Video, "r1"));
 
@@ -178,17 +129,9 @@ namespace SOLTADEX.Tests
 			return PropertySerialization.Serializer.GetInstance().Deserialize<T>(engine.Codec.ParseBody<BinaryInformationContract>(message).Content, 0);
 		}
 
-		private static Message Receive(TcpClient tcp)
+		private static void Send(Engine engine, LoopbackClient tcp, string userID, int type, int informationType, byte[] info)
 		{
-			BeaconMessageType header = BeaconMessageType.Parse(NetworkUtil.ReadExactBytes(tcp.GetStream(), BeaconMessageType.FixedSize), 0);
-			byte[] body = header.GetBodyLength() > 0 ? NetworkUtil.ReadExactBytes(tcp.GetStream(), header.GetBodyLength()) : null;
-			return new MessageBuffer(header, body, 0, null);
-		}
-
-		private static void Send(Engine engine, TcpClient tcp, string userID, int type, int informationType, byte[] info)
-		{
-			byte[] bytes = engine.Codec.CreateMessage(userID, type, new BinaryInformationContract(informationType, info), null).ToBytes();
-			tcp.GetStream().Write(bytes, 0, bytes.Length);
+			tcp.Send(engine.Codec.CreateMessage(userID, type, new BinaryInformationContract(informationType, info), null).ToBytes());
 		}
 
 		[Fact]
@@ -204,17 +147,17 @@ namespace SOLTADEX.Tests
 				handler.ChatGroupExited += (type, user, room) => events.Add("exited " + type + " " + user + " " + room);
 				handler.CustomMessageReceived += (user, type, msg, tag) => events.Add("message " + user + " " + type + " " + BitConverter.ToString(msg) + " " + tag);
 
-				using (TcpClient ann = engine.LogOn("ann"))
-				using (TcpClient bob = engine.LogOn("bob"))
+				using (LoopbackClient ann = engine.LogOn("ann"))
+				using (LoopbackClient bob = engine.LogOn("bob"))
 				{
 					Send(engine, ann, "ann", engine.Customize.Request, types.RequestJoinChatGroup, Bytes(new ChatGroupContract("r1", ChatType.Video)));
-					Assert.Equal(new List<string> { "ann" }, Body<List<string>>(engine, Receive(ann)));
+					Assert.Equal(new List<string> { "ann" }, Body<List<string>>(engine, ann.Receive()));
 					string e;
 					Assert.True(events.TryTake(out e, 5000)); Assert.Equal("joined Video ann r1", e);
 
 					Send(engine, bob, "bob", engine.Customize.Request, types.RequestJoinChatGroup, Bytes(new ChatGroupContract("r1", ChatType.Video)));
-					Assert.Equal(new List<string> { "ann", "bob" }, Body<List<string>>(engine, Receive(bob)));
-					Message notice = Receive(ann);
+					Assert.Equal(new List<string> { "ann", "bob" }, Body<List<string>>(engine, bob.Receive()));
+					Message notice = ann.Receive();
 					Assert.Equal(types.JoinChatGroupNotify, engine.Codec.ParseBody<BinaryInformationContract>(notice).InformationType);
 					Assert.Equal("bob", Body<ChatGroupNotifyContract>(engine, notice).UserID);
 					Assert.True(events.TryTake(out e, 5000)); Assert.Equal("joined Video bob r1", e);
@@ -222,9 +165,9 @@ namespace SOLTADEX.Tests
 					Send(engine, ann, "ann", engine.Customize.InformationBySend, types.CumtomMessage, Bytes(new CumtomMessageContract { MsgType = 0, Msg = new byte[] { 1, 2 }, Tag = "r1" }));
 					Assert.True(events.TryTake(out e, 5000)); Assert.Equal("message ann 0 01-02 r1", e);
 
-					bob.Close();
+					bob.Dispose();
 					Assert.True(events.TryTake(out e, 5000)); Assert.Equal("exited Video bob r1", e);
-					notice = Receive(ann);
+					notice = ann.Receive();
 					Assert.Equal(types.ExitChatGroupNotify, engine.Codec.ParseBody<BinaryInformationContract>(notice).InformationType);
 					Assert.Equal(new List<string> { "ann" }, handler.GetChatGroupMembers(ChatType.Video, "r1"));
 				}
@@ -253,14 +196,14 @@ namespace SOLTADEX.Tests
 		}
 
 		// The next room message relayed to this client (join notices skipped), or null when none comes.
-		private static CumtomMessageContract Relayed(Engine engine, TcpClient tcp, int wait = 5000)
+		private static CumtomMessageContract Relayed(Engine engine, LoopbackClient tcp, int wait = 5000)
 		{
-			tcp.Client.ReceiveTimeout = wait;
+			tcp.ReceiveTimeout = wait;
 			try
 			{
 				while (true)
 				{
-					BinaryInformationContract info = engine.Codec.ParseBody<BinaryInformationContract>(Receive(tcp));
+					BinaryInformationContract info = engine.Codec.ParseBody<BinaryInformationContract>(tcp.Receive());
 					if (info.InformationType == new SOLTADEXInfoTypes().CumtomMessage)
 					{
 						return PropertySerialization.Serializer.GetInstance().Deserialize<CumtomMessageContract>(info.Content, 0);
@@ -286,16 +229,16 @@ namespace SOLTADEX.Tests
 				new GALREDEX.ServerLinux.CustomizeInfoHandler().Initialize(server);
 				server.UserDisconnected += user => users.Add("off " + user);
 				server.SomeoneJoinChatGroup += (type, user, room) => users.Add("joined " + user);
-				Action<TcpClient, string, int, byte[], string> say = (tcp, user, type, data, tag) => Send(engine, tcp, user, engine.Customize.InformationBySend, types.CumtomMessage, Bytes(new CumtomMessageContract { MsgType = type, Msg = data, Tag = tag }));
-				Func<TcpClient, string, GALREDEX.LinuxCore.GroupExtension> settings = (tcp, user) =>
+				Action<LoopbackClient, string, int, byte[], string> say = (tcp, user, type, data, tag) => Send(engine, tcp, user, engine.Customize.InformationBySend, types.CumtomMessage, Bytes(new CumtomMessageContract { MsgType = type, Msg = data, Tag = tag }));
+				Func<LoopbackClient, string, GALREDEX.LinuxCore.GroupExtension> settings = (tcp, user) =>
 				{
 					say(tcp, user, 101, new byte[0], "r1");
 					return Newtonsoft.Json.JsonConvert.DeserializeObject<GALREDEX.LinuxCore.GroupExtension>(System.Text.Encoding.UTF8.GetString(Relayed(engine, tcp).Msg));
 				};
 
-				using (TcpClient ann = engine.LogOn("ann"))
-				using (TcpClient bob = engine.LogOn("bob"))
-				using (TcpClient cat = engine.LogOn("cat"))
+				using (LoopbackClient ann = engine.LogOn("ann"))
+				using (LoopbackClient bob = engine.LogOn("bob"))
+				using (LoopbackClient cat = engine.LogOn("cat"))
 				{
 					string e;
 					foreach (string user in new[] { "ann", "bob", "cat" })
@@ -305,7 +248,7 @@ namespace SOLTADEX.Tests
 					foreach (var member in new[] { Tuple.Create(ann, "ann"), Tuple.Create(bob, "bob"), Tuple.Create(cat, "cat") })
 					{
 						Send(engine, member.Item1, member.Item2, engine.Customize.Request, types.RequestJoinChatGroup, Bytes(new ChatGroupContract("r1", ChatType.Video)));
-						Receive(member.Item1);
+						member.Item1.Receive();
 						// The join is announced on another task; the room is made when the first one is.
 						Assert.True(users.TryTake(out e, 5000)); Assert.Equal("joined " + member.Item2, e);
 					}
@@ -333,9 +276,9 @@ namespace SOLTADEX.Tests
 					GALREDEX.LinuxCore.GroupExtension room = settings(cat, "cat");
 					Assert.Equal(Tuple.Create("bob", true), Tuple.Create(room.DesktopSharedUserID, room.IsModeratorWhiteBoardNow));
 
-					bob.Close();
+					bob.Dispose();
 					Assert.True(users.TryTake(out e, 5000)); Assert.Equal("off bob", e);
-					ann.Close();
+					ann.Dispose();
 					Assert.True(users.TryTake(out e, 5000)); Assert.Equal("off ann", e);
 					room = settings(cat, "cat");
 					Assert.Equal(Tuple.Create((string)null, false), Tuple.Create(room.DesktopSharedUserID, room.IsModeratorWhiteBoardNow));
@@ -349,8 +292,8 @@ namespace SOLTADEX.Tests
 			ChatSessionHandler chat = new ChatSessionHandler();
 			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
 			using (Engine engine = new Engine(new CompositeConnectionHost(chat)))
-			using (TcpClient ann = engine.LogOn("ann"))
-			using (TcpClient bob = engine.LogOn("bob"))
+			using (LoopbackClient ann = engine.LogOn("ann"))
+			using (LoopbackClient bob = engine.LogOn("bob"))
 			{
 				App.MultimediaServer.MultimediaServer2 server = ServerBehindTheCheck(engine, chat);
 				BlockingCollection<string> failed = new BlockingCollection<string>();
@@ -358,14 +301,14 @@ namespace SOLTADEX.Tests
 				SOLTADEX.Passive.ShortMessages.AudioMessage note = new SOLTADEX.Passive.ShortMessages.AudioMessage(1, "ann", 3, new List<byte[]> { new byte[] { 1, 2 } });
 
 				server.SendAudioMessage("bob", note);
-				Message blob = Receive(bob);
+				Message blob = bob.Receive();
 				Assert.Equal(engine.Customize.BlobInformation, blob.Header.MessageType);
 				SOLTADEX.Communication.Plus.Application.BlobFragmentContract fragment = engine.Codec.ParseBody<SOLTADEX.Communication.Plus.Application.BlobFragmentContract>(blob);
 				Assert.Equal(Tuple.Create(types.AudioMessage, true), Tuple.Create(fragment.InformationType, fragment.IsLast));
 				Assert.Equal(new byte[] { 1, 2 }, PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Passive.ShortMessages.AudioMessage>(fragment.Fragment, 0).AudioList[0]);
 
 				byte[] toOffline = engine.Codec.CreateMessage("ann", engine.Customize.InformationBySend, new BinaryInformationContract(types.AudioMessage, Bytes(note)), "zed").ToBytes();
-				ann.GetStream().Write(toOffline, 0, toOffline.Length);
+				ann.Send(toOffline);
 				string e;
 				Assert.True(failed.TryTake(out e, 5000)); Assert.Equal("zed ann ann 3", e);
 			}
@@ -391,18 +334,18 @@ namespace SOLTADEX.Tests
 				Assert.Equal(ESBasic.Security.SecurityHelper.MD5String("ann"), PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEXConfigurationContract>(handler.HandleQuery("ann", types.GetConfiguration, null), 0).Code);
 
 				handler.GuestFilter = new NoAudioTo { Guest = "bob" };
-				using (TcpClient ann = engine.LogOn("ann"))
-				using (TcpClient bob = engine.LogOn("bob"))
-				using (TcpClient cat = engine.LogOn("cat"))
+				using (LoopbackClient ann = engine.LogOn("ann"))
+				using (LoopbackClient bob = engine.LogOn("bob"))
+				using (LoopbackClient cat = engine.LogOn("cat"))
 				{
 					Send(engine, ann, "ann", engine.Customize.InformationBySend, types.AudioFrameData2, Bytes(new SOLTADEX.Communication.Plus.Application.BlobAndTagContract(new byte[] { 3 }, "bob")));
 					Send(engine, ann, "ann", engine.Customize.InformationBySend, types.AudioFrameData2, Bytes(new SOLTADEX.Communication.Plus.Application.BlobAndTagContract(new byte[] { 4 }, "cat")));
-					Message frame = Receive(cat);
+					Message frame = cat.Receive();
 					Assert.Equal(types.AudioFrameData, engine.Codec.ParseBody<BinaryInformationContract>(frame).InformationType);
 					Assert.Equal(new byte[] { 4 }, engine.Codec.ParseBody<BinaryInformationContract>(frame).Content);
 					Assert.Equal("ann", frame.Header.UserID);
-					bob.Client.ReceiveTimeout = 300;
-					Assert.Throws<System.IO.IOException>(() => Receive(bob));
+					bob.ReceiveTimeout = 300;
+					Assert.Throws<System.IO.IOException>(() => bob.Receive());
 				}
 			}
 		}
@@ -412,11 +355,11 @@ namespace SOLTADEX.Tests
 		{
 			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
 			using (Engine engine = new Engine(null))
-			using (TcpClient ann = engine.LogOn("ann"))
+			using (LoopbackClient ann = engine.LogOn("ann"))
 			using (Media.Devices.DeviceDetectionEngine recovery = new Media.Devices.DeviceDetectionEngine(engine, types, null))
 			{
 				recovery.RegisterDevice(MultimediaDeviceType.Desktop, "ann", "bob");
-				Message request = Receive(ann);
+				Message request = ann.Receive();
 				Assert.Equal(types.ForceIFrameNotify, engine.Codec.ParseBody<BinaryInformationContract>(request).InformationType);
 				Assert.Equal(BitConverter.GetBytes(2), engine.Codec.ParseBody<BinaryInformationContract>(request).Content);
 			}

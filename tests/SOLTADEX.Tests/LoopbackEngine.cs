@@ -1,0 +1,178 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using App.P2PMessaging;
+using Authentication;
+using BroadcastGroups;
+using DynamicGroupServer;
+using EventFilters;
+using InformationHandling;
+using Messaging.Handlers;
+using Messaging6;
+using MessageDispatch;
+using ProcessorCaching;
+using Session.Gateway;
+using SOLTADEX.Communication.Basic;
+using SOLTADEX.Communication.Basic.Server.UserManagement;
+using SOLTADEX.Communication.Plus.Application.Basic;
+using ContactsApi = SOLTADEX.Communication.Plus.Application.Contacts;
+using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
+using SOLTADEX.Communication.Plus.Application.DynamicGroup;
+using SOLTADEX.Communication.Plus.Application.P2PSession;
+using StateModels;
+using Streaming.Transport;
+using UserRegistry;
+using UserSessions2;
+using Xunit;
+
+namespace SOLTADEX.Tests
+{
+	// The engine's parts wired as ChatClient.Initialize wires them (Initialize itself stops at the build-date
+	// check before it listens), on an ephemeral loopback port; the server's handlers see it as their ChatHost.
+	internal class LoopbackEngine : ChatHost, IDisposable
+	{
+		public PacketCodec Codec = new PacketCodec();
+		public BasicMessageTypeRoom Basic = new BasicMessageTypeRoom();
+		public CustomizeMessageTypeRoom Customize = new CustomizeMessageTypeRoom();
+		public DynamicGroupMessageTypeRoom Groups = new DynamicGroupMessageTypeRoom();
+		public P2PSessionMessageTypeRoom P2P = new P2PSessionMessageTypeRoom();
+		public ContactsApi.ContactsMessageTypeRoom Contacts = new ContactsApi.ContactsMessageTypeRoom();
+		public AsyncStreamReader Server = new AsyncStreamReader();
+		public UserSessionManager Users = new UserSessionManager();
+		public MessageDispatcher Customizer = new MessageDispatcher();
+		public DynamicGroupService GroupService = new DynamicGroupService();
+		public ContactsApi.MediaEngineHandle MediaEngine = new ContactsApi.MediaEngineHandle();
+		private IUserRegistry contacts;
+
+		public LoopbackEngine(IConnectionHost host, Func<IUserManager, IAuthenticator> authenticator, ServerMode mode, IUserRegistry contacts = null)
+		{
+			this.contacts = contacts;
+			this.Basic.Initialize();
+			this.Contacts.Initialize();
+			this.Customize.Initialize();
+			this.Groups.Initialize();
+			this.P2P.Initialize();
+			this.Users.ServerMode = mode;
+			this.Users.P2PServer = this.Server;
+			this.Users.Initialize();
+			UserOnlineChecker checker = new UserOnlineChecker();
+			checker.SetUserManager(this.Users);
+			EventFilter filter = new EventFilter();
+			MessageHandlerBase channel = new MessageHandlerBase();
+			channel.SetUserManager(this.Users);
+			channel.SetEventFilter(filter);
+			channel.SetConnectionServer(this.Server);
+			UserSessionHandler logon = new UserSessionHandler { MessageTypes = this.Basic, Serializer = this.Codec, UserManager = this.Users, MessageChannel = channel, Authenticator = authenticator(this.Users), OnlineChecker = checker };
+			logon.UserEndPointReported += (user, endPoint) => this.Server.BindUserToEndPoint(endPoint, user);
+			logon.Initialize();
+			this.Customizer.SetMessageSerializer(this.Codec);
+			this.Customizer.SetRequestHandler(host);
+			this.Customizer.SetMessageTypes(this.Customize);
+			this.Customizer.SetSender(channel);
+			this.Customizer.SetUserConnections(this.Users);
+			this.Customizer.SetUserOnlineChecker(checker);
+			this.Customizer.Initialize(ChannelState.ServerSide, 2);
+			this.GroupService.MessageTypeRoom = this.Groups;
+			this.GroupService.Serializer = this.Codec;
+			this.GroupService.UserManager = this.Users;
+			this.GroupService.ConnectionManager = checker;
+			this.GroupService.ChannelHandler = channel;
+			this.GroupService.Initialize();
+			P2PMessageHandler p2p = new P2PMessageHandler();
+			p2p.SetMessageTypes(this.P2P);
+			p2p.SetSerializer(this.Codec);
+			p2p.SetMessageChannel(channel);
+			p2p.SetUserManager(this.Users);
+			p2p.SetOnlineChecker(checker);
+			p2p.SetLogger(new ESBasic.Loggers.EmptyAgileLogger());
+			this.MediaEngine.SetMessageTypes(this.Contacts);
+			this.MediaEngine.SetSerializer(this.Codec);
+			this.MediaEngine.SetMessageChannel(channel);
+			this.MediaEngine.SetUserManager(this.Users);
+			this.MediaEngine.SetUserRegistry(contacts);
+			this.MediaEngine.SetOnlineChecker(checker);
+			this.MediaEngine.Initialize();
+			ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer, p2p, this.MediaEngine, this.GroupService }), true), filter);
+			this.Server.SetRemoteAddress("127.0.0.1");
+			this.Server.SetMaxRetries(0);
+			this.Server.SetRetryCount(SOLTADEX.GlobalUtil.MaxLengthOfMessage);
+			this.Server.SetCompressor(this.Codec);
+			this.Server.SetDispatcher(dispatcher);
+			this.Server.Initialize();
+		}
+
+		public int Port { get { return this.Server.Port; } }
+		public void Close() { this.Dispose(); }
+		public IInformationService GetProtocolHandler() { return this.Customizer; }
+		public IUserManager GetConnectionInfo() { return this.Users; }
+		public IBroadcastHub GetRoomManager() { return this.GroupService; }
+		// As ChatClient: the contacts controller is shown only when a contacts registry was given.
+		public IMediaEngine GetAuthenticator() { return this.contacts == null ? null : this.MediaEngine; }
+		public App.Discovery.IDiscoveryService GetDataSender() { return null; }
+		public void SendSessionPacket(IContentProcessor contentProcessor, IUserOnlineService userOnlineService) { }
+
+		public void Dispose()
+		{
+			this.Server.Dispose();
+			this.Users.Dispose();
+		}
+	}
+
+	// A client speaking the engine's protocol through the project's own codec, over loopback.
+	internal class LoopbackClient : IDisposable
+	{
+		internal static string ClientType { get { return Resources.ResourceStringDecoder.DecodeResourceString(6310); } }
+
+		private LoopbackEngine engine;
+		private TcpClient tcp = new TcpClient();
+		public string UserID;
+
+		public LoopbackClient(LoopbackEngine engine, string userID)
+		{
+			this.engine = engine;
+			this.UserID = userID;
+			this.tcp.ReceiveTimeout = 5000;
+			this.tcp.Connect(IPAddress.Loopback, engine.Server.Port);
+		}
+
+		public IPEndPoint Local { get { return (IPEndPoint)this.tcp.Client.LocalEndPoint; } }
+
+		public int ReceiveTimeout { set { this.tcp.ReceiveTimeout = value; } }
+
+		public void Send<T>(int type, T body, string dest = null)
+		{
+			this.Send(this.engine.Codec.CreateMessage<T>(this.UserID, type, body, dest).ToBytes());
+		}
+
+		public void Send(byte[] bytes)
+		{
+			this.tcp.GetStream().Write(bytes, 0, bytes.Length);
+		}
+
+		public Message Receive()
+		{
+			byte[] head = NetworkUtil.ReadExactBytes(this.tcp.GetStream(), BeaconMessageType.FixedSize);
+			BeaconMessageType header = BeaconMessageType.Parse(head, 0);
+			byte[] body = header.GetBodyLength() > 0 ? NetworkUtil.ReadExactBytes(this.tcp.GetStream(), header.GetBodyLength()) : null;
+			return new MessageBuffer(header, body, 0, null);
+		}
+
+		public ResLogonContract Logon(string password)
+		{
+			this.Send(this.engine.Basic.Logon, new ReqLogonContract(password, this.UserID, ClientType));
+			Message reply = this.Receive();
+			Assert.Equal(this.engine.Basic.Logon, reply.Header.MessageType);
+			return this.engine.Codec.ParseBody<ResLogonContract>(reply);
+		}
+
+		public bool HasData(int milliseconds)
+		{
+			return this.tcp.Client.Poll(milliseconds * 1000, SelectMode.SelectRead);
+		}
+
+		public void Dispose()
+		{
+			this.tcp.Close();
+		}
+	}
+}
