@@ -130,8 +130,15 @@ namespace SOLTADEX.Tests
 				Assert.Equal(LogonResult.Succeed, result.LogonResult);
 				Assert.Equal("connected alice", engine.NextEvent());
 				Assert.True(engine.Users.IsUserOnLine("alice"));
+				// Messages read just before the close are not handled once the session is closed.
+				for (int i = 0; i < 5; i++)
+				{
+					client.Send<byte[]>(engine.Basic.HeartBeat, null);
+				}
 				client.Dispose();
 				Assert.Equal("disconnected alice NetworkInterrupted", engine.NextEvent());
+				string again;
+				Assert.False(engine.Events.TryTake(out again, 500), again);
 				Assert.False(engine.Users.IsUserOnLine("alice"));
 			}
 		}

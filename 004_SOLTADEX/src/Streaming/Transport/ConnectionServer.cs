@@ -290,7 +290,7 @@ namespace Streaming.Transport
 		}
 
 		/// <summary>
-		/// A received message: the client type is taken from it until the user is logged on, after that
+		/// A received message of an open session (one read before its close is dropped): the client type is taken from it until the user is logged on, after that
 		/// it must carry the logged-on user's ID; then the filter, the user manager and the dispatcher
 		/// see it, and the dispatcher's reply goes back on the same connection.
 		/// </summary>
@@ -298,6 +298,11 @@ namespace Streaming.Transport
 		{
 			ClientSession clientSession = (ClientSession)session;
 			IPEndPoint endPoint = clientSession.GetRemoteEndPoint();
+			BufferedReceiver receiver = session as BufferedReceiver;
+			if (receiver != null && receiver.IsClosed())
+			{
+				return;
+			}
 			clientSession.MessageReceived();
 			MessageKind kind = clientSession.GetLoginState();
 			if (kind != MessageKind.Online)
