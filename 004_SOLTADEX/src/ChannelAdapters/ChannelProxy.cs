@@ -1,4 +1,6 @@
+using Callbacks;
 using Messages3;
+using ResponseQueues;
 using SOLTADEX.Communication.Basic;
 using System;
 
@@ -7,10 +9,16 @@ namespace ChannelAdapters
     /// <summary>
     /// 表示客户端的C/S消息处理代理,负责发送请求和接收响应.
     /// </summary>
-    internal sealed class ChannelProxy : Channel
+    internal sealed class ChannelProxy : ChannelManager
     {
         #region 公开属性
         private IResponseQueue responseManager;
+
+        public ChannelProxy(IResponseQueue responseManager, ChannelBase innerChannel)
+        {
+            this.responseManager = responseManager;
+            this.clientP2PTunnelProtocol = innerChannel;
+        }
 
         public void SetResponseStore(IResponseQueue value)
         {
@@ -77,7 +85,7 @@ namespace ChannelAdapters
 
         public bool SendToPeer(Message request, MessageKind p2PType, bool bg, string serviceType, ActionTypeOnChannelIsBusy ctrlTypeOnChannelIsBusy)
         {
-            return this.clientP2PTunnelProtocol.SendToPeer(request, p2PType, bg, serviceType, ctrlTypeOnChannelIsBusy);
+            return this.clientP2PTunnelProtocol.SendViaChannel(request, p2PType, bg, serviceType, ctrlTypeOnChannelIsBusy);
         }
         #endregion
 
@@ -121,7 +129,7 @@ namespace ChannelAdapters
         /// <param name="cacheMS"></param>
         /// <param name="callback"></param>
         /// <param name="callbackState"></param>
-        public void SendWithCallback(Message request, int cacheMS, ExceptionCallback callback, object callbackState)
+        public void SendWithCallback(Message request, int cacheMS, ResponseCallback callback, object callbackState)
         {
             // The callback is registered before sending so a reply arriving at once already finds
             // it.
@@ -129,7 +137,7 @@ namespace ChannelAdapters
             this.clientP2PTunnelProtocol.SendMessage(request, false, true, ActionTypeOnChannelIsBusy.Continue);
         }
 
-        public void SendP2PWithCallback(Message request, int cacheMS, ExceptionCallback callback, object callbackState)
+        public void SendP2PWithCallback(Message request, int cacheMS, ResponseCallback callback, object callbackState)
         {
             this.responseManager.RegisterCallback(cacheMS , request.Header.MessageID, callback, callbackState);
             this.clientP2PTunnelProtocol.SendMessage(request, true, true, ActionTypeOnChannelIsBusy.Continue);

@@ -1,10 +1,16 @@
+using SOLTADEX.Communication.Basic;
+
 namespace EventFilters
 {
 	/// <summary>
 	/// The filter an engine hands its dispatcher and its outbound channel; the tree only creates it
-	/// and sets no rule on it, so it holds nothing.
+	/// and sets no rule on it, so it passes every message.
 	/// </summary>
-	internal class EventFilter
+	internal class EventFilter : Messages3.ChannelSelector
 	{
+		public Message PostFilter(Message message)
+		{
+			return message;
+		}
 	}
 }

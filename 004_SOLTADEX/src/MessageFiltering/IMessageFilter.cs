@@ -1,5 +1,6 @@
 namespace MessageFiltering
 {
+    using SOLTADEX.Communication.Basic;
 
     /// <summary>
     /// CanPass covers incoming messages and CanSend covers outgoing ones.

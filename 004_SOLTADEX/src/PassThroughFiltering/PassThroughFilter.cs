@@ -6,7 +6,7 @@ namespace PassThroughFiltering
     /// <summary>
     /// A filter chainlet does not do anything.
     /// </summary>
-    internal sealed class PassThroughFilter : IMessageFilter
+    internal sealed class PassThroughFilter : IMessageFilter, Messages3.ChannelSelector
     {
         /// <summary>
         /// Always passes inbound, so it can stand in wherever a filter is required without changing
@@ -20,9 +20,14 @@ namespace PassThroughFiltering
         /// <summary>
         /// Always passes outbound as well.
         /// </summary>
-        public bool CanPassOutbound(Message message)
+        public bool CanSend(Message message)
         {
             return true;
+        }
+
+        public Message PostFilter(Message message)
+        {
+            return message;
         }
     }
 }

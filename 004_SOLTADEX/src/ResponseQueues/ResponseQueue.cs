@@ -39,7 +39,7 @@ namespace ResponseQueues
 		/// </summary>
 		public int TimeoutSec { get; private set; }
 
-		private static long Key(int messageType, int messageID)
+		protected virtual long Key(int messageType, int messageID)
 		{
 			return ((long)messageType << 32) | (uint)messageID;
 		}

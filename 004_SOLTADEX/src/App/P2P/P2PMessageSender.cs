@@ -1,9 +1,8 @@
 using Messages3;
 using NullChannels;
 using SOLTADEX.Communication.Basic;
-using PassThrough;
-using Routing;
-using TextUtilities;
+using Naming;
+using PassThroughFiltering;
 
 namespace App.P2P
 {
@@ -12,9 +11,16 @@ namespace App.P2P
     /// </summary>
     internal class P2PMessageSender : ChannelBase
     {
+        public P2PMessageSender(ClientSocket activeChannel, ChannelSelector selector, IMessageSender p2pManager)
+        {
+            this.activeChannel = activeChannel;
+            this.SetChannelSelector(selector);
+            this.SetP2PManager(p2pManager);
+        }
+
         private ChannelSelector channelSelector;
         private IMessageSender p2pManager;
-        private ISendable activeChannel;
+        private ClientSocket activeChannel;
 
         public void SetChannelSelector(ChannelSelector selector)
         {
@@ -28,24 +34,24 @@ namespace App.P2P
             this.p2pManager = manager ?? new NullMessageChannel();
         }
 
-        public void SetActiveChannel(ISendable channel)
+        public void SetActiveChannel(ClientSocket channel)
         {
             this.activeChannel = channel;
         }
 
-        public ISendable GetActiveChannel()
+        public ClientSocket GetActiveChannel()
         {
             return this.activeChannel;
         }
 
         /// <summary>
-        /// Null when no channel is set or the active channel is not a ClientConnection.
+        /// Null when no channel is set.
         /// </summary>
         public bool? Connected
         {
             get
             {
-                ClientConnection connection = this.activeChannel as ClientConnection;
+                ClientSocket connection = this.activeChannel;
                 if (connection == null)
                     return null;
 
@@ -66,14 +72,14 @@ namespace App.P2P
         {
             // An empty or rooted destination, or forceServer, sends straight to the server. With
             // '|' both operands are always evaluated.
-            if (PathResolver.IsEmptyOrRooted(package.Header.DestUserID) | forceServer)
+            if (PathUtil.IsEmptyOrStartsWithSeparator(package.Header.DestUserID) | forceServer)
             {
                 Message filtered = this.channelSelector.PostFilter(package);
                 // A null result from the filter drops the message and reports failure.
                 if (filtered == null)
                     return false;
 
-                return this.activeChannel.TrySend(package, isCompress, act);
+                return this.activeChannel.TrySendMessage(package, isCompress, act);
             }
 
             // Undefined kind lets a failed peer send fall back to the server.
@@ -100,7 +106,7 @@ namespace App.P2P
             if (channelType == MessageKind.P2POnly)
                 return false;
 
-            return this.activeChannel.TrySend(filtered, isCompress, act);
+            return this.activeChannel.TrySendMessage(filtered, isCompress, act);
         }
         #endregion //SendViaChannel
 
