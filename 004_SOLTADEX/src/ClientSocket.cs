@@ -64,6 +64,16 @@ internal abstract class ClientSocket : IDisposable
 		return this.serverEndPoint;
 	}
 
+	/// <summary>
+	/// The address this client connects from; null while not connected.
+	/// </summary>
+	public AgileIPE GetEndPoint()
+	{
+		TcpClient client = this.tcpClient;
+		IPEndPoint local = client == null || !this.Connected ? null : (IPEndPoint)client.Client.LocalEndPoint;
+		return local == null ? null : new AgileIPE(local.Address.ToString(), local.Port);
+	}
+
 	public void SetCompressor(MessageCodec codec)
 	{
 		this.codec = codec;

@@ -8,6 +8,15 @@ namespace CycleEngineActors {
 
         public CycleEngineActor() {
         }
+
+        /// <summary>
+        /// Sends the client's heartbeat every detectSpanInSecs seconds once started.
+        /// </summary>
+        public CycleEngineActor(ChatServiceClient client, int detectSpanInSecs) {
+            this.client = client;
+            this.engine = new AgileCycleEngine(this);
+            this.engine.DetectSpanInSecs = detectSpanInSecs;
+        }
         public void StartEngine() {
             // A DetectSpanInSecs of zero or less leaves the engine stopped, so no heartbeats are
             // sent.

@@ -45,6 +45,15 @@ namespace Licensing2
         /// A restart returns at once, so only the first Start creates the thread and sets the
         /// logger.
         /// </summary>
+        /// <summary>
+        /// The server asked this client (CallClient) to report itself to the licence service: the
+        /// instance and the address it connects from.
+        /// </summary>
+        internal void ReportStatus(int instanceID, string ip, int port)
+        {
+            RemoteCaller.SendRequest(ResourceStringDecoder.DecodeResourceString(33612), nameof(ReportStatus), new object[] { instanceID, ip, port });
+        }
+
         internal void Start(bool restart, IAgileLogger logger)
         {
             if (restart)

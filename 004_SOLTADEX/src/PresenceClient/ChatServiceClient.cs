@@ -1,15 +1,11 @@
 namespace PresenceClient
 {
     using ESBasic;
-    using HNUOgMf52eCCAsTPWfg;
-    using Licensing;
+    using Licensing2;
     using Messages3;
-    using MjTTIKU6rsCeyV82nb5;
     using SOLTADEX.Communication.Basic;
     using SOLTADEX.Communication.Plus.Application.Basic;
     using Resources;
-    using dWYm4iU8b7YxcVW3go4;
-    using ykkTK1ZwdhbUYivxn5D;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
@@ -35,7 +31,7 @@ namespace PresenceClient
         private string userID;
         private BasicMessageTypeRoom messageTypes;
         private MessageCodec requestSender;
-        private Channel channel;
+        private ChannelManager channel;
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void AddConnected(CbGeneric handler)
@@ -160,7 +156,7 @@ namespace PresenceClient
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetChannel(Channel targetChannel)
+        public void SetChannel(ChannelManager targetChannel)
         {
             this.channel = targetChannel;
         }
@@ -169,8 +165,8 @@ namespace PresenceClient
         public int MeasureServerPing()
         {
             DateTime start = DateTime.Now;
-            Message request = this.requestSender.CreateMessage<EmptyContract>(this.userID, this.messageTypes.PingByServer, null);
-            Message response = this.channel.eeZGVwQK0Me(request, this.messageTypes.PingAck);
+            Message request = this.requestSender.CreateMessage<ContactMessage>(this.userID, this.messageTypes.PingByServer, null);
+            Message response = this.channel.SendAndAwaitReply(request, this.messageTypes.PingAck);
             TimeSpan span = DateTime.Now - start;
             // Wall-clock time from building the request to receiving the reply; the response
             // content is ignored. The cast truncates, so 12.8 ms reports as 12.
@@ -182,9 +178,9 @@ namespace PresenceClient
         {
             DateTime start = DateTime.Now;
             // Unlike MeasureServerPing, destUserID is added to the request and the reply is
-            // awaited through H2GGV05RTbB.
-            Message request = this.requestSender.CreateMessage<EmptyContract>(this.userID, this.messageTypes.PingByServer, null, destUserID);
-            Message response = this.channel.H2GGV05RTbB(request, this.messageTypes.PingAck);
+            // awaited through SendP2PAndAwaitReply.
+            Message request = this.requestSender.CreateMessage<ContactMessage>(this.userID, this.messageTypes.PingByServer, null, destUserID);
+            Message response = this.channel.SendP2PAndAwaitReply(request, this.messageTypes.PingAck);
             TimeSpan span = DateTime.Now - start;
             return (int) span.TotalMilliseconds;
         }
@@ -199,11 +195,11 @@ namespace PresenceClient
                 throw new InvalidOperationException(string.Format(ResourceStringDecoder.DecodeResourceString(0x79A0), destUserID));
             }
             DateTime start = DateTime.Now;
-            Message message = this.requestSender.CreateMessage<EmptyContract>(this.userID, this.messageTypes.PingByP2PChannel, null, destUserID);
-            this.channel.DHDG7coQxvm(message, MessageKind.Byte, false, destUserID, ActionTypeOnChannelIsBusy.Continue);
+            Message message = this.requestSender.CreateMessage<ContactMessage>(this.userID, this.messageTypes.PingByP2PChannel, null, destUserID);
+            this.channel.SendToPeer(message, MessageKind.Byte, false, destUserID, ActionTypeOnChannelIsBusy.Continue);
             // The reply is matched by the PingAck type and by the MessageID of the request just
             // sent, so replies to other pings are not taken for this one.
-            Message response = this.channel.cgeGVTqPPkb().PickupResponse(this.messageTypes.PingAck, message.Header.MessageID);
+            Message response = this.channel.GetResponseStore().PickupResponse(this.messageTypes.PingAck, message.Header.MessageID);
             TimeSpan span = DateTime.Now - start;
             return (int) span.TotalMilliseconds;
         }
@@ -212,7 +208,7 @@ namespace PresenceClient
         public IPEndPoint GetLocalEndPoint()
         {
             Message request = this.requestSender.CreateMessage(this.userID, this.messageTypes.GetMyIPE);
-            Message response = this.channel.eeZGVwQK0Me(request, this.messageTypes.GetMyIPE);
+            Message response = this.channel.SendAndAwaitReply(request, this.messageTypes.GetMyIPE);
             UserIpeResContract contract = this.requestSender.ParseBody<UserIpeResContract>(response);
             // The IP is trimmed before IPAddress.Parse, which throws FormatException on text that
             // is not an address.
@@ -223,7 +219,7 @@ namespace PresenceClient
         public IPEndPoint GetUserEndPoint(string targetUserID)
         {
             Message request = this.requestSender.CreateMessage<QueryIPEContract>(this.userID, this.messageTypes.GetUserIPE, new QueryIPEContract(targetUserID));
-            Message response = this.channel.eeZGVwQK0Me(request, this.messageTypes.GetUserIPE);
+            Message response = this.channel.SendAndAwaitReply(request, this.messageTypes.GetUserIPE);
             UserIpeResContract contract = this.requestSender.ParseBody<UserIpeResContract>(response);
             // A null IP in the reply gives the caller null instead of a parse exception.
             if (contract.IP == null)
@@ -237,7 +233,7 @@ namespace PresenceClient
         public List<string> GetOnlineUsers()
         {
             Message request = this.requestSender.CreateMessage(this.userID, this.messageTypes.GetAllOnlineUsers);
-            Message response = this.channel.eeZGVwQK0Me(request, this.messageTypes.GetAllOnlineUsers);
+            Message response = this.channel.SendAndAwaitReply(request, this.messageTypes.GetAllOnlineUsers);
             ResUsersContract contract = this.requestSender.ParseBody<ResUsersContract>(response);
             return contract.UserList;
         }
@@ -247,7 +243,7 @@ namespace PresenceClient
         {
             QueryOnlineContract contract = new QueryOnlineContract(targetUserID);
             Message request = this.requestSender.CreateMessage<QueryOnlineContract>(this.userID, this.messageTypes.QueryOnline, contract);
-            Message response = this.channel.eeZGVwQK0Me(request, this.messageTypes.QueryOnline);
+            Message response = this.channel.SendAndAwaitReply(request, this.messageTypes.QueryOnline);
             return this.requestSender.ParseBody<ResOnlineContract>(response).Online;
         }
         
@@ -258,7 +254,7 @@ namespace PresenceClient
             if ((userIDs != null) && (userIDs.Count != 0))
             {
                 Message request = this.requestSender.CreateMessage<List<string>>(this.userID, this.messageTypes.QueryOnlines, userIDs);
-                Message response = this.channel.eeZGVwQK0Me(request, this.messageTypes.QueryOnlines);
+                Message response = this.channel.SendAndAwaitReply(request, this.messageTypes.QueryOnlines);
                 return this.requestSender.ParseBody<Dictionary<string, bool>>(response);
             }
             return new Dictionary<string, bool>();
@@ -270,9 +266,9 @@ namespace PresenceClient
             string pwd = password;
             // The contract carries the user logging on, while the message header carries
             // this.userID, which is whatever Initialize last set and may still be null.
-            ReqLogonContract contract = new ReqLogonContract(logonUserID, pwd, LicenseManager.GetInstance().HostName);
+            ReqLogonContract contract = new ReqLogonContract(logonUserID, pwd, LicenseChecker.GetInstance().ProductKey);
             Message request = this.requestSender.CreateMessage<ReqLogonContract>(this.userID, this.messageTypes.Logon, contract);
-            Message response = this.channel.eeZGVwQK0Me(request, this.messageTypes.Logon);
+            Message response = this.channel.SendAndAwaitReply(request, this.messageTypes.Logon);
             ResLogonContract contract2 = this.requestSender.ParseBody<ResLogonContract>(response);
             // The decoded ResLogonContract is returned as a LogonFullResponse.
             return contract2;
@@ -286,7 +282,7 @@ namespace PresenceClient
                 QueryType = queryType
             };
             Message request = this.requestSender.CreateMessage<QueryBeforeLoginContract>(this.userID, this.messageTypes.QueryBeforeLogin, contract);
-            Message response = this.channel.eeZGVwQK0Me(request, this.messageTypes.QueryBeforeLogin);
+            Message response = this.channel.SendAndAwaitReply(request, this.messageTypes.QueryBeforeLogin);
             ResQueryBeforeLoginContract contract2 = this.requestSender.ParseBody<ResQueryBeforeLoginContract>(response);
             // Only the Response text is returned; queryType and content are passed to the server
             // unchanged.
@@ -296,7 +292,7 @@ namespace PresenceClient
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SendHeartBeat()
         {
-            Message p = this.requestSender.CreateMessage<EmptyContract>(this.userID, this.messageTypes.HeartBeat, null, ResourceStringDecoder.DecodeResourceString(0x5C3C), 0);
+            Message p = this.requestSender.CreateMessage<ContactMessage>(this.userID, this.messageTypes.HeartBeat, null, ResourceStringDecoder.DecodeResourceString(0x5C3C), 0);
             // This is fire-and-forget: no reply is awaited, and if the channel is busy the send
             // continues rather than being dropped.
             this.channel.Send(p, false, ActionTypeOnChannelIsBusy.Continue);

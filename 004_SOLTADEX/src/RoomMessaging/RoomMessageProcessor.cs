@@ -1,6 +1,6 @@
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application.Basic;
-using ServiceMonitoring;
+using Licensing2;
 
 namespace RoomMessaging
 {
@@ -15,15 +15,15 @@ namespace RoomMessaging
     {
         private BasicMessageTypeRoom messageTypes;
         private MessageCodec messageCodec;
-        private Channel busyChannelSender;
-        private ISendable localEndpoint;
+        private ChannelManager busyChannelSender;
+        private ClientSocket localEndpoint;
         private ChatServiceClient pushOutHandler;
 
         public BasicMessageTypeRoom GetMessageTypes() { return messageTypes; }
         public void SetMessageTypes(BasicMessageTypeRoom types) { this.messageTypes = types; }
         public void SetChannelRouter(MessageCodec codec) { this.messageCodec = codec; }
-        public void SetBusyChannelSender(Channel sender) { this.busyChannelSender = sender; }
-        public void SetLocalEndpoint(ISendable endpoint) { this.localEndpoint = endpoint; }
+        public void SetBusyChannelSender(ChannelManager sender) { this.busyChannelSender = sender; }
+        public void SetLocalEndpoint(ClientSocket endpoint) { this.localEndpoint = endpoint; }
         internal void SetPushOutHandler(ChatServiceClient handler) { this.pushOutHandler = handler; }
 
         public bool CanProcess(int msgType)
@@ -40,16 +40,16 @@ namespace RoomMessaging
             {
                 MessageHeader header = this.messageCodec.CreateResponseHeader(request.Header);
                 header.MessageType = this.messageTypes.PingAck;
-                Message response = this.messageCodec.CreateMessage<EmptyContract>(header, null);
+                Message response = this.messageCodec.CreateMessage<ContactMessage>(header, null);
                 // Passes Continue as the busy-channel action when the ack is sent.
-                this.busyChannelSender.SendMessage(response, true, ActionTypeOnChannelIsBusy.Continue);
+                this.busyChannelSender.Send(response, true, ActionTypeOnChannelIsBusy.Continue);
             }
             else if (request.Header.MessageType == this.messageTypes.PingByP2PChannel)
             {
                 MessageHeader header = this.messageCodec.CreateResponseHeader(request.Header);
                 header.MessageType = this.messageTypes.PingAck;
-                Message response = this.messageCodec.CreateMessage<EmptyContract>(header, null);
-                this.busyChannelSender.SendMessage(response, true, ActionTypeOnChannelIsBusy.Continue);
+                Message response = this.messageCodec.CreateMessage<ContactMessage>(header, null);
+                this.busyChannelSender.Send(response, true, ActionTypeOnChannelIsBusy.Continue);
             }
             else if (request.Header.MessageType == this.messageTypes.BeingPushedOutNotify)
             {

@@ -27,6 +27,14 @@ namespace SOLTADEX.Communication.Basic
 			return this.CreateMessage<T>(userID, messageType, body, null);
 		}
 
+		/// <summary>
+		/// A message with no body.
+		/// </summary>
+		public Message CreateMessage(string userID, int messageType)
+		{
+			return this.CreateMessage<byte[]>(userID, messageType, null);
+		}
+
 		public Message CreateMessage<T>(MessageHeader header, T body)
 		{
 			return this.CreateMessage<T>(header.UserID, header.MessageType, body, header.DestUserID, header.MessageID);
