@@ -6,25 +6,21 @@ using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
 using SOLTADEX.Communication.Basic;
 using ESBasic.ObjectManagement.Managers;
 using Resources;
-using ojI95aK5uGUiVtrw1gy;
-using MjTTIKU6rsCeyV82nb5;
-using lt2XFJVi6owSJBav9MW;
-using WEWOXrKbrOIMGvH76Qw;
-using dWYm4iU8b7YxcVW3go4;
-using JvhmvbZXYW7WRnNOK4i;
-using x4rITFKnr6dcK2WZjU1;
-using e22AgTKhd7jjhWFLxwx;
+using Callbacks;
+using Containers;
+using AppErrors;
+using Messages3;
 
 namespace Messaging
 {
     internal class BlobMessenger : MessageChannel
     {
-        private ObjectManager<int, byte[]> queryResults;
+        private ObjectManager<int, byte[]> queryResults = new ObjectManager<int, byte[]>();
         private bool initialized;
         private string currentUserID;
         private CustomizeMessageTypeRoom messageTypeRoom;
         private MessageCodec messageCodec;
-        private Channel channel;
+        private ChannelManager channel;
         private int blobIdSeed;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -68,7 +64,7 @@ public MessageCodec MessageCodec
         messageCodec = value;
     }
 }
-public Channel Channel
+public ChannelManager Channel
 {
     [MethodImpl(MethodImplOptions.NoInlining)]
     set
@@ -104,7 +100,7 @@ BinaryInformationContract(informationType,info),targetUserID);
     // the mode.
     if(targetUserID==ResourceStringDecoder.DecodeResourceString(23612)||mode==DeliveryMode.IfClosedUsePost)
     {
-        sent=channel.mT0Go2njhuT(message,post,action);
+        sent=channel.SendP2P(message,post,action);
     }
     else if(mode==DeliveryMode.DoubleChannel)
     {
@@ -112,7 +108,7 @@ BinaryInformationContract(informationType,info),targetUserID);
     }
     else 
     {
-        sent=channel.DHDG7coQxvm(message,MessageKind.Send,post,targetUserID,action);
+        sent=channel.SendToPeer(message,MessageKind.Send,post,targetUserID,action);
     }
 
     return sent;
@@ -133,7 +129,7 @@ public bool SendByKind(string targetUserID,int informationType,byte[] info,Messa
     Message message=messageCodec.CreateMessage<BinaryInformationContract>(this.currentUserID,messageType,new
 BinaryInformationContract(informationType,info),targetUserID);
     // Always uses the per-kind channel path. A null targetUserID is not replaced.
-    bool sent=channel.DHDG7coQxvm(message, kind, post, targetUserID, action);
+    bool sent=channel.SendToPeer(message, kind, post, targetUserID, action);
     return sent;
 }
 [MethodImpl(MethodImplOptions.NoInlining)]
@@ -143,7 +139,7 @@ public void SendImmediately(string targetUserID,int informationType,byte[] info)
     // InformationBySend.
     Message message=messageCodec.CreateMessage<BinaryInformationContract>(this.currentUserID,this.messageTypeRoom.InformationBySend,new
 BinaryInformationContract(informationType,info),targetUserID);
-    channel.H2GGV05RTbB(message, null);
+    channel.SendP2PAndAwaitReply(message, null);
 }
 [MethodImpl(MethodImplOptions.NoInlining)]
 public void SendCertainly(string targetUserID,int informationType,byte[] info)
@@ -155,7 +151,7 @@ public void SendCertainly(string targetUserID,int informationType,byte[] info)
 
     Message message=messageCodec.CreateMessage<BinaryInformationContract>(this.currentUserID,this.messageTypeRoom.InformationNeedAck,new
 BinaryInformationContract(informationType,info),targetUserID);
-    channel.eeZGVwQK0Me(message, this.messageTypeRoom.Ack);
+    channel.SendAndAwaitReply(message, this.messageTypeRoom.Ack);
 }
 [MethodImpl(MethodImplOptions.NoInlining)]
 public void SendCertainly(string targetUserID,int informationType,byte[] info,ResultHandler handler,object state)
@@ -167,8 +163,8 @@ public void SendCertainly(string targetUserID,int informationType,byte[] info,Re
 
     Message message=messageCodec.CreateMessage<BinaryInformationContract>(this.currentUserID,this.messageTypeRoom.InformationNeedAck,new
 BinaryInformationContract(informationType,info),targetUserID);
-    channel.eeZGVwQK0Me(message, this.messageTypeRoom.Ack,new
-ExceptionCallback(this.OnAckResult),new CallbackState<ResultHandler>(handler,
+    channel.SendWithCallback(message, this.messageTypeRoom.Ack,new
+ResponseCallback(this.OnAckResult),new CallbackState<ResultHandler>(handler,
 state
 ));
 }
@@ -179,9 +175,9 @@ private void OnAckResult(Exception error,Message ack,object state)
     CallbackState<ResultHandler> callbackState=(CallbackState<ResultHandler>)state;
     // A null handler means the ack result is dropped. Success is reported only when no exception
     // came back.
-    if(callbackState.uWO4MNSGSGE()!=null)
+    if(callbackState.GetStore()!=null)
     {
-        callbackState.uWO4MNSGSGE()(error==null,callbackState.Ha44MrZ1JrO());
+        callbackState.GetStore()(error==null,callbackState.GetTag());
     }
 }
 [MethodImpl(MethodImplOptions.NoInlining)]
@@ -219,7 +215,7 @@ private int SendFragments(string targetUserID,int informationType,byte[] blob,in
         BlobFragmentContract emptyFragment=new
 BlobFragmentContract(blobID,informationType,0,null,true);
         Message emptyMessage=messageCodec.CreateMessage<BlobFragmentContract>(currentUserID,messageType,emptyFragment,targetUserID);
-        if(!channel.mT0Go2njhuT(emptyMessage,false,ActionTypeOnChannelIsBusy.Continue))
+        if(!channel.SendP2P(emptyMessage,false,ActionTypeOnChannelIsBusy.Continue))
         {
             throw new Exception(ResourceStringDecoder.DecodeResourceString(30734));
         }
@@ -268,7 +264,7 @@ BlobFragmentContract(blobID,informationType,index,fragment,index==fragmentCount-
         bool sent;
         if(targetUserID==ResourceStringDecoder.DecodeResourceString(23612)||mode==DeliveryMode.IfClosedUsePost)
         {
-            sent=channel.mT0Go2njhuT(message,false,ActionTypeOnChannelIsBusy.Continue);
+            sent=channel.SendP2P(message,false,ActionTypeOnChannelIsBusy.Continue);
         }
         else if(mode==DeliveryMode.DoubleChannel)
         {
@@ -276,7 +272,7 @@ BlobFragmentContract(blobID,informationType,index,fragment,index==fragmentCount-
         }
         else 
         {
-            sent=channel.DHDG7coQxvm(message,MessageKind.Send,false,targetUserID,ActionTypeOnChannelIsBusy.Continue);
+            sent=channel.SendToPeer(message,MessageKind.Send,false,targetUserID,ActionTypeOnChannelIsBusy.Continue);
         }
 
         // A failed send aborts the rest of the blob. Fragments already sent are not taken back.
@@ -308,7 +304,7 @@ public byte[] QueryBlob(int informationType,byte[] query)
         // DateTime.Now, so changing the system clock shifts it.
         Thread.Sleep(5);
         TimeSpan elapsed=DateTime.Now-start;
-        bool timeout=elapsed.TotalSeconds>=this.channel.cgeGVTqPPkb().TimeoutSec;
+        bool timeout=elapsed.TotalSeconds>=this.channel.GetResponseStore().TimeoutSec;
         if(timeout)
         {
             throw new
@@ -329,7 +325,7 @@ public byte[] Query(string targetUserID,int informationType,byte[] info)
 
     Message request=messageCodec.CreateMessage<BinaryInformationContract>(this.currentUserID,this.messageTypeRoom.Request,new
 BinaryInformationContract(informationType,info),targetUserID);
-    Message response=channel.eeZGVwQK0Me(request, this.messageTypeRoom.Response);
+    Message response=channel.SendAndAwaitReply(request, this.messageTypeRoom.Response);
     BinaryInformationContract contract=messageCodec.ParseBody<BinaryInformationContract>(response);
     // A response that does not decode is reported with the target and information type.
     if(contract==null)
@@ -351,8 +347,8 @@ public void Query(string targetUserID,int informationType,byte[] info,CallbackHa
 
     Message request=messageCodec.CreateMessage<BinaryInformationContract>(this.currentUserID,this.messageTypeRoom.Request,new
 BinaryInformationContract(informationType,info),targetUserID);
-    channel.eeZGVwQK0Me(request, this.messageTypeRoom.Response,new
-ExceptionCallback(this.OnQueryResponse),new CallbackState<CallbackHandler>(handler,
+    channel.SendWithCallback(request, this.messageTypeRoom.Response,new
+ResponseCallback(this.OnQueryResponse),new CallbackState<CallbackHandler>(handler,
 state
 ));
 }
@@ -378,12 +374,12 @@ ChannelException(ResourceStringDecoder.DecodeResourceString(30516));
     }
 
     // The response is decoded even when no handler was given.
-    if(callbackState.uWO4MNSGSGE()==null)
+    if(callbackState.GetStore()==null)
     {
         return;
     }
 
-    callbackState.uWO4MNSGSGE()(error,result,callbackState.Ha44MrZ1JrO());
+    callbackState.GetStore()(error,result,callbackState.GetTag());
 }
 [MethodImpl(MethodImplOptions.NoInlining)]
 internal void SendBlobAndTag(string targetUserID,int informationType,byte[] blob,string tag,int fragmentSize)
