@@ -6,7 +6,7 @@ namespace App.Discovery
 	using FileCaching.Items;
 	using FileCaching.Queries;
 	using FileSendCallbacks;
-	using Messaging.Handlers;
+	using global::Messaging.Handlers;
 	using SOLTADEX.Communication.Basic;
 	using SOLTADEX.Communication.Plus.Application.FileTransfering;
 

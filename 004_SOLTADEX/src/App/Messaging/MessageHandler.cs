@@ -1,7 +1,9 @@
 using System;
 using Messages3;
 using Messaging;
-using TextUtilities;
+using InformationHandling;
+using Messaging8;
+using Naming;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
@@ -11,7 +13,7 @@ namespace App.Messaging
 {
     class MessageHandler : IMessageHandler
     {
-        private BlobFragmentAssembler fragmentAssembler;
+        private BlobAssembler fragmentAssembler = new BlobAssembler();
 
         internal event CbGeneric<string, int, byte[], string> MessageReceived;
 
@@ -28,8 +30,8 @@ namespace App.Messaging
         private IConnectionHost informationHandler;
         public IConnectionHost InformationHandler { set { this.informationHandler = value; } }
 
-        private Channel channel;
-        public Channel Channel { set { this.channel = value; } }
+        private ChannelManager channel;
+        public ChannelManager Channel { set { this.channel = value; } }
 
         private BlobMessenger acknowledger;
         public BlobMessenger Acknowledger { set { this.acknowledger = value; } }
@@ -57,42 +59,42 @@ namespace App.Messaging
             Message response = null;
             if (message.Header.MessageType == this.messageTypes.InformationBySend || message.Header.MessageType == this.messageTypes.InformationByPost)
             {
-                BinaryInformationContract information = serializer.Deserialize<BinaryInformationContract>(message);
-                // A header UserID for which IsEmptyOrRooted is true reaches the handler as a null
+                BinaryInformationContract information = serializer.ParseBody<BinaryInformationContract>(message);
+                // A header UserID for which IsEmptyOrStartsWithSeparator is true reaches the handler as a null
                 // source user.
-                string sourceUserID = TextUtilities.PathResolver.IsEmptyOrRooted(message.Header.UserID) ? null : message.Header.UserID;
+                string sourceUserID = PathUtil.IsEmptyOrStartsWithSeparator(message.Header.UserID) ? null : message.Header.UserID;
                 this.informationHandler.HandleInformation(sourceUserID, information.InformationType, information.Content);
             }
             else if (message.Header.MessageType == this.messageTypes.BlobInformation || message.Header.MessageType == this.messageTypes.BlobByRapidEngine) //发送过来的二进制信息
             {
-                BlobFragmentContract fragment = serializer.Deserialize<BlobFragmentContract>(message);
-                // Fragments are grouped by sender and destination, and Assemble returns null until
+                BlobFragmentContract fragment = serializer.ParseBody<BlobFragmentContract>(message);
+                // Fragments are grouped by sender and destination, and AddFragment returns null until
                 // the blob is complete, so only whole blobs are handed on.
-                BlobFragmentResult blobResult = this.fragmentAssembler.Assemble(message.Header.UserID, message.Header.DestUserID, fragment);
+                Envelope blobResult = this.fragmentAssembler.AddFragment(message.Header.UserID, message.Header.DestUserID, fragment);
                 if (blobResult != null)
                 {
-                    string sourceUserID = TextUtilities.PathResolver.IsEmptyOrRooted(message.Header.UserID) ? null : message.Header.UserID;
+                    string sourceUserID = PathUtil.IsEmptyOrStartsWithSeparator(message.Header.UserID) ? null : message.Header.UserID;
                     if (message.Header.MessageType == this.messageTypes.BlobInformation)
                     {
-                        this.informationHandler.HandleInformation(sourceUserID, blobResult.GetInformationType(), blobResult.GetBlob());
+                        this.informationHandler.HandleInformation(sourceUserID, blobResult.GetRetryCount(), blobResult.GetPayload());
                     }
                     else if (this.MessageReceived != null)
                     {
-                        BlobAndTagContract blobAndTag = PropertySerialization.Serializer.GetInstance().Deserialize<BlobAndTagContract>(blobResult.GetBlob(), 0);
+                        BlobAndTagContract blobAndTag = PropertySerialization.Serializer.GetInstance().Deserialize<BlobAndTagContract>(blobResult.GetPayload(), 0);
 
-                        this.MessageReceived(sourceUserID, blobResult.GetInformationType(),
+                        this.MessageReceived(sourceUserID, blobResult.GetRetryCount(),
                                         blobAndTag.Message, blobAndTag.Tag);
                     }
                 }
             }
             else if (message.Header.MessageType == this.messageTypes.BlobQueryResult)
             {
-                BlobFragmentContract fragment = serializer.Deserialize<BlobFragmentContract>(message);
-                BlobFragmentResult blobResult = this.fragmentAssembler.Assemble(message.Header.UserID, message.Header.DestUserID, fragment);
+                BlobFragmentContract fragment = serializer.ParseBody<BlobFragmentContract>(message);
+                Envelope blobResult = this.fragmentAssembler.AddFragment(message.Header.UserID, message.Header.DestUserID, fragment);
                 if (blobResult != null)
                 {
                     // The completed blob is stored as the result for this message's MessageID.
-                    this.acknowledger.SetResponse(message.Header.MessageID, blobResult.GetBlob());
+                    this.acknowledger.AddQueryResult(message.Header.MessageID, blobResult.GetPayload());
                 }
             }
             else if (message.Header.MessageType == this.messageTypes.InformationNeedAck)
@@ -101,24 +103,24 @@ namespace App.Messaging
                 // acknowledged even if handling later throws.
                 MessageHeader ackHeader = this.serializer.CreateResponseHeader(message.Header);
                 ackHeader.MessageType = this.messageTypes.Ack;
-                Message ackMessage = this.serializer.CreateMessage<EmptyContract>(ackHeader, null);
+                Message ackMessage = this.serializer.CreateMessage<ContactMessage>(ackHeader, null);
                 this.channel.Send(ackMessage, false, ActionTypeOnChannelIsBusy.Continue);
-                BinaryInformationContract information = serializer.Deserialize<BinaryInformationContract>(message);
-                string sourceUserID = TextUtilities.PathResolver.IsEmptyOrRooted(message.Header.UserID) ? null : message.Header.UserID;
+                BinaryInformationContract information = serializer.ParseBody<BinaryInformationContract>(message);
+                string sourceUserID = PathUtil.IsEmptyOrStartsWithSeparator(message.Header.UserID) ? null : message.Header.UserID;
                 informationHandler.HandleInformation(sourceUserID, information.InformationType, information.Content);
             }
             else if (message.Header.MessageType == this.messageTypes.Request)
             {
                 MessageHeader responseHeader = this.serializer.CreateResponseHeader(message.Header);
                 responseHeader.MessageType = this.messageTypes.Response;
-                BinaryInformationContract query = serializer.Deserialize<BinaryInformationContract>(message);
+                BinaryInformationContract query = serializer.ParseBody<BinaryInformationContract>(message);
                 BinaryInformationContract answer = null;
                 // The reply is sent in finally, so the requester gets a Response even when
                 // HandleQuery throws. In that case answer is still null, and the exception
                 // propagates after the send.
                 try
                 {
-                    string sourceUserID = TextUtilities.PathResolver.IsEmptyOrRooted(message.Header.UserID) ? null : message.Header.UserID;
+                    string sourceUserID = PathUtil.IsEmptyOrStartsWithSeparator(message.Header.UserID) ? null : message.Header.UserID;
                     byte[] result = this.informationHandler.HandleQuery(sourceUserID, query.InformationType, query.Content);
                     answer = new BinaryInformationContract(result);
                 }

@@ -14,7 +14,7 @@ namespace App.P2PMessaging
     {
         private MessageCodec messageCodec;
         private P2PSessionMessageTypeRoom messageTypes;
-        private Messaging.Handlers.IChannelHandler messageSender;
+        private global::Messaging.Handlers.IChannelHandler messageSender;
         private UserSessions2.UserSessionManager addressRegistry;
         private UserSessions2.UserOnlineChecker userDirectory;
         protected ESBasic.Loggers.IAgileLogger logger;
@@ -28,7 +28,7 @@ namespace App.P2PMessaging
             this.messageTypes = typeRoom;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetMessageChannel(Messaging.Handlers.IChannelHandler channel) =>
+        public void SetMessageChannel(global::Messaging.Handlers.IChannelHandler channel) =>
             this.messageSender = channel;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
