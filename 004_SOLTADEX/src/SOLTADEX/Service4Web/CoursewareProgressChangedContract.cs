@@ -5,6 +5,13 @@ namespace SOLTADEX.Service4Web
     /// </summary>
     public class CoursewareProgressChangedContract : IBaseContract
     {
+        public CoursewareProgressChangedContract(string ownerID, int totalCount, int pageCount)
+        {
+            this.OwnerID = ownerID;
+            this.TotalCount = totalCount;
+            this.PageCount = pageCount;
+        }
+
         /// <summary>
         /// 课件拥有者
         /// </summary>

@@ -46,6 +46,12 @@ namespace SOLTADEX.Service4Web
 
     public class DeviceIsWorkingContract : IBaseContract
     {
+        public DeviceIsWorkingContract(MultimediaDeviceType multimediaDeviceType, bool deviceIsWorking)
+        {
+            this.MultimediaDeviceType = multimediaDeviceType;
+            this.DeviceIsWorking = deviceIsWorking;
+        }
+
         /// <summary>
         /// DeviceIsWorking reports on the kind of device named by MultimediaDeviceType.
         /// </summary>

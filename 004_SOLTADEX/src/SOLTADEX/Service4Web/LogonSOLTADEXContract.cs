@@ -1,13 +1,9 @@
 using System;
 using ESBasic;
-using SOLTADEX.Network;
 using ESBasic.Security;
 using System.Security.Cryptography.X509Certificates;
-using ESBasic.Xml;
 using SOLTADEX.Passive;
 using Newtonsoft.Json;
-using SOLTADEX.PassiveXMPP;
-using SOLTADEX.Service4Web.Model;
 
 namespace SOLTADEX.Service4Web
 {

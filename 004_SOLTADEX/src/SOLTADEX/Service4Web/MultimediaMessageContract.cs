@@ -16,6 +16,18 @@ namespace SOLTADEX.Service4Web
 
     public class CustomMessageContract : IBaseContract
     {
+        public CustomMessageContract()
+        {
+        }
+
+        public CustomMessageContract(string targetUserID, int msgType, string msg, string tag)
+        {
+            this.TargetUserID = targetUserID;
+            this.MsgType = msgType;
+            this.Msg = msg;
+            this.Tag = tag;
+        }
+
         public string TargetUserID { get; set; }
 
         public int MsgType { get; set; }
@@ -47,6 +59,13 @@ namespace SOLTADEX.Service4Web
 
     public class MultimediaConnectStateEventContract:IBaseContract
     {
+        public MultimediaConnectStateEventContract(string guestID, MultimediaDeviceType multimediaDeviceType, bool isConnected)
+        {
+            this.GuestID = guestID;
+            this.MultimediaDeviceType = multimediaDeviceType;
+            this.IsConnected = isConnected;
+        }
+
         public string GuestID { get; set; }
 
         public MultimediaDeviceType MultimediaDeviceType { get; set; }
@@ -56,6 +75,13 @@ namespace SOLTADEX.Service4Web
 
     public class ConnectorDisconnectEventContract : IBaseContract
     {
+        public ConnectorDisconnectEventContract(string ownerID, MultimediaDeviceType multimediaDeviceType, Passive.ConnectorDisconnectedType connectorDisconnectedType)
+        {
+            this.OwnerID = ownerID;
+            this.MultimediaDeviceType = multimediaDeviceType;
+            this.ConnectorDisconnectedType = connectorDisconnectedType.ToString();
+        }
+
         public string OwnerID { get; set; }
 
         public MultimediaDeviceType MultimediaDeviceType { get; set; }
@@ -65,6 +91,12 @@ namespace SOLTADEX.Service4Web
 
     public class ConnectorAutoReconnectStartContract : IBaseContract
     {
+        public ConnectorAutoReconnectStartContract(string ownerID, MultimediaDeviceType multimediaDeviceType)
+        {
+            this.OwnerID = ownerID;
+            this.MultimediaDeviceType = multimediaDeviceType;
+        }
+
         public string OwnerID { get; set; }
 
         public MultimediaDeviceType MultimediaDeviceType { get; set; }
@@ -72,6 +104,13 @@ namespace SOLTADEX.Service4Web
 
     public class ConnectorAutoReconnectFailedContract : IBaseContract
     {
+        public ConnectorAutoReconnectFailedContract(string ownerID, MultimediaDeviceType multimediaDeviceType, Passive.ConnectResult connectResult)
+        {
+            this.OwnerID = ownerID;
+            this.MultimediaDeviceType = multimediaDeviceType;
+            this.ConnectResult = connectResult;
+        }
+
         public string OwnerID { get; set; }
 
         public MultimediaDeviceType MultimediaDeviceType { get; set; }
@@ -82,6 +121,12 @@ namespace SOLTADEX.Service4Web
 
     public class ConnectorAutoReconnectSucceedContract : IBaseContract
     {
+        public ConnectorAutoReconnectSucceedContract(string ownerID, MultimediaDeviceType multimediaDeviceType)
+        {
+            this.OwnerID = ownerID;
+            this.MultimediaDeviceType = multimediaDeviceType;
+        }
+
         public string OwnerID { get; set; }
 
         public MultimediaDeviceType MultimediaDeviceType { get; set; }

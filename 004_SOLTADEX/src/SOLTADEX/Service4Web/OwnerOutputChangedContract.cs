@@ -2,6 +2,12 @@ namespace SOLTADEX.Service4Web
 {
     public class OwnerOutputChangedContract : IBaseContract
     {
+        public OwnerOutputChangedContract(string ownerID, bool ownerOutput)
+        {
+            this.OwnerID = ownerID;
+            this.OwnerOutput = ownerOutput;
+        }
+
         public string OwnerID { get; set; }
 
         /// <summary>

@@ -2,6 +2,14 @@ namespace SOLTADEX.Service4Web
 {
     public class SizeChangedContract : IBaseContract
     {
+        public SizeChangedContract(string ownerID, System.Drawing.Size videoSize, int ownerDeviceCount)
+        {
+            this.OwnerID = ownerID;
+            this.VideoWidth = videoSize.Width;
+            this.VideoHeight = videoSize.Height;
+            this.OwnerDeviceCount = ownerDeviceCount;
+        }
+
         public int OwnerDeviceCount { get; set; }
 
         public string OwnerID { get; set; }
