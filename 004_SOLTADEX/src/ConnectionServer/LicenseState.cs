@@ -410,6 +410,31 @@ return licenseMonitor.IsActive();
 			tcpListener.Server.Close();
 		}
 
+		/// <summary>
+		/// A listener on the port (every address when bindAddress is empty). The licence monitor runs
+		/// only when the licence is checked; the connection limit is the licence's.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal LicenseState(int port, bool skipLicenseCheck, string bindAddress, bool reservedOption, bool extraOption, string licenseId, string machineCode)
+		{
+			this.skipLicenseCheck = skipLicenseCheck;
+			this.reservedOption = reservedOption;
+			this.extraOption = extraOption;
+			this.licenseId = licenseId;
+			this.machineCode = machineCode;
+			this.maxConnectionCount = YZPU5OfG9pdEQ2ZNomm.fc4ZThfjl86ayP0plG2.UB44xr4XhOo().kTq4x9C7wuC;
+			this.tcpListener = new TcpListener(string.IsNullOrEmpty(bindAddress) ? IPAddress.Any : IPAddress.Parse(bindAddress), port);
+			this.eventSafeTrigger = new EventSafeTrigger();
+			this.exceptionLogger = new EmptyAgileLogger();
+			this.runtimeLogger = new EmptyAgileLogger();
+			this.detectIntervalMs = 10;
+			this.licenseMonitor = new AuthorizationMonitor();
+			if (!skipLicenseCheck)
+			{
+				this.licenseMonitor.StartWorker();
+			}
+		}
+
 		static LicenseState()
 		{
 			isVerified = false;

@@ -8,10 +8,16 @@ namespace ImageConversion
     /// </summary>
     internal class ImageConvertPanel : SOLTADEX.Passive.WhiteBoard.IImageConvertPanel
     {
-        private Messaging.JsMessenger messenger;
+        private Messaging8.MessageSender messenger;
         private System.Net.IPEndPoint clientEndPoint;
         private string ownerId;
         public event ESBasic.CbGeneric Disposed;
+        public ImageConvertPanel(Messaging8.MessageSender messenger, System.Net.IPEndPoint clientEndPoint, string ownerId)
+        {
+            this.messenger = messenger;
+            this.clientEndPoint = clientEndPoint;
+            this.ownerId = ownerId;
+        }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public string GetOwnerId()
         {

@@ -24,5 +24,8 @@ namespace YZPU5OfG9pdEQ2ZNomm
 
 		// when the licence expires
 		internal DateTime gFf4Tb2Z9tn = DateTime.MinValue;
+
+		// how many connections the licence allows a server: none without a licence
+		internal int kTq4x9C7wuC = 0;
 	}
 }

@@ -28,6 +28,12 @@ namespace Messaging8
         /// TCP上下文
         /// </summary>
         private TextContractSession session;
+
+        public MessageSender(TextContractSession session, IAgileLogger logger)
+        {
+            this.session = session;
+            this.logger = logger;
+        }
         #endregion ...Properties...
 
         #region 方法 ...
@@ -62,19 +68,19 @@ namespace Messaging8
         /// </summary>
         public void DisconnectOtherClients(IPEndPoint loginUserIP)
         {
-            IPEndPoint[] clients = this.session.GetClients();
-            if (0 == clients.Length)
+            System.Collections.Generic.List<IPEndPoint> clients = this.session.GetClients();
+            if (0 == clients.Count)
             {
                 return;
             }
-            // Every connected endpoint except loginUserIP is passed to Tan4HY5Osen.
+            // Every connected endpoint except loginUserIP is closed.
             foreach (IPEndPoint item in clients)
             {
                 if (item.Equals(loginUserIP))
                 {
                     continue;
                 }
-                this.session.Tan4HY5Osen(item);
+                this.session.CloseClient(item);
             }
         }
 

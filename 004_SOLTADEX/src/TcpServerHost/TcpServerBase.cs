@@ -2,15 +2,15 @@
 #pragma warning disable CS0219
 namespace TcpServerHost
 {
-    internal abstract partial class TcpServerBase : Gd4ooJfFLaoeHIDouOI.WduQ3UfYD0WcaeAHm0i
+    internal abstract partial class TcpServerBase : ConnectionServer.ConnectionCounter
     {
         internal ESBasic.CbGeneric<m1WRmBW3VG6WZ7uEgTs.ClientConnection, byte[]> dataReceivedHandler;
-        private iKcnvrfXh9agdc78yJ5.LicenseState listener;
+        private ConnectionServer.LicenseState listener;
         private Connections.ConnectionManager connectionManager;
         protected ESBasic.Helpers.EventSafeTrigger eventTrigger;
         private System.DateTime startTime;
         private string bindAddress;
-        private int maxClients;
+        private int port;
         private int idleTimeout;
         protected ESBasic.Loggers.IAgileLogger logger;
         private int bufferLimitValue;
@@ -23,13 +23,33 @@ namespace TcpServerHost
         private bool autoReconnect;
         private ESBasic.CbGeneric<TcpServerBase> stoppedHandlers;
         private object closeLock;
-        public abstract r52lJYZGSv74CHVagNJ.MessageType GetProtocol();
+        private int lastClientId;
+
+        protected TcpServerBase()
+        {
+            this.connectionManager = new Connections.ConnectionManager();
+            this.logger = new ESBasic.Loggers.EmptyAgileLogger();
+            this.eventTrigger = new ESBasic.Helpers.EventSafeTrigger();
+            this.eventTrigger.AgileLogger = this.logger;
+            this.closeLock = new object();
+            this.startTime = System.DateTime.Now;
+        }
+
+        /// <summary>
+        /// A number for each connection created, counted from 1.
+        /// </summary>
+        internal int NextClientId()
+        {
+            return System.Threading.Interlocked.Increment(ref this.lastClientId);
+        }
+
+        public abstract ConnectionMode GetProtocol();
         internal abstract void OnConnectionAccepted(m1WRmBW3VG6WZ7uEgTs.ClientConnection connection);
         protected abstract void OnAsyncWriteEnd(System.IAsyncResult ar);
         internal abstract m1WRmBW3VG6WZ7uEgTs.ClientConnection CreateConnection(System.Net.Sockets.NetworkStream ns, System.Net.IPEndPoint remote);
-        public MJB3Ra5SPCZsJtptomQ.kSQaFQ5OtrPfOSSvZ8m GetStatus()
+        public ConnectionServer.StatusSnapshot GetStatus()
         {
-            return default(MJB3Ra5SPCZsJtptomQ.kSQaFQ5OtrPfOSSvZ8m);
+            return default(ConnectionServer.StatusSnapshot);
         }
 
         public System.DateTime GetStartTime()
@@ -47,14 +67,14 @@ namespace TcpServerHost
             this.bindAddress = value;
         }
 
-        public int GetMaxClients()
+        public int GetPort()
         {
-            return this.maxClients;
+            return this.port;
         }
 
-        public void SetMaxClients(int value)
+        public void SetPort(int value)
         {
-            this.maxClients = value;
+            this.port = value;
             System.AppDomain.CurrentDomain.SetData(Resources.ResourceStringDecoder.DecodeResourceString(20782), value);
         }
 
@@ -98,7 +118,7 @@ namespace TcpServerHost
 
         public bool IsAcceptorActive()
         {
-            return listener.tgf4v2cQBrA();
+            return listener.IsClientConnected();
         }
 
         public int GetBufferLimitValue()
@@ -221,37 +241,37 @@ namespace TcpServerHost
 
 
         /// <summary>
-        /// The listener copies maxClients, autoReconnect, bindAddress, receiveBufferSize and
+        /// The listener copies the port, autoReconnect, bindAddress, receiveBufferSize and
         /// bufferLimitValue when it is built here. Setting them after Initialize does not reach the
         /// listener.
         /// </summary>
         public virtual void Initialize()
         {
             this.dataReceivedHandler = new ESBasic.CbGeneric<m1WRmBW3VG6WZ7uEgTs.ClientConnection, byte[]>(this.OnConnectionMessageReceived);
-            this.listener = new iKcnvrfXh9agdc78yJ5.LicenseState(this.maxClients, this.autoReconnect, this.bindAddress, false, true, null, null);
-            this.listener.wdN4vNcqQ3E(this);
+            this.listener = new ConnectionServer.LicenseState(this.port, this.autoReconnect, this.bindAddress, false, true, null, null);
+            this.listener.SetConnectionCounter(this);
             // Subscribed before listener.Start, so a connection accepted right after Start is
             // still delivered to OnTcpConnectionEstablished.
             this.listener.TcpConnectionEstablished += new ESBasic.CbGeneric<System.Net.Sockets.NetworkStream, System.Net.EndPoint>(this.OnTcpConnectionEstablished);
-            this.listener.sJu4vs7qMPv(this.receiveBufferSize);
-            this.listener.s8g4vKosiqT(this.bufferLimitValue);
+            this.listener.SetReceiveBufferSize(this.receiveBufferSize);
+            this.listener.SetSendBufferSize(this.bufferLimitValue);
             this.connectionManager.AddCountChangedHandler(new ESBasic.CbGeneric<int>(this.OnClientCountChanged));
             this.connectionManager.StartListening();
-            this.listener.Start();
+            this.listener.RefreshListeners();
             // Clearing isRunning lets SendWithBusyPolicy and BeginSendMessage write again after an
             // earlier StopServer.
             this.isRunning = false;
             if (!IsAcceptorActive())
             {
-                this.maxClients = -1;
+                this.port = -1;
             }
 
-            jSSLhSfLeL9Kbhi4aO6.EqNJfNfrx7it8neT3S6.XH94xgFooAg().q1c4xjjyASQ(false, this.logger);
+            Licensing2.LicenseMonitor.Instance.Start(false, this.logger);
         }
 
         private void OnTcpConnectionEstablished(System.Net.Sockets.NetworkStream stream, System.Net.EndPoint endPoint)
         {
-            // The cap is GetBufferLimit(), not maxClients. With a limit of 100 and 100 sessions,
+            // The cap is GetBufferLimit(). With a limit of 100 and 100 sessions,
             // the 101st stream is closed before any connection object is created.
             if (this.connectionManager.GetSessionCount() >= this.GetBufferLimit())
             {
@@ -267,7 +287,7 @@ namespace TcpServerHost
             connection = this.CreateConnection(stream, (System.Net.IPEndPoint) endPoint);
             // When this check fails, the connection has been created but is never registered, and
             // no ClientConnected event is raised.
-            if (!jSSLhSfLeL9Kbhi4aO6.EqNJfNfrx7it8neT3S6.XH94xgFooAg().HKL4xwFmBES)
+            if (!Licensing2.LicenseMonitor.Instance.IsStartAllowed)
             {
                 stream.Close();
                 stream.Dispose();
@@ -277,7 +297,7 @@ namespace TcpServerHost
             // Registered before the event and OnConnectionAccepted, so their handlers can already
             // find the client by endpoint.
             this.connectionManager.AddSession(connection);
-            this.eventTrigger.Action<System.Net.IPEndPoint>(Resources.ResourceStringDecoder.DecodeResourceString(42872), this.ClientConnected, connection.v1vGO84hhCu());
+            this.eventTrigger.Action<System.Net.IPEndPoint>(Resources.ResourceStringDecoder.DecodeResourceString(42872), this.ClientConnected, connection.GetRemoteEndPoint());
             this.OnConnectionAccepted(connection);
         }
 
@@ -304,7 +324,7 @@ namespace TcpServerHost
                 return false;
             }
 
-            return connection.pa8GoSyaRsh();
+            return connection.IsBusy();
         }
 
         public virtual bool? GetClientState(System.Net.IPEndPoint endPoint)
@@ -315,14 +335,14 @@ namespace TcpServerHost
                 return default(bool?);
             }
 
-            return connection.YlKGONvB6dx();
+            return connection.IsBusy();
         }
 
         public void RaiseListenerStateChanged(bool listening)
         {
             if (listening)
             {
-                this.listener.Start();
+                this.listener.RefreshListeners();
             }
             else
             {
@@ -353,8 +373,8 @@ namespace TcpServerHost
 
             try
             {
-                connection.oNfGOrB1vle().Write(data, 0, data.Length);
-                connection.oNfGOrB1vle().Flush();
+                connection.GetStream().Write(data, 0, data.Length);
+                connection.GetStream().Flush();
             }
             catch (System.Exception ex)
             {
@@ -380,16 +400,16 @@ namespace TcpServerHost
                 return;
             }
 
-            // With Discard, the data is dropped while pa8GoSyaRsh() is true. With Continue, it is
+            // With Discard, the data is dropped while IsBusy() is true. With Continue, it is
             // written anyway.
-            if (connection.pa8GoSyaRsh() && actionType == SOLTADEX.Communication.Basic.ActionTypeOnChannelIsBusy.Discard)
+            if (connection.IsBusy() && actionType == SOLTADEX.Communication.Basic.ActionTypeOnChannelIsBusy.Discard)
             {
                 return;
             }
 
             // A maxPendingWrites of zero or less turns the cap off. With a cap of 10 and
-            // KW7GOIpMJJq() at 10, the client is disconnected instead of written to.
-            if (this.maxPendingWrites > 0 && connection.KW7GOIpMJJq() >= this.maxPendingWrites)
+            // GetPendingWrites() at 10, the client is disconnected instead of written to.
+            if (this.maxPendingWrites > 0 && connection.GetPendingWrites() >= this.maxPendingWrites)
             {
                 this.CloseClientConnection(connection);
                 return;
@@ -398,19 +418,19 @@ namespace TcpServerHost
             bool sent = false;
             try
             {
-                // Paired with r61GOWAgayn in the finally block, so the pair stays balanced even
+                // Paired with DecrementPendingWrites in the finally block, so the pair stays balanced even
                 // when a write throws.
-                connection.JLpGOTLPr4r();
+                connection.IncrementPendingWrites();
                 // The lock is on this IPEndPoint instance. Two equal endpoints held as separate
                 // objects do not exclude each other, and fragments stay contiguous only among
                 // callers sharing the instance.
                 lock (endPoint)
                 {
-                    System.Collections.Generic.List<byte[]> fragments = connection.uOAGO0vAXXE(data);
+                    System.Collections.Generic.List<byte[]> fragments = connection.SplitFrames(data);
                     for (int i = 0; i < fragments.Count; i++)
                     {
                         byte[] fragment = fragments[i];
-                        connection.oNfGOrB1vle().Write(fragment, 0, fragment.Length);
+                        connection.GetStream().Write(fragment, 0, fragment.Length);
                     }
                 }
 
@@ -433,7 +453,7 @@ namespace TcpServerHost
             }
             finally
             {
-                connection.r61GOWAgayn();
+                connection.DecrementPendingWrites();
             }
 
             if (!sent)
@@ -441,7 +461,7 @@ namespace TcpServerHost
                 return;
             }
 
-            this.eventTrigger.Action<System.Net.IPEndPoint, byte[]>(Resources.ResourceStringDecoder.DecodeResourceString(40514), this.MessageSent, connection.v1vGO84hhCu(), data);
+            this.eventTrigger.Action<System.Net.IPEndPoint, byte[]>(Resources.ResourceStringDecoder.DecodeResourceString(40514), this.MessageSent, connection.GetRemoteEndPoint(), data);
         }
 
         public void SendMessageAsync(System.Net.IPEndPoint endPoint, byte[] data)
@@ -462,27 +482,27 @@ namespace TcpServerHost
                 return;
             }
 
-            if (connection.pa8GoSyaRsh() && actionType == SOLTADEX.Communication.Basic.ActionTypeOnChannelIsBusy.Discard)
+            if (connection.IsBusy() && actionType == SOLTADEX.Communication.Basic.ActionTypeOnChannelIsBusy.Discard)
             {
                 return;
             }
 
             try
             {
-                // Each fragment starts its own BeginWrite. rMcGOmxUxtH is called once per fragment
-                // and matched by one EbtGOMEKnyt per completion. No maxPendingWrites cap is
+                // Each fragment starts its own BeginWrite. IncrementPendingWrites is called once per fragment
+                // and matched by one DecrementPendingWrites per completion. No maxPendingWrites cap is
                 // applied on this path.
-                System.Collections.Generic.List<byte[]> fragments = connection.uOAGO0vAXXE(data);
+                System.Collections.Generic.List<byte[]> fragments = connection.SplitFrames(data);
                 for (int i = 0; i < fragments.Count; i++)
                 {
-                    connection.rMcGOmxUxtH();
+                    connection.IncrementPendingWrites();
                     byte[] fragment = fragments[i];
-                    connection.oNfGOrB1vle().BeginWrite(fragment, 0, fragment.Length, new System.AsyncCallback(this.OnWriteCompleted), new TcpServerBase.WriteState(connection, fragment));
+                    connection.GetStream().BeginWrite(fragment, 0, fragment.Length, new System.AsyncCallback(this.OnWriteCompleted), new TcpServerBase.WriteState(connection, fragment));
                 }
             }
             catch (System.Exception ex)
             {
-                connection.EbtGOMEKnyt();
+                connection.DecrementPendingWrites();
                 // A disposed or invalid stream is treated like an I/O failure here and closes the
                 // client.
                 if (ex is System.IO.IOException || ex is System.ObjectDisposedException || ex is System.InvalidOperationException)
@@ -501,20 +521,20 @@ namespace TcpServerHost
             TcpServerBase.WriteState state = (TcpServerBase.WriteState) result.AsyncState;
             // Called before any early return, so every completion is counted even when the
             // connection has already been closed.
-            state.GetConnection().EbtGOMEKnyt();
+            state.GetConnection().DecrementPendingWrites();
             try
             {
-                // Once Bq1GObSqgBq() is true, EndWrite and MessageSent are skipped for this
+                // Once IsClosed() is true, EndWrite and MessageSent are skipped for this
                 // fragment.
-                if (state.GetConnection().Bq1GObSqgBq())
+                if (state.GetConnection().IsClosed())
                 {
                     return;
                 }
 
-                state.GetConnection().oNfGOrB1vle().EndWrite(result);
+                state.GetConnection().GetStream().EndWrite(result);
                 // Asynchronous sends raise MessageSent once per fragment with that fragment's
                 // bytes, not once with the whole message.
-                this.eventTrigger.Action<System.Net.IPEndPoint, byte[]>(Resources.ResourceStringDecoder.DecodeResourceString(40514), this.MessageSent, state.GetConnection().v1vGO84hhCu(), state.GetPayload());
+                this.eventTrigger.Action<System.Net.IPEndPoint, byte[]>(Resources.ResourceStringDecoder.DecodeResourceString(40514), this.MessageSent, state.GetConnection().GetRemoteEndPoint(), state.GetPayload());
             }
             catch (System.Exception ex)
             {
@@ -535,22 +555,22 @@ namespace TcpServerHost
             // connection at once are serialized.
             lock (this.closeLock)
             {
-                if (connection.Bq1GObSqgBq())
+                if (connection.IsClosed())
                 {
                     return;
                 }
 
-                connection.yQIGOEc6vv3(true);
-                connection.oNfGOrB1vle().Close();
-                connection.oNfGOrB1vle().Dispose();
+                connection.SetClosed(true);
+                connection.GetStream().Close();
+                connection.GetStream().Dispose();
                 // Removed by endpoint only after the stream is disposed, so a lookup during the
                 // close may still return this connection.
-                this.connectionManager.RemoveSession(connection.v1vGO84hhCu());
+                this.connectionManager.RemoveSession(connection.GetRemoteEndPoint());
             }
 
             // Raised outside the lock, so handlers never run while closeLock is held. It is
             // skipped when the early return was taken.
-            this.eventTrigger.Action<System.Net.IPEndPoint>(Resources.ResourceStringDecoder.DecodeResourceString(43498), this.ClientDisconnected, connection.v1vGO84hhCu());
+            this.eventTrigger.Action<System.Net.IPEndPoint>(Resources.ResourceStringDecoder.DecodeResourceString(43498), this.ClientDisconnected, connection.GetRemoteEndPoint());
         }
 
         public void CloseClient(System.Net.IPEndPoint endPoint)
@@ -603,7 +623,7 @@ namespace TcpServerHost
 
         internal void OnConnectionMessageReceived(m1WRmBW3VG6WZ7uEgTs.ClientConnection connection, byte[] data)
         {
-            this.eventTrigger.Action<System.Net.IPEndPoint, byte[]>(Resources.ResourceStringDecoder.DecodeResourceString(18340), this.MessageReceived, connection.v1vGO84hhCu(), data);
+            this.eventTrigger.Action<System.Net.IPEndPoint, byte[]>(Resources.ResourceStringDecoder.DecodeResourceString(18340), this.MessageReceived, connection.GetRemoteEndPoint(), data);
         }
 
         internal partial class WriteState
@@ -614,6 +634,13 @@ namespace TcpServerHost
             /// </summary>
             private m1WRmBW3VG6WZ7uEgTs.ClientConnection connection;
             private byte[] payload;
+
+            public WriteState(m1WRmBW3VG6WZ7uEgTs.ClientConnection connection, byte[] payload)
+            {
+                this.connection = connection;
+                this.payload = payload;
+            }
+
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public m1WRmBW3VG6WZ7uEgTs.ClientConnection GetConnection()
             {

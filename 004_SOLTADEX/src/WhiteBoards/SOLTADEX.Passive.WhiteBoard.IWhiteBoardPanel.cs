@@ -15,7 +15,7 @@ namespace WhiteBoards
     {
         private CoursewareWhiteBoard.CoursewareWhiteBoardLoader coursewareWhiteBoard;
         private System.Net.IPEndPoint clientEndPoint;
-        private Messaging.JsMessenger messenger;
+        private Messaging8.MessageSender messenger;
         private string ownerId;
         private string userId;
         private SOLTADEX.Passive.WhiteBoard.IImageConverterFactory imageConverterFactory;

@@ -10,6 +10,7 @@ namespace App.Transport2
         private SOLTADEX.Communication.Basic.Engine.Tcp.StriveServer.ITextContractHelper contractHelper;
         public SOLTADEX.Communication.Basic.Engine.Tcp.StriveServer.ITextContractHelper GetContractHelper() { return contractHelper; }
         public void SetContractHelper(SOLTADEX.Communication.Basic.Engine.Tcp.StriveServer.ITextContractHelper helper) { contractHelper = helper; }
+        public TextContractSession(int port, SOLTADEX.Communication.Basic.Engine.Tcp.StriveServer.ITextContractHelper helper) { SetPort(port); contractHelper = helper; }
         public override ConnectionMode GetProtocol() { return ConnectionMode.Text; }
         public override void Initialize()
         {
@@ -17,7 +18,7 @@ namespace App.Transport2
             // stops startup before the base initialises.
             if (!GetAutoReconnect())
             {
-                string statusMessage = Licensing.LicenseManager.GetInstance().GetStatusMessage();
+                string statusMessage = Licensing2.LicenseChecker.GetInstance().GetStatusMessage();
                 if (statusMessage != null) throw new Exception(string.Format("tcp治理服务启动失败：{0}", statusMessage));
             }
             base.Initialize();
@@ -26,7 +27,7 @@ namespace App.Transport2
         /// The contract helper must be set before any client connects, because its end tokens are
         /// read here.
         /// </summary>
-        internal override m1WRmBW3VG6WZ7uEgTs.ClientConnection CreateConnection(System.Net.Sockets.NetworkStream stream, System.Net.IPEndPoint endPoint) { Transport3.NetworkChunkSource source = new Transport3.NetworkChunkSource(stream, GetIdleTimeout(), contractHelper.EndTokens); return new Streaming2.MessageChunkReader(source, endPoint, dataReceivedHandler, EaR46ytZpon()); }
+        internal override m1WRmBW3VG6WZ7uEgTs.ClientConnection CreateConnection(System.Net.Sockets.NetworkStream stream, System.Net.IPEndPoint endPoint) { Transport3.NetworkChunkSource source = new Transport3.NetworkChunkSource(stream, GetIdleTimeout(), contractHelper.EndTokens); return new Streaming2.MessageChunkReader(source, endPoint, dataReceivedHandler, NextClientId()); }
         internal override void OnConnectionAccepted(m1WRmBW3VG6WZ7uEgTs.ClientConnection connection)
         {
             // IO and disposed-object errors mean the client is gone, so the connection is closed.

@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Reflection;
+using Text = System.Text;
+using System.Threading;
+using App.Transport2;
+using Connections;
+using ESBasic.Loggers;
+using Messaging8;
+using SOLTADEX.Communication.Basic.Engine.Tcp.StriveServer;
+using SOLTADEX.Service4Web;
+using TcpServerHost;
+using Xunit;
+
+namespace SOLTADEX.Tests
+{
+	// The web plug-in's text-contract session, built as SoltadexWebService.Initialize builds it. Its listener
+	// serves no connection without a licence (the licensed connection limit and LicenseMonitor's start check),
+	// so each test accepts the connection itself and does what the session does behind those checks: register
+	// it and start reading it.
+	public class WebSessionTests
+	{
+		private static TextContractSession NewSession()
+		{
+			TextContractSession session = new TextContractSession(0, new DefaultTextContractHelper(new string[] { Constant.MSG_SPLITTER.ToString() }));
+			session.SetIdleTimeout(10485760);
+			return session;
+		}
+
+		private static IPEndPoint Accept(TextContractSession session, TcpListener listener)
+		{
+			TcpClient client = listener.AcceptTcpClient();
+			IPEndPoint endPoint = (IPEndPoint)client.Client.RemoteEndPoint;
+			m1WRmBW3VG6WZ7uEgTs.ClientConnection connection = session.CreateConnection(client.GetStream(), endPoint);
+			ConnectionManager manager = (ConnectionManager)typeof(TcpServerBase).GetField("connectionManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(session);
+			manager.AddSession(connection);
+			session.OnConnectionAccepted(connection);
+			return endPoint;
+		}
+
+		[Fact]
+		public void APageTalksToTheSessionOverWebSocket()
+		{
+			TextContractSession session = NewSession();
+			BlockingCollection<string> received = new BlockingCollection<string>();
+			session.MessageReceived += (ep, bytes) => received.Add(Text.Encoding.UTF8.GetString(bytes));
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			try
+			{
+				using (ClientWebSocket page = new ClientWebSocket())
+				using (CancellationTokenSource timeout = new CancellationTokenSource(10000))
+				{
+					var connecting = page.ConnectAsync(new Uri("ws://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/"), timeout.Token);
+					IPEndPoint endPoint = Accept(session, listener);
+					connecting.Wait();
+
+					page.SendAsync(new ArraySegment<byte>(Text.Encoding.UTF8.GetBytes("2$hel")), WebSocketMessageType.Text, false, timeout.Token).Wait();
+					page.SendAsync(new ArraySegment<byte>(Text.Encoding.UTF8.GetBytes("lo\n7$x\n")), WebSocketMessageType.Text, true, timeout.Token).Wait();
+					string first;
+					string second;
+					Assert.True(received.TryTake(out first, 5000));
+					Assert.True(received.TryTake(out second, 5000));
+					Assert.Equal("2$hello\n", first);
+					Assert.Equal("7$x\n", second);
+
+					new MessageSender(session, new EmptyAgileLogger()).SendToClient(endPoint, 3, "{\"A\":1}");
+					byte[] buffer = new byte[256];
+					WebSocketReceiveResult result = page.ReceiveAsync(new ArraySegment<byte>(buffer), timeout.Token).Result;
+					Assert.Equal(WebSocketMessageType.Text, result.MessageType);
+					Assert.Equal("3$" + "{\"A\":1}" + "\n", Text.Encoding.UTF8.GetString(buffer, 0, result.Count));
+				}
+			}
+			finally
+			{
+				listener.Stop();
+				session.ResetConnections();
+			}
+		}
+
+		[Fact]
+		public void AnUnmaskedFrameFromThePageClosesItsConnection()
+		{
+			TextContractSession session = NewSession();
+			ManualResetEventSlim disconnected = new ManualResetEventSlim();
+			session.ClientDisconnected += ep => disconnected.Set();
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			try
+			{
+				using (TcpClient tcp = new TcpClient())
+				{
+					tcp.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+					tcp.ReceiveTimeout = 5000;
+					Accept(session, listener);
+					NetworkStream stream = tcp.GetStream();
+					// The key and its accept value are RFC 6455's own example.
+					byte[] request = Text.Encoding.ASCII.GetBytes("GET / HTTP/1.1\r\nHost: 127.0.0.1\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Key: dGhlIHNhbXBsZSBub25jZQ==\r\nSec-WebSocket-Version: 13\r\n\r\n");
+					stream.Write(request, 0, request.Length);
+					byte[] buffer = new byte[512];
+					int count = stream.Read(buffer, 0, buffer.Length);
+					string reply = Text.Encoding.ASCII.GetString(buffer, 0, count);
+					Assert.StartsWith("HTTP/1.1 101", reply);
+					Assert.Contains("Sec-WebSocket-Accept: s3pPLMBiTxaQ9kYGzzhZRbK+xOo=\r\n", reply);
+
+					byte[] unmasked = new byte[] { 0x81, 0x03, (byte)'1', (byte)'$', (byte)'\n' };
+					stream.Write(unmasked, 0, unmasked.Length);
+					Assert.True(disconnected.Wait(5000));
+					Assert.Equal(0, stream.Read(buffer, 0, buffer.Length));
+					Assert.Empty(session.GetClients());
+				}
+			}
+			finally
+			{
+				listener.Stop();
+			}
+		}
+	}
+}
