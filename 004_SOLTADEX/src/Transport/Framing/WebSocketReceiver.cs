@@ -4,16 +4,11 @@ using System.IO;
 using System.Net;
 using System.Net.Security;
 using System.Runtime.CompilerServices;
-using BuildInfo;
-using daIgsm7GGwqK3N72hLj;
 using ESBasic;
 using Framing2;
-using JLngtHHZ1F59MZGIV8W;
 using Localization;
 using SOLTADEX.Communication.Basic;
-using Payloads;
 using Sessions3;
-using TyrUnbt5vNGYHMI8HG5;
 
 namespace Transport.Framing
 {
@@ -91,7 +86,7 @@ namespace Transport.Framing
         {
             if (!isWebSocket.HasValue)
             {
-                string text = TextEncoding.GetInstance().GetString(buffer, 0, bufferedLength);
+                string text = EncodingRegistry.GetInstance().DecodeText(buffer, 0, bufferedLength);
                 if (text.Length == 1)
                 {
                     return null;
@@ -101,7 +96,7 @@ namespace Transport.Framing
                 {
                     ReportBuilder handshake = new ReportBuilder(text);
                     bufferedLength = 0;
-                    byte[] response = TextEncoding.GetInstance().GetBytes(handshake.BuildSummary());
+                    byte[] response = EncodingRegistry.GetInstance().EncodeText(handshake.BuildSummary());
                     GetStream().Write(response, 0, response.Length);
                     return null;
                 }
@@ -155,7 +150,7 @@ namespace Transport.Framing
                 BeaconMessageType frameHeader = BeaconMessageType.Parse(payload, 0);
                 if (frameHeader.GetClientType() != ClientType.WxSocket)
                 {
-                    frameHeader.SetClientType(GetStream() is SslStream ? ClientType.SslWebSocket : ClientType.WebSocket);
+                    frameHeader.SetClientType(GetStream() is SslStream ? ClientType.WebSocket_SSL : ClientType.WebSocket);
                 }
                 return new MessageBuffer(frameHeader, payload, frameHeader.GetPacketSize(), GetRemoteEndPoint());
             }
