@@ -19,8 +19,8 @@ namespace SOLTADEX.Tests
 {
 	// The web plug-in's text-contract session, built as SoltadexWebService.Initialize builds it. Its listener
 	// serves no connection without a licence (the licensed connection limit and LicenseMonitor's start check),
-	// so each test accepts the connection itself and does what the session does behind those checks: register
-	// it and start reading it.
+	// so the other tests accept the connection themselves and do what the session does behind those checks:
+	// register it and start reading it. The last one shows the refusal.
 	public class WebSessionTests
 	{
 		private static TextContractSession NewSession()
@@ -116,6 +116,62 @@ namespace SOLTADEX.Tests
 			finally
 			{
 				listener.Stop();
+			}
+		}
+
+		[Fact]
+		public void TextWithNoEndTokenPastTheSizeLimitClosesItsConnection()
+		{
+			TextContractSession session = NewSession();
+			session.SetIdleTimeout(16);
+			ManualResetEventSlim disconnected = new ManualResetEventSlim();
+			session.ClientDisconnected += ep => disconnected.Set();
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			try
+			{
+				using (TcpClient telnet = new TcpClient())
+				{
+					telnet.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+					Accept(session, listener);
+					byte[] text = Text.Encoding.ASCII.GetBytes("1$abcdefghijklmnopqrstuvwxyz");
+					telnet.GetStream().Write(text, 0, text.Length);
+					Assert.True(disconnected.Wait(5000));
+				}
+			}
+			finally
+			{
+				listener.Stop();
+			}
+		}
+
+		[Fact]
+		public void WithoutALicenceTheStartedSessionServesNoConnection()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			TextContractSession session = new TextContractSession(port, new DefaultTextContractHelper(new string[] { Constant.MSG_SPLITTER.ToString() }));
+			session.SetBindAddress("127.0.0.1");
+			session.SetAutoReconnect(true);
+			session.SetIdleTimeout(10485760);
+			int connected = 0;
+			session.ClientConnected += ep => Interlocked.Increment(ref connected);
+			session.Initialize();
+			try
+			{
+				using (TcpClient telnet = new TcpClient())
+				{
+					telnet.Connect(IPAddress.Loopback, port);
+					telnet.ReceiveTimeout = 5000;
+					Assert.Equal(0, telnet.GetStream().Read(new byte[16], 0, 16));
+					Assert.Equal(0, connected);
+				}
+			}
+			finally
+			{
+				session.StopServer();
 			}
 		}
 	}
