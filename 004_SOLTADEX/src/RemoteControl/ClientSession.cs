@@ -19,6 +19,7 @@ using ESBasic.Loggers;
 using System.Drawing;
 using System.IO;
 using SOLTADEX;
+using Messaging8;
 using CoursewareSync;
 using RemoteViewBridge;
 using n5VYIliBvdd8TJBmPhT;
@@ -111,7 +112,7 @@ namespace RemoteControl
                     MultimediaDeviceType type = (MultimediaDeviceType)int.Parse(msg);
                     bool isWorking = SOLTADEX.Passive.MultimediaManagerFactory.GetSingleton().DeviceIsWorking(type);
                     DeviceIsWorkingContract deviceIsWorkingContract = new DeviceIsWorkingContract(type, isWorking);
-                    messageSender.UtSLfxopPp(client, 12, deviceIsWorkingContract);
+                    messageSender.SendContract(client, 12, deviceIsWorkingContract);
                     return;
                 }
 
@@ -137,7 +138,7 @@ namespace RemoteControl
                 {
                     MultimediaDeviceType type = (MultimediaDeviceType)int.Parse(msg);
                     var guestList = SOLTADEX.Passive.MultimediaManagerFactory.GetSingleton().GetGuests(type);
-                    messageSender.HxSLcU9PIP(client, 16, JsonConvert.SerializeObject(guestList));
+                    messageSender.SendToClient(client, 16, JsonConvert.SerializeObject(guestList));
                     return;
                 }
 
@@ -146,7 +147,7 @@ namespace RemoteControl
                 {
                     string userID = msg;
                     bool isOnline = SOLTADEX.Passive.MultimediaManagerFactory.GetSingleton().IsUserOnline(userID);
-                    messageSender.HxSLcU9PIP(client, 18, isOnline.ToString());
+                    messageSender.SendToClient(client, 18, isOnline.ToString());
                     return;
                 }
 
@@ -159,7 +160,7 @@ namespace RemoteControl
                         MicrophoneInformationList = SOLTADEX.Tools.SoundDevice.GetMicrophones(),
                         SpeakerInformationList = SOLTADEX.Tools.SoundDevice.GetSpeakers()
                     };
-                    messageSender.HxSLcU9PIP(client, 71, JsonConvert.SerializeObject(deviceList));
+                    messageSender.SendToClient(client, 71, JsonConvert.SerializeObject(deviceList));
                 }
 
                 //获取摄像头支持的图片尺寸
@@ -180,7 +181,7 @@ namespace RemoteControl
                         contract.SizeList = imageSizeList;
                     }
 
-                    messageSender.HxSLcU9PIP(client, 73, JsonConvert.SerializeObject(contract));
+                    messageSender.SendToClient(client, 73, JsonConvert.SerializeObject(contract));
                 }
 
                 //摄像头开始
@@ -376,7 +377,7 @@ namespace RemoteControl
                     PageModel pageContract = new PageModel(page);
                     string newPageJsonContent = JsonConvert.SerializeObject(pageContract);
                     //退给发送者
-                    messageSender.HxSLcU9PIP(GetClientEndPoint(), messageType, newPageJsonContent);
+                    messageSender.SendToClient(GetClientEndPoint(), messageType, newPageJsonContent);
                     return;
                 }
 
@@ -387,7 +388,7 @@ namespace RemoteControl
                     string destID = msg;
                     int currentIndex = RemoteSessionEngine.GetInstance().GetWhiteBoardCurrentWork(destID).CurrentPageIndex;
                     //2.退回给发送者
-                    messageSender.HxSLcU9PIP(GetClientEndPoint(), messageType, currentIndex.ToString());
+                    messageSender.SendToClient(GetClientEndPoint(), messageType, currentIndex.ToString());
                     return;
                 }
 
@@ -398,7 +399,7 @@ namespace RemoteControl
                     string destID = msg;
                     int pageCount = GetPageCount(destID);
                     //2.退回给发送者
-                    messageSender.HxSLcU9PIP(GetClientEndPoint(), messageType, pageCount.ToString());
+                    messageSender.SendToClient(GetClientEndPoint(), messageType, pageCount.ToString());
                     return;
                 }
 
@@ -600,7 +601,7 @@ namespace RemoteControl
                 {
                     string worksID = msg;
                     AllCoursewareContract contract = GetAllCourseware(worksID);
-                    messageSender.UtSLfxopPp(GetClientEndPoint(), messageType, contract);
+                    messageSender.SendContract(GetClientEndPoint(), messageType, contract);
                     return;
                 }
 
@@ -681,7 +682,7 @@ namespace RemoteControl
 
                     AudioMessageContract contract = new AudioMessageContract { AudioMessage = msg2 };
                     logger.LogWithTime("发送语音包");
-                    messageSender.UtSLfxopPp(client, 81, contract);
+                    messageSender.SendContract(client, 81, contract);
                 }
 
                 //播放语音
@@ -748,7 +749,7 @@ namespace RemoteControl
                         SoltadexImage smallImage = SOLTADEX.GlobalUtil.UiDispatcher.Zoom(image, contract.MaxLength);
                         contract.ImageData4Base64 = SOLTADEX.GlobalUtil.UiDispatcher.ConvertImageToBase64String(smallImage);
                     }
-                    messageSender.UtSLfxopPp(client, messageType, contract);
+                    messageSender.SendContract(client, messageType, contract);
                     return;
                 }
             }
@@ -859,7 +860,7 @@ namespace RemoteControl
             }
             finally
             {
-                messageSender.UtSLfxopPp(client, 2, result);
+                messageSender.SendContract(client, 2, result);
             }
         }
 
@@ -871,13 +872,13 @@ namespace RemoteControl
 
         private void OnSpeakerVoiceNotified(List<UserDecibel> list)
         {
-            messageSender.HxSLcU9PIP(clientEndPoint, 28, JsonConvert.SerializeObject(list));
+            messageSender.SendToClient(clientEndPoint, 28, JsonConvert.SerializeObject(list));
         }
 
         private void OnMaxVoiceSpeakerNotified(string userID, int decibel)
         {
             MaxVoiceSpeakerNotifiedContract contract = new MaxVoiceSpeakerNotifiedContract { UserID = userID, Decibel = decibel };
-            messageSender.UtSLfxopPp(clientEndPoint, 27, contract);
+            messageSender.SendContract(clientEndPoint, 27, contract);
         }
 
         private void OnDeviceErrorOccurred(MultimediaDeviceType deviceType, int code, string exceptionMessage)
@@ -888,13 +889,13 @@ namespace RemoteControl
         private void OnDeviceDisconnected(string userID, MultimediaDeviceType multimediaDeviceType)
         {
             MultimediaConnectStateEventContract contract = new MultimediaConnectStateEventContract(userID, multimediaDeviceType, false);
-            messageSender.UtSLfxopPp(clientEndPoint, 5, contract);
+            messageSender.SendContract(clientEndPoint, 5, contract);
         }
 
         private void OnDeviceConnected(string userID, MultimediaDeviceType multimediaDeviceType)
         {
             MultimediaConnectStateEventContract contract = new MultimediaConnectStateEventContract(userID, multimediaDeviceType, true);
-            messageSender.UtSLfxopPp(clientEndPoint, 19, contract);
+            messageSender.SendContract(clientEndPoint, 19, contract);
         }
 
         /// <summary>
@@ -904,13 +905,13 @@ namespace RemoteControl
         private void OnConnectionRebuildSucceed(IPEndPoint endPoint)
         {
             logger.LogWithTime($"connection rebuilt, and the current endpoint - {endPoint}");
-            messageSender.HxSLcU9PIP(clientEndPoint, 7, JsonConvert.SerializeObject(endPoint.ToString()));
+            messageSender.SendToClient(clientEndPoint, 7, JsonConvert.SerializeObject(endPoint.ToString()));
         }
 
         private void OnConnectionInterrupted(IPEndPoint endPoint)
         {
             logger.LogWithTime($"connection interrupted, and the current endpoint - {endPoint}");
-            messageSender.HxSLcU9PIP(clientEndPoint, 6, JsonConvert.SerializeObject(endPoint.ToString()));
+            messageSender.SendToClient(clientEndPoint, 6, JsonConvert.SerializeObject(endPoint.ToString()));
 
             ChatGroupManager.GetInstance().ClearGroups();
 
@@ -1175,7 +1176,7 @@ namespace RemoteControl
         /// <param name="msg"></param>
         private void SendToWeb(int messageType, string msg)
         {
-            messageSender.HxSLcU9PIP(GetClientEndPoint(), messageType, msg);
+            messageSender.SendToClient(GetClientEndPoint(), messageType, msg);
         }
 
         /// <summary>
@@ -1812,7 +1813,7 @@ namespace RemoteControl
                 valueAsString = string.Empty;
             }
             CustomMessageContract contract = new CustomMessageContract(userID, msgType, valueAsString, tag);
-            messageSender.UtSLfxopPp(clientEndPoint, 10, contract);
+            messageSender.SendContract(clientEndPoint, 10, contract);
         }
         #endregion
 

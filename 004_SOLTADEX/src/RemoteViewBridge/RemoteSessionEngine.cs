@@ -16,6 +16,7 @@ using ESBasic.ObjectManagement.Objects;
 using ESBasic;
 using ESBasic.Loggers;
 using Newtonsoft.Json;
+using Messaging8;
 
 namespace RemoteViewBridge
 {
@@ -169,7 +170,7 @@ namespace RemoteViewBridge
                 NewFrameReceivedContract contract = new NewFrameReceivedContract();
                 contract.OwnerID = newFrameReceived.MvjyXwU1IC();
                 contract.Base64 = base64;
-                this.messageSender.UtSLfxopPp(this.watchEndPoint, newFrameReceived.MessageType, contract);
+                this.messageSender.SendContract(this.watchEndPoint, newFrameReceived.MessageType, contract);
                 SOLTADEX.GlobalUtil.UiDispatcher.DiposeImage(image);
                 this.PendingFrame = null;
             }
@@ -277,19 +278,19 @@ namespace RemoteViewBridge
         private void SendAutoReconnectStart(string ownerID, MultimediaDeviceType desType)
         {
             ConnectorAutoReconnectStartContract contract = new ConnectorAutoReconnectStartContract(ownerID, desType);
-            this.messageSender.UtSLfxopPp(this.watchEndPoint, 100, contract);
+            this.messageSender.SendContract(this.watchEndPoint, 100, contract);
         }
 
         private void SendAutoReconnectFailed(string ownerID, MultimediaDeviceType desType, ConnectResult res)
         {
             ConnectorAutoReconnectFailedContract contract = new ConnectorAutoReconnectFailedContract(ownerID, desType, res);
-            this.messageSender.UtSLfxopPp(this.watchEndPoint, 101, contract);
+            this.messageSender.SendContract(this.watchEndPoint, 101, contract);
         }
 
         public void SendAutoReconnectSucceed(string ownerID, MultimediaDeviceType desType)
         {
             ConnectorAutoReconnectSucceedContract contract = new ConnectorAutoReconnectSucceedContract(ownerID, desType);
-            this.messageSender.UtSLfxopPp(this.watchEndPoint, 102, contract);
+            this.messageSender.SendContract(this.watchEndPoint, 102, contract);
         }
 
         // 摄像头相关操作
@@ -439,7 +440,7 @@ namespace RemoteViewBridge
             contract.OwnerID = ownerID;
             contract.Base64 = Convert.ToBase64String(data);
             contract.IsIFrame = isI;
-            this.messageSender.UtSLfxopPp(this.watchEndPoint, 33,
+            this.messageSender.SendContract(this.watchEndPoint, 33,
                 contract);
         }
 
@@ -484,7 +485,7 @@ namespace RemoteViewBridge
         private void CameraConnector_Disconnected(string ownerID, ConnectorDisconnectedType cause)
         {
             ConnectorDisconnectEventContract contract = new ConnectorDisconnectEventContract(ownerID, SOLTADEX.MultimediaDeviceType.Camera, cause);
-            this.messageSender.UtSLfxopPp(this.watchEndPoint, 37, contract);
+            this.messageSender.SendContract(this.watchEndPoint, 37, contract);
 
             DynamicCameraConnector connector = this.cameraConnectorManager.Get(ownerID);
             if (connector != null)
@@ -511,7 +512,7 @@ namespace RemoteViewBridge
                 res.ResultCode = (int)connectResult;
                 res.FailCause = EnumDescription.GetFieldText(connectResult);
                 res.OwnerID = ownerID;
-                this.messageSender.UtSLfxopPp(this.watchEndPoint, 31, res);
+                this.messageSender.SendContract(this.watchEndPoint, 31, res);
 
                 if (connectResult != SOLTADEX.Passive.ConnectResult.SUCCESS)
                 {
@@ -522,10 +523,10 @@ namespace RemoteViewBridge
                     DynamicCameraConnector connector = this.cameraConnectorManager.Get(ownerID);
 
                     SizeChangedContract sizeContract = new SizeChangedContract(ownerID, connector.VideoSize, 1);
-                    this.messageSender.UtSLfxopPp(this.watchEndPoint, 35, sizeContract);
+                    this.messageSender.SendContract(this.watchEndPoint, 35, sizeContract);
 
                     OwnerOutputChangedContract ownerOutputContract = new OwnerOutputChangedContract(ownerID, connector.OwnerOutput);
-                    this.messageSender.UtSLfxopPp(this.watchEndPoint, 36, ownerOutputContract);
+                    this.messageSender.SendContract(this.watchEndPoint, 36, ownerOutputContract);
 
                 }
             }
@@ -538,14 +539,14 @@ namespace RemoteViewBridge
         private void CameraConnector_OwnerVideoSizeChanged(string ownerID, Size newSize)
         {
             SizeChangedContract sizeContract = new SizeChangedContract(ownerID, newSize, 1);
-            this.messageSender.UtSLfxopPp(this.watchEndPoint, 35, sizeContract);
+            this.messageSender.SendContract(this.watchEndPoint, 35, sizeContract);
         }
 
         private void CameraConnector_OwnerOutputChanged(string ownerID)
         {
             DynamicCameraConnector connector = this.cameraConnectorManager.Get(ownerID);
             OwnerOutputChangedContract ownerOutputContract = new OwnerOutputChangedContract(ownerID, connector.OwnerOutput);
-            this.messageSender.UtSLfxopPp(this.watchEndPoint, 36, ownerOutputContract);
+            this.messageSender.SendContract(this.watchEndPoint, 36, ownerOutputContract);
         }
 
         //Check whether the user's Microphone is connected.
@@ -602,7 +603,7 @@ namespace RemoteViewBridge
         private void MicrophoneConnector_Disconnected(string ownerID, ConnectorDisconnectedType cause)
         {
             ConnectorDisconnectEventContract contract = new ConnectorDisconnectEventContract(ownerID, SOLTADEX.MultimediaDeviceType.Microphone, cause);
-            this.messageSender.UtSLfxopPp(this.watchEndPoint, 25, contract);
+            this.messageSender.SendContract(this.watchEndPoint, 25, contract);
 
             MicrophoneConnector connector = this.microphoneConnectorManager.Get(ownerID);
             if (connector != null)
@@ -622,7 +623,7 @@ namespace RemoteViewBridge
                 res.ResultCode = (int)connectResult;
                 res.FailCause = EnumDescription.GetFieldText(connectResult);
                 res.OwnerID = ownerID;
-                this.messageSender.UtSLfxopPp(this.watchEndPoint, 21, res);
+                this.messageSender.SendContract(this.watchEndPoint, 21, res);
 
                 if (connectResult != SOLTADEX.Passive.ConnectResult.SUCCESS)
                 {
@@ -632,7 +633,7 @@ namespace RemoteViewBridge
                 {
                     MicrophoneConnector connector = this.microphoneConnectorManager.Get(ownerID);
                     OwnerOutputChangedContract ownerOutputContract = new OwnerOutputChangedContract(ownerID, connector.OwnerOutput);
-                    this.messageSender.UtSLfxopPp(this.watchEndPoint, 24, ownerOutputContract);
+                    this.messageSender.SendContract(this.watchEndPoint, 24, ownerOutputContract);
                 }
             }
             catch (Exception ex)
@@ -645,7 +646,7 @@ namespace RemoteViewBridge
         {
             MicrophoneConnector connector = this.microphoneConnectorManager.Get(ownerID);
             OwnerOutputChangedContract ownerOutputContract = new OwnerOutputChangedContract(ownerID, connector.OwnerOutput);
-            this.messageSender.UtSLfxopPp(this.watchEndPoint, 24, ownerOutputContract);
+            this.messageSender.SendContract(this.watchEndPoint, 24, ownerOutputContract);
         }
 
         private void MicrophoneConnector_AudioDataReceived(string ownerID, byte[] data)
@@ -794,7 +795,7 @@ namespace RemoteViewBridge
         {
             DynamicDesktopConnector connector = this.desktopConnectorManager.Get(ownerID);
             OwnerOutputChangedContract ownerOutputContract = new OwnerOutputChangedContract(ownerID, connector.OwnerOutput);
-            this.messageSender.UtSLfxopPp(this.watchEndPoint, 46, ownerOutputContract);
+            this.messageSender.SendContract(this.watchEndPoint, 46, ownerOutputContract);
         }
 
         private void DesktopConnector_NewFrameEncodedReceived(string ownerID, byte[] data)
@@ -808,7 +809,7 @@ namespace RemoteViewBridge
             contract.OwnerID = ownerID;
             contract.Base64 = Convert.ToBase64String(data);
             contract.IsIFrame = isI;
-            this.messageSender.UtSLfxopPp(this.watchEndPoint, 43,
+            this.messageSender.SendContract(this.watchEndPoint, 43,
                 contract);
         }
 
@@ -852,7 +853,7 @@ namespace RemoteViewBridge
         private void DesktopConnector_Disconnected(string ownerID, ConnectorDisconnectedType cause)
         {
             ConnectorDisconnectEventContract contract = new ConnectorDisconnectEventContract(ownerID, SOLTADEX.MultimediaDeviceType.Desktop, cause);
-            this.messageSender.UtSLfxopPp(this.watchEndPoint, 47, contract);
+            this.messageSender.SendContract(this.watchEndPoint, 47, contract);
 
             DynamicDesktopConnector connector = this.desktopConnectorManager.Get(ownerID);
             if (connector != null)
@@ -876,7 +877,7 @@ namespace RemoteViewBridge
                 result.ResultCode = (int)connectResult;
                 result.FailCause = EnumDescription.GetFieldText(connectResult);
                 result.OwnerID = ownerID;
-                this.messageSender.UtSLfxopPp(this.watchEndPoint, 41, result);
+                this.messageSender.SendContract(this.watchEndPoint, 41, result);
 
                 if (connectResult != SOLTADEX.Passive.ConnectResult.SUCCESS)
                 {
@@ -886,10 +887,10 @@ namespace RemoteViewBridge
                 {
                     DynamicDesktopConnector connector = this.desktopConnectorManager.Get(ownerID);
                     SizeChangedContract sizeContract = new SizeChangedContract(ownerID, connector.VideoSize, connector.OwnerDesktopCount);
-                    this.messageSender.UtSLfxopPp(this.watchEndPoint, 45, sizeContract);
+                    this.messageSender.SendContract(this.watchEndPoint, 45, sizeContract);
 
                     OwnerOutputChangedContract ownerOutputContract = new OwnerOutputChangedContract(ownerID, connector.OwnerOutput);
-                    this.messageSender.UtSLfxopPp(this.watchEndPoint, 46, ownerOutputContract);
+                    this.messageSender.SendContract(this.watchEndPoint, 46, ownerOutputContract);
                 }
             }
             catch (Exception ex)
@@ -952,7 +953,7 @@ namespace RemoteViewBridge
                     contract.DestID = ownerID;
                     contract.View = view;
                     string jsonStr = JsonConvert.SerializeObject(contract);
-                    this.messageSender.HxSLcU9PIP(this.watchEndPoint, 124, jsonStr);
+                    this.messageSender.SendToClient(this.watchEndPoint, 124, jsonStr);
                 }
             }
         }
@@ -967,12 +968,12 @@ namespace RemoteViewBridge
             contract.PageID = pageID;
             contract.ViewID = viewID;
             string jsonStr = JsonConvert.SerializeObject(contract);
-            this.messageSender.HxSLcU9PIP(this.watchEndPoint, 125, jsonStr);
+            this.messageSender.SendToClient(this.watchEndPoint, 125, jsonStr);
         }
 
         private void WhiteBoardConnector_NeedRefreshPage4Web(string ownerID)
         {//모델이 변경되어서 새로 로딩해야되는경우
-            this.messageSender.HxSLcU9PIP(this.watchEndPoint, 142, ownerID);
+            this.messageSender.SendToClient(this.watchEndPoint, 142, ownerID);
             this.messageSender.QbmL3xnDGe().LogWithTime(string.Format("送达消息[MessageType:{0}] [WatchAddr:{1}]", 142, this.watchEndPoint));
         }
 
@@ -995,7 +996,7 @@ namespace RemoteViewBridge
         private void WhiteBoardConnector_Disconnected(string ownerID, ConnectorDisconnectedType cause)
         {
             ConnectorDisconnectEventContract contract = new ConnectorDisconnectEventContract(ownerID, SOLTADEX.MultimediaDeviceType.WhiteBoard, cause);
-            this.messageSender.UtSLfxopPp(this.watchEndPoint, 64, contract);
+            this.messageSender.SendContract(this.watchEndPoint, 64, contract);
 
             DynamicWhiteBoardConnector connector = this.whiteBoardConnectorManager.Get(ownerID);
             if (connector != null)
@@ -1023,7 +1024,7 @@ namespace RemoteViewBridge
                 res.ResultCode = (int)connectResult;
                 res.FailCause = EnumDescription.GetFieldText(connectResult);
                 res.OwnerID = ownerID;
-                this.messageSender.UtSLfxopPp(this.watchEndPoint, 61, res);
+                this.messageSender.SendContract(this.watchEndPoint, 61, res);
 
                 if (connectResult != SOLTADEX.Passive.ConnectResult.SUCCESS)
                 {
@@ -1040,7 +1041,7 @@ namespace RemoteViewBridge
                     connectorPlus.NeedRefreshPage4Web += this.WhiteBoardConnector_NeedRefreshPage4Web;
 
                     SizeChangedContract sizeContract = new SizeChangedContract(ownerID, connector.PageSize, 1);
-                    this.messageSender.UtSLfxopPp(this.watchEndPoint, 65, sizeContract);
+                    this.messageSender.SendContract(this.watchEndPoint, 65, sizeContract);
                 }
             }
             catch (Exception ex)
