@@ -96,20 +96,24 @@ namespace Transport3
         {
             if (!this.isWebSocket.HasValue)
             {
-                if (this.count < 4)
+                int known = Math.Min(this.count, 4);
+                if (System.Text.Encoding.ASCII.GetString(this.buffer, 0, known) != "GET ".Substring(0, known))
+                {
+                    this.isWebSocket = false;
+                }
+                else if (this.count < 4)
                 {
                     return null;
                 }
-                this.isWebSocket = System.Text.Encoding.ASCII.GetString(this.buffer, 0, 4) == "GET ";
-                if (this.isWebSocket.Value)
+                else
                 {
                     string request = System.Text.Encoding.ASCII.GetString(this.buffer, 0, this.count);
                     int end = request.IndexOf("\r\n\r\n", StringComparison.Ordinal);
                     if (end < 0)
                     {
-                        this.isWebSocket = null;
                         return null;
                     }
+                    this.isWebSocket = true;
                     byte[] reply = System.Text.Encoding.ASCII.GetBytes(new ReportBuilder(request.Substring(0, end + 4)).BuildSummary());
                     this.stream.Write(reply, 0, reply.Length);
                     this.Discard(end + 4);
