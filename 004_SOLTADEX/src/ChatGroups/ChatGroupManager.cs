@@ -6,7 +6,7 @@ using SOLTADEX.Contracts;
 using SOLTADEX.Passive;
 using SOLTADEX.Passive.MultiChat;
 using SOLTADEX.Service4Web;
-using Messaging;
+using Messaging8;
 namespace ChatGroups
 {
 	class ChatGroupManager
@@ -72,7 +72,7 @@ namespace ChatGroups
 				OtherMemberIDs = list
 			};
 			// The server is sent the current members on every join, including a repeated one.
-			messageSender.Send(serverEndPoint, 107, contract);
+			messageSender.SendContract(serverEndPoint, 107, contract);
 		}
 
 		public  void ExitChatGroup(string chatGroupID, ChatType ctType)
@@ -89,7 +89,7 @@ namespace ChatGroups
 			contract.GroupID = chatGroupID;
 			contract.IsJoin = false;
 			// Exits are reported as message 106 and joins as 105, with IsJoin matching.
-			messageSender.Send(serverEndPoint, 106, contract);
+			messageSender.SendContract(serverEndPoint, 106, contract);
 		}
 
 		private void OnSomeoneJoin(string chatGroupID, SOLTADEX.Passive.MultiChat.IChatUnit memUnit)
@@ -99,7 +99,7 @@ namespace ChatGroups
 			contract.MemberID = memUnit.MemberID;
 			contract.GroupID = chatGroupID;
 			contract.IsJoin = true;
-			messageSender.Send(serverEndPoint, 105, contract);
+			messageSender.SendContract(serverEndPoint, 105, contract);
 		}
 	}
 }

@@ -168,7 +168,7 @@ namespace MultimediaBridge
                     // Remote sessions and chat groups are released first, then the shared manager
                     // is disposed.
                     RemoteViewBridge.RemoteSessionEngine.GetInstance().DisconnectAll();
-                    xYZkWniEqnfT9EKCGRt.ChatGroupManager.GetInstance().ClearGroups();
+                    ChatGroups.ChatGroupManager.GetInstance().ClearGroups();
                     multimediaManager.Dispose();
                 }
             }

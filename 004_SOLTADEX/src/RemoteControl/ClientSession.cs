@@ -24,7 +24,7 @@ using CoursewareSync;
 using RemoteViewBridge;
 using n5VYIliBvdd8TJBmPhT;
 using HCSVKoievTJCexOb3oC;
-using xYZkWniEqnfT9EKCGRt;
+using ChatGroups;
 using UH0yoAiSB266nu9DMIn;
 
 namespace RemoteControl
@@ -79,7 +79,7 @@ namespace RemoteControl
                 //发送给OMCS的请求。  
                 if (messageType >= 1000)
                 {
-                    userSessionHandler.gF7GPzAAbNM(messageType, msg);
+                    userSessionHandler.RaiseJsMessageReceived(messageType, msg);
                     return;
                 }
 
@@ -849,7 +849,7 @@ namespace RemoteControl
 
                 clientEndPoint = client;
                 currentUserID = contract.UserID;
-                userSessionHandler.vpbGiG8blp8(currentUserID);
+                userSessionHandler.RaiseServerLoggedIn(currentUserID);
                 logger.LogWithTime("IP地址：" + client);
             }
             catch (Exception e)
@@ -867,7 +867,7 @@ namespace RemoteControl
         #region OMCS事件处理
         private void OnManagerDisposed()
         {
-            userSessionHandler.dA8GiCApXGy(currentUserID);
+            userSessionHandler.RaiseServerLoggedOut(currentUserID);
         }
 
         private void OnSpeakerVoiceNotified(List<UserDecibel> list)
