@@ -20,6 +20,7 @@ namespace FileTransfer4
 	{
 		private IAgileLogger logger = new EmptyAgileLogger();
 		private IChannelHandler sender;
+		private ChannelManager peerNetwork;
 		private MessageCodec options;
 		private int transferPriority;
 		private ChunkFactory pathResolver;
@@ -27,6 +28,7 @@ namespace FileTransfer4
 		private string currentUserID;
 		private int packageDataType;
 		private IObjectManager<string, FileTransferTask> outgoingTasks = new ObjectManager<string, FileTransferTask>();
+		private List<FileTransferTask> pendingTasks = new List<FileTransferTask>();
 
 		public void SetLogger(IAgileLogger value)
 		{
@@ -36,6 +38,15 @@ namespace FileTransfer4
 		public void SetSender(IChannelHandler value)
 		{
 			this.sender = value;
+		}
+
+		/// <summary>
+		/// A client's channel: packages go to the user over a P2P channel when there is one, else
+		/// through the server, which relays them.
+		/// </summary>
+		public void SetPeerNetwork(ChannelManager value)
+		{
+			this.peerNetwork = value;
 		}
 
 		public void SetOptions(MessageCodec value)
@@ -123,7 +134,14 @@ namespace FileTransfer4
 					package.Data = buffer.AsSpan(0, read).ToArray();
 					package.PackageType = PackageType.FileTransferingPackage;
 					Message message = this.options.CreateMessage<FilePackage>(this.currentUserID, this.packageDataType, package, task.GetDestUserId());
-					this.sender.SendMessage(false, message, task.GetDestUserId(), ActionTypeOnChannelIsBusy.Continue);
+					if (this.peerNetwork != null)
+					{
+						this.peerNetwork.SendToPeer(message, Messages3.MessageKind.Undefined, false, task.GetDestUserId(), ActionTypeOnChannelIsBusy.Continue);
+					}
+					else
+					{
+						this.sender.SendMessage(false, message, task.GetDestUserId(), ActionTypeOnChannelIsBusy.Continue);
+					}
 				}
 			}
 			catch (ObjectDisposedException)
@@ -178,12 +196,50 @@ namespace FileTransfer4
 			{
 				if (task.GetDestUserId() == userID)
 				{
-					this.outgoingTasks.Remove(task.GetSourcePath());
-					if (task.GetDataStream() != null)
+					this.EndTask(task.GetSourcePath());
+				}
+			}
+		}
+
+		/// <summary>
+		/// The P2P channel to the user closed: its outgoing tasks end as they do when it goes offline.
+		/// </summary>
+		public void CancelTasksForChannelClosed(string userID)
+		{
+			this.DisruptDestOffline(userID);
+		}
+
+		/// <summary>
+		/// This side lost its connection: every outgoing task ends; with resuming on (the paused
+		/// flag is what the client sets from its resume option) each is kept for TakePendingTasks, so
+		/// it can be offered again after the next logon and the receiver resumes it.
+		/// </summary>
+		public void CancelAllTasks()
+		{
+			foreach (FileTransferTask task in new List<FileTransferTask>(this.outgoingTasks.GetAll()))
+			{
+				this.EndTask(task.GetSourcePath());
+				if (this.paused)
+				{
+					task.SetIsRunning(false);
+					lock (this.pendingTasks)
 					{
-						task.GetDataStream().Close();
+						this.pendingTasks.Add(task);
 					}
 				}
+			}
+		}
+
+		/// <summary>
+		/// The tasks kept by CancelAllTasks; each is returned once.
+		/// </summary>
+		public List<FileTransferTask> TakePendingTasks()
+		{
+			lock (this.pendingTasks)
+			{
+				List<FileTransferTask> tasks = new List<FileTransferTask>(this.pendingTasks);
+				this.pendingTasks.Clear();
+				return tasks;
 			}
 		}
 	}

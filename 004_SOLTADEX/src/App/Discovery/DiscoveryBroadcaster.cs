@@ -24,6 +24,7 @@ namespace App.Discovery
 		private FileTransferCore.FileTransferManager coreTransferManager;
 		private MessageCodec serializer;
 		private IChannelHandler messageChannel;
+		private ChannelManager channel;
 		private string currentUserID;
 
 		public event FileSendCallback FileRequestReceived;
@@ -37,6 +38,13 @@ namespace App.Discovery
 		public DiscoveryBroadcaster(int socketPort)
 		{
 			this.socketPort = socketPort;
+		}
+
+		/// <summary>
+		/// The client's file controller, which has no listening port.
+		/// </summary>
+		public DiscoveryBroadcaster()
+		{
 		}
 
 		public void SetPort(int value)
@@ -75,6 +83,25 @@ namespace App.Discovery
 		}
 
 		/// <summary>
+		/// A client's channel: its messages go to a user over a P2P channel when there is one, else
+		/// through the server, which relays them.
+		/// </summary>
+		public void Channel(ChannelManager value)
+		{
+			this.channel = value;
+		}
+
+		private void Send(Message message, string destUserID)
+		{
+			if (this.channel != null)
+			{
+				this.channel.SendToPeer(message, Messages3.MessageKind.Undefined, false, destUserID, ActionTypeOnChannelIsBusy.Continue);
+				return;
+			}
+			this.messageChannel.SendMessage(false, message, destUserID, ActionTypeOnChannelIsBusy.Continue);
+		}
+
+		/// <summary>
 		/// ChatClient passes the server's own user ID here (the token the server's messages carry
 		/// as their sender), the same value FileTransfer4.FileTransferManager.Initialize gets.
 		/// </summary>
@@ -90,7 +117,8 @@ namespace App.Discovery
 
 		/// <summary>
 		/// An offered task unknown to the receiving manager is ignored; otherwise it is received into
-		/// savePath, resuming from its cached partial file when there is one.
+		/// savePath, resuming from its cached partial file when there is one, and the offering user
+		/// is told to send from the bytes already held.
 		/// </summary>
 		public void BeginReceiveFile(string projectID, string savePath)
 		{
@@ -100,7 +128,13 @@ namespace App.Discovery
 				return;
 			}
 			task.SetFileFullPath(savePath);
-			this.coreTransferManager.HandleTransferRequest(task, this.coreTransferManager.CreateStatus(task), true);
+			CacheFileItem cacheItem = this.coreTransferManager.CreateStatus(task);
+			RejectOrAcceptFileContract answer = new RejectOrAcceptFileContract();
+			answer.ProjectID = projectID;
+			answer.Agree = true;
+			answer.ReceivedCount = cacheItem == null ? 0 : cacheItem.GetBytesDownloaded();
+			this.coreTransferManager.HandleTransferRequest(task, cacheItem, true);
+			this.Send(this.serializer.CreateMessage<RejectOrAcceptFileContract>(this.currentUserID, this.fileMessageTypes.RejectOrAcceptFile, answer, task.GetFallbackUserId()), task.GetFallbackUserId());
 		}
 
 		/// <summary>
@@ -111,7 +145,30 @@ namespace App.Discovery
 		{
 			projectID = Guid.NewGuid().ToString();
 			FileInfo file = new FileInfo(filePath);
-			this.transferManager.AddTask(new FileTransferTask(projectID, false, filePath, file.LastWriteTime, destUserID, this.currentUserID, (ulong)file.Length, true, comment));
+			FileTransferTask task = new FileTransferTask(projectID, false, filePath, file.LastWriteTime, destUserID, this.currentUserID, (ulong)file.Length, true, comment);
+			this.transferManager.AddTask(task);
+			this.Offer(task, comment);
+		}
+
+		/// <summary>
+		/// The outgoing tasks kept when the connection was lost are offered again under their own
+		/// IDs, so each receiver resumes from what it already holds.
+		/// </summary>
+		public void SendPendingFiles()
+		{
+			foreach (FileTransferTask task in this.transferManager.TakePendingTasks())
+			{
+				this.transferManager.AddTask(task);
+				this.Offer(task, null);
+			}
+		}
+
+		private void Offer(FileTransferTask task, string comment)
+		{
+			string projectID = task.GetSourcePath();
+			string filePath = task.GetLocalFilePath();
+			string destUserID = task.GetDestUserId();
+			FileInfo file = new FileInfo(filePath);
 			BeginSendFileContract offer = new BeginSendFileContract();
 			offer.ProjectID = projectID;
 			offer.IsFolder = false;
@@ -120,7 +177,7 @@ namespace App.Discovery
 			offer.TotalSize = (ulong)file.Length;
 			offer.Comment = comment;
 			Message message = this.serializer.CreateMessage<BeginSendFileContract>(this.currentUserID, this.fileMessageTypes.BeginSendFile, offer, destUserID);
-			this.messageChannel.SendMessage(false, message, destUserID, ActionTypeOnChannelIsBusy.Continue);
+			this.Send(message, destUserID);
 		}
 
 		public void RaiseFileRequestReceived(string projectID, string senderID, string fileName, ulong totalSize, CacheFileItem resumedItem, string comment)
