@@ -136,7 +136,7 @@ namespace FileTransfer4
 					Message message = this.options.CreateMessage<FilePackage>(this.currentUserID, this.packageDataType, package, task.GetDestUserId());
 					if (this.peerNetwork != null)
 					{
-						this.peerNetwork.SendToPeer(message, Messages3.MessageKind.Undefined, false, task.GetDestUserId(), ActionTypeOnChannelIsBusy.Continue);
+						this.peerNetwork.Send(message, false, ActionTypeOnChannelIsBusy.Continue);
 					}
 					else
 					{

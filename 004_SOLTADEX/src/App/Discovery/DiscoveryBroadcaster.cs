@@ -67,9 +67,21 @@ namespace App.Discovery
 			this.fileMessageTypes = value;
 		}
 
+		/// <summary>
+		/// A file received in full is reported to the user who offered it, which ends its task there.
+		/// </summary>
 		public void SetCoreTransferManager(FileTransferCore.FileTransferManager value)
 		{
 			this.coreTransferManager = value;
+			this.coreTransferManager.FileTransCompleted += new ESBasic.CbGeneric<ServerInfo.FileTransferInfo>(this.OnFileReceived);
+		}
+
+		private void OnFileReceived(ServerInfo.FileTransferInfo info)
+		{
+			FileTransferTask task = (FileTransferTask)info;
+			SingleFileNotifyContract notice = new SingleFileNotifyContract();
+			notice.ProjectID = task.GetSourcePath();
+			this.Send(this.serializer.CreateMessage<SingleFileNotifyContract>(this.currentUserID, this.fileMessageTypes.SingleFileRevFinishedNotify, notice, task.GetFallbackUserId()), task.GetFallbackUserId());
 		}
 
 		public void SetSerializer(MessageCodec value)
@@ -95,7 +107,7 @@ namespace App.Discovery
 		{
 			if (this.channel != null)
 			{
-				this.channel.SendToPeer(message, Messages3.MessageKind.Undefined, false, destUserID, ActionTypeOnChannelIsBusy.Continue);
+				this.channel.Send(message, false, ActionTypeOnChannelIsBusy.Continue);
 				return;
 			}
 			this.messageChannel.SendMessage(false, message, destUserID, ActionTypeOnChannelIsBusy.Continue);
