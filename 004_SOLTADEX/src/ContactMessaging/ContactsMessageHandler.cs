@@ -7,15 +7,15 @@ namespace ContactMessaging
 	/// Each setter must be called before CanProcess or ProcessMessage, since both dereference the
 	/// fields unchecked.
 	/// </summary>
-	internal class ContactsMessageHandler : Processing.IServerHandler
+	internal class ContactsMessageHandler : SOLTADEX.Communication.Basic.IMessageHandler
 	{
-		private djbaNiEWESP4jExwXwa.BlobFragmentAssembler blobFragmentAssembler;
+		private SOLTADEX.Communication.Plus.Application.BlobAssembler blobFragmentAssembler = new SOLTADEX.Communication.Plus.Application.BlobAssembler();
 
 		private SOLTADEX.Communication.Plus.Application.Contacts.ContactsMessageTypeRoom contactsMessageTypes;
 
 		private SOLTADEX.Communication.Basic.MessageCodec contractExtractor;
 
-		private HLgR5aKCRKlf9S82mBF.ContactsClient eventSink;
+		private ContactsClients.ContactsClient eventSink;
 
 		public void SetContactsMessageTypes(SOLTADEX.Communication.Plus.Application.Contacts.ContactsMessageTypeRoom a)
 		{
@@ -27,7 +27,7 @@ namespace ContactMessaging
 			contractExtractor = a;
 		}
 
-		public void SetEventSink(HLgR5aKCRKlf9S82mBF.ContactsClient a)
+		public void SetEventSink(ContactsClients.ContactsClient a)
 		{
 			eventSink = a;
 		}
@@ -69,17 +69,17 @@ namespace ContactMessaging
 			{
 				// The sink receives null for an empty or rooted sender, but the assembler below
 				// still gets the raw header ID.
-				string sourceUserID = TextUtilities.PathResolver.IsEmptyOrRooted(a.Header.UserID) ? null : a.Header.UserID;
+				string sourceUserID = Naming.PathUtil.IsEmptyOrStartsWithSeparator(a.Header.UserID) ? null : a.Header.UserID;
 				string destUserID = a.Header.DestUserID;
 				SOLTADEX.Communication.Plus.Application.BlobFragmentContract blobFragmentContract = contractExtractor.ParseBody<SOLTADEX.Communication.Plus.Application.BlobFragmentContract>(a);
-				KFW5LsESMVW70DwSYJG.BlobFragmentResult blobFragmentResult = blobFragmentAssembler.GkcDFK9S1O(a.Header.UserID, a.Header.DestUserID, blobFragmentContract);
+				Messaging8.Envelope blobFragmentResult = blobFragmentAssembler.AddFragment(a.Header.UserID, a.Header.DestUserID, blobFragmentContract);
 				// On a null result nothing is raised for this fragment.
 				if (blobFragmentResult != null)
 				{
-					SOLTADEX.Communication.Plus.Application.BlobAndTagContract blobAndTagContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Communication.Plus.Application.BlobAndTagContract>(blobFragmentResult.Rb4SkguNI7(), 0);
+					SOLTADEX.Communication.Plus.Application.BlobAndTagContract blobAndTagContract = PropertySerialization.Serializer.GetInstance().Deserialize<SOLTADEX.Communication.Plus.Application.BlobAndTagContract>(blobFragmentResult.GetPayload(), 0);
 					// The destination user ID fills the group ID argument, unlike the server
 					// broadcast branch.
-					eventSink.RaiseBroadcastReceived(sourceUserID, destUserID, blobFragmentResult.WydS75VnIt(), blobAndTagContract.Message, blobAndTagContract.Tag);
+					eventSink.RaiseBroadcastReceived(sourceUserID, destUserID, blobFragmentResult.GetRetryCount(), blobAndTagContract.Message, blobAndTagContract.Tag);
 				}
 				return null;
 			}

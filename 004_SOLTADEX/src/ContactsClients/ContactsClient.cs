@@ -31,12 +31,12 @@ namespace ContactsClients
         /// <summary>
         /// 异步等待器
         /// </summary>
-        private Channels.Channel syncWaitor;
+        private ChannelManager syncWaitor;
 
         /// <summary>
         /// 连接事件源
         /// </summary>
-        private Transport.ISendable connectionEvents;
+        private ClientSocket connectionEvents;
 
         /// <summary>
         /// Blob分片广播的标记计数
@@ -56,17 +56,17 @@ namespace ContactsClients
             this.contactsMessageTypeRoom = room;
         }
 
-        public void SetMessageCodec(MessageCodec codec)
+        public void SetCodec(MessageCodec codec)
         {
             this.clientProxy = codec;
         }
 
-        public void SetChannelSession(Channels.Channel channel)
+        public void SetChannelSession(ChannelManager channel)
         {
             this.syncWaitor = channel;
         }
 
-        public void SetConnectionEvents(Transport.ISendable sendable)
+        public void SetConnectionEvents(ClientSocket sendable)
         {
             this.connectionEvents = sendable;
         }
@@ -173,9 +173,9 @@ namespace ContactsClients
         /// </summary>
         private List<string> GetOnlineUserListByContractName(string contractName, bool getAll)
         {
-            ReqContactsContract reqContract = new ReqContactsContract(getAll, contractName);
+            ReqContactsContract reqContract = new ReqContactsContract(!getAll, contractName);
             Message rm = this.clientProxy.CreateMessage<ReqContactsContract>(this.myKey, this.contactsMessageTypeRoom.GetContracts, reqContract);
-            Message returnMessage = this.syncWaitor.eeZGVwQK0Me(rm, this.contactsMessageTypeRoom.GetContracts);
+            Message returnMessage = this.syncWaitor.SendAndAwaitReply(rm, this.contactsMessageTypeRoom.GetContracts);
             ResContactsContract resContract = this.clientProxy.ParseBody<ResContactsContract>(returnMessage);
             return resContract.UserList;
 
@@ -191,9 +191,9 @@ namespace ContactsClients
         {
             string user2;
             // 澄清渠道名称
-            user2 = TextUtilities.PathResolver.PrefixWithSeparator(user);
+            user2 = Naming.PathUtil.PrependSeparator(user);
             Message ret = this.clientProxy.CreateMessage<GroupContract>(this.myKey, this.contactsMessageTypeRoom.GetGroupMembers, new GroupContract(user), user2);
-            Message returnMessage = this.syncWaitor.eeZGVwQK0Me(ret, this.contactsMessageTypeRoom.GetGroupMembers);
+            Message returnMessage = this.syncWaitor.SendAndAwaitReply(ret, this.contactsMessageTypeRoom.GetGroupMembers);
             Groupmates g = this.clientProxy.ParseBody<GroupmatesContract>(returnMessage);
             return g;
 
@@ -207,9 +207,9 @@ namespace ContactsClients
             BroadcastContract bc = new BroadcastContract(channel, blobDataID, blob, multicastId, actionType);
             string realChannel;
             // 澄清渠道名称
-            realChannel = TextUtilities.PathResolver.PrefixWithSeparator(channel);
+            realChannel = Naming.PathUtil.PrependSeparator(channel);
             Message ret = this.clientProxy.CreateMessage<BroadcastContract>(this.myKey, this.contactsMessageTypeRoom.BroadcastByServer, bc, realChannel);
-            this.syncWaitor.mT0Go2njhuT(ret, true, actionType);
+            this.syncWaitor.SendP2P(ret, true, actionType);
         }
 
         /// <summary>
@@ -245,7 +245,7 @@ namespace ContactsClients
 
             string realChannel;
             // 澄清渠道名称
-            realChannel = TextUtilities.PathResolver.PrefixWithSeparator(channel);
+            realChannel = Naming.PathUtil.PrependSeparator(channel);
 
             int i;
             // An empty blobBytes gives count 0, so no fragment is sent.
@@ -276,7 +276,7 @@ namespace ContactsClients
                 BlobFragmentContract bfc = new BlobFragmentContract(tagID, blobDataID, i, frag, (i == count - 1)); //多分片中的每一份数据
 
                 Message ret = this.clientProxy.CreateMessage<BlobFragmentContract>(this.myKey, this.contactsMessageTypeRoom.BroadcastBlob, bfc, realChannel);
-                bool b = this.syncWaitor.mT0Go2njhuT(ret, false, ActionTypeOnChannelIsBusy.Continue);
+                bool b = this.syncWaitor.SendP2P(ret, false, ActionTypeOnChannelIsBusy.Continue);
                 // A false result aborts the remaining fragments with an exception, and fragments
                 // already sent are not recalled.
                 if (!b)
