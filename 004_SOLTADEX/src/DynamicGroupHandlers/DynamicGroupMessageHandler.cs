@@ -7,7 +7,7 @@ using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
 
 namespace DynamicGroupHandlers
 {
-    class DynamicGroupMessageHandler:Processing.IServerHandler
+    class DynamicGroupMessageHandler:SOLTADEX.Communication.Basic.IMessageHandler
     {
         private  DynamicGroupMessageTypeRoom messageTypes;
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -27,68 +27,68 @@ namespace DynamicGroupHandlers
         {
         if(a.Header.MessageType == messageTypes.SomeoneJoinGroupNotify)
         {
-            var p = decoder.Decode<GroupNotifyContract>(a);
+            var p = decoder.ParseBody<GroupNotifyContract>(a);
             groupService.AddMemberLocal(p.GroupID, p.UserID);
             return null;
         }
         else if(a.Header.MessageType == messageTypes.SomeoneQuitGroupNotify)
         {
-            var p = decoder.Decode<GroupNotifyContract>(a);
+            var p = decoder.ParseBody<GroupNotifyContract>(a);
             groupService.RemoveMemberLocal(p.GroupID, p.UserID);
             return null;
         }
         else if (a.Header.MessageType == messageTypes.SomeonePullIntoGroupNotify)
         {
-            var p = decoder.Decode<RecruitOrFireContract>(a);
+            var p = decoder.ParseBody<RecruitOrFireContract>(a);
             groupService.AddMembersToCache(p.GroupID, p.Members, p.OperatorID);
             return null;
         }
         else if (a.Header.MessageType == messageTypes.SomeoneRemoveFromGroupNotify)
         {
-            var p = decoder.Decode<RecruitOrFireContract>(a);
+            var p = decoder.ParseBody<RecruitOrFireContract>(a);
             groupService.RemoveMembersFromCache(p.GroupID, p.Members, p.OperatorID);
             return null;
         }
         else if (a.Header.MessageType == messageTypes.PullIntoGroupNotify)
         {
-            var p = decoder.Decode<GroupNotifyContract2>(a);
+            var p = decoder.ParseBody<GroupNotifyContract2>(a);
             groupService.CacheGroup(p.GroupInformation, p.UserID);
             return null;
         }
         else if (a.Header.MessageType == messageTypes.RemoveFromGroupNotify)
         {
-            var p = decoder.Decode<GroupNotifyContract>(a);
+            var p = decoder.ParseBody<GroupNotifyContract>(a);
             groupService.RemoveGroupLocal(p.GroupID, p.UserID);
             return null;
         }
         else if(a.Header.MessageType == messageTypes.GroupmateOfflineNotify)
         {
-            var p = decoder.Decode<UserContract>(a);
+            var p = decoder.ParseBody<UserContract>(a);
             groupService.EnsureGroupJoined(p.UserID);
             return null;
         }
         else if(a.Header.MessageType == messageTypes.GroupmateOnlineNotify)
         {
-            var p = decoder.Decode<UserContract>(a);
+            var p = decoder.ParseBody<UserContract>(a);
             groupService.MarkGroupJoining(p.UserID);
             return null;
         }
         else if (a.Header.MessageType == messageTypes.InvitedJoinGroupNotify)
         {
-            var p = decoder.Decode<GroupNotifyContract2>(a);
+            var p = decoder.ParseBody<GroupNotifyContract2>(a);
             groupService.CacheGroupInfo(p.GroupInformation, p.UserID);
             return null;
         }
         else if(a.Header.MessageType == messageTypes.GroupTagChangedNotify)
         {
-            var p = decoder.Decode<GroupTagChangedNotifyContract>(a);
+            var p = decoder.ParseBody<GroupTagChangedNotifyContract>(a);
             groupService.UpdateGroupTag(p.GroupID, p.Tag, p.OperatorID);
             return null;
         }
         else if(a.Header.MessageType == messageTypes.Broadcast)
         {
             string operUid = a.Header.UserID != Resources.ResourceStringDecoder.DecodeResourceString(23612) ? a.Header.UserID : null;
-            var p = decoder.Decode<BroadcastContract2>(a);
+            var p = decoder.ParseBody<BroadcastContract2>(a);
             groupService.OnBroadcastReceived(operUid, p.GroupID, p.InformationType, p.Content, p.Tag);
             return null;
         }

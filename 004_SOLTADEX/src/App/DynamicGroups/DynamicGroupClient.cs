@@ -24,8 +24,8 @@ namespace App.DynamicGroups
         /// </summary>
         ESBasic.ObjectManagement.Managers.ObjectManager<string, bool> joinStates;
         DynamicGroupMessageTypeRoom messageTypeRoom;
-        ClientConnection connection;
-        Channel channel;
+        ClientSocket connection;
+        ChannelManager channel;
         MessageCodec codec;
         /// <summary>
         /// Only Initialize sets this, so IsConnected reports whether Initialize ran, not the live
@@ -34,11 +34,17 @@ namespace App.DynamicGroups
         bool initialized;
         string currentUserID;
 
+        public DynamicGroupClient()
+        {
+            groupCache = new ESBasic.ObjectManagement.Managers.SafeDictionary<string, GroupInformation>();
+            joinStates = new ESBasic.ObjectManagement.Managers.ObjectManager<string, bool>();
+        }
+
         public void SetRoomMessageType(DynamicGroupMessageTypeRoom room) { messageTypeRoom = room; }
 
-        public void SetConnection(ClientConnection clientConnection) { connection = clientConnection; }
+        public void SetConnection(ClientSocket clientConnection) { connection = clientConnection; }
 
-        public void SetChannel(Channel messageChannel) { channel = messageChannel; }
+        public void SetChannel(ChannelManager messageChannel) { channel = messageChannel; }
 
         public void SetRequestFactory(MessageCodec messageCodec) { codec = messageCodec; }
 
@@ -272,7 +278,7 @@ namespace App.DynamicGroups
         {
             while(true)
             {
-                string prefix = TextUtilities.PathResolver.PrefixWithSeparator(groupID);
+                string prefix = Naming.PathUtil.PrependSeparator(groupID);
                 var request = codec.CreateMessage<GroupContract>(currentUserID, messageTypeRoom.JoinGroup, new GroupContract(groupID), prefix);
                 channel.Send(request, true, ActionTypeOnChannelIsBusy.Continue);
                 while(!groupCache.Contains(groupID))
@@ -292,7 +298,7 @@ namespace App.DynamicGroups
                 // The entry is removed before sending, so the cache no longer holds the group even
                 // if the send throws.
                 groupCache.Remove(groupID);
-                string prefix = TextUtilities.PathResolver.PrefixWithSeparator(groupID);
+                string prefix = Naming.PathUtil.PrependSeparator(groupID);
                 var request = codec.CreateMessage<GroupContract>(currentUserID, messageTypeRoom.QuitGroup, new GroupContract(groupID), prefix);
                 channel.Send(request, true, ActionTypeOnChannelIsBusy.Continue);
                 break;
@@ -305,7 +311,7 @@ namespace App.DynamicGroups
         /// </summary>
         public void RecruitMembers(string groupID, List<string> members)
         {
-            string prefix = TextUtilities.PathResolver.PrefixWithSeparator(groupID);
+            string prefix = Naming.PathUtil.PrependSeparator(groupID);
             var request = codec.CreateMessage<RecruitOrFireContract>(currentUserID, messageTypeRoom.PullIntoGroup, new RecruitOrFireContract(groupID, members, currentUserID), prefix);
             channel.Send(request, true, ActionTypeOnChannelIsBusy.Continue);
             GroupInformation group = groupCache.Get(groupID);
@@ -322,7 +328,7 @@ namespace App.DynamicGroups
         /// </summary>
         public void FireMembers(string groupID, List<string> members)
         {
-            string prefix = TextUtilities.PathResolver.PrefixWithSeparator(groupID);
+            string prefix = Naming.PathUtil.PrependSeparator(groupID);
             var request = codec.CreateMessage<RecruitOrFireContract>(currentUserID, messageTypeRoom.RemoveFromGroup, new RecruitOrFireContract(groupID, members, currentUserID), prefix);
             channel.Send(request, true, ActionTypeOnChannelIsBusy.Continue);
             GroupInformation group = groupCache.Get(groupID);
@@ -341,7 +347,7 @@ namespace App.DynamicGroups
         /// </summary>
         public void InviteMembers(string groupID, List<string> members)
         {
-            string prefix = TextUtilities.PathResolver.PrefixWithSeparator(groupID);
+            string prefix = Naming.PathUtil.PrependSeparator(groupID);
             var request = codec.CreateMessage<RecruitOrFireContract>(currentUserID, messageTypeRoom.InviteJoinGroup, new RecruitOrFireContract(groupID, members, currentUserID), prefix);
             channel.Send(request, true, ActionTypeOnChannelIsBusy.Continue);
         }
@@ -385,9 +391,9 @@ namespace App.DynamicGroups
         {
             while(true)
             {
-                string prefix = TextUtilities.PathResolver.PrefixWithSeparator(groupID);
+                string prefix = Naming.PathUtil.PrependSeparator(groupID);
                 var request = codec.CreateMessage<GroupContract>(currentUserID, messageTypeRoom.GetGroupInfomation, new GroupContract(groupID), prefix);
-                var reply = channel.eeZGVwQK0Me(request, messageTypeRoom.GetGroupInfomation);
+                var reply = channel.SendAndAwaitReply(request, messageTypeRoom.GetGroupInfomation);
                 var group = codec.ParseBody<GroupInformation>(reply);
                 groupCache.Add(group.ID, group);
                 return group;
@@ -398,16 +404,16 @@ namespace App.DynamicGroups
         {
             // No prefix is passed, unlike the per-group requests, because this request names no
             // group.
-            var request = codec.CreateMessage<EmptyContract>(currentUserID, messageTypeRoom.GetMyGroups, null);
-            var reply = channel.eeZGVwQK0Me(request, messageTypeRoom.GetMyGroups);
+            var request = codec.CreateMessage<ContactMessage>(currentUserID, messageTypeRoom.GetMyGroups, null);
+            var reply = channel.SendAndAwaitReply(request, messageTypeRoom.GetMyGroups);
             var groups = codec.ParseBody<List<string>>(reply);
             return groups;
         }
 
         public List<string> GetOnlineGroupmates()
         {
-            var request = codec.CreateMessage<EmptyContract>(currentUserID, messageTypeRoom.GetOnlineGroupmates, null);
-            var reply = channel.eeZGVwQK0Me(request, messageTypeRoom.GetOnlineGroupmates);
+            var request = codec.CreateMessage<ContactMessage>(currentUserID, messageTypeRoom.GetOnlineGroupmates, null);
+            var reply = channel.SendAndAwaitReply(request, messageTypeRoom.GetOnlineGroupmates);
             var groupmates = codec.ParseBody<List<string>>(reply);
             return groupmates;
         }
@@ -419,7 +425,7 @@ namespace App.DynamicGroups
         {
             while(true)
             {
-                string prefix = TextUtilities.PathResolver.PrefixWithSeparator(groupID);
+                string prefix = Naming.PathUtil.PrependSeparator(groupID);
                 var request = codec.CreateMessage<SetGroupTagContract>(currentUserID, messageTypeRoom.SetGroupTag, new SetGroupTagContract(groupID, tag), prefix);
                 channel.Send(request, true, ActionTypeOnChannelIsBusy.Continue);
                 break;
@@ -436,12 +442,12 @@ namespace App.DynamicGroups
         {
             while(true)
             {
-                string prefix = TextUtilities.PathResolver.PrefixWithSeparator(groupID);
+                string prefix = Naming.PathUtil.PrependSeparator(groupID);
                 var contract = new BroadcastContract2(groupID, dataType, data, customString);
                 var request = codec.CreateMessage<BroadcastContract2>(currentUserID, messageTypeRoom.Broadcast, contract, prefix);
                 while(true)
                 {
-                    channel.mT0Go2njhuT(request, true, ActionTypeOnChannelIsBusy.Continue);
+                    channel.SendP2P(request, true, ActionTypeOnChannelIsBusy.Continue);
                     break;
                 }
                 break;

@@ -9,6 +9,12 @@ namespace SOLTADEX.Communication.Plus.Application.DynamicGroup
         /// 构造器。
         /// </summary>
         public GroupContract() { }
+
+        public GroupContract(string groupID)
+        {
+            this.GroupID = groupID;
+        }
+
         /// <summary>
         /// 群组ID。
         /// </summary>
