@@ -19,10 +19,17 @@ namespace P2PSessionNetworking
         bool isReady; 
         string sessionId; 
 
-        Channel connection; 
+        ChannelManager connection; 
         MessageCodec codec;
         P2PSessionMessageTypeRoom messageTypes;
         #endregion
+        public P2PSessionClient2(ChannelManager channel, MessageCodec messageCodec, P2PSessionMessageTypeRoom room)
+        {
+            this.connection = channel;
+            this.codec = messageCodec;
+            this.messageTypes = room;
+        }
+
         #region 属性
         /// <summary>
         /// 是否已经登录服务器。
@@ -45,7 +52,7 @@ namespace P2PSessionNetworking
             this.isReady = true;
         }
 
-        public void SetConnection(Channel channel)
+        public void SetConnection(ChannelManager channel)
         {
             this.connection = channel;
         }
@@ -85,7 +92,7 @@ namespace P2PSessionNetworking
 
             // The request and its reply share the ReqUserData type. The reply is decoded as
             // ResUserDataContract and returned as UserAddressInfo.
-            Message res = this.connection.eeZGVwQK0Me(req, this.messageTypes.ReqUserData);
+            Message res = this.connection.SendAndAwaitReply(req, this.messageTypes.ReqUserData);
 
 
             ResUserDataContract c = this.codec.ParseBody<ResUserDataContract>(res);
@@ -99,9 +106,9 @@ namespace P2PSessionNetworking
         public void SendTcpInvite(string peerID)
         {
             // Invitations carry no body. The peer ID goes in as the last codec argument.
-            Message res = this.codec.CreateMessage<EmptyContract>(this.sessionId, this.messageTypes.InviteTcpP2P, null, peerID);
+            Message res = this.codec.CreateMessage<ContactMessage>(this.sessionId, this.messageTypes.InviteTcpP2P, null, peerID);
 
-            this.connection.H2GGV05RTbB(res, null);
+            this.connection.SendP2PAndAwaitReply(res, null);
         }
 
         /// <summary>
@@ -109,9 +116,9 @@ namespace P2PSessionNetworking
         /// </summary>
         public void SendUdpInvite(string peerID)
         {
-            Message res =  this.codec.CreateMessage<EmptyContract>(this.sessionId, this.messageTypes.InviteUdpP2P, null, peerID);
+            Message res =  this.codec.CreateMessage<ContactMessage>(this.sessionId, this.messageTypes.InviteUdpP2P, null, peerID);
 
-            this.connection.H2GGV05RTbB(res, null);
+            this.connection.SendP2PAndAwaitReply(res, null);
         }
         #endregion
 
@@ -123,7 +130,7 @@ namespace P2PSessionNetworking
             while (true)
             {
                 Message req = this.codec.CreateMessage(this.sessionId, this.messageTypes.GetMyPublicIPE);
-                Message res = this.connection.eeZGVwQK0Me(req, this.messageTypes.GetMyPublicIPE);
+                Message res = this.connection.SendAndAwaitReply(req, this.messageTypes.GetMyPublicIPE);
 
                 PublicIPEResponseContract p = this.codec.ParseBody<PublicIPEResponseContract>(res);
 
@@ -139,15 +146,14 @@ namespace P2PSessionNetworking
 
         public void SendVacancyFeedback(string IdemtifyCode, IdListPacket vacancy)
         {          
-            // The buffer is sized from GetSerializedLength, so WriteTo fills it exactly from
-            // offset 0.
-            byte[] bytes = new byte[vacancy.GetSerializedLength()];
+            // The buffer is sized from the payload's GetSize, and WriteTo fills it from offset 0.
+            byte[] bytes = new byte[vacancy.GetSize()];
             vacancy.WriteTo(bytes, 0);
 
             ExpectedVacancyBodyContract content = new ExpectedVacancyBodyContract(bytes);
             Message req = this.codec.CreateMessage<ExpectedVacancyBodyContract>(this.sessionId, this.messageTypes.Help4UDP_FeedbackVacancy, content, (IdemtifyCode));
 
-            this.connection.H2GGV05RTbB(req, null);
+            this.connection.SendP2PAndAwaitReply(req, null);
         }      
 
         public void SendSynAck(string idemtifyCode, AgileIPE agileIPE, string serverName)
@@ -157,7 +163,7 @@ namespace P2PSessionNetworking
             Message req = this.codec.CreateMessage<PublicIPEResponseContract>(this.sessionId, this.messageTypes.Help4UDP_SynAck, 
                 new PublicIPEResponseContract(agileIPE.IPAddress, agileIPE.Port), idemtifyCode);
 
-            this.connection.H2GGV05RTbB(req, null);
+            this.connection.SendP2PAndAwaitReply(req, null);
         }
 
         public void SendVicinageMsg(AgileIPE Port, string identificationCode)
@@ -165,7 +171,7 @@ namespace P2PSessionNetworking
             // Exit also reuses PublicIPEResponseContract, here to carry the given endpoint.
             Message req = this.codec.CreateMessage<PublicIPEResponseContract>(this.sessionId, this.messageTypes.Help4UDP_Exit, new PublicIPEResponseContract(Port.IPAddress, Port.Port), identificationCode);
 
-            this.connection.H2GGV05RTbB(req, null);
+            this.connection.SendP2PAndAwaitReply(req, null);
         }
 
         public void SendPmtuTest(string idemtifyCode, ushort pmtu)
@@ -174,11 +180,24 @@ namespace P2PSessionNetworking
 
             Message req = this.codec.CreateMessage<PMTUTestAckContract>(this.sessionId, this.messageTypes.Help4UDP_PMTUTestAck, c, idemtifyCode);
 
-            this.connection.H2GGV05RTbB(req, null);
+            this.connection.SendP2PAndAwaitReply(req, null);
         }
 
         #endregion
 
+        #endregion
+
+        #region IMessageRouter
+        // The P2P connection manager asks for the same requests under these names.
+        UserAddressInfo IMessageRouter.GetUserAddressInfo(string peerID) { return this.RequestUserAddress(peerID); }
+
+        IPEndPoint IMessageRouter.GetNatUdpInfo() { return this.QueryPublicEndPoint(); }
+
+        void IMessageRouter.UpdateP2PAddress(P2PAddress address) { this.SendLogon(address); }
+
+        void IMessageRouter.RequestPeerP2PConnect(string peerID) { this.SendUdpInvite(peerID); }
+
+        void IMessageRouter.RequestPeerTunnelConnect(string peerID) { this.SendTcpInvite(peerID); }
         #endregion
     }
 }

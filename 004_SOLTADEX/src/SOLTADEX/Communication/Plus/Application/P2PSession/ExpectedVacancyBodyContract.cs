@@ -1,5 +1,3 @@
-using SOLTADEX.Communication.Server.Peer;
-
 namespace SOLTADEX.Communication.Plus.Application.P2PSession
 {
     /// <summary>
@@ -7,6 +5,15 @@ namespace SOLTADEX.Communication.Plus.Application.P2PSession
     /// </summary>
     public class ExpectedVacancyBodyContract
     {
+        public ExpectedVacancyBodyContract()
+        {
+        }
+
+        public ExpectedVacancyBodyContract(byte[] buff)
+        {
+            this.Buff = buff;
+        }
+
         public byte[] Buff { get; set; }
     }
 }

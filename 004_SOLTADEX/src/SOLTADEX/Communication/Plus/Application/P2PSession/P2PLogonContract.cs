@@ -5,6 +5,16 @@ namespace SOLTADEX.Communication.Plus.Application.P2PSession
 {
     public class P2PLogonContract
     {
+        public P2PLogonContract()
+        {
+        }
+
+        public P2PLogonContract(P2PAddress p2pAddress, bool isPublicIP)
+        {
+            this.P2PAddress = p2pAddress;
+            this.IsPublicIP = isPublicIP;
+        }
+
         /// <summary>
         /// Defaults to its type's default value if the sender never assigns it.
         /// </summary>
