@@ -6,6 +6,8 @@ using App.Authentication;
 using App.DynamicGroups;
 using App.P2P;
 using ChannelAdapters;
+using ContactMessaging;
+using ContactsClients;
 using DynamicGroupHandlers;
 using EventFilters;
 using MessageDispatch;
@@ -44,7 +46,7 @@ namespace SOLTADEX.Tests
 			}
 		}
 
-		private LoopbackEngine engine = new LoopbackEngine(null, users => { UserVerifierAdapter a = new UserVerifierAdapter(); a.Initialize(null, users, null); return a; }, ServerMode.ReplaceOld);
+		private LoopbackEngine engine;
 		private ReceiveSession socket = new ReceiveSession();
 		private ResponseKey responses = new ResponseKey(10, 5);
 		private Dispatcher dispatcher = new Dispatcher();
@@ -52,6 +54,10 @@ namespace SOLTADEX.Tests
 
 		public ClientPartsTests()
 		{
+			// Everyone online is everyone's contact.
+			OnlineUsers.OnlineUserService contacts = new OnlineUsers.OnlineUserService();
+			this.engine = new LoopbackEngine(null, users => { UserVerifierAdapter a = new UserVerifierAdapter(); a.Initialize(null, users, null); return a; }, ServerMode.ReplaceOld, contacts);
+			contacts.SetUserSource(this.engine.Users);
 			this.channel = new ChannelProxy(this.responses, new P2PMessageSender(this.socket, new EventFilter(), null));
 			this.dispatcher.Responses = this.responses;
 		}
@@ -112,6 +118,33 @@ namespace SOLTADEX.Tests
 				// The cached group let the member go.
 				Assert.DoesNotContain("ben", groups.GetGroupInfo("g1", true).Members);
 			}
+		}
+
+		[Fact]
+		public void TheContactsClientFindsAContactOnlineAndHearsHimGoOffline()
+		{
+			ContactsClient contacts = new ContactsClient();
+			contacts.SetChannelSession(this.channel);
+			contacts.SetCodec(this.engine.Codec);
+			contacts.SetContactsRoom(this.engine.Contacts);
+			contacts.SetConnectionEvents(this.socket);
+			BlockingCollection<string> offline = new BlockingCollection<string>();
+			contacts.AddStatusHandler(user => offline.Add(user));
+			contacts.Initialize("ann");
+			ContactsMessageHandler handler = new ContactsMessageHandler();
+			handler.SetContactsMessageTypes(this.engine.Contacts);
+			handler.SetEventSink(contacts);
+			handler.SetContractExtractor(this.engine.Codec);
+			this.engine.MediaEngine.ContactsDisconnectedNotifyEnabled = true;
+			this.Logon(handler, this.engine.Basic.Logon, this.engine.Contacts.GetContracts);
+			LoopbackClient ben = new LoopbackClient(this.engine, "ben");
+			ben.Logon("x");
+
+			Assert.Contains("ben", contacts.GetOnlineContacts());
+			ben.Dispose();
+			string user;
+			Assert.True(offline.TryTake(out user, 5000));
+			Assert.Equal("ben", user);
 		}
 
 		[Fact]
