@@ -28,6 +28,13 @@ internal abstract class ClientSocket : IDisposable
 	private int maxLengthOfMessage = SOLTADEX.GlobalUtil.MaxLengthOfMessage;
 	private int maxMessageSize = -1;
 	private volatile bool disposed;
+	private volatile bool activated;
+	private volatile bool sendingDisabled;
+	private ProxyConnector.Socks5Connector proxy;
+	private Networking.TcpDialer dialer;
+	private int receiveBufferSize = -1;
+	private int connectTimeout = -1;
+	private int writeTimeout = -1;
 
 	public bool AutoReconnect { get; set; }
 
@@ -139,10 +146,33 @@ internal abstract class ClientSocket : IDisposable
 
 	private void Connect()
 	{
+		if (this.proxy != null)
+		{
+			Networking.TcpDialer proxyDialer;
+			NetworkStream proxied = this.proxy.ConnectThroughProxy(this.serverEndPoint.IPAddress, this.serverEndPoint.Port, this.receiveBufferSize, this.connectTimeout > 0 ? this.connectTimeout : 15000, out proxyDialer);
+			this.dialer = proxyDialer;
+			this.RemoteEndPoint = this.serverEndPoint.IPEndPoint;
+			this.OnStreamOpened(proxied);
+			return;
+		}
 		TcpClient client = new TcpClient();
 		try
 		{
-			client.Connect(this.serverEndPoint.IPEndPoint);
+			if (this.receiveBufferSize > 0)
+			{
+				client.ReceiveBufferSize = this.receiveBufferSize;
+			}
+			if (this.connectTimeout > 0)
+			{
+				if (!client.ConnectAsync(this.serverEndPoint.IPAddress, this.serverEndPoint.Port).Wait(this.connectTimeout))
+				{
+					throw new SocketException((int)SocketError.TimedOut);
+				}
+			}
+			else
+			{
+				client.Connect(this.serverEndPoint.IPEndPoint);
+			}
 		}
 		catch
 		{
@@ -152,8 +182,80 @@ internal abstract class ClientSocket : IDisposable
 		client.NoDelay = true;
 		this.tcpClient = client;
 		this.RemoteEndPoint = (IPEndPoint)client.Client.RemoteEndPoint;
-		this.networkStream = client.GetStream();
+		this.OnStreamOpened(client.GetStream());
+	}
+
+	private void OnStreamOpened(NetworkStream stream)
+	{
+		stream.WriteTimeout = this.writeTimeout > 0 ? this.writeTimeout : Timeout.Infinite;
+		this.networkStream = stream;
 		this.OnConnected();
+	}
+
+	/// <summary>
+	/// Connects through this SOCKS5 proxy when set; null connects directly.
+	/// </summary>
+	public void SetConnectionState(ProxyConnector.Socks5Connector proxy)
+	{
+		this.proxy = proxy;
+	}
+
+	/// <summary>
+	/// The socket's receive buffer, in bytes; zero or less leaves the system's.
+	/// </summary>
+	public void SetReceiveBufferSize(int size)
+	{
+		this.receiveBufferSize = size;
+	}
+
+	/// <summary>
+	/// How long a connect waits, in ms; zero or less waits as long as the system does.
+	/// </summary>
+	public void SetConnectTimeout(int milliseconds)
+	{
+		this.connectTimeout = milliseconds;
+	}
+
+	/// <summary>
+	/// How long one write may take, in ms; zero or less has no limit.
+	/// </summary>
+	public void SetInterval(int milliseconds)
+	{
+		this.writeTimeout = milliseconds;
+	}
+
+	/// <summary>
+	/// The user logged on over this connection: it is alive from now until it closes.
+	/// </summary>
+	public void ActivateSession()
+	{
+		this.activated = true;
+	}
+
+	public bool IsConnectionAlive()
+	{
+		return this.activated && this.Connected;
+	}
+
+	/// <summary>
+	/// While disabled, messages are not sent (TrySendMessage answers false).
+	/// </summary>
+	public void DisableAsyncTask(bool disabled)
+	{
+		this.sendingDisabled = disabled;
+	}
+
+	public void AddConnectionRebuilt(CbGeneric handler)
+	{
+		this.ConnectionRebuildSucceed += handler;
+	}
+
+	/// <summary>
+	/// Closes the connection here: no interruption is reported and it is not rebuilt.
+	/// </summary>
+	public void Disconnect()
+	{
+		this.CloseStream(this.networkStream, false);
 	}
 
 	/// <summary>
@@ -163,7 +265,7 @@ internal abstract class ClientSocket : IDisposable
 	public bool TrySendMessage(Message message, bool checkBusy, ActionTypeOnChannelIsBusy action)
 	{
 		NetworkStream stream = this.networkStream;
-		if (stream == null)
+		if (stream == null || this.sendingDisabled)
 		{
 			return false;
 		}
@@ -247,7 +349,16 @@ internal abstract class ClientSocket : IDisposable
 		{
 			return;
 		}
-		this.tcpClient.Close();
+		this.activated = false;
+		if (this.dialer != null)
+		{
+			this.dialer.Dispose();
+			this.dialer = null;
+		}
+		if (this.tcpClient != null)
+		{
+			this.tcpClient.Close();
+		}
 		if (!interrupted || this.disposed)
 		{
 			return;

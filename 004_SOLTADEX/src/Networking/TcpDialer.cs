@@ -116,6 +116,11 @@ namespace Networking
         /// connect the remote server.
         /// </summary>
         /// <returns></returns>
+        /// <summary>
+        /// How long Connect waits, in ms (15 seconds unless set).
+        /// </summary>
+        public int Timeout { get; set; } = 15000;
+
         public NetworkStream Connect()
         {
             try
@@ -175,8 +180,8 @@ namespace Networking
                 this.client.Client.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.Debug, true);
 
                 // Connects using the address string, which may have been resolved above, and waits
-                // at most 15000 ms.
-                TimedConnector connector = new TimedConnector(this.client, this.serverIPAddress, this.serverPort, 15000);//default timeout is 15 seconds.
+                // at most Timeout ms.
+                TimedConnector connector = new TimedConnector(this.client, this.serverIPAddress, this.serverPort, this.Timeout);
                
                 this.client = connector.Connect();
 

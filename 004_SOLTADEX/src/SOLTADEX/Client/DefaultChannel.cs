@@ -22,11 +22,16 @@ using ConnectionWatch;
 using ContactMessaging;
 using CycleEngineActors;
 using DynamicGroupHandlers;
-using EventFiltering;
-using FileTransfer2;
-using FileTransfer3;
+using EventFilters;
+using App.Discovery;
+using FileTransferEvents;
 using FileTransferHandling2;
-using MessageProtocol;
+using MessageDispatch;
+using MessageEngine;
+using KeyAllocation;
+using ProcessorCaching;
+using ResponseQueues;
+using InformationHandling;
 using Messaging;
 using P2PMessageHandling;
 using P2PSessionClient;
@@ -38,6 +43,8 @@ using RoomKeyManagement;
 using RoomMessaging;
 using StatusVerbosity;
 using Transports;
+using ContactsClients;
+using ChannelClients;
 
 namespace Soltadex.Client
 {
@@ -46,24 +53,24 @@ namespace Soltadex.Client
     /// </summary>
     internal class DefaultChannel : FileTransferService, IOMCSClient
     {
-        private EventSafeTrigger m_eventsafetriggerEx;
+        private EventSafeTrigger m_eventsafetriggerEx = new EventSafeTrigger();
         private ConnectionMonitor _connectionMonitor;
         private bool _p2pEnabled;
-        private ClientConnection _basic;
+        private ClientSocket _basic;
         private CycleEngineActor _heartBeatEngine;
         private ResponseKey _responseKey;
-        private MessageRelay.MessageDispatcher _MsgDispatcher;
-        private FileTransferManager _ResumeFileHandler;
-        private FileTransferSession _FileTransfHandler;
+        private MessageCycleActor _MsgDispatcher;
+        private FileTransferCore.FileTransferManager _ResumeFileHandler;
+        private FileTransfer4.FileTransferManager _FileTransfHandler;
         private bool _inited = false;
         private string _password;
-        private ContractMessageCodec _contractCodec;
+        private PacketCodec _contractCodec = new PacketCodec();
         private string _logFilePath;
         private IAgileLogger _agileLogger;
         private bool _securityLogEnabled;
         private ChatServiceClient _LogonStateControl;
         private BlobMessenger _Chatter_Group;
-        private FileTransferController _fileController;
+        private DiscoveryBroadcaster _fileController;
         private P2PConnectionManager _p2pManager;
         private ContactsClient _contactsClient;
         private DynamicGroupClient _groupClient;
@@ -74,7 +81,7 @@ namespace Soltadex.Client
         private AgileIPE _proxySP;
         private bool _useP2PServer;
         private bool _autoReconnect;
-        private ExtendedStatus _advanced;
+        private ExtendedStatus _advanced = new ExtendedStatus();
         public event CbGeneric ConnectionInterrupted;
         /// <summary>
         /// 断开之后，开始重建连接事件.
@@ -90,7 +97,7 @@ namespace Soltadex.Client
         /// </summary>
         public event CbGeneric<string, int, byte[], string> MessageReceived;
 
-        internal ContractMessageCodec LogSink()
+        internal PacketCodec LogSink()
         {
             return _contractCodec;
         }
@@ -112,7 +119,7 @@ namespace Soltadex.Client
             }
             else
             {
-                return _basic.GetServerEndPoint();
+                return _basic.GetRemoteEndPoint();
             }
         }
         /// <summary>
@@ -121,7 +128,7 @@ namespace Soltadex.Client
         public bool Connected
         {
             // False before any connection exists, without touching _basic.
-            get { return _basic != null ? _basic.IsConnected() : false; }
+            get { return _basic != null ? _basic.Connected : false; }
         }
 
         public string GetSystemToken()
@@ -157,7 +164,7 @@ namespace Soltadex.Client
 
         public IFileTransferService GetUserManager()
         {
-            return _fileController;
+            return _fileController.FileReceivingEvents;
         }
 
         /// <summary>
@@ -362,7 +369,7 @@ namespace Soltadex.Client
             _password = password;
 
             EventFilter eventFilter = new EventFilter();
-            _basic = ChannelFactory.CreateConnectionState(ConnectionMode.Default);
+            _basic = TlsStreamFactory.CreateClientSocket(ConnectionMode.Default);
             // Retry count is 0 only when the paused flag and the P2P-server flag are both set;
             // otherwise it is 10.
             int retryCount = (_advanced.GetIsPaused() && _useP2PServer) ? 0 : 10;
@@ -408,17 +415,17 @@ namespace Soltadex.Client
             roomProcessor.SetBusyChannelSender(channel);
 
             _Chatter_Group = new BlobMessenger();
-            _Chatter_Group.SetChannel(channel);
-            _Chatter_Group.SetCodec(_contractCodec);
-            _Chatter_Group.SetMessageTypes(customizeTR);
+            _Chatter_Group.Channel = channel;
+            _Chatter_Group.MessageCodec = _contractCodec;
+            _Chatter_Group.MessageTypeRoom = customizeTR;
             _Chatter_Group.Initialize(userID);
 
             MessageHandler messageHandler = new MessageHandler();
             messageHandler.Serializer = _contractCodec;
             messageHandler.InformationHandler = informationHandler;
             messageHandler.Acknowledger = _Chatter_Group;
-            messageHandler.SetMessageTypes(customizeTR);
-            messageHandler.SetChannel(channel);
+            messageHandler.MessageTypes = customizeTR;
+            messageHandler.Channel = channel;
             // Received messages are forwarded to this class's MessageReceived event.
             messageHandler.MessageReceived += new CbGeneric<string, int, byte[], string>(this.OnMessageReceived);
 
@@ -430,36 +437,36 @@ namespace Soltadex.Client
             p2pProcessor.SetSerializer(_contractCodec);
             p2pProcessor.SetAddressProvider(sessionClient);
 
-            _ResumeFileHandler = new FileTransferManager();
+            _ResumeFileHandler = new FileTransferCore.FileTransferManager();
             _ResumeFileHandler.SetLogger(_agileLogger);
 
-            _FileTransfHandler = new FileTransferSession();
+            _FileTransfHandler = new FileTransfer4.FileTransferManager();
             _FileTransfHandler.SetLogger(_agileLogger);
             // The resume TTL comes from the advanced settings and is set before the session
             // component is initialized.
             _ResumeFileHandler.TTL4ResumedFileItem = _advanced.GetTimeout();
             _FileTransfHandler.SetPeerNetwork(channel);
-            _FileTransfHandler.SetConfiguration(_contractCodec);
-            _FileTransfHandler.SetRetryCount(1048576);
-            _FileTransfHandler.SetResumeEnabled(_advanced.GetIsEnabled());
+            _FileTransfHandler.SetOptions(_contractCodec);
+            _FileTransfHandler.SetTransferPriority(1048576);
+            _FileTransfHandler.SetPaused(_advanced.GetIsEnabled());
             _FileTransfHandler.Initialize(userID, fileTR.FilePackageData);
 
-            _fileController = new FileTransferController();
-            _fileController.SetMaxRetryCount(_advanced.GetRetryCount());
+            _fileController = new DiscoveryBroadcaster();
+            _fileController.SetPort(_advanced.GetRetryCount());
             _fileController.SetLogger(_agileLogger);
-            _fileController.SetMessageTypes(fileTR);
-            _fileController.SetCodec(_contractCodec);
+            _fileController.SetFileMessageTypes(fileTR);
+            _fileController.SetSerializer(_contractCodec);
             _fileController.Channel(channel);
-            _fileController.SetTransferManager(_ResumeFileHandler);
-            _fileController.SetTransferSession(_FileTransfHandler);
-            _fileController.Initialize(userID);
+            _fileController.SetCoreTransferManager(_ResumeFileHandler);
+            _fileController.SetTransferManager(_FileTransfHandler);
+            _fileController.SetRootPath(userID);
 
             MessageProcessor fileProcessor = new MessageProcessor();
             fileProcessor.SetMessageTypes(fileTR);
-            fileProcessor.SetContractSerializer(_contractCodec);
-            fileProcessor.SetSessionManager(_FileTransfHandler);
-            fileProcessor.SetFileTransceiver(_ResumeFileHandler);
-            fileProcessor.SetFileEventNotifier(_fileController);
+            fileProcessor.SetMessageParser(_contractCodec);
+            fileProcessor.SetTransferManager(_FileTransfHandler);
+            fileProcessor.SetFileSender(_ResumeFileHandler);
+            fileProcessor.SetRequestDispatcher(_fileController);
 
             _contactsClient = new ContactsClient();
             _contactsClient.SetChannelSession(channel);
@@ -492,27 +499,27 @@ namespace Soltadex.Client
             // gets no messages.
             IMessageHandler[] handlers = new IMessageHandler[] { roomProcessor, messageHandler, p2pProcessor, fileProcessor, contactsHandler, groupHandler };
 
-            _MsgDispatcher = new MessageRelay.MessageDispatcher(handlers, _responseKey);
+            _MsgDispatcher = new MessageCycleActor(handlers, _responseKey);
             // Dispatching is on only when the debug flag is set and P2P-server mode is off.
-            _MsgDispatcher.SetIsEnabled(_advanced.GetIsDebug() && !_useP2PServer);
+            _MsgDispatcher.SetEnabled(_advanced.GetIsDebug() && !_useP2PServer);
             _MsgDispatcher.SetChannel(channel);
             _MsgDispatcher.SetLogger(_agileLogger);
-            _MsgDispatcher.StartEngine();
+            _MsgDispatcher.Start2();
 
             // Registers all six type rooms with the dispatcher, so each room's message types reach
             // the handlers above.
-            RoomRegistry roomRegistry = new RoomRegistry(new KeyAllocation.KeyRange[] { basicTR, customizeTR, fileTR, p2pSessionTR, contactsTR, dynamicGroupTR }, _MsgDispatcher);
-            roomRegistry.RebuildKeys();
+            KeyAllocator roomRegistry = new KeyAllocator(new KeyRange[] { basicTR, customizeTR, fileTR, p2pSessionTR, contactsTR, dynamicGroupTR }, _MsgDispatcher);
+            roomRegistry.ValidateRanges();
 
-            MessageDispatch.MessageDispatcher dispatcher = new MessageDispatch.MessageDispatcher(new VersionedMessageHandler(new CachedRuleResolver(_MsgDispatcher), false), eventFilter);
+            ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { _MsgDispatcher }), false), eventFilter);
             dispatcher.SetLogger(_agileLogger);
 
             _basic.SetLogger(_agileLogger);
             _basic.SetConnectionState(_socks5Connector);
-            _basic.SetServerEndPoint(new AgileIPE(svrAddr, port));
-            _basic.SetCodec(_contractCodec);
-            _basic.SetMessageDispatcher(dispatcher);
-            _basic.SetMaxMessageLength(GlobalUtil.MaxLengthOfMessage);
+            _basic.SetLocalEndPoint(new AgileIPE(svrAddr, port));
+            _basic.SetCompressor(_contractCodec);
+            _basic.SetDispatcher(dispatcher);
+            _basic.SetRetryCount(GlobalUtil.MaxLengthOfMessage);
             // Auto-reconnect stays off while the first logon runs; the caller's AutoReconnect
             // choice is applied at the very end, only after logon succeeded and _inited is true. A
             // rebuild during setup would otherwise fire OnConnectionRebuilt and log on a second
@@ -523,7 +530,7 @@ namespace Soltadex.Client
             _basic.SetReceiveBufferSize(_advanced.GetPriority() <= 0 ? -1 : _advanced.GetPriority() * 1000);
             _basic.SetConnectTimeout(_advanced.GetThreshold());
             _basic.SetInterval(_advanced.GetInterval());
-            _basic.SetVersion(_advanced.GetVersion());
+            _basic.SetMaxMessageSize(_advanced.GetVersion());
             _basic.ConnectionInterrupted += new CbGeneric(this.OnConnectionInterrupted);
             _basic.AddConnectionRebuilt(new CbGeneric(this.OnConnectionRebuilt));
             _basic.ConnectionRebuildStart += new CbGeneric(this.OnConnectionRebuildStart);
@@ -545,7 +552,7 @@ namespace Soltadex.Client
             // Both P2P availability and the dispatcher's paused state come from the logon
             // response, not from local settings.
             _p2pEnabled = response.P2PEnabled;
-            _MsgDispatcher.SetIsPaused(response.GroupRelationEnabled);
+            _MsgDispatcher.SetBusy(response.GroupRelationEnabled);
 
             // The P2P manager is only built when the server enabled P2P at logon, the verbose flag
             // is set and the P2P-server mode is off. Otherwise _p2pManager stays null, and every
@@ -554,7 +561,7 @@ namespace Soltadex.Client
             {
                 if (response.UseAsP2PServer && _proxySP == null)
                 {
-                    _proxySP = new AgileIPE(_basic.GetServerEndPoint().IPAddress, _basic.GetServerEndPoint().Port + 1);
+                    _proxySP = new AgileIPE(_basic.GetRemoteEndPoint().IPAddress, _basic.GetRemoteEndPoint().Port + 1);
                 }
 
                 if (_proxySP != null)
@@ -640,7 +647,7 @@ namespace Soltadex.Client
                 return;
             }
 
-            this._ResumeFileHandler.CancelChannelTransfers(args.DestUserID);
+            this._ResumeFileHandler.CancelChannelClosed(args.DestUserID);
             this._FileTransfHandler.CancelTasksForChannelClosed(args.DestUserID);
         }
 
@@ -688,7 +695,7 @@ namespace Soltadex.Client
         {
             try
             {
-                this._ResumeFileHandler.CancelAllTransfers();
+                this._ResumeFileHandler.CancelAllSelfOffline();
                 this._FileTransfHandler.CancelAllTasks();
                 this._heartBeatEngine.StopEngine();
 
@@ -705,8 +712,8 @@ namespace Soltadex.Client
         /// </summary>
         private void OnContactOffline(string userID)
         {
-            this._ResumeFileHandler.CancelTransfersDestOffline(userID);
-            this._FileTransfHandler.CancelTasksForPeerOffline(userID);
+            this._ResumeFileHandler.CancelDestOffline(userID);
+            this._FileTransfHandler.DisruptDestOffline(userID);
 
             if (this._p2pManager != null)
             {
@@ -850,7 +857,7 @@ namespace Soltadex.Client
             string sessionUserID = "";
 
             EventFilter eventFilter = new EventFilter();
-            _basic = ChannelFactory.CreateConnectionState(ConnectionMode.Default);
+            _basic = TlsStreamFactory.CreateClientSocket(ConnectionMode.Default);
             int retryCount = (_advanced.GetIsPaused() && _useP2PServer) ? 0 : 10;
             _responseKey = new ResponseKey(retryCount, _heartbeatInterval);
             _responseKey.SetConnection(_basic);
@@ -892,17 +899,17 @@ namespace Soltadex.Client
             roomProcessor.SetBusyChannelSender(channel);
 
             _Chatter_Group = new BlobMessenger();
-            _Chatter_Group.SetChannel(channel);
-            _Chatter_Group.SetCodec(_contractCodec);
-            _Chatter_Group.SetMessageTypes(customizeTR);
+            _Chatter_Group.Channel = channel;
+            _Chatter_Group.MessageCodec = _contractCodec;
+            _Chatter_Group.MessageTypeRoom = customizeTR;
             _Chatter_Group.Initialize(sessionUserID);
 
             MessageHandler messageHandler = new MessageHandler();
             messageHandler.Serializer = _contractCodec;
             // No information handler is set here, unlike in Initialize.
             messageHandler.Acknowledger = _Chatter_Group;
-            messageHandler.SetMessageTypes(customizeTR);
-            messageHandler.SetChannel(channel);
+            messageHandler.MessageTypes = customizeTR;
+            messageHandler.Channel = channel;
             messageHandler.MessageReceived += new CbGeneric<string, int, byte[], string>(this.OnMessageReceived);
 
             P2PSessionClient2 sessionClient = new P2PSessionClient2(channel, _contractCodec, p2pSessionTR);
@@ -913,34 +920,34 @@ namespace Soltadex.Client
             p2pProcessor.SetSerializer(_contractCodec);
             p2pProcessor.SetAddressProvider(sessionClient);
 
-            _ResumeFileHandler = new FileTransferManager();
+            _ResumeFileHandler = new FileTransferCore.FileTransferManager();
             _ResumeFileHandler.SetLogger(_agileLogger);
 
-            _FileTransfHandler = new FileTransferSession();
+            _FileTransfHandler = new FileTransfer4.FileTransferManager();
             _FileTransfHandler.SetLogger(_agileLogger);
             _ResumeFileHandler.TTL4ResumedFileItem = _advanced.GetTimeout();
             _FileTransfHandler.SetPeerNetwork(channel);
-            _FileTransfHandler.SetConfiguration(_contractCodec);
-            _FileTransfHandler.SetRetryCount(1048576);
-            _FileTransfHandler.SetResumeEnabled(_advanced.GetIsEnabled());
+            _FileTransfHandler.SetOptions(_contractCodec);
+            _FileTransfHandler.SetTransferPriority(1048576);
+            _FileTransfHandler.SetPaused(_advanced.GetIsEnabled());
             _FileTransfHandler.Initialize(sessionUserID, fileTR.FilePackageData);
 
-            _fileController = new FileTransferController();
-            _fileController.SetMaxRetryCount(_advanced.GetRetryCount());
+            _fileController = new DiscoveryBroadcaster();
+            _fileController.SetPort(_advanced.GetRetryCount());
             _fileController.SetLogger(_agileLogger);
-            _fileController.SetMessageTypes(fileTR);
-            _fileController.SetCodec(_contractCodec);
+            _fileController.SetFileMessageTypes(fileTR);
+            _fileController.SetSerializer(_contractCodec);
             _fileController.Channel(channel);
-            _fileController.SetTransferManager(_ResumeFileHandler);
-            _fileController.SetTransferSession(_FileTransfHandler);
-            _fileController.Initialize(sessionUserID);
+            _fileController.SetCoreTransferManager(_ResumeFileHandler);
+            _fileController.SetTransferManager(_FileTransfHandler);
+            _fileController.SetRootPath(sessionUserID);
 
             MessageProcessor fileProcessor = new MessageProcessor();
             fileProcessor.SetMessageTypes(fileTR);
-            fileProcessor.SetContractSerializer(_contractCodec);
-            fileProcessor.SetSessionManager(_FileTransfHandler);
-            fileProcessor.SetFileTransceiver(_ResumeFileHandler);
-            fileProcessor.SetFileEventNotifier(_fileController);
+            fileProcessor.SetMessageParser(_contractCodec);
+            fileProcessor.SetTransferManager(_FileTransfHandler);
+            fileProcessor.SetFileSender(_ResumeFileHandler);
+            fileProcessor.SetRequestDispatcher(_fileController);
 
             _contactsClient = new ContactsClient();
             _contactsClient.SetChannelSession(channel);
@@ -969,29 +976,29 @@ namespace Soltadex.Client
 
             IMessageHandler[] handlers = new IMessageHandler[] { roomProcessor, messageHandler, p2pProcessor, fileProcessor, contactsHandler, groupHandler };
 
-            _MsgDispatcher = new MessageRelay.MessageDispatcher(handlers, _responseKey);
-            _MsgDispatcher.SetIsEnabled(_advanced.GetIsDebug() && !_useP2PServer);
+            _MsgDispatcher = new MessageCycleActor(handlers, _responseKey);
+            _MsgDispatcher.SetEnabled(_advanced.GetIsDebug() && !_useP2PServer);
             _MsgDispatcher.SetChannel(channel);
             _MsgDispatcher.SetLogger(_agileLogger);
-            _MsgDispatcher.StartEngine();
+            _MsgDispatcher.Start2();
 
-            RoomRegistry roomRegistry = new RoomRegistry(new KeyAllocation.KeyRange[] { basicTR, customizeTR, fileTR, p2pSessionTR, contactsTR, dynamicGroupTR }, _MsgDispatcher);
-            roomRegistry.RebuildKeys();
+            KeyAllocator roomRegistry = new KeyAllocator(new KeyRange[] { basicTR, customizeTR, fileTR, p2pSessionTR, contactsTR, dynamicGroupTR }, _MsgDispatcher);
+            roomRegistry.ValidateRanges();
 
-            MessageDispatch.MessageDispatcher dispatcher = new MessageDispatch.MessageDispatcher(new VersionedMessageHandler(new CachedRuleResolver(_MsgDispatcher), false), eventFilter);
+            ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { _MsgDispatcher }), false), eventFilter);
             dispatcher.SetLogger(_agileLogger);
 
             _basic.SetLogger(_agileLogger);
             _basic.SetConnectionState(_socks5Connector);
-            _basic.SetServerEndPoint(new AgileIPE(svrAddr, port));
-            _basic.SetCodec(_contractCodec);
-            _basic.SetMessageDispatcher(dispatcher);
-            _basic.SetMaxMessageLength(GlobalUtil.MaxLengthOfMessage);
+            _basic.SetLocalEndPoint(new AgileIPE(svrAddr, port));
+            _basic.SetCompressor(_contractCodec);
+            _basic.SetDispatcher(dispatcher);
+            _basic.SetRetryCount(GlobalUtil.MaxLengthOfMessage);
             _basic.AutoReconnect = false;
             _basic.SetReceiveBufferSize(_advanced.GetPriority() <= 0 ? -1 : _advanced.GetPriority() * 1000);
             _basic.SetConnectTimeout(_advanced.GetThreshold());
             _basic.SetInterval(_advanced.GetInterval());
-            _basic.SetVersion(_advanced.GetVersion());
+            _basic.SetMaxMessageSize(_advanced.GetVersion());
             _basic.ConnectionInterrupted += new CbGeneric(this.OnConnectionInterrupted);
             _basic.AddConnectionRebuilt(new CbGeneric(this.OnConnectionRebuilt));
             _basic.ConnectionRebuildStart += new CbGeneric(this.OnConnectionRebuildStart);

@@ -160,14 +160,14 @@ namespace Streaming.Transport
                 }
                 if (IsSendEnabled())
                 {
-                    // Here the next read is started before the packet is handed over, so receiving
-                    // goes on while the message is processed.
+                    // The packet is queued before the next read starts, so messages are handled in
+                    // the order they came; receiving goes on while the message is processed.
                     b.GetPortWatcher().WaitUntilNotFull();
+                    b.GetPortWatcher().Enqueue(packet);
                     if (!isDisposed && !b.IsClosed())
                     {
                         b.GetStream().BeginRead(b.ReceiveBuffer, 0, byteReader.GetFixedSize(), new AsyncCallback(EndAccept), b);
                     }
-                    b.GetPortWatcher().Enqueue(packet);
                 }
                 else
                 {
