@@ -3,7 +3,11 @@ using ViewBases;
 
 class CurveTool : ToolBase
 {
-    List<System.Drawing.Point> points;
+    List<System.Drawing.Point> points = new List<System.Drawing.Point>();
+
+    public CurveTool(SOLTADEX.Paint.IPage page, SOLTADEX.Paint.IPaintPanel paintPanel) : base(page, paintPanel)
+    {
+    }
 
     public override void OnMouseDown(System.Drawing.Point point)
     {

@@ -8,6 +8,11 @@ class LineTool : ToolBase
 {
     private LineArrowStyle arrowStyle;
 
+    public LineTool(IPage page, IPaintPanel paintPanel, LineArrowStyle arrowStyle) : base(page, paintPanel)
+    {
+        this.arrowStyle = arrowStyle;
+    }
+
     /// <summary>
     /// The base call runs first and clears isFinished, so Draw stops the preview before the new
     /// line is added.

@@ -12,6 +12,12 @@ namespace CurveViews
     /// </summary>
     class SelectTool : ToolBase
     {
+        public SelectTool(IPage page, IPaintPanel paintPanel, CoordinateTransformatter transformatter)
+            : base(page, paintPanel)
+        {
+            this.transformatter = transformatter;
+        }
+
         public override void OnMouseDown(Point cursor)
         {
             base.OnMouseDown(cursor);

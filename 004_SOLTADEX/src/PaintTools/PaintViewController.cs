@@ -3,7 +3,11 @@ using System.Drawing;
 using ESBasic;
 using SOLTADEX.Paint;
 using SOLTADEX.Passive;
-using UKdVsTZtowruFRSnaod;
+using ViewBases;
+using PaintViews;
+using PJg6ROZMxlaY60slnjC;
+using rTbbSPZrxeOHwvbDHaS;
+using uFJ1QgZ3oZLvRCjeoas;
 using ayEt2eZIoas5yua1MxW;
 using CurveViews;
 
@@ -11,7 +15,7 @@ namespace PaintTools
 {
 	internal class PaintViewController
 	{
-		private Dictionary<ViewType, ShapeView> m_views;
+		private Dictionary<ViewType, ToolBase> m_views;
 		private IPaintPanel m_paintPanel;
 		private IPage m_page;
 		private CoordinateTransformatter m_transformatter;
@@ -23,6 +27,34 @@ namespace PaintTools
 		private bool m_readOnly;
 
 		private event CbGeneric<ViewType> ViewSwitched;
+
+		/// <summary>
+		/// One tool for each ViewType, all on the given panel; the panel's mouse and paint events
+		/// reach the current tool.
+		/// </summary>
+		public PaintViewController(IPaintPanel paintPanel, CoordinateTransformatter transformatter)
+		{
+			m_paintPanel = paintPanel;
+			m_transformatter = transformatter;
+			m_views = new Dictionary<ViewType, ToolBase>();
+			m_views[ViewType.None] = new PlaceholderView(null, paintPanel);
+			m_views[ViewType.Operation] = new SelectTool(null, paintPanel, transformatter);
+			m_views[ViewType.Line] = new LineTool(null, paintPanel, LineArrowStyle.None);
+			m_views[ViewType.DirectionLine] = new LineTool(null, paintPanel, LineArrowStyle.Direction);
+			m_views[ViewType.BidirectionLine] = new LineTool(null, paintPanel, LineArrowStyle.Bidirection);
+			m_views[ViewType.Rectangle] = new RectangleTool(null, paintPanel);
+			m_views[ViewType.Ellipse] = new EllipseTool(null, paintPanel);
+			m_views[ViewType.Triangle] = new TriangleTool(null, paintPanel);
+			m_views[ViewType.Elbow] = new ElbowTool(null, paintPanel);
+			m_views[ViewType.Text] = new TextTool(null, paintPanel, transformatter);
+			m_views[ViewType.Picture] = new PictureTool(null, paintPanel);
+			m_views[ViewType.Curve] = new CurveTool(null, paintPanel);
+			m_views[ViewType.Square] = new SquareTool(null, paintPanel);
+			m_paintPanel.MouseDown += OnPanelMouseDown;
+			m_paintPanel.MouseMove2 += OnPanelMouseMove;
+			m_paintPanel.MouseUp += OnPanelMouseUp;
+			m_paintPanel.Paint += OnRender;
+		}
 
 		public void AddViewSwitchedHandler(CbGeneric<ViewType> handler)
 		{
@@ -57,7 +89,7 @@ namespace PaintTools
 		public Color GetTextColor()
 		{
 			// Requires the Text entry to be a TextView; a missing key or another type throws.
-			return ((TextView)m_views[ViewType.Text]).TextFont.Color;
+			return ((TextTool)m_views[ViewType.Text]).TextFont.Color;
 		}
 
 		public bool LineDash()
@@ -83,7 +115,7 @@ namespace PaintTools
 		public void SetPage(IPage a)
 		{
 			m_page = a;
-			foreach (ShapeView value in m_views.Values)
+			foreach (ToolBase value in m_views.Values)
 			{
 				value.SetPage(a);
 			}
@@ -167,7 +199,7 @@ namespace PaintTools
 			IView hitView = m_page.HitTest(e);
 			if (hitView != null)
 			{
-				m_paintPanel.SetCursor(m_paintPanel.IsCtrlDown() ? SoltadexCursor.AppStarting : SoltadexCursor.SizeAll);
+				m_paintPanel.SetCursor(m_paintPanel.IsCtrlDown() ? SoltadexCursor.Hand : SoltadexCursor.SizeAll);
 			}
 			else
 			{
@@ -192,7 +224,7 @@ namespace PaintTools
 		public void SetLineColor(Color a)
 		{
 			m_normalColor = a;
-			foreach (ShapeView value in m_views.Values)
+			foreach (ToolBase value in m_views.Values)
 			{
 				if (!(value is SelectTool))
 				{
@@ -204,7 +236,7 @@ namespace PaintTools
 		public void SetFilledColor(Color a)
 		{
 			m_filledColor = a;
-			foreach (ShapeView value in m_views.Values)
+			foreach (ToolBase value in m_views.Values)
 			{
 				if (!(value is SelectTool))
 				{
@@ -216,10 +248,10 @@ namespace PaintTools
 		public void SetLineWidth(float a)
 		{
 			m_lineWidth = a;
-			foreach (ShapeView value in m_views.Values)
+			foreach (ToolBase value in m_views.Values)
 			{
 				// Text is sized by its font, so line width is not passed to TextView.
-				if (!(value is SelectTool) && !(value is TextView))
+				if (!(value is SelectTool) && !(value is TextTool))
 				{
 					value.LineWidth = a;
 				}
@@ -229,7 +261,7 @@ namespace PaintTools
 		public void SetLineDash(bool a)
 		{
 			m_lineDash = a;
-			foreach (ShapeView value in m_views.Values)
+			foreach (ToolBase value in m_views.Values)
 			{
 				if (!(value is SelectTool))
 				{
@@ -240,12 +272,12 @@ namespace PaintTools
 
 		public void SetTextFont(TextFont a)
 		{
-			((TextView)m_views[ViewType.Text]).TextFont = a;
+			((TextTool)m_views[ViewType.Text]).TextFont = a;
 		}
 
 		public void SetTextSize(Size a)
 		{
-			((TextView)m_views[ViewType.Text]).MinimumSize = a;
+			((TextTool)m_views[ViewType.Text]).MinimumSize = a;
 		}
 	}
 }

@@ -1,6 +1,5 @@
 using SOLTADEX.Passive;
 using SOLTADEX.Paint;
-using UKdVsTZtowruFRSnaod;
 
 namespace PaintViews
 {

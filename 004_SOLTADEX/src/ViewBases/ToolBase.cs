@@ -8,13 +8,19 @@ namespace ViewBases
     /// Base for drag tools: press records the start, each move updates the end point and repaints,
     /// release ends the drag.
     /// </summary>
-    abstract class ToolBase : ShapeView
+    abstract class ToolBase
     {
         protected Point startPoint, endPoint;
 
         protected IPaintPanel paintPanel;
         protected IPage page;
         protected bool isFinished, isDirty;
+
+        protected ToolBase(IPage page, IPaintPanel paintPanel)
+        {
+            this.page = page;
+            this.paintPanel = paintPanel;
+        }
 
         public void SetPage(IPage page) { this.page = page; }
 

@@ -11,19 +11,25 @@ namespace ayEt2eZIoas5yua1MxW
     {
         private SOLTADEX.Paint.CoordinateTransformatter m_coordinateTransformatter;
 
+        public TextTool(IPage page, IPaintPanel paintPanel, SOLTADEX.Paint.CoordinateTransformatter coordinateTransformatter)
+            : base(page, paintPanel)
+        {
+            this.m_coordinateTransformatter = coordinateTransformatter;
+        }
+
         public System.Drawing.Size MinimumSize
         {
             get { return this.m_minimumSize; }
             set { this.m_minimumSize = value; }
         }
-        private SOLTADEX.Paint.TextFont m_textFont;
+        private SOLTADEX.Paint.TextFont m_textFont = new SOLTADEX.Paint.TextFont();
 
         public SOLTADEX.Paint.TextFont TextFont
         {
             get { return this.m_textFont; }
             set { this.m_textFont = value; }
         }
-        private System.Drawing.Size m_minimumSize;
+        private System.Drawing.Size m_minimumSize = new System.Drawing.Size(80, 20);
 
         public override void OnMouseDown(Point pDown)
         {

@@ -16,6 +16,15 @@ namespace SOLTADEX.Paint
 		/// </summary>
 		private Point[] points;
 
+		public CurveView()
+		{
+		}
+
+		public CurveView(Point[] points) : base(ESBasic.Geometry.GeometryHelper.ComputeBounds(points), false)
+		{
+			this.points = points;
+		}
+
 		public override ViewType ViewType
 		{
 			get

@@ -25,6 +25,16 @@ namespace SOLTADEX.Paint
         private ElbowType elbowType;
         private LineArrowStyle lineArrowStyle;
 
+        public ElbowView()
+        {
+        }
+
+        public ElbowView(Point start, Point end)
+        {
+            this.start = start;
+            this.end = end;
+        }
+
         public Point Start
         {
             get { return this.start; }

@@ -17,5 +17,10 @@ namespace SOLTADEX.Paint
             : base()
         {
         }
+
+        public SquareView(System.Drawing.Point location, int width)
+            : base(new System.Drawing.Rectangle(location, new System.Drawing.Size(width, width)), true)
+        {
+        }
     }
 }

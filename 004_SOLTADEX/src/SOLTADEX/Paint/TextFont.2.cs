@@ -6,6 +6,17 @@ namespace SOLTADEX.Paint
     [Serializable]
     public class TextFont
     {
+        public TextFont()
+        {
+        }
+
+        public TextFont(string fontName, float fontSize, Color color)
+        {
+            this.m_name = fontName;
+            this.m_size = fontSize;
+            this.m_color = color;
+        }
+
         private float m_size = 12.0F;
         public float FontSize
         {

@@ -10,7 +10,16 @@ namespace SOLTADEX.Paint
     public class TextView : BaseRectangleView
     {
         private bool notMovedSinceClick = false;
-        private TextFont textFont;
+        private TextFont textFont = new TextFont();
+
+        public TextView()
+        {
+        }
+
+        public TextView(Rectangle rect, string content) : base(rect, false)
+        {
+            this._content = content;
+        }
         public override ViewType ViewType
         {
             get

@@ -91,6 +91,11 @@ namespace SOLTADEX.Paint
         {
         }
 
+        public TriangleView(Point[] pts)
+        {
+            this.Points = new List<Point>(pts);
+        }
+
         /// <summary>
         /// 返回各个顶点对应的拖动区域
         /// </summary>

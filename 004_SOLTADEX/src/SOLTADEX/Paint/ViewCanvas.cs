@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Linq;
 using ESBasic;
 using SOLTADEX.Passive;
-using PaintViews;
+using PaintTools;
 
 namespace SOLTADEX.Paint
 {
@@ -63,13 +63,32 @@ namespace SOLTADEX.Paint
 
         IPaintPanel paintPanel;
         CoordinateTransformatter scaleTransformatter;
-        PaintViewManager eventHandler;
+        PaintViewController eventHandler;
         private Page m_pageManager;
 
         #region 粘贴板
 
         private System.Collections.Generic.IList<IView> copiedList;
         #endregion
+
+        /// <summary>
+        /// The canvas draws on the given panel: the page first, then the current tool's preview
+        /// and the laser pointer; the panel's keys, right button, wheel and scroll reach the canvas.
+        /// </summary>
+        public ViewCanvas(IPaintPanel paintPanel)
+        {
+            this.paintPanel = paintPanel;
+            this.scaleTransformatter = new CoordinateTransformatter();
+            this.paintPanel.Matrix = new SoltadexMatrix() { Scale = 1f };
+            this.paintPanel.Paint += new CbGeneric<ISysRender>(this.DrawOnPanel);
+            this.paintPanel.PreviewKeyDown += new CbGeneric<int, bool>(this.HandleKey);
+            this.paintPanel.MouseUp += new CbGeneric<bool, Point>(this.CallRightMenu);
+            this.paintPanel.MouseWheel += new CbGeneric<int>(this.UpdateMouseWheel);
+            this.paintPanel.Scroll += new CbGeneric(this.OnWorkSpaceScrolled);
+            this.eventHandler = new PaintViewController(paintPanel, this.scaleTransformatter);
+            this.eventHandler.AddViewSwitchedHandler(new CbGeneric<ViewType>(this.CheckLaser));
+            this._workSpaceDevice = new WorkSpaceDevice(paintPanel, this.scaleTransformatter);
+        }
 
         #region 状态
 
@@ -93,12 +112,12 @@ namespace SOLTADEX.Paint
         {
             get
             {
-                return eventHandler.IsDragging();
+                return eventHandler.IsInteractive();
             }
             set
             {
-                eventHandler.SetDragging(value);
-                paintPanel.SetCursor(value ? SoltadexCursor.Stop : SoltadexCursor.Arrow);
+                eventHandler.SetInteractive(value);
+                paintPanel.SetCursor(value ? SoltadexCursor.No : SoltadexCursor.Arrow);
             }
         }
 
@@ -251,10 +270,10 @@ namespace SOLTADEX.Paint
             this.paintPanel.BackColor = m_backgroundColor;
             this.m_pageManager = mgr;
             this.m_pageManager.ViewAddedByOther += new CbView(OnViewAddedByOther);
-            this.eventHandler.AttachPage(m_pageManager);
+            this.eventHandler.SetPage(m_pageManager);
             // A newly shown page starts with nothing selected and in operation mode.
             m_pageManager.SelectNone();
-            this.eventHandler.ChangeViewType(ViewType.Operation);
+            this.eventHandler.SwitchView(ViewType.Operation);
             Rectangle bounds = m_pageManager.GetBoundary();
             // The scroll area is the page boundary times the scale: 1000x800 at 1.5 gives
             // 1500x1200.
@@ -422,7 +441,7 @@ namespace SOLTADEX.Paint
             if (keyValue == 27) // Escape: hide laser pointer, back to operation
             {
                 _workSpaceDevice.LaserPointerVisible = false;
-                eventHandler.ChangeViewType(ViewType.Operation);
+                eventHandler.SwitchView(ViewType.Operation);
                 paintPanel.Refresh();
                 return;
             }
@@ -764,7 +783,7 @@ namespace SOLTADEX.Paint
 
         public void SortH()
         {
-            if (eventHandler.IsDragging())
+            if (eventHandler.IsInteractive())
             {
                 return;
             }
@@ -780,7 +799,7 @@ namespace SOLTADEX.Paint
 
         public void SortV()
         {
-            if (eventHandler.IsDragging())
+            if (eventHandler.IsInteractive())
             {
                 return;
             }
@@ -797,20 +816,20 @@ namespace SOLTADEX.Paint
         public bool ChangeLaserPointerState()
         {
             // While dragging, nothing changes and the current visibility is returned.
-            if (eventHandler.IsDragging())
+            if (eventHandler.IsInteractive())
             {
                 return _workSpaceDevice.LaserPointerVisible;
             }
             // The tool is set to None first, so drawing tools stop taking mouse input while the
             // pointer is toggled.
-            eventHandler.ChangeViewType(ViewType.None);
+            eventHandler.SwitchView(ViewType.None);
             _workSpaceDevice.LaserPointerVisible = !_workSpaceDevice.LaserPointerVisible;
             bool laserPointerVisible = _workSpaceDevice.LaserPointerVisible;
             return laserPointerVisible;
         }
         public void SetCurrentViewType(ViewType viewType)
         {
-            eventHandler.ChangeViewType(viewType);
+            eventHandler.SwitchView(viewType);
         }
         #endregion
         #region 设置参数
@@ -818,7 +837,7 @@ namespace SOLTADEX.Paint
         {
             // The default style is stored before the null check, so new shapes pick it up even
             // when no page is shown. The same holds for the other style setters below.
-            eventHandler.SetDashed(lineDash);
+            eventHandler.SetLineDash(lineDash);
             if (this.m_pageManager == null)
             {
                 return;
@@ -831,7 +850,7 @@ namespace SOLTADEX.Paint
         }
         public void SetLineDash4SelectedViews()
         {
-            m_pageManager.SetLineDash4SelectedViews(eventHandler.Dashed());
+            m_pageManager.SetLineDash4SelectedViews(eventHandler.LineDash());
             paintPanel.Refresh();
         }
         public void SetLineWidth(int lineWidth)
@@ -861,7 +880,7 @@ namespace SOLTADEX.Paint
         }
         public void SetFilledColor(Color filledColor)
         {
-            eventHandler.SetFillColor(filledColor);
+            eventHandler.SetFilledColor(filledColor);
             if (this.m_pageManager == null)
             {
                 return;
@@ -898,7 +917,7 @@ namespace SOLTADEX.Paint
         {
             // Returns null while dragging. Otherwise it returns the ID that NewView gives the
             // picture.
-            if (eventHandler.IsDragging())
+            if (eventHandler.IsInteractive())
             {
                 return null;
             }

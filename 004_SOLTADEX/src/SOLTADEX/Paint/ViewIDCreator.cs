@@ -7,7 +7,7 @@ namespace SOLTADEX.Paint
     /// </summary>
     public class ViewIDCreator : ICreator<string>
     {
-        private DefaultCreator defaultCreator;
+        private DefaultCreator defaultCreator = new DefaultCreator(0);
 
         public string Create()
         {

@@ -20,6 +20,24 @@ namespace SOLTADEX.Paint
         volatile bool isNormalWork;
 
         /// <summary>
+        /// The device draws the pointers on the panel, reports its scrolling, and repaints while a
+        /// pointer is shown until Dispose.
+        /// </summary>
+        public WorkSpaceDevice(IPaintPanel panel, CoordinateTransformatter ti)
+        {
+            this.windowSpacePanel = panel;
+            this._ti = ti;
+            this.eventSafeTrigger = new EventSafeTrigger();
+            this.windowSpacePanel.Paint += new CbGeneric<ISysRender>(this.DrawLaserPointer);
+            this.windowSpacePanel.MouseWheel += new CbGeneric<int>(this.OnWspScrollChanged);
+            this.windowSpacePanel.Scroll += new CbGeneric(this.CallScrollEvent);
+            this.isNormalWork = true;
+            System.Threading.Thread loop = new System.Threading.Thread(new System.Threading.ThreadStart(this.TrackUpdatLoop));
+            loop.IsBackground = true;
+            loop.Start();
+        }
+
+        /// <summary>
         /// 如果白板上有滚动条并且激光笔处于使用状态，那么随着白板滚动条的滚动，激光笔会触发激光笔位置改变的事件。
         /// </summary>
         public event CbGeneric<Point> LaserPointerPositionChanged;

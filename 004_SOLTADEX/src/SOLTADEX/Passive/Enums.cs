@@ -141,7 +141,9 @@ namespace SOLTADEX.Passive
         SizeNWSE,
         SizeNESW,
         No,
-        Hand
+        Hand,
+        VSplit,
+        HSplit
     }
 
     /// <summary>
