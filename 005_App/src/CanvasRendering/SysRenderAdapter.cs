@@ -28,6 +28,15 @@ namespace CanvasRendering
 			brushManager = new ESBasic.ObjectManagement.Managers.ObjectManager<System.Drawing.Color, CPF.Drawing.Brush>();
 		}
 
+		public SysRenderAdapter()
+		{
+		}
+
+		public SysRenderAdapter(CPF.Drawing.DrawingContext drawingContext)
+		{
+			this.drawingContext = drawingContext;
+		}
+
 		/// <summary>
 		/// Sets the drawing context.
 		/// </summary>

@@ -12,7 +12,7 @@ namespace SOLTADEX.Cpf
     /// <summary>
     ///  桌面画板助手类
     /// </summary>
-    public class CpfPaintHelper : IPaintHelper
+    public partial class CpfPaintHelper : IPaintHelper
     {
         /// <summary>
         /// Lazily created, with no locking.
@@ -84,10 +84,10 @@ namespace SOLTADEX.Cpf
                 case SoltadexCursor.Arrow:
                     cpfCursor = Cursors.Arrow;
                     break;
-                case SoltadexCursor.IBeam:
+                case SoltadexCursor.Ibeam:
                     cpfCursor = Cursors.Ibeam;
                     break;
-                case SoltadexCursor.WaitCursor:
+                case SoltadexCursor.Wait:
                     cpfCursor = Cursors.Wait;
                     break;
                 case SoltadexCursor.Cross:
@@ -321,25 +321,6 @@ namespace SOLTADEX.Cpf
                 return null;
             }
 
-        }
-
-        /// <summary>
-        ///  获取当前页面的图片
-        /// </summary>
-        /// <param name="connector"></param>
-        /// <returns></returns>
-        public SoltadexImage GetCurrentPageImage(DynamicWhiteBoardConnector connector)
-        {
-            // The bitmap is sized to the current page boundary, so the whole page fits.
-            var rect = connector.CurrentWork.CurrentPage.GetBoundary();
-            CPF.Drawing.Bitmap CurrentBitmap = new Bitmap(rect.Width, rect.Height);
-            using (var CurrentGraph = DrawingContext.FromBitmap(CurrentBitmap))
-            {
-                // A null page argument is passed to DrawPage.
-                connector.DrawPage((ISysRender)new CanvasRendering.SysRenderAdapter(CurrentGraph), new int?());
-            }
-
-            return new SoltadexImage() { Target = CurrentBitmap, Size = new System.Drawing.Size(CurrentBitmap.Width, CurrentBitmap.Height) };
         }
 
         public void DrawMouseCursorOnImage(SoltadexImage img, System.Drawing.Point location)
