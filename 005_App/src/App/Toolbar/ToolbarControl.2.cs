@@ -6,7 +6,7 @@ using CPF.Shapes;
 using CPF.Animation;
 using CPF.DAndD;
 using System;
-using Resources;
+using Localization;
 using Ui.Panels;
 namespace App.Toolbar
 {
@@ -237,7 +237,7 @@ internal partial class ToolbarControl : CPF.Controls.Control
 				return ;
 			}
 			BuildContextMenus();
-			InitializeEvents();
+			FindPresenters();
 			ContentGrid.PropertyChanged += new System.EventHandler<CPF.CPFPropertyChangedEventArgs>(OnPropertyChanged);
 		}
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

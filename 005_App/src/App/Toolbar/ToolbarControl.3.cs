@@ -7,7 +7,7 @@ using CPF.Effects;
 using CPF.Design;
 using SOLTADEX.Cpf;
 using Menus;
-using Resources;
+using Localization;
 
 
 namespace App.Toolbar

@@ -7,7 +7,7 @@ using CPF.Styling;
 using CPF.Animation;
 using ESBasic;
 using SOLTADEX.Cpf;
-using Resources;
+using Localization;
 
 namespace App.Toolbar
 {
@@ -73,7 +73,7 @@ namespace App.Toolbar
 					{
 						Icon = CpfRenderHelper.FindAssetsBitmap(ResourceCipher.ReadEmbeddedString(6846)), Header = ResourceCipher.ReadEmbeddedString(6866), Commands =
 						{
-							{ResourceCipher.ReadEmbeddedString(360), HandleMenuItem07Click},
+							{ResourceCipher.ReadEmbeddedString(360), HandleLocationClick},
 						},
 					}),
 					 (ContextMenuItem08 = new Menus.BorderedMenuItem

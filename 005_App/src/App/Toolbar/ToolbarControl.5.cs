@@ -14,7 +14,7 @@ namespace App.Toolbar
 		{
 			// Lock-free removal: retry until the field still holds the delegate we read, so a
 			// concurrent add or remove is never lost.
-			CbGeneric current = h5kQUBI6Fd;
+			CbGeneric current = ActionCallback5;
 			CbGeneric previous;
 			do
 			{
@@ -22,7 +22,7 @@ namespace App.Toolbar
 				CbGeneric updated = (CbGeneric)Delegate.Remove(previous, e);
 				// CompareExchange writes only if the field still equals previous; it returns the
 				// value actually found, which ends the loop when it matches.
-				current = Interlocked.CompareExchange(ref h5kQUBI6Fd, updated, previous);
+				current = Interlocked.CompareExchange(ref ActionCallback5, updated, previous);
 			}
 			while (!object.ReferenceEquals(current, previous));
 		}

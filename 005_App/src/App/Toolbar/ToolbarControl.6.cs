@@ -1,6 +1,6 @@
 using CPF.Controls;
 using SOLTADEX.Paint;
-using Resources;
+using Localization;
 using System.Drawing;
 
 namespace App.Toolbar
@@ -166,7 +166,7 @@ namespace App.Toolbar
         }
         private void SetViewType6()
         {
-            Canvas2.SetCurrentViewType(ViewType.Image);
+            Canvas2.SetCurrentViewType(ViewType.Picture);
         }
 
 
@@ -177,12 +177,12 @@ namespace App.Toolbar
 
         private void SetViewType4()
         {
-            Canvas2.SetCurrentViewType(ViewType.Spline);
+            Canvas2.SetCurrentViewType(ViewType.Curve);
         }
 
         private void SetViewType9()
         {
-            Canvas2.SetCurrentViewType(ViewType.Polyline);
+            Canvas2.SetCurrentViewType(ViewType.Elbow);
         }
 
 
@@ -193,10 +193,10 @@ namespace App.Toolbar
 
         private void SetViewType8()
         {
-            Canvas2.SetCurrentViewType(ViewType.OpenFreeHand);
+            Canvas2.SetCurrentViewType(ViewType.Curve);
         }
         /// <summary>
-        /// Passing null to GetLocationTextAsync is the only thing this method does.
+        /// Inserts a picked image where the canvas places it (GetLocationTextAsync with no location).
         /// </summary>
         private void ResetContextMenuPosition()
         {
@@ -205,7 +205,7 @@ namespace App.Toolbar
 
         private void SetViewType11()
         {
-            Canvas2.SetCurrentViewType(ViewType.Callout);
+            Canvas2.SetCurrentViewType(ViewType.DirectionLine);
         }
 
 
@@ -236,7 +236,7 @@ namespace App.Toolbar
             {
                 return;
             }
-            Canvas2.SetCurrentViewType(ViewType.Pointer);
+            Canvas2.SetCurrentViewType(ViewType.Operation);
         }
        
 

@@ -2,7 +2,7 @@ namespace App.Toolbar {
     using CPF;
     using CPF.Controls;
     using Menus;
-    using Resources;
+    using Localization;
     using SOLTADEX.Cpf;
     using System.Runtime.CompilerServices;
     using CpfInput = CPF.Input;
@@ -12,19 +12,19 @@ namespace App.Toolbar {
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Rotate90() {
             // Only the first selected view is rotated, not every selected view.
-            this.Canvas2.RotateFirstSelectedView(SOLTADEX.RotateAngle.RightAngle);
+            this.Canvas2.RotateFirstSelectedView(SOLTADEX.RotateAngle.R90);
         }
         
         
         [MethodImpl(MethodImplOptions.NoInlining)] 
         private void Rotate180() {
-            this.Canvas2.RotateFirstSelectedView(SOLTADEX.RotateAngle.HalfAngle);
+            this.Canvas2.RotateFirstSelectedView(SOLTADEX.RotateAngle.R180);
         }
         
         
         [MethodImpl(MethodImplOptions.NoInlining)] 
         private void Rotate270() {
-            this.Canvas2.RotateFirstSelectedView(SOLTADEX.RotateAngle.LeftAngle);
+            this.Canvas2.RotateFirstSelectedView(SOLTADEX.RotateAngle.R270);
         }
         
         
@@ -212,7 +212,7 @@ namespace App.Toolbar {
         
         [MethodImpl(MethodImplOptions.NoInlining)] 
         private void GetLocationTextDefault() {
-            // A null argument is passed so the default location text is requested.
+            // A null location lets the canvas place the picked image.
             this.GetLocationTextAsync(null);
         }
 
@@ -325,17 +325,17 @@ namespace App.Toolbar {
         
         [MethodImpl(MethodImplOptions.NoInlining)] 
         private void HandleApplyStateCommand(CpfObject e, object s) {
-            this.ApplyStateAsync();
+            this.PickLineColor();
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)] 
         private void HandleReloadCommand(CpfObject e, object s) {
-            this.ReloadAsync();
+            this.PickFillColor();
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleRefreshCommand(CpfObject e, object s) {
-            this.RefreshAsync();
+            this.ShowFontStyleDialog();
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -4,7 +4,7 @@ using CPF;
 using CPF.Controls;
 using CPF.Input;
 using SOLTADEX.Passive;
-using Resources;
+using Localization;
 using Dialogs;
 using Imaging;
 using ColorPicker;
@@ -64,7 +64,7 @@ namespace App.Toolbar
 
         private void HandleCopyClick(CPF.CpfObject e, object s)
         {
-            CopySelectedViews();
+            CopySelected();
         }
 
         private void HandleMouseDownOnCanvas(CPF.CpfObject e, object s)
@@ -166,7 +166,7 @@ namespace App.Toolbar
 
         private void HandleExportClick(CPF.CpfObject e, object s)
         {
-            StartBackgroundAsync();
+            SavePageImage();
         }
 
         /// <summary>
@@ -174,7 +174,7 @@ namespace App.Toolbar
         /// wherever Canvas2 chooses when location is null. Returns Canvas2's result, or null on
         /// cancel or on any failure, so callers cannot tell those two cases apart.
         /// </summary>
-        private async Task<string> InsertImageAsync(System.Drawing.Point? location)
+        internal async Task<string> GetLocationTextAsync(System.Drawing.Point? location)
         {
             try
             {

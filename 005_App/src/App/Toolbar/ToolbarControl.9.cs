@@ -7,7 +7,7 @@ using Dialogs;
 using Imaging;
 using SOLTADEX.Cpf;
 using SOLTADEX.Paint;
-using Resources;
+using Localization;
 
 namespace App.Toolbar
 {
@@ -30,12 +30,12 @@ namespace App.Toolbar
             {
                 return;
             }
-            this.Canvas2.SetTextFormat(new TextFont(styleWindow.GetCurrentFont().FontFamily, styleWindow.GetCurrentFont().FontSize, styleWindow.GetFontStyle()));
+            this.Canvas2.SetTextFormat(new TextFont(styleWindow.GetCurrentFont().FontFamily, styleWindow.GetCurrentFont().FontSize, styleWindow.GetCurrentColor()));
             this.ToolButton14.ToolTip = string.Format(Localization.ResourceCipher.ReadEmbeddedString(9334),
                 this.isAlternateLanguage ? Localization.ResourceCipher.ReadEmbeddedString(9380) : Localization.ResourceCipher.ReadEmbeddedString(9368),
                 styleWindow.GetCurrentFont().FontFamily,
                 styleWindow.GetCurrentFont().FontSize,
-                styleWindow.GetFontStyle());
+                styleWindow.GetCurrentColor());
             // The style checks are exclusive equality tests, so at most one suffix is appended; a
             // combined style matches none of them.
             bool regular = styleWindow.GetCurrentFont().FontStyle == FontStyles.Regular;
