@@ -9,6 +9,11 @@ namespace SOLTADEX.Paint
     [Serializable]
     public class AddPageContract
     {
+        public AddPageContract(Page page)
+        {
+            this.Page = page;
+        }
+
         /// <summary>
         /// This is null until assigned, and the Page must itself be serializable for this message
         /// to serialize.

@@ -6,6 +6,12 @@ namespace SOLTADEX.Paint
     [System.Serializable]
     public class AddViewContract
     {
+        public AddViewContract(int pageID, IView view)
+        {
+            this.PageID = pageID;
+            this.View = view;
+        }
+
         /// <summary>
         /// 构造函数。
         /// </summary>

@@ -7,6 +7,12 @@ namespace SOLTADEX.Paint
     /// </summary>
     public class BasicViewContract
     {
+        public BasicViewContract(int pageID, string viewID)
+        {
+            this.PageID = pageID;
+            this.ViewID = viewID;
+        }
+
         /// <summary>
         /// 构造函数。
         /// </summary>

@@ -10,6 +10,13 @@ namespace SOLTADEX.Paint
     [Serializable]
     public class ChangeColorContract
     {
+        public ChangeColorContract(int pageID, string viewID, Color color)
+        {
+            this.PageID = pageID;
+            this.ViewID = viewID;
+            this.Color = color;
+        }
+
         /// <summary>
         /// 构造函数。
         /// </summary>

@@ -9,6 +9,13 @@ namespace SOLTADEX.Paint
 	/// </summary>
 	public class ChangeContentContract
 	{
+		public ChangeContentContract(int pageID, string viewID, string content)
+		{
+			this.PageID = pageID;
+			this.ViewID = viewID;
+			this.Content = content;
+		}
+
 		/// <summary>
 		/// 构造函数。
 		/// </summary>

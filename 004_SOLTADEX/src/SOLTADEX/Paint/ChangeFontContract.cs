@@ -10,6 +10,13 @@ namespace SOLTADEX.Paint
 	[System.Serializable]
 	public class ChangeFontContract
 	{
+		public ChangeFontContract(int pageID, string viewID, TextFont font)
+		{
+			this.PageID = pageID;
+			this.ViewID = viewID;
+			this.Font = font;
+		}
+
 		/// <summary>
 		/// 构造函数。
 		/// </summary>

@@ -5,6 +5,16 @@ namespace SOLTADEX.Paint
     /// </summary>
     public class ChangeLevelContract
     {
+        public ChangeLevelContract()
+        {
+        }
+
+        public ChangeLevelContract(int pageID, string viewID)
+        {
+            this.PageID = pageID;
+            this.ViewID = viewID;
+        }
+
        private int pageID = 0;
 
         public int PageID

@@ -9,6 +9,13 @@ namespace SOLTADEX.Paint
 	/// </summary>
 	public class ChangeLineDashContract
 	{
+		public ChangeLineDashContract(int pageID, string viewID, bool isDash)
+		{
+			this.PageID = pageID;
+			this.ViewID = viewID;
+			this.IsDash = isDash;
+		}
+
 		/// <summary>
 		/// 构造函数。
 		/// </summary>

@@ -9,6 +9,13 @@ namespace SOLTADEX.Paint
 	/// </summary>
 	public class ChangeLineWidthContract
 	{
+		public ChangeLineWidthContract(int pageID, string viewID, float lineWidth)
+		{
+			this.PageID = pageID;
+			this.ViewID = viewID;
+			this.LineWidth = lineWidth;
+		}
+
 		/// <summary>
 		/// 构造函数。
 		/// </summary>

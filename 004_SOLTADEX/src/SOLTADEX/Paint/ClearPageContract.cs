@@ -9,6 +9,15 @@ namespace SOLTADEX.Paint
 	/// </summary>
 	public class ClearPageContract
 	{
+		public ClearPageContract()
+		{
+		}
+
+		public ClearPageContract(int pageID)
+		{
+			this.PageID = pageID;
+		}
+
 		private int pageID;    
 		
 		/// <summary>

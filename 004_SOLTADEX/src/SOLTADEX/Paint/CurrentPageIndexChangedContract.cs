@@ -9,6 +9,15 @@ namespace SOLTADEX.Paint
 	/// </summary>
 	public class CurrentPageIndexChangedContract
 	{
+		public CurrentPageIndexChangedContract()
+		{
+		}
+
+		public CurrentPageIndexChangedContract(int pageIndex)
+		{
+			this.PageIndex = pageIndex;
+		}
+
 		private int pageIndex;    
 		
 		/// <summary>

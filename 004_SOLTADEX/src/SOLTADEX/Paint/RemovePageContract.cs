@@ -9,6 +9,11 @@ namespace SOLTADEX.Paint
 	/// </summary>
 	public class RemovePageContract
 	{
+		public RemovePageContract(int pageID)
+		{
+			this.PageID = pageID;
+		}
+
 		/// <summary>
 		/// 构造函数。
 		/// </summary>

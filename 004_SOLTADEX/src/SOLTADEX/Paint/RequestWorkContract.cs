@@ -5,6 +5,15 @@ namespace SOLTADEX.Paint
     /// </summary>
     public class RequestWorkContract
     {
+        public RequestWorkContract()
+        {
+        }
+
+        public RequestWorkContract(string groupID)
+        {
+            this.GroupID = groupID;
+        }
+
         private string groupID;
 
         public string GroupID

@@ -13,6 +13,13 @@ namespace SOLTADEX.Paint
 	[System.Serializable]
 	public class ResizeViewContract
 	{
+		public ResizeViewContract(int pageID, IResizeAction action, Point endPt)
+		{
+			this.PageID = pageID;
+			this.Action = action;
+			this.EndPt = endPt;
+		}
+
 		/// <summary>
 		/// 构造函数。
 		/// </summary>

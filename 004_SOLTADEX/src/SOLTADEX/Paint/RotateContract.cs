@@ -13,6 +13,13 @@ namespace SOLTADEX.Paint
 	[System.Serializable]
 	public class RotateContract
 	{
+		public RotateContract(int pageID, string viewID, RotateAngle angle)
+		{
+			this.PageID = pageID;
+			this.ViewID = viewID;
+			this.RotateAngle = angle;
+		}
+
 		/// <summary>
         /// 构造函数。
 		/// </summary>
