@@ -80,9 +80,9 @@ namespace Courseware
         CPF.Controls.TextBlock logInfoTextBlock;
         ImageConvertPanel imageConvertPanel;
         CoursewareTransferView coursewareTransferView;
-        SOLTADEX.Passive.WhiteBoard.CoursewareController coursewareController;
+        SOLTADEX.Passive.WhiteBoard.CoursewareController coursewareController = new SOLTADEX.Passive.WhiteBoard.CoursewareController();
         SOLTADEX.Passive.WhiteBoard.IImageConverterFactory imageConverterFactory;
-        SoltadexImageLoader imageLoader;
+        SoltadexImageLoader imageLoader = new SoltadexImageLoader();
         string currentCoursewareUrl;
         ESBasic.Loggers.IAgileLogger logger;
         SOLTADEX.Paint.Work work;
@@ -122,8 +122,32 @@ namespace Courseware
             set { owner = value; } 
         }
 
+        public void SetParentWindow(CPF.Controls.Window e) { Owner = e; }
+
         bool isTeacher;
         public bool IsTeacher { set { isTeacher = value; } }
+
+        /// <summary>
+        /// The manager is the teacher role that Policy holds: it may upload, open and delete courseware.
+        /// </summary>
+        public bool GetIsManager() { return Policy; }
+        public void SetIsManager(bool e) { Policy = e; }
+        public bool GetAutoAdaptiveImageSize() { return coursewareController.AutoAdaptiveCoursewareImageSize; }
+        public void SetAutoAdaptiveImageSize(bool e) { coursewareController.AutoAdaptiveCoursewareImageSize = e; }
+        public void SetLazyLoadImage(bool e) { coursewareController.LazyLoadCoursewareImage = e; }
+        public bool GetCoursewareUsed() { return IsWorkOpened; }
+        public void AddCoursewareOpened(CbGeneric<string> e) { coursewareController.CoursewareOpened += e; }
+        public void RemoveCoursewareOpened(CbGeneric<string> e) { coursewareController.CoursewareOpened -= e; }
+        public void SetCoursewareProcessCallback(CbGeneric<string, SOLTADEX.Passive.WhiteBoard.CoursewareProcessState> e) { StateChanged += e; }
+
+        /// <summary>
+        /// Busy while the controller downloads, converts or loads courseware images.
+        /// </summary>
+        public bool IsProcessing()
+        {
+            SOLTADEX.Passive.WhiteBoard.CoursewareProcessState s = coursewareController.State;
+            return s == SOLTADEX.Passive.WhiteBoard.CoursewareProcessState.Downloading || s == SOLTADEX.Passive.WhiteBoard.CoursewareProcessState.ConvertToImage || s == SOLTADEX.Passive.WhiteBoard.CoursewareProcessState.LoadImages;
+        }
 
         bool policy;
         public bool Policy
@@ -137,7 +161,7 @@ namespace Courseware
                 // pageNavigator must already be found by InitializeComponent.
                 pageNavigator.IsLocked = value;
 
-                // Menu headers are only touched after InitializeCourseware has assigned the menu
+                // Menu headers are only touched after Initialize has assigned the menu
                 // items; an earlier set only stores the flag, and it is applied again during
                 // initialization.
                 if (createMenuItem != null)
@@ -177,7 +201,7 @@ namespace Courseware
         {
             // While no process is running the status area follows the background setting and is
             // hidden when a background image is shown; any other state always shows it.
-            if(s==SOLTADEX.Passive.WhiteBoard.CoursewareProcessState.None)
+            if(s==SOLTADEX.Passive.WhiteBoard.CoursewareProcessState.Idel)
                 pageNavigator.IsStatusVisible = !showBackgroundImage;
             else
                 pageNavigator.IsStatusVisible = true;
@@ -197,7 +221,7 @@ namespace Courseware
         void RefreshBackgroundMenus()
         {
             // Before initialization there is no toolbar, so only the field is updated;
-            // InitializeCourseware re-runs this once the toolbar exists.
+            // Initialize re-runs this once the toolbar exists.
             if (toolbar == null) return;
 
             pageNavigator.IsStatusVisible = !showBackgroundImage;
@@ -242,7 +266,7 @@ namespace Courseware
 
         /// <summary>
         /// A work counts as opened when it carries any tag 1 string, even one that names no file,
-        /// such as the one ClearCurrentCourseware writes.
+        /// such as the one CloseCurrentCourseware writes.
         /// </summary>
         public bool IsWorkOpened
         {
@@ -258,7 +282,7 @@ namespace Courseware
 
         bool initialized;
 
-        internal void InitializeCourseware(string userID, ToolbarControl toolbarControl, SOLTADEX.Passive.WhiteBoard.IImageConverterFactory converterFactory, ESBasic.Loggers.IAgileLogger agileLogger)
+        internal void Initialize(string userID, ToolbarControl toolbarControl, SOLTADEX.Passive.WhiteBoard.IImageConverterFactory converterFactory, ESBasic.Loggers.IAgileLogger agileLogger)
         {
             // Runs once per panel; a second call returns at once, so later arguments, including a
             // different toolbar or logger, are ignored.
@@ -383,10 +407,10 @@ namespace Courseware
 
         void UploadImage()
         {
-            SelectImageAndUpload();
+            UploadCourseware();
         }
 
-        public void UploadImageFile(string e)
+        public void UploadCourseware(string e)
         {
             try
             {
@@ -425,7 +449,7 @@ namespace Courseware
             }
         }
 
-        public async void SelectImageAndUpload()
+        public async void UploadCourseware()
         {
             string selectedFile = null;
 
@@ -454,7 +478,7 @@ namespace Courseware
                 if (selectedFile == null)
                     return;
 
-                UploadImageFile(selectedFile);
+                UploadCourseware(selectedFile);
             }
         }
 
@@ -491,7 +515,7 @@ namespace Courseware
             OpenCourseware(cwFileName);
         }
 
-        public void ClearCurrentCourseware()
+        public void CloseCurrentCourseware()
         {
             // Writes courseware info with no file name but the last URL, so tag 1 remains set
             // while no file is marked current.
@@ -744,7 +768,7 @@ namespace Courseware
             toolbar.Cursor = e ? CPF.Cursors.Wait : CPF.Cursors.Arrow;
         }
 
-        public void ShowLogInfo(string e)
+        public void DisplayErrorMessage(string e)
         {
             UiSafeInvoker.ActionOnUI(DoShowLogInfo, e);
         }
