@@ -16,14 +16,8 @@ using SOLTADEX.Communication.Plus.Application.Basic;
 using Resources;
 using PropertySerialization;
 using Transports;
-using ItkI9cK8K682GxY3DEM;
 using InformationHandling;
-using JFmbrxx7jYF0myIjJVm;
-using LawSnWxxvsMeMMYgYkW;
-using aMHDJbEUOk2vxZCfGRQ;
-using lADSuFRja4DgqUmvdiG;
-using vCgRVbEg9CevACddGPK;
-using zRfBp9EEeGQ0bAobLPV;
+using Abstractions;
 
 namespace Conferencing.Client
 {
@@ -36,7 +30,7 @@ namespace Conferencing.Client
     /// Meeting client that serves each operation locally when the target is the local login name,
     /// and otherwise over the connection, either through a direct channel or through the server.
     /// </summary>
-    internal class MeetingClient : IMeetingServer, IConnectionHost
+    internal class MeetingClient : IRequestHandler, IConnectionHost
     {
         private bool logEnabled = true;
         private ESBasic.Loggers.IAgileLogger logger = null;
@@ -187,7 +181,7 @@ namespace Conferencing.Client
 
         public AgileIPE GetConnectionInfo()
         {
-            return this.communicator.gT1GoDQe4Rr();
+            return this.communicator.GetConnectionEndPoint();
         }
 
         public ChannelMode ChannelMode
@@ -317,13 +311,13 @@ namespace Conferencing.Client
         /// </summary>
         private Authorization QueryAuthorization()
         {
-            byte[] buff = this.communicator.RESGoseAnOt().YWAG7Kfscpt(this.soltadexInfoTypes.GetAuthorization, null);
+            byte[] buff = this.communicator.GetMessageChannel().Query(this.soltadexInfoTypes.GetAuthorization, null);
             AuthorizationContract contract = Serializer.GetInstance().Deserialize<AuthorizationContract>(buff, 0);
             return contract.Authorization;
         }
         private SOLTADEXConfiguration QueryConfiguration()
         {
-            byte[] buff = this.communicator.RESGoseAnOt().YWAG7Kfscpt(this.soltadexInfoTypes.GetConfiguration, null);
+            byte[] buff = this.communicator.GetMessageChannel().Query(this.soltadexInfoTypes.GetConfiguration, null);
             return Serializer.GetInstance().Deserialize<SOLTADEXConfigurationContract>(buff, 0);
         }
 
@@ -331,7 +325,7 @@ namespace Conferencing.Client
 
         public void SetConnectionState(bool bClose)
         {
-            this.communicator.e96Govonul2(bClose);
+            this.communicator.DisableAsyncTask(bClose);
         }
 
         /// <summary>
@@ -344,7 +338,7 @@ namespace Conferencing.Client
 
         public bool IsConnectionOpen()
         {
-            return this.communicator.pa8GoSyaRsh();
+            return this.communicator.IsConnectionAlive();
         }
 
         /// <summary>
@@ -352,7 +346,7 @@ namespace Conferencing.Client
         /// </summary>
         public bool IsUserOnline2(string loginName)
         {
-            return this.communicator.sfQGo1BCmRx().IsUserOnline(loginName);
+            return this.communicator.GetLogonManager().IsUserOnline(loginName);
         }
 
         /// <summary>
@@ -445,30 +439,30 @@ namespace Conferencing.Client
                     // Connecting to the local user skips the online check and the server round
                     // trip. It calls the same proxy method that HandleQuery uses to answer a
                     // remote Connect query, so both paths give the same response.
-                    return this.multimediaSocketProxy.iJ8Ghabt5TL(this.strLoginName, targetDeviceType);
+                    return this.multimediaSocketProxy.HandleConnectRequest(this.strLoginName, targetDeviceType);
                 }
                 // This is the same online check that IsUserOnline2 uses. An offline target gets
                 // TargetUserOffline, and nothing is sent.
-                bool bExist = this.communicator.sfQGo1BCmRx().IsUserOnline(targetUser);
+                bool bExist = this.communicator.GetLogonManager().IsUserOnline(targetUser);
                 if (!bExist)
                 {
                     return new ConnectResponseContract(ConnectResult.TargetUserOffline);
                 }
                 // This step runs only when the channel mode is not TransferByServer, and it never
                 // runs for whiteboard requests.
-                if (this.ChannelMode != ChannelMode.TransferByServer && targetDeviceType != MultimediaDeviceType.WhiteBoard)
+                if (this.ChannelMode != ChannelMode.P2PDisabled && targetDeviceType != MultimediaDeviceType.WhiteBoard)
                 {
-                    this.communicator.py9GogKjLeM().TKFGlUJHhkp(targetUser);
+                    this.communicator.GetP2PSession().TKFGlUJHhkp(targetUser);
                 }
 
                 byte[] tempBuff = Serializer.GetInstance().Serialize<DeviceTypeContract>(new DeviceTypeContract(targetDeviceType));
-                byte[] buff = this.communicator.RESGoseAnOt().YWAG7Kfscpt(targetUser, this.soltadexInfoTypes.Connect, tempBuff);
+                byte[] buff = this.communicator.GetMessageChannel().Query(targetUser, this.soltadexInfoTypes.Connect, tempBuff);
                 ConnectResponseContract connectResponse = Serializer.GetInstance().Deserialize<ConnectResponseContract>(buff, 0);
                 //连接成功
                 if (connectResponse.Result == ConnectResult.Succeed)
                 {
                     SessionBuiltContract contract = new SessionBuiltContract(targetUser);
-                    this.communicator.RESGoseAnOt().Send(this.soltadexInfoTypes.SessionBuilt, Serializer.GetInstance().Serialize<SessionBuiltContract>(contract));
+                    this.communicator.GetMessageChannel().Send(this.soltadexInfoTypes.SessionBuilt, Serializer.GetInstance().Serialize<SessionBuiltContract>(contract));
                 }
                 return connectResponse;
             }
@@ -499,7 +493,7 @@ namespace Conferencing.Client
                 return;
             }
             byte[] buff = Serializer.GetInstance().Serialize<DeviceTypeContract>(new DeviceTypeContract(dtype));
-            this.communicator.RESGoseAnOt().Send(targetUser, this.soltadexInfoTypes.Disconnect, buff, true, ActionTypeOnChannelIsBusy.Continue);
+            this.communicator.GetMessageChannel().Send(targetUser, this.soltadexInfoTypes.Disconnect, buff, true, ActionTypeOnChannelIsBusy.Continue);
         }
         private void DisconnectLocalDevice(MultimediaDeviceType mdt)
         {
@@ -515,14 +509,14 @@ namespace Conferencing.Client
             {
                 CommandOrQueryContract contract = new CommandOrQueryContract(mdType, cType, command);
                 byte[] buff = Serializer.GetInstance().Serialize<CommandOrQueryContract>(contract);
-                this.communicator.RESGoseAnOt().Send(targetUser, this.soltadexInfoTypes.Command2Device, buff, true, ActionTypeOnChannelIsBusy.Continue);
+                this.communicator.GetMessageChannel().Send(targetUser, this.soltadexInfoTypes.Command2Device, buff, true, ActionTypeOnChannelIsBusy.Continue);
             }
             else
             {
                 // A command to the local user calls the same proxy method that HandleInformation
                 // uses for an incoming Command2Device message, so local and remote commands take
                 // one path.
-                this.multimediaSocketProxy.ti2GhyQPwai(this.strLoginName, mdType, cType, command);
+                this.multimediaSocketProxy.HandleDeviceCommand(this.strLoginName, mdType, cType, command);
             }
 
         }
@@ -537,13 +531,13 @@ namespace Conferencing.Client
             {
                 CommandOrQueryContract contract = new CommandOrQueryContract(mdType, cType, command);
                 byte[] buff = Serializer.GetInstance().Serialize<CommandOrQueryContract>(contract);
-                reply = this.communicator.RESGoseAnOt().YWAG7Kfscpt(targetUser, this.soltadexInfoTypes.QueryDeviceInfo, buff);
+                reply = this.communicator.GetMessageChannel().Query(targetUser, this.soltadexInfoTypes.QueryDeviceInfo, buff);
             }
             else
             {
                 // A local query is answered by the same proxy call that HandleQuery uses for a
                 // remote QueryDeviceInfo, with no round trip.
-                reply = this.multimediaSocketProxy.yvkGhtudXaL(this.strLoginName, mdType, cType, command);
+                reply = this.multimediaSocketProxy.HandleDeviceQuery(this.strLoginName, mdType, cType, command);
             }
             return reply;
         }
@@ -589,9 +583,9 @@ namespace Conferencing.Client
 
                 // A direct channel takes the plain VideoFrameData type, which HandleInformation
                 // decodes on the receiving side and stamps with its own current time.
-                if (this.communicator.py9GogKjLeM().IsP2PChannelExist(loginnameOfSender))
+                if (this.communicator.GetP2PSession().IsP2PChannelExist(loginnameOfSender))
                 {
-                    this.communicator.RESGoseAnOt().Send(loginnameOfSender, this.soltadexInfoTypes.VideoFrameData, buff, true, ActionTypeOnChannelIsBusy.Continue);
+                    this.communicator.GetMessageChannel().Send(loginnameOfSender, this.soltadexInfoTypes.VideoFrameData, buff, true, ActionTypeOnChannelIsBusy.Continue);
                 }
                 else
                 {
@@ -602,7 +596,7 @@ namespace Conferencing.Client
                     int mediaTypeFlag = (mediaType == MultimediaDeviceType.Camera) ? this.soltadexInfoTypes.VideoFrameData2 : this.soltadexInfoTypes.VideoFrameData3;
                     BlobAndTagContract blob = new BlobAndTagContract(buff, loginnameOfSender);
                     byte[] blobBuff = Serializer.GetInstance().Serialize<BlobAndTagContract>(blob);
-                    this.communicator.RESGoseAnOt().Send(null, mediaTypeFlag, blobBuff, true, ActionTypeOnChannelIsBusy.Continue);
+                    this.communicator.GetMessageChannel().Send(null, mediaTypeFlag, blobBuff, true, ActionTypeOnChannelIsBusy.Continue);
                 }
             }
         }
@@ -618,15 +612,15 @@ namespace Conferencing.Client
             }
             // Same routing as video. A direct channel sends the raw data, and otherwise the data
             // is wrapped with the user name as its tag and sent through the server.
-            if (this.communicator.py9GogKjLeM().IsP2PChannelExist(loginName))
+            if (this.communicator.GetP2PSession().IsP2PChannelExist(loginName))
             {
-                this.communicator.RESGoseAnOt().Send(loginName, this.soltadexInfoTypes.AudioFrameData, data, true, ActionTypeOnChannelIsBusy.Continue);
+                this.communicator.GetMessageChannel().Send(loginName, this.soltadexInfoTypes.AudioFrameData, data, true, ActionTypeOnChannelIsBusy.Continue);
             }
             else
             {
                 BlobAndTagContract audioFrame = new BlobAndTagContract(data, loginName);
                 byte[] buff = Serializer.GetInstance().Serialize<BlobAndTagContract>(audioFrame);
-                this.communicator.RESGoseAnOt().Send(null, this.soltadexInfoTypes.AudioFrameData2, buff, true, ActionTypeOnChannelIsBusy.Continue);
+                this.communicator.GetMessageChannel().Send(null, this.soltadexInfoTypes.AudioFrameData2, buff, true, ActionTypeOnChannelIsBusy.Continue);
             }
         }
         /// <summary>
@@ -641,7 +635,7 @@ namespace Conferencing.Client
 
             // Camera uses the first broadcast type, and every other device type uses the second.
             int mediaTypeFlag = (mediaType == MultimediaDeviceType.Camera) ? this.soltadexInfoTypes.VideoFrameData2Broadcast : this.soltadexInfoTypes.VideoFrameData3Broadcast;
-            this.communicator.RESGoseAnOt().Send(null, mediaTypeFlag, buff, true, ActionTypeOnChannelIsBusy.Continue);
+            this.communicator.GetMessageChannel().Send(null, mediaTypeFlag, buff, true, ActionTypeOnChannelIsBusy.Continue);
         }
         /// <summary>
         /// 发送音频广播数据
@@ -652,7 +646,7 @@ namespace Conferencing.Client
             // server.
             BlobAndTagContract audioFrame = new BlobAndTagContract(frameData, loginnameOfSender);
             byte[] buff = Serializer.GetInstance().Serialize<BlobAndTagContract>(audioFrame);
-            this.communicator.RESGoseAnOt().Send(null, this.soltadexInfoTypes.AudioFrameData2Broadcast, buff, true, ActionTypeOnChannelIsBusy.Continue);
+            this.communicator.GetMessageChannel().Send(null, this.soltadexInfoTypes.AudioFrameData2Broadcast, buff, true, ActionTypeOnChannelIsBusy.Continue);
         }
         /// <summary>
         /// 通知指定用户断开设备连接
@@ -665,7 +659,7 @@ namespace Conferencing.Client
                 byte[] buff = Serializer.GetInstance().Serialize<DeviceTypeContract>(contract);
                 // The receiver's HandleInformation turns this message into its own
                 // DisconnectNotified event.
-                this.communicator.RESGoseAnOt().Send(targetUser, this.soltadexInfoTypes.DisconnectNotify, buff, true, ActionTypeOnChannelIsBusy.Continue);
+                this.communicator.GetMessageChannel().Send(targetUser, this.soltadexInfoTypes.DisconnectNotify, buff, true, ActionTypeOnChannelIsBusy.Continue);
             }
             else
             {
@@ -687,7 +681,7 @@ namespace Conferencing.Client
                 return;
             }
             byte[] buff = Serializer.GetInstance().Serialize<AudioMessage>(message);
-            this.communicator.RESGoseAnOt().Send(targetUser, this.soltadexInfoTypes.AudioMessage, buff, true, ActionTypeOnChannelIsBusy.Continue);
+            this.communicator.GetMessageChannel().Send(targetUser, this.soltadexInfoTypes.AudioMessage, buff, true, ActionTypeOnChannelIsBusy.Continue);
         }
 
         #endregion
@@ -702,7 +696,7 @@ namespace Conferencing.Client
             byte[] buff = Serializer.GetInstance().Serialize<ChatGroupContract>(contract);
             // This is a blocking request to the server (null target). The reply is decoded from
             // offset 0 as the list of login names.
-            byte[] rtn = this.communicator.RESGoseAnOt().YWAG7Kfscpt(null, this.soltadexInfoTypes.RequestJoinChatGroup, buff);
+            byte[] rtn = this.communicator.GetMessageChannel().Query(null, this.soltadexInfoTypes.RequestJoinChatGroup, buff);
             System.Collections.Generic.List<string> returnValue = Serializer.GetInstance().Deserialize<System.Collections.Generic.List<string>>(rtn, 0);
             return returnValue;
         }
@@ -714,7 +708,7 @@ namespace Conferencing.Client
             ChatGroupContract contract = new ChatGroupContract(loginName, chatType);
             byte[] buff = Serializer.GetInstance().Serialize<ChatGroupContract>(contract);
             // This is a one-way send, and the server returns no confirmation.
-            this.communicator.RESGoseAnOt().Send(this.soltadexInfoTypes.ExitChatGroup, buff);
+            this.communicator.GetMessageChannel().Send(this.soltadexInfoTypes.ExitChatGroup, buff);
         }
 
         /// <summary>
@@ -726,7 +720,7 @@ namespace Conferencing.Client
             byte[] buff = Serializer.GetInstance().Serialize<ChatGroupContract>(contract);
             // This is a blocking request to the server, decoded from offset 0 as a list of login
             // names.
-            byte[] rtn = this.communicator.RESGoseAnOt().YWAG7Kfscpt(null, this.soltadexInfoTypes.GetChatGroupMembers, buff);
+            byte[] rtn = this.communicator.GetMessageChannel().Query(null, this.soltadexInfoTypes.GetChatGroupMembers, buff);
             System.Collections.Generic.List<string> memebers = Serializer.GetInstance().Deserialize<System.Collections.Generic.List<string>>(rtn, 0);
             return memebers;
         }
@@ -747,13 +741,13 @@ namespace Conferencing.Client
                     Tag = tag,
                 };
                 byte[] buff = Serializer.GetInstance().Serialize<CumtomMessageContract>(contract);
-                this.communicator.RESGoseAnOt().Send(targetUser, this.soltadexInfoTypes.CumtomMessage, buff, true, ActionTypeOnChannelIsBusy.Continue);
+                this.communicator.GetMessageChannel().Send(targetUser, this.soltadexInfoTypes.CumtomMessage, buff, true, ActionTypeOnChannelIsBusy.Continue);
             }
             else
             {
                 // A local custom message goes through the same proxy call that HandleInformation
                 // makes on receiving CumtomMessage.
-                this.multimediaSocketProxy.nAKGhUWaPU3(targetUser, messageType, message, tag);
+                this.multimediaSocketProxy.HandleCustomMessage(targetUser, messageType, message, tag);
             }
         }
 
@@ -802,7 +796,7 @@ namespace Conferencing.Client
             if (isCommandOrQuery)
             {
                 CommandOrQueryContract commandContract = Serializer.GetInstance().Deserialize<CommandOrQueryContract>(info, 0);
-                this.multimediaSocketProxy.ti2GhyQPwai(source, commandContract.MultimediaDeviceType, commandContract.CommandType, commandContract.Command);
+                this.multimediaSocketProxy.HandleDeviceCommand(source, commandContract.MultimediaDeviceType, commandContract.CommandType, commandContract.Command);
                 return;
             }
             bool isDisconnectNotify = infoType == this.soltadexInfoTypes.DisconnectNotify;
@@ -826,21 +820,21 @@ namespace Conferencing.Client
             if (isJoinChatGroupNotify)
             {
                 ChatGroupNotifyContract groupContract = Serializer.GetInstance().Deserialize<ChatGroupNotifyContract>(info, 0);
-                this.multimediaSocketProxy.haUGheiJcZn(groupContract.UserID, groupContract.GroupID, groupContract.ChatType);
+                this.multimediaSocketProxy.OnChatGroupMemberJoined(groupContract.UserID, groupContract.GroupID, groupContract.ChatType);
                 return;
             }
             bool isExitChatGroupNotify = infoType == this.soltadexInfoTypes.ExitChatGroupNotify;
             if (isExitChatGroupNotify)
             {
                 ChatGroupNotifyContract groupContract = Serializer.GetInstance().Deserialize<ChatGroupNotifyContract>(info, 0);
-                this.multimediaSocketProxy.F0MGhSEJTTy(groupContract.UserID, groupContract.GroupID, groupContract.ChatType);
+                this.multimediaSocketProxy.OnChatGroupMemberExited(groupContract.UserID, groupContract.GroupID, groupContract.ChatType);
                 return;
             }
             bool isCustomMessage = infoType == this.soltadexInfoTypes.CumtomMessage;
             if (isCustomMessage)
             {
                 CumtomMessageContract messageContract = Serializer.GetInstance().Deserialize<CumtomMessageContract>(info, 0);
-                this.multimediaSocketProxy.nAKGhUWaPU3(source, messageContract.MsgType, messageContract.Msg, messageContract.Tag);
+                this.multimediaSocketProxy.HandleCustomMessage(source, messageContract.MsgType, messageContract.Msg, messageContract.Tag);
                 return;
             }
             bool isForceIFrameNotify = (infoType == this.soltadexInfoTypes.ForceIFrameNotify);
@@ -850,7 +844,7 @@ namespace Conferencing.Client
                 // order. A payload shorter than 4 bytes makes BitConverter throw
                 // ArgumentException.
                 int deviecType = BitConverter.ToInt32(info, 0);
-                this.multimediaSocketProxy.f7WGh6CoBbi((MultimediaDeviceType)deviecType);
+                this.multimediaSocketProxy.ForceIFrame((MultimediaDeviceType)deviecType);
             }
         }
 
@@ -864,7 +858,7 @@ namespace Conferencing.Client
             if (isConnect)
             {
                 DeviceTypeContract contract = Serializer.GetInstance().Deserialize<DeviceTypeContract>(querycontent, 0);
-                ConnectResponseContract connectResponseContract = this.multimediaSocketProxy.iJ8Ghabt5TL(source, contract.MultimediaDeviceType);
+                ConnectResponseContract connectResponseContract = this.multimediaSocketProxy.HandleConnectRequest(source, contract.MultimediaDeviceType);
                 reply = Serializer.GetInstance().Serialize<ConnectResponseContract>(connectResponseContract);
                 return reply;
 
@@ -873,7 +867,7 @@ namespace Conferencing.Client
             if (isQueryDeviceInfo)
             {
                 CommandOrQueryContract commandContract = Serializer.GetInstance().Deserialize<CommandOrQueryContract>(querycontent, 0);
-                reply = this.multimediaSocketProxy.yvkGhtudXaL(source, commandContract.MultimediaDeviceType, commandContract.CommandType, commandContract.Command);
+                reply = this.multimediaSocketProxy.HandleDeviceQuery(source, commandContract.MultimediaDeviceType, commandContract.CommandType, commandContract.Command);
                 return reply;
             }
             bool isQueryInitializeFinished = (querytype == this.soltadexInfoTypes.QueryInitializeFinished);
