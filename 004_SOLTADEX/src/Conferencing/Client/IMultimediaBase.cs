@@ -1,5 +1,5 @@
 using SOLTADEX.Contracts;
-using SOLTADEX.Communication.Basic;
+using SOLTADEX;
 
 namespace Conferencing.Client
 {
