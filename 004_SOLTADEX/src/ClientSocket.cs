@@ -81,6 +81,38 @@ internal abstract class ClientSocket : IDisposable
 		return local == null ? null : new AgileIPE(local.Address.ToString(), local.Port);
 	}
 
+	/// <summary>
+	/// The local port of the connection to the server (0 while not connected); the P2P channels listen
+	/// and register under it.
+	/// </summary>
+	public int Port
+	{
+		get
+		{
+			AgileIPE local = this.GetEndPoint();
+			return local == null ? 0 : local.Port;
+		}
+	}
+
+	/// <summary>
+	/// The local IP of the connection to the server, which the P2P manager registers as the user's
+	/// private address; null while not connected.
+	/// </summary>
+	public string GetServerIP()
+	{
+		AgileIPE local = this.GetEndPoint();
+		return local == null ? null : local.IPAddress;
+	}
+
+	/// <summary>
+	/// After a rebuilt connection: true once the session is logged on again, so the P2P manager can
+	/// refresh its address with the server.
+	/// </summary>
+	public bool ReconnectToBackupUdpServer()
+	{
+		return this.IsConnectionAlive();
+	}
+
 	public void SetCompressor(MessageCodec codec)
 	{
 		this.codec = codec;
@@ -309,7 +341,7 @@ internal abstract class ClientSocket : IDisposable
 	/// <summary>
 	/// A received message goes to the dispatcher, and its reply back to the server.
 	/// </summary>
-	protected void DispatchMessage(Message message)
+	protected internal void DispatchMessage(Message message)
 	{
 		try
 		{

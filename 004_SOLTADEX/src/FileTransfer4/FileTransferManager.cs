@@ -23,7 +23,7 @@ namespace FileTransfer4
 		private ChannelManager peerNetwork;
 		private MessageCodec options;
 		private int transferPriority;
-		private ChunkFactory pathResolver;
+		private Routing.ChunkFactoryBase pathResolver;
 		private bool paused;
 		private string currentUserID;
 		private int packageDataType;
@@ -62,7 +62,7 @@ namespace FileTransfer4
 			this.transferPriority = value;
 		}
 
-		public void SetPathResolver(ChunkFactory value)
+		public void SetPathResolver(Routing.ChunkFactoryBase value)
 		{
 			this.pathResolver = value;
 		}

@@ -8,23 +8,17 @@ namespace P2PChannelManagement
     using ESBasic;
     using ESBasic.Loggers;
     using ESBasic.ObjectManagement.Managers;
-    using g6G943HQwte9KcMj6Nx;
-    using KRenudlUR41nP4GXlDv;
-    using l3TRl47BmNrMobqICGo;
-    using lDuyR67nsDlbGkdjV0V;
     using Localization;
-    using Messaging3;
-    using MRypkoP195M90YqIo1V;
     using SOLTADEX.Communication.Basic;
     using SOLTADEX.Communication.Plus.Application.P2PSession;
     using P2PServer;
-    using ToD1wxCI3k9GYM4wj0h;
+    using P2PSessionClient;
 
-    internal class P2PChannelManager : ChannelManagerBase, IChannelEventHost, IDisposable
+    internal class P2PChannelManager : IDisposable
     {
         // Fields
         private string userID;
-        private SafeDictionary<string, MessageSender> channelDictionary;
+        private SafeDictionary<string, DeviceRequest> channelDictionary = new SafeDictionary<string, DeviceRequest>();
         private P2PServerHost serverHost;
         private P2PChannels.P2PChannelManager channelManager;
         private ClientSocket clientSocket;
@@ -34,11 +28,21 @@ namespace P2PChannelManagement
         private volatile bool initialized;
 
         // Events
-        public event CbGeneric<MessageSender> P2PChannelOpened = delegate { };
+        public event CbGeneric<DeviceRequest> P2PChannelOpened = delegate { };
 
-        public event CbGeneric<MessageSender> P2PChannelClosed = delegate { };
+        public event CbGeneric<DeviceRequest> P2PChannelClosed = delegate { };
 
         // Methods
+        /// <summary>
+        /// The client's connection to the server: the channels take its codec and port.
+        /// </summary>
+        public P2PChannelManager(ClientSocket socket, P2PSessionMessageTypeRoom room, IAgileLogger agileLogger)
+        {
+            this.clientSocket = socket;
+            this.messageTypeRoom = room;
+            this.logger = agileLogger ?? new EmptyAgileLogger();
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetLocalEndpoint(ClientSocket socket)
         {
@@ -72,7 +76,7 @@ namespace P2PChannelManagement
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetLocalPort()
         {
-            return this.clientSocket.get_Port();
+            return this.clientSocket.Port;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -97,7 +101,7 @@ namespace P2PChannelManagement
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnChannelOpened(string destUserID, IPEndPoint endPoint, bool isInitiator)
         {
-            MessageSender sender = new MessageSender(destUserID, default(ChannelState), new AgileIPE(endPoint), DateTime.Now, true, isInitiator);
+            DeviceRequest sender = new DeviceRequest(destUserID, default(ChannelState), new AgileIPE(endPoint), DateTime.Now, true, isInitiator);
             // A sender opened while the manager is not running starts inactive, and SendMessage
             // refuses it until it is activated.
             sender.SetIsActive(this.isRunning);
@@ -105,11 +109,10 @@ namespace P2PChannelManagement
             // link up and send over it.
             this.channelDictionary.Add(destUserID, sender);
             this.P2PChannelOpened(sender);
-            MessageCodec serializer = (MessageCodec)this.clientSocket.zTxBIepnjar();
+            MessageCodec serializer = this.clientSocket.GetCompressor();
             // The test message is built with this user as sender and destUserID as receiver, so
             // the peer sees traffic on the new link right after it opens.
-            Message testMessage = serializer.CreateMessage<ContactMessage>(this.userID, this.messageTypeRoom.TcpP2PChannelTest, null, destUserID);
-            Message message = this.clientSocket.hJ3BI7BFoCw().KNIBsk1YAeQ().ostBzV7NIN7(testMessage);
+            Message message = serializer.CreateMessage<ContactMessage>(this.userID, this.messageTypeRoom.TcpP2PChannelTest, null, destUserID);
             // Sent with critical false and Continue, so a busy link does not block the open
             // handler; a failure here only returns false.
             this.SendMessage(destUserID, message, false, ActionTypeOnChannelIsBusy.Continue);
@@ -120,7 +123,7 @@ namespace P2PChannelManagement
         {
             // A close for a user with no entry is ignored, so a second close from the other event
             // source does not fire P2PChannelClosed twice.
-            MessageSender sender = this.channelDictionary.Get(destUserID);
+            DeviceRequest sender = this.channelDictionary.Get(destUserID);
             if (sender == null)
             {
                 return;
@@ -194,13 +197,13 @@ namespace P2PChannelManagement
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Dictionary<string, MessageSender> GetP2PChannels()
+        public Dictionary<string, DeviceRequest> GetP2PChannels()
         {
             return this.channelDictionary.ToDictionary();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public MessageSender GetP2PChannel(string destUserID)
+        public DeviceRequest GetP2PChannel(string destUserID)
         {
             return this.channelDictionary.Get(destUserID);
         }
@@ -208,7 +211,7 @@ namespace P2PChannelManagement
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SendMessage(string destUserID, Message message, bool critical, ActionTypeOnChannelIsBusy action)
         {
-            MessageSender sender = this.channelDictionary.Get(destUserID);
+            DeviceRequest sender = this.channelDictionary.Get(destUserID);
             // Returns false, not throwing, when no link is known or the link is inactive; the
             // caller then has to use another path.
             if ((sender == null) || !sender.GetIsActive())

@@ -12,12 +12,12 @@ namespace P2PMessageHandling
     /// Routes incoming P2P session messages (invitations, vacancy feedback, SynAck, Exit and PMTU
     /// acks) to the two channel managers taken in LoadEndPoints.
     /// </summary>
-    class P2PMessageProcessor : Processing.IServerHandler
+    class P2PMessageProcessor : IMessageHandler
     {
         #region 字段
 
         private P2PChannelService.P2PChannelManager clientChannelManager;
-        private P2PChannels2.P2PChannelManager relayChannelManager;
+        private P2PChannelManagement.P2PChannelManager relayChannelManager;
         private P2PSessionMessageTypeRoom messageTypes;
         private MessageCodec codec;
         private IMessageRouter addressProvider;
@@ -76,7 +76,7 @@ namespace P2PMessageHandling
                 UserAddressInfo a = this.addressProvider.RequestUserAddress(req.Header.UserID);//请求方即发这个打洞消息的对象。
                 if (this.relayChannelManager != null)
                 {
-                    this.relayChannelManager.ConnectToUserInBackground(a);
+                    this.relayChannelManager.ProcessUserAddressInBackground(a);
                 }
             }
             else if (req.Header.MessageType == this.messageTypes.InviteUdpP2P)

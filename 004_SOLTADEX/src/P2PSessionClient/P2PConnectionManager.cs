@@ -10,11 +10,6 @@ using P2PSession = SOLTADEX.Communication.Plus.Application.P2PSession;
 using System.Threading.Tasks;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
-using vCgRVbEg9CevACddGPK;
-using FyWZJdEBejMGgjtfYQw;
-using DwXqTdnGy34ySf7bmQI;
-using djF7MXE6oYpJmBQeix8;
-using blmWqxZIPLdbK7lbOWC;
 using Messages3;
 using Resources;
 
@@ -23,9 +18,9 @@ namespace P2PSessionClient
     /// <summary>
     /// P2P网络（可自动在P2PTunnel与UDP之间进行切换）
     /// </summary>
-    internal class P2PConnectionManager : fgfySgEDFF9oB3xSnXh.P2PChannelManager, Mx8awVUDgX6SDWVsTYv.IMessageSender, IDisposable
+    internal class P2PConnectionManager : P2PChannelManager, IMessageSender, IDisposable
     {
-        private EventSafeTrigger trigger;
+        private EventSafeTrigger trigger = new EventSafeTrigger();
        
         private String account;
         private IPEndPoint localUdpIpe;
@@ -37,9 +32,9 @@ namespace P2PSessionClient
 
         private CbGeneric<string> channelFailed;
         private P2PChannelService.P2PChannelManager p2pTun;
-        private P2PChannels2.P2PChannelManager cliTun;
+        private P2PChannelManagement.P2PChannelManager cliTun;
         private IMessageRouter serverClient;
-        private ClientConnection tunnel;
+        private ClientSocket tunnel;
         private P2PSession.P2PSessionMessageTypeRoom messageTypeRoom;
         private IAgileLogger logger;
         private ChannelPolicy channelMode;
@@ -82,7 +77,7 @@ namespace P2PSessionClient
             return this.p2pTun;
         }
 
-        internal P2PChannels2.P2PChannelManager GetRelayChannelManager()
+        internal P2PChannelManagement.P2PChannelManager GetRelayChannelManager()
         {
             return this.cliTun;
         }
@@ -92,7 +87,7 @@ namespace P2PSessionClient
             this.serverClient = client;
         }
 
-        public void SetNatConnection(ClientConnection connection)
+        public void SetNatConnection(ClientSocket connection)
         {
             this.tunnel = connection;
         }
@@ -161,7 +156,7 @@ namespace P2PSessionClient
                 new CbGeneric(this.OnTunnelConnectionInterrupted);
             this.tunnel.ConnectionRebuildSucceed +=
                 new CbGeneric(this.RaiseP2PTunnelConnectionRebuildSucceedEvent);
-            this.cliTun = new P2PChannels2.P2PChannelManager(this.tunnel, this.messageTypeRoom, this.logger);
+            this.cliTun = new P2PChannelManagement.P2PChannelManager(this.tunnel, this.messageTypeRoom, this.logger);
             // Both managers feed the same raise methods, so subscribers get the same events
             // whichever path opened or closed the link.
             this.cliTun.P2PChannelClosed +=
@@ -213,7 +208,7 @@ namespace P2PSessionClient
             // The new endpoint is only held locally, so the localUdpIpe field keeps its earlier
             // value.
             IPEndPoint localUdpIpe = this.serverClient.GetNatUdpInfo();
-            this.cliTun.Stop();
+            this.cliTun.StartChannels();
             this.p2pTun.RetryHandshake();
             this.serverClient.UpdateP2PAddress(new P2PAddress(localUdpIpe.Address.ToString(), this.tunnel.GetServerIP(), this.tunnel.Port, localUdpIpe.Port, this.p2pTun.GetSocketPort(), this.p2pTun.GetLocalPort()));
         }
@@ -222,7 +217,7 @@ namespace P2PSessionClient
         {
             // On interruption both managers are torn down and one AllP2PChannelClosed event is
             // raised for all peers.
-            this.cliTun.Shutdown();
+            this.cliTun.CloseAllChannels();
             this.p2pTun.Reset();
             this.trigger.ActionAsyn(ResourceStringDecoder.DecodeResourceString(28908), this.AllP2PChannelClosed);
         }
@@ -313,7 +308,7 @@ namespace P2PSessionClient
                         }
                         if (this.channelMode != ChannelPolicy.P2POnly)
                         {
-                            this.cliTun.ConnectToUser(info);
+                            this.cliTun.ProcessUserAddress(info);
                             if (!this.cliTun.IsP2PChannelExist(account))
                             {
                                 // Same pattern for the relay, with a 3 second wait before the
@@ -322,7 +317,7 @@ namespace P2PSessionClient
                                 Thread.Sleep(3000);
                                 if (!this.cliTun.IsP2PChannelExist(account))
                                 {
-                                    this.cliTun.ConnectToUser(info);
+                                    this.cliTun.ProcessUserAddress(info);
                                 }
                             }
                         }
@@ -382,7 +377,7 @@ namespace P2PSessionClient
         {
             // On duplicate accounts the relay entry wins, and direct entries are added only for
             // missing keys.
-            var dic= cliTun.GetChannels();
+            var dic= cliTun.GetP2PChannels();
             foreach (var item in this.p2pTun.GetAllChannels())
             {
                 if (!dic.ContainsKey(item.Key))
@@ -395,7 +390,7 @@ namespace P2PSessionClient
         public DeviceRequest GetChannel(string account)
         {
             // The relay channel is preferred. Null when neither manager knows the account.
-            var rbAddress = cliTun.GetChannel(account);
+            var rbAddress = cliTun.GetP2PChannel(account);
             if (rbAddress == null)
             {
                 rbAddress = p2pTun.GetChannel(account);

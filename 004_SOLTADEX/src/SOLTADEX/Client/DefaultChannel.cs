@@ -13,7 +13,6 @@ using SOLTADEX.Communication.Plus.Application.DynamicGroup;
 using ESBasic;
 using ESBasic.Helpers;
 using ESBasic.Loggers;
-using App.Channels;
 using App.DynamicGroups;
 using App.Messaging;
 using App.P2P;
@@ -39,7 +38,6 @@ using P2PSessionNetworking;
 using PresenceClient;
 using ProxyConnector;
 using Resources;
-using RoomKeyManagement;
 using RoomMessaging;
 using StatusVerbosity;
 using Transports;
@@ -579,7 +577,7 @@ namespace Soltadex.Client
                     // file chunking over to the P2P channels.
                     p2pSender.SetP2PManager(_p2pManager);
                     p2pProcessor.LoadEndPoints(_p2pManager);
-                    _FileTransfHandler.SetChunkPolicy(new P2PChunkPolicy(_p2pManager));
+                    _FileTransfHandler.SetPathResolver(new P2PChunkPolicy(_p2pManager));
                 }
             }
 
@@ -717,7 +715,7 @@ namespace Soltadex.Client
 
             if (this._p2pManager != null)
             {
-                this._p2pManager.ClosePeerChannel(userID);
+                this._p2pManager.CloseP2PChannel(userID);
             }
         }
         #endregion
