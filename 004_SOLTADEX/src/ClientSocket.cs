@@ -128,6 +128,16 @@ internal abstract class ClientSocket : IDisposable
 		this.dispatcher = dispatcher;
 	}
 
+	public IMessageDispatcher GetDispatcher()
+	{
+		return this.dispatcher;
+	}
+
+	public IAgileLogger GetLogger()
+	{
+		return this.logger;
+	}
+
 	/// <summary>
 	/// The largest message, header and body together.
 	/// </summary>

@@ -96,6 +96,8 @@ namespace P2PChannelManagement
             // Set last, after both event sources are wired, so ProcessUserAddress never runs
             // against a half-built manager.
             this.initialized = true;
+            // Running from here on, so the links opened from now on can send.
+            this.isRunning = true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

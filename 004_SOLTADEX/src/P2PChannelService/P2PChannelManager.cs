@@ -269,7 +269,7 @@ namespace P2PChannelService
 
 		private byte[] Frame(byte kind)
 		{
-			byte[] id = Encoding.UTF8.GetBytes(this.account ?? "");
+			byte[] id = System.Text.Encoding.UTF8.GetBytes(this.account ?? "");
 			byte[] datagram = new byte[id.Length + 1];
 			datagram[0] = kind;
 			Buffer.BlockCopy(id, 0, datagram, 1, id.Length);
@@ -373,7 +373,7 @@ namespace P2PChannelService
 				this.tunnel.DispatchMessage(reader.WrapPacket(packet, 0));
 				return;
 			}
-			string userID = Encoding.UTF8.GetString(buffer, 1, count - 1);
+			string userID = System.Text.Encoding.UTF8.GetString(buffer, 1, count - 1);
 			if (kind == Hello)
 			{
 				this.SendTo(this.Frame(HelloAck), from);

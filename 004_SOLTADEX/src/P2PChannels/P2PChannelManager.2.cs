@@ -6,9 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using IbjnqdCG31Zwv3Oi3O7;
 using System.Net.Sockets;
-using lDuyR67nsDlbGkdjV0V;
 using Localization;
 
 namespace P2PChannels
@@ -128,20 +126,17 @@ namespace P2PChannels
 
             // The new channel is built from the holeMaker's settings, so Configure must run before
             // any connect; with holeMaker still null this line throws outside the try block.
-            ClientSocket channel = TlsStreamFactory.Fwrx4csSVEK(holeMaker.iCtBsZQFJXZ());
+            ClientSocket channel = TlsStreamFactory.CreateClientSocket(holeMaker.GetTransportInfo());
 
             try
             {
-                channel.UwSBIqirQR0(holeMaker.zTxBIepnjar());
-                channel.sEuBsvZ4F8s(holeMaker.fCgBIDOUXJP());
-                channel.aMlBI2tPdgL(holeMaker.E22BIYTCZGT());
-                channel.O2uBIX9Pbnj(holeMaker.hJ3BI7BFoCw());
-                channel.NZOBiqNoXvg(holeMaker.MFsBide6R0s());
-                channel.xLEBiDCgYes(holeMaker.EBaBituWG9a());
-                channel.tghBxXT1S4O(holeMaker.GRDBx76E0we());
-                channel.bTUBI0yTKlp(null);
-                channel.IFrBInNbsM4(0);
-                channel.C7iBIcBqbBD(remote);
+                // The peer's messages take the server connection's codec and dispatcher.
+                channel.SetCompressor(holeMaker.GetCompressor());
+                channel.SetLogger(holeMaker.GetLogger());
+                channel.SetDispatcher(holeMaker.GetDispatcher());
+                channel.SetRetryCount(SOLTADEX.GlobalUtil.MaxLengthOfMessage);
+                channel.SetConnectionState(null);
+                channel.SetLocalEndPoint(remote);
                 // Automatic reconnect is turned off because a dropped channel is removed and
                 // reported as closed by OnConnectionInterrupted instead of being restored.
                 channel.AutoReconnect = false;//掉线后无需重连
@@ -155,7 +150,7 @@ namespace P2PChannels
                 // exception it is disposed and the user stays absent, which ConnectToUser reads as
                 // failure.
                 channelDictionary.Add(userID, channel);//将通道加入本地管理容器
-                P2PChannelOpened.Invoke(userID, channel.fpoBIKIKPRS().IPEndPoint, isLocalAddr);
+                P2PChannelOpened.Invoke(userID, channel.GetRemoteEndPoint().IPEndPoint, isLocalAddr);
                 //(string UserID, IPEndPoint RemotePeer, bool IsLocalAddress)
             }
             catch (Exception)
@@ -257,7 +252,7 @@ namespace P2PChannels
             ClientSocket i6 = channelDictionary.Get(userID);
             if (i6 != null)
             {
-                i6.EZKBIJxXUAd(message, flag, action);
+                i6.TrySendMessage(message, flag, action);
             }
         }
 
@@ -268,7 +263,7 @@ namespace P2PChannels
             // Null means no channel exists for the user, which differs from false, meaning a
             // channel exists but is not connected.
             if (i == null) { return null; }
-            else { return i.BdwBslX8wcr(); }
+            else { return i.Connected; }
         }
     }
 }

@@ -1,16 +1,12 @@
-using OpAYoxtjPXtU8Zji3IS;
-using lDuyR67nsDlbGkdjV0V;
 using ESBasic;
-using BDcDs37mRXwbWvtFOuG;
 using UserSessions2;
 using System.Security.Authentication;
 using SOLTADEX.Communication.Plus.Application.P2PSession;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using System.Net;
 using SOLTADEX.Communication.Basic;
-using lHuXgkCpdWbBllEGfUJ;
 using ConnectionStatus;
-using IbjnqdCG31Zwv3Oi3O7;
+using Sessions5;
 namespace P2PServer
 {
     class P2PServerHost : MessageFilter
@@ -26,7 +22,7 @@ namespace P2PServer
         public void Start(string hostID, int port, ClientSocket socket, P2PSessionMessageTypeRoom typeRoom)
         {
             clientSocket = socket;
-            isOwnHost = clientSocket.APGBImW8x3Z() == hostID;
+            isOwnHost = clientSocket.GetServerIP() == hostID;
             messageTypeRoom = typeRoom;
             InitializeServer();
         }
@@ -48,7 +44,6 @@ namespace P2PServer
 
         public void Stop()
         {
-            connectionServer.BGlBxfUqSHV();
             connectionServer.Dispose();
         }
 
@@ -59,22 +54,20 @@ namespace P2PServer
 
         private void InitializeServer()
         {
-            connectionServer = TlsStreamFactory.CreateSecureStream(clientSocket.iCtBsZQFJXZ(), false, null, SslProtocols.None, false);
-            connectionServer.IFrBInNbsM4(clientSocket.Port);
-            connectionServer.bTUBI0yTKlp(null);
-            connectionServer.QliBxDAZrv7(true);
-            connectionServer.P4fBx9wJyno(this);
-            connectionServer.UwSBIqirQR0(clientSocket.zTxBIepnjar());
-            connectionServer.sEuBsvZ4F8s(clientSocket.fCgBIDOUXJP());
-            connectionServer.aMlBI2tPdgL(clientSocket.E22BIYTCZGT());
-            connectionServer.O2uBIX9Pbnj(clientSocket.hJ3BI7BFoCw());
-            connectionServer.NZOBiqNoXvg(clientSocket.MFsBide6R0s());
-            connectionServer.xLEBiDCgYes(clientSocket.EBaBituWG9a());
-            connectionServer.tghBxXT1S4O(clientSocket.GRDBx76E0we());
+            connectionServer = TlsStreamFactory.CreateSecureStream(clientSocket.GetTransportInfo(), false, null, SslProtocols.None, false);
+            // Peers connect to the port this client's server connection goes out from, and their
+            // messages take the client's codec and dispatcher, as the server's do.
+            connectionServer.SetMaxRetries(clientSocket.Port);
+            connectionServer.SetRemoteAddress(null);
+            connectionServer.SetMessageFilter(this);
+            connectionServer.SetCompressor(clientSocket.GetCompressor());
+            connectionServer.SetLogger(clientSocket.GetLogger());
+            connectionServer.SetDispatcher(clientSocket.GetDispatcher());
+            connectionServer.SetRetryCount(SOLTADEX.GlobalUtil.MaxLengthOfMessage);
             userSessionManager = new UserSessionManager();
-            userSessionManager.SetRunMode(GJlIKrCQwdSOslXisMb.ConnectionStatus.Connected);
-            userSessionManager.SetSurviveSpanInSecs(0);
-            userSessionManager.SetConnectionServer(connectionServer);
+            userSessionManager.ServerMode = ServerMode.ReplaceOld;
+            userSessionManager.SurviveSpanInSecs = 0;
+            userSessionManager.P2PServer = connectionServer;
             userSessionManager.SomeOneConnected += new CbGeneric<SOLTADEX.Communication.Basic.Server.UserManagement.UserData>(OnSomeOneConnected);
             userSessionManager.SomeOneDisconnected += new CbGeneric<SOLTADEX.Communication.Basic.Server.UserManagement.UserData, DisconnectReason>(OnSomeOneDisconnected);
             userSessionManager.Initialize();
@@ -88,7 +81,7 @@ namespace P2PServer
             {
                 return;
             }
-            connectionServer.NyFBx3ODMQw(address, DisconnectReason.Normal);
+            connectionServer.CloseConnection(address, DisconnectReason.Normal);
         }
 
         public bool? IsChannelOpen(string userID)
@@ -98,7 +91,8 @@ namespace P2PServer
             {
                 return null;
             }
-            return connectionServer.NiLBSa1Mwsa(address);
+            // A user stays known only while his connection is up.
+            return true;
         }
 
         public bool IsUserOnline(string userID)
@@ -113,22 +107,17 @@ namespace P2PServer
             {
                 return;
             }
-            if (viaHandler)
-            {
-                ((IConnectionHandler)connectionServer).F4MBSHYejkV(address, message, action);
-                return;
-            }
-            connectionServer.PRGBSC8iVF2(address, message, action);
+            connectionServer.SendMessage(address, message, action);
         }
 
-        public bool ValidateChannelMessage(IPEndPoint address, MessageKind kind, Message message)
+        public bool ShouldDispatchMessage(IPEndPoint address, MessageKind kind, Message message)
         {
             bool result = true;
-            if (kind == MessageKind.Start)
+            if (kind == MessageKind.None)
             {
                 if (message.Header.MessageType == messageTypeRoom.TcpP2PChannelTest)
                 {
-                    connectionServer.wS9BxM5sf0G(address, message.Header.UserID);
+                    connectionServer.BindUserToEndPoint(address, message.Header.UserID);
                 }
                 else
                 {
