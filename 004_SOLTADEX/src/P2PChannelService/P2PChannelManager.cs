@@ -368,9 +368,19 @@ namespace P2PChannelService
 				{
 					return;
 				}
-				byte[] packet = new byte[count - 1];
-				Buffer.BlockCopy(buffer, 1, packet, 0, packet.Length);
-				this.tunnel.DispatchMessage(reader.WrapPacket(packet, 0));
+				// Read as the client's TCP reader reads a frame: the fixed-size header, then its body.
+				BeaconMessageType header = reader.ParsePacket(buffer, 1);
+				if (header == null)
+				{
+					return;
+				}
+				byte[] body = null;
+				if (header.GetBodyLength() > 0)
+				{
+					body = new byte[header.GetBodyLength()];
+					Buffer.BlockCopy(buffer, 1 + reader.GetFixedSize(), body, 0, body.Length);
+				}
+				this.tunnel.DispatchMessage(new MessageBuffer(header, body, 0, from));
 				return;
 			}
 			string userID = System.Text.Encoding.UTF8.GetString(buffer, 1, count - 1);
