@@ -25,5 +25,13 @@ namespace SOLTADEX.Communication.Plus.Application.Basic
 		public int PingByServer { get; set; } = 13;
 		public int PingByP2PChannel { get; set; } = 14;
 		public int PingAck { get; set; } = 15;
+
+		/// <summary>
+		/// The replies a client waits for: they go to its response queue, not to a handler.
+		/// </summary>
+		public override System.Collections.Generic.IList<int> PushKeyList
+		{
+			get { return new System.Collections.Generic.List<int> { this.Logon, this.QueryBeforeLogin, this.GetAllOnlineUsers, this.GetMyIPE, this.GetUserIPE, this.QueryOnline, this.QueryOnlines, this.PingAck }; }
+		}
 	}
 }

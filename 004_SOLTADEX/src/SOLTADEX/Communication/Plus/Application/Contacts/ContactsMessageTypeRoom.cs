@@ -16,5 +16,13 @@ namespace SOLTADEX.Communication.Plus.Application.Contacts
 		public int BroadcastBlob { get; set; } = 4;
 		public int GetContracts { get; set; } = 5;
 		public int GetGroupMembers { get; set; } = 6;
+
+		/// <summary>
+		/// The replies a client waits for: they go to its response queue, not to a handler.
+		/// </summary>
+		public override System.Collections.Generic.IList<int> PushKeyList
+		{
+			get { return new System.Collections.Generic.List<int> { this.GetContracts, this.GetGroupMembers }; }
+		}
 	}
 }

@@ -22,5 +22,13 @@ namespace SOLTADEX.Communication.Plus.Application.CustomizeInfo
 		public int BlobQueryResult { get; set; } = 10;
 		public int GetClientTimeRequest { get; set; } = 11;
 		public int GetClientTimeResponse { get; set; } = 12;
+
+		/// <summary>
+		/// The replies a client waits for: they go to its response queue, not to a handler.
+		/// </summary>
+		public override System.Collections.Generic.IList<int> PushKeyList
+		{
+			get { return new System.Collections.Generic.List<int> { this.Ack, this.Response }; }
+		}
 	}
 }

@@ -20,5 +20,13 @@ namespace SOLTADEX.Communication.Plus.Application.P2PSession
 		public int Help4UDP_Exit { get; set; } = 8;
 		public int Help4UDP_PMTUTestAck { get; set; } = 9;
 		public int TcpP2PChannelTest { get; set; } = 10;
+
+		/// <summary>
+		/// The replies a client waits for: they go to its response queue, not to a handler.
+		/// </summary>
+		public override System.Collections.Generic.IList<int> PushKeyList
+		{
+			get { return new System.Collections.Generic.List<int> { this.ReqUserData, this.GetMyPublicIPE }; }
+		}
 	}
 }
