@@ -146,15 +146,22 @@ namespace SOLTADEX.Tests
 			public bool ShowDialog() { return true; }
 		}
 
+		// A canvas on the first page of a new work, as the whiteboard opens.
+		private static ViewCanvas OnFirstPage(Panel panel, Work work)
+		{
+			ViewCanvas canvas = new ViewCanvas(panel);
+			work.NewPage();
+			work.SetCurrentPage(0);
+			canvas.SetPage(work.CurrentPage);
+			return canvas;
+		}
+
 		[Fact]
 		public void ToolsDrawLineRectangleEllipseAndTextWithTheChosenStyle()
 		{
 			Panel panel = new Panel();
-			ViewCanvas canvas = new ViewCanvas(panel);
 			Work work = new Work();
-			work.NewPage();
-			work.SetCurrentPage(0);
-			canvas.SetPage(work.CurrentPage);
+			ViewCanvas canvas = OnFirstPage(panel, work);
 			canvas.SetLineColor(Color.Red);
 			canvas.SetLineWidth(3);
 			canvas.SetFilledColor(Color.Blue);
@@ -197,11 +204,8 @@ namespace SOLTADEX.Tests
 		public void PointerMovesAndResizesAndTheCanvasRotatesAndDeletes()
 		{
 			Panel panel = new Panel();
-			ViewCanvas canvas = new ViewCanvas(panel);
 			Work work = new Work();
-			work.NewPage();
-			work.SetCurrentPage(0);
-			canvas.SetPage(work.CurrentPage);
+			ViewCanvas canvas = OnFirstPage(panel, work);
 			canvas.SetCurrentViewType(ViewType.Rectangle);
 			panel.Drag(new Point(100, 100), new Point(160, 140));
 			RectangleView rectangle = Assert.IsType<RectangleView>(work.CurrentPage.GetAllViews()[0]);
@@ -231,11 +235,8 @@ namespace SOLTADEX.Tests
 		public void ANewPageIsDrawnOnOnceSwitchedTo()
 		{
 			Panel panel = new Panel();
-			ViewCanvas canvas = new ViewCanvas(panel);
 			Work work = new Work();
-			work.NewPage();
-			work.SetCurrentPage(0);
-			canvas.SetPage(work.CurrentPage);
+			ViewCanvas canvas = OnFirstPage(panel, work);
 			Page first = work.CurrentPage;
 			Page added = work.NewPage();
 			work.SetCurrentPage(1);
