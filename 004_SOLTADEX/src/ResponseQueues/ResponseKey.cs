@@ -1,10 +1,8 @@
-using SOLTADEX.Communication.Basic;
-
 namespace ResponseQueues
 {
 	/// <summary>
-	/// The client's response queue: a reply carries the request's message ID, so it is matched by the ID
-	/// alone (the channel passes its wait time where the server's queue takes the reply's type).
+	/// The client's response queue (the engine hands it its connection): a reply is matched by the type
+	/// the request waits for and the request's message ID, as on the server.
 	/// </summary>
 	internal class ResponseKey : ResponseQueue
 	{
@@ -17,11 +15,6 @@ namespace ResponseQueues
 		public void SetConnection(ClientSocket connection)
 		{
 			this.connection = connection;
-		}
-
-		protected override long Key(int messageType, int messageID)
-		{
-			return messageID;
 		}
 	}
 }

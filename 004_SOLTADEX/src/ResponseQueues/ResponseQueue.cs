@@ -39,7 +39,7 @@ namespace ResponseQueues
 		/// </summary>
 		public int TimeoutSec { get; private set; }
 
-		protected virtual long Key(int messageType, int messageID)
+		private static long Key(int messageType, int messageID)
 		{
 			return ((long)messageType << 32) | (uint)messageID;
 		}
