@@ -3,12 +3,12 @@ using System.Text;
 using ESBasic;
 using System.Runtime.CompilerServices;
 using SOLTADEX.CoursewareTransfer;
-using ItkI9cK8K682GxY3DEM;
+using Abstractions;
 using InformationHandling;
 
 namespace CoursewareTransferFallback
 {
-    class ClientSession : IMeetingServer, IConnectionHost
+    class ClientSession : IRequestHandler, IConnectionHost
     {
         private CoursewareTransferTypes businessTypes;
         /// <summary>
@@ -40,7 +40,7 @@ namespace CoursewareTransferFallback
                     break;
                 }
 
-                string fileName = Encoding.UTF8.GetString(owner);
+                string fileName = System.Text.Encoding.UTF8.GetString(owner);
                 if (this.TextReceived != null)
                 {
                     this.TextReceived(fileName);

@@ -1,5 +1,6 @@
 using Messaging;
 using PresenceClient;
+using P2PSessionClient;
 using SOLTADEX.Communication.Basic;
 
 namespace Transports
@@ -23,5 +24,7 @@ namespace Transports
 		MessageChannel GetMessageChannel();
 
 		ChannelStatistics GetLogonManager();
+
+		P2PChannelManager GetP2PSession();
 	}
 }

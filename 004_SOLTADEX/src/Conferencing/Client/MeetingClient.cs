@@ -18,6 +18,8 @@ using PropertySerialization;
 using Transports;
 using InformationHandling;
 using Abstractions;
+using CoursewareTransferFallback;
+using Messaging.Routing2;
 
 namespace Conferencing.Client
 {
@@ -48,7 +50,7 @@ namespace Conferencing.Client
         private UserInfo userInfo;
         private ChannelMode channelMode;
         private bool broadcasting;
-        private BroadcastChannel broadcastChannel;
+        private BroadcastHub broadcastChannel;
         /// <summary>
         /// Per device type, a sorted set of login names. The local user can appear here, which is
         /// why CountDeviceUsers subtracts it.
@@ -204,6 +206,44 @@ namespace Conferencing.Client
             return this.broadcastChannel;
         }
 
+        /// <summary>
+        /// The meeting client of one connection: the manager it calls back, the channel mode and the
+        /// logger. It is the information handler of its connection, so it is made before the logon.
+        /// </summary>
+        public MeetingClient(IMultimediaBase multimediaBase, ChannelMode channelMode, ESBasic.Loggers.IAgileLogger logger)
+        {
+            this.multimediaSocketProxy = multimediaBase;
+            this.channelMode = channelMode;
+            this.logger = logger;
+            this.soltadexInfoTypes = new SOLTADEXInfoTypes();
+            this.broadcastType = new WBBroadcastTypes();
+            this.safeTrigger = new EventSafeTrigger();
+            this.safeTrigger.AgileLogger = logger;
+            this.deviceUsers = new ESBasic.Collections.SortedArray<MultimediaDeviceType, ESBasic.Collections.SortedArray<string>>();
+            this.session = new ClientSession();
+            this.session.TransferTypes = new SOLTADEX.CoursewareTransfer.CoursewareTransferTypes();
+            this.userInfo = new UserInfo();
+        }
+
+        /// <summary>
+        /// Once the connection has logged on: the connection's events, the broadcast groups, the
+        /// authorization and configuration the server gives, and the one-second heartbeat.
+        /// </summary>
+        public void Initialize(Soltadex.Client.DefaultChannel channel, string loginName)
+        {
+            this.communicator = channel;
+            this.strLoginName = loginName;
+            channel.ConnectionInterrupted += this.OnConnectionInterrupted;
+            channel.RelogonCompleted += this.OnRelogonCompleted;
+            ((ContactsClients.ContactsClient)channel.GetContactsManager()).AddStatusHandler(this.OnFriendOffline);
+            this.broadcastChannel = new BroadcastHub((App.DynamicGroups.DynamicGroupClient)channel.GetGroupManager());
+            this.broadcastChannel.BroadcastReceived += this.OnNotifyReceived;
+            this.userInfo.SubscribeBroadcast(this.broadcastChannel);
+            this.authorization = this.QueryAuthorization();
+            this.soltadexConfiguration = this.QueryConfiguration();
+            this.timer = new System.Threading.Timer(this.OnHeartbeatTimer, null, 1000, 1000);
+        }
+
         private void OnHeartbeatTimer(object state)
         {
             // A handler exception is logged here instead of escaping, because an unhandled
@@ -235,7 +275,7 @@ namespace Conferencing.Client
             {
                 // A reason code of 0 is logged as a target terminal fault, and any other value is
                 // logged as a type mismatch.
-                string msg = String.Format("连接失败:targetUser={0},deviceType={1},失败原因：{2}", res.DestUserID, res.qLczfcX39e(), res.jrlz1fwqqD() == 0 ? "目标终端异常" : "终端类型和目标终端不匹配");
+                string msg = String.Format("连接失败:targetUser={0},deviceType={1},失败原因：{2}", res.DestUserID, res.GetDeviceType(), res.GetReason() == 0 ? "目标终端异常" : "终端类型和目标终端不匹配");
                 this.logger.LogWithTime(msg);
             }
         }
@@ -244,7 +284,7 @@ namespace Conferencing.Client
         {
             if (this.logEnabled)
             {
-                string msg = String.Format("连接失败:targetUser={0},deviceType={1},失败原因：{2}", res.DestUserID, res.qLczfcX39e(), res.jrlz1fwqqD() == 0 ? "目标终端异常" : "终端类型和目标终端不匹配");
+                string msg = String.Format("连接失败:targetUser={0},deviceType={1},失败原因：{2}", res.DestUserID, res.GetDeviceType(), res.GetReason() == 0 ? "目标终端异常" : "终端类型和目标终端不匹配");
                 this.logger.LogWithTime(msg);
             }
         }
@@ -333,6 +373,10 @@ namespace Conferencing.Client
         /// </summary>
         public void CloseConnection()
         {
+            if (this.timer != null)
+            {
+                this.timer.Dispose();
+            }
             this.communicator.Close();
         }
 
@@ -452,7 +496,7 @@ namespace Conferencing.Client
                 // runs for whiteboard requests.
                 if (this.ChannelMode != ChannelMode.P2PDisabled && targetDeviceType != MultimediaDeviceType.WhiteBoard)
                 {
-                    this.communicator.GetP2PSession().TKFGlUJHhkp(targetUser);
+                    this.communicator.GetP2PSession().ConnectToPeer(targetUser);
                 }
 
                 byte[] tempBuff = Serializer.GetInstance().Serialize<DeviceTypeContract>(new DeviceTypeContract(targetDeviceType));

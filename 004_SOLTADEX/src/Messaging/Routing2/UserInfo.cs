@@ -10,11 +10,13 @@ using ESBasic.ObjectManagement.Managers;
 using System.Runtime.CompilerServices;
 using PaintSync;
 using PropertySerialization;
+using Abstractions;
+using InformationHandling;
 
 namespace Messaging.Routing2{ 
 
     
-    internal class UserInfo: IMeetingServer, IConnectionHost
+    internal class UserInfo: IRequestHandler, IConnectionHost
     {	
 	    /// <summary>
 	    /// The only message type this receiver accepts; CanHandle and HandleInformation both
@@ -48,7 +50,7 @@ namespace Messaging.Routing2{
             WorkLoader domain = this.domains.Get(fromObjID);
 			if(domain != null)
             {
-                domain.OnReceived(pageID, type, content);
+                domain.HandleBroadcast(pageID, type, content);
             }
 		}
 
@@ -90,7 +92,7 @@ namespace Messaging.Routing2{
 				// registered; with none or several registered it is dropped.
 				if(this.domains.Count == 1)
 				{
-					this.domains.GetAll()[0].OnReceived(fromParticipant,type,content);
+					this.domains.GetAll()[0].HandleBroadcast(fromParticipant,type,content);
 				}
 
 				return;
@@ -99,7 +101,7 @@ namespace Messaging.Routing2{
             WorkLoader domain = this.domains.Get(response.GroupID);
 			if(domain != null)
 			{
-                domain.OnReceived(fromParticipant, type, content);
+                domain.HandleBroadcast(fromParticipant, type, content);
 			}			
 		}
 

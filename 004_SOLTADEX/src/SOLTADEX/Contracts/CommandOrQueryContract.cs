@@ -7,6 +7,17 @@ namespace SOLTADEX.Contracts
     /// </summary>
     public class CommandOrQueryContract
     {
+        public CommandOrQueryContract()
+        {
+        }
+
+        public CommandOrQueryContract(MultimediaDeviceType multimediaDeviceType, int commandType, byte[] command)
+        {
+            this.MultimediaDeviceType = multimediaDeviceType;
+            this.CommandType = commandType;
+            this.Command = command;
+        }
+
         public MultimediaDeviceType MultimediaDeviceType { get; set; }
 
         public int CommandType { get; set; }

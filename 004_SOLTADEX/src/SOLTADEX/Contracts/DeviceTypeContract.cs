@@ -7,6 +7,15 @@ namespace SOLTADEX.Contracts
     /// </summary>
     public class DeviceTypeContract
     {
+        public DeviceTypeContract()
+        {
+        }
+
+        public DeviceTypeContract(MultimediaDeviceType multimediaDeviceType)
+        {
+            this.MultimediaDeviceType = multimediaDeviceType;
+        }
+
         public MultimediaDeviceType MultimediaDeviceType { get; set; }
 
     }

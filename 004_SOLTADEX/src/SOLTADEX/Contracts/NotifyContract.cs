@@ -7,6 +7,17 @@ namespace SOLTADEX.Contracts
     /// </summary>
     public class NotifyContract
     {
+        public NotifyContract()
+        {
+        }
+
+        public NotifyContract(MultimediaDeviceType multimediaDeviceType, int notifyType, byte[] content)
+        {
+            this.MultimediaDeviceType = multimediaDeviceType;
+            this.NotifyType = notifyType;
+            this.Content = content;
+        }
+
         public MultimediaDeviceType MultimediaDeviceType { get; set; }
 
         public int NotifyType { get; set; }
