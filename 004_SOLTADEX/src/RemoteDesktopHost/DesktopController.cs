@@ -267,8 +267,8 @@ namespace RemoteDesktopHost
         public void JoinChannel()
         {
             this.channelId = SessionLookup.FormatDeviceMessage(this.ownerId, MultimediaDeviceType);
-            this.meetingClient.GetBroadcastChannel().cbHGl0KYIbv(this.channelId);
-            this.meetingClient.GetBroadcastChannel().tDCGlwBTq22(this.channelId);
+            this.meetingClient.GetBroadcastChannel().CreateGroup(this.channelId);
+            this.meetingClient.GetBroadcastChannel().JoinGroup(this.channelId);
         }
 
         public List<string> GetGuests()
@@ -287,7 +287,7 @@ namespace RemoteDesktopHost
             // The owner is counted as a viewer but is never added to or removed from the broadcast
             // channel.
             if (guestIP != this.ownerId)
-                this.meetingClient.GetBroadcastChannel().IBPGlQn1NHg(this.channelId, guestIP);
+                this.meetingClient.GetBroadcastChannel().AddMember(this.channelId, guestIP);
 
             // Capture starts on the thread pool so the caller is not blocked by encoder startup.
             System.Threading.Tasks.Task.Run(()=>this.TryStartCapture());
@@ -327,7 +327,7 @@ namespace RemoteDesktopHost
             this.guestCounter.Decrement(guestIP);
             this.encoder.SetEnabled(this.guestCounter.GetCurrentKeyIndex() > 0 || !SOLTADEX.Passive.AdvancedOptions.GetInstance().UseOriginImage4Myself);
             if (guestIP != this.ownerId)
-                this.meetingClient.GetBroadcastChannel().RYkGlXV88No(this.channelId, guestIP);
+                this.meetingClient.GetBroadcastChannel().RemoveMember(this.channelId, guestIP);
 
             // Only when the last guest leaves is the encoder stopped. The capturer then returns to
             // TargetFrameRate, so the next session starts from the target rather than from an

@@ -415,8 +415,8 @@ namespace e8YZ6bHWyWvB20DMHf6
         {
             // This must run before any notify, broadcast or guest add, since they all use this ID.
             this.m_thisIsDeviceCommunicationID = JlA3MIRcdmORwgAt5s4.SessionLookup.yAgaWCRYTs(this.m_ownerID, this.MultimediaDeviceType);
-            this.m_commImpProxy.GetBroadcastChannel().cbHGl0KYIbv(this.m_thisIsDeviceCommunicationID);
-            this.m_commImpProxy.GetBroadcastChannel().tDCGlwBTq22(this.m_thisIsDeviceCommunicationID);
+            this.m_commImpProxy.GetBroadcastChannel().CreateGroup(this.m_thisIsDeviceCommunicationID);
+            this.m_commImpProxy.GetBroadcastChannel().JoinGroup(this.m_thisIsDeviceCommunicationID);
         }
 
         public SOLTADEX.MultimediaDeviceType MultimediaDeviceType
@@ -544,7 +544,7 @@ namespace e8YZ6bHWyWvB20DMHf6
             // The owner is never added to the broadcast channel. Its frames go point-to-point.
             if (guestID != this.m_ownerID)
             {
-                this.m_commImpProxy.GetBroadcastChannel().IBPGlQn1NHg(this.m_thisIsDeviceCommunicationID, guestID);
+                this.m_commImpProxy.GetBroadcastChannel().AddMember(this.m_thisIsDeviceCommunicationID, guestID);
             }
 
             this.StartCaptureIfNeeded();
@@ -607,7 +607,7 @@ namespace e8YZ6bHWyWvB20DMHf6
 
             if (guestID != this.m_ownerID)
             {
-                this.m_commImpProxy.GetBroadcastChannel().RYkGlXV88No(this.m_thisIsDeviceCommunicationID, guestID);
+                this.m_commImpProxy.GetBroadcastChannel().RemoveMember(this.m_thisIsDeviceCommunicationID, guestID);
             }
 
             // When rQba5utq61() reaches zero, capture stops and the frame rate returns to

@@ -414,12 +414,12 @@ namespace SOLTADEX.Passive.WhiteBoard
                 // Disconnect to release it, so ownerId must not change between the two.
                 string key = this.GetWorkKey(ownerId);
                 WorkLoader loader = new WorkLoader(this.multiChannel.GetInfoTypes().GetWhiteboardWork, this.multiChannel.GetBroadcastType());
-                this.multiChannel.GetUserInfo().OD8BJ8GW1d(key, loader);
+                this.multiChannel.GetUserInfo().AddGroupHandler(key, loader);
                 this.workOutter = new WBOutter(this.multiChannel.GetBroadcastType(), this.multiChannel.GetConnection().RESGoseAnOt(), this.multiChannel.GetBroadcastChannel(), key, whiteBoardControl != null ? whiteBoardControl.WorkSpaceDevice : null, loader);
                 // Copied at connect time, so a later change to Timeout4LoadContent affects only
                 // the next connection.
                 this.workOutter.Timeout4LoadContent = this.timeout4LoadContent;
-                this.multiChannel.GetBroadcastChannel().tDCGlwBTq22(key);
+                this.multiChannel.GetBroadcastChannel().JoinGroup(key);
                 this.work = this.workOutter.VCmBDI47h5(this.multiChannel.GetInfoTypes().GetWhiteboardWork);
                 // A null work goes through the catch path, so the caller gets ExceptionOccured
                 // instead of a half-initialised connector.
@@ -580,7 +580,7 @@ namespace SOLTADEX.Passive.WhiteBoard
             // is nulled below.
             this.status = ConnectionState.Disconnected;
             string key = this.GetWorkKey(this.ownerId);
-            this.multiChannel.GetBroadcastChannel().AXwGlmTUj92(key);
+            this.multiChannel.GetBroadcastChannel().QuitGroup(key);
             this.multiChannel.RemoveDeviceUser(this.MultimediaDeviceType, ownerId);
 
             if (this.whiteBoardControl != null)
@@ -588,7 +588,7 @@ namespace SOLTADEX.Passive.WhiteBoard
                 this.whiteBoardControl.ChangeWhiteBoardState(null, false);
             }
 
-            this.multiChannel.GetUserInfo().kV7BfKanlQ(key);
+            this.multiChannel.GetUserInfo().RemoveGroupHandler(key);
             this.work = null;
 
             if (this.whiteBoardControl != null)
