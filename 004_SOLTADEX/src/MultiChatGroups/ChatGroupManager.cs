@@ -1,5 +1,5 @@
 using Conferencing.Client;
-using DVGQDhH6wUD3uMJiiXX;
+using GroupChat;
 using ESBasic;
 using ESBasic.ObjectManagement.Managers;
 using ChatUnits;
