@@ -90,6 +90,16 @@ namespace SOLTADEX.Passive
         TrialTimeout
     }
 
+    /// <summary>
+    /// A connector's connection to its owner's device.
+    /// </summary>
+    public enum ConnectionState
+    {
+        Disconnected = 0,
+        Connecting,
+        Connected
+    }
+
     public enum DeviceState
     {
         Normal = 0,

@@ -198,7 +198,7 @@ namespace SOLTADEX.Passive.WhiteBoard
 
         private void OnCoursewareProcessStateChanged(string coursewareName, CoursewareProcessState state)
         {
-            this.whiteBoardControl?.ChangeWhiteBoardState(null, (state == default(CoursewareProcessState) || state == CoursewareProcessState.Damaged) && this.status == ConnectionState.Succeed);
+            this.whiteBoardControl?.ChangeWhiteBoardState(null, (state == default(CoursewareProcessState) || state == CoursewareProcessState.Damaged) && this.status == ConnectionState.Connected);
         }
 
         private void whiteBoardControl_EventRaised(object sender, EventArgs e)
@@ -270,7 +270,7 @@ namespace SOLTADEX.Passive.WhiteBoard
         [Description("与目标设备是否已连接？")]
         public bool Connected
         {
-            get { return this.status == ConnectionState.Succeed; }
+            get { return this.status == ConnectionState.Connected; }
         }
 
         /// <summary>
@@ -353,7 +353,7 @@ namespace SOLTADEX.Passive.WhiteBoard
                 }
             }
 
-            bool p = this.status == ConnectionState.Succeed;
+            bool p = this.status == ConnectionState.Connected;
             if (p)
             {
                 throw new Exception(ResourceStringDecoder.DecodeResourceString(5294));
@@ -444,7 +444,7 @@ namespace SOLTADEX.Passive.WhiteBoard
 
                 // Succeed is set before AddDeviceUser and the events, so handlers calling
                 // Connected, GetPageCount or DrawPage already see the live work.
-                this.status = ConnectionState.Succeed;
+                this.status = ConnectionState.Connected;
                 this.multiChannel.AddDeviceUser(this.MultimediaDeviceType, ownerId);
 
                 if (this.rebuildConn != true)
@@ -472,7 +472,7 @@ namespace SOLTADEX.Passive.WhiteBoard
 
                 // This body runs at most once. It is skipped when the rebook disconnect above has
                 // already left status Disconnected.
-                while (status == ConnectionState.Succeed)
+                while (status == ConnectionState.Connected)
                 {
                     if (this.whiteBoardControl != null)
                     {
@@ -564,7 +564,7 @@ namespace SOLTADEX.Passive.WhiteBoard
                 return;
             }
 
-            if (this.status != ConnectionState.Succeed)
+            if (this.status != ConnectionState.Connected)
             {
                 return;
             }
@@ -747,7 +747,7 @@ namespace SOLTADEX.Passive.WhiteBoard
         public int GetPageCount()
         {
             // Returns 0 while connecting too, since work is not ready until status is Succeed.
-            if (this.status != ConnectionState.Succeed)
+            if (this.status != ConnectionState.Connected)
             {
                 return 0;
             }
