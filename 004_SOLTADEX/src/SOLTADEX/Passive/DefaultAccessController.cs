@@ -1,5 +1,3 @@
-using SOLTADEX.Passive.Config;
-
 namespace SOLTADEX.Passive
 {
     /// <summary>
