@@ -32,6 +32,18 @@ namespace MultiChatGroups
         MeetingClient meetingClient;
         #endregion
 
+        /// <summary>
+        /// The chat groups of one meeting client; a lost connection clears them, since the server
+        /// drops a user who goes from its rooms.
+        /// </summary>
+        public ChatGroupManager(MeetingClient meetingClient)
+        {
+            this.meetingClient = meetingClient;
+            this.audioGroups = new SafeDictionary<string, ChatSession>();
+            this.videoGroups = new SafeDictionary<string, ChatSession>();
+            this.meetingClient.ConnectionInterrupted += this.ClearAllGroups;
+        }
+
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void RefreshMembers(ChatType chatType, string groupId)
@@ -48,7 +60,7 @@ namespace MultiChatGroups
             }
 
             List<string> members = this.meetingClient.GetChatGroupMembers(groupId, chatType);
-            session.SetMembers(members);
+            session.SyncMembers(members);
         }
 
 
@@ -143,14 +155,14 @@ namespace MultiChatGroups
 
             // The session is released and dropped locally before the server is told. A recheck
             // still in flight then finds no session and does nothing.
-            session.Release();
+            session.CloseAll();
             groups.Remove(groupId);
             this.meetingClient.ExitChatGroup(groupId, chatType);
         }
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void RemoveMember(string memberId, string groupId, ChatType chatType)
+        public void AddMember(string memberId, string groupId, ChatType chatType)
         {
             SafeDictionary<string, ChatSession> groups = chatType == ChatType.Audio ? this.audioGroups : this.videoGroups;
             ChatSession session = groups.Get(groupId);
@@ -159,7 +171,7 @@ namespace MultiChatGroups
                 return;
             }
 
-            session.RemoveMember(memberId);
+            session.AddMember(memberId);
         }
 
 
@@ -174,14 +186,14 @@ namespace MultiChatGroups
             }
 
             // The member may be unknown. Its links are closed only if a unit exists, but
-            // ResetMember runs either way.
+            // RemoveMember runs either way.
             IChatUnit unit = session.GetMember(memberId);
             if (unit != null)
             {
                 unit.Close();
             }
 
-            session.ResetMember(memberId);
+            session.RemoveMember(memberId);
         }
 
 
