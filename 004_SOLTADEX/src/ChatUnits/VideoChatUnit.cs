@@ -19,6 +19,22 @@ namespace ChatUnits
         DynamicCameraConnector dynamicCameraConnector;
         #endregion
 
+        /// <summary>
+        /// A member's unit: a microphone connector, and a camera connector in a video group. The
+        /// connectors are made idle; the viewer connects them to the member.
+        /// </summary>
+        internal VideoChatUnit(string memberID, ChatType chatType)
+        {
+            this.memberID = memberID;
+            this.chatType = chatType;
+            this.valid = true;
+            this.microphoneConnector = new MicrophoneConnector();
+            if (chatType == ChatType.Video)
+            {
+                this.dynamicCameraConnector = new DynamicCameraConnector();
+            }
+        }
+
 
         /// <summary>
         /// Close runs first. If it throws, valid stays true.
