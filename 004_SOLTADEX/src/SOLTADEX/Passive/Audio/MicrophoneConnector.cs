@@ -73,11 +73,11 @@ namespace SOLTADEX.Passive.Audio
 
                 if (this.mute)
                 {
-                    if (null != this.ownerId)
+                    if (null != this.ownerUserId)
                     {
                         // Drops audio already queued for this owner so it does not play after
                         // muting. This is skipped while no owner id is set.
-                        AudioSessionManager.Instance().Session().MicrophoneManager().ClearBuffer(this.ownerId);
+                        AudioSessionManager.Instance().Session().MicrophoneManager().ClearBuffer(this.ownerUserId);
                     }
                 }
 
@@ -101,17 +101,17 @@ namespace SOLTADEX.Passive.Audio
 
             if (!this.mute)
             {
-                AudioSessionManager.Instance().Session().MicrophoneManager().SetChannelState(this.ownerId, MediaCommand.ChannelState.Play);
+                AudioSessionManager.Instance().Session().MicrophoneManager().SetChannelState(this.ownerUserId, MediaCommand.ChannelState.Play);
                 return;
             }
 
             if (this.springReceivedEventWhenMute)
             {
-                AudioSessionManager.Instance().Session().MicrophoneManager().SetChannelState(this.ownerId, MediaCommand.ChannelState.Silent);
+                AudioSessionManager.Instance().Session().MicrophoneManager().SetChannelState(this.ownerUserId, MediaCommand.ChannelState.Silent);
             }
             else
             {
-                AudioSessionManager.Instance().Session().MicrophoneManager().SetChannelState(this.ownerId, MediaCommand.ChannelState.Stop);
+                AudioSessionManager.Instance().Session().MicrophoneManager().SetChannelState(this.ownerUserId, MediaCommand.ChannelState.Stop);
             }
         }
 
@@ -202,11 +202,11 @@ namespace SOLTADEX.Passive.Audio
             // The output flag from the connect reply must be set before it is handed to the
             // manager below.
             this.ownerOutput = contract.Output;
-            this.multimediaSession.AttachMultimediaDataReceived(this.UnitMultimediaDataReceived);
-            this.multimediaSession.AttachAudioDataReceived(this.OnEncodedAudioDataReceived);
-            this.multimediaSession.AttachSecondTick(this.CalculateOnSecond);
+            this.meetingClient.AddNotifyHandler(this.UnitMultimediaDataReceived);
+            this.meetingClient.AddAudioFrameHandler(this.OnEncodedAudioDataReceived);
+            this.meetingClient.AddHeartbeatHandler(this.CalculateOnSecond);
             AudioSessionManager.Instance().Session().MicrophoneManager().AttachDecodedAudioData(this.OnUnitAudioDataReceived);
-            AudioSessionManager.Instance().Session().MicrophoneManager().SetOwnerOutput(this.ownerId, this.ownerOutput);
+            AudioSessionManager.Instance().Session().MicrophoneManager().SetOwnerOutput(this.ownerUserId, this.ownerOutput);
             AudioSessionManager.Instance().SetRunning(true);
         }
 
@@ -222,18 +222,18 @@ namespace SOLTADEX.Passive.Audio
 
             if (this.AudioDataReceived != null)
             {
-                this.AudioDataReceived(this.ownerId, data);
+                this.AudioDataReceived(this.ownerUserId, data);
             }
         }
 
         private void OnEncodedAudioDataReceived(string unitID, byte[] data)
         {
-            if (!this.Connected || this.multimediaSession.IsClosed())
+            if (!this.Connected || !this.meetingClient.IsConnectionOpen())
             {
                 return;
             }
 
-            if (unitID != this.ownerId)
+            if (unitID != this.ownerUserId)
             {
                 return;
             }
@@ -247,7 +247,7 @@ namespace SOLTADEX.Passive.Audio
 
             if (this.AudioDataEncodedReceived != null)
             {
-                this.AudioDataEncodedReceived(this.ownerId, data);
+                this.AudioDataEncodedReceived(this.ownerUserId, data);
             }
 
             AudioSessionManager.Instance().Session().MicrophoneManager().ReceiveAudioData(unitID, data);
@@ -259,7 +259,7 @@ namespace SOLTADEX.Passive.Audio
 
         private void UnitMultimediaDataReceived(string controlID, MultimediaDeviceType multimediaDeviceType, int type, byte[] data)
         {
-            if (controlID != this.ownerId)
+            if (controlID != this.ownerUserId)
             {
                 return;
             }
@@ -274,10 +274,10 @@ namespace SOLTADEX.Passive.Audio
             if (type == 0)
             {
                 this.ownerOutput = BitConverter.ToBoolean(data, 0);
-                AudioSessionManager.Instance().Session().MicrophoneManager().SetOwnerOutput(this.ownerId, this.ownerOutput);
+                AudioSessionManager.Instance().Session().MicrophoneManager().SetOwnerOutput(this.ownerUserId, this.ownerOutput);
                 if (this.OwnerOutputChanged != null)
                 {
-                    this.OwnerOutputChanged(this.ownerId);
+                    this.OwnerOutputChanged(this.ownerUserId);
                 }
             }
         }
@@ -286,16 +286,16 @@ namespace SOLTADEX.Passive.Audio
         {
             // Reset so OwnerOutput reads false while disconnected.
             this.ownerOutput = false;
-            this.multimediaSession.DetachMultimediaDataReceived(this.UnitMultimediaDataReceived);
-            this.multimediaSession.DetachAudioDataReceived(this.OnEncodedAudioDataReceived);
-            this.multimediaSession.DetachSecondTick(this.CalculateOnSecond);
+            this.meetingClient.RemoveNotifyHandler(this.UnitMultimediaDataReceived);
+            this.meetingClient.RemoveAudioFrameHandler(this.OnEncodedAudioDataReceived);
+            this.meetingClient.RemoveHeartbeatHandler(this.CalculateOnSecond);
             // The session handlers are already detached above, so they are removed even when no
             // audio session manager is left.
             if (AudioSessionManager.Instance() == null)
             {
                 return;
             }
-            AudioSessionManager.Instance().Session().MicrophoneManager().RemoveOwner(this.ownerId);
+            AudioSessionManager.Instance().Session().MicrophoneManager().RemoveOwner(this.ownerUserId);
             AudioSessionManager.Instance().Session().MicrophoneManager().DetachDecodedAudioData(this.OnUnitAudioDataReceived);
             AudioSessionManager.Instance().SetRunning(false);
         }
@@ -329,11 +329,11 @@ namespace SOLTADEX.Passive.Audio
         {
             // Sent as command type 2 with a one-byte boolean payload. OwnerOutput changes here
             // only when a type 0 message comes back.
-            this.multimediaSession.SendMediaCommand(this.OwnerID, this.MultimediaDeviceType, 2, BitConverter.GetBytes(output));
+            this.meetingClient.SendCommand(this.OwnerID, this.MultimediaDeviceType, 2, BitConverter.GetBytes(output));
         }
         public int GetPercentOfFrameLatestSecond()
         {
-            return AudioSessionManager.Instance().Session().MicrophoneManager().GetPercentOfFrameLatestSecond(this.ownerId);
+            return AudioSessionManager.Instance().Session().MicrophoneManager().GetPercentOfFrameLatestSecond(this.ownerUserId);
         }
     }
 }

@@ -233,7 +233,7 @@ namespace SOLTADEX.Passive.Core
             bool needDecode = true;
             // For the current user's own stream, the original image may be used, and then no
             // decoder is created.
-            if (this.ownerId == this.multimediaSession.GetCurrentUserID())
+            if (this.ownerUserId == this.meetingClient.GetLocalUserId())
             {
                 needDecode = !this.multimediaManager.Advanced.UseOriginImage4Myself;
             }
@@ -285,9 +285,9 @@ namespace SOLTADEX.Passive.Core
 
             // Cameras use notification type 6 and other devices type 15.
             if (this.MultimediaDeviceType == MultimediaDeviceType.Camera)
-                this.multimediaSession.SendNotification(this.OwnerID, this.MultimediaDeviceType, 6, null);
+                this.meetingClient.SendCommand(this.OwnerID, this.MultimediaDeviceType, 6, null);
             else
-                this.multimediaSession.SendNotification(this.OwnerID, this.MultimediaDeviceType, 15, null);
+                this.meetingClient.SendCommand(this.OwnerID, this.MultimediaDeviceType, 15, null);
         }
 
         /// <summary>
@@ -348,9 +348,9 @@ namespace SOLTADEX.Passive.Core
             this.ownerMachineType = _ownerMachineType;
 
             this.Prepair(videoSize);
-            this.multimediaSession.AddFrameHandler(this.HandleVideoPackage);
-            this.multimediaSession.AddNotificationHandler(this.HandleVideoParameters);
-            this.multimediaSession.AddTimerHandler(this.RefreshVideoParameters);
+            this.meetingClient.AddVideoFrameHandler(this.HandleVideoPackage);
+            this.meetingClient.AddNotifyHandler(this.HandleVideoParameters);
+            this.meetingClient.AddHeartbeatHandler(this.RefreshVideoParameters);
 
             this.frameDataExecutor = new BoundedWorkQueue<FrameBuffer>(this.HandleVideoPackage, 300, 10, false);
             this.frameDataExecutor.AddDiscardedHandler(this.OnFrameDiscarded);
@@ -371,7 +371,7 @@ namespace SOLTADEX.Passive.Core
 
         private void HandleVideoParameters(string ownerID, MultimediaDeviceType deviceType, int _switch, byte[] pData)
         {
-            if (ownerID != this.ownerId)
+            if (ownerID != this.ownerUserId)
                 return;
 
             if (deviceType != this.MultimediaDeviceType)
@@ -389,7 +389,7 @@ namespace SOLTADEX.Passive.Core
                 this.Prepair(info.VideoSize);
 
                 if (this.OwnerVideoSizeChanged != null)
-                    this.OwnerVideoSizeChanged(this.ownerId, info.VideoSize);
+                    this.OwnerVideoSizeChanged(this.ownerUserId, info.VideoSize);
                 return;
             }
             else if (this.MultimediaDeviceType == MultimediaDeviceType.Desktop && _switch == 0)
@@ -402,7 +402,7 @@ namespace SOLTADEX.Passive.Core
                 this.Prepair(info.SrceenSize);
 
                 if (this.OwnerVideoSizeChanged != null)
-                    this.OwnerVideoSizeChanged(this.ownerId, info.SrceenSize);
+                    this.OwnerVideoSizeChanged(this.ownerUserId, info.SrceenSize);
                 return;
             }
 
@@ -417,7 +417,7 @@ namespace SOLTADEX.Passive.Core
                 }
 
                 if (this.OwnerOutputChanged != null)
-                    this.OwnerOutputChanged(this.ownerId);
+                    this.OwnerOutputChanged(this.ownerUserId);
             }
             else
             {
@@ -437,9 +437,9 @@ namespace SOLTADEX.Passive.Core
 
             // Handlers are removed before the decoder is closed and the queue stopped, so no new
             // packet reaches a closed decoder.
-            this.multimediaSession.RemoveFrameHandler(this.HandleVideoPackage);
-            this.multimediaSession.RemoveNotificationHandler(this.HandleVideoParameters);
-            this.multimediaSession.RemoveTimerHandler(this.RefreshVideoParameters);
+            this.meetingClient.RemoveVideoFrameHandler(this.HandleVideoPackage);
+            this.meetingClient.RemoveNotifyHandler(this.HandleVideoParameters);
+            this.meetingClient.RemoveHeartbeatHandler(this.RefreshVideoParameters);
 
             if (this.decoder != null)
             {
@@ -504,11 +504,11 @@ namespace SOLTADEX.Passive.Core
                     this.DrawFrame(decoded);
 
                 if (this.NewFrameReceived != null)
-                    this.NewFrameReceived(this.ownerId, decoded);
+                    this.NewFrameReceived(this.ownerUserId, decoded);
 
                 if (this.ImageRendered != null)
                 {
-                    this.ImageRendered(this.ownerId, decoded, time);
+                    this.ImageRendered(this.ownerUserId, decoded, time);
                 }
             }
             catch (Exception ee)
@@ -537,7 +537,7 @@ namespace SOLTADEX.Passive.Core
         private void HandleVideoPackage(string ownerID, MultimediaDeviceType deviceType, short sequenceNum, byte quality, byte[] pkgData, DateTime time)
         {
             //必须和发送视频的用户一对一匹配
-            if (deviceType != this.MultimediaDeviceType || ownerID != this.ownerId)
+            if (deviceType != this.MultimediaDeviceType || ownerID != this.ownerUserId)
                 return;
 
             if (this.connectionState == default || this.multimediaSession.IsPaused())
@@ -578,7 +578,7 @@ namespace SOLTADEX.Passive.Core
             while (frame != null)
             {
                 if (this.NewFrameEncodedReceived != null)
-                    this.NewFrameEncodedReceived(this.ownerId, frame);
+                    this.NewFrameEncodedReceived(this.ownerUserId, frame);
 
                 // NewFrameEncodedReceived fires even in listen-only mode, but only decoding mode
                 // queues frames.
@@ -606,7 +606,7 @@ namespace SOLTADEX.Passive.Core
                 if (currentIndex >= this.lastFeedbackQueueCount + 5)
                 {
                     this.lastFeedbackQueueCount = currentIndex;
-                    this.multimediaSession.SendNotification(this.OwnerID, this.MultimediaDeviceType, 16, null);
+                    this.meetingClient.SendCommand(this.OwnerID, this.MultimediaDeviceType, 16, null);
                 }
                 else
                 {

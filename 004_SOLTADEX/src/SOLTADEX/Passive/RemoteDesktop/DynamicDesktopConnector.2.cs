@@ -335,7 +335,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             this.allowControl = BitConverter.ToBoolean(content, 0);
             // Subscribers receive the owner's ID, not the new value; they read OwnerAllowControl
             // for that.
-            this.OwnerAllowControlChanged?.Invoke(this.ownerId);
+            this.OwnerAllowControlChanged?.Invoke(this.ownerUserId);
         }
         #endregion
 
@@ -383,7 +383,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (!this.Connected || this.watchingOnly) return;
 
             byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(down, keyValue));
-            this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_KEYBOARD, content);
+            this.meetingClient.SendCommand(this.ownerUserId, this.MultimediaDeviceType, NOTIFY_KEYBOARD, content);
         }
 
         void WhenKeyDown(int keyValue)
@@ -395,7 +395,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
                 return;
 
             byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(true, keyValue));
-            this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_KEYBOARD, content);
+            this.meetingClient.SendCommand(this.ownerUserId, this.MultimediaDeviceType, NOTIFY_KEYBOARD, content);
         }
 
         void WhenKeyUp(int keyValue)
@@ -403,7 +403,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (!this.Connected || this.watchingOnly) return;
 
             byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(false, keyValue));
-            this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_KEYBOARD, content);
+            this.meetingClient.SendCommand(this.ownerUserId, this.MultimediaDeviceType, NOTIFY_KEYBOARD, content);
         }
 
         void WhenMouseWheel(int wheelDelta)
@@ -412,7 +412,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
 
 
             byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<MouseWheelContract>(new MouseWheelContract(wheelDelta));
-            this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_MOUSE_WHEEL, content);
+            this.meetingClient.SendCommand(this.ownerUserId, this.MultimediaDeviceType, NOTIFY_MOUSE_WHEEL, content);
         }
 
         void WhenScroll()
@@ -452,7 +452,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (location.X <= this.VideoSize.Width && location.Y <= this.VideoSize.Height)
             {
                 byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<MousePressCommandContract>(new MousePressCommandContract(true, leftButton, location));
-                this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_MOUSE_PRESS, content);
+                this.meetingClient.SendCommand(this.ownerUserId, this.MultimediaDeviceType, NOTIFY_MOUSE_PRESS, content);
             }
         }
 
@@ -468,7 +468,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
 
 
             byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<MousePressCommandContract>(new MousePressCommandContract(false, leftButton, location));
-            this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_MOUSE_PRESS, content);
+            this.meetingClient.SendCommand(this.ownerUserId, this.MultimediaDeviceType, NOTIFY_MOUSE_PRESS, content);
         }
 
         void WhenMouseMove(Point p)
@@ -489,7 +489,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
                 return;
 
             byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<MouseMoveContract>(new MouseMoveContract(hisPoint));
-            this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_MOUSE_MOVED, content);
+            this.meetingClient.SendCommand(this.ownerUserId, this.MultimediaDeviceType, NOTIFY_MOUSE_MOVED, content);
             // Updated only after a send. Small moves therefore add up against the last sent point
             // until they pass the threshold.
             this.lastMousePoint = p;
@@ -526,7 +526,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             {
                 // BitConverter encodes in this machine's byte order: 1 byte for a bool, 4 bytes
                 // for an int.
-                this.multimediaSession.SendMessage(this.OwnerID, this.MultimediaDeviceType, NOTIFY_OUTPUT_CHANGED, BitConverter.GetBytes(output));
+                this.meetingClient.SendCommand(this.OwnerID, this.MultimediaDeviceType, NOTIFY_OUTPUT_CHANGED, BitConverter.GetBytes(output));
                 break;
 
             }
@@ -537,7 +537,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (!this.Connected)
                 return;
 
-            this.multimediaSession.SendMessage(this.OwnerID, this.MultimediaDeviceType, NOTIFY_DESKTOP_ENCODE_QUALITY_CHANGED, BitConverter.GetBytes(quality));
+            this.meetingClient.SendCommand(this.OwnerID, this.MultimediaDeviceType, NOTIFY_DESKTOP_ENCODE_QUALITY_CHANGED, BitConverter.GetBytes(quality));
         }
 
         public void ChangeOwnerDesktopIndex(int desktopIndex)
@@ -545,7 +545,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (!this.Connected)
                 return;
 
-            this.multimediaSession.SendMessage(this.OwnerID, this.MultimediaDeviceType, NOTIFY_DESKTOP_INDEX_CHANGED, BitConverter.GetBytes(desktopIndex));
+            this.meetingClient.SendCommand(this.OwnerID, this.MultimediaDeviceType, NOTIFY_DESKTOP_INDEX_CHANGED, BitConverter.GetBytes(desktopIndex));
         }
 
         public void SendMouseOperation(Point location, bool leftButton, bool down)
@@ -559,7 +559,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
 
 
             byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<MousePressCommandContract>(new MousePressCommandContract(down, leftButton, location));
-            this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_MOUSE_PRESS, content);
+            this.meetingClient.SendCommand(this.ownerUserId, this.MultimediaDeviceType, NOTIFY_MOUSE_PRESS, content);
         }
 
         public void SendKeyOperation(int keyValue, bool down)
@@ -568,7 +568,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
                 return;
 
             byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<KeyboardCommandContract>(new KeyboardCommandContract(down, keyValue));
-            this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_KEYBOARD, content);
+            this.meetingClient.SendCommand(this.ownerUserId, this.MultimediaDeviceType, NOTIFY_KEYBOARD, content);
             
         }
 
@@ -586,7 +586,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (location.X <= this.VideoSize.Width && location.Y <= this.VideoSize.Height)
             {
                 byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<MouseMoveContract>(new MouseMoveContract(location));
-                this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_MOUSE_MOVED, content);
+                this.meetingClient.SendCommand(this.ownerUserId, this.MultimediaDeviceType, NOTIFY_MOUSE_MOVED, content);
             }
 
             this.lastMousePoint = location;
@@ -597,14 +597,14 @@ namespace SOLTADEX.Passive.RemoteDesktop
                 return;
 
             byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<MouseWheelContract>(new MouseWheelContract(wheelDelta));
-            this.multimediaSession.SendMessage(this.ownerId, this.MultimediaDeviceType, NOTIFY_MOUSE_WHEEL, content);
+            this.meetingClient.SendCommand(this.ownerUserId, this.MultimediaDeviceType, NOTIFY_MOUSE_WHEEL, content);
         }
 
         public void CtrlGoToMainDesktop()
         {
             while(this.Connected)
             {
-                this.multimediaSession.SendMessage(this.OwnerID, this.MultimediaDeviceType, NOTIFY_GO_HOME, null);
+                this.meetingClient.SendCommand(this.OwnerID, this.MultimediaDeviceType, NOTIFY_GO_HOME, null);
                 break;
             }
         }
@@ -613,7 +613,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
         {
             while (this.Connected)
             {
-                this.multimediaSession.SendMessage(this.OwnerID, this.MultimediaDeviceType, NOTIFY_GO_BACK, null);
+                this.meetingClient.SendCommand(this.OwnerID, this.MultimediaDeviceType, NOTIFY_GO_BACK, null);
                 break;
             }
         }
@@ -623,7 +623,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (!this.Connected)
                 return;
 
-            this.multimediaSession.SendMessage(this.OwnerID, this.MultimediaDeviceType, NOTIFY_OPEN_APPLIST, null);
+            this.meetingClient.SendCommand(this.OwnerID, this.MultimediaDeviceType, NOTIFY_OPEN_APPLIST, null);
         }
         #endregion
         #endregion
