@@ -32,6 +32,11 @@ namespace Policies
 
 		internal static bool IsSuspended;
 
+		/// <summary>
+		/// Nothing grants the exemption, so the gate applies.
+		/// </summary>
+		internal static bool IsExempt;
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static bool HasDefaultOrLegacyState()
 		{

@@ -771,7 +771,7 @@ namespace SOLTADEX.Passive
                         Thread.Sleep(1000);
                         continue;
                     }
-                    bool online = this.meetingClient.GetConnection().GetUserManager().IsUserOnline(this.OwnerID);
+                    bool online = this.meetingClient.GetConnection().GetLogonManager().IsUserOnline(this.OwnerID);
                     if (!online)
                     {
                         Thread.Sleep(2000);

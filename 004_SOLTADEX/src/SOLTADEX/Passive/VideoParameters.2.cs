@@ -15,6 +15,15 @@ namespace SOLTADEX.Passive
         {
         }
 
+        public VideoParameters(Size size, int fps, int quality, int bitrate, int queuedFrameCount)
+        {
+            this.Size = size;
+            this.FPS = fps;
+            this.Quality = quality;
+            this.Bitrate = bitrate;
+            this.QueuedFrameCount = queuedFrameCount;
+        }
+
         public Size Size { get; set; }
 
         public int FPS { get; set; }

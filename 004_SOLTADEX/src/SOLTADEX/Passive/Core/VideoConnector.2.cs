@@ -540,7 +540,7 @@ namespace SOLTADEX.Passive.Core
             if (deviceType != this.MultimediaDeviceType || ownerID != this.ownerUserId)
                 return;
 
-            if (this.connectionState == default || this.multimediaSession.IsPaused())
+            if (this.connectionState == default)
                 return;
 
             byte[] frameData = pkgData;

@@ -368,7 +368,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
         /// </summary>
         float wRate;//远程控制时，从远程桌面坐标到控件上坐标的转换比例
         float hRate;
-        VideoDrawMode videoDrawMode = VideoDrawMode.Fit;
+        VideoDrawMode videoDrawMode = VideoDrawMode.Scale;
         bool hookKeyboard = false;
 
         IDesktopPanel desktopPanel;

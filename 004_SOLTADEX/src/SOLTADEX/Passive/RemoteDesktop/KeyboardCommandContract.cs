@@ -47,5 +47,17 @@ namespace SOLTADEX.Passive.RemoteDesktop
                 keyValue = value;
             }
         }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public KeyboardCommandContract()
+        {
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public KeyboardCommandContract(bool down, int keyValue)
+        {
+            this.down = down;
+            this.keyValue = keyValue;
+        }
     }
 }

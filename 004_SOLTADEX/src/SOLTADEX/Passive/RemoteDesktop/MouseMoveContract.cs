@@ -36,5 +36,11 @@ namespace SOLTADEX.Passive.RemoteDesktop
         {
             location = default(Point);
         }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public MouseMoveContract(Point location)
+        {
+            this.location = location;
+        }
     }
 }

@@ -70,5 +70,18 @@ namespace SOLTADEX.Passive.RemoteDesktop
                 location = value;
             }
         }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public MousePressCommandContract()
+        {
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public MousePressCommandContract(bool down, bool leftBuffon, Point location)
+        {
+            this.down = down;
+            this.leftBuffon = leftBuffon;
+            this.location = location;
+        }
     }
 }

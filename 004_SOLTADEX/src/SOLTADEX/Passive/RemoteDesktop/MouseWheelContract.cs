@@ -35,5 +35,11 @@ namespace SOLTADEX.Passive.RemoteDesktop
         {
             delta = 0;
         }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public MouseWheelContract(int delta)
+        {
+            this.delta = delta;
+        }
     }
 }
