@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using App.P2PMessaging;
 using Authentication;
 using BroadcastGroups;
@@ -12,6 +14,7 @@ using Messaging6;
 using MessageDispatch;
 using ProcessorCaching;
 using Session.Gateway;
+using Soltadex.Server.Chat;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Plus.Application.Basic;
@@ -19,6 +22,7 @@ using ContactsApi = SOLTADEX.Communication.Plus.Application.Contacts;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
 using SOLTADEX.Communication.Plus.Application.DynamicGroup;
 using SOLTADEX.Communication.Plus.Application.P2PSession;
+using SOLTADEX.Contracts;
 using StateModels;
 using Streaming.Transport;
 using UserRegistry;
@@ -99,6 +103,27 @@ namespace SOLTADEX.Tests
 			this.Server.SetCompressor(this.Codec);
 			this.Server.SetDispatcher(dispatcher);
 			this.Server.Initialize();
+		}
+
+		// MultimediaServer2 as its constructor builds it over the engine, from the line after the engine's
+		// Initialize (which stops the real constructor at the build-date check); 009's CustomizeInfoHandler
+		// joined to it as Program joins it.
+		internal static App.MultimediaServer.MultimediaServer2 ServerBehindTheCheck(LoopbackEngine engine, ChatSessionHandler chat)
+		{
+			App.MultimediaServer.MultimediaServer2 server = (App.MultimediaServer.MultimediaServer2)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(App.MultimediaServer.MultimediaServer2));
+			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
+			foreach (var field in new Dictionary<string, object> { { "chatHost", engine }, { "chatSessionHandler", chat }, { "infoTypes", types } })
+			{
+				typeof(App.MultimediaServer.MultimediaServer2).GetField(field.Key, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(server, field.Value);
+			}
+			Func<Type, string, Delegate> on = (type, name) => typeof(App.MultimediaServer.MultimediaServer2).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).CreateDelegate(type, server);
+			engine.Users.SomeOneConnected += (ESBasic.CbGeneric<UserData>)on(typeof(ESBasic.CbGeneric<UserData>), "OnUserConnected");
+			engine.Users.SomeOneDisconnected += (ESBasic.CbGeneric<UserData, DisconnectReason>)on(typeof(ESBasic.CbGeneric<UserData, DisconnectReason>), "OnUserDisconnected");
+			chat.Initialize(engine, types, new SOLTADEXConfiguration(), new App.Relations.RelationIndex(), null, null);
+			chat.CustomMessageReceived += (ESBasic.CbGeneric<string, int, byte[], string>)on(typeof(ESBasic.CbGeneric<string, int, byte[], string>), "OnCustomizedMessageReceived");
+			chat.ChatGroupJoined += (ESBasic.CbGeneric<ChatType, string, string>)on(typeof(ESBasic.CbGeneric<ChatType, string, string>), "OnSomeoneJoinChatGroup");
+			engine.Customizer.AddRelayHandler((ESBasic.CbGeneric<Messaging8.Envelope>)on(typeof(ESBasic.CbGeneric<Messaging8.Envelope>), "OnPostFailed"));
+			return server;
 		}
 
 		public int Port { get { return this.Server.Port; } }

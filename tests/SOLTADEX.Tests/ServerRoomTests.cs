@@ -174,27 +174,6 @@ namespace SOLTADEX.Tests
 			}
 		}
 
-		// MultimediaServer2 as its constructor builds it over the engine, from the line after the engine's
-		// Initialize (which stops the real constructor at the build-date check); 009's CustomizeInfoHandler
-		// joined to it as Program joins it.
-		private static App.MultimediaServer.MultimediaServer2 ServerBehindTheCheck(Engine engine, ChatSessionHandler chat)
-		{
-			App.MultimediaServer.MultimediaServer2 server = (App.MultimediaServer.MultimediaServer2)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(App.MultimediaServer.MultimediaServer2));
-			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
-			foreach (var field in new Dictionary<string, object> { { "chatHost", engine }, { "chatSessionHandler", chat }, { "infoTypes", types } })
-			{
-				typeof(App.MultimediaServer.MultimediaServer2).GetField(field.Key, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(server, field.Value);
-			}
-			Func<Type, string, Delegate> on = (type, name) => typeof(App.MultimediaServer.MultimediaServer2).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).CreateDelegate(type, server);
-			engine.Users.SomeOneConnected += (ESBasic.CbGeneric<UserData>)on(typeof(ESBasic.CbGeneric<UserData>), "OnUserConnected");
-			engine.Users.SomeOneDisconnected += (ESBasic.CbGeneric<UserData, DisconnectReason>)on(typeof(ESBasic.CbGeneric<UserData, DisconnectReason>), "OnUserDisconnected");
-			chat.Initialize(engine, types, new SOLTADEXConfiguration(), new App.Relations.RelationIndex(), null, null);
-			chat.CustomMessageReceived += (ESBasic.CbGeneric<string, int, byte[], string>)on(typeof(ESBasic.CbGeneric<string, int, byte[], string>), "OnCustomizedMessageReceived");
-			chat.ChatGroupJoined += (ESBasic.CbGeneric<ChatType, string, string>)on(typeof(ESBasic.CbGeneric<ChatType, string, string>), "OnSomeoneJoinChatGroup");
-			engine.Customizer.AddRelayHandler((ESBasic.CbGeneric<Messaging8.Envelope>)on(typeof(ESBasic.CbGeneric<Messaging8.Envelope>), "OnPostFailed"));
-			return server;
-		}
-
 		// The next room message relayed to this client (join notices skipped), or null when none comes.
 		private static CumtomMessageContract Relayed(Engine engine, LoopbackClient tcp, int wait = 5000)
 		{
@@ -223,7 +202,7 @@ namespace SOLTADEX.Tests
 			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
 			using (Engine engine = new Engine(new CompositeConnectionHost(chat)))
 			{
-				App.MultimediaServer.MultimediaServer2 server = ServerBehindTheCheck(engine, chat);
+				App.MultimediaServer.MultimediaServer2 server = LoopbackEngine.ServerBehindTheCheck(engine, chat);
 				BlockingCollection<string> users = new BlockingCollection<string>();
 				server.UserConnected += user => users.Add("on " + user);
 				new GALREDEX.ServerLinux.CustomizeInfoHandler().Initialize(server);
@@ -295,7 +274,7 @@ namespace SOLTADEX.Tests
 			using (LoopbackClient ann = engine.LogOn("ann"))
 			using (LoopbackClient bob = engine.LogOn("bob"))
 			{
-				App.MultimediaServer.MultimediaServer2 server = ServerBehindTheCheck(engine, chat);
+				App.MultimediaServer.MultimediaServer2 server = LoopbackEngine.ServerBehindTheCheck(engine, chat);
 				BlockingCollection<string> failed = new BlockingCollection<string>();
 				server.AudioMessagePostFailed += (dest, source, message) => failed.Add(dest + " " + source + " " + message.CreatorID + " " + message.SpanInMSecs);
 				SOLTADEX.Passive.ShortMessages.AudioMessage note = new SOLTADEX.Passive.ShortMessages.AudioMessage(1, "ann", 3, new List<byte[]> { new byte[] { 1, 2 } });
