@@ -66,7 +66,7 @@ namespace ConnectionCore
         /// <summary>
         /// 本地设备管理器
         /// </summary>
-        private ManagerBase localManager;
+        private App.Multimedia.MultimediaManager localManager;
 
         /// <summary>
         /// 定时器
