@@ -12,7 +12,8 @@ using SOLTADEX.Passive.WhiteBoard;
 using SOLTADEX.Service4Web;
 using ESBasic.Threading.Engines;
 using ESBasic.ObjectManagement.Managers;
-using ESBasic.ObjectManagement.Objects;
+using Messages2;
+using WhiteBoards;
 using ESBasic;
 using ESBasic.Loggers;
 using Newtonsoft.Json;
@@ -31,10 +32,10 @@ namespace RemoteViewBridge
         private IPEndPoint watchEndPoint;
 
         private SOLTADEX.Passive.WhiteBoard.IImageConverterFactory imageConverterFactory;
-        private ObjectManager<string, DynamicCameraConnector> cameraConnectorManager;
-        private ObjectManager<string, MicrophoneConnector> microphoneConnectorManager;
-        private ObjectManager<string, DynamicDesktopConnector> desktopConnectorManager;
-        private ObjectManager<string, DynamicWhiteBoardConnector> whiteBoardConnectorManager;
+        private ObjectManager<string, DynamicCameraConnector> cameraConnectorManager = new ObjectManager<string, DynamicCameraConnector>();
+        private ObjectManager<string, MicrophoneConnector> microphoneConnectorManager = new ObjectManager<string, MicrophoneConnector>();
+        private ObjectManager<string, DynamicDesktopConnector> desktopConnectorManager = new ObjectManager<string, DynamicDesktopConnector>();
+        private ObjectManager<string, DynamicWhiteBoardConnector> whiteBoardConnectorManager = new ObjectManager<string, DynamicWhiteBoardConnector>();
         private IAgileLogger logger;
         private MessageSender messageSender;
         private static RemoteSessionEngine singleton = null;
@@ -103,7 +104,7 @@ namespace RemoteViewBridge
         /// most one decoded frame waits, and frames that arrive while the slot is full are dropped,
         /// not queued.
         /// </summary>
-        public volatile FrameMessage PendingFrame;
+        public volatile PopupMessage PendingFrame;
         public void StopEngine()
         {
             this.Stop();
@@ -143,15 +144,15 @@ namespace RemoteViewBridge
             {
                 // The volatile field is read once, so the whole conversion works on a single
                 // snapshot of the frame.
-                FrameMessage newFrameReceived = this.PendingFrame;
+                PopupMessage newFrameReceived = this.PendingFrame;
 
-                SoltadexImage image = SOLTADEX.GlobalUtil.UiDispatcher.ConstructARGB32Bitmap(newFrameReceived.uU5y8jRcFk(), newFrameReceived.yUYy5sZYTx().Width, newFrameReceived.yUYy5sZYTx().Height);
+                SoltadexImage image = SOLTADEX.GlobalUtil.UiDispatcher.ConstructARGB32Bitmap(newFrameReceived.GetPayload(), newFrameReceived.GetSize().Width, newFrameReceived.GetSize().Height);
                 // Only frames tagged 43 carry a cursor position, and only
                 // DesktopConnector_NewFrameReceived2 sets one. The cursor is drawn before encoding
                 // so it is part of the image that is sent.
                 if (newFrameReceived.MessageType == 43)
                 {
-                    Nullable<Point> cursorLocation = newFrameReceived.E2NyurR2oj();
+                    Nullable<Point> cursorLocation = newFrameReceived.GetAnchor();
                     if (cursorLocation.HasValue)
                     {
                         SOLTADEX.GlobalUtil.UiDispatcher.DrawMouseCursorOnImage(image, cursorLocation.Value);
@@ -168,7 +169,7 @@ namespace RemoteViewBridge
                 }
 
                 NewFrameReceivedContract contract = new NewFrameReceivedContract();
-                contract.OwnerID = newFrameReceived.MvjyXwU1IC();
+                contract.OwnerID = newFrameReceived.GetText();
                 contract.Base64 = base64;
                 this.messageSender.SendContract(this.watchEndPoint, newFrameReceived.MessageType, contract);
                 SOLTADEX.GlobalUtil.UiDispatcher.DiposeImage(image);
@@ -463,11 +464,11 @@ namespace RemoteViewBridge
                 else//有一帧就发一帧。
                 {
                     DynamicCameraConnector connector = this.cameraConnectorManager.Get(ownerID);
-                    FrameMessage cameraFrame = new FrameMessage();
+                    PopupMessage cameraFrame = new PopupMessage();
                     cameraFrame.MessageType = 33;
-                    cameraFrame.QnMyPU2VWo(data);
-                    cameraFrame.T86yQclo3I(connector.VideoSize);
-                    cameraFrame.r6nyiCJrGZ(ownerID);
+                    cameraFrame.SetPayload(data);
+                    cameraFrame.SetSize(connector.VideoSize);
+                    cameraFrame.SetText(ownerID);
                     this.PendingFrame = cameraFrame;
                 }
             }
@@ -514,7 +515,7 @@ namespace RemoteViewBridge
                 res.OwnerID = ownerID;
                 this.messageSender.SendContract(this.watchEndPoint, 31, res);
 
-                if (connectResult != SOLTADEX.Passive.ConnectResult.SUCCESS)
+                if (connectResult != SOLTADEX.Passive.ConnectResult.Succeed)
                 {
                     this.cameraConnectorManager.Remove(ownerID);
                 }
@@ -625,7 +626,7 @@ namespace RemoteViewBridge
                 res.OwnerID = ownerID;
                 this.messageSender.SendContract(this.watchEndPoint, 21, res);
 
-                if (connectResult != SOLTADEX.Passive.ConnectResult.SUCCESS)
+                if (connectResult != SOLTADEX.Passive.ConnectResult.Succeed)
                 {
                     this.microphoneConnectorManager.Remove(ownerID);
                 }
@@ -833,14 +834,14 @@ namespace RemoteViewBridge
                 else//有一帧就发一帧。
                 {
                     DynamicDesktopConnector connector = this.desktopConnectorManager.Get(ownerID);
-                    FrameMessage cameraFrame = new FrameMessage();
+                    PopupMessage cameraFrame = new PopupMessage();
                     cameraFrame.MessageType = 43;
-                    cameraFrame.QnMyPU2VWo(data);
-                    cameraFrame.T86yQclo3I(connector.VideoSize);
-                    cameraFrame.r6nyiCJrGZ(ownerID);
+                    cameraFrame.SetPayload(data);
+                    cameraFrame.SetSize(connector.VideoSize);
+                    cameraFrame.SetText(ownerID);
                     // The cursor position is captured with the frame only when ShowMouseCursor is
                     // set; null tells DoDetect to draw nothing.
-                    cameraFrame.n9tyyK7LEt((connector.ShowMouseCursor) ? (Nullable<Point>)connector.MouseCursorLocation : null);
+                    cameraFrame.SetAnchor((connector.ShowMouseCursor) ? (Nullable<Point>)connector.MouseCursorLocation : null);
                     this.PendingFrame = cameraFrame;
                 }
             }
@@ -879,7 +880,7 @@ namespace RemoteViewBridge
                 result.OwnerID = ownerID;
                 this.messageSender.SendContract(this.watchEndPoint, 41, result);
 
-                if (connectResult != SOLTADEX.Passive.ConnectResult.SUCCESS)
+                if (connectResult != SOLTADEX.Passive.ConnectResult.Succeed)
                 {
                     this.desktopConnectorManager.Remove(ownerID);
                 }
@@ -911,10 +912,11 @@ namespace RemoteViewBridge
             {
                 if (!whiteBoardConnectorManager.Contains(destID))
                 {
-                    // The builder gets the sender, endpoint, owner ID and root directory. It is
-                    // kept in Tag so code holding only the connector can reach it.
-                    WhiteBoardConnectorBuilder helper = new WhiteBoardConnectorBuilder(this.messageSender, this.watchEndPoint, destID, rootDirectory);
-                    helper.gVAHwlHwun(this.imageConverterFactory, logger);
+                    // The panel gets the sender, endpoint, owner ID and the local user ID (which
+                    // Initialize stores in rootDirectory). It is kept in Tag so code holding only
+                    // the connector can reach it.
+                    WhiteBoardPanel helper = new WhiteBoardPanel(this.messageSender, this.watchEndPoint, destID, rootDirectory);
+                    helper.SetDependencies(this.imageConverterFactory, logger);
                     DynamicWhiteBoardConnector connector = new DynamicWhiteBoardConnector(helper);
                     connector.Tag = helper;
                     whiteBoardConnectorManager.Add(destID, connector);
@@ -974,7 +976,7 @@ namespace RemoteViewBridge
         private void WhiteBoardConnector_NeedRefreshPage4Web(string ownerID)
         {//모델이 변경되어서 새로 로딩해야되는경우
             this.messageSender.SendToClient(this.watchEndPoint, 142, ownerID);
-            this.messageSender.QbmL3xnDGe().LogWithTime(string.Format("送达消息[MessageType:{0}] [WatchAddr:{1}]", 142, this.watchEndPoint));
+            this.messageSender.GetLogger().LogWithTime(string.Format("送达消息[MessageType:{0}] [WatchAddr:{1}]", 142, this.watchEndPoint));
         }
 
         private void WhiteBoardConnector_AutoReconnectSucceed(string ownerID)
@@ -1026,7 +1028,7 @@ namespace RemoteViewBridge
                 res.OwnerID = ownerID;
                 this.messageSender.SendContract(this.watchEndPoint, 61, res);
 
-                if (connectResult != SOLTADEX.Passive.ConnectResult.SUCCESS)
+                if (connectResult != SOLTADEX.Passive.ConnectResult.Succeed)
                 {
                     this.whiteBoardConnectorManager.Remove(ownerID);
                 }
