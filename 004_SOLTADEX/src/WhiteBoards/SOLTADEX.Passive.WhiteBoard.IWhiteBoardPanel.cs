@@ -8,12 +8,12 @@ using SOLTADEX.Service4Web;
 namespace WhiteBoards
 {
     /// <summary>
-    /// Bridges the courseware whiteboard loader to one browser client; state, file and message
-    /// callbacks from the loader are turned into messages for clientEndPoint.
+    /// Bridges the courseware presenter to one browser client; state, file and page callbacks
+    /// from the presenter are turned into messages for clientEndPoint.
     /// </summary>
     internal class WhiteBoardPanel : SOLTADEX.Passive.WhiteBoard.IWhiteBoardPanel
     {
-        private CoursewareWhiteBoard.CoursewareWhiteBoardLoader coursewareWhiteBoard;
+        private CoursewareSync.CoursewarePresenter coursewareWhiteBoard;
         private System.Net.IPEndPoint clientEndPoint;
         private Messaging8.MessageSender messenger;
         private string ownerId;
@@ -24,6 +24,13 @@ namespace WhiteBoards
         private bool isDisposed;
         private SOLTADEX.Paint.WorkSpaceDevice workSpaceDevice;
         private ESBasic.CbGeneric<SOLTADEX.Passive.ISysRender> drawFirst;
+        public WhiteBoardPanel(Messaging8.MessageSender messenger, System.Net.IPEndPoint clientEndPoint, string ownerId, string userId)
+        {
+            this.messenger = messenger;
+            this.clientEndPoint = clientEndPoint;
+            this.ownerId = ownerId;
+            this.userId = userId;
+        }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void SetDependencies(SOLTADEX.Passive.WhiteBoard.IImageConverterFactory imageConverterFactory, ESBasic.Loggers.IAgileLogger logger)
         {
@@ -31,7 +38,7 @@ namespace WhiteBoards
             this.logger = logger;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public CoursewareWhiteBoard.CoursewareWhiteBoardLoader GetCoursewareWhiteBoard()
+        public CoursewareSync.CoursewarePresenter GetCoursewareWhiteBoard()
         {
             return this.coursewareWhiteBoard;
         }
@@ -62,14 +69,14 @@ namespace WhiteBoards
         }
         /// <summary>
         /// Reads through coursewareWhiteBoard, so it throws until Initialize4CoursewarePanel has
-        /// created the loader.
+        /// created the presenter.
         /// </summary>
         public bool CoursewareUsed
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
-                return this.coursewareWhiteBoard.IsCoursewareUsed();
+                return this.coursewareWhiteBoard.HasCoursewareTag();
             }
         }
         public SOLTADEX.Paint.WorkSpaceDevice WorkSpaceDevice
@@ -123,33 +130,33 @@ namespace WhiteBoards
         {
             // Like every call into coursewareWhiteBoard, this needs Initialize4CoursewarePanel to
             // have run first, or it throws NullReferenceException.
-            this.coursewareWhiteBoard.ClearWork();
+            this.coursewareWhiteBoard.ReleaseWhiteBoard();
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void DisplayErrorMessage(string msg)
         {
-            this.coursewareWhiteBoard.DisplayErrorMessage(msg);
+            this.coursewareWhiteBoard.ShowMessage(msg);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void Initialize4CoursewarePanel()
         {
             // Must run before any method that uses coursewareWhiteBoard; calling it again replaces
-            // the loader and its panel with new ones.
-            this.coursewareWhiteBoard = new CoursewareWhiteBoard.CoursewareWhiteBoardLoader();
+            // the presenter and its panel with new ones.
+            this.coursewareWhiteBoard = new CoursewareSync.CoursewarePresenter();
             // The convert panel gets the same messenger, endpoint and owner ID, so its messages
             // reach the same client as this panel's own.
             ImageConversion.ImageConvertPanel imageConvertPanel = new ImageConversion.ImageConvertPanel(this.messenger, this.clientEndPoint, this.ownerId);
-            this.coursewareWhiteBoard.Initialize(imageConvertPanel, this.imageConverterFactory, this.logger);
-            // Callbacks are registered after Initialize, so events raised during Initialize itself
+            this.coursewareWhiteBoard.Configure(imageConvertPanel, this.imageConverterFactory, this.logger);
+            // Callbacks are registered after Configure, so events raised during Configure itself
             // are not forwarded.
-            this.coursewareWhiteBoard.SetStateChangedCallback(new ESBasic.CbGeneric<string, string, SOLTADEX.Service4Web.CoursewareProcessState>(this.OnCoursewareStateChanged));
-            this.coursewareWhiteBoard.SetCoursewareFileCallback(new ESBasic.CbGeneric<string, string>(this.OnCoursewareFileChanged));
-            this.coursewareWhiteBoard.SetMessageCallback(new ESBasic.CbGeneric<string>(this.OnMessage));
+            this.coursewareWhiteBoard.SubscribeProcessStateChanged(new ESBasic.CbGeneric<string, string, SOLTADEX.Passive.WhiteBoard.CoursewareProcessState>(this.OnCoursewareStateChanged));
+            this.coursewareWhiteBoard.SubscribeCoursewareLoaded(new ESBasic.CbGeneric<string, string>(this.OnCoursewareFileChanged));
+            this.coursewareWhiteBoard.SubscribePageChanged(new ESBasic.CbGeneric<string>(this.OnMessage));
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void RefreshWhiteboard()
         {
-            this.coursewareWhiteBoard.RefreshWhiteboard();
+            this.coursewareWhiteBoard.RaisePageChanged();
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void SetCursorState(SOLTADEX.Passive.SoltadexCursor cursor)
@@ -159,18 +166,19 @@ namespace WhiteBoards
         public void SetWork4CoursewarePanel(string filename, Work work)
         {
             // The work is recorded under this panel's userId, not one supplied by the caller.
-            this.coursewareWhiteBoard.SetWork(this.userId, work, filename);
+            this.coursewareWhiteBoard.Initialize(this.userId, work, filename);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnMessage(string s)
         {
-            // Plain text messages go out as command 142, with no contract wrapper.
+            // A page change goes out as command 142 (the page needs reloading), carrying the tag the
+            // presenter passes, with no contract wrapper.
             this.messenger.SendToClient(this.clientEndPoint, 142, s);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnCoursewareFileChanged(string s, string s2)
         {
-            // The owner ID here comes from the loader callback, not from this panel's ownerId; it
+            // The owner ID here comes from the presenter callback, not from this panel's ownerId; it
             // is sent as command 158.
             BaseCoursewareContract baseCoursewareContract = new BaseCoursewareContract();
             baseCoursewareContract.OwnerID = s;
@@ -178,9 +186,9 @@ namespace WhiteBoards
             this.messenger.SendContract(this.clientEndPoint, 158, baseCoursewareContract);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void OnCoursewareStateChanged(string s, string s2, SOLTADEX.Service4Web.CoursewareProcessState state)
+        private void OnCoursewareStateChanged(string s, string s2, SOLTADEX.Passive.WhiteBoard.CoursewareProcessState state)
         {
-            // State changes are sent as command 157, carrying whatever owner ID the loader passes
+            // State changes are sent as command 157, carrying whatever owner ID the presenter passes
             // in.
             CoursewareStateChangedContract coursewareStateChangedContract = new CoursewareStateChangedContract();
             coursewareStateChangedContract.OwnerID = s;
