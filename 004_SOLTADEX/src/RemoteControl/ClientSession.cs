@@ -22,10 +22,9 @@ using SOLTADEX;
 using Messaging8;
 using CoursewareSync;
 using RemoteViewBridge;
-using n5VYIliBvdd8TJBmPhT;
+using WhiteBoards;
 using HCSVKoievTJCexOb3oC;
 using ChatGroups;
-using UH0yoAiSB266nu9DMIn;
 
 namespace RemoteControl
 {
@@ -36,6 +35,13 @@ namespace RemoteControl
         private IAgileLogger logger;
         private UserSessionHandler userSessionHandler;
         private Action<SOLTADEX.Passive.IMultimediaManager> managerConfigurator;
+
+        public ClientSession(MessageSender messageSender, IAgileLogger logger, UserSessionHandler userSessionHandler)
+        {
+            this.messageSender = messageSender;
+            this.logger = logger;
+            this.userSessionHandler = userSessionHandler;
+        }
 
         public Action<SOLTADEX.Passive.IMultimediaManager> GetManagerConfigurator()
         {
@@ -263,7 +269,7 @@ namespace RemoteControl
                 if (messageType == 22)
                 {
                     string ownerID = msg;
-                    RemoteSessionEngine.GetInstance().qT7uLDASIO(ownerID);
+                    RemoteSessionEngine.GetInstance().RemoveMicrophoneConnector(ownerID);
                     return;
                 }
 
@@ -767,7 +773,7 @@ namespace RemoteControl
         /// <param name="contract"></param>
         private void LoginSOLTADEX(IPEndPoint client, LogonSOLTADEXContract contract)
         {
-            messageSender.PqHLJ2bK2s(client);
+            messageSender.DisconnectOtherClients(client);
             BaseResult result = new BaseResult();
             try
             {
@@ -843,7 +849,7 @@ namespace RemoteControl
                 //10. 加入到房间
                 IChatGroup room = mm.ChatGroupEntrance.Join(ChatType.Video, "");
 
-                RemoteSessionEngine.GetInstance().Ik6u0pUBRO(messageSender, logger, client, contract.UserID, mm.ImageConverterFactory);
+                RemoteSessionEngine.GetInstance().Initialize(messageSender, logger, client, contract.UserID, mm.ImageConverterFactory);
 
                 ChatGroupManager.GetInstance().Initialize(messageSender, client);
 
@@ -1717,10 +1723,10 @@ namespace RemoteControl
         {
             DynamicWhiteBoardConnector connector = RemoteSessionEngine.GetInstance().GetWhiteBoardConnector(destID);
 
-            WhiteBoardConnectorBuilder builder = connector.Tag as WhiteBoardConnectorBuilder;
+            WhiteBoardPanel builder = connector.Tag as WhiteBoardPanel;
             if (builder == null) return null;
 
-            return builder.tVgH1EWeVk();
+            return builder.GetCoursewareWhiteBoard();
         }
 
         /// <summary>
