@@ -16,6 +16,14 @@ namespace MultimediaBridge
     /// </summary>
     class SoltadexWebService : ISoltadexService4Web, IDisposable, UserSessionHandler
     {
+        /// <summary>
+        /// The service logs to a file beside the program; users reach it through Logger.
+        /// </summary>
+        public SoltadexWebService()
+        {
+            this.logger = new ESBasic.Loggers.FileAgileLogger(System.AppDomain.CurrentDomain.BaseDirectory + "SoltadexWebLog.txt");
+        }
+
         #region 公开属性 ...
         /// <summary>
         /// 日志输出器
@@ -44,8 +52,8 @@ namespace MultimediaBridge
         /// </summary>
         public void Initialize(int port)
         {
-            //1、打开设备访问开关
-            Policies.DeviceAccessGate.oD3akir11 = true;
+            //1、设备访问开关：the trial gate (DeviceAccessGate) stays in force; the service grants
+            //   itself no exemption.
 
             //2、启动TCP服务
             this.tcpSession = new App.Transport2.TextContractSession(port,
