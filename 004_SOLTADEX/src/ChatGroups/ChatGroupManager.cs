@@ -11,7 +11,7 @@ namespace ChatGroups
 {
 	class ChatGroupManager
 	{
-		private ObjectManager<string, IChatGroup> chatGroups;
+		private ObjectManager<string, IChatGroup> chatGroups = new ObjectManager<string, IChatGroup>();
 
 		private IPEndPoint serverEndPoint;
 

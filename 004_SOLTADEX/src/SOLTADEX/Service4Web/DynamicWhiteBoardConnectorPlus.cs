@@ -10,6 +10,31 @@ namespace SOLTADEX.Service4Web
     public partial class DynamicWhiteBoardConnectorPlus
     {
         /// <summary>
+        /// Made once the connector has connected, so its work is there: the work's passive view
+        /// changes and its page additions and removals come here.
+        /// </summary>
+        public DynamicWhiteBoardConnectorPlus(string ownerID, DynamicWhiteBoardConnector connector)
+        {
+            this.OwnerID = ownerID;
+            this.DynamicWhiteBoardConnector = connector;
+            SOLTADEX.Paint.IWork work = connector.CurrentWork;
+            work.ViewChangedPassive += this.OnViewChangedPassive;
+            work.ViewRemovedPassive += this.OnViewRemovedPassive;
+            work.PageAdded += this.DynamicWhiteBoardConnector_NewPagePassive;
+            work.PageRemoved += this.DynamicWhiteBoardConnector_PageDeletedPassive;
+        }
+
+        /// <summary>
+        /// Traces the page a passive view change touched and the views now on the current page.
+        /// </summary>
+        private void LogCurrPageView(int serialNum)
+        {
+            SOLTADEX.Paint.IWork work = this.DynamicWhiteBoardConnector.CurrentWork;
+            SOLTADEX.Paint.Page page = (work == null) ? null : work.CurrentPage;
+            System.Diagnostics.Debug.WriteLine(string.Format("{0}: page {1} changed; current page {2} holds {3} views", this.OwnerID, serialNum, page == null ? -1 : page.PageID, page == null ? 0 : page.ViewCount));
+        }
+
+        /// <summary>
         /// Sole argument of NeedRefreshPage4Web, telling subscribers whose whiteboard changed; if
         /// it is never set, they receive null.
         /// </summary>

@@ -10,8 +10,15 @@ namespace SOLTADEX.Service4Web
     public class PageModel
     {
         /// <summary>
-        /// Nothing here is created by the class; each member starts null.
+        /// Takes the page's own view list, fixed background view and background image, not copies.
         /// </summary>
+        public PageModel(Page page)
+        {
+            this.ViewList = page.ViewList;
+            this.BackPictureView = page.BackImagePictureView4GC;
+            this.BackImage = page.BackImage;
+        }
+
         public List<IView> ViewList { get; set; }
 
         public PictureView BackPictureView { get; set; }
