@@ -59,7 +59,10 @@ namespace MultimediaBridge
             this.tcpSession = new App.Transport2.TextContractSession(port,
                 new SOLTADEX.Communication.Basic.Engine.Tcp.StriveServer.DefaultTextContractHelper(new string[] { Constant.MSG_SPLITTER.ToString() }));
 
-            this.tcpSession.SetAutoReconnect(true);
+            // The server's AutoReconnect flag is the listener's licence-check skip
+            // (TextContractSession.Initialize, LicenseState); the service leaves it off, so the
+            // licence checks stay in force.
+
             // All handlers are attached before tcpSession.Initialize starts the server.
             this.tcpSession.ClientCountChanged += this.OnClientCountChanged;
 
