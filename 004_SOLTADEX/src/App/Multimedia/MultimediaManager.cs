@@ -123,18 +123,23 @@ namespace App.Multimedia
             this.startTime = DateTime.Now;
             this.logger = this.soltadexLogger ?? (this.SoltadexLogPath != null ? (IAgileLogger)new FileAgileLogger(this.SoltadexLogPath) : new EmptyAgileLogger());
             this.safeTrigger.AgileLogger = this.logger;
-            this.meetingClient = new MeetingClient(this, this.ChannelMode, this.logger);
-            this.channel = new DefaultChannel();
-            this.channel.SetLogger(this.logger);
-            this.channel.AutoReconnect = this.AutoReconnect;
-            this.channel.SecurityLogEnabled = this.SecurityLogEnabled;
-            this.channel.SystemToken = this.SystemToken;
-            LogonResponse response = this.channel.Initialize(userID, password, serverIP, serverPort, this.meetingClient);
+            // The meeting client handles the connection's information from the logon on; the manager
+            // keeps it, and the channel, only once both are up, so Dispose after a refused logon has
+            // nothing to close.
+            MeetingClient client = new MeetingClient(this, this.ChannelMode, this.logger);
+            DefaultChannel defaultChannel = new DefaultChannel();
+            defaultChannel.SetLogger(this.logger);
+            defaultChannel.AutoReconnect = this.AutoReconnect;
+            defaultChannel.SecurityLogEnabled = this.SecurityLogEnabled;
+            defaultChannel.SystemToken = this.SystemToken;
+            LogonResponse response = defaultChannel.Initialize(userID, password, serverIP, serverPort, client);
             if (response.LogonResult != LogonResult.Succeed)
             {
                 throw new Exception(response.FailureCause);
             }
-            this.meetingClient.Initialize(this.channel, userID);
+            client.Initialize(defaultChannel, userID);
+            this.channel = defaultChannel;
+            this.meetingClient = client;
             this.meetingClient.ConnectionInterrupted += c => this.safeTrigger.Action<IPEndPoint>("ConnectionInterrupted", this.ConnectionInterrupted, c.GetConnectionInfo().IPEndPoint);
             this.meetingClient.ConnectionRebuildSucceed += c => this.safeTrigger.Action<IPEndPoint>("ConnectionRebuildSucceed", this.ConnectionRebuildSucceed, c.GetConnectionInfo().IPEndPoint);
             this.chatGroupManager = new ChatGroupManager(this.meetingClient);
