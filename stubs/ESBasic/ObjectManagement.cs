@@ -237,6 +237,63 @@ namespace ESBasic.ObjectManagement
 			return Interlocked.Increment(ref this.current);
 		}
 	}
+
+	/// <summary>
+	/// Puts numbered objects back in order: Add yields an object when it is the next after the last one yielded
+	/// (or the first after Reset), keeps a later one until its turn, and drops one that is not newer.
+	/// </summary>
+	public class ReorderCache<T> where T : class
+	{
+		private readonly Dictionary<int, T> waiting = new Dictionary<int, T>();
+
+		/// <summary>
+		/// The index of the last object yielded; null after Reset.
+		/// </summary>
+		public int? PreObjectIndex { get; private set; }
+
+		public void Reset()
+		{
+			lock (this.waiting)
+			{
+				this.waiting.Clear();
+				this.PreObjectIndex = null;
+			}
+		}
+
+		public T Add(T obj, int index)
+		{
+			lock (this.waiting)
+			{
+				if (this.PreObjectIndex == null || index == this.PreObjectIndex.Value + 1)
+				{
+					this.PreObjectIndex = index;
+					return obj;
+				}
+				if (index > this.PreObjectIndex.Value)
+				{
+					this.waiting[index] = obj;
+				}
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// The waiting object next in order, or null.
+		/// </summary>
+		public T GetNext()
+		{
+			lock (this.waiting)
+			{
+				if (this.PreObjectIndex == null || !this.waiting.TryGetValue(this.PreObjectIndex.Value + 1, out T obj))
+				{
+					return null;
+				}
+				this.waiting.Remove(this.PreObjectIndex.Value + 1);
+				this.PreObjectIndex = this.PreObjectIndex.Value + 1;
+				return obj;
+			}
+		}
+	}
 }
 
 namespace ESBasic.ObjectManagement.Managers
@@ -380,4 +437,5 @@ namespace ESBasic.ObjectManagement.Managers
 			}
 		}
 	}
+
 }

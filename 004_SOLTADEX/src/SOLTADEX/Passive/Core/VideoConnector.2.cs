@@ -211,7 +211,7 @@ namespace SOLTADEX.Passive.Core
             }
         }
 
-        private ReorderCache<byte[]> reorderCache;
+        private ReorderCache<byte[]> reorderCache = new ReorderCache<byte[]>();
         #endregion
 
         #region 视频图像显示

@@ -2,9 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using ESBasic;
-using SOLTADEX.Config;
 using SOLTADEX.Contracts;
-using SOLTADEX.Utility;
 using SOLTADEX.Passive.Core;
 
 namespace SOLTADEX.Passive.RemoteDesktop
