@@ -37,6 +37,13 @@ namespace AudioBridge {
             isRunning = true;
         }
 
+        /// <summary>
+        /// The device drops the bound callbacks when it is closed, so the next StartAudio binds them again.
+        /// </summary>
+        public static void StopAudio() {
+            isRunning = false;
+        }
+
         public static void OnCaptureData(nint buffer, ref int size, long timestamp) {
             byte[] frame = new byte[frameSize];
             // Always takes frameSize bytes, whatever size the native side reports.

@@ -19,8 +19,6 @@ namespace AudioCapture2
     using Resources;
     using PropertySerialization;
     using SpectrumAnalysis;
-    using WekGTGay9PLScvecUSO;
-    using Wjff2ragPTiMXW9FJvO;
 
     /// <summary>
     /// 采集麦克风音频并编码打包，同时混合接收到的音频用于播放
@@ -35,7 +33,7 @@ namespace AudioCapture2
         private int audioSampleRate;
         private int playFrameLength;
         private AudioCacheEngine audioCacheEngine;
-        private AudioEncoderBase audioEncoder;
+        private Codecs.AudioEncoder audioEncoder;
         /// <summary>
         /// Buffer2Intptr copies from this shared static buffer, so all instances share it.
         /// </summary>
@@ -63,6 +61,34 @@ namespace AudioCapture2
         private DateTime dtMicrophoneWorkingUpdate;
         private bool isSpeakerValid;
         private object lockObj;
+
+        /// <summary>
+        /// Marks a lost frame in a channel's queue; the mixer leaves it out by reference.
+        /// </summary>
+        internal static readonly byte[] EmptyFrame = new byte[0];
+
+        /// <summary>
+        /// Creates the engine for the local user: the encoder and the mixer at sampleRate, 20 ms
+        /// frames of 16-bit PCM, the encode thread, and the audio device's frames routed here.
+        /// </summary>
+        public AudioConstants(string userID, IAudioCapturerFactory audioCapturerFactory, int sampleRate, int channels, IAgileLogger logger)
+        {
+            this.myUserID = userID;
+            this.audioCapturerAbstractFactory = audioCapturerFactory;
+            this.audioSampleRate = sampleRate;
+            this.playFrameLength = sampleRate / 50 * 2;
+            pcmSamples = new byte[this.playFrameLength];
+            this.logger = logger;
+            this.lockObj = new object();
+            this.micGain = 1f;
+            this.audioCacheEngine = new AudioCacheEngine();
+            this.audioEncoder = Audio.Codecs.AudioCodecFactory.CreateEncoder(sampleRate, channels);
+            this.audioFrameQueueForEncode = new CircleQueue<byte[]>(100);
+            this.audioFramesForEncode = new System.Collections.Generic.List<byte[]>();
+            this.batchQueueForPlayer = new BatchQueue<byte>();
+            AudioBridge.AudioStreamBridge.SetBufferHandler(this);
+            new Thread(this.EncodeLoop) { IsBackground = true }.Start();
+        }
 
         /// <summary>
         /// Adds a handler for encoded audio packets.
@@ -521,7 +547,7 @@ namespace AudioCapture2
 
             if (this.audioCapturer is BufferedAudioCapturer audioCapture)
             {
-                audioCapture.SetVolume(value);
+                audioCapture.Volume = value;
             }
         }
 
@@ -618,7 +644,7 @@ namespace AudioCapture2
                     throw new Exception(ResourceStringDecoder.DecodeResourceString(16064));
                 }
 
-                opened = PlatformLocator.Platform().SetAudioFormat(this.microphoneDeviceIndex, this.speakerIndex,
+                opened = PlatformLocator.Platform().SetAudioFormat(this.speakerIndex, this.microphoneDeviceIndex,
                     (uint) this.audioSampleRate);
                 if (!opened)
                 {
@@ -626,6 +652,8 @@ namespace AudioCapture2
                     throw new Exception(ResourceStringDecoder.DecodeResourceString(16122));
                 }
 
+                // The device calls back into this engine once started, so the callbacks are bound first.
+                AudioBridge.AudioStreamBridge.StartAudio();
                 AudioDeviceState deviceState = PlatformLocator.Platform().GetAudioState();
                 // Start fails only when both devices are invalid. One valid device is enough.
                 if (!deviceState.IsSpeakerValid() && !deviceState.IsMicrophoneValid())
@@ -717,6 +745,7 @@ namespace AudioCapture2
 
                 // The device is closed before the capturer is stopped and disposed.
                 PlatformLocator.Platform().IsHardwareAccelerated();
+                AudioBridge.AudioStreamBridge.StopAudio();
                 this.isSpeakerValid = false;
 
                 if (this.audioCapturer != null)

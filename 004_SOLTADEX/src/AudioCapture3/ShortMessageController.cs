@@ -11,7 +11,7 @@ using ESBasic;
 using System.Runtime.CompilerServices;
 
 using AudioPlayback;
-using Capture.Session;
+using Audio.Capture;
 using Conferencing.Client;
 using Policies;
 using Resources;
@@ -47,11 +47,11 @@ namespace AudioCapture3
             {
                 // If activation throws, the session is switched back off and the error rethrown,
                 // so m_Initialized stays false and m_InitTime is not set.
-                m_CaptureSessionManager.SetActive(true);
+                m_CaptureSessionManager.SetRunning(true);
             }
             catch
             {
-                m_CaptureSessionManager.SetActive(false);
+                m_CaptureSessionManager.SetRunning(false);
                 throw;
             }
             // The recording time limit in checkStartCondition is counted from this moment.
@@ -180,7 +180,7 @@ namespace AudioCapture3
             }
 
             // Deactivation comes before the player is released.
-            m_CaptureSessionManager.SetActive(false);
+            m_CaptureSessionManager.SetRunning(false);
 
             this.m_AudioMessagePlayer.Dispose();
             this.m_AudioMessagePlayer = null;
@@ -203,7 +203,7 @@ namespace AudioCapture3
         private volatile bool m_IsCapturing = false;
         private int m_AudioMessageID;
         private int m_MaxBlockCount;
-        private CaptureSessionManager m_CaptureSessionManager;
+        private AudioSessionManager m_CaptureSessionManager;
         private MeetingClient m_MeetingClient;
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private CbGeneric<AudioMessage> m_AudioMessageReceived;

@@ -11,26 +11,26 @@ namespace AudioPipeline
     /// </summary>
     class AudioFrameBuffer
     {
-        private ChannelListener state;
+        private MediaCommand.ChannelState state;
 
         public event CbGeneric<string, byte[]> DataReceived;
 
         public event CbGeneric<string> SessionClosed;
 
-        public AudioFrameBuffer(string codecName)
+        public AudioFrameBuffer(string codecName, int sampleRate)
         {
             this.streamId = codecName;
 
-            this.decoder = new AudioDecoder();
+            this.decoder = Audio.Codecs.AudioCodecFactory.CreateDecoder(sampleRate);
         }
 
         public void EnqueueDecoded(byte[] inputData)
         {
-            // Counted before any early return, so frames that arrive in the Dencoder state still
+            // Counted before any early return, so frames that arrive in the Stop state still
             // raise Level.
             this.receivedCount++;
 
-            if (this.state == ChannelListener.Dencoder)
+            if (this.state == MediaCommand.ChannelState.Stop)
             {
                 return;
             }
@@ -39,14 +39,14 @@ namespace AudioPipeline
             // the queue and is passed to listeners.
             if (inputData == null || inputData.Length == 0)
             {
-                if (this.state == ChannelListener.Encoder)
+                if (this.state == MediaCommand.ChannelState.Play)
                 {
-                    this.frameQueue.Enqueue(AudioConstants.EmptyFrame); //inputData length == 0 for receiver to notify a lost
+                    this.frameQueue.Enqueue(AudioCapture2.AudioConstants.EmptyFrame); //inputData length == 0 for receiver to notify a lost
                 }
 
                 if (this.DataReceived != null)
                 {
-                    this.DataReceived(this.streamId, AudioConstants.EmptyFrame);
+                    this.DataReceived(this.streamId, AudioCapture2.AudioConstants.EmptyFrame);
                 }
             }
             else
@@ -58,7 +58,7 @@ namespace AudioPipeline
                     return;
                 }
 
-                if (this.state == ChannelListener.Encoder)
+                if (this.state == MediaCommand.ChannelState.Play)
                 {
                     this.frameQueue.Enqueue(decoded);
                 }
@@ -120,7 +120,7 @@ namespace AudioPipeline
         {
             get { return this.streamId; }
         }
-        internal ChannelListener State
+        internal MediaCommand.ChannelState State
         {
             get { return this.state; }
             set { this.state = value; }
@@ -135,7 +135,7 @@ namespace AudioPipeline
         private int receivedCount = 0;
         private int level = 0;
 
-        private AudioDecoder decoder;
+        private Decoding2.AudioCodec decoder;
         public void InitializeQueue(int queueSize)
         {
             // Replaces the queue, so any frames queued so far are discarded.

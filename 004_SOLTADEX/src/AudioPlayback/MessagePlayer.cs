@@ -8,7 +8,7 @@ using SOLTADEX;
 using SOLTADEX.Passive;
 using SOLTADEX.Passive.ShortMessages;
 
-using Capture.Session;
+using Audio.Capture;
 
 namespace AudioPlayback
 {
@@ -16,7 +16,7 @@ namespace AudioPlayback
     {
         private AudioMessage m_CurrentMessage;
         private string m_PlayTag;
-        private CaptureSessionManager m_CaptureSessionManager;
+        private AudioSessionManager m_CaptureSessionManager;
 
         /// <summary>
         /// The audio player is shared, so finish notices for other tags are ignored. The message's
@@ -47,7 +47,7 @@ namespace AudioPlayback
             // still refers to it, so handlers receive the old message, not the new one.
             if (this.IsPlaying)
             {
-                this.m_CaptureSessionManager.GetProcessor().GetAudioPlayer().Stop(m_PlayTag);
+                this.m_CaptureSessionManager.Session().GetAudioPlayer().Stop(m_PlayTag);
                 this.m_CurrentMessage.RaisePlayInterrupted();
 
                 if (this.m_PlayInterrupted != null)
@@ -66,7 +66,7 @@ namespace AudioPlayback
                 this.m_PlayStarted(msg);
             }
 
-            m_CaptureSessionManager.GetProcessor().GetAudioPlayer().Play(m_PlayTag, m_CurrentMessage.AudioList);
+            m_CaptureSessionManager.Session().GetAudioPlayer().Play(m_PlayTag, m_CurrentMessage.AudioList);
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace AudioPlayback
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Stop()
         {
-            this.m_CaptureSessionManager.GetProcessor().GetAudioPlayer().Stop(m_PlayTag);
+            this.m_CaptureSessionManager.Session().GetAudioPlayer().Stop(m_PlayTag);
         }
 
         /// <summary>
@@ -85,14 +85,14 @@ namespace AudioPlayback
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Dispose()
         {
-            this.m_CaptureSessionManager.GetProcessor().GetAudioPlayer().Release(m_PlayTag);
-            this.m_CaptureSessionManager.GetProcessor().GetAudioPlayer().RemovePlayFinishedHandler(OnPlayFinished);
+            this.m_CaptureSessionManager.Session().GetAudioPlayer().Release(m_PlayTag);
+            this.m_CaptureSessionManager.Session().GetAudioPlayer().RemovePlayFinishedHandler(OnPlayFinished);
         }
 
         /// <summary>
         /// The audio player is queried for this tag on every read; no state is cached here.
         /// </summary>
-        public bool IsPlaying => !this.m_CaptureSessionManager.GetProcessor().GetAudioPlayer().IsStopped(m_PlayTag);
+        public bool IsPlaying => !this.m_CaptureSessionManager.Session().GetAudioPlayer().IsStopped(m_PlayTag);
 
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private CbGeneric<SOLTADEX.Passive.ShortMessages.AudioMessage> m_PlayStarted;

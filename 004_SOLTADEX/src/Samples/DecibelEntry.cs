@@ -10,6 +10,12 @@ namespace Samples {
 
         public int Decibel;
 
+        public DecibelEntry(string userId, byte[] payload, int decibel) {
+            UserId = userId;
+            Payload = payload;
+            Decibel = decibel;
+        }
+
         public int CompareTo(DecibelEntry other) {
             // Negated difference sorts in descending order, so the loudest user comes first.
             return (Decibel - other.Decibel) * -1;

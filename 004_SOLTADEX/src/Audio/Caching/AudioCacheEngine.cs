@@ -19,17 +19,30 @@ namespace Audio.Caching
         /// <summary>
         /// The queue holds up to 1000 pending pages.
         /// </summary>
-        PDpTDViTNy5KvJYeXII.WorkQueue<ESBasic.Parameter<string, byte[]>> workQueue = new PDpTDViTNy5KvJYeXII.WorkQueue<ESBasic.Parameter<string, byte[]>>(1000, "GroupAudioMixer");
+        WorkQueues.BoundedWorkQueue<ESBasic.Parameter<string, byte[]>> workQueue;
         private AgileCycleEngine cycleEngine;
 
-        private WaveSampleRate sampleRate = WaveSampleRate.FrequentRate;
+        private WaveSampleRate sampleRate = WaveSampleRate.SR8K;
         public event ESBasic.CbGeneric<string> EntryAdded;
         public event ESBasic.CbGeneric<string, byte[]> PageReceived;
-        private soZINOaXURpVVRd6JsF.IAudioMixer mixer;
+        private IAudioMixer mixer;
         public float Gain
         {
-            get { return this.mixer.GetGain(); }
-            set { this.mixer.SetGain(value); }
+            get { return this.mixer.Gain; }
+            set { this.mixer.Gain = value; }
+        }
+
+        /// <summary>
+        /// Received pages are decoded on the work queue's thread; each channel's level is refreshed
+        /// once a second.
+        /// </summary>
+        public AudioCacheEngine()
+        {
+            this.mixer = new AutoGain.AutoGainProcessor();
+            this.workQueue = new WorkQueues.BoundedWorkQueue<ESBasic.Parameter<string, byte[]>>(this.ProcessPage, 1000, 10, true);
+            this.cycleEngine = new AgileCycleEngine(this);
+            this.cycleEngine.DetectSpanInSecs = 1;
+            this.cycleEngine.Start();
         }
 
         /// <summary>
@@ -82,7 +95,7 @@ namespace Audio.Caching
         /// <summary>
         /// 设置通道的状态。
         /// </summary>
-        public void Subscribe(string audioID, E0BNvbab3rDaqlirtgG.ChannelListener filterItem)
+        public void Subscribe(string audioID, MediaCommand.ChannelState filterItem)
         {
 
             // Creates the channel if it does not exist yet, so the state is kept for audio that
@@ -125,7 +138,7 @@ namespace Audio.Caching
         /// One array is shared: every WriteSilence call, on any channel, enqueues this same
         /// instance.
         /// </summary>
-        byte[] silenceFrame = AudioInfoCenter.Instance.GenerateSilenceAudio(WaveSampleRate.FrequentRate, 20);
+        byte[] silenceFrame = AudioInfoCenter.Instance.GenerateSilenceAudio(WaveSampleRate.SR8K, 20);
         /// <summary>
         /// 进入非语音状态时输出的帧。
         /// </summary>
@@ -371,7 +384,7 @@ namespace Audio.Caching
                 // Frames that failed to dequeue, have zero length or are the shared EmptyFrame
                 // instance are left out of the mix. The != is a reference comparison, so a
                 // different array with the same bytes is still mixed.
-                if (succ && audio.Length > 0 && audio != iAWFmXa668mWhWKR6OY.AudioConstants.EmptyFrame)
+                if (succ && audio.Length > 0 && audio != AudioCapture2.AudioConstants.EmptyFrame)
                 {
                     dict.Add(simpleMixer.StreamId, audio);
                 }
@@ -389,10 +402,10 @@ namespace Audio.Caching
             }
             else
             {
-                List<b1gddLawYZQ7VrRdwfo.DecibelEntry> allDe = new List<b1gddLawYZQ7VrRdwfo.DecibelEntry>();
+                List<Samples.DecibelEntry> allDe = new List<Samples.DecibelEntry>();
                 foreach (var pair in dict)
                 {
-                    var de = new b1gddLawYZQ7VrRdwfo.DecibelEntry(pair.Key, pair.Value, aU3mxnahPA9dLwUugd6.DecibelMeter.GetDecibel(pair.Value));
+                    var de = new Samples.DecibelEntry(pair.Key, pair.Value, SpectrumAnalysis.DecibelMeter.ComputeAverageLevel(pair.Value));
                     allDe.Add(de);
                     // Only streams with a positive decibel are reported to the caller, but every
                     // stream still competes for the mix.
@@ -408,7 +421,7 @@ namespace Audio.Caching
                 // channel yielded a frame. topAudio is set even when the top entry's decibel is 0,
                 // although such entries are kept out of allAudio.
                 topAudio = allDe[0].ToUserDecibel();
-                audioList.Add(allDe[0].Data);
+                audioList.Add(allDe[0].Payload);
 
                 // DecibelTop2 mixes at most the two loudest frames; every other strategy except
                 // All mixes at most three.
@@ -416,19 +429,19 @@ namespace Audio.Caching
                 {
                     if (allDe.Count >= 2)
                     {
-                        audioList.Add(allDe[1].Data);
+                        audioList.Add(allDe[1].Payload);
                     }
                 }
                 else
                 {
                     if (allDe.Count == 2)
                     {
-                        audioList.Add(allDe[1].Data);
+                        audioList.Add(allDe[1].Payload);
                     }
                     else if (allDe.Count >= 3)
                     {
-                        audioList.Add(allDe[1].Data);
-                        audioList.Add(allDe[2].Data);
+                        audioList.Add(allDe[1].Payload);
+                        audioList.Add(allDe[2].Payload);
                     }
                 }
             }

@@ -16,7 +16,12 @@ namespace Audio.Capture
         private int targetLevel;
         private int runningCount;
         private static AudioSessionManager instance;
-        private AudioCapture.AudioCaptureService session;
+        private AudioCapture2.AudioConstants session;
+        private AudioSessionManager(string userId, IAudioCapturerFactory capturerFactory, int sampleRate, int channels, IAgileLogger agileLogger)
+        {
+            logger = agileLogger;
+            session = new AudioCapture2.AudioConstants(userId, capturerFactory, sampleRate, channels, agileLogger);
+        }
         [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
         public static AudioSessionManager Instance()
@@ -37,7 +42,7 @@ namespace Audio.Capture
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
-        internal AudioCapture.AudioCaptureService Session()
+        internal AudioCapture2.AudioConstants Session()
         {
             return session;
         }
@@ -86,7 +91,7 @@ namespace Audio.Capture
             bool idle = targetLevel == 0 && runningCount == 0;
             if (idle)
             {
-                session.StopCaptureAsync();
+                session.StartCaptureThread();
             }
             bool needed = targetLevel > 0 || runningCount > 0;
             if (!needed)
@@ -94,10 +99,10 @@ namespace Audio.Capture
                 return;
             }
             // A disposed session is never restarted, even when demand is present.
-            bool canStart = !session.IsDisposed();
+            bool canStart = !session.GetIsDisposed();
             if (canStart)
             {
-                session.StartCapture();
+                session.StartAudioCapture();
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -10,36 +10,37 @@ namespace Audio.Codecs
     static class AudioCodecFactory
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static FkFL1TDMMFeOgMQdahb.AudioEncoder CreateEncoder(int sampleRate, int channels)
+        public static global::Codecs.AudioEncoder CreateEncoder(int sampleRate, int channels)
         {
-            FkFL1TDMMFeOgMQdahb.AudioEncoder encoder;
+            global::Codecs.AudioEncoder encoder;
             while (true)
             {
                 // The option is read on every call, so a change in configuration affects codecs
                 // created afterwards.
-                bool useSpeex = SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().AudioCodecType == SOLTADEX.AudioCodecType.Speex;
+                bool useSpeex = SOLTADEX.Passive.AdvancedOptions.GetInstance().AudioCodecType == SOLTADEX.AudioCodecType.Speex;
                 if (!useSpeex)
                 {
                     encoder = new SOLTADEX.Passive.Audio.EmptyAudioEncoder();
                 }
                 else
                 {
-                    encoder = new Encoding.ByteEncoder(sampleRate, channels);
+                    // One 20 ms frame of 16-bit PCM per call, at Speex's own default quality (8).
+                    encoder = new Encoding.SpeexEncoder(sampleRate / 50 * 2 * channels, 8);
                 }
                 break;
             }
             return encoder;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static euwI5BDYragPmQj10iv.AudioCodec CreateDecoder(int sampleRate)
+        public static Decoding2.AudioCodec CreateDecoder(int sampleRate)
         {
-            euwI5BDYragPmQj10iv.AudioCodec decoder;
+            Decoding2.AudioCodec decoder;
             while (true)
             {
-                bool useSpeex = SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().AudioCodecType == SOLTADEX.AudioCodecType.Speex;
+                bool useSpeex = SOLTADEX.Passive.AdvancedOptions.GetInstance().AudioCodecType == SOLTADEX.AudioCodecType.Speex;
                 if (useSpeex)
                 {
-                    decoder = new Decoding.ByteDecoder(sampleRate);
+                    decoder = new Decoding.SpeexDecoder(sampleRate / 50 * 2);
                 }
                 else
                 {

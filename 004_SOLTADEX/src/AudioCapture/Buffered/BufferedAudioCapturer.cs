@@ -13,7 +13,7 @@ namespace AudioCapture.Buffered
     class BufferedAudioCapturer : SOLTADEX.Passive.Audio.IAudioCapturer, IDisposable
     {
         private SOLTADEX.Passive.Audio.IAudioCapturer baseCapturer;
-        private AudioConstants attntCapturer;
+        private AudioCapture2.AudioConstants attntCapturer;
         private CircleQueue<byte[]> retrieverData;
         private AutoGainProcessor encoder;
 
@@ -23,6 +23,20 @@ namespace AudioCapture.Buffered
         private float height = 0.3f;
 
         private volatile bool isCapturing = false;
+
+        /// <summary>
+        /// Blends baseCapturer's blocks, at weight volume, with the engine's own microphone frames.
+        /// </summary>
+        public BufferedAudioCapturer(AudioCapture2.AudioConstants engine, SOLTADEX.Passive.Audio.IAudioCapturer baseCapturer, float volume)
+        {
+            this.attntCapturer = engine;
+            this.baseCapturer = baseCapturer;
+            this.height = volume;
+            this.retrieverData = new CircleQueue<byte[]>(10);
+            this.encoder = new AutoGainProcessor();
+            this.baseCapturer.AudioCaptured += this.DealCapturedData;
+            this.attntCapturer.AddAudioDataReceivedHandler(this.CacheRetrievedData);
+        }
 
         public float Volume
         {
@@ -139,7 +153,7 @@ namespace AudioCapture.Buffered
         {
             // Unregister first so the second stream stops filling the queue before the base
             // capturer is disposed and the queue is cleared.
-            this.attntCapturer.TryUnRegisterCaptured(this.CacheRetrievedData);
+            this.attntCapturer.RemoveAudioDataReceivedHandler(this.CacheRetrievedData);
 
             this.baseCapturer.Dispose();
 

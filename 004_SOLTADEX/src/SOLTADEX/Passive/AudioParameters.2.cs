@@ -9,6 +9,16 @@ namespace SOLTADEX.Passive
 
         public int Bitrate { get; set; }
 
+        public AudioParameters()
+        {
+        }
+
+        public AudioParameters(int fps, int bitrate)
+        {
+            FPS = fps;
+            Bitrate = bitrate;
+        }
+
         public override string ToString()
         {
             // Integer division by 100 happens first, so digits below 100 are dropped: a Bitrate of

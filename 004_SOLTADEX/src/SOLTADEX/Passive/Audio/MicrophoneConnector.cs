@@ -77,7 +77,7 @@ namespace SOLTADEX.Passive.Audio
                     {
                         // Drops audio already queued for this owner so it does not play after
                         // muting. This is skipped while no owner id is set.
-                        AudioSessionManager.Instance().Session().MicrophoneManager().ClearBuffer(this.ownerUserId);
+                        AudioSessionManager.Instance().Session().GetAudioMixer().Flush(this.ownerUserId);
                     }
                 }
 
@@ -101,17 +101,17 @@ namespace SOLTADEX.Passive.Audio
 
             if (!this.mute)
             {
-                AudioSessionManager.Instance().Session().MicrophoneManager().SetChannelState(this.ownerUserId, MediaCommand.ChannelState.Play);
+                AudioSessionManager.Instance().Session().GetAudioMixer().Subscribe(this.ownerUserId, MediaCommand.ChannelState.Play);
                 return;
             }
 
             if (this.springReceivedEventWhenMute)
             {
-                AudioSessionManager.Instance().Session().MicrophoneManager().SetChannelState(this.ownerUserId, MediaCommand.ChannelState.Silent);
+                AudioSessionManager.Instance().Session().GetAudioMixer().Subscribe(this.ownerUserId, MediaCommand.ChannelState.Silent);
             }
             else
             {
-                AudioSessionManager.Instance().Session().MicrophoneManager().SetChannelState(this.ownerUserId, MediaCommand.ChannelState.Stop);
+                AudioSessionManager.Instance().Session().GetAudioMixer().Subscribe(this.ownerUserId, MediaCommand.ChannelState.Stop);
             }
         }
 
@@ -205,8 +205,8 @@ namespace SOLTADEX.Passive.Audio
             this.meetingClient.AddNotifyHandler(this.UnitMultimediaDataReceived);
             this.meetingClient.AddAudioFrameHandler(this.OnEncodedAudioDataReceived);
             this.meetingClient.AddHeartbeatHandler(this.CalculateOnSecond);
-            AudioSessionManager.Instance().Session().MicrophoneManager().AttachDecodedAudioData(this.OnUnitAudioDataReceived);
-            AudioSessionManager.Instance().Session().MicrophoneManager().SetOwnerOutput(this.ownerUserId, this.ownerOutput);
+            AudioSessionManager.Instance().Session().GetAudioMixer().PageReceived += this.OnUnitAudioDataReceived;
+            AudioSessionManager.Instance().Session().GetAudioMixer().SetChannelActive(this.ownerUserId, !this.ownerOutput);
             AudioSessionManager.Instance().SetRunning(true);
         }
 
@@ -250,7 +250,7 @@ namespace SOLTADEX.Passive.Audio
                 this.AudioDataEncodedReceived(this.ownerUserId, data);
             }
 
-            AudioSessionManager.Instance().Session().MicrophoneManager().ReceiveAudioData(unitID, data);
+            AudioSessionManager.Instance().Session().GetAudioMixer().QueuePage(unitID, data);
             // Each packet adds EncodedAudioFrameCountInPackage frames, so FPS counts frames, not
             // packets. Packets dropped above are never counted, so a muted channel that raises no
             // events drops toward quality 0.
@@ -274,7 +274,7 @@ namespace SOLTADEX.Passive.Audio
             if (type == 0)
             {
                 this.ownerOutput = BitConverter.ToBoolean(data, 0);
-                AudioSessionManager.Instance().Session().MicrophoneManager().SetOwnerOutput(this.ownerUserId, this.ownerOutput);
+                AudioSessionManager.Instance().Session().GetAudioMixer().SetChannelActive(this.ownerUserId, !this.ownerOutput);
                 if (this.OwnerOutputChanged != null)
                 {
                     this.OwnerOutputChanged(this.ownerUserId);
@@ -295,8 +295,8 @@ namespace SOLTADEX.Passive.Audio
             {
                 return;
             }
-            AudioSessionManager.Instance().Session().MicrophoneManager().RemoveOwner(this.ownerUserId);
-            AudioSessionManager.Instance().Session().MicrophoneManager().DetachDecodedAudioData(this.OnUnitAudioDataReceived);
+            AudioSessionManager.Instance().Session().GetAudioMixer().RemoveChannel(this.ownerUserId);
+            AudioSessionManager.Instance().Session().GetAudioMixer().PageReceived -= this.OnUnitAudioDataReceived;
             AudioSessionManager.Instance().SetRunning(false);
         }
         #endregion
@@ -333,7 +333,7 @@ namespace SOLTADEX.Passive.Audio
         }
         public int GetPercentOfFrameLatestSecond()
         {
-            return AudioSessionManager.Instance().Session().MicrophoneManager().GetPercentOfFrameLatestSecond(this.ownerUserId);
+            return AudioSessionManager.Instance().Session().GetAudioMixer().GetLevel(this.ownerUserId);
         }
     }
 }
