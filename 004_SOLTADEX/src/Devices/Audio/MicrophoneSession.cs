@@ -6,7 +6,7 @@ using ESBasic.Collections;
 using SOLTADEX.Passive;
 using SOLTADEX.Passive.MultiChat;
 using SOLTADEX.Passive.Audio;
-using Capture.Session;
+using Audio.Capture;
 using Conferencing.Client;
 
 namespace Devices.Audio
@@ -14,7 +14,7 @@ namespace Devices.Audio
 	class MicrophoneSession : DeviceController, IDisposable
 	{
 
-		private  CaptureSessionManager captureManager;
+		private  AudioSessionManager captureManager;
 
 		private  string ownerId;
 
@@ -28,6 +28,20 @@ namespace Devices.Audio
 
 		public event CbGeneric<SOLTADEX.MultimediaDeviceType, int, string> DeviceErrorOccurred;
 
+		/// <summary>
+		/// The local user's microphone: the engine's encoded packages go to the guests that
+		/// connect. JoinGroup must follow before guests are added.
+		/// </summary>
+		public MicrophoneSession(string ownerId, MeetingClient meetingClient, AudioSessionManager captureManager)
+		{
+			this.ownerId = ownerId;
+			this.meetingClient = meetingClient;
+			this.captureManager = captureManager;
+			guestTable = new SortedArray<string, DateTime>();
+			guestList = new List<string>();
+			captureManager.Session().AddEncodedAudioReadyHandler(new CbGeneric<byte[]>(OnAudioCaptured));
+		}
+
 		public  SOLTADEX.MultimediaDeviceType MultimediaDeviceType
 		{
 			get { return SOLTADEX.MultimediaDeviceType.Microphone; }
@@ -40,23 +54,23 @@ namespace Devices.Audio
 
 		public  bool IsClientConnected()
 		{
-			return captureManager.GetProcessor().IsConnected();
+			return captureManager.Session().IsDeviceFaultExpired();
 		}
 
 		public  bool OutputAudio
 		{
-			get { return captureManager.GetProcessor().OutputAudio; }
+			get { return captureManager.Session().OutputAudio; }
 			set
 			{
 				// Unchanged values return early, so no redundant notification is broadcast.
-				if (value == captureManager.GetProcessor().OutputAudio)
+				if (value == captureManager.Session().OutputAudio)
 				{
 					return;
 				}
-				captureManager.GetProcessor().OutputAudio = value;
+				captureManager.Session().OutputAudio = value;
 				// The payload is the new bool as bytes; the last flag says whether the owner is a
 				// guest.
-				meetingClient.BroadcastNotify(groupId, MultimediaDeviceType, 0, System.BitConverter.GetBytes(captureManager.GetProcessor().OutputAudio), guestTable.ContainsKey(ownerId));
+				meetingClient.BroadcastNotify(groupId, MultimediaDeviceType, 0, System.BitConverter.GetBytes(captureManager.Session().OutputAudio), guestTable.ContainsKey(ownerId));
 			}
 		}
 
@@ -65,7 +79,7 @@ namespace Devices.Audio
 		/// </summary>
 		public  void JoinGroup()
 		{
-			groupId = Sessions.SessionLookup.GetGroupId(ownerId, MultimediaDeviceType);
+			groupId = DeviceUtilities.SessionLookup.FormatDeviceMessage(ownerId, MultimediaDeviceType);
 			meetingClient.GetBroadcastChannel().CreateGroup(groupId);
 			meetingClient.GetBroadcastChannel().JoinGroup(groupId);
 		}
@@ -128,7 +142,7 @@ namespace Devices.Audio
 				// keys.
 				guestList = guestTable.GetAllKeyList();
 				meetingClient.GetBroadcastChannel().AddMember(groupId, guestID);
-				captureManager.SetLevel(guestList.Count);
+				captureManager.SetTargetLevel(guestList.Count);
 			}
 			catch (Exception ex)
 			{
@@ -136,7 +150,7 @@ namespace Devices.Audio
 				// to the caller.
 				if (DeviceErrorOccurred != null)
 				{
-					DeviceErrorOccurred(MultimediaDeviceType, captureManager.GetProcessor().MicrophoneDeviceIndex, "更新嘉宾队列出现错误：" + ex.Message);
+					DeviceErrorOccurred(MultimediaDeviceType, captureManager.Session().MicrophoneDeviceIndex, "更新嘉宾队列出现错误：" + ex.Message);
 				}
 				throw;
 			}
@@ -151,7 +165,7 @@ namespace Devices.Audio
 		{
 			guestTable.RemoveByKey(guestID);
 			guestList = guestTable.GetAllKeyList();
-			captureManager.SetLevel(guestList.Count);
+			captureManager.SetTargetLevel(guestList.Count);
 			meetingClient.GetBroadcastChannel().RemoveMember(groupId, guestID);
 		}
 
@@ -190,7 +204,7 @@ namespace Devices.Audio
 			guestTable.Clear();
 			// Clears in place, so a list returned earlier by GetGuests empties too.
 			guestList.Clear();
-			captureManager.SetLevel(0);
+			captureManager.SetTargetLevel(0);
 		}
 
 		public  SOLTADEX.Contracts.ConnectResponseContract CreateConnectResponse(string clientID)
@@ -207,12 +221,12 @@ namespace Devices.Audio
 		public  void Dispose()
 		{
 			// With no processor there is no handler to remove and nothing to dispose.
-			if (captureManager.GetProcessor() == null)
+			if (captureManager.Session() == null)
 			{
 				return;
 			}
-			captureManager.GetProcessor().RemoveAudioHandler(new CbGeneric<byte[]>(OnAudioCaptured));
-			captureManager.GetProcessor().Dispose();
+			captureManager.Session().RemoveEncodedAudioReadyHandler(new CbGeneric<byte[]>(OnAudioCaptured));
+			captureManager.Session().Dispose();
 		}
 	}
 }

@@ -14,6 +14,11 @@ namespace SOLTADEX.Passive.Audio
             
         }
 
+        public MicResponseContract(bool outputAudio)
+        {
+            this.outputAudio = outputAudio;
+        }
+
         /// <summary>
         /// 是否将音频输出给内核编码。
         /// </summary>
