@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using SOLTADEX.Passive.Codec;
 using ESBasic.Collections;
 using ESBasic;
 using ESBasic.Helpers;
 using SOLTADEX.Passive.Core;
 using SOLTADEX.Passive;
 using System.Runtime.CompilerServices;
-using SOLTADEX.Net;
 using ESBasic.ObjectManagement;
 
 namespace SOLTADEX.Passive.Audio
