@@ -39,7 +39,8 @@ namespace Audio.Caching
         public AudioCacheEngine()
         {
             this.mixer = new AutoGain.AutoGainProcessor();
-            this.workQueue = new WorkQueues.BoundedWorkQueue<ESBasic.Parameter<string, byte[]>>(this.ProcessPage, 1000, 10, true);
+            // The queue's last argument true would hold it paused; false works pages at once.
+            this.workQueue = new WorkQueues.BoundedWorkQueue<ESBasic.Parameter<string, byte[]>>(this.ProcessPage, 1000, 10, false);
             this.cycleEngine = new AgileCycleEngine(this);
             this.cycleEngine.DetectSpanInSecs = 1;
             this.cycleEngine.Start();
