@@ -18,6 +18,8 @@ using SOLTADEX.Passive.Core;
 using SOLTADEX.Passive.MultiChat;
 using SOLTADEX.Passive.ShortMessages;
 using SOLTADEX.Passive.WhiteBoard;
+using Audio.Capture;
+using AudioCapture2;
 
 namespace App.Multimedia
 {
@@ -66,14 +68,63 @@ namespace App.Multimedia
         public IAudioMessageController AudioMessageController { get; private set; }
         public AdvancedOptions Advanced { get; private set; }
         public IAudioCapturerFactory AudioCapturerFactory { get; set; }
-        public int MicrophoneDeviceIndex { get; set; }
-        public int SpeakerIndex { get; set; }
-        public bool OutputAudio { get; set; }
-        public int VolumeAmplifyFactor { get; set; }
-        public bool Mute { get; set; }
-        public bool IsSpeakerWorkWell { get; private set; }
-        public AudioInputMode AudioInputMode { get; set; }
-        public float SoundcardVolumeCoef { get; set; }
+        // The audio settings are kept here until Initialize makes the audio engine, and handed to it after.
+        private int microphoneDeviceIndex;
+        private int speakerIndex;
+        private bool outputAudio;
+        private int volumeAmplifyFactor;
+        private bool mute;
+        private AudioInputMode audioInputMode;
+        private float soundcardVolumeCoef;
+        private AudioConstants audioEngine;
+
+        public int MicrophoneDeviceIndex
+        {
+            get { return this.microphoneDeviceIndex; }
+            set { this.microphoneDeviceIndex = value; if (this.audioEngine != null) this.audioEngine.MicrophoneDeviceIndex = value; }
+        }
+
+        public int SpeakerIndex
+        {
+            get { return this.speakerIndex; }
+            set { this.speakerIndex = value; if (this.audioEngine != null) this.audioEngine.SpeakerIndex = value; }
+        }
+
+        public bool OutputAudio
+        {
+            get { return this.outputAudio; }
+            set { this.outputAudio = value; if (this.audioEngine != null) this.audioEngine.OutputAudio = value; }
+        }
+
+        public int VolumeAmplifyFactor
+        {
+            get { return this.volumeAmplifyFactor; }
+            set { this.volumeAmplifyFactor = value; if (this.audioEngine != null) this.audioEngine.GetAudioMixer().Gain = value; }
+        }
+
+        public bool Mute
+        {
+            get { return this.mute; }
+            set { this.mute = value; if (this.audioEngine != null) this.audioEngine.Mute = value; }
+        }
+
+        public bool IsSpeakerWorkWell
+        {
+            get { return this.audioEngine != null && this.audioEngine.GetSpeakerValid(); }
+        }
+
+        public AudioInputMode AudioInputMode
+        {
+            get { return this.audioInputMode; }
+            set { this.audioInputMode = value; if (this.audioEngine != null) this.audioEngine.SetInputMode(value); }
+        }
+
+        public float SoundcardVolumeCoef
+        {
+            get { return this.soundcardVolumeCoef; }
+            set { this.soundcardVolumeCoef = value; if (this.audioEngine != null) this.audioEngine.SetVolumeGain(value); }
+        }
+
         public event CbGeneric<byte[]> AudioPlayed;
         public event CbGeneric<byte[]> AudioCaptured;
         public event CbGeneric<string, int> MaxVoiceSpeakerNotified;
@@ -143,10 +194,33 @@ namespace App.Multimedia
             this.meetingClient.ConnectionInterrupted += c => this.safeTrigger.Action<IPEndPoint>("ConnectionInterrupted", this.ConnectionInterrupted, c.GetConnectionInfo().IPEndPoint);
             this.meetingClient.ConnectionRebuildSucceed += c => this.safeTrigger.Action<IPEndPoint>("ConnectionRebuildSucceed", this.ConnectionRebuildSucceed, c.GetConnectionInfo().IPEndPoint);
             this.chatGroupManager = new ChatGroupManager(this.meetingClient);
+            this.StartAudioEngine(userID);
             this.ServerIPE = new AgileIPE(serverIP, serverPort);
             this.CurrentUserID = userID;
             this.Available = true;
             this.Working = true;
+        }
+
+        /// <summary>
+        /// The audio engine the microphone connectors play through: 8 kHz mono, the rate its Speex codec and
+        /// the device's 20 ms frames are made for. It runs while a connector or a guest of the microphone wants it.
+        /// </summary>
+        private void StartAudioEngine(string userID)
+        {
+            AudioSessionManager.Create(userID, this.AudioCapturerFactory, 8000, 1, this.logger);
+            AudioConstants engine = AudioSessionManager.Instance().Session();
+            engine.MicrophoneDeviceIndex = this.microphoneDeviceIndex;
+            engine.SpeakerIndex = this.speakerIndex;
+            engine.OutputAudio = this.outputAudio;
+            engine.Mute = this.mute;
+            engine.SetInputMode(this.audioInputMode);
+            engine.SetVolumeGain(this.soundcardVolumeCoef);
+            engine.GetAudioMixer().Gain = this.volumeAmplifyFactor;
+            engine.AddAudioPacketReadyHandler(data => this.safeTrigger.Action<byte[]>("AudioPlayed", this.AudioPlayed, data));
+            engine.AddAudioDataReceivedHandler(data => this.safeTrigger.Action<byte[]>("AudioCaptured", this.AudioCaptured, data));
+            engine.AddUserDecibelChangedHandler((user, volume) => this.safeTrigger.Action<string, int>("MaxVoiceSpeakerNotified", this.MaxVoiceSpeakerNotified, user, volume));
+            engine.AddDecibelListReadyHandler(list => this.safeTrigger.Action<List<UserDecibel>>("SpeakerVoiceNotified", this.SpeakerVoiceNotified, list));
+            this.audioEngine = engine;
         }
 
         internal MeetingClient GetConnection(MultimediaDeviceType deviceType)
@@ -225,6 +299,11 @@ namespace App.Multimedia
         public void Dispose()
         {
             this.Working = false;
+            if (this.audioEngine != null)
+            {
+                AudioSessionManager.Instance().Dispose();
+                this.audioEngine = null;
+            }
             if (this.meetingClient != null)
             {
                 this.meetingClient.CloseConnection();
