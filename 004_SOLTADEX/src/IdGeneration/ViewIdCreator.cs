@@ -10,6 +10,16 @@ namespace IdGeneration
     {
         DefaultCreator creator;
         String prefix;
+
+        /// <summary>
+        /// Ids start with the prefix (the local user's ID), numbered from 1.
+        /// </summary>
+        public ViewIdCreator(String prefix)
+        {
+            this.prefix = prefix;
+            this.creator = new DefaultCreator(0);
+        }
+
         public String Create()
         {
             return this.prefix + this.creator.Create().ToString();

@@ -17,13 +17,22 @@ namespace PaintSync {
 		private List<BlobFragmentResult> pendingOperations = new List<BlobFragmentResult>();
 		private WBBroadcastTypes broadcastTypes = new WBBroadcastTypes();
 		/// <summary>
-		/// new int() is 0, so broadcast type 0 is always treated as the full-work response and
-		/// never reaches ApplyOperation.
+		/// A message of this type is always treated as the full-work response and never reaches
+		/// ApplyOperation.
 		/// </summary>
 		private int responseWorkType = new int();
 		private IWork currentWork = null;
 		private WorkSpaceDevice currentDevice = null;
 		public event CbGeneric<ResponseWorkContract> ResponseWorkReceived;
+
+		/// <summary>
+		/// The information type the full-work response arrives under and the board's broadcast types.
+		/// </summary>
+		public WorkLoader(int responseWorkType, WBBroadcastTypes broadcastTypes) {
+			this.responseWorkType = responseWorkType;
+			this.broadcastTypes = broadcastTypes;
+		}
+
 		/// <summary>
 		/// Until this sets a non-null work, every broadcast other than the full-work response is
 		/// queued rather than applied.

@@ -1,7 +1,9 @@
 using SOLTADEX.Communication.Basic;
 using ESBasic.Emit.DynamicBridge;
 using PropertySerialization;
-using Paths;
+using Naming;
+using PaintSync;
+using Messaging;
 using Object = System.Object;
 
 using System;
@@ -41,6 +43,27 @@ namespace SOLTADEX.Paint
         private ResponseWorkContract loadedWorkContract;
 
         /// <summary>
+        /// The board's broadcast types, the information channel the work request goes out on, the
+        /// broadcast groups the edits go to, the workspace (group) ID, the workspace device whose
+        /// laser pointer and scroll moves are relayed (may be null), and the loader whose full-work
+        /// response GetWork waits for.
+        /// </summary>
+        internal WBOutter(WBBroadcastTypes broadcastTask, MessageChannel transceiver, BroadcastHub referenceManager, String worksapceID, WorkSpaceDevice device, WorkLoader loader)
+        {
+            this.broadcastTask = broadcastTask;
+            this.transceiver = transceiver;
+            this.referenceManager = referenceManager;
+            this.worksapceID = worksapceID;
+            this.synEvent = new ManualResetEvent(false);
+            loader.ResponseWorkReceived += this.OnWorkArrived;
+            if (device != null)
+            {
+                this.scrollOffsetBridge = DynamicEventBridgeFactory.CreateEventBridge<WorkSpaceDevice, WBOutter>(device, this);
+                this.scrollOffsetBridge.Initialize();
+            }
+        }
+
+        /// <summary>
         /// The reply is stored before Set. Once GetWork wakes, it reads loadedWorkContract, so
         /// reversing these two lines could hand it an old or null contract.
         /// </summary>
@@ -52,9 +75,9 @@ namespace SOLTADEX.Paint
 
         internal void AddWork(IWork work)
         {
-            // Routes the ResponseWork event of work to this instance so peer replies reach
-            // OnWorkArrived. Calling this again replaces the earlier bridge.
-            this.workBridge = DynamicEventBridgeFactory.CreateEventBridge<IWork, WBOutter>(work, this, "ResponseWork");
+            // Routes every edit event of work to the matching On... method here, which broadcasts
+            // it. Calling this again replaces the earlier bridge.
+            this.workBridge = DynamicEventBridgeFactory.CreateEventBridge<IWork, WBOutter>(work, this);
             this.workBridge.Initialize();
         }
 
@@ -64,9 +87,10 @@ namespace SOLTADEX.Paint
             // loadedWorkContract field and signals the one synEvent.
             lock (this)
             {
-                // The request goes to the peer resolved from the workspace ID. The answer arrives
-                // asynchronously through the ResponseWork bridge, not as the return of Send.
-                string destination = PathResolver.GetDestinationID(this.worksapceID);
+                // The request goes to the workspace's group (its ID behind the separator). The
+                // answer arrives asynchronously through the loader's ResponseWorkReceived, not as
+                // the return of Send.
+                string destination = PathUtil.PrependSeparator(this.worksapceID);
                 this.transceiver.Send(destination, timeout, Serializer.GetInstance().Serialize<RequestWorkContract>(new RequestWorkContract(this.worksapceID)));
 
                 // The wait uses Timeout4LoadContent in seconds, not the timeout argument, which

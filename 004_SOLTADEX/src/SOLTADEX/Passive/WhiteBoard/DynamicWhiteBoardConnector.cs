@@ -6,13 +6,12 @@ using System.Drawing;
 using System.ComponentModel;
 using ESBasic.Loggers;
 using ESBasic.Helpers;
-using SOLTADEX.HelperServer;
+using SOLTADEX.Communication.Basic;
 using Conferencing.Client;
 using Policies;
 using Resources;
-using fpgg5ZRYlmhBJj9V5qA;
-using pAPfBiHfXTrZ7AKUb7l;
-using voiZdGxVd82HPWFSTkj;
+using PaintSync;
+using IdGeneration;
 
 namespace SOLTADEX.Passive.WhiteBoard
 {
@@ -78,6 +77,24 @@ namespace SOLTADEX.Passive.WhiteBoard
         }
 
         #endregion
+
+        /// <summary>
+        /// The panel the board is shown in (may be null). A new connector loads content for 5 seconds
+        /// at most, has a 1024x768 page and loads courseware images lazily.
+        /// </summary>
+        public DynamicWhiteBoardConnector(IWhiteBoardPanel panel)
+        {
+            this.whiteBoardControl = panel;
+            this.timeout4LoadContent = 5;
+            this.pageSize = new Size(1024, 768);
+            this.lazyLoadCoursewareImage = true;
+            if (this.whiteBoardControl != null)
+            {
+                this.whiteBoardControl.DrawFirst += this.InvokeDrawCustomizedBackground;
+            }
+
+            this.RegistMultimediaManagerEvents();
+        }
 
         void committer_CommitSuccessfully(int pageIndex, List<string> viewIDs)
         {
@@ -301,7 +318,12 @@ namespace SOLTADEX.Passive.WhiteBoard
         public void BeginConnect(string destUserID)
         {
             // The logger and securityLog are read from multimediaManager before InitializeChannel
-            // runs. SetMultimediaManager must therefore be called before the first BeginConnect.
+            // runs; without SetMultimediaManager the singleton manager is used.
+            if (this.multimediaManager == null)
+            {
+                this.multimediaManager = (App.Multimedia.MultimediaManager)MultimediaManagerFactory.GetSingleton();
+            }
+
             this.logger = this.multimediaManager.GetLogger();
             this.securityLog = this.multimediaManager.SecurityLogEnabled;
             if (this.whiteBoardControl != null && this.whiteBoardControl.IsDisposed)
@@ -315,12 +337,12 @@ namespace SOLTADEX.Passive.WhiteBoard
             // asynchronously with TryMinutesLimit and nothing is connected. For example, a start
             // 30.5 minutes ago against a value of 30 is refused. This check runs before the
             // channel check, so it wins even without a channel.
-            if (DeviceAccessGate.IsReady && DeviceAccessGate.HasDefaultOrLegacyState() && !DeviceAccessGate.oD3akir11)
+            if (DeviceAccessGate.IsReady && DeviceAccessGate.HasDefaultOrLegacyState() && !DeviceAccessGate.IsExempt)
             {
                 TimeSpan ts = DateTime.Now - this.multimediaManager.GetStartTime();
                 if (ts.TotalMinutes >= DeviceAccessGate.DelaySeconds)
                 {
-                    EventHelper.SpringEventSafelyAsyn(this.logger, ResourceStringDecoder.DecodeResourceString(5220), this.ConnectEnded, ConnectResult.TryMinutesLimit);
+                    EventHelper.SpringEventSafelyAsyn(this.logger, ResourceStringDecoder.DecodeResourceString(5220), this.ConnectEnded, destUserID, ConnectResult.TryMinutesLimit);
                     return;
                 }
             }
@@ -329,7 +351,7 @@ namespace SOLTADEX.Passive.WhiteBoard
             // channel-state failures below throw synchronously to the caller.
             if (this.multiChannel == null)
             {
-                EventHelper.SpringEventSafelyAsyn(this.logger, ResourceStringDecoder.DecodeResourceString(12040), this.ConnectEnded, ConnectResult.ChannelUnavailable);
+                EventHelper.SpringEventSafelyAsyn(this.logger, ResourceStringDecoder.DecodeResourceString(12040), this.ConnectEnded, destUserID, ConnectResult.ChannelUnavailable);
                 return;
             }
 
@@ -415,17 +437,17 @@ namespace SOLTADEX.Passive.WhiteBoard
                 string key = this.GetWorkKey(ownerId);
                 WorkLoader loader = new WorkLoader(this.multiChannel.GetInfoTypes().GetWhiteboardWork, this.multiChannel.GetBroadcastType());
                 this.multiChannel.GetUserInfo().AddGroupHandler(key, loader);
-                this.workOutter = new WBOutter(this.multiChannel.GetBroadcastType(), this.multiChannel.GetConnection().RESGoseAnOt(), this.multiChannel.GetBroadcastChannel(), key, whiteBoardControl != null ? whiteBoardControl.WorkSpaceDevice : null, loader);
+                this.workOutter = new WBOutter(this.multiChannel.GetBroadcastType(), this.multiChannel.GetConnection().GetMessageChannel(), this.multiChannel.GetBroadcastChannel(), key, whiteBoardControl != null ? whiteBoardControl.WorkSpaceDevice : null, loader);
                 // Copied at connect time, so a later change to Timeout4LoadContent affects only
                 // the next connection.
                 this.workOutter.Timeout4LoadContent = this.timeout4LoadContent;
                 this.multiChannel.GetBroadcastChannel().JoinGroup(key);
-                this.work = this.workOutter.VCmBDI47h5(this.multiChannel.GetInfoTypes().GetWhiteboardWork);
+                this.work = this.workOutter.GetWork(this.multiChannel.GetInfoTypes().GetWhiteboardWork);
                 // A null work goes through the catch path, so the caller gets ExceptionOccured
                 // instead of a half-initialised connector.
                 if (this.work == null) { throw new Exception(ResourceStringDecoder.DecodeResourceString(12440)); }
 
-                loader.ORIBhjZcdc(work, whiteBoardControl != null ? whiteBoardControl.WorkSpaceDevice : null);
+                loader.Initialize(work, whiteBoardControl != null ? whiteBoardControl.WorkSpaceDevice : null);
                 this.work.BackImageLocationInPage = this.coursewareMemberLocation;
                 this.work.Boundary = new Rectangle(0, 0, this.pageSize.Width, this.pageSize.Height);
 
@@ -433,7 +455,7 @@ namespace SOLTADEX.Passive.WhiteBoard
                 this.work.ViewIDCreator = new ViewIdCreator(this.multiChannel.GetLocalUserId());
                 this.work.SubscribeViewEventInPage();
                 this.work.SubscribePageEvent();
-                this.workOutter.MqGBVBnJX0(work);
+                this.workOutter.AddWork(work);
 
                 this.work.ViewChangedPassive += committer_CommitSuccessfully;
                 this.work.ViewRemovedPassive += takeOverer_TakingOvered;
@@ -509,9 +531,9 @@ namespace SOLTADEX.Passive.WhiteBoard
             }
             finally
             {
-                // The cursor is always restored: Default when connected, SyncBoardPassive after a
+                // The cursor is always restored: Default when connected, No (no drawing) after a
                 // failure.
-                whiteBoardControl?.SetCursorState(this.Connected ? SoltadexCursor.Default : SoltadexCursor.SyncBoardPassive);
+                whiteBoardControl?.SetCursorState(this.Connected ? SoltadexCursor.Default : SoltadexCursor.No);
             }
         }
 
