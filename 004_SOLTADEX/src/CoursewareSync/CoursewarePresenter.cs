@@ -10,9 +10,10 @@ using SOLTADEX.Paint;
 using SOLTADEX.Passive;
 using SOLTADEX.Passive.WhiteBoard;
 using SOLTADEX.Service4Web;
-using Imaging;
-using Paths;
-using Presentation;
+using ImageManagement;
+using ImageConversion;
+using Naming;
+using CoursewareTransferUi;
 using Resources;
 using Transfer;
 
@@ -29,9 +30,9 @@ namespace CoursewareSync
 
         private SOLTADEX.CoursewareTransfer.Passive.CoursewareTransferManager coursewareTransferMgr;
         private ImageConvertManager imageConvertMgr;
-        private ImageCache courseware_canvas;
+        private CoursewareImageLoader courseware_canvas;
         private IImageConverterFactory imageConvertFactory;
-        private IMessageDisplay context4Ctrl;
+        private ImageConvertPanel context4Ctrl;
 
         private bool isOffice;
         private bool isCourseDeleted;
@@ -81,6 +82,18 @@ namespace CoursewareSync
 
         #region 构造
         /// <summary>
+        /// A presenter has its own transfer manager, converter and image cache; its courseware
+        /// folders lie under the manager's courseware root.
+        /// </summary>
+        public CoursewarePresenter()
+        {
+            this.coursewareTransferMgr = new SOLTADEX.CoursewareTransfer.Passive.CoursewareTransferManager();
+            this.imageConvertMgr = new ImageConvertManager();
+            this.courseware_canvas = new CoursewareImageLoader();
+            this.directorRootPath = MultimediaManagerFactory.GetSingleton().CoursewaresRootPath;
+        }
+
+        /// <summary>
         /// 
         /// </summary>
         /// <param name="currentUserID"></param>
@@ -93,8 +106,8 @@ namespace CoursewareSync
             userID = currentUserID;
             isCourseDeleted = false;
 
-            string rootPath = PathResolver.IZ94PH3QVSH(whiteBoardTag);
-            coursewareTransferMgr.Initialize(whiteBoardTag, rootPath, new TransferCallback(context4Ctrl, logger));
+            string rootPath = PathUtil.PrependSeparator(whiteBoardTag);
+            coursewareTransferMgr.Initialize(whiteBoardTag, rootPath, new CoursewareTransferView(context4Ctrl, logger));
             // Each call to Initialize adds one more handler to the same work's TagChanged.
             localWork.TagChanged += new ESBasic.CbGeneric<IWork, int, string, bool>(localWork_TagChanged);//localWork 的Tag发生改变
 
@@ -110,7 +123,7 @@ namespace CoursewareSync
         /// 
         /// </summary>
         /// <param name="imageConvertFactory"></param>
-        public void Configure(IMessageDisplay context4Ctrl, IImageConverterFactory imageConvertFactory, IAgileLogger logger)
+        public void Configure(ImageConvertPanel context4Ctrl, IImageConverterFactory imageConvertFactory, IAgileLogger logger)
         {
             // Configure runs only once. Later calls are ignored, so the sync and conversion
             // handlers are never subscribed twice.
@@ -648,7 +661,7 @@ namespace CoursewareSync
                         ESBasic.Helpers.FileHelper.DeleteDirectory(imagePath);
 
                         bool isStart = imageConvertMgr.Start(file, imagePath);
-                        this.OnCoursewareProcessChanged(coursewareInfo.FileNameOrUrl, isStart ? CoursewareProcessState.Converting : CoursewareProcessState.Idel);
+                        this.OnCoursewareProcessChanged(coursewareInfo.FileNameOrUrl, isStart ? CoursewareProcessState.ConvertToImage : CoursewareProcessState.Idel);
                         return;//等待回调imageConvertMgr_ConvertCompleted。
                     }
                     foreach (string imageFileName in offspringImageFiles)

@@ -16,6 +16,15 @@ namespace CoursewareTransferUi
         private ESBasic.Loggers.IAgileLogger logger;
         public event ESBasic.CbGeneric Disposed;
         public event ESBasic.CbGeneric CancelClicked;
+
+        /// <summary>
+        /// The browser client's convert panel the contracts go through, and the log for interruptions.
+        /// </summary>
+        public CoursewareTransferView(ImageConversion.ImageConvertPanel imageConvertPanel, ESBasic.Loggers.IAgileLogger logger)
+        {
+            this.imageConvertPanel = imageConvertPanel;
+            this.logger = logger;
+        }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void OnTransferCompleted(string fileName, bool isDownload)
         {

@@ -34,6 +34,21 @@ namespace Downloads
         private CbGeneric<FileTransferTask> stateChanged;
 
         /// <summary>
+        /// A task that has not started: the URL and the file it is saved to.
+        /// </summary>
+        public FileTransferTask(string url, string filePath)
+        {
+            this.url = url;
+            this.filePath = filePath;
+            this.stopped = true;
+        }
+
+        public string GetSavePath()
+        {
+            return filePath;
+        }
+
+        /// <summary>
         /// param1: this
         /// </summary>
         public void AddCompleted(CbGeneric<FileTransferTask> handler)

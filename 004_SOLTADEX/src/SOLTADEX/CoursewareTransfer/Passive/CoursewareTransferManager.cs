@@ -10,18 +10,15 @@ namespace SOLTADEX.CoursewareTransfer.Passive
     using ESBasic.Helpers;
     using SOLTADEX.Communication.Plus.FileTransceiver;
     using App.Multimedia;
-    using App.Caching.Entries;
     using Conferencing.Client;
     using Resources;
     using PropertySerialization;
     using Transports;
-    using JFmbrxx7jYF0myIjJVm;
-    using uN8GoKxXW9JMSJMSDcD;
-    using wypHsAkUWPDv2NwtiYI;
-    using S3GV8ifeADOgTn1EmJ7;
-    using ppHeXnf8tZDNM7qOkFh;
-    using qdJiRNkWZcnXVXyFMWp;
-    using y635vMfD7UaIyt3dXXV;
+    using CoursewareTransferFallback;
+    using Downloads;
+    using FileCaching.Items;
+    using FileSendCallbacks;
+    using ServerInfo;
 
     /// <summary>
     /// Drives one transfer run at a time: upload, download of named files or a server folder, or a
@@ -69,7 +66,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
         /// </summary>
         private void onViewDisposed()
         {
-            this.session.RemoveFileErrorHandler(new ESBasic.CbGeneric<string>(this.displayException));
+            this.session.TextReceived -= new ESBasic.CbGeneric<string>(this.displayException);
             this.Cancel();
             this.clearFileEvents();
         }
@@ -80,7 +77,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             MeetingClient client = this.multimediaHost.GetConnection(MultimediaDeviceType.WhiteBoard);
             this.coreProxy = client.GetConnection();
             this.session = client.GetSession();
-            this.session.AddFileErrorHandler(new ESBasic.CbGeneric<string>(this.displayException));
+            this.session.TextReceived += new ESBasic.CbGeneric<string>(this.displayException);
         }
 
         public void Initialize(string serverRelativeDir, string _serverToken, ICoursewareTransferView view)
@@ -191,10 +188,10 @@ namespace SOLTADEX.CoursewareTransfer.Passive
 
             // No separator is inserted, so currentDir must already end with one.
             this.dlUrlTask = new FileTransferTask(fileUrl, currentDir + fileName);
-            this.dlUrlTask.AddTransferCompletedHandler(new ESBasic.CbGeneric<FileTransferTask>(this.DlUrlTask_TransferCompleted));
-            this.dlUrlTask.AddTransferErrorHandler(new ESBasic.CbGeneric<FileTransferTask, string>(this.DlUrlTask_TransferError));
-            this.dlUrlTask.AddTransferProgressHandler(new ESBasic.CbGeneric<FileTransferTask, ulong, ulong>(this.DlUrlTask_TransferProgressChanged));
-            this.dlUrlTask.BeginDoDownload();
+            this.dlUrlTask.AddCompleted(new ESBasic.CbGeneric<FileTransferTask>(this.DlUrlTask_TransferCompleted));
+            this.dlUrlTask.AddError(new ESBasic.CbGeneric<FileTransferTask, string>(this.DlUrlTask_TransferError));
+            this.dlUrlTask.AddProgressChanged(new ESBasic.CbGeneric<FileTransferTask, ulong, ulong>(this.DlUrlTask_TransferProgressChanged));
+            this.dlUrlTask.StartDownload();
             this.view.SetState4Downloading(ResourceStringDecoder.DecodeResourceString(21260), true);
             if (this.multimediaHost.SecurityLogEnabled)
             {
@@ -266,7 +263,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
                 if (this.fileNames == null)
                 {
                     byte[] dirBytes = Encoding.UTF8.GetBytes(this.fileRelativePath);
-                    byte[] resBytes = this.coreProxy.GetCustomizeController().Query(this.serverToken, this.FolderSyncInfoTypes.ReqDirectoryInfo, dirBytes);
+                    byte[] resBytes = this.coreProxy.GetMessageChannel().Query(this.serverToken, this.FolderSyncInfoTypes.ReqDirectoryInfo, dirBytes);
                     ResDirectoryContract dirContract = Serializer.GetInstance().Deserialize<ResDirectoryContract>(resBytes, 0);
                     this.fileNames = dirContract.Files;
                 }
@@ -285,17 +282,17 @@ namespace SOLTADEX.CoursewareTransfer.Passive
                 // other. clearFileEvents resets it.
                 if (!this.isReceivingEventsAttached)
                 {
-                    this.coreProxy.GetFileController().FileRequestReceived += new FileRequestHandler(this.FileRequestReceivedHandler);
-                    this.coreProxy.GetFileController().FileReceivingEvents.AddFileTransStarted(new ESBasic.CbGeneric<FileTransferEventArgs>(this.FileTransStartedHandler));
-                    this.coreProxy.GetFileController().FileReceivingEvents.FileTransCompleted += new ESBasic.CbGeneric<FileTransferEventArgs>(this.FileTransCompletedHandler);
-                    this.coreProxy.GetFileController().FileReceivingEvents.AddFileTransDisruptted(new ESBasic.CbGeneric<FileTransferEventArgs, FileTransDisrupttedType>(this.TransDisrupttedHandler));
-                    this.coreProxy.GetFileController().FileReceivingEvents.AddFileTransProgress(new CbFileSendedProgress(this.FileTransProgressHandler));
+                    this.coreProxy.GetFileController().FileRequestReceived += new FileSendCallback(this.FileRequestReceivedHandler);
+                    this.coreProxy.GetFileController().FileReceivingEvents.AddFileSentListener(new ESBasic.CbGeneric<FileTransferInfo>(this.FileTransStartedHandler));
+                    this.coreProxy.GetFileController().FileReceivingEvents.FileTransCompleted += new ESBasic.CbGeneric<FileTransferInfo>(this.FileTransCompletedHandler);
+                    this.coreProxy.GetFileController().FileReceivingEvents.AddDisruptionListener(new ESBasic.CbGeneric<FileTransferInfo, FileTransDisrupttedType>(this.TransDisrupttedHandler));
+                    this.coreProxy.GetFileController().FileReceivingEvents.AddProgressListener(new CbFileSendedProgress(this.FileTransProgressHandler));
                     this.isReceivingEventsAttached = true;
                 }
                 // Only the first file is requested here. Each later one is requested when the
                 // previous one completes.
                 DownloadFileContract contract = new DownloadFileContract(this.fileRelativePath, this.fileNames[0]);
-                this.coreProxy.GetCustomizeController().Send(this.serverToken, this.FolderSyncInfoTypes.DownloadFiles, Serializer.GetInstance().Serialize<DownloadFileContract>(contract));
+                this.coreProxy.GetMessageChannel().Send(this.serverToken, this.FolderSyncInfoTypes.DownloadFiles, Serializer.GetInstance().Serialize<DownloadFileContract>(contract));
                 this.view.ShowNewTotalProgress(this.fileNames, 0, this.isDownloading);
             }
             catch (Exception exp)
@@ -304,7 +301,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             }
         }
 
-        private void FileRequestReceivedHandler(string projectID, string senderID, string fileName, ulong totalSize, CacheEntry resumedFileItem, string comment)
+        private void FileRequestReceivedHandler(string projectID, string senderID, string fileName, ulong totalSize, CacheFileItem resumedFileItem, string comment)
         {
             // Stored first so that Cancel can name this transfer even if the checks below fail.
             this.lastTransferingFileKey = projectID;
@@ -320,7 +317,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
                 return;
             }
             ESBasic.Helpers.FileHelper.EnsureDirectoryExist(savePath);
-            this.coreProxy.GetFileController().BeginReceiveFile(this.serverToken, projectID, savePath);
+            this.coreProxy.GetFileController().BeginReceiveFile(projectID, savePath);
             if (this.multimediaHost.SecurityLogEnabled)
             {
                 this.multimediaHost.GetLogger().LogWithTime(string.Format(ResourceStringDecoder.DecodeResourceString(21316), fileName));
@@ -352,11 +349,11 @@ namespace SOLTADEX.CoursewareTransfer.Passive
                 this.state = SynchronizePanelState.Uploading;
                 if (!this.isSendingEventsAttached)
                 {
-                    this.coreProxy.GetFileController().FileResponseReceived += new ESBasic.CbGeneric<CacheQuery, bool>(this.CbFileResponseReceived);
-                    this.coreProxy.GetFileController().FileSendingEvents.AddFileTransStarted(new ESBasic.CbGeneric<FileTransferEventArgs>(this.FileTransStartedHandler));
-                    this.coreProxy.GetFileController().FileSendingEvents.FileTransCompleted += new ESBasic.CbGeneric<FileTransferEventArgs>(this.FileTransCompletedHandler);
-                    this.coreProxy.GetFileController().FileSendingEvents.AddFileTransDisruptted(new ESBasic.CbGeneric<FileTransferEventArgs, FileTransDisrupttedType>(this.TransDisrupttedHandler));
-                    this.coreProxy.GetFileController().FileSendingEvents.AddFileTransProgress(new CbFileSendedProgress(this.FileTransProgressHandler));
+                    this.coreProxy.GetFileController().FileResponseReceived += new ESBasic.CbGeneric<FileCaching.Queries.FileTransferTask, bool>(this.CbFileResponseReceived);
+                    this.coreProxy.GetFileController().FileSendingEvents.AddFileSentListener(new ESBasic.CbGeneric<FileTransferInfo>(this.FileTransStartedHandler));
+                    this.coreProxy.GetFileController().FileSendingEvents.FileTransCompleted += new ESBasic.CbGeneric<FileTransferInfo>(this.FileTransCompletedHandler);
+                    this.coreProxy.GetFileController().FileSendingEvents.AddDisruptionListener(new ESBasic.CbGeneric<FileTransferInfo, FileTransDisrupttedType>(this.TransDisrupttedHandler));
+                    this.coreProxy.GetFileController().FileSendingEvents.AddProgressListener(new CbFileSendedProgress(this.FileTransProgressHandler));
                     this.isSendingEventsAttached = true;
                 }
                 // The comment carries the name and server directory. The receiving side uses it to
@@ -364,7 +361,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
                 // transfers.
                 string fileNameOnly = this.fileNames[0];
                 string postComment = Comment4CoursewareTransfer.BuildComment(fileNameOnly, this.fileRelativePath);
-                ((FileSendService)this.coreProxy.GetFileController()).BeginSendFile(this.serverToken, string.Concat(this.toSaveDir, ESBasic.Helpers.FileHelper.GetFilePathSeparatorChar().ToString(), fileNameOnly), postComment, out this.lastTransferingFileKey);
+                this.coreProxy.GetFileController().BeginSendFile(this.serverToken, string.Concat(this.toSaveDir, ESBasic.Helpers.FileHelper.GetFilePathSeparatorChar().ToString(), fileNameOnly), postComment, out this.lastTransferingFileKey);
                 this.view.ShowNewTotalProgress(this.fileNames, 0, this.isDownloading);
             }
             catch (Exception exp)
@@ -373,7 +370,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             }
         }
 
-        private void CbFileResponseReceived(CacheQuery project, bool isSuccess)
+        private void CbFileResponseReceived(FileCaching.Queries.FileTransferTask project, bool isSuccess)
         {
             if (!isSuccess)
             {
@@ -381,13 +378,13 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             }
             if (this.multimediaHost.SecurityLogEnabled)
             {
-                this.multimediaHost.GetLogger().LogWithTime(string.Format(ResourceStringDecoder.DecodeResourceString(21394), project.GetProjectName()));
+                this.multimediaHost.GetLogger().LogWithTime(string.Format(ResourceStringDecoder.DecodeResourceString(21394), project.ResolveFileName()));
             }
         }
 
-        private void FileTransStartedHandler(FileTransferEventArgs args)
+        private void FileTransStartedHandler(FileTransferInfo args)
         {
-            CacheQuery project = (CacheQuery)args;
+            FileCaching.Queries.FileTransferTask project = (FileCaching.Queries.FileTransferTask)args;
             if (Comment4CoursewareTransfer.Parse(project.GetComment()) == null)
             {
                 return;
@@ -399,7 +396,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
         /// </summary>
         private void FileTransProgressHandler(string fileKey, ulong total, ulong transfered)
         {
-            CacheQuery project = this.coreProxy.GetFileController().GetTransferingProject(fileKey);
+            FileCaching.Queries.FileTransferTask project = this.coreProxy.GetFileController().GetTransferingProject(fileKey);
             if (Comment4CoursewareTransfer.Parse(project.GetComment()) == null)
             {
                 return;
@@ -407,19 +404,20 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             this.view.ShowFileTransProgress(fileKey, total, transfered);
         }
 
-        private void TransDisrupttedHandler(FileTransferEventArgs args, FileTransDisrupttedType error)
+        private void TransDisrupttedHandler(FileTransferInfo args, FileTransDisrupttedType error)
         {
-            CacheQuery project = (CacheQuery)args;
+            FileCaching.Queries.FileTransferTask project = (FileCaching.Queries.FileTransferTask)args;
             if (Comment4CoursewareTransfer.Parse(project.GetComment()) == null)
             {
                 return;
             }
             // Any interruption ends the whole run. The remaining queued files are not attempted.
-            this.onTransferFail(project.GetProjectName(), error.ToString());
+            this.onTransferFail(project.ResolveFileName(), error.ToString());
             if (this.multimediaHost.SecurityLogEnabled)
             {
-                string direction = project.IsSender() ? ResourceStringDecoder.DecodeResourceString(21428) : ResourceStringDecoder.DecodeResourceString(21420);
-                this.multimediaHost.GetLogger().LogWithTime(string.Format(ResourceStringDecoder.DecodeResourceString(21436), direction, project.GetProjectName()));
+                // The task keeps whether this side sends in its paused flag (see its constructor).
+                string direction = project.GetIsPaused() ? ResourceStringDecoder.DecodeResourceString(21428) : ResourceStringDecoder.DecodeResourceString(21420);
+                this.multimediaHost.GetLogger().LogWithTime(string.Format(ResourceStringDecoder.DecodeResourceString(21436), direction, project.ResolveFileName()));
             }
         }
 
@@ -432,30 +430,30 @@ namespace SOLTADEX.CoursewareTransfer.Passive
         {
             if (this.isReceivingEventsAttached)
             {
-                this.coreProxy.GetFileController().FileRequestReceived -= new FileRequestHandler(this.FileRequestReceivedHandler);
-                this.coreProxy.GetFileController().FileReceivingEvents.RemoveFileTransStarted(new ESBasic.CbGeneric<FileTransferEventArgs>(this.FileTransStartedHandler));
-                this.coreProxy.GetFileController().FileReceivingEvents.FileTransCompleted -= new ESBasic.CbGeneric<FileTransferEventArgs>(this.FileTransCompletedHandler);
-                this.coreProxy.GetFileController().FileReceivingEvents.RemoveFileTransDisruptted(new ESBasic.CbGeneric<FileTransferEventArgs, FileTransDisrupttedType>(this.TransDisrupttedHandler));
-                this.coreProxy.GetFileController().FileReceivingEvents.RemoveFileTransProgress(new CbFileSendedProgress(this.FileTransProgressHandler));
+                this.coreProxy.GetFileController().FileRequestReceived -= new FileSendCallback(this.FileRequestReceivedHandler);
+                this.coreProxy.GetFileController().FileReceivingEvents.RemoveFileSentListener(new ESBasic.CbGeneric<FileTransferInfo>(this.FileTransStartedHandler));
+                this.coreProxy.GetFileController().FileReceivingEvents.FileTransCompleted -= new ESBasic.CbGeneric<FileTransferInfo>(this.FileTransCompletedHandler);
+                this.coreProxy.GetFileController().FileReceivingEvents.RemoveDisruptionListener(new ESBasic.CbGeneric<FileTransferInfo, FileTransDisrupttedType>(this.TransDisrupttedHandler));
+                this.coreProxy.GetFileController().FileReceivingEvents.RemoveProgressListener(new CbFileSendedProgress(this.FileTransProgressHandler));
                 this.isReceivingEventsAttached = false;
             }
             if (!this.isSendingEventsAttached)
             {
                 return;
             }
-            this.coreProxy.GetFileController().FileResponseReceived -= new ESBasic.CbGeneric<CacheQuery, bool>(this.CbFileResponseReceived);
-            this.coreProxy.GetFileController().FileSendingEvents.RemoveFileTransStarted(new ESBasic.CbGeneric<FileTransferEventArgs>(this.FileTransStartedHandler));
-            this.coreProxy.GetFileController().FileSendingEvents.FileTransCompleted -= new ESBasic.CbGeneric<FileTransferEventArgs>(this.FileTransCompletedHandler);
-            this.coreProxy.GetFileController().FileSendingEvents.RemoveFileTransDisruptted(new ESBasic.CbGeneric<FileTransferEventArgs, FileTransDisrupttedType>(this.TransDisrupttedHandler));
-            this.coreProxy.GetFileController().FileSendingEvents.RemoveFileTransProgress(new CbFileSendedProgress(this.FileTransProgressHandler));
+            this.coreProxy.GetFileController().FileResponseReceived -= new ESBasic.CbGeneric<FileCaching.Queries.FileTransferTask, bool>(this.CbFileResponseReceived);
+            this.coreProxy.GetFileController().FileSendingEvents.RemoveFileSentListener(new ESBasic.CbGeneric<FileTransferInfo>(this.FileTransStartedHandler));
+            this.coreProxy.GetFileController().FileSendingEvents.FileTransCompleted -= new ESBasic.CbGeneric<FileTransferInfo>(this.FileTransCompletedHandler);
+            this.coreProxy.GetFileController().FileSendingEvents.RemoveDisruptionListener(new ESBasic.CbGeneric<FileTransferInfo, FileTransDisrupttedType>(this.TransDisrupttedHandler));
+            this.coreProxy.GetFileController().FileSendingEvents.RemoveProgressListener(new CbFileSendedProgress(this.FileTransProgressHandler));
             this.isSendingEventsAttached = false;
         }
 
-        private void FileTransCompletedHandler(FileTransferEventArgs args)
+        private void FileTransCompletedHandler(FileTransferInfo args)
         {
             try
             {
-                CacheQuery project = (CacheQuery)args;
+                FileCaching.Queries.FileTransferTask project = (FileCaching.Queries.FileTransferTask)args;
                 // A null parse means the transfer was not started by this component, so it is
                 // ignored. The same test guards the other file-event handlers.
                 if (Comment4CoursewareTransfer.Parse(project.GetComment()) == null)
@@ -464,8 +462,9 @@ namespace SOLTADEX.CoursewareTransfer.Passive
                 }
                 if (this.multimediaHost.SecurityLogEnabled)
                 {
-                    string direction = project.IsSender() ? ResourceStringDecoder.DecodeResourceString(21428) : ResourceStringDecoder.DecodeResourceString(21420);
-                    this.multimediaHost.GetLogger().LogWithTime(string.Format(ResourceStringDecoder.DecodeResourceString(21464), direction, project.GetProjectName()));
+                    // The task keeps whether this side sends in its paused flag (see its constructor).
+                string direction = project.GetIsPaused() ? ResourceStringDecoder.DecodeResourceString(21428) : ResourceStringDecoder.DecodeResourceString(21420);
+                    this.multimediaHost.GetLogger().LogWithTime(string.Format(ResourceStringDecoder.DecodeResourceString(21464), direction, project.ResolveFileName()));
                 }
                 // transCount counts finished files and is also the index of the next one. With 3
                 // files, the third completion makes transCount 3, the run ends, and fileNames[2]
@@ -476,14 +475,14 @@ namespace SOLTADEX.CoursewareTransfer.Passive
                     if (this.isDownloading)
                     {
                         DownloadFileContract contract = new DownloadFileContract(this.fileRelativePath, this.fileNames[this.transCount]);
-                        this.coreProxy.GetCustomizeController().Send(this.serverToken, this.FolderSyncInfoTypes.DownloadFiles, Serializer.GetInstance().Serialize<DownloadFileContract>(contract));
+                        this.coreProxy.GetMessageChannel().Send(this.serverToken, this.FolderSyncInfoTypes.DownloadFiles, Serializer.GetInstance().Serialize<DownloadFileContract>(contract));
                         this.view.ShowNewTotalProgress(this.fileNames, this.transCount, this.isDownloading);
                     }
                     else
                     {
                         string text = this.fileNames[this.transCount];
                         string comment = Comment4CoursewareTransfer.BuildComment(text, this.fileRelativePath);
-                        ((FileSendService)this.coreProxy.GetFileController()).BeginSendFile(this.serverToken, string.Concat(this.toSaveDir, ESBasic.Helpers.FileHelper.GetFilePathSeparatorChar().ToString(), text), comment, out this.lastTransferingFileKey);
+                        this.coreProxy.GetFileController().BeginSendFile(this.serverToken, string.Concat(this.toSaveDir, ESBasic.Helpers.FileHelper.GetFilePathSeparatorChar().ToString(), text), comment, out this.lastTransferingFileKey);
                         this.view.ShowNewTotalProgress(this.fileNames, this.transCount, this.isDownloading);
                     }
                 }

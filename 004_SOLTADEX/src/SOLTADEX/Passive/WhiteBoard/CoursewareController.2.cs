@@ -677,7 +677,7 @@ namespace SOLTADEX.Passive.WhiteBoard
                             }
                             FileHelper.DeleteDirectory(text3);
                             bool flag10 = this.converter.Start(text2, text3);
-                            this.SetState(curInfo.FileNameOrUrl, flag10 ? CoursewareProcessState.Converting : CoursewareProcessState.Damaged);
+                            this.SetState(curInfo.FileNameOrUrl, flag10 ? CoursewareProcessState.ConvertToImage : CoursewareProcessState.Damaged);
                             return;
                         }
                         foreach (string path in offspringFiles)
