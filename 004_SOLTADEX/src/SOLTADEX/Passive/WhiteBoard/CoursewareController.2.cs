@@ -746,9 +746,9 @@ namespace SOLTADEX.Passive.WhiteBoard
             {
                 return null;
             }
-            // The room folder is the root path plus the room ID, joined with no separator. The
-            // folder is created when it is missing.
-            string strpath = string.Format("{0}{1}", this.coursewareRootPath, this.curRoomID);
+            // The room folder is the root path, the room ID and a separator, the folder the
+            // downloads go to. The folder is created when it is missing.
+            string strpath = this.coursewareRootPath + this.curRoomID + Constants.DownloadFolderEndWithSeperator;
             if (!Directory.Exists(strpath))
             {
                 Directory.CreateDirectory(strpath);
@@ -777,7 +777,7 @@ namespace SOLTADEX.Passive.WhiteBoard
                     return result;
                 }
                 Coursewares coursewares = Coursewares.Deserialize(tag);
-                result = coursewares.Items;
+                result = new List<CoursewareItem>(coursewares.Items);
                 return result;
             }
             return null;
