@@ -19,10 +19,11 @@ namespace Messaging.Routing2{
     internal class UserInfo: IRequestHandler, IConnectionHost
     {	
 	    /// <summary>
-	    /// The only message type this receiver accepts; CanHandle and HandleInformation both
-	    /// compare against it.
+	    /// The only message type this receiver accepts, the server's answer to a whiteboard-work
+	    /// request (the type the boards' WorkLoader takes as the full work); CanHandle and
+	    /// HandleInformation both compare against it.
 	    /// </summary>
-	    private int TransferType = 1;
+	    private int TransferType = new SOLTADEX.Contracts.SOLTADEXInfoTypes().GetWhiteboardWork;
 
         /// <summary>
         /// Maps a group ID to its board; all routing reads from this map.
