@@ -250,7 +250,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             }
             else
             {
-                ((ProjectTransferService)this.coreProxy.GetFileController()).CancelTransfering(this.lastTransferingFileKey);
+                this.coreProxy.GetFileController().CancelTransfering(this.lastTransferingFileKey);
             }
         }
 
