@@ -127,6 +127,16 @@ namespace SOLTADEX.Passive.WhiteBoard
             }
         }
         #endregion
+
+        /// <summary>
+        /// A controller has its own transfer manager and converter.
+        /// </summary>
+        public CoursewareController()
+        {
+            this.transferManager = new CoursewareTransfer.Passive.CoursewareTransferManager();
+            this.converter = new ImageConvertManager();
+        }
+
         /// <summary>
         /// 初始化。
         /// </summary>
