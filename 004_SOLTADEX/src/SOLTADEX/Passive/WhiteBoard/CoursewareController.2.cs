@@ -127,6 +127,16 @@ namespace SOLTADEX.Passive.WhiteBoard
             }
         }
         #endregion
+
+        /// <summary>
+        /// A controller has its own transfer manager and converter.
+        /// </summary>
+        public CoursewareController()
+        {
+            this.transferManager = new CoursewareTransfer.Passive.CoursewareTransferManager();
+            this.converter = new ImageConvertManager();
+        }
+
         /// <summary>
         /// 初始化。
         /// </summary>
@@ -677,7 +687,7 @@ namespace SOLTADEX.Passive.WhiteBoard
                             }
                             FileHelper.DeleteDirectory(text3);
                             bool flag10 = this.converter.Start(text2, text3);
-                            this.SetState(curInfo.FileNameOrUrl, flag10 ? CoursewareProcessState.Converting : CoursewareProcessState.Damaged);
+                            this.SetState(curInfo.FileNameOrUrl, flag10 ? CoursewareProcessState.ConvertToImage : CoursewareProcessState.Damaged);
                             return;
                         }
                         foreach (string path in offspringFiles)
@@ -746,9 +756,9 @@ namespace SOLTADEX.Passive.WhiteBoard
             {
                 return null;
             }
-            // The room folder is the root path plus the room ID, joined with no separator. The
-            // folder is created when it is missing.
-            string strpath = string.Format("{0}{1}", this.coursewareRootPath, this.curRoomID);
+            // The room folder is the root path, the room ID and a separator, the folder the
+            // downloads go to. The folder is created when it is missing.
+            string strpath = this.coursewareRootPath + this.curRoomID + Constants.DownloadFolderEndWithSeperator;
             if (!Directory.Exists(strpath))
             {
                 Directory.CreateDirectory(strpath);
@@ -777,7 +787,7 @@ namespace SOLTADEX.Passive.WhiteBoard
                     return result;
                 }
                 Coursewares coursewares = Coursewares.Deserialize(tag);
-                result = coursewares.Items;
+                result = new List<CoursewareItem>(coursewares.Items);
                 return result;
             }
             return null;
