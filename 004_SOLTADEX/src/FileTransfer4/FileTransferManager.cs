@@ -16,7 +16,11 @@ namespace FileTransfer4
 	/// tasks keyed by project ID with the channel, codec, package size and chunk factory they are
 	/// sent with; the receiving side is FileTransferCore.FileTransferManager.
 	/// </summary>
-	internal class FileTransferManager
+	/// <summary>
+	/// The sending side's transfers, and their events: a transfer is sent when it starts, ends when its receiver
+	/// reports the file received, and is disrupted when it is ended before that.
+	/// </summary>
+	internal class FileTransferManager : FileTransferEvents.IFileTransferService
 	{
 		private IAgileLogger logger = new EmptyAgileLogger();
 		private IChannelHandler sender;
@@ -29,6 +33,33 @@ namespace FileTransfer4
 		private int packageDataType;
 		private IObjectManager<string, FileTransferTask> outgoingTasks = new ObjectManager<string, FileTransferTask>();
 		private List<FileTransferTask> pendingTasks = new List<FileTransferTask>();
+		private ESBasic.CbGeneric<ServerInfo.FileTransferInfo> sentHandlers;
+		private ESBasic.CbGeneric<ServerInfo.FileTransferInfo> receivedHandlers;
+		private ESBasic.CbGeneric<ServerInfo.FileTransferInfo> completedHandlers;
+		private CbFileSendedProgress progressHandlers;
+		private ESBasic.CbGeneric<ServerInfo.FileTransferInfo, FileTransDisrupttedType> disruptionHandlers;
+
+		public event ESBasic.CbGeneric<ServerInfo.FileTransferInfo> FileTransCompleted;
+
+		public void AddFileSentListener(ESBasic.CbGeneric<ServerInfo.FileTransferInfo> handler) { this.sentHandlers += handler; }
+
+		public void RemoveFileSentListener(ESBasic.CbGeneric<ServerInfo.FileTransferInfo> handler) { this.sentHandlers -= handler; }
+
+		public void AddFileReceivedListener(ESBasic.CbGeneric<ServerInfo.FileTransferInfo> handler) { this.receivedHandlers += handler; }
+
+		public void RemoveFileReceivedListener(ESBasic.CbGeneric<ServerInfo.FileTransferInfo> handler) { this.receivedHandlers -= handler; }
+
+		public void AddFileCompletedListener(ESBasic.CbGeneric<ServerInfo.FileTransferInfo> handler) { this.completedHandlers += handler; }
+
+		public void RemoveFileCompletedListener(ESBasic.CbGeneric<ServerInfo.FileTransferInfo> handler) { this.completedHandlers -= handler; }
+
+		public void AddProgressListener(CbFileSendedProgress handler) { this.progressHandlers += handler; }
+
+		public void RemoveProgressListener(CbFileSendedProgress handler) { this.progressHandlers -= handler; }
+
+		public void AddDisruptionListener(ESBasic.CbGeneric<ServerInfo.FileTransferInfo, FileTransDisrupttedType> handler) { this.disruptionHandlers += handler; }
+
+		public void RemoveDisruptionListener(ESBasic.CbGeneric<ServerInfo.FileTransferInfo, FileTransDisrupttedType> handler) { this.disruptionHandlers -= handler; }
 
 		public void SetLogger(IAgileLogger value)
 		{
@@ -110,6 +141,7 @@ namespace FileTransfer4
 			FileStream stream = new FileStream(task.GetLocalFilePath(), FileMode.Open, FileAccess.Read, FileShare.Read);
 			stream.Seek((long)receivedCount, SeekOrigin.Begin);
 			task.SetDataStream(stream);
+			this.sentHandlers?.Invoke(task);
 			Thread thread = new Thread(() => this.SendPackages(task, stream));
 			thread.IsBackground = true;
 			thread.Start();
@@ -122,6 +154,7 @@ namespace FileTransfer4
 		private void SendPackages(FileTransferTask task, FileStream stream)
 		{
 			byte index = 0;
+			ulong sent = (ulong)stream.Position;
 			byte[] buffer = new byte[this.transferPriority];
 			try
 			{
@@ -142,6 +175,8 @@ namespace FileTransfer4
 					{
 						this.sender.SendMessage(false, message, task.GetDestUserId(), ActionTypeOnChannelIsBusy.Continue);
 					}
+					sent += (ulong)read;
+					this.progressHandlers?.Invoke(task.GetSourcePath(), task.GetTotalBytes(), sent);
 				}
 			}
 			catch (ObjectDisposedException)
@@ -157,9 +192,11 @@ namespace FileTransfer4
 		/// </summary>
 		public void DisruptTransfer(string projectID, FileTransDisrupttedType type, string cause)
 		{
+			FileTransferTask task = this.outgoingTasks.Get(projectID);
 			if (this.EndTask(projectID))
 			{
 				this.logger.LogWithTime(string.Format("{0} {1} {2}", projectID, type, cause));
+				this.disruptionHandlers?.Invoke(task, type);
 			}
 		}
 
@@ -168,7 +205,13 @@ namespace FileTransfer4
 		/// </summary>
 		public void OnSingleFileReceived(string projectID)
 		{
-			this.EndTask(projectID);
+			FileTransferTask task = this.outgoingTasks.Get(projectID);
+			if (this.EndTask(projectID))
+			{
+				this.receivedHandlers?.Invoke(task);
+				this.completedHandlers?.Invoke(task);
+				this.FileTransCompleted?.Invoke(task);
+			}
 		}
 
 		private bool EndTask(string projectID)
@@ -196,7 +239,7 @@ namespace FileTransfer4
 			{
 				if (task.GetDestUserId() == userID)
 				{
-					this.EndTask(task.GetSourcePath());
+					this.DisruptTransfer(task.GetSourcePath(), FileTransDisrupttedType.DestOffline, null);
 				}
 			}
 		}

@@ -26,5 +26,7 @@ namespace Transports
 		ChannelStatistics GetLogonManager();
 
 		P2PChannelManager GetP2PSession();
+
+		App.Discovery.DiscoveryBroadcaster GetFileController();
 	}
 }

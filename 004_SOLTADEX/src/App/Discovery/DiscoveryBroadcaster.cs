@@ -9,6 +9,7 @@ namespace App.Discovery
 	using global::Messaging.Handlers;
 	using SOLTADEX.Communication.Basic;
 	using SOLTADEX.Communication.Plus.Application.FileTransfering;
+	using SOLTADEX.Communication.Plus.FileTransceiver;
 
 	/// <summary>
 	/// The server's file service: it tells its users of offered files and hands receiving to
@@ -132,6 +133,46 @@ namespace App.Discovery
 		/// savePath, resuming from its cached partial file when there is one, and the offering user
 		/// is told to send from the bytes already held.
 		/// </summary>
+		public FileTransferEvents.IFileTransferService FileSendingEvents
+		{
+			get { return this.transferManager; }
+		}
+
+		/// <summary>
+		/// The outgoing or incoming transfer of the project, or null.
+		/// </summary>
+		public FileTransferTask GetTransferingProject(string projectID)
+		{
+			return this.transferManager.GetTask(projectID) ?? this.coreTransferManager.FindTask(projectID);
+		}
+
+		/// <summary>
+		/// This side stops receiving the project and tells its sender, whose transfer ends as the receiver's cancel.
+		/// </summary>
+		public void CancelReceiving(string senderID, string projectID)
+		{
+			this.coreTransferManager.CancelTask(projectID, FileTransDisrupttedType.ActiveCancel, null);
+			CancelFileContract cancel = new CancelFileContract();
+			cancel.ProjectID = projectID;
+			this.Send(this.serializer.CreateMessage<CancelFileContract>(this.currentUserID, this.fileMessageTypes.CancelFileReceiving, cancel, senderID), senderID);
+		}
+
+		/// <summary>
+		/// This side stops sending the project and tells its receiver, whose receiving ends as the sender's cancel.
+		/// </summary>
+		public void CancelTransfering(string projectID)
+		{
+			FileTransferTask task = this.transferManager.GetTask(projectID);
+			if (task == null)
+			{
+				return;
+			}
+			this.transferManager.DisruptTransfer(projectID, FileTransDisrupttedType.ActiveCancel, null);
+			CancelFileContract cancel = new CancelFileContract();
+			cancel.ProjectID = projectID;
+			this.Send(this.serializer.CreateMessage<CancelFileContract>(this.currentUserID, this.fileMessageTypes.CancelFileSending, cancel, task.GetDestUserId()), task.GetDestUserId());
+		}
+
 		public void BeginReceiveFile(string projectID, string savePath)
 		{
 			FileTransferTask task = this.coreTransferManager.GetOutgoingTask(projectID);

@@ -28,6 +28,7 @@ namespace FileCaching.Queries
         private String errorMessage;
         private String statusText;
         private Object tag;
+        private string comment;
 
         public FileTransferTask()
         {
@@ -35,7 +36,7 @@ namespace FileCaching.Queries
 
         /// <summary>
         /// A task as an offer describes it: isCompleted holds isFolder and isPaused holds isSender,
-        /// as the transfer choice and ResolveFileName read them; the comment is not kept.
+        /// as the transfer choice and ResolveFileName read them.
         /// </summary>
         public FileTransferTask(string projectID, bool isFolder, string originPath, DateTime lastUpdateTime, string destUserID, string senderID, ulong totalSize, bool isSender, string comment)
         {
@@ -47,7 +48,13 @@ namespace FileCaching.Queries
             this.fallbackUserId = senderID;
             this.totalBytes = totalSize;
             this.isPaused = isSender;
+            this.comment = comment;
         }
+
+        /// <summary>
+        /// The sender's comment on the offer.
+        /// </summary>
+        public string GetComment() { return this.comment; }
        
        
         

@@ -165,6 +165,11 @@ namespace Soltadex.Client
             return _fileController.FileReceivingEvents;
         }
 
+        public DiscoveryBroadcaster GetFileController()
+        {
+            return _fileController;
+        }
+
         /// <summary>
         /// Throws unless the server enabled P2P at logon. It can still return null when the other
         /// P2P conditions in Initialize were not met.
