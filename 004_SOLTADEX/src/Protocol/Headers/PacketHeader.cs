@@ -8,6 +8,13 @@ namespace Protocol.Headers
         private byte channel;
         private ushort sequence;
 
+        public PacketHeader(byte typeCode, byte channel, ushort sequence)
+        {
+            this.typeCode = typeCode;
+            this.channel = channel;
+            this.sequence = sequence;
+        }
+
         public byte GetTypeCode()
         {
             return typeCode;

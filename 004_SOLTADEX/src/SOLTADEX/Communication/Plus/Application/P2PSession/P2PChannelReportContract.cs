@@ -1,5 +1,3 @@
-using SOLTADEX.Communication.Server.Peer;
-
 namespace SOLTADEX.Communication.Plus.Application.P2PSession
 {
     public class P2PChannelReportContract

@@ -1,4 +1,3 @@
-using SOLTADEX.Communication.Server.Peer;
 using SOLTADEX.Communication.Basic;
 
 namespace SOLTADEX.Communication.Plus.Application.P2PSession
