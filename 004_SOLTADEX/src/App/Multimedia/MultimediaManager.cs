@@ -284,17 +284,58 @@ namespace App.Multimedia
             this.chatGroupManager.CloseMemberUnit(userID, groupID, chatType);
         }
 
-        // TODO [Media devices]: the device controllers answer these (client.md §2.4).
-        public ConnectResponseContract HandleConnectRequest(string userID, MultimediaDeviceType deviceType) { throw new NotImplementedException(); }
-        public void OnDisconnect(string userID, MultimediaDeviceType deviceType) { throw new NotImplementedException(); }
-        public void HandleDeviceCommand(string userID, MultimediaDeviceType deviceType, int commandType, byte[] command) { throw new NotImplementedException(); }
-        public byte[] HandleDeviceQuery(string userID, MultimediaDeviceType deviceType, int queryType, byte[] query) { throw new NotImplementedException(); }
-        public void ForceIFrame(MultimediaDeviceType deviceType) { throw new NotImplementedException(); }
-        public void ChangeCameraDeviceAsyn(int deviceIndex) { throw new NotImplementedException(); }
-        public void DisconnectGuest(string guestID, MultimediaDeviceType deviceType, bool notifyGuest) { throw new NotImplementedException(); }
-        public void DisconnectGuest(bool notifyGuest) { throw new NotImplementedException(); }
-        public List<string> GetGuests(MultimediaDeviceType deviceType) { throw new NotImplementedException(); }
-        public bool DeviceIsWorking(MultimediaDeviceType deviceType) { throw new NotImplementedException(); }
+        // ---- The owner side: this user's devices as other users ask for them. No device controller is
+        // started by the manager yet, so a device is not ready and has no guests.
+
+        public ConnectResponseContract HandleConnectRequest(string userID, MultimediaDeviceType deviceType)
+        {
+            return new ConnectResponseContract(ConnectResult.OwnerNotInitialized);
+        }
+
+        public void OnDisconnect(string userID, MultimediaDeviceType deviceType)
+        {
+        }
+
+        public void HandleDeviceCommand(string userID, MultimediaDeviceType deviceType, int commandType, byte[] command)
+        {
+        }
+
+        public byte[] HandleDeviceQuery(string userID, MultimediaDeviceType deviceType, int queryType, byte[] query)
+        {
+            return null;
+        }
+
+        public void ForceIFrame(MultimediaDeviceType deviceType)
+        {
+        }
+
+        public void ChangeCameraDeviceAsyn(int deviceIndex)
+        {
+            int old = this.CameraDeviceIndex;
+            this.CameraDeviceIndex = deviceIndex;
+            this.safeTrigger.Action<int, int>("CameraIndexChanged", this.CameraIndexChanged, old, deviceIndex);
+        }
+
+        public void DisconnectGuest(string guestID, MultimediaDeviceType deviceType, bool notifyGuest)
+        {
+        }
+
+        public void DisconnectGuest(bool notifyGuest)
+        {
+        }
+
+        public List<string> GetGuests(MultimediaDeviceType deviceType)
+        {
+            return new List<string>();
+        }
+
+        /// <summary>
+        /// The microphone works unless the audio engine saw it fail in the last ten seconds.
+        /// </summary>
+        public bool DeviceIsWorking(MultimediaDeviceType deviceType)
+        {
+            return deviceType == MultimediaDeviceType.Microphone && this.audioEngine != null && this.audioEngine.IsDeviceFaultExpired();
+        }
 
         public void Dispose()
         {
