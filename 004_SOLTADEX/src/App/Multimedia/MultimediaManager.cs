@@ -19,6 +19,7 @@ using SOLTADEX.Passive.MultiChat;
 using SOLTADEX.Passive.ShortMessages;
 using SOLTADEX.Passive.WhiteBoard;
 using Audio.Capture;
+using InformationHandling;
 using AudioCapture2;
 
 namespace App.Multimedia
@@ -183,7 +184,10 @@ namespace App.Multimedia
             defaultChannel.AutoReconnect = this.AutoReconnect;
             defaultChannel.SecurityLogEnabled = this.SecurityLogEnabled;
             defaultChannel.SystemToken = this.SystemToken;
-            LogonResponse response = defaultChannel.Initialize(userID, password, serverIP, serverPort, client);
+            // The whiteboard's work and the courseware's notices go to the meeting client's own handlers for
+            // them, the rest to the meeting client: the first handler that takes a type gets it.
+            IConnectionHost host = new CompositeConnectionHost(client.GetUserInfo(), client.GetSession(), client);
+            LogonResponse response = defaultChannel.Initialize(userID, password, serverIP, serverPort, host);
             if (response.LogonResult != LogonResult.Succeed)
             {
                 throw new Exception(response.FailureCause);
