@@ -278,5 +278,51 @@ namespace SOLTADEX.Tests
 			Assert.Equal(microphones[microphones.Count - 1].Index, SoundDevice.GetFirstAvailableMicrophoneIndex());
 			Assert.Equal(speakers[speakers.Count - 1].Index, SoundDevice.GetFirstAvailableSpeakerIndex());
 		}
+
+		// The audio engine as the manager makes it: the microphone's encoded packages, handed to the mixer as one
+		// owner's audio (as MicrophoneConnector hands on what arrives for its owner), are decoded and mixed into the
+		// frames the speaker plays; once that owner is stopped, its audio is not.
+		[Fact]
+		public void AnOwnersAudioIsDecodedIntoTheSpeakersFramesUntilTheOwnerIsStopped()
+		{
+			Audio.Capture.AudioSessionManager.Create("ann", null, 8000, 1, new EmptyAgileLogger());
+			try
+			{
+				AudioCapture2.AudioConstants engine = Audio.Capture.AudioSessionManager.Instance().Session();
+				Audio.Caching.AudioCacheEngine mixer = engine.GetAudioMixer();
+				engine.OutputAudio = true;
+				int[] loud = new int[2];
+				int phase = 0;
+				engine.AddEncodedAudioReadyHandler(package => mixer.QueuePage("bob", package));
+				engine.AddAudioPacketReadyHandler(frame =>
+				{
+					short peak = 0;
+					for (int i = 0; i + 1 < frame.Length; i += 2)
+					{
+						peak = Math.Max(peak, Math.Abs(BitConverter.ToInt16(frame, i)));
+					}
+					if (peak > 100)
+					{
+						Interlocked.Increment(ref loud[phase]);
+					}
+				});
+				mixer.Subscribe("bob", MediaCommand.ChannelState.Play);
+				Audio.Capture.AudioSessionManager.Instance().SetRunning(true);
+				Thread.Sleep(1500);
+				Assert.True(loud[0] > 10, "loud frames played: " + loud[0]);
+				Assert.True(mixer.GetLevel("bob") > 0);
+
+				mixer.Subscribe("bob", MediaCommand.ChannelState.Stop);
+				mixer.Flush("bob");
+				Thread.Sleep(300);
+				phase = 1;
+				Thread.Sleep(1000);
+				Assert.Equal(0, loud[1]);
+			}
+			finally
+			{
+				Audio.Capture.AudioSessionManager.Instance().Dispose();
+			}
+		}
 	}
 }
