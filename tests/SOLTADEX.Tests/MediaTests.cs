@@ -244,7 +244,9 @@ namespace SOLTADEX.Tests
 			AudioDeviceState state = PlatformLocator.Platform().GetAudioState();
 			Assert.True(state.IsMicrophoneValid() && state.IsSpeakerValid());
 			Thread.Sleep(300);
+			// Stopped as the audio engine stops it: the device, then the bridge, whose callbacks the next start binds again.
 			PlatformLocator.Platform().IsHardwareAccelerated();
+			AudioBridge.AudioStreamBridge.StopAudio();
 			int captured = sink.Captured;
 			Assert.InRange(captured, 8, 20);
 			Assert.Equal(0, sink.WrongLength);
