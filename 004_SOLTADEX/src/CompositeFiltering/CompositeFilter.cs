@@ -57,7 +57,7 @@ namespace CompositeFiltering
         /// <summary>
         ///  If any filter returned false, the result is false.
         /// </summary>
-        public bool CanPassOutbound(Message message)
+        public bool CanSend(Message message)
         {
             if (!enabled)
             {
@@ -66,7 +66,7 @@ namespace CompositeFiltering
             // Same short-circuit rule as inbound, applied to the outbound check.
             foreach (IMessageFilter e in children)
             {
-                bool f = e.CanPassOutbound(message);
+                bool f = e.CanSend(message);
                 if (!f)
                 {
                     return false;

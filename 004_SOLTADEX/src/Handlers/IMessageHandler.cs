@@ -1,5 +1,5 @@
 using SOLTADEX.Communication.Basic;
-using Channels2;
+using Messaging.Handlers;
 
 namespace Handlers
 {

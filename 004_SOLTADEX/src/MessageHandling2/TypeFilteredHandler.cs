@@ -20,6 +20,11 @@ namespace MessageHandling2
         private Direction direction;
 
         /// <summary>
+        /// Which types are handled: all of them, only the accepted list, or all but the rejected list.
+        /// </summary>
+        public enum Direction { All, Include, Exclude }
+
+        /// <summary>
         /// Called only for messages whose type IsHandled accepts; other messages are returned as
         /// they are.
         /// </summary>

@@ -1,5 +1,6 @@
 namespace MessageTransform
 {
+    using Message = SOLTADEX.Communication.Basic.Message;
 
     /// <summary>
     /// Converts messages to and from wire form; the two methods are expected to be used as a pair.

@@ -1,4 +1,3 @@
-using Interop2;
 using esbasic = ESBasic;
 using System.Runtime.InteropServices;
 

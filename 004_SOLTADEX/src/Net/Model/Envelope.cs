@@ -1,7 +1,25 @@
 using System.Net;
+using SOLTADEX.Communication.Basic;
 
 namespace Net.Model {
     partial class Envelope {
+        /// <summary>
+        /// A datagram that failed a check: the sender and the kind of failure, no payload.
+        /// </summary>
+        public Envelope(IPEndPoint endpoint, InvalidMessage kind) {
+            this.endpoint = endpoint;
+            this.kind = kind;
+        }
+
+        /// <summary>
+        /// A datagram that parsed: the sender and its message.
+        /// </summary>
+        public Envelope(IPEndPoint endpoint, Message payload) {
+            this.endpoint = endpoint;
+            this.payload = payload;
+            this.kind = InvalidMessage.None;
+        }
+
         IPEndPoint endpoint;
         public IPEndPoint GetEndpoint() {
             return endpoint;
