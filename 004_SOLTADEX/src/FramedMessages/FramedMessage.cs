@@ -17,6 +17,13 @@ namespace FramedMessages
 
         private DataBuffer body;
 
+        public FramedMessage(ulong messageId, DataBuffer body, rcEgQin8C1UEV3kYROa.IPacketOptions kind)
+        {
+            this.messageId = messageId;
+            this.body = body;
+            this.kind = kind;
+        }
+
         public int GetSize() => body.Length + HeaderSize;
 
         public ulong GetMessageId() => messageId;

@@ -9,9 +9,18 @@ internal partial class Packet
     /// One token for every packet in this process, placed in each header.
     /// </summary>
     private static byte headerToken;
-    private Wmn8mWnaroNiVYE2KJI.PacketHeader header;
+    private Protocol.Headers.PacketHeader header;
     private Messages.IPayload body;
-    public Wmn8mWnaroNiVYE2KJI.PacketHeader Header
+
+    /// <summary>
+    /// A header and the payload it announces.
+    /// </summary>
+    public Packet(Protocol.Headers.PacketHeader header, Messages.IPayload body)
+    {
+        this.header = header;
+        this.body = body;
+    }
+    public Protocol.Headers.PacketHeader Header
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         get
@@ -33,7 +42,7 @@ internal partial class Packet
     {
         // The first four bytes are left for the header, so the header must fit in four bytes.
         byte[] array = new byte[4 + body.GetSize()];
-        header.wb94GaAQW63(array);
+        header.WriteTo(array);
         // Writing at offset 4 must match the four bytes reserved above.
         body.WriteTo(array, 4);
         return array;
@@ -45,7 +54,7 @@ internal partial class Packet
         FramedMessages.FramedMessage framedMessage = new FramedMessages.FramedMessage(sessionID, dataBuff, encType);
         // Type 2. The length field is a ushort, so a body above 65535 bytes wraps; 65536 is stored
         // as 0.
-        Wmn8mWnaroNiVYE2KJI.PacketHeader packetHeader = new Wmn8mWnaroNiVYE2KJI.PacketHeader(2, headerToken, (ushort)framedMessage.GetSize());
+        Protocol.Headers.PacketHeader packetHeader = new Protocol.Headers.PacketHeader(2, headerToken, (ushort)framedMessage.GetSize());
         return new Packet(packetHeader, framedMessage);
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -55,7 +64,7 @@ internal partial class Packet
         // IPv4.
         KeyValueMessages.KeyValueRecord keyValueRecord = new KeyValueMessages.KeyValueRecord(serverDescription, serverEP.Address.ToString(), serverEP.Port);
         // Type 0.
-        Wmn8mWnaroNiVYE2KJI.PacketHeader packetHeader = new Wmn8mWnaroNiVYE2KJI.PacketHeader(0, headerToken, (ushort)keyValueRecord.GetSize());
+        Protocol.Headers.PacketHeader packetHeader = new Protocol.Headers.PacketHeader(0, headerToken, (ushort)keyValueRecord.GetSize());
         return new Packet(packetHeader, keyValueRecord);
     }
 
@@ -64,7 +73,7 @@ internal partial class Packet
     {
         TextMessages.TextPayload textPayload = new TextMessages.TextPayload(clientDescription);
         // Type 1.
-        Wmn8mWnaroNiVYE2KJI.PacketHeader packetHeader = new Wmn8mWnaroNiVYE2KJI.PacketHeader(1, headerToken, (ushort)textPayload.GetSize());
+        Protocol.Headers.PacketHeader packetHeader = new Protocol.Headers.PacketHeader(1, headerToken, (ushort)textPayload.GetSize());
         return new Packet(packetHeader, textPayload);
     }
 
@@ -73,16 +82,16 @@ internal partial class Packet
     {
         IdListMessages.IdListPacket idListPacket = new IdListMessages.IdListPacket(enterpriseID, logonID, vistorIDs);
         // Type 4. Longer ID lists grow the body and must stay within the ushort length.
-        Wmn8mWnaroNiVYE2KJI.PacketHeader packetHeader = new Wmn8mWnaroNiVYE2KJI.PacketHeader(4, headerToken, (ushort)idListPacket.GetSize());
+        Protocol.Headers.PacketHeader packetHeader = new Protocol.Headers.PacketHeader(4, headerToken, (ushort)idListPacket.GetSize());
         return new Packet(packetHeader, idListPacket);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static Packet Empty()
     {
-        py0o40nVgNQJnUBl719.EmptyPayload emptyPayload = new py0o40nVgNQJnUBl719.EmptyPayload();
+        Transport.Streams.EmptyPayload emptyPayload = new Transport.Streams.EmptyPayload();
         // Type 5.
-        Wmn8mWnaroNiVYE2KJI.PacketHeader packetHeader = new Wmn8mWnaroNiVYE2KJI.PacketHeader(5, headerToken, (ushort)emptyPayload.GetSize());
+        Protocol.Headers.PacketHeader packetHeader = new Protocol.Headers.PacketHeader(5, headerToken, (ushort)emptyPayload.GetSize());
         return new Packet(packetHeader, emptyPayload);
     }
 
@@ -91,7 +100,7 @@ internal partial class Packet
     {
         TimestampPayloads.TimestampPayload timestampPayload = new TimestampPayloads.TimestampPayload();
         // Type 6; the body is always eight bytes.
-        Wmn8mWnaroNiVYE2KJI.PacketHeader packetHeader = new Wmn8mWnaroNiVYE2KJI.PacketHeader(6, headerToken, (ushort)timestampPayload.GetSize());
+        Protocol.Headers.PacketHeader packetHeader = new Protocol.Headers.PacketHeader(6, headerToken, (ushort)timestampPayload.GetSize());
         return new Packet(packetHeader, timestampPayload);
     }
 
@@ -100,7 +109,7 @@ internal partial class Packet
     {
         RawBytePayloads.RawBytePayload rawBytePayload = new RawBytePayloads.RawBytePayload(detailLen);
         // Type 7; the length in the header equals detailLen.
-        Wmn8mWnaroNiVYE2KJI.PacketHeader packetHeader = new Wmn8mWnaroNiVYE2KJI.PacketHeader(7, headerToken, (ushort)rawBytePayload.GetSize());
+        Protocol.Headers.PacketHeader packetHeader = new Protocol.Headers.PacketHeader(7, headerToken, (ushort)rawBytePayload.GetSize());
         return new Packet(packetHeader, rawBytePayload);
     }
 
