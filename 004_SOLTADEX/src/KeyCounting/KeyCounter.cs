@@ -7,6 +7,11 @@ internal class KeyCounter {
 private ESBasic.ObjectManagement.Managers.SafeDictionary<string, int> keyCounts;
 private string currentKey;
 private List<string> keys;
+public KeyCounter (string currentKey) {
+this.currentKey=currentKey;
+this.keyCounts=new ESBasic.ObjectManagement.Managers.SafeDictionary<string, int>();
+this.keys=new List<string>();
+}
 [MethodImpl(MethodImplOptions.NoInlining)]
 [SpecialName]
 public System.Collections.Generic.List<string> Keys ()  {

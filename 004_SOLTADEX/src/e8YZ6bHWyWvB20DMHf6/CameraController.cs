@@ -11,25 +11,25 @@ namespace e8YZ6bHWyWvB20DMHf6
     /// 内部类,不向外公开
     /// </summary>
     class CameraController : Video.RateControl.FrameRateController, 
-                             UiWMKBRoyZxf5yWHpqT.DeviceController, 
+                             DeviceFramework.IMultimediaDeviceSession, 
                              IDisposable
     {
         #region Private Fields
         /// <summary>
-        /// Written as qfHaGqUcuK() &gt; 0 in StartCaptureIfNeeded and RemoveGuest, and read on the
+        /// Written as GetCurrentKeyIndex() &gt; 0 in StartCaptureIfNeeded and RemoveGuest, and read on the
         /// capture path in CheckAndFireVideoCaptured, so it is volatile to keep that read current.
         /// </summary>
         private volatile bool m_hasGuests;
         private string m_ownerID;
-        private qIHv79RrSMiRg6SSl7b.ThOHWcRveOpL9UZdt03 m_guestManager;
+        private KeyCounting.KeyCounter m_guestManager;
         private Conferencing.Client.MeetingClient m_commImpProxy;
-        private tD3wccHCGbS4QKAyWjH.kaf5MsHoRrcy4KWPHYW m_cameraAndScreenImp;
+        private VideoCapture.Encoding.VideoCaptureEncoder m_cameraAndScreenImp;
         private ESBasic.Loggers.IAgileLogger m_log;
         private int m_cameraIndex;
         private int m_defaultQuality;
         private SOLTADEX.Passive.Core.IVideoCapturerFactory m_videoCapturerFactory;
         private SOLTADEX.Passive.Core.IVideoCodecFactory m_videoCodecFactory;
-        private VideoCapture.ResizingVideoCapturer m_videoCaptureWrap;
+        private VideoCapture4.ScalingVideoCapturer m_videoCaptureWrap;
         private volatile int m_heartbeatCount;
         private volatile bool m_keyFrameRequested;
         private short m_frameIndex;
@@ -48,6 +48,40 @@ namespace e8YZ6bHWyWvB20DMHf6
         private bool m_isRealCamera;
         private object m_captureLocker = new object();
         #endregion Private Fields
+
+        public CameraController(string ownerID, Conferencing.Client.MeetingClient meetingClient, int cameraIndex, Size videoSize, int frameRate, int encodeQuality, SOLTADEX.Passive.Core.IVideoCapturerFactory videoCapturerFactory, SOLTADEX.Passive.Core.IVideoCodecFactory videoCodecFactory, ESBasic.Loggers.IAgileLogger logger)
+        {
+            this.m_ownerID = ownerID;
+            this.m_commImpProxy = meetingClient;
+            this.m_cameraIndex = cameraIndex;
+            this.m_defaultQuality = encodeQuality;
+            this.m_videoCapturerFactory = videoCapturerFactory;
+            this.m_videoCodecFactory = videoCodecFactory;
+            this.m_log = logger;
+            this.m_needVideo = true;
+            this.m_guestManager = new KeyCounting.KeyCounter(ownerID);
+            this.TargetFrameRate = frameRate;
+            this.CurrentFrameRate = frameRate;
+
+            // The same choice as SwitchCamera: the factory's capturer when it gives one, else the
+            // camera device itself.
+            if (videoCapturerFactory != null)
+            {
+                this.Capturer = videoCapturerFactory.CreateVideoCapturer(cameraIndex);
+            }
+            if (this.Capturer == null)
+            {
+                this.Capturer = new VideoCapture2.VideoCapturer(videoSize, frameRate, cameraIndex, logger);
+                this.m_isRealCamera = true;
+            }
+
+            this.m_cameraAndScreenImp = new VideoCapture.Encoding.VideoCaptureEncoder(!this.Capturer.SupportOutputYuv420p, logger, this.Capturer, new VideoCapture.Encoding.FrameDiscardPolicy(this.MultimediaDeviceType), videoCodecFactory, encodeQuality, frameRate);
+            this.m_cameraAndScreenImp.VideoCaptured += new ESBasic.CbGeneric<VideoCapture.Encoding.VideoCaptureEncoder, byte[], bool, DateTime>(this.CheckAndFireVideoCaptured);
+            this.m_cameraAndScreenImp.VideoError += new ESBasic.CbGeneric<VideoCapture.Encoding.VideoCaptureEncoder, Exception>(this.CheckAndFireDeviceErrorOccurred);
+            this.m_cameraAndScreenImp.VideoSizeChanged += new ESBasic.CbGeneric<VideoCapture.Encoding.VideoCaptureEncoder, Size>(this.CheckAndFireVideoSizeRevisedChanged);
+            this.m_cameraAndScreenImp.FrameDiscarded += new ESBasic.CbGeneric<int, int>(this.CheckAndFireCurFpsChanged);
+            this.m_commImpProxy.AddHeartbeatHandler(new ESBasic.CbGeneric(this.OnHeartbeat));
+        }
 
         #region Public Events
         public event ESBasic.CbGeneric<SOLTADEX.MultimediaDeviceType, int, string> DeviceErrorOccurred;
@@ -90,11 +124,11 @@ namespace e8YZ6bHWyWvB20DMHf6
             }
 
             this.m_keyFrameRequested = false;
-            this.m_cameraAndScreenImp.NVsGP8KpxU1();
+            this.m_cameraAndScreenImp.RequestKeyFrame();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void CheckAndFireVideoSizeRevisedChanged(tD3wccHCGbS4QKAyWjH.kaf5MsHoRrcy4KWPHYW deviceAndSender, Size videoSizeRevised)
+        private void CheckAndFireVideoSizeRevisedChanged(VideoCapture.Encoding.VideoCaptureEncoder deviceAndSender, Size videoSizeRevised)
         {
             if (this.VideoSizeRevisedChanged != null)
             {
@@ -102,10 +136,10 @@ namespace e8YZ6bHWyWvB20DMHf6
             }
 
             SOLTADEX.Passive.Video.CameraInfoContract infoContract = new SOLTADEX.Passive.Video.CameraInfoContract(videoSizeRevised, m_needVideo);
-            bool includeOwner = this.m_guestManager.yCka7xpZCR();
+            bool includeOwner = this.m_guestManager.ContainsCurrentKey();
             // With the resizing wrapper and UseOriginImage4Myself, the owner gets original frames
             // through SendOriginImageToOwner, so it is left out of this size broadcast.
-            if (this.m_videoCaptureWrap != null && SOLTADEX.Passive.AdvancedOptions.V22ME1iMef().UseOriginImage4Myself)
+            if (this.m_videoCaptureWrap != null && SOLTADEX.Passive.AdvancedOptions.GetInstance().UseOriginImage4Myself)
             {
                 includeOwner = false;
             }
@@ -124,14 +158,14 @@ namespace e8YZ6bHWyWvB20DMHf6
         public void InformGuestsVideoSizeRevised()
         {
             // Unlike CheckAndFireVideoSizeRevisedChanged, this raises no event and passes
-            // yCka7xpZCR() even when the owner takes original images.
+            // ContainsCurrentKey() even when the owner takes original images.
             SOLTADEX.Passive.Video.CameraInfoContract infoContract = new SOLTADEX.Passive.Video.CameraInfoContract(this.m_cameraAndScreenImp.VideoSizeRevised, m_needVideo);
             this.m_commImpProxy.BroadcastNotify(
                 this.m_thisIsDeviceCommunicationID,
                 this.MultimediaDeviceType,
                 0,//0表示VideoSizeRevisd状态
                 PropertySerialization.Serializer.GetInstance().Serialize<SOLTADEX.Passive.Video.CameraInfoContract>(infoContract),
-                this.m_guestManager.yCka7xpZCR());
+                this.m_guestManager.ContainsCurrentKey());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -144,7 +178,7 @@ namespace e8YZ6bHWyWvB20DMHf6
                 this.MultimediaDeviceType,
                 2,
                 BitConverter.GetBytes(camIndex),
-                this.m_guestManager.yCka7xpZCR());
+                this.m_guestManager.ContainsCurrentKey());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -160,16 +194,16 @@ namespace e8YZ6bHWyWvB20DMHf6
         /// 把原始图像发给自己(设备拥有者)。
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void SendOriginImageToOwner(tD3wccHCGbS4QKAyWjH.kaf5MsHoRrcy4KWPHYW deviceAndSender, byte[] bytes)
+        private void SendOriginImageToOwner(VideoCapture.Encoding.VideoCaptureEncoder deviceAndSender, byte[] bytes)
         {
-            // Original frames reach the owner only when output is on, yCka7xpZCR() is true and
+            // Original frames reach the owner only when output is on, ContainsCurrentKey() is true and
             // UseOriginImage4Myself is set. They go with frame index 0 and quality 0.
-            if (!(this.m_needVideo && this.m_guestManager.yCka7xpZCR()))
+            if (!(this.m_needVideo && this.m_guestManager.ContainsCurrentKey()))
             {
                 return;
             }
 
-            if (!SOLTADEX.Passive.AdvancedOptions.V22ME1iMef().UseOriginImage4Myself)
+            if (!SOLTADEX.Passive.AdvancedOptions.GetInstance().UseOriginImage4Myself)
             {
                 return;
             }
@@ -185,7 +219,7 @@ namespace e8YZ6bHWyWvB20DMHf6
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void CheckAndFireDeviceErrorOccurred(tD3wccHCGbS4QKAyWjH.kaf5MsHoRrcy4KWPHYW deviceAndSender, Exception ex)
+        private void CheckAndFireDeviceErrorOccurred(VideoCapture.Encoding.VideoCaptureEncoder deviceAndSender, Exception ex)
         {
             if (this.DeviceErrorOccurred != null)
             {
@@ -197,16 +231,16 @@ namespace e8YZ6bHWyWvB20DMHf6
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void CheckAndFireVideoCaptured(tD3wccHCGbS4QKAyWjH.kaf5MsHoRrcy4KWPHYW deviceAndSender, byte[] bytes, bool isKeyFrame, DateTime dt)
+        private void CheckAndFireVideoCaptured(VideoCapture.Encoding.VideoCaptureEncoder deviceAndSender, byte[] bytes, bool isKeyFrame, DateTime dt)
         {
-            if (bytes == null || this.m_guestManager.rQba5utq61() == 0 || !this.m_needVideo)
+            if (bytes == null || this.m_guestManager.KeyCount() == 0 || !this.m_needVideo)
             {
                 return;
             }
 
             // No encoded frame is needed here. Returning before the index update means skipped
             // frames do not advance m_frameIndex.
-            if (this.m_guestManager.qfHaGqUcuK() == 0 && SOLTADEX.Passive.AdvancedOptions.V22ME1iMef().UseOriginImage4Myself)
+            if (this.m_guestManager.GetCurrentKeyIndex() == 0 && SOLTADEX.Passive.AdvancedOptions.GetInstance().UseOriginImage4Myself)
             {//只有自己在看,且自己看原始图像
                 return;
             }
@@ -225,32 +259,32 @@ namespace e8YZ6bHWyWvB20DMHf6
             byte[] frame = bytes;
             // The owner gets the encoded frame only when it is not taking original images, so it
             // never receives both.
-            if (this.m_guestManager.yCka7xpZCR() && !SOLTADEX.Passive.AdvancedOptions.V22ME1iMef().UseOriginImage4Myself)
+            if (this.m_guestManager.ContainsCurrentKey() && !SOLTADEX.Passive.AdvancedOptions.GetInstance().UseOriginImage4Myself)
             {
-                this.m_commImpProxy.SendVideoFrameAt(this.MultimediaDeviceType, this.m_ownerID, this.m_frameIndex, (byte)this.m_cameraAndScreenImp.wwTGPFgn5xZ(), frame, dt);
+                this.m_commImpProxy.SendVideoFrameAt(this.MultimediaDeviceType, this.m_ownerID, this.m_frameIndex, (byte)this.m_cameraAndScreenImp.GetQuantCoef(), frame, dt);
             }
 
-            if (this.m_guestManager.qfHaGqUcuK() == 0)
+            if (this.m_guestManager.GetCurrentKeyIndex() == 0)
             {
                 return;
             }
 
             // With exactly one guest the frame goes point-to-point with its timestamp. With two or
             // more it is broadcast on the channel without dt.
-            if (this.m_guestManager.qfHaGqUcuK() == 1)
+            if (this.m_guestManager.GetCurrentKeyIndex() == 1)
             {
                 // m_hasGuests is refreshed in StartCaptureIfNeeded, which AddGuest reaches through
                 // Task.Run, so frames captured just after a join can be skipped until that task
                 // runs.
                 if (this.m_hasGuests)
                 {
-                    string guestID = this.m_guestManager.mrAavkjP68();
-                    this.m_commImpProxy.SendVideoFrameAt(this.MultimediaDeviceType, guestID, this.m_frameIndex, (byte)this.m_cameraAndScreenImp.wwTGPFgn5xZ(), frame, dt);
+                    string guestID = this.m_guestManager.GetNextKey();
+                    this.m_commImpProxy.SendVideoFrameAt(this.MultimediaDeviceType, guestID, this.m_frameIndex, (byte)this.m_cameraAndScreenImp.GetQuantCoef(), frame, dt);
                 }
                 return;
             }
 
-            this.m_commImpProxy.BroadcastVideoFrame(this.MultimediaDeviceType, this.m_thisIsDeviceCommunicationID, this.m_frameIndex, (byte)this.m_cameraAndScreenImp.wwTGPFgn5xZ(), frame);
+            this.m_commImpProxy.BroadcastVideoFrame(this.MultimediaDeviceType, this.m_thisIsDeviceCommunicationID, this.m_frameIndex, (byte)this.m_cameraAndScreenImp.GetQuantCoef(), frame);
         }
 
         /// <summary>
@@ -260,9 +294,9 @@ namespace e8YZ6bHWyWvB20DMHf6
         {
             get
             {
-                // Cheap checks come first. Any rQba5utq61() count, active capture, a cached result
+                // Cheap checks come first. Any KeyCount() count, active capture, a cached result
                 // or a capturer factory answers false with no device probe.
-                if (this.m_guestManager.rQba5utq61() != 0 || this.m_cameraAndScreenImp.IsCapturing || this.m_cameraStateChecked)
+                if (this.m_guestManager.KeyCount() != 0 || this.m_cameraAndScreenImp.IsCapturing || this.m_cameraStateChecked)
                 {
                     return false;
                 }
@@ -279,7 +313,7 @@ namespace e8YZ6bHWyWvB20DMHf6
                 {
                     // This is checked again under the lock because a guest may have been added
                     // since the first check.
-                    if (this.m_guestManager.rQba5utq61() != 0)
+                    if (this.m_guestManager.KeyCount() != 0)
                     {
                         return false;
                     }
@@ -287,7 +321,7 @@ namespace e8YZ6bHWyWvB20DMHf6
                     SOLTADEX.Passive.DeviceState state = SOLTADEX.Tools.Camera.GetCameraState(this.m_cameraIndex);
                     // A not-in-use result is cached unless CheckCameraStateEveryTime is set. An
                     // in-use result is never cached, so the next read probes again.
-                    if (!SOLTADEX.Passive.AdvancedOptions.V22ME1iMef().CheckCameraStateEveryTime && state != SOLTADEX.Passive.DeviceState.InUsing)
+                    if (!SOLTADEX.Passive.AdvancedOptions.GetInstance().CheckCameraStateEveryTime && state != SOLTADEX.Passive.DeviceState.InUsing)
                     {
                         this.m_cameraStateChecked = true;
                     }
@@ -312,7 +346,7 @@ namespace e8YZ6bHWyWvB20DMHf6
             }
 
             // While AutoAdjustCameraOutputSize is on, size requests are ignored.
-            if (SOLTADEX.Passive.AdvancedOptions.V22ME1iMef().AutoAdjustCameraOutputSize)
+            if (SOLTADEX.Passive.AdvancedOptions.GetInstance().AutoAdjustCameraOutputSize)
             {
                 return;
             }
@@ -322,7 +356,7 @@ namespace e8YZ6bHWyWvB20DMHf6
             // This throws NotSupportedException for a size the real camera lacks, before the
             // capturer is changed. The frame rate it returns is not used here.
             this.CheckCameraSupport(this.m_cameraIndex, videoSize);
-            this.m_cameraAndScreenImp.vQbGPRufSmZ().ChangeVideoSize(videoSize);
+            this.m_cameraAndScreenImp.GetCapturer().ChangeVideoSize(videoSize);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -374,7 +408,7 @@ namespace e8YZ6bHWyWvB20DMHf6
                 capturer = new VideoCapture2.VideoCapturer(this.Capturer.VideoSizeRevised, this.TargetFrameRate, newCameraIndex, this.m_log);
             }
 
-            capturer.OutputRGBA = this.m_guestManager.yCka7xpZCR() && SOLTADEX.Passive.AdvancedOptions.V22ME1iMef().UseOriginImage4Myself;
+            capturer.OutputRGBA = this.m_guestManager.ContainsCurrentKey() && SOLTADEX.Passive.AdvancedOptions.GetInstance().UseOriginImage4Myself;
             if (this.m_videoCaptureWrap != null)
             {
                 if (capturer.VideoSizeRevised != this.Capturer.VideoSizeRevised)
@@ -388,12 +422,12 @@ namespace e8YZ6bHWyWvB20DMHf6
                 // capturer.
                 capturer.VideoCaptured += new ESBasic.CbGeneric<byte[], bool>(this.OnOriginVideoCaptured);
                 this.Capturer = capturer;
-                this.m_videoCaptureWrap.SetInnerCapturer(capturer);
+                this.m_videoCaptureWrap.ReplaceCapturer(capturer);
             }
             else
             {
                 this.Capturer = capturer;
-                this.m_cameraAndScreenImp.anbGPn8ZVpR(capturer);
+                this.m_cameraAndScreenImp.SetCapturer(capturer);
             }
 
             if (capturing)
@@ -411,12 +445,25 @@ namespace e8YZ6bHWyWvB20DMHf6
         #region Public Methods
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void RegisterDevice()
+        public void Open()
         {
             // This must run before any notify, broadcast or guest add, since they all use this ID.
-            this.m_thisIsDeviceCommunicationID = JlA3MIRcdmORwgAt5s4.SessionLookup.yAgaWCRYTs(this.m_ownerID, this.MultimediaDeviceType);
+            this.m_thisIsDeviceCommunicationID = DeviceUtilities.SessionLookup.FormatDeviceMessage(this.m_ownerID, this.MultimediaDeviceType);
             this.m_commImpProxy.GetBroadcastChannel().CreateGroup(this.m_thisIsDeviceCommunicationID);
             this.m_commImpProxy.GetBroadcastChannel().JoinGroup(this.m_thisIsDeviceCommunicationID);
+        }
+
+        /// <summary>
+        /// True once Open has registered the device's broadcast group.
+        /// </summary>
+        public bool IsOpened()
+        {
+            return this.m_thisIsDeviceCommunicationID != null;
+        }
+
+        public bool IsStreaming()
+        {
+            return this.m_cameraAndScreenImp.IsCapturing;
         }
 
         public SOLTADEX.MultimediaDeviceType MultimediaDeviceType
@@ -441,26 +488,26 @@ namespace e8YZ6bHWyWvB20DMHf6
                 }
 
                 this.m_needVideo = value;
-                // Guests are told only when rQba5utq61() is above zero.
-                if (this.m_guestManager.rQba5utq61() > 0)
+                // Guests are told only when KeyCount() is above zero.
+                if (this.m_guestManager.KeyCount() > 0)
                 {
-                    this.m_commImpProxy.BroadcastNotify(this.m_thisIsDeviceCommunicationID, this.MultimediaDeviceType, 1, BitConverter.GetBytes(this.m_needVideo), this.m_guestManager.yCka7xpZCR());
+                    this.m_commImpProxy.BroadcastNotify(this.m_thisIsDeviceCommunicationID, this.MultimediaDeviceType, 1, BitConverter.GetBytes(this.m_needVideo), this.m_guestManager.ContainsCurrentKey());
                 }
 
                 if (this.m_needVideo)
                 {
-                    VideoCapture.ResizingVideoCapturer videoCaptureWrap = this.m_videoCaptureWrap;
+                    VideoCapture4.ScalingVideoCapturer videoCaptureWrap = this.m_videoCaptureWrap;
                     if (videoCaptureWrap != null)
                     {
-                        videoCaptureWrap.MarkChangeTime();
+                        videoCaptureWrap.RefreshTimestamp();
                     }
                     this.StartCaptureIfNeeded();
                 }
                 else
                 {
-                    // Turning output off makes the same N0JGPwUTEG6 call as removing the last
+                    // Turning output off makes the same BeginStop call as removing the last
                     // guest.
-                    this.m_cameraAndScreenImp.N0JGPwUTEG6();
+                    this.m_cameraAndScreenImp.BeginStop();
                 }
             }
         }
@@ -477,11 +524,11 @@ namespace e8YZ6bHWyWvB20DMHf6
         {
             get
             {
-                return this.m_cameraAndScreenImp.wwTGPFgn5xZ();
+                return this.m_cameraAndScreenImp.GetQuantCoef();
             }
             set
             {
-                this.m_cameraAndScreenImp.U1VGPf6cSA1(value);
+                this.m_cameraAndScreenImp.SetQuantCoef(value);
             }
         }
 
@@ -494,13 +541,13 @@ namespace e8YZ6bHWyWvB20DMHf6
         [MethodImpl(MethodImplOptions.NoInlining)]
         public List<string> GetGuests()
         {
-            return this.m_guestManager.vKuaPvGVll();
+            return this.m_guestManager.Keys();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsOwnerViewing()
         {
-            return this.m_guestManager.yCka7xpZCR();
+            return this.m_guestManager.ContainsCurrentKey();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -511,20 +558,20 @@ namespace e8YZ6bHWyWvB20DMHf6
             Monitor.Enter(o = this.m_bugfixGuestsLocker, ref flag);
             try
             {
-                this.m_guestManager.gX5ax931oi(guestID);
+                this.m_guestManager.Increment(guestID);
 
-                VideoCapture.ResizingVideoCapturer videoCaptureWrap = this.m_videoCaptureWrap;
+                VideoCapture4.ScalingVideoCapturer videoCaptureWrap = this.m_videoCaptureWrap;
                 if (videoCaptureWrap != null)
                 {
-                    videoCaptureWrap.MarkChangeTime();
+                    videoCaptureWrap.RefreshTimestamp();
                 }
 
-                // This passes false only when qfHaGqUcuK() is zero and the owner takes original
+                // This passes false only when GetCurrentKeyIndex() is zero and the owner takes original
                 // images, the same case in which CheckAndFireVideoCaptured sends nothing.
-                this.m_cameraAndScreenImp.TCSGPEiAxHr(this.m_guestManager.qfHaGqUcuK() > 0 || !SOLTADEX.Passive.AdvancedOptions.V22ME1iMef().UseOriginImage4Myself);
+                this.m_cameraAndScreenImp.SetEnabled(this.m_guestManager.GetCurrentKeyIndex() > 0 || !SOLTADEX.Passive.AdvancedOptions.GetInstance().UseOriginImage4Myself);
 
                 //设置一下OutputRGBA
-                this.m_cameraAndScreenImp.vQbGPRufSmZ().OutputRGBA = this.m_guestManager.yCka7xpZCR() && SOLTADEX.Passive.AdvancedOptions.V22ME1iMef().UseOriginImage4Myself;
+                this.m_cameraAndScreenImp.GetCapturer().OutputRGBA = this.m_guestManager.ContainsCurrentKey() && SOLTADEX.Passive.AdvancedOptions.GetInstance().UseOriginImage4Myself;
                 // The channel call and the capture start run on the thread pool, outside
                 // m_bugfixGuestsLocker.
                 Task.Run(() => this.OnGuestAdded(guestID));
@@ -562,13 +609,13 @@ namespace e8YZ6bHWyWvB20DMHf6
             {
                 try
                 {
-                    this.m_hasGuests = this.m_guestManager.qfHaGqUcuK() > 0;
-                    if (!this.m_cameraAndScreenImp.IsCapturing && this.m_guestManager.rQba5utq61() > 0 && this.m_needVideo)
+                    this.m_hasGuests = this.m_guestManager.GetCurrentKeyIndex() > 0;
+                    if (!this.m_cameraAndScreenImp.IsCapturing && this.m_guestManager.KeyCount() > 0 && this.m_needVideo)
                     {
                         // The default quality is applied on every start and replaces any value a
                         // guest set through EncodeQuality.
-                        this.m_cameraAndScreenImp.U1VGPf6cSA1(this.m_defaultQuality);
-                        this.m_cameraAndScreenImp.kwHGh0V75Fr();
+                        this.m_cameraAndScreenImp.SetQuantCoef(this.m_defaultQuality);
+                        this.m_cameraAndScreenImp.Start();
                     }
                 }
                 catch (Exception ex)
@@ -588,21 +635,21 @@ namespace e8YZ6bHWyWvB20DMHf6
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool ContainsGuest(string guestID)
+        public bool HasGuest(string guestID)
         {
-            return this.m_guestManager.U13a8W1M4q(guestID);
+            return this.m_guestManager.ContainsKey(guestID);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void RemoveGuest(string guestID)
         {
             this.RemovePending(guestID);
-            this.m_guestManager.lUQaTCtdEW(guestID);
-            this.m_cameraAndScreenImp.TCSGPEiAxHr(this.m_guestManager.qfHaGqUcuK() > 0 || !SOLTADEX.Passive.AdvancedOptions.V22ME1iMef().UseOriginImage4Myself);
-            this.m_cameraAndScreenImp.vQbGPRufSmZ().OutputRGBA = this.m_guestManager.yCka7xpZCR() && SOLTADEX.Passive.AdvancedOptions.V22ME1iMef().UseOriginImage4Myself;
+            this.m_guestManager.Decrement(guestID);
+            this.m_cameraAndScreenImp.SetEnabled(this.m_guestManager.GetCurrentKeyIndex() > 0 || !SOLTADEX.Passive.AdvancedOptions.GetInstance().UseOriginImage4Myself);
+            this.m_cameraAndScreenImp.GetCapturer().OutputRGBA = this.m_guestManager.ContainsCurrentKey() && SOLTADEX.Passive.AdvancedOptions.GetInstance().UseOriginImage4Myself;
             if (this.m_videoCaptureWrap != null)
             {
-                this.m_videoCaptureWrap.efiv2AfeRe(guestID);
+                this.m_videoCaptureWrap.UnregisterSize(guestID);
             }
 
             if (guestID != this.m_ownerID)
@@ -610,22 +657,22 @@ namespace e8YZ6bHWyWvB20DMHf6
                 this.m_commImpProxy.GetBroadcastChannel().RemoveMember(this.m_thisIsDeviceCommunicationID, guestID);
             }
 
-            // When rQba5utq61() reaches zero, capture stops and the frame rate returns to
+            // When KeyCount() reaches zero, capture stops and the frame rate returns to
             // TargetFrameRate.
-            if (this.m_guestManager.rQba5utq61() == 0)
+            if (this.m_guestManager.KeyCount() == 0)
             {
-                this.m_cameraAndScreenImp.N0JGPwUTEG6();
+                this.m_cameraAndScreenImp.BeginStop();
                 this.Capturer.ChangeFrameRate(this.TargetFrameRate);
             }
 
-            this.m_hasGuests = this.m_guestManager.qfHaGqUcuK() > 0;
+            this.m_hasGuests = this.m_guestManager.GetCurrentKeyIndex() > 0;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void HandleGuestMessage(string guestID, int messageType, byte[] data)
+        public void HandleData(string guestID, int messageType, byte[] data)
         {
-            // Messages from IDs that U13a8W1M4q rejects are ignored.
-            if (!this.m_guestManager.U13a8W1M4q(guestID))
+            // Messages from IDs that ContainsKey rejects are ignored.
+            if (!this.m_guestManager.ContainsKey(guestID))
             {
                 return;
             }
@@ -667,7 +714,7 @@ namespace e8YZ6bHWyWvB20DMHf6
                         }
 
                         // The owner's view size is not registered when it takes original images.
-                        if (SOLTADEX.Passive.AdvancedOptions.V22ME1iMef().UseOriginImage4Myself && guestID == this.m_ownerID)
+                        if (SOLTADEX.Passive.AdvancedOptions.GetInstance().UseOriginImage4Myself && guestID == this.m_ownerID)
                         {
                             return;
                         }
@@ -679,7 +726,7 @@ namespace e8YZ6bHWyWvB20DMHf6
                 case 6:
                     {
                         // Unlike RequestKeyFrame, this issues the key frame at once.
-                        this.m_cameraAndScreenImp.NVsGP8KpxU1();
+                        this.m_cameraAndScreenImp.RequestKeyFrame();
                         return;
                     }
                 case 16:
@@ -691,7 +738,7 @@ namespace e8YZ6bHWyWvB20DMHf6
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public byte[] HandleGuestQuery(string guestID, int queryType, byte[] data)
+        public byte[] ReceiveData(string guestID, int queryType, byte[] data)
         {
             if (queryType == 0)
             {
@@ -702,11 +749,11 @@ namespace e8YZ6bHWyWvB20DMHf6
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void ClearGuests()
+        public void Close()
         {
             this.ResetPending();
-            this.m_guestManager.o9daipRNSE();
-            this.m_cameraAndScreenImp.N0JGPwUTEG6();
+            this.m_guestManager.Clear();
+            this.m_cameraAndScreenImp.BeginStop();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -726,12 +773,12 @@ namespace e8YZ6bHWyWvB20DMHf6
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public SOLTADEX.Contracts.ConnectResponseContract GetConnectResponse(string guestID)
+        public SOLTADEX.Contracts.ConnectResponseContract RequestConnection(string guestID)
         {
             Size videoSize = this.m_cameraAndScreenImp.VideoSizeRevised;
             // An owner taking original images is told the source size rather than the revised
             // size.
-            if (guestID == this.m_ownerID && SOLTADEX.Passive.AdvancedOptions.V22ME1iMef().UseOriginImage4Myself && this.m_videoCaptureWrap != null)
+            if (guestID == this.m_ownerID && SOLTADEX.Passive.AdvancedOptions.GetInstance().UseOriginImage4Myself && this.m_videoCaptureWrap != null)
             {
                 videoSize = this.m_videoCaptureWrap.GetSourceSize();
             }

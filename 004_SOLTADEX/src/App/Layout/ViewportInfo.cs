@@ -11,6 +11,12 @@ namespace App.Layout
 
 		private Size size;
 
+		public ViewportInfo(int current, int total)
+		{
+			this.current = current;
+			this.total = total;
+		}
+
 		public int GetCurrent()
 		{
 			return this.current;

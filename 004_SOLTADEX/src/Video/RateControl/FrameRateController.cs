@@ -20,6 +20,11 @@ namespace Video.RateControl
 
         private SortedArray<string> pendingPeers;
 
+        protected FrameRateController()
+        {
+            this.pendingPeers = new SortedArray<string>();
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void AdjustFrameRate(string remoteIP)
         {
@@ -39,10 +44,10 @@ namespace Video.RateControl
             // and stays at 10.
             this.CurrentFrameRate -= 5;
 
-            bool bCondition2 = this.CurrentFrameRate < AdvancedOptions.V22ME1iMef().MinFpsWhenDecodeSlowFeedback;
+            bool bCondition2 = this.CurrentFrameRate < AdvancedOptions.GetInstance().MinFpsWhenDecodeSlowFeedback;
             if (bCondition2 == true)
             {
-                this.CurrentFrameRate = AdvancedOptions.V22ME1iMef().MinFpsWhenDecodeSlowFeedback;
+                this.CurrentFrameRate = AdvancedOptions.GetInstance().MinFpsWhenDecodeSlowFeedback;
             }
 
             // With no capturer, the rate is still tracked but not applied.

@@ -20,7 +20,7 @@ namespace VideoCapture.Encoding
     /// Throttles capturer frames to the frame interval and either encodes them or passes through
     /// data the capturer already encoded. Results are raised through VideoCaptured.
     /// </summary>
-    internal class VideoCaptureEncoder : CaptureSource, IDisposable
+    internal class VideoCaptureEncoder : IDisposable
     {
         private bool useCapturedFrames;
         private IAgileLogger logger;
@@ -36,10 +36,10 @@ namespace VideoCapture.Encoding
         private int frameRate;
         private int frameInterval;
         private object locker = new object();
-        private CbGeneric<CaptureSource, byte[]> yuv420pHandler = delegate { };
-        public event CbGeneric<CaptureSource, byte[], bool, DateTime> VideoCaptured; 
-        public event CbGeneric<CaptureSource, Exception> VideoError = delegate { };
-        public event CbGeneric<CaptureSource, Size> VideoSizeChanged = delegate { };
+        private CbGeneric<VideoCaptureEncoder, byte[]> yuv420pHandler = delegate { };
+        public event CbGeneric<VideoCaptureEncoder, byte[], bool, DateTime> VideoCaptured; 
+        public event CbGeneric<VideoCaptureEncoder, Exception> VideoError = delegate { };
+        public event CbGeneric<VideoCaptureEncoder, Size> VideoSizeChanged = delegate { };
 
 
         private IVideoCapturer videoCapturer;
@@ -59,31 +59,49 @@ namespace VideoCapture.Encoding
         private byte[] pendingRawFrame;
         private volatile bool keyFrameRequested;
 
-        public void AddYuv420pHandler(CbGeneric<CaptureSource, byte[]> handler)
+        public VideoCaptureEncoder(bool useCapturedFrames, IAgileLogger logger, IVideoCapturer videoCapturer, CaptureContext captureContext, IVideoCodecFactory videoCodecFactory, int quantCoef, int frameRate)
+        {
+            this.useCapturedFrames = useCapturedFrames;
+            this.logger = logger;
+            this.captureContext = captureContext;
+            this.videoCodecFactory = videoCodecFactory;
+            this.quantCoef = quantCoef;
+            this.frameRate = frameRate;
+            this.frameInterval = 1000 / frameRate;
+            this.videoCapturer = videoCapturer;
+            this.videoCapturer.VideoCaptured += new CbGeneric<byte[], bool>(this.OnVideoCaptured);
+            this.videoCapturer.Yuv420pCaptured += new CbGeneric<byte[]>(this.OnYuv420pCaptured);
+            this.videoCapturer.VideoError += new CbGeneric<Exception>(this.OnCapturerError);
+            this.videoCapturer.VideoSizeChanged += new CbGeneric<Size>(this.OnVideoSizeChanged);
+            new Thread(this.EncodeLoop) { IsBackground = true }.Start();
+            new Thread(this.NotifyLoop) { IsBackground = true }.Start();
+        }
+
+        public void AddYuv420pHandler(CbGeneric<VideoCaptureEncoder, byte[]> handler)
         {
             // Lock-free add. Delegates are immutable, so a combined one is built and swapped in
             // only if the field still holds the value read. Otherwise the loop retries, and a
             // concurrent add or remove is never lost.
-            CbGeneric<CaptureSource, byte[]> current = this.yuv420pHandler;
-            CbGeneric<CaptureSource, byte[]> previous;
+            CbGeneric<VideoCaptureEncoder, byte[]> current = this.yuv420pHandler;
+            CbGeneric<VideoCaptureEncoder, byte[]> previous;
             do
             {
                 previous = current;
-                CbGeneric<CaptureSource, byte[]> combined = (CbGeneric<CaptureSource, byte[]>)Delegate.Combine(previous, handler);
+                CbGeneric<VideoCaptureEncoder, byte[]> combined = (CbGeneric<VideoCaptureEncoder, byte[]>)Delegate.Combine(previous, handler);
                 current = Interlocked.CompareExchange(ref this.yuv420pHandler, combined, previous);
             }
             while (!object.ReferenceEquals(current, previous));
         }
-        public void RemoveYuv420pHandler(CbGeneric<CaptureSource, byte[]> handler)
+        public void RemoveYuv420pHandler(CbGeneric<VideoCaptureEncoder, byte[]> handler)
         {
             // Same compare-and-swap loop as AddYuv420pHandler. Removing a handler that was never
             // added leaves the delegate unchanged.
-            CbGeneric<CaptureSource, byte[]> current = this.yuv420pHandler;
-            CbGeneric<CaptureSource, byte[]> previous;
+            CbGeneric<VideoCaptureEncoder, byte[]> current = this.yuv420pHandler;
+            CbGeneric<VideoCaptureEncoder, byte[]> previous;
             do
             {
                 previous = current;
-                CbGeneric<CaptureSource, byte[]> remaining = (CbGeneric<CaptureSource, byte[]>)Delegate.Remove(previous, handler);
+                CbGeneric<VideoCaptureEncoder, byte[]> remaining = (CbGeneric<VideoCaptureEncoder, byte[]>)Delegate.Remove(previous, handler);
                 current = Interlocked.CompareExchange(ref this.yuv420pHandler, remaining, previous);
             }
             while (!object.ReferenceEquals(current, previous));
