@@ -7,7 +7,7 @@ using System.Drawing;
 namespace RemoteDesktopHost
 {
     using Video.RateControl;
-    using UiWMKBRoyZxf5yWHpqT;
+    using DeviceFramework;
     using ESBasic;
     using ESBasic.Loggers;
     using SOLTADEX.Passive.Core;
@@ -16,15 +16,11 @@ namespace RemoteDesktopHost
     using Conferencing.Client;
     using X11Native;
     using ScreenCapture2;
-    using Capture;
     using InputSimulation2;
     using PropertySerialization;
     using DeviceUtilities;
-    using tD3wccHCGbS4QKAyWjH;
-    using ncDrMQaaxdo0bp4YYqA;
-    using eGgKmFaVQx7MnTK8Auo;
  
-    class DesktopController: FrameRateController, DeviceController, IDisposable
+    class DesktopController: FrameRateController, IMultimediaDeviceSession, IDisposable
     {
         private MeetingClient meetingClient;
         private string ownerId;
@@ -50,12 +46,12 @@ namespace RemoteDesktopHost
         private string channelId;
         private object captureLocker;
 
-        public bool IsCaptureEnabled()
+        public bool IsOpened()
         {
             return this.captureEnabled;
         }
 
-        public bool IsSuspended()
+        public bool IsStreaming()
         {
             // This device never reports itself as suspended.
             return false;
@@ -82,7 +78,7 @@ namespace RemoteDesktopHost
                     return;
                 }
 
-                this.encoder.N0JGPwUTEG6();
+                this.encoder.BeginStop();
             }
         }
 
@@ -152,10 +148,10 @@ namespace RemoteDesktopHost
             this.Capturer = new ScreenVideoCapturer(frameRate, captureMode, desktopBounds, preLoadScreenCaptureTime, logger);
             // The first argument is true only when the capturer cannot output YUV420p itself.
             this.encoder = new VideoCaptureEncoder(!this.Capturer.SupportOutputYuv420p, logger, this.Capturer, captor, this.videoCodecFactory, encodeQuality, frameRate);
-            this.encoder.VideoCaptured += new CbGeneric<CaptureSource, byte[], bool, System.DateTime>(this.OnVideoCaptured);
-            this.encoder.AddYuv420pHandler(new ESBasic.CbGeneric<CaptureSource, byte[]>(this.OnYuv420pCaptured));
-            this.encoder.VideoError += new CbGeneric<CaptureSource, System.Exception>(this.OnVideoError);
-            this.encoder.VideoSizeChanged += new CbGeneric<CaptureSource, System.Drawing.Size>(this.OnVideoSizeChanged);
+            this.encoder.VideoCaptured += new CbGeneric<VideoCaptureEncoder, byte[], bool, System.DateTime>(this.OnVideoCaptured);
+            this.encoder.AddYuv420pHandler(new ESBasic.CbGeneric<VideoCaptureEncoder, byte[]>(this.OnYuv420pCaptured));
+            this.encoder.VideoError += new CbGeneric<VideoCaptureEncoder, System.Exception>(this.OnVideoError);
+            this.encoder.VideoSizeChanged += new CbGeneric<VideoCaptureEncoder, System.Drawing.Size>(this.OnVideoSizeChanged);
 
 
             this.meetingClient.AddHeartbeatHandler(new CbGeneric(this.OnHeartbeat));
@@ -166,7 +162,7 @@ namespace RemoteDesktopHost
         /// Sends the unencoded image only to the owner, and only when the owner is watching and
         /// UseOriginImage4Myself is set. Frame index and coefficient are sent as 0.
         /// </summary>
-        private void OnYuv420pCaptured(CaptureSource sender, byte[] imageData)
+        private void OnYuv420pCaptured(VideoCaptureEncoder sender, byte[] imageData)
         {
             if (!this.guestCounter.ContainsCurrentKey())
                 return;
@@ -180,21 +176,21 @@ namespace RemoteDesktopHost
             this.meetingClient.SendVideoFrame(MultimediaDeviceType, this.ownerId, 0, 0, frameBytes);
         }
 
-        private void OnVideoSizeChanged(CaptureSource sender, System.Drawing.Size size)
+        private void OnVideoSizeChanged(VideoCaptureEncoder sender, System.Drawing.Size size)
         {
-            // Notification type 0 carries the same DesktopInfoContract that GetDesktopInfo returns
+            // Notification type 0 carries the same DesktopInfoContract that ReceiveData returns
             // for type 0.
             SOLTADEX.Passive.RemoteDesktop.DesktopInfoContract desktopInfoContract = new SOLTADEX.Passive.RemoteDesktop.DesktopInfoContract(size, this.outputDesktop, this.allowControl, SOLTADEX.Passive.Video.MachineType.DotNET);
             this.meetingClient.BroadcastNotify(this.channelId, MultimediaDeviceType, 0, Serializer.GetInstance().Serialize<SOLTADEX.Passive.RemoteDesktop.DesktopInfoContract>(desktopInfoContract), this.guestCounter.ContainsCurrentKey());
             
         }
 
-        private void OnVideoError(CaptureSource sender, System.Exception ex)
+        private void OnVideoError(VideoCaptureEncoder sender, System.Exception ex)
         {
             this.logger.Log(ex, SOLTADEX.Language.Strings.CaptureDesktopError, ErrorLevel.Normal);
         }
 
-        private void OnVideoCaptured(CaptureSource sender, byte[] key, bool isKeyFrame, System.DateTime timeStamp)
+        private void OnVideoCaptured(VideoCaptureEncoder sender, byte[] key, bool isKeyFrame, System.DateTime timeStamp)
         {
             if (key == null || this.guestCounter.KeyCount() == 0)
                 return;
@@ -264,7 +260,7 @@ namespace RemoteDesktopHost
         /// This must run before any broadcast, because channelId stays null until then. The id is
         /// derived from the owner id and the device type.
         /// </summary>
-        public void JoinChannel()
+        public void Open()
         {
             this.channelId = SessionLookup.FormatDeviceMessage(this.ownerId, MultimediaDeviceType);
             this.meetingClient.GetBroadcastChannel().CreateGroup(this.channelId);
@@ -278,7 +274,7 @@ namespace RemoteDesktopHost
 
 
 
-        public void BeginSession(String guestIP)
+        public void AddGuest(String guestIP)
         {
             this.guestCounter.Increment(guestIP);
             // The encoder stays enabled when the index is above 0 or when the owner needs encoded
@@ -321,7 +317,7 @@ namespace RemoteDesktopHost
             return this.guestCounter.ContainsKey(guestIP);
         }
 
-        public void SwitchGuest(String guestIP)
+        public void RemoveGuest(String guestIP)
         {
             this.RemovePending(guestIP);
             this.guestCounter.Decrement(guestIP);
@@ -345,7 +341,7 @@ namespace RemoteDesktopHost
 
 
 
-        public void HandleInformation(String guestIP, int type, byte[] bytes)
+        public void HandleData(String guestIP, int type, byte[] bytes)
         {
             // Messages from guests that have not joined are ignored.
             if (!this.guestCounter.ContainsKey(guestIP))
@@ -446,7 +442,7 @@ namespace RemoteDesktopHost
             {
                 int screenIndex = BitConverter.ToInt32(bytes, 0);
                 // Indexes outside 0 up to GetStubValue are ignored. The same value reaches guests
-                // as the Tag in CreateConnectResponse.
+                // as the Tag in RequestConnection.
                 if (screenIndex >= 0 && screenIndex < X11Interop.GetStubValue())
                 {
                     this.ApplyRegion(screenIndex, null, 1f);
@@ -454,7 +450,7 @@ namespace RemoteDesktopHost
             }
         }
 
-        public byte[] GetDesktopInfo(string guestIP, int type, byte[] bytes)
+        public byte[] ReceiveData(string guestIP, int type, byte[] bytes)
         {
             // Only type 0 is answered. Every other type yields null.
             if (type == 0)
@@ -470,18 +466,18 @@ namespace RemoteDesktopHost
             // The heartbeat handler is detached first so that OnHeartbeat cannot request a key
             // frame from an encoder that is being disposed.
             this.meetingClient.RemoveHeartbeatHandler(new CbGeneric(this.OnHeartbeat));
-            this.encoder.N0JGPwUTEG6();
+            this.encoder.BeginStop();
             this.encoder.Dispose();
         }
 
-        public void Shutdown()
+        public void Close()
         {
             this.ResetPending();
-            this.guestCounter.o9daipRNSE();
-            this.encoder.N0JGPwUTEG6();
+            this.guestCounter.Clear();
+            this.encoder.BeginStop();
         }
 
-        public SOLTADEX.Contracts.ConnectResponseContract CreateConnectResponse(string guestIP)
+        public SOLTADEX.Contracts.ConnectResponseContract RequestConnection(string guestIP)
         {
             // The response reports the current video size and output/control flags, so a new guest
             // starts in the same state that others were notified of.

@@ -11,12 +11,9 @@ using static SOLTADEX.GlobalUtil;
 using ESBasic;
 using ESBasic.Loggers;
 using Monitoring;
-using ScreenCapture;
 using ScreenCapture3;
-using N9iw9UHVLyuhnrgEnta;
 using Conversion;
 using App.Multimedia;
-using eGgKmFaVQx7MnTK8Auo;
 
 namespace ScreenCapture2
 {
@@ -29,7 +26,7 @@ namespace ScreenCapture2
         private bool outputOriginDesktopSize;
         private bool needResize;                //where need resize after capturing
         private Size desktopSize; //cache the desktop size
-        private ICaptureSource captureSource;
+        private PacketWriting.IPacketWriter captureSource;
         private volatile bool isStopped = true;//the thread status
         private IAgileLogger logger;
         private Rectangle? customRegion;      //will be used when captureFullScreen==false; the region to capture(it should be in the screen bounds)
@@ -71,15 +68,15 @@ namespace ScreenCapture2
         private Size videoSize;//video size (rounded to 8x)
         private float scale = 1;//scale
         private Size? scaledVideoSize;//after scaling
-        private CaptureSource scaleRegion = null;//zoom region when scalling
-        private CaptureSource[] scaleRegions = new CaptureSource[] {
-            new CaptureSource(1,1),
-            new CaptureSource(3,4),
-            new CaptureSource(2,3),
-            new CaptureSource(1,2),
-            new CaptureSource(1,3),
-            new CaptureSource(1,4),
-            new CaptureSource(1,8)
+        private App.Layout.ViewportInfo scaleRegion = null;//zoom region when scalling
+        private App.Layout.ViewportInfo[] scaleRegions = new App.Layout.ViewportInfo[] {
+            new App.Layout.ViewportInfo(1,1),
+            new App.Layout.ViewportInfo(3,4),
+            new App.Layout.ViewportInfo(2,3),
+            new App.Layout.ViewportInfo(1,2),
+            new App.Layout.ViewportInfo(1,3),
+            new App.Layout.ViewportInfo(1,4),
+            new App.Layout.ViewportInfo(1,8)
         };
         private long captureDuration = 0;//the capture duration
 
@@ -176,10 +173,10 @@ namespace ScreenCapture2
             else
             {
                 this.scaleRegion = this.GetScaleRegion(this.scale);
-                // For example, 1920x1080 with Index()=1 and M8ynadQrYs()=2 gives 960x540, which
+                // For example, 1920x1080 with GetCurrent()=1 and GetTotal()=2 gives 960x540, which
                 // rounds down to 960x536.
-                this.scaledVideoSize = new Size(this.videoSize.Width * this.scaleRegion.Index() / this.scaleRegion.M8ynadQrYs(),
-                    this.videoSize.Height * this.scaleRegion.Index() / this.scaleRegion.M8ynadQrYs());
+                this.scaledVideoSize = new Size(this.videoSize.Width * this.scaleRegion.GetCurrent() / this.scaleRegion.GetTotal(),
+                    this.videoSize.Height * this.scaleRegion.GetCurrent() / this.scaleRegion.GetTotal());
                 this.scaledVideoSize = this.MakeVideoSize(this.scaledVideoSize.Value);//make it be 8x
             }
 
@@ -187,12 +184,12 @@ namespace ScreenCapture2
             this.VideoSizeChanged?.Invoke(this.videoSize);
         }
 
-        private CaptureSource GetScaleRegion(float scale)
+        private App.Layout.ViewportInfo GetScaleRegion(float scale)
         {
             // Starts at 1, so the first entry is never chosen. The first later entry whose
-            // Progress() does not exceed scale wins, else the last.
+            // GetProgress() does not exceed scale wins, else the last.
             for (int i = 1; i < this.scaleRegions.Length; i++)
-                if (scale >= this.scaleRegions[i].Progress())
+                if (scale >= this.scaleRegions[i].GetProgress())
                     return this.scaleRegions[i];
 
             return this.scaleRegions[this.scaleRegions.Length - 1];
@@ -259,7 +256,8 @@ namespace ScreenCapture2
             }
             else
             {
-                this.captureSource = new ScreenGrabber(this.captureRegion);
+                // The other systems' screen grabber is declared nowhere in the tree.
+                throw new PlatformNotSupportedException();
             }
             
             // Reset before starting the task, so StopVideo waits for this run's own signal.
@@ -305,7 +303,7 @@ namespace ScreenCapture2
 
                     try
                     {
-                        this.captureSource.CaptureFrame(rgbaOrigin);
+                        this.captureSource.WritePacket(rgbaOrigin);
 
                         byte[] finalImage = rgbaOrigin;
 
@@ -318,7 +316,7 @@ namespace ScreenCapture2
 
                         if (this.scaledVideoSize != null)//need further scale the image in time to reduce the memory using
                         {
-                            this.CopyScalledImgBits(finalImage, this.videoSize.Width, this.videoSize.Height, this.scaleRegion.Index(), this.scaleRegion.M8ynadQrYs(),
+                            this.CopyScalledImgBits(finalImage, this.videoSize.Width, this.videoSize.Height, this.scaleRegion.GetCurrent(), this.scaleRegion.GetTotal(),
                                 this.scaledVideoSize.Value.Width, this.scaledVideoSize.Value.Height, rgbaScalled);
                             finalImage = rgbaScalled;
                         }

@@ -10,7 +10,7 @@ using X11Native;
 
 namespace ScreenCapture3
 {
-    internal partial class FrameGrabber : ICaptureSource, IDisposable
+    internal partial class FrameGrabber : PacketWriting.IPacketWriter, IDisposable
     {
         private IMultimediaManager _filter;
 
@@ -20,7 +20,28 @@ namespace ScreenCapture3
         private IntPtr _display;
         private IntPtr _image;
 
-        public void CaptureFrame(byte[] source)
+        /// <summary>
+        /// Grabs the region of the given X screen through its own display connection; the buffer
+        /// handed to WritePacket takes width * height * 4 bytes.
+        /// </summary>
+        public FrameGrabber(int screenIndex, Rectangle region)
+        {
+            _region = region;
+            _length = region.Width * region.Height * 4;
+            _display = X11Interop.XOpenDisplay(null);
+            _config = X11Interop.XRootWindow(_display, screenIndex);
+        }
+
+        public void Dispose()
+        {
+            if (_display != IntPtr.Zero)
+            {
+                X11Interop.XCloseDisplay(_display);
+                _display = IntPtr.Zero;
+            }
+        }
+
+        public void WritePacket(byte[] source)
         {
             // Delegates to CopyFrameData, so the same buffer size and failure rules apply.
             CopyFrameData(source);

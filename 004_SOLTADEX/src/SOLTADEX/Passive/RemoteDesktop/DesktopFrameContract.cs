@@ -61,5 +61,11 @@ namespace SOLTADEX.Passive.RemoteDesktop
             mousePosition = default(Point);
             frameData = null;
         }
+
+        public DesktopFrameContract(Point mousePosition, byte[] frameData)
+        {
+            this.mousePosition = mousePosition;
+            this.frameData = frameData;
+        }
     }
 }

@@ -10,6 +10,18 @@ namespace SOLTADEX.Passive.RemoteDesktop
     /// </summary>
     public class DesktopInfoContract
     {
+        public DesktopInfoContract()
+        {
+        }
+
+        public DesktopInfoContract(Size srceenSize, bool output, bool allowControl, MachineType machineType)
+        {
+            this.srceenSize = srceenSize;
+            this.output = output;
+            this.allowControl = allowControl;
+            this.zMachineType = machineType;
+        }
+
         Size srceenSize;
         /// <summary>
         ///  桌面区域大小
