@@ -200,7 +200,6 @@ namespace VideoCapture.Encoding
             {
                 this.videoEncoder.Dispose();
                 this.videoEncoder = this.CreateEncoder(size);
-                this.videoEncoder.FrameEncoded += new CbGeneric<EncodedResult>(this.OnFrameEncoded);
             }
             this.VideoSizeChanged(this, size);
         }
@@ -303,6 +302,9 @@ namespace VideoCapture.Encoding
                     {
                         this.keyFrameRequested = false;
                     }
+                    // Every encoder returns its frame (IVideoEncoder) and also raises it through
+                    // FrameEncoded; the returned one is raised here, with the capture time, and the
+                    // event is not taken, so no frame goes out twice.
                     if (this.VideoCaptured != null && encodedResult != null)
                     {
                         this.VideoCaptured(this, encodedResult.Data, encodedResult.IsIFrame, captureTime);
@@ -367,15 +369,7 @@ namespace VideoCapture.Encoding
                 this.pendingEncodeFrame = null;
                 this.pendingRawFrame = null;
                 this.videoEncoder = this.CreateEncoder(this.videoCapturer.VideoSizeRevised);
-                this.videoEncoder.FrameEncoded += new CbGeneric<EncodedResult>(this.OnFrameEncoded);
                 this.videoCapturer.StartVideo();
-            }
-        }
-        private void OnFrameEncoded(EncodedResult result)
-        {
-            if (this.VideoCaptured != null)
-            {
-                this.VideoCaptured(this, result.Data, result.IsIFrame, DateTime.Now);
             }
         }
         public void Stop()
