@@ -80,6 +80,7 @@ namespace e8YZ6bHWyWvB20DMHf6
             this.m_cameraAndScreenImp.VideoError += new ESBasic.CbGeneric<VideoCapture.Encoding.VideoCaptureEncoder, Exception>(this.CheckAndFireDeviceErrorOccurred);
             this.m_cameraAndScreenImp.VideoSizeChanged += new ESBasic.CbGeneric<VideoCapture.Encoding.VideoCaptureEncoder, Size>(this.CheckAndFireVideoSizeRevisedChanged);
             this.m_cameraAndScreenImp.FrameDiscarded += new ESBasic.CbGeneric<int, int>(this.CheckAndFireCurFpsChanged);
+            this.m_cameraAndScreenImp.AddYuv420pHandler(new ESBasic.CbGeneric<VideoCapture.Encoding.VideoCaptureEncoder, byte[]>(this.SendOriginImageToOwner));
             this.m_commImpProxy.AddHeartbeatHandler(new ESBasic.CbGeneric(this.OnHeartbeat));
         }
 
