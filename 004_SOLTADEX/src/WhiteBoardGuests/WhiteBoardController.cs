@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace WhiteBoardGuests
 {
-	internal class WhiteBoardController : DeviceController, IDisposable
+	internal class WhiteBoardController : DeviceFramework.IMultimediaDeviceSession, IDisposable
     {
         private SortedArray<string, DateTime> guestJoinTimes;         //string：发言者连接ID,DateTime:发言者被加入的时间。
         /// <summary>
@@ -16,6 +16,13 @@ namespace WhiteBoardGuests
         private IAgileLogger logger;
         private bool isWhiteBoardSwitchedOn = false;
 
+        public WhiteBoardController(IAgileLogger logger)
+        {
+            this.guestJoinTimes = new SortedArray<string, DateTime>();
+            this.guestIDList = new List<String>();
+            this.logger = logger;
+        }
+
         public SOLTADEX.MultimediaDeviceType MultimediaDeviceType
         {
             get { return SOLTADEX.MultimediaDeviceType.WhiteBoard; }
@@ -24,20 +31,20 @@ namespace WhiteBoardGuests
 
         #region 实现接口
 
-        public bool IsActive()
+        public bool IsOpened()
         {
             return this.isWhiteBoardSwitchedOn;
         }
         /// <summary>
-        /// Always false, even while the whiteboard is switched on; IsActive reports that state.
+        /// Always false, even while the whiteboard is switched on; IsOpened reports that state.
         /// </summary>
-        public bool IsEnabled()
+        public bool IsStreaming()
         {
             return false;
         }
 
 		/// <summary>
-		/// Returns the stored list object itself. ClearGuests empties this same object, while
+		/// Returns the stored list object itself. Close empties this same object, while
 		/// AddGuest and RemoveGuest replace it with a new one.
 		/// </summary>
 		public List<String> GetGuests()
@@ -62,7 +69,7 @@ namespace WhiteBoardGuests
             this.guestIDList = this.guestJoinTimes.GetAllKeyList();
         }
 
-        public void SendDataToHost(string ownerConnID, int methodIndex, byte[] data)
+        public void HandleData(string ownerConnID, int methodIndex, byte[] data)
 		{
 		}
 
@@ -72,17 +79,17 @@ namespace WhiteBoardGuests
             return null;
         }
 
-        public void Flush()
+        public void Open()
         {
         }
 
-        public void ClearGuests()
+        public void Close()
         {
             this.guestJoinTimes.Clear();
             this.guestIDList.Clear();
         }
 
-        public SOLTADEX.Contracts.ConnectResponseContract CreateConnectResponse(string operatorName)
+        public SOLTADEX.Contracts.ConnectResponseContract RequestConnection(string operatorName)
         {
             // Always answers with success and the DotNET machine type; operatorName is not used.
             return new SOLTADEX.Contracts.ConnectResponseContract { Result = SOLTADEX.Passive.ConnectResult.Succeed, MachineType = SOLTADEX.Passive.Video.MachineType.DotNET };
