@@ -21,6 +21,11 @@ using SOLTADEX.Passive.WhiteBoard;
 using Audio.Capture;
 using InformationHandling;
 using AudioCapture2;
+using DeviceFramework;
+using Devices.Audio;
+using e8YZ6bHWyWvB20DMHf6;
+using RemoteDesktopHost;
+using WhiteBoardGuests;
 
 namespace App.Multimedia
 {
@@ -94,7 +99,13 @@ namespace App.Multimedia
         public bool OutputAudio
         {
             get { return this.outputAudio; }
-            set { this.outputAudio = value; if (this.audioEngine != null) this.audioEngine.OutputAudio = value; }
+            set
+            {
+                this.outputAudio = value;
+                // The microphone's owner also tells its guests; before it starts, the engine keeps the value.
+                if (this.microphoneSession != null) this.microphoneSession.OutputAudio = value;
+                else if (this.audioEngine != null) this.audioEngine.OutputAudio = value;
+            }
         }
 
         public int VolumeAmplifyFactor
@@ -133,19 +144,62 @@ namespace App.Multimedia
         public IVideoCapturerFactory VideoCapturerFactory { get; set; }
         public IVideoCodecFactory VideoCodecFactory { get; set; }
         public int CameraDeviceIndex { get; set; }
-        public Size CameraVideoSize { get; set; }
         public int MaxCameraFrameRate { get; set; }
-        public int CameraEncodeQuality { get; set; }
         public bool AutoAdjustCameraEncodeQuality { get; set; }
-        public bool OutputVideo { get; set; }
         public event CbGeneric<int, int> CameraIndexChanged;
         public int MaxDesktopFrameRate { get; set; }
-        public bool OutputDesktop { get; set; }
-        public bool AllowControlDesktop { get; set; }
-        public int DesktopEncodeQuality { get; set; }
         public int DesktopIndex { get; set; }
         public Rectangle? DesktopRegion { get; set; }
         public float DesktopZoomCoef { get; set; }
+
+        // The device settings are kept here until Initialize starts the device owners, and handed to them after.
+        private Size cameraVideoSize;
+        private int cameraEncodeQuality;
+        private bool outputVideo;
+        private bool outputDesktop;
+        private bool allowControlDesktop;
+        private int desktopEncodeQuality;
+        private CameraController cameraController;
+        private MicrophoneSession microphoneSession;
+        private DesktopController desktopController;
+        private Dictionary<MultimediaDeviceType, IMultimediaDeviceSession> devices = new Dictionary<MultimediaDeviceType, IMultimediaDeviceSession>();
+
+        public Size CameraVideoSize
+        {
+            get { return this.cameraVideoSize; }
+            set { this.cameraVideoSize = value; if (this.cameraController != null) this.cameraController.ChangeVideoSize(value); }
+        }
+
+        public int CameraEncodeQuality
+        {
+            get { return this.cameraEncodeQuality; }
+            set { this.cameraEncodeQuality = value; if (this.cameraController != null) this.cameraController.SetDefaultEncodeQuality(value); }
+        }
+
+        public bool OutputVideo
+        {
+            get { return this.outputVideo; }
+            set { this.outputVideo = value; if (this.cameraController != null) this.cameraController.OutputVideo = value; }
+        }
+
+        public bool OutputDesktop
+        {
+            get { return this.outputDesktop; }
+            set { this.outputDesktop = value; if (this.desktopController != null) this.desktopController.OutputDesktop = value; }
+        }
+
+        public bool AllowControlDesktop
+        {
+            get { return this.allowControlDesktop; }
+            set { this.allowControlDesktop = value; if (this.desktopController != null) this.desktopController.SetAllowControl(value); }
+        }
+
+        public int DesktopEncodeQuality
+        {
+            get { return this.desktopEncodeQuality; }
+            set { this.desktopEncodeQuality = value; if (this.desktopController != null) this.desktopController.SetFrameRate(value); }
+        }
+
         public string CoursewaresRootPath { get; set; }
         public IImageConverterFactory ImageConverterFactory { get; set; }
         public ChannelMode ChannelMode { get; set; }
@@ -199,6 +253,7 @@ namespace App.Multimedia
             this.meetingClient.ConnectionRebuildSucceed += c => this.safeTrigger.Action<IPEndPoint>("ConnectionRebuildSucceed", this.ConnectionRebuildSucceed, c.GetConnectionInfo().IPEndPoint);
             this.chatGroupManager = new ChatGroupManager(this.meetingClient);
             this.StartAudioEngine(userID);
+            this.StartDevices(userID);
             this.ServerIPE = new AgileIPE(serverIP, serverPort);
             this.CurrentUserID = userID;
             this.Available = true;
@@ -288,62 +343,184 @@ namespace App.Multimedia
             this.chatGroupManager.CloseMemberUnit(userID, groupID, chatType);
         }
 
-        // ---- The owner side: this user's devices as other users ask for them. No device controller is
-        // started by the manager yet, so a device is not ready and has no guests.
+        /// <summary>
+        /// The owners of this user's camera, microphone and whiteboard, each opened (its viewers' broadcast group made
+        /// and joined) before any guest comes. The desktop's owner starts at its first viewer: it reads the screen.
+        /// </summary>
+        private void StartDevices(string userID)
+        {
+            this.cameraController = new CameraController(userID, this.meetingClient, this.CameraDeviceIndex, this.cameraVideoSize, this.MaxCameraFrameRate, this.cameraEncodeQuality, this.VideoCapturerFactory, this.VideoCodecFactory, this.logger);
+            this.cameraController.OutputVideo = this.outputVideo;
+            this.cameraController.DeviceErrorOccurred += this.OnDeviceErrorOccurred;
+            this.microphoneSession = new MicrophoneSession(userID, this.meetingClient, AudioSessionManager.Instance());
+            this.microphoneSession.DeviceErrorOccurred += this.OnDeviceErrorOccurred;
+            foreach (IMultimediaDeviceSession device in new IMultimediaDeviceSession[] { this.cameraController, this.microphoneSession, new WhiteBoardController(this.logger) })
+            {
+                device.Open();
+                this.devices[device.MultimediaDeviceType] = device;
+            }
+        }
+
+        private void OnDeviceErrorOccurred(MultimediaDeviceType deviceType, int deviceIndex, string error)
+        {
+            CbGeneric<MultimediaDeviceType, int, string> handler = this.DeviceErrorOccurred;
+            if (handler != null)
+            {
+                handler(deviceType, deviceIndex, error);
+            }
+        }
+
+        private IMultimediaDeviceSession GetDevice(MultimediaDeviceType deviceType)
+        {
+            lock (this.devices)
+            {
+                if (deviceType == MultimediaDeviceType.Desktop && this.desktopController == null && this.meetingClient != null)
+                {
+                    this.desktopController = new DesktopController(this.CurrentUserID, this.meetingClient, this.VideoCodecFactory, this.MaxDesktopFrameRate, this.desktopEncodeQuality, this.DesktopIndex, this.DesktopRegion, this.DesktopZoomCoef, this.logger);
+                    this.desktopController.OutputDesktop = this.outputDesktop;
+                    this.desktopController.SetAllowControl(this.allowControlDesktop);
+                    this.desktopController.Open();
+                    this.devices[MultimediaDeviceType.Desktop] = this.desktopController;
+                }
+                IMultimediaDeviceSession device;
+                return this.devices.TryGetValue(deviceType, out device) ? device : null;
+            }
+        }
+
+        // ---- The owner side: this user's devices as other users ask for them.
 
         public ConnectResponseContract HandleConnectRequest(string userID, MultimediaDeviceType deviceType)
         {
-            return new ConnectResponseContract(ConnectResult.OwnerNotInitialized);
+            IMultimediaDeviceSession device = this.GetDevice(deviceType);
+            if (device == null)
+            {
+                return new ConnectResponseContract(ConnectResult.OwnerNotInitialized);
+            }
+            ConnectResponseContract response = device.RequestConnection(userID);
+            if (response.Result == ConnectResult.Succeed)
+            {
+                device.AddGuest(userID);
+                this.safeTrigger.Action<string, MultimediaDeviceType>("DeviceConnected", this.DeviceConnected, userID, deviceType);
+            }
+            return response;
         }
 
         public void OnDisconnect(string userID, MultimediaDeviceType deviceType)
         {
+            IMultimediaDeviceSession device = this.GetDevice(deviceType);
+            if (device != null && device.HasGuest(userID))
+            {
+                device.RemoveGuest(userID);
+                this.safeTrigger.Action<string, MultimediaDeviceType>("DeviceDisconnected", this.DeviceDisconnected, userID, deviceType);
+            }
         }
 
         public void HandleDeviceCommand(string userID, MultimediaDeviceType deviceType, int commandType, byte[] command)
         {
+            IMultimediaDeviceSession device = this.GetDevice(deviceType);
+            if (device != null)
+            {
+                device.HandleData(userID, commandType, command);
+            }
         }
 
         public byte[] HandleDeviceQuery(string userID, MultimediaDeviceType deviceType, int queryType, byte[] query)
         {
-            return null;
+            IMultimediaDeviceSession device = this.GetDevice(deviceType);
+            return device == null ? null : device.ReceiveData(userID, queryType, query);
         }
 
         public void ForceIFrame(MultimediaDeviceType deviceType)
         {
+            if (deviceType == MultimediaDeviceType.Camera && this.cameraController != null)
+            {
+                this.cameraController.RequestKeyFrame();
+            }
+            if (deviceType == MultimediaDeviceType.Desktop && this.desktopController != null)
+            {
+                this.desktopController.RequestRefresh();
+            }
         }
 
+        /// <summary>
+        /// Switches the camera on a pool thread, tells the camera's guests, then raises CameraIndexChanged(old, new).
+        /// </summary>
         public void ChangeCameraDeviceAsyn(int deviceIndex)
         {
             int old = this.CameraDeviceIndex;
             this.CameraDeviceIndex = deviceIndex;
-            this.safeTrigger.Action<int, int>("CameraIndexChanged", this.CameraIndexChanged, old, deviceIndex);
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                if (this.cameraController != null)
+                {
+                    this.cameraController.SwitchCamera(deviceIndex);
+                    this.cameraController.InformGuestsUsStatus(deviceIndex);
+                }
+                this.safeTrigger.Action<int, int>("CameraIndexChanged", this.CameraIndexChanged, old, deviceIndex);
+            });
         }
 
         public void DisconnectGuest(string guestID, MultimediaDeviceType deviceType, bool notifyGuest)
         {
+            IMultimediaDeviceSession device = this.GetDevice(deviceType);
+            if (device == null || !device.HasGuest(guestID))
+            {
+                return;
+            }
+            device.RemoveGuest(guestID);
+            if (notifyGuest)
+            {
+                this.meetingClient.HandleDisconnectNotify(guestID, deviceType);
+            }
         }
 
         public void DisconnectGuest(bool notifyGuest)
         {
+            List<IMultimediaDeviceSession> all;
+            lock (this.devices)
+            {
+                all = new List<IMultimediaDeviceSession>(this.devices.Values);
+            }
+            foreach (IMultimediaDeviceSession device in all)
+            {
+                foreach (string guest in new List<string>(device.GetGuests()))
+                {
+                    this.DisconnectGuest(guest, device.MultimediaDeviceType, notifyGuest);
+                }
+            }
         }
 
         public List<string> GetGuests(MultimediaDeviceType deviceType)
         {
-            return new List<string>();
+            IMultimediaDeviceSession device = this.GetDevice(deviceType);
+            return device == null ? new List<string>() : device.GetGuests();
         }
 
         /// <summary>
-        /// The microphone works unless the audio engine saw it fail in the last ten seconds.
+        /// The microphone works unless the audio engine saw it fail in the last ten seconds; another device works
+        /// while its owner is open.
         /// </summary>
         public bool DeviceIsWorking(MultimediaDeviceType deviceType)
         {
-            return deviceType == MultimediaDeviceType.Microphone && this.audioEngine != null && this.audioEngine.IsDeviceFaultExpired();
+            if (deviceType == MultimediaDeviceType.Microphone)
+            {
+                return this.audioEngine != null && this.audioEngine.IsDeviceFaultExpired();
+            }
+            IMultimediaDeviceSession device = this.GetDevice(deviceType);
+            return device != null && device.IsOpened();
         }
 
         public void Dispose()
         {
             this.Working = false;
+            lock (this.devices)
+            {
+                foreach (IMultimediaDeviceSession device in this.devices.Values)
+                {
+                    device.Dispose();
+                }
+                this.devices.Clear();
+            }
             if (this.audioEngine != null)
             {
                 AudioSessionManager.Instance().Dispose();

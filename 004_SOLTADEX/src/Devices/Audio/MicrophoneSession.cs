@@ -11,7 +11,7 @@ using Conferencing.Client;
 
 namespace Devices.Audio
 {
-	class MicrophoneSession : DeviceController, IDisposable
+	class MicrophoneSession : DeviceFramework.IMultimediaDeviceSession, IDisposable
 	{
 
 		private  AudioSessionManager captureManager;
@@ -30,7 +30,7 @@ namespace Devices.Audio
 
 		/// <summary>
 		/// The local user's microphone: the engine's encoded packages go to the guests that
-		/// connect. JoinGroup must follow before guests are added.
+		/// connect. Open must follow before guests are added.
 		/// </summary>
 		public MicrophoneSession(string ownerId, MeetingClient meetingClient, AudioSessionManager captureManager)
 		{
@@ -47,12 +47,12 @@ namespace Devices.Audio
 			get { return SOLTADEX.MultimediaDeviceType.Microphone; }
 		}
 
-		public  bool IsRecordingBlocked()
+		public  bool IsStreaming()
 		{
 			return false;
 		}
 
-		public  bool IsClientConnected()
+		public  bool IsOpened()
 		{
 			return captureManager.Session().IsDeviceFaultExpired();
 		}
@@ -77,7 +77,7 @@ namespace Devices.Audio
 		/// <summary>
 		/// Must run before AddGuest or RemoveGuest, which use groupId for membership changes.
 		/// </summary>
-		public  void JoinGroup()
+		public  void Open()
 		{
 			groupId = DeviceUtilities.SessionLookup.FormatDeviceMessage(ownerId, MultimediaDeviceType);
 			meetingClient.GetBroadcastChannel().CreateGroup(groupId);
@@ -169,7 +169,7 @@ namespace Devices.Audio
 			meetingClient.GetBroadcastChannel().RemoveMember(groupId, guestID);
 		}
 
-		public  void ApplyNotify(string sender, int devceIndex, byte[] contract)
+		public  void HandleData(string sender, int devceIndex, byte[] contract)
 		{
 			// Index 0 is ignored, index 2 carries the output flag in its first byte, and other
 			// indices do nothing.
@@ -184,7 +184,7 @@ namespace Devices.Audio
 			}
 		}
 
-		public  byte[] BuildMicResponse(string sender, int deviceIndex, byte[] contract)
+		public  byte[] ReceiveData(string sender, int deviceIndex, byte[] contract)
 		{
 			// Only index 1 gets a reply; every other index returns null.
 			if (deviceIndex == 1)
@@ -199,7 +199,7 @@ namespace Devices.Audio
 		{
 		}
 
-		public  void ClearGuests()
+		public  void Close()
 		{
 			guestTable.Clear();
 			// Clears in place, so a list returned earlier by GetGuests empties too.
@@ -207,7 +207,7 @@ namespace Devices.Audio
 			captureManager.SetTargetLevel(0);
 		}
 
-		public  SOLTADEX.Contracts.ConnectResponseContract CreateConnectResponse(string clientID)
+		public  SOLTADEX.Contracts.ConnectResponseContract RequestConnection(string clientID)
 		{
 			SOLTADEX.Contracts.ConnectResponseContract result = new SOLTADEX.Contracts.ConnectResponseContract
 			{
