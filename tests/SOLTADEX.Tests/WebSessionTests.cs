@@ -81,6 +81,67 @@ namespace SOLTADEX.Tests
 			}
 		}
 
+		// The service as the factory creates it. Its Initialize stops at the session's licence check, so the test
+		// begins behind it: the session Initialize builds, accepted as above, and the service's next steps (its sender,
+		// its client session, its handler on the session's messages). A page's logon goes to the multimedia manager,
+		// which the server refuses (the client holds no product key), and the page gets the reason; a page message
+		// of type 1000 and up reaches JsMessageReceived.
+		[Fact]
+		public void APageLogsOnThroughTheServiceAndItsOwnMessagesReachTheCaller()
+		{
+			using (LoopbackEngine server = new LoopbackEngine(null, users =>
+			{
+				App.Authentication.UserVerifierAdapter authenticator = new App.Authentication.UserVerifierAdapter();
+				authenticator.Initialize(null, users, new EmptyAgileLogger());
+				return authenticator;
+			}, UserSessions2.ServerMode.ReplaceOld))
+			{
+				MultimediaBridge.SoltadexWebService service = (MultimediaBridge.SoltadexWebService)SOLTADEX.Passive.MultimediaManagerFactory.CreateSoltadexService4Web();
+				TextContractSession session = NewSession();
+				MessageSender sender = new MessageSender(session, service.Logger);
+				foreach (var field in new[] { Tuple.Create("tcpSession", (object)session), Tuple.Create("messageSender", (object)sender), Tuple.Create("clientSession", (object)new RemoteControl.ClientSession(sender, service.Logger, service)) })
+				{
+					typeof(MultimediaBridge.SoltadexWebService).GetField(field.Item1, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, field.Item2);
+				}
+				session.MessageReceived += (ESBasic.CbGeneric<IPEndPoint, byte[]>)typeof(MultimediaBridge.SoltadexWebService).GetMethod("OnMessageReceived", BindingFlags.NonPublic | BindingFlags.Instance).CreateDelegate(typeof(ESBasic.CbGeneric<IPEndPoint, byte[]>), service);
+				BlockingCollection<string> js = new BlockingCollection<string>();
+				service.JsMessageReceived += (type, message) => js.Add(type + " " + message);
+				TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+				listener.Start();
+				try
+				{
+					using (ClientWebSocket page = new ClientWebSocket())
+					using (CancellationTokenSource timeout = new CancellationTokenSource(20000))
+					{
+						var connecting = page.ConnectAsync(new Uri("ws://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/"), timeout.Token);
+						Accept(session, listener);
+						connecting.Wait();
+						// The logon sets the process's header ID length: 11 is the default, which every other connection uses.
+						string logon = Newtonsoft.Json.JsonConvert.SerializeObject(new LogonSOLTADEXContract { UserID = "ann", Password = "pw", ServerIP = "127.0.0.1", ServerPort = server.Port, MaxLengthOfUserID = 11 });
+						page.SendAsync(new ArraySegment<byte>(Text.Encoding.UTF8.GetBytes("1$" + logon + "\n")), WebSocketMessageType.Text, true, timeout.Token).Wait();
+						byte[] buffer = new byte[4096];
+						WebSocketReceiveResult result = page.ReceiveAsync(new ArraySegment<byte>(buffer), timeout.Token).Result;
+						string reply = Text.Encoding.UTF8.GetString(buffer, 0, result.Count);
+						Assert.StartsWith("2$", reply);
+						BaseResult refused = Newtonsoft.Json.JsonConvert.DeserializeObject<BaseResult>(reply.Substring(2).TrimEnd('\n'));
+						Assert.Equal(1, refused.ResultCode);
+						Assert.Equal(Resources.ResourceStringDecoder.DecodeResourceString(20094), refused.FailCause);
+						Assert.False(server.Users.IsUserOnLine("ann"));
+
+						page.SendAsync(new ArraySegment<byte>(Text.Encoding.UTF8.GetBytes("1000$hello\n")), WebSocketMessageType.Text, true, timeout.Token).Wait();
+						string message;
+						Assert.True(js.TryTake(out message, 5000));
+						Assert.Equal("1000 hello", message);
+					}
+				}
+				finally
+				{
+					listener.Stop();
+					session.ResetConnections();
+				}
+			}
+		}
+
 		[Fact]
 		public void AnUnmaskedFrameFromThePageClosesItsConnection()
 		{
