@@ -14,7 +14,7 @@ namespace SOLTADEX.Cpf
     [CPF.Design.DesignerLoadStyle("res://SOLTADEX.Cpf/Resources/Stylesheet1.css")]
     public class CameraConnector : CPF.Controls.Control
     {
-        private DynamicCameraConnector core;
+        private DynamicCameraConnector core = new DynamicCameraConnector();
         private CameraPanel videoPanel;
 
         /// <summary>
@@ -110,14 +110,15 @@ namespace SOLTADEX.Cpf
         }
         private void Core_ConnectEnded(string destUserID, ConnectResult result)
         {
-            // The switch from TV to RealTime drawing happens only when this side is the sender
-            // (Partner or Discover) and the connect succeeded. Failed connects and any other draw
-            // mode are left unchanged.
-            if (this.core.OwnerMachineType == MachineType.Partner || this.core.OwnerMachineType == MachineType.Discover)//自己是发送端
+            // The switch from the fill mode (ScaleToFill) to the whole-picture mode (Scale) happens
+            // only when the sender is an iPhone or iPad client (IOS, as the client's VideoPanel
+            // does) and the connect succeeded. Failed connects and any other draw mode are left
+            // unchanged.
+            if (this.core.OwnerMachineType == MachineType.IOS)//自己是发送端
             {
-                if (result == ConnectResult.Successed && this.Core.VideoDrawMode == VideoDrawMode.TV)
+                if (result == ConnectResult.Succeed && this.Core.VideoDrawMode == VideoDrawMode.ScaleToFill)
                 {
-                    this.Core.VideoDrawMode = VideoDrawMode.RealTime;
+                    this.Core.VideoDrawMode = VideoDrawMode.Scale;
                 }
             }
 
