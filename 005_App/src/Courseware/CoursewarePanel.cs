@@ -168,22 +168,33 @@ namespace Courseware
                 {
                     if (policy)
                     {
-                        manageMenuItem.Header = "打开演示管理...";
-                        deleteMenuItem.Header = "删除课件";
-                        refreshMenuItem.Header = "刷新课件组";
-                        createMenuItem.Header = "创建课件";
+                        manageMenuItem.Header = contextMenuEnglish ? "Manage presentations..." : "打开演示管理...";
+                        deleteMenuItem.Header = contextMenuEnglish ? "Delete courseware" : "删除课件";
+                        refreshMenuItem.Header = contextMenuEnglish ? "Refresh coursewares" : "刷新课件组";
+                        createMenuItem.Header = contextMenuEnglish ? "Create courseware" : "创建课件";
                     }
                     else
                     {
-                        manageMenuItem.Header = "新建演示...";
+                        manageMenuItem.Header = contextMenuEnglish ? "New presentation..." : "新建演示...";
                         // An empty header is how the delete and create entries are blanked for the
                         // non-teacher role.
                         deleteMenuItem.Header = "";
-                        refreshMenuItem.Header = "打开演示";
+                        refreshMenuItem.Header = contextMenuEnglish ? "Open presentation" : "打开演示";
                         createMenuItem.Header = "";
                     }
                 }
             }
+        }
+
+        bool contextMenuEnglish;
+        /// <summary>
+        /// Headers of the role's menu entries in English or Chinese; the toolbar's own entries
+        /// follow its ApplyLocalization, after which the role's headers are written again.
+        /// </summary>
+        public void SetContextMenuEnglish(bool e)
+        {
+            contextMenuEnglish = e;
+            Policy = policy;
         }
 
         void RaiseStateChanged(string e, SOLTADEX.Passive.WhiteBoard.CoursewareProcessState s)
@@ -587,7 +598,7 @@ namespace Courseware
             BorderedMenuItem deleteMenu = (BorderedMenuItem)menu.Items[2];
 
             BorderedMenuItem underlayItem = new BorderedMenuItem();
-            underlayItem.Header = policy ? "底衬当前演示课件" : "底衬上一次演示课件";
+            underlayItem.Header = contextMenuEnglish ? (policy ? "Underlay the current courseware" : "Underlay the last courseware") : (policy ? "底衬当前演示课件" : "底衬上一次演示课件");
             underlayItem.MouseDown += UnderlayMenuItem_MouseDown;
             underlayMenuItem = underlayItem;
             openMenu.Items.Add(underlayItem);

@@ -12,6 +12,7 @@ using SOLTADEX.Contracts;
 using App.Toolbar;
 using Courseware;
 using Resources;
+using Localization;
 
 
 namespace SOLTADEX.Cpf
@@ -242,10 +243,11 @@ namespace SOLTADEX.Cpf
 
         private void OnCoursewareProcessed(string e, CoursewareProcessState s)
         {
-            // The board is re-enabled only when courseware processing ended in Success or Closed
-            // and the connector is still connected; any other state leaves it greyed out. A null
-            // page means the current page is kept and only its boundary is refreshed.
-            this.ChangeWhiteBoardState(null, (s == CoursewareProcessState.Success || s == CoursewareProcessState.Closed) && this.connector.Connected);
+            // The board is re-enabled only when courseware processing ended (the presenter goes
+            // back to Idel after loading a courseware or closing it) and the connector is still
+            // connected; any other state leaves it greyed out. A null page means the current page
+            // is kept and only its boundary is refreshed.
+            this.ChangeWhiteBoardState(null, s == CoursewareProcessState.Idel && this.connector.Connected);
         }
         #endregion
 
@@ -367,7 +369,7 @@ namespace SOLTADEX.Cpf
         /// </summary>
         [Category("SOLTADEX")]
         [Description("是否需要开启课件功能（前提当IsManager为true时该属性才有效。）？如果不开启课件功能，则Manager只有新建页/删除页 的功能。")]
-        public bool CoursewareEnabled { get => coursewarePanel.GetCoursewareEnabled(); set => coursewarePanel.SetCoursewareEnabled(value); }
+        public bool CoursewareEnabled { get => coursewarePanel.AllowChangePageBackgroundByCourseware; set => coursewarePanel.AllowChangePageBackgroundByCourseware = value; }
 
         /// <summary>
         /// 白板页的背景图片（在不使用课件功能的前提下才有效）。
@@ -438,7 +440,7 @@ namespace SOLTADEX.Cpf
             set
             {
                 this.zoomFactor = value;
-                this.PageCanvas.Canvas().SetScacle(value);
+                this.PageCanvas.Canvas().SetScacle((PageZoomFactor)value);
             }
         }
         #endregion
