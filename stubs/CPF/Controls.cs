@@ -257,6 +257,22 @@ namespace CPF.Controls
 		}
 	}
 
+	/// <summary>A text box with a password character and a choice of taking Return as a new line.</summary>
+	public class ElTextBox : TextBox
+	{
+		public bool AcceptsReturn
+		{
+			get { return GetValue<bool>(); }
+			set { SetValue(value); }
+		}
+
+		public char PasswordChar
+		{
+			get { return GetValue<char>(); }
+			set { SetValue(value); }
+		}
+	}
+
 	/// <summary>A control with one child element.</summary>
 	public class Border : UIElement
 	{
