@@ -6,7 +6,10 @@ namespace SOLTADEX.Contracts
     public enum ChatType
     {
         Audio,
-        Video
+        Video,
+        // The client's names for a room's chat: the server makes rooms of Video groups.
+        TextualAndVideo = Video,
+        MultiChat = Video
     }
 
 }

@@ -21,7 +21,9 @@ namespace SOLTADEX.Passive
         All = 0,
         DecibelTop1,
         DecibelTop2,
-        DecibelTop3
+        DecibelTop3,
+        // The client's name for mixing the two loudest speakers.
+        TwoChannelsMix = DecibelTop2
     }
 
     /// <summary>
@@ -75,7 +77,10 @@ namespace SOLTADEX.Passive
         [EnumDescription("试用时长限制")]
         TryMinutesLimit,
         [EnumDescription("不支持多对多")]
-        DontSupportMtoM
+        DontSupportMtoM,
+        // The client's name for Succeed.
+        [EnumDescription("成功")]
+        Success = Succeed
     }
 
     /// <summary>
@@ -182,6 +187,10 @@ namespace SOLTADEX.Passive
         Origin = 0,
         Fill,
         Scale,
-        ScaleToFill
+        ScaleToFill,
+        // The client's names: a desktop camera's picture fills its tile (aspect kept, cut to fit);
+        // a phone's or tablet's upright picture is shown whole.
+        DrawBigScreen = ScaleToFill,
+        DrawSmallScreen = Scale
     }
 }

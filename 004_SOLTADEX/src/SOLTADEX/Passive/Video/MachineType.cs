@@ -9,6 +9,9 @@ namespace SOLTADEX.Passive.Video
         DotNET = 0,
         Android,
         IOS,
-        Web
+        Web,
+        // The client's names for an iPhone's and an iPad's video client.
+        IphoneVC = IOS,
+        IpadVC = IOS
     }
 }
