@@ -1,9 +1,7 @@
 using CPF;
 using CPF.Controls;
-using SOLTADEX.Client.Services;
 using SOLTADEX.Contracts;
 using SOLTADEX.Cpf;
-using SOLTADEX.Misc;
 using SOLTADEX.Passive;
 using SOLTADEX.Tools;
 using GALREDEX.ClientLinux.Tools;

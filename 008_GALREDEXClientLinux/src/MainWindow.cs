@@ -1,7 +1,6 @@
 using CPF;
 using CPF.Controls;
 using Newtonsoft.Json;
-using SOLTADEX.Client.Services;
 using SOLTADEX.Contracts;
 using SOLTADEX.Cpf;
 using SOLTADEX.Passive;
@@ -225,7 +224,7 @@ namespace GALREDEX.ClientLinux
 
                             if (chatType == (int)CustomizedChatType.RequestGroupExtension)
                             {
-                                string extensionJson = Encoding.UTF8.GetString(data);
+                                string extensionJson = System.Text.Encoding.UTF8.GetString(data);
                                 // The group extension answers the request sent from the
                                 // constructor; the video container is only initialized once this
                                 // reply arrives.

@@ -298,8 +298,8 @@ namespace GALREDEX.ClientLinux
                );
         }
         public SOLTADEX.Passive.ConnectResult CameraConnectResult { get { return this.cameraConnectResult; } }
-        private SOLTADEX.Passive.ConnectResult cameraConnectResult;
-        private SOLTADEX.Passive.ConnectResult connectMicResult;
+        private SOLTADEX.Passive.ConnectResult cameraConnectResult = SOLTADEX.Passive.CameraConnectResult.None;
+        private SOLTADEX.Passive.ConnectResult connectMicResult = SOLTADEX.Passive.CameraConnectResult.None;
 
         void DynamicCameraConnector_ConnectEnded(string ownerID, SOLTADEX.Passive.ConnectResult res)
         {
@@ -346,7 +346,7 @@ namespace GALREDEX.ClientLinux
                 // yield null and the call throws.
                 if (chatUnit.Tag != null)
                 {
-                    (chatUnit.Tag as MultiVideoChatContainer.VideoAllPanel).videoHidePanel.cameraVisibilityChange(isCameraOutput);
+                    (chatUnit.Tag as MultiVideoChatContainer.VideoAllPanel?).Value.videoHidePanel.cameraVisibilityChange(isCameraOutput);
                 }
 
                 // A disconnect message is hidden again only when the remote camera comes back on;
@@ -370,7 +370,7 @@ namespace GALREDEX.ClientLinux
                 if (!chatUnit.MicrophoneConnector.OwnerOutput)
                 {
                     SpeakerDecibelChange(null);
-                    (chatUnit.Tag as MultiVideoChatContainer.VideoAllPanel)?.videoHidePanel.SpeakerDecibelDownChange(null);
+                    (chatUnit.Tag as MultiVideoChatContainer.VideoAllPanel?)?.videoHidePanel.SpeakerDecibelDownChange(null);
                 }
             }
             );
@@ -397,9 +397,9 @@ namespace GALREDEX.ClientLinux
                 pictureBox_Mic.Source = Tools.ResourceManager.Singleton.MicUselessImage;
                 if (chatUnit.Tag != null)
                 {
-                    ((chatUnit.Tag as MultiVideoChatContainer.VideoAllPanel)).videoHidePanel.PictureBox_Mic.Visibility = Visibility.Visible;
-                    ((chatUnit.Tag as MultiVideoChatContainer.VideoAllPanel)).videoHidePanel.PictureBox_Mic.ToolTip = "主人麦克风无效";
-                    ((chatUnit.Tag as MultiVideoChatContainer.VideoAllPanel)).videoHidePanel.PictureBox_Mic.Source = Tools.ResourceManager.Singleton.MicUselessImage;
+                    ((chatUnit.Tag as MultiVideoChatContainer.VideoAllPanel?)).Value.videoHidePanel.PictureBox_Mic.Visibility = Visibility.Visible;
+                    ((chatUnit.Tag as MultiVideoChatContainer.VideoAllPanel?)).Value.videoHidePanel.PictureBox_Mic.ToolTip = "主人麦克风无效";
+                    ((chatUnit.Tag as MultiVideoChatContainer.VideoAllPanel?)).Value.videoHidePanel.PictureBox_Mic.Source = Tools.ResourceManager.Singleton.MicUselessImage;
                 }
             }
             else
@@ -408,8 +408,8 @@ namespace GALREDEX.ClientLinux
                 pictureBox_Mic.Source = isMicOutput ? Tools.ResourceManager.Singleton.MicEnableImage : Tools.ResourceManager.Singleton.MicDisableImage;
                 if (chatUnit.Tag != null)
                 {
-                    (chatUnit.Tag as MultiVideoChatContainer.VideoAllPanel).videoHidePanel.PictureBox_Mic.ToolTip = isMicOutput ? "主人麦克风开启" : "主人麦克风关闭";
-                    (chatUnit.Tag as MultiVideoChatContainer.VideoAllPanel).videoHidePanel.PictureBox_Mic.Source = isMicOutput ? Tools.ResourceManager.Singleton.MicEnableImage : Tools.ResourceManager.Singleton.MicDisableImage;
+                    (chatUnit.Tag as MultiVideoChatContainer.VideoAllPanel?).Value.videoHidePanel.PictureBox_Mic.ToolTip = isMicOutput ? "主人麦克风开启" : "主人麦克风关闭";
+                    (chatUnit.Tag as MultiVideoChatContainer.VideoAllPanel?).Value.videoHidePanel.PictureBox_Mic.Source = isMicOutput ? Tools.ResourceManager.Singleton.MicEnableImage : Tools.ResourceManager.Singleton.MicDisableImage;
                 }
                 // For the local member, turning the mic off also clears the loudness bars.
                 if (!isMicOutput && isMySelf)
@@ -418,7 +418,7 @@ namespace GALREDEX.ClientLinux
                     SpeakerDecibelChange(null);
                     if (chatUnit.Tag != null)
                     {
-                        (chatUnit.Tag as MultiVideoChatContainer.VideoAllPanel).videoHidePanel.SpeakerDecibelDownChange(null);
+                        (chatUnit.Tag as MultiVideoChatContainer.VideoAllPanel?).Value.videoHidePanel.SpeakerDecibelDownChange(null);
                     }
                 }
                 // State changes are reported only for remote members, not for the local one.

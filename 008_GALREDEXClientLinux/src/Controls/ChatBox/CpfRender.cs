@@ -1,6 +1,8 @@
 using CPF.Drawing;
 using ESBasic.ObjectManagement.Managers;
 using Telrorix.ChatRendering;
+using Mapping.Records;
+using TextMeasurement;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -183,8 +185,8 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
 
         public System.Drawing.Size ComputeTextEmotionRenderSize(string fontName, int fontSize, System.Drawing.Size emotionSize, int maxTextWidth, string contentStr, Dictionary<uint, uint> emotionDic)
         {
-            RenderModel renderModel = GetContentStr4Draw(fontSize, emotionSize.Width, contentStr, emotionDic, maxTextWidth);
-            System.Drawing.Size size = this.ComputeStringRenderSize(renderModel.content, fontSize, maxTextWidth);
+            MappingRecord renderModel = GetContentStr4Draw(fontSize, emotionSize.Width, contentStr, emotionDic, maxTextWidth);
+            System.Drawing.Size size = this.ComputeStringRenderSize(renderModel.GetPrefix(), fontSize, maxTextWidth);
             return size;
         }
 
@@ -208,11 +210,11 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
                     var brushBack = this.GetSolidColorBrush(backgroundColor);
 
                     //绘制含字符串由消息构成的StringBuilder
-                    RenderModel renderModel = GetContentStr4Draw(fontSize, emSize.Width, contentStr, imageDic, maxTextWidth);
-                    string content = renderModel.content;
+                    MappingRecord renderModel = GetContentStr4Draw(fontSize, emSize.Width, contentStr, imageDic, maxTextWidth);
+                    string content = renderModel.GetPrefix();
                     int length = content.Length;
                     this.DrawString(color, position, content, fontSize, maxTextWidth);
-                    Dictionary<UInt32, UInt32> newImageDic = renderModel.imageDic;
+                    Dictionary<UInt32, UInt32> newImageDic = renderModel.GetAliasMap();
                     List<UInt32> keyList = new List<UInt32>(newImageDic.Keys);
                     keyList.Sort(delegate(UInt32 x, UInt32 y) { return x.CompareTo(y); });
                     var currentDrawPoint = new CPF.Drawing.Point(initialPoint.X, initialPoint.Y);
@@ -256,7 +258,7 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
         /// </summary>
         public CPF.Drawing.Point GetLastCharPositon(CPF.Drawing.Point pt, string str, CPF.Drawing.Font font, float maxWidth)
         {
-            CPF.Drawing.Rect rect = MeasureHelper.MeasureLastCharRect(str, font, maxWidth);
+            CPF.Drawing.Rect rect = TextMeasurer.MeasureTextBounds(str, font, maxWidth);
             CPF.Drawing.Point topRight = rect.TopRight;
             topRight.Offset(pt.X, pt.Y);
             return topRight;
@@ -285,8 +287,8 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
             var startPoint = new CPF.Drawing.Point(selectionStart.X, selectionStart.Y);
             var endPoint = new CPF.Drawing.Point(selectionEnd.X, selectionEnd.Y);
 
-            RenderModel renderModel = GetContentStr4Draw(fontSize, emotionSize.Width, contentStr, imageDic, maxTextWidth);
-            string content = renderModel.content;
+            MappingRecord renderModel = GetContentStr4Draw(fontSize, emotionSize.Width, contentStr, imageDic, maxTextWidth);
+            string content = renderModel.GetPrefix();
 
             // A zero-length selection draws nothing and returns an empty string.
             if (startPoint.Equals(endPoint))
@@ -329,7 +331,7 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
                 startIndex = otherIndex;
                 endIndex = tempVariable;
             }
-            Dictionary<UInt32, UInt32> newImageDic = renderModel.imageDic;
+            Dictionary<UInt32, UInt32> newImageDic = renderModel.GetAliasMap();
             var keyCollection = newImageDic.Keys;
             bool isStartIndexLocationFind = false;
             bool isEndIndexLocationFind = false;
@@ -353,7 +355,7 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
                 }
             }
             SolidColorBrush brush4Select = this.GetSolidColorBrush4Select(colorSelectionBack);
-            var regions = MeasureHelper.GetSelectRects(content, initialPoint, font, maxTextWidth, startIndex, endIndex);
+            var regions = TextMeasurer.LayoutCharBounds(content, initialPoint, font, maxTextWidth, startIndex, endIndex);
             var listRegions = regions.GetAll();
             foreach (var rect in listRegions)
             {
@@ -436,23 +438,23 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
         /// <param name="imageDic"></param>
         /// <param name="maxWidth"></param>
         /// <returns></returns>
-        private RenderModel GetContentStr4Draw(int fontSize, double emotionWidth, string contentStr, Dictionary<UInt32, UInt32> imageDic, int maxWidth)
+        private MappingRecord GetContentStr4Draw(int fontSize, double emotionWidth, string contentStr, Dictionary<UInt32, UInt32> imageDic, int maxWidth)
         {
             // The passed width is overwritten, so the line-break test always uses fontSize+3.
             emotionWidth = fontSize + 3;
             // The cache is keyed by contentStr alone. A hit is reused when imageDic is an empty,
             // non-null map, or when width, font and map all match. Otherwise it is rebuilt and
             // replaced.
-            RenderModel renderModel = this.renderModelManager.Get(contentStr);
+            MappingRecord renderModel = this.renderModelManager.Get(contentStr);
             if (renderModel != null)
             {
                  if(imageDic != null && imageDic.Count == 0)
                  {
                     return renderModel;
                  }
-                 else if (maxWidth == renderModel.maxWidth && renderModel.fontName == Telrorix.ChatRendering.RenderSettings.TextFontName && renderModel.fontSize == fontSize)
+                 else if (maxWidth == renderModel.GetVersion() && renderModel.GetSource() == Telrorix.ChatRendering.RenderSettings.TextFontName && renderModel.xI8DcimeQs() == fontSize)
                  {
-                     bool equal = EqualDictionary(imageDic, renderModel.initialImageDic);
+                     bool equal = EqualDictionary(imageDic, renderModel.GetCodeMap());
                      if(equal)
                      {
                          return renderModel;
@@ -519,12 +521,12 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
             string str = sb.ToString();
             int lenStr =str.Length;
             // The model keeps the original map as well, so EqualDictionary can test cache hits.
-            renderModel = new RenderModel(contentStr, imageDic, str, indexImageDic, maxWidth,Telrorix.ChatRendering.RenderSettings.TextFontName,fontSize);
+            renderModel = new MappingRecord(contentStr, imageDic, str, indexImageDic, maxWidth,Telrorix.ChatRendering.RenderSettings.TextFontName,fontSize);
             this.renderModelManager.Add(contentStr, renderModel);
             return renderModel;
         }
 
-        private ObjectManager<string, RenderModel> renderModelManager = new ObjectManager<string, RenderModel>();
+        private ObjectManager<string, MappingRecord> renderModelManager = new ObjectManager<string, MappingRecord>();
 
 
         /// <summary>
@@ -542,7 +544,7 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
         private int GetCharIndex(string text, CPF.Drawing.Point initialPoint, CPF.Drawing.Point point, bool goToRight, ref int startIndex, ref int endIndex, CPF.Drawing.Font font, int maxWidth)
         {
             int lineHeigth = (int)font.DefaultLineHeight;
-            CPF.Drawing.Rect drawRect = MeasureHelper.MeasureLastCharRect(text, font, maxWidth);
+            CPF.Drawing.Rect drawRect = TextMeasurer.MeasureTextBounds(text, font, maxWidth);
             var offset = new CPF.Drawing.Point(drawRect.X, drawRect.Y);
             offset.Offset(initialPoint.X, initialPoint.Y);
             drawRect.X = offset.X;
@@ -566,7 +568,7 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
             else
             {
                 int offsetIndex = startIndex + (endIndex - startIndex) / 2;
-                CPF.Drawing.Rect endRect = MeasureHelper.MeasureLastCharRect(text.Substring(0, offsetIndex), font, maxWidth);
+                CPF.Drawing.Rect endRect = TextMeasurer.MeasureTextBounds(text.Substring(0, offsetIndex), font, maxWidth);
                 offset = new CPF.Drawing.Point(endRect.X, endRect.Y);
                 offset.Offset(initialPoint.X, initialPoint.Y);
                 endRect.X = offset.X;
@@ -611,7 +613,7 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
 
         private float GetEmotionOffsetX(float emotionWidth, int fontSize)
         {
-            CPF.Drawing.Rect front = MeasureHelper.MeasureLastCharRect(placeHolder + "木" + placeHolder, GetFont(fontSize), 188f);
+            CPF.Drawing.Rect front = TextMeasurer.MeasureTextBounds(placeHolder + "木" + placeHolder, GetFont(fontSize), 188f);
             float result = (float)(front.X / 2f - emotionWidth / 2f);
             return result;
         }
@@ -630,7 +632,7 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
             {
                 drawPos = new CPF.Drawing.Point(initialPoint.X, drawPos.Y + lineHeight);
             }
-            var front = MeasureHelper.MeasureLastCharRect(placeHolder + "木" + placeHolder, GetFont(fontSize), 199f);
+            var front = TextMeasurer.MeasureTextBounds(placeHolder + "木" + placeHolder, GetFont(fontSize), 199f);
             this.drawingContext.FillRectangle(brush, new CPF.Drawing.Rect(drawPos, new CPF.Drawing.Size((float)front.X, Telrorix.ChatRendering.RenderSettings.TextFontSize + 3)));
             this.DrawImage(emotionSource, new CPF.Drawing.Rect(drawPos, size));
         }
@@ -639,8 +641,8 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
         {
             // A line break is needed when appending "!木!" moves the last character onto a
             // different line from the one the current text ends on.
-            CPF.Drawing.Rect front = MeasureHelper.MeasureLastCharRect(contentStr, GetFont(fontSize), maxWidth);
-            CPF.Drawing.Rect self = MeasureHelper.MeasureLastCharRect(contentStr + placeHolder + "木" + placeHolder, GetFont(fontSize), maxWidth);
+            CPF.Drawing.Rect front = TextMeasurer.MeasureTextBounds(contentStr, GetFont(fontSize), maxWidth);
+            CPF.Drawing.Rect self = TextMeasurer.MeasureTextBounds(contentStr + placeHolder + "木" + placeHolder, GetFont(fontSize), maxWidth);
             bool result = front.Y - self.Y != 0;
             return result;
         }
