@@ -852,9 +852,9 @@ namespace GALREDEX.ClientLinux
                         break;
                     }
                 }
-                // The strip is searched only while the grid is over capacity. Otherwise a member
-                // whose panel sits only in the strip is not found, and the method returns early.
-                if (this.isVideoShowBeyond && panel == null)
+                // A member not in the grid is looked for in the strip, where a member whose camera
+                // is off or not connected sits.
+                if (panel == null)
                 {
                     foreach (VideoHidePanel temp in this.flowLayoutPanel2.Children)
                     {

@@ -47,6 +47,8 @@ namespace GALREDEX.ClientLinux
                     new TextBox { Name = "inputBox", PresenterFor = this, Width = 300, Height = 80, Attacheds = { { Grid.RowIndex, 2 } } },
                     new Button
                     {
+                        Name = "sendButton",
+                        PresenterFor = this,
                         Content = "发送",
                         Width = 65,
                         Height = 30,
