@@ -1,0 +1,278 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using App.Authentication;
+using CPF.Controls;
+using CPF.Input;
+using GALREDEX.ClientLinux;
+using GALREDEX.ClientLinux.Tools;
+using InformationHandling;
+using Soltadex.Server.Chat;
+using UserSessions2;
+using SOLTADEX.Communication.Basic.Server.UserManagement;
+using SOLTADEX.Contracts;
+using SOLTADEX.Passive;
+using SOLTADEX.Passive.MultiChat;
+using Telrorix.ChatRendering;
+using Xunit;
+
+namespace SOLTADEX.Tests
+{
+	// The message boxes print to the console and the UI helpers run on the caller's thread while no UI loop
+	// runs: these tests run alone.
+	[CollectionDefinition("Client app", DisableParallelization = true)]
+	public class ClientAppCollection
+	{
+	}
+
+	// The client's screens (008) through its own classes. The login goes to the server wiring on loopback; past
+	// the logon the manager's path to the server is blocked (its queries go to a destination the server does
+	// not take as itself), so the screens behind it get a manager that records what they ask of it and hands
+	// them what the server would send.
+	[Collection("Client app")]
+	public class ClientAppTests
+	{
+		// A recording stand-in of an interface: properties keep what is set, events keep their handlers,
+		// calls are listed; Answers gives a method's result.
+		public class Recorder : DispatchProxy
+		{
+			public Dictionary<string, object> Values = new Dictionary<string, object>();
+			public Dictionary<string, Func<object[], object>> Answers = new Dictionary<string, Func<object[], object>>();
+			public List<Tuple<string, object[]>> Calls = new List<Tuple<string, object[]>>();
+
+			protected override object Invoke(MethodInfo method, object[] args)
+			{
+				string name = method.Name;
+				Func<object[], object> answer;
+				if (this.Answers.TryGetValue(name, out answer))
+				{
+					this.Calls.Add(Tuple.Create(name, args));
+					return answer(args);
+				}
+				object value;
+				if (name.StartsWith("get_"))
+					return this.Values.TryGetValue(name.Substring(4), out value) ? value : null;
+				if (name.StartsWith("add_") || name.StartsWith("remove_"))
+				{
+					string key = "+" + name.Substring(name.IndexOf('_') + 1);
+					this.Values.TryGetValue(key, out value);
+					this.Values[key] = name.StartsWith("add_") ? Delegate.Combine((Delegate)value, (Delegate)args[0]) : Delegate.Remove((Delegate)value, (Delegate)args[0]);
+					return null;
+				}
+				if (name.StartsWith("set_"))
+					this.Values[name.Substring(4)] = args[0];
+				this.Calls.Add(Tuple.Create(name, args));
+				return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+			}
+
+			public void Raise(string evt, params object[] args)
+			{
+				((Delegate)this.Values["+" + evt]).DynamicInvoke(args);
+			}
+
+			public List<object[]> CallsOf(string name)
+			{
+				return this.Calls.Where(c => c.Item1 == name).Select(c => c.Item2).ToList();
+			}
+		}
+
+		// A member's manager: its group is the room's chat session as the entrance's Join hands it.
+		private class Member
+		{
+			public IMultimediaManager Manager = DispatchProxy.Create<IMultimediaManager, Recorder>();
+			public IChatGroupEntrance Entrance = DispatchProxy.Create<IChatGroupEntrance, Recorder>();
+			public GroupChat.ChatSession Room;
+			public MainWindow Window;
+
+			public Member(string userID, params string[] others)
+			{
+				this.Room = new GroupChat.ChatSession(userID, "R001", ChatType.Video, others.ToList());
+				Recorder entrance = (Recorder)(object)this.Entrance;
+				entrance.Answers["Join"] = args => this.Room;
+				entrance.Answers["CreateChatUnit"] = args => new ChatUnits.VideoChatUnit((string)args[0], ChatType.Video);
+				this.Recorder.Values["CurrentUserID"] = userID;
+				this.Recorder.Values["ChatGroupEntrance"] = this.Entrance;
+				this.Window = new MainWindow("R001", this.Manager);
+				this.Window.Show();
+			}
+
+			public Recorder Recorder { get { return (Recorder)(object)this.Manager; } }
+
+			public Recorder EntranceRecorder { get { return (Recorder)(object)this.Entrance; } }
+
+			public TextChatContainer Chat { get { return this.Window.FindPresenterByName<TextChatContainer>("textChatContainer1"); } }
+
+			public MultiVideoChatContainer Video { get { return this.Window.FindPresenterByName<MultiVideoChatContainer>("multiVideoChatContainer1"); } }
+
+			// What the server's room handler sends this member: the room's settings, a message relayed to it.
+			public void Receive(string sender, int type, byte[] data, string tag)
+			{
+				this.Recorder.Raise("CustomizedMessageReceived", sender, type, data, tag);
+			}
+
+			public void RoomSettings(string moderator)
+			{
+				this.Receive(null, 101, System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(new GALREDEX.LinuxCore.GroupExtension { ModeratorID = moderator })), "R001");
+			}
+		}
+
+		static ClientAppTests()
+		{
+			GlobalResourceManager.Initialize();
+			RenderSettings.TtfResourceDirPath = "/usr/share/fonts/truetype/dejavu";
+			RenderSettings.TextFontName = "DejaVuSansMono";
+		}
+
+		private static string Console(Action action)
+		{
+			TextWriter old = System.Console.Out;
+			StringWriter writer = new StringWriter();
+			System.Console.SetOut(writer);
+			try
+			{
+				action();
+			}
+			finally
+			{
+				System.Console.SetOut(old);
+			}
+			return writer.ToString();
+		}
+
+		private static void Click(CPF.UIElement element)
+		{
+			element.RaiseEvent("MouseDown", new MouseButtonEventArgs(new CPF.Drawing.Point(1, 1)));
+		}
+
+		private static LoginWindow Login(IMultimediaManager manager, string room, string account, List<string> entered)
+		{
+			LoginWindow window = new LoginWindow(new CustomizeHandler(), manager);
+			window.loginSuccess += entered.Add;
+			window.Show();
+			window.FindPresenterByName<ElTextBox>("roomNumber").Text = room;
+			window.FindPresenterByName<ElTextBox>("loginId").Text = account;
+			window.FindPresenterByName<ElTextBox>("loginPassword").Text = "pw";
+			typeof(LoginWindow).GetMethod("Login_Btn_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, null);
+			return window;
+		}
+
+		[Fact]
+		public void TheLoginWindowIgnoresABlankRoomAndTellsOfATooLongAccount()
+		{
+			App.Multimedia.MultimediaManager manager = new App.Multimedia.MultimediaManager();
+			List<string> entered = new List<string>();
+
+			string shown = Console(() => Login(manager, "  ", "aa03", entered));
+			Assert.DoesNotContain("登录", shown);
+
+			shown = Console(() => Login(manager, "R001", new string('a', 22), entered));
+			Assert.Contains("登录账号的长度不能超过21", shown);
+
+			// Neither got as far as the manager's settings.
+			Assert.Equal(new System.Drawing.Size(320, 240), manager.CameraVideoSize);
+			Assert.Empty(entered);
+		}
+
+		// The login goes to the address App.config gives; here the settings name the loopback server.
+		[Fact]
+		public void ARefusedLoginShowsTheServersReasonAndStaysOnTheLoginWindow()
+		{
+			ChatSessionHandler chat = new ChatSessionHandler();
+			using (LoopbackEngine engine = new LoopbackEngine(new CompositeConnectionHost(chat), users => { UserVerifierAdapter a = new UserVerifierAdapter(); a.Initialize(null, users, new ESBasic.Loggers.EmptyAgileLogger()); return a; }, ServerMode.ReplaceOld))
+			{
+				new GALREDEX.ServerLinux.CustomizeInfoHandler().Initialize(LoopbackEngine.ServerBehindTheCheck(engine, chat));
+				NameValueCollection settings = ConfigurationManager.AppSettings;
+				typeof(NameObjectCollectionBase).GetField("_readOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, false);
+				settings["ServerIP"] = "127.0.0.1";
+				settings["SoltadexPort"] = engine.Port.ToString();
+				App.Multimedia.MultimediaManager manager = new App.Multimedia.MultimediaManager();
+				List<string> entered = new List<string>();
+
+				string shown = Console(() => Login(manager, "R001", "aa03", entered));
+
+				// The client holds no product key, so the server refuses the logon with its reason, which the
+				// manager's Initialize throws and the window shows.
+				Assert.StartsWith(Resources.ResourceStringDecoder.DecodeResourceString(20094) + " - ", shown);
+				Assert.Contains("MultimediaManager.Initialize", shown);
+				Assert.Empty(entered);
+				Assert.False(engine.Users.IsUserOnLine("aa03"));
+			}
+		}
+
+		[Fact]
+		public void TheMainWindowJoinsTheRoomAndItsGridGainsAndLosesAMembersTile()
+		{
+			Member ann = new Member("aa01");
+
+			// Joined as the server makes rooms (ChatType 1), then asked the server for the room's settings.
+			Assert.Equal((ChatType)1, (ChatType)ann.EntranceRecorder.CallsOf("Join")[0][0]);
+			Assert.Equal(new object[] { null, 101, null, "R001" }, ann.Recorder.CallsOf("SendCustomizedMessage")[0]);
+
+			ann.RoomSettings("aa01");
+			MultiVideoChatContainer video = ann.Video;
+			WrapPanel grid = video.FindPresenterByName<AutoScaleContainer>("cameraViewbox").FlowLayoutPanel;
+			WrapPanel strip = video.FindPresenterByName<WrapPanel>("flowLayoutPanel2");
+			Label count = video.FindPresenterByName<Label>("skinLabel_totalNum");
+			Assert.Same(video.myselfPanel, grid.Children.Single());
+			Assert.Equal("1", count.Text);
+
+			// bob joins: his camera is not connected, so his tile goes to the strip under the grid.
+			ann.Room.AddMember("bob");
+			Assert.Equal("bob", ((VideoHidePanel)strip.Children.Single()).MemberID);
+			Assert.Equal("2", count.Text);
+
+			ann.Room.RemoveMember("bob");
+			Assert.Empty(strip.Children);
+			Assert.Equal("1", count.Text);
+		}
+
+		[Fact]
+		public void TheCameraMicrophoneAndSpeakerTogglesReachTheManager()
+		{
+			Member ann = new Member("aa01");
+			ann.RoomSettings("bob");
+			MultiVideoChatContainer video = ann.Video;
+			ann.Recorder.Calls.Clear();
+
+			Click(video.FindPresenterByName<Picture>("skinCheckBox_camera"));
+			Click(video.FindPresenterByName<Picture>("skinCheckBox_mic"));
+			Click(video.FindPresenterByName<Picture>("skinCheckBox_speaker"));
+
+			Assert.Equal(new[] { "set_OutputVideo False", "set_OutputAudio True", "set_Mute True" },
+				ann.Recorder.Calls.Where(c => c.Item1.StartsWith("set_")).Select(c => c.Item1 + " " + c.Item2[0]));
+			// The camera's own tile leaves the grid for the strip.
+			Assert.Same(video.myselfHidePanel, video.FindPresenterByName<WrapPanel>("flowLayoutPanel2").Children.Single());
+		}
+
+		[Fact]
+		public void ATextWithAnEmotionTypedInOnePanelReachesTheOthersPanel()
+		{
+			Member ann = new Member("aa01", "bob");
+			Member bob = new Member("bob", "aa01");
+
+			// ann types, picks the second emotion and sends.
+			ann.Chat.InputBox.Text = "hi";
+			Click(ann.Chat.EmotionPanel.Children[1]);
+			Click(ann.Chat.FindPresenterByName<Button>("sendButton"));
+			object[] sent = ann.Recorder.CallsOf("SendCustomizedMessage").Last();
+			Assert.Equal(new object[] { null, 0, "R001" }, new[] { sent[0], sent[1], sent[3] });
+			Assert.Equal("", ann.Chat.InputBox.Text);
+
+			// The server relays a room's text to the others with the room as its tag.
+			bob.Receive("aa01", 0, (byte[])sent[2], "R001");
+
+			global::ChatUi.ChatRenderer render = (global::ChatUi.ChatRenderer)bob.Chat.ChatRender;
+			global::EmotionChatItems.EmotionChatItem item = render.GetItemLayout().GetItems().OfType<global::EmotionChatItems.EmotionChatItem>().Single();
+			Assert.Equal("hi[001]", item.GetRichText());
+			Assert.False(item.IsMe);
+			// The code is the second emotion image, drawn in its place.
+			Dictionary<uint, uint> emotions = (Dictionary<uint, uint>)typeof(global::EmotionChatItems.EmotionChatItem).GetField("emotionMap", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(item);
+			Assert.Equal(new Dictionary<uint, uint> { { 2, 1 } }, emotions);
+			bob.Chat.ChatRender.Render(CPF.Drawing.DrawingContext.FromBitmap(new CPF.Drawing.Bitmap(300, 520)));
+		}
+	}
+}
