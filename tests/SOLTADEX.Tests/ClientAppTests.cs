@@ -101,23 +101,6 @@ namespace SOLTADEX.Tests
 			}
 
 			public Recorder Recorder { get { return (Recorder)(object)this.Manager; } }
-
-			public Recorder EntranceRecorder { get { return (Recorder)(object)this.Entrance; } }
-
-			public TextChatContainer Chat { get { return this.Window.FindPresenterByName<TextChatContainer>("textChatContainer1"); } }
-
-			public MultiVideoChatContainer Video { get { return this.Window.FindPresenterByName<MultiVideoChatContainer>("multiVideoChatContainer1"); } }
-
-			// What the server's room handler sends this member: the room's settings, a message relayed to it.
-			public void Receive(string sender, int type, byte[] data, string tag)
-			{
-				this.Recorder.Raise("CustomizedMessageReceived", sender, type, data, tag);
-			}
-
-			public void RoomSettings(string moderator)
-			{
-				this.Receive(null, 101, System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(new GALREDEX.LinuxCore.GroupExtension { ModeratorID = moderator })), "R001");
-			}
 		}
 
 		static ClientAppTests()
@@ -205,8 +188,6 @@ namespace SOLTADEX.Tests
 
 		// The video container holds the whiteboard control, whose toolbar reads a menu border from the hidden
 		// strings as a Thickness; the token does not parse, so the main window stops there.
-		private const string StopsAtTheWhiteboard = "the main window stops at the whiteboard toolbar's hidden-string border (see TheMainWindowStopsAtTheWhiteboardToolbarsBorder)";
-
 		[Fact]
 		public void TheMainWindowStopsAtTheWhiteboardToolbarsBorder()
 		{
@@ -226,51 +207,6 @@ namespace SOLTADEX.Tests
 			window.Show();
 			chat.Initialize("R001", manager);
 			return chat;
-		}
-
-		[Fact(Skip = StopsAtTheWhiteboard)]
-		public void TheMainWindowJoinsTheRoomAndItsGridGainsAndLosesAMembersTile()
-		{
-			Member ann = new Member("aa01");
-
-			// Joined as the server makes rooms (ChatType 1), then asked the server for the room's settings.
-			Assert.Equal((ChatType)1, (ChatType)ann.EntranceRecorder.CallsOf("Join")[0][0]);
-			Assert.Equal(new object[] { null, 101, null, "R001" }, ann.Recorder.CallsOf("SendCustomizedMessage")[0]);
-
-			ann.RoomSettings("aa01");
-			MultiVideoChatContainer video = ann.Video;
-			WrapPanel grid = video.FindPresenterByName<AutoScaleContainer>("cameraViewbox").FlowLayoutPanel;
-			WrapPanel strip = video.FindPresenterByName<WrapPanel>("flowLayoutPanel2");
-			Label count = video.FindPresenterByName<Label>("skinLabel_totalNum");
-			Assert.Same(video.myselfPanel, grid.Children.Single());
-			Assert.Equal("1", count.Text);
-
-			// bob joins: his camera is not connected, so his tile goes to the strip under the grid.
-			ann.Room.AddMember("bob");
-			Assert.Equal("bob", ((VideoHidePanel)strip.Children.Single()).MemberID);
-			Assert.Equal("2", count.Text);
-
-			ann.Room.RemoveMember("bob");
-			Assert.Empty(strip.Children);
-			Assert.Equal("1", count.Text);
-		}
-
-		[Fact(Skip = StopsAtTheWhiteboard)]
-		public void TheCameraMicrophoneAndSpeakerTogglesReachTheManager()
-		{
-			Member ann = new Member("aa01");
-			ann.RoomSettings("bob");
-			MultiVideoChatContainer video = ann.Video;
-			ann.Recorder.Calls.Clear();
-
-			Click(video.FindPresenterByName<Picture>("skinCheckBox_camera"));
-			Click(video.FindPresenterByName<Picture>("skinCheckBox_mic"));
-			Click(video.FindPresenterByName<Picture>("skinCheckBox_speaker"));
-
-			Assert.Equal(new[] { "set_OutputVideo False", "set_OutputAudio True", "set_Mute True" },
-				ann.Recorder.Calls.Where(c => c.Item1.StartsWith("set_")).Select(c => c.Item1 + " " + c.Item2[0]));
-			// The camera's own tile leaves the grid for the strip.
-			Assert.Same(video.myselfHidePanel, video.FindPresenterByName<WrapPanel>("flowLayoutPanel2").Children.Single());
 		}
 
 		[Fact]

@@ -310,9 +310,7 @@ namespace SOLTADEX.Tests
 				});
 				mixer.Subscribe("bob", MediaCommand.ChannelState.Play);
 				Audio.Capture.AudioSessionManager.Instance().SetRunning(true);
-				Thread.Sleep(1500);
-				Assert.True(loud[0] > 10, "loud frames played: " + loud[0]);
-				Assert.True(mixer.GetLevel("bob") > 0);
+				Assert.True(SpinWait.SpinUntil(() => loud[0] > 10 && mixer.GetLevel("bob") > 0, 10000), "loud frames played: " + loud[0]);
 
 				mixer.Subscribe("bob", MediaCommand.ChannelState.Stop);
 				mixer.Flush("bob");
