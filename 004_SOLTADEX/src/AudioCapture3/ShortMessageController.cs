@@ -24,6 +24,19 @@ namespace AudioCapture3
 	/// </summary>
 	internal class ShortMessageController : IAudioMessageController, IDisposable
 	{
+        /// <summary>
+        /// Records the engine's encoded frames one by one, at most maxBlockCount of them a message,
+        /// and raises the messages the meeting client receives.
+        /// </summary>
+        public ShortMessageController(AudioSessionManager captureSessionManager, MeetingClient meetingClient, int maxBlockCount)
+        {
+            this.m_CaptureSessionManager = captureSessionManager;
+            this.m_MeetingClient = meetingClient;
+            this.m_MaxBlockCount = maxBlockCount;
+            this.m_CaptureSessionManager.Session().AddRawAudioCapturedHandler(this.OnAudioCaptured);
+            this.m_MeetingClient.AddAudioMessageHandler(this.OnAudioMessageReceived);
+        }
+
 		#region IAudioMessageController Members
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Initialize()

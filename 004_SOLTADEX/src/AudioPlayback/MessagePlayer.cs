@@ -19,6 +19,17 @@ namespace AudioPlayback
         private AudioSessionManager m_CaptureSessionManager;
 
         /// <summary>
+        /// Messages play through the engine's mixer as a channel of their own, under a tag no user
+        /// ID takes; the mixer reports the channel running dry as its EntryAdded.
+        /// </summary>
+        public MessagePlayer(AudioSessionManager captureSessionManager)
+        {
+            this.m_CaptureSessionManager = captureSessionManager;
+            this.m_PlayTag = Guid.NewGuid().ToString();
+            this.m_CaptureSessionManager.Session().GetAudioMixer().EntryAdded += this.OnPlayFinished;
+        }
+
+        /// <summary>
         /// The audio player is shared, so finish notices for other tags are ignored. The message's
         /// own notice is raised before the player event.
         /// </summary>
@@ -47,7 +58,7 @@ namespace AudioPlayback
             // still refers to it, so handlers receive the old message, not the new one.
             if (this.IsPlaying)
             {
-                this.m_CaptureSessionManager.Session().GetAudioPlayer().Stop(m_PlayTag);
+                this.m_CaptureSessionManager.Session().GetAudioMixer().Flush(m_PlayTag);
                 this.m_CurrentMessage.RaisePlayInterrupted();
 
                 if (this.m_PlayInterrupted != null)
@@ -66,7 +77,9 @@ namespace AudioPlayback
                 this.m_PlayStarted(msg);
             }
 
-            m_CaptureSessionManager.Session().GetAudioPlayer().Play(m_PlayTag, m_CurrentMessage.AudioList);
+            // The channel holds the whole message; a new channel holds two frames.
+            m_CaptureSessionManager.Session().GetAudioMixer().GetOrCreateChannel(m_PlayTag).InitializeQueue(m_CurrentMessage.AudioList.Count);
+            m_CaptureSessionManager.Session().GetAudioMixer().WriteFrames(m_PlayTag, m_CurrentMessage.AudioList);
         }
 
         /// <summary>
@@ -75,7 +88,7 @@ namespace AudioPlayback
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Stop()
         {
-            this.m_CaptureSessionManager.Session().GetAudioPlayer().Stop(m_PlayTag);
+            this.m_CaptureSessionManager.Session().GetAudioMixer().Flush(m_PlayTag);
         }
 
         /// <summary>
@@ -85,14 +98,14 @@ namespace AudioPlayback
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Dispose()
         {
-            this.m_CaptureSessionManager.Session().GetAudioPlayer().Release(m_PlayTag);
-            this.m_CaptureSessionManager.Session().GetAudioPlayer().RemovePlayFinishedHandler(OnPlayFinished);
+            this.m_CaptureSessionManager.Session().GetAudioMixer().RemoveChannel(m_PlayTag);
+            this.m_CaptureSessionManager.Session().GetAudioMixer().EntryAdded -= OnPlayFinished;
         }
 
         /// <summary>
         /// The audio player is queried for this tag on every read; no state is cached here.
         /// </summary>
-        public bool IsPlaying => !this.m_CaptureSessionManager.Session().GetAudioPlayer().IsStopped(m_PlayTag);
+        public bool IsPlaying => !this.m_CaptureSessionManager.Session().GetAudioMixer().IsIdle(m_PlayTag);
 
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private CbGeneric<SOLTADEX.Passive.ShortMessages.AudioMessage> m_PlayStarted;
