@@ -7,57 +7,57 @@ namespace App.VideoCapture
 {
     /// <summary>
     /// Capture source that never produces frames. Most getters return fixed values (false, 0, a 0×0
-    /// size, null), and only the flag passed to SetCapturing is kept.
+    /// size, null), and only the flag passed to SetEnabled is kept.
     /// </summary>
-    class NullVideoCapturer : CaptureSource, IDisposable
+    class NullVideoCapturer : VideoCapture5.IFrameSource, IDisposable
     {
         bool capturing;
-        ESBasic.CbGeneric<CaptureSource, byte[]> frameCaptured;
+        ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> frameCaptured;
 
         public event ESBasic.CbGeneric<int, int> FrameDiscarded;
 
-        public void AddFrameListener(ESBasic.CbGeneric<CaptureSource, byte[]> listener)
+        public void AddFrameHandler(ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> listener)
         {
             // Lock-free update. If another thread swaps the list between the read and the
             // exchange, CompareExchange returns the newer list and the loop combines again, so no
             // concurrent add is lost.
-            ESBasic.CbGeneric<CaptureSource, byte[]> current = frameCaptured;
-            ESBasic.CbGeneric<CaptureSource, byte[]> prior;
+            ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> current = frameCaptured;
+            ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> prior;
             do
             {
                 prior = current;
                 // Combining into a null list yields just the listener.
-                ESBasic.CbGeneric<CaptureSource, byte[]> combined = (ESBasic.CbGeneric<CaptureSource, byte[]>)Delegate.Combine(prior, listener);
+                ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> combined = (ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]>)Delegate.Combine(prior, listener);
                 current = Interlocked.CompareExchange(ref frameCaptured, combined, prior);
             } while (current != prior);
         }
 
-        public void RemoveFrameListener(ESBasic.CbGeneric<CaptureSource, byte[]> listener)
+        public void RemoveFrameHandler(ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> listener)
         {
-            ESBasic.CbGeneric<CaptureSource, byte[]> current = frameCaptured;
-            ESBasic.CbGeneric<CaptureSource, byte[]> prior;
+            ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> current = frameCaptured;
+            ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> prior;
             do
             {
                 prior = current;
                 // Removing a listener that was never added leaves the list unchanged. Removing the
                 // last one leaves null.
-                ESBasic.CbGeneric<CaptureSource, byte[]> remaining = (ESBasic.CbGeneric<CaptureSource, byte[]>)Delegate.Remove(prior, listener);
+                ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> remaining = (ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]>)Delegate.Remove(prior, listener);
                 current = Interlocked.CompareExchange(ref frameCaptured, remaining, prior);
             } while (current != prior);
         }
 
-        public event ESBasic.CbGeneric<CaptureSource, byte[], bool, DateTime> VideoCaptured;
-        public event ESBasic.CbGeneric<CaptureSource, Exception> VideoError;
-        public event ESBasic.CbGeneric<CaptureSource, Size> VideoSizeChanged;
+        public event ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[], bool, DateTime> VideoCaptured;
+        public event ESBasic.CbGeneric<VideoCapture5.IFrameSource, Exception> VideoError;
+        public event ESBasic.CbGeneric<VideoCapture5.IFrameSource, Size> VideoSizeChanged;
 
         public bool IsCapturing { get; }
         public bool GetIsCapturing() { return false; }
-        public void StartCapture() { }
-        public bool GetCapturing() { return capturing; }
-        public void SetCapturing(bool value) { capturing = value; }
+        public void Start() { }
+        public bool IsEnabled() { return capturing; }
+        public void SetEnabled(bool value) { capturing = value; }
         public int GetFrameRate() { return 0; }
         public void SetFrameRate(int frameRate) { }
-        public void Refresh() { }
+        public void Resume() { }
         public void Stop() { }
         public Size VideoSizeRevised { get; }
         public Size GetVideoSize() { return new Size(0, 0); }
