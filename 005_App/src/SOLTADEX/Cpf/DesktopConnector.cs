@@ -40,7 +40,7 @@ namespace SOLTADEX.Cpf
         #region Property
 
         DesktopPanel videoPanel;
-        DynamicDesktopConnector desktopConnector;
+        DynamicDesktopConnector desktopConnector = new DynamicDesktopConnector();
         public DynamicDesktopConnector Core => this.desktopConnector;
         public DesktopPanel VideoPanel => this.videoPanel;
 
