@@ -12,6 +12,7 @@ namespace GALREDEX.ClientLinux
     {
         private string desktopID;
         private MultiVideoChatContainer container;
+        private SOLTADEX.Cpf.DesktopConnector desktopConnector = new SOLTADEX.Cpf.DesktopConnector() { Size = SizeField.Fill };
 
         public BigDesktop(string _desktopID, MultiVideoChatContainer _container)
         {
@@ -33,11 +34,16 @@ namespace GALREDEX.ClientLinux
             this.Height = 768;
             this.CanResize = true;
             this.Background = CPF.Drawing.Color.Black;
-            this.Children.Add(new WindowFrame(this, new Panel { Size = SizeField.Fill, Name = "desktopHost", PresenterFor = this }) { MaximizeBox = true, MinimizeBox = true });
+            this.Children.Add(new WindowFrame(this, new Panel { Size = SizeField.Fill, Name = "desktopHost", PresenterFor = this, Children = { this.desktopConnector } }) { MaximizeBox = true, MinimizeBox = true });
+            if (!this.DesignMode)
+            {
+                this.desktopConnector.BeginConnect(this.desktopID);
+            }
         }
 
         private void BigDesktop_Closed(object sender, EventArgs e)
         {
+            this.desktopConnector.Disconnect();
             this.container.DeskTopBtnHitTestVisibleChange(true);
         }
     }
