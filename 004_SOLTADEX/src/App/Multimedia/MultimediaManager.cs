@@ -33,7 +33,8 @@ namespace App.Multimedia
     /// The multimedia manager of one user: it logs on through the client engine (DefaultChannel) with
     /// a meeting client as its information handler, and the meeting client calls it back
     /// (IMultimediaBase). The constructor does no I/O: the factory makes it before any logon.
-    /// The device members are completed by the device controllers ([Media devices]).
+    /// After the logon it starts the audio engine and this user's device owners, and hands their
+    /// callbacks and settings on to them.
     /// </summary>
     internal class MultimediaManager : IMultimediaManager, IMultimediaBase
     {
