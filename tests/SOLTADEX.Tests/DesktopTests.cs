@@ -45,11 +45,23 @@ namespace SOLTADEX.Tests
 
 		private static Point Pointer()
 		{
+			uint buttons;
+			return Pointer(out buttons);
+		}
+
+		private static Point Pointer(out uint buttons)
+		{
 			IntPtr root, child;
 			int x, y, wx, wy;
-			uint mask;
-			XQueryPointer(display, XDefaultRootWindow(display), out root, out child, out x, out y, out wx, out wy, out mask);
+			XQueryPointer(display, XDefaultRootWindow(display), out root, out child, out x, out y, out wx, out wy, out buttons);
 			return new Point(x, y);
+		}
+
+		private static bool LeftButtonDown()
+		{
+			uint buttons;
+			Pointer(out buttons);
+			return (buttons & 0x100) != 0;
 		}
 
 		private static bool KeyDown(char key)
@@ -87,22 +99,27 @@ namespace SOLTADEX.Tests
 			}
 		}
 
-		// A viewer who joined the owner's desktop moves the owner's pointer and presses his keys; input from
-		// one who has not joined is dropped.
+		// A viewer who joined the owner's desktop moves the owner's pointer within the shared region, clicks and
+		// presses keys; input from one who has not joined is dropped.
 		[Fact]
 		public void TheOwnerPlaysAJoinedViewersMouseAndKeysOnTheDisplayAndDropsOthers()
 		{
-			var owner = new RemoteDesktopHost.DesktopController("ann", new Conferencing.Client.MeetingClient(null, ChannelMode.P2PDisabled, new EmptyAgileLogger()), null, 10, 6, 0, null, 1f, new EmptyAgileLogger());
+			var owner = new RemoteDesktopHost.DesktopController("ann", new Conferencing.Client.MeetingClient(null, ChannelMode.P2PDisabled, new EmptyAgileLogger()), null, 10, 6, 0, new Rectangle(64, 32, 512, 384), 1f, new EmptyAgileLogger());
 			try
 			{
 				owner.OutputDesktop = false;
 				owner.AddGuest("ann");
 				var serializer = Serializer.GetInstance();
 				owner.HandleData("ann", 3, serializer.Serialize(new MouseMoveContract(new Point(120, 45))));
-				Assert.True(SpinWait.SpinUntil(() => Pointer() == new Point(120, 45), 2000), "pointer at " + Pointer());
+				Assert.True(SpinWait.SpinUntil(() => Pointer() == new Point(184, 77), 2000), "pointer at " + Pointer());
 				owner.HandleData("bob", 3, serializer.Serialize(new MouseMoveContract(new Point(300, 200))));
 				Thread.Sleep(200);
-				Assert.Equal(new Point(120, 45), Pointer());
+				Assert.Equal(new Point(184, 77), Pointer());
+
+				owner.HandleData("ann", 2, serializer.Serialize(new MousePressCommandContract(true, true, new Point(10, 20))));
+				Assert.True(SpinWait.SpinUntil(() => LeftButtonDown() && Pointer() == new Point(74, 52), 2000), "pointer at " + Pointer());
+				owner.HandleData("ann", 2, serializer.Serialize(new MousePressCommandContract(false, true, new Point(10, 20))));
+				Assert.True(SpinWait.SpinUntil(() => !LeftButtonDown(), 2000));
 
 				owner.HandleData("ann", 1, serializer.Serialize(new KeyboardCommandContract(true, 'Q')));
 				Assert.True(SpinWait.SpinUntil(() => KeyDown('Q'), 2000));
