@@ -6,8 +6,8 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using CPF.Platform;
 using ESBasic.Loggers;
-using SOLTADEX.Passive;
 using PropertySerialization;
+using SOLTADEX.Passive;
 using SOLTADEX.Passive.RemoteDesktop;
 using Xunit;
 
@@ -22,6 +22,12 @@ namespace SOLTADEX.Tests
 
 		[DllImport("libX11.so.6")]
 		private static extern IntPtr XDefaultRootWindow(IntPtr display);
+
+		[DllImport("libX11.so.6")]
+		private static extern int XDisplayWidth(IntPtr display, int screen);
+
+		[DllImport("libX11.so.6")]
+		private static extern int XDisplayHeight(IntPtr display, int screen);
 
 		[DllImport("libX11.so.6")]
 		private static extern bool XQueryPointer(IntPtr display, IntPtr window, out IntPtr root, out IntPtr child, out int rootX, out int rootY, out int x, out int y, out uint mask);
@@ -81,8 +87,7 @@ namespace SOLTADEX.Tests
 			var capturer = new ScreenCapture2.ScreenVideoCapturer(10, 0, null, 1f, new EmptyAgileLogger());
 			BlockingCollection<byte[]> frames = new BlockingCollection<byte[]>();
 			capturer.VideoCaptured += (frame, key) => frames.TryAdd((byte[])frame.Clone());
-			CPF.Drawing.Rect bounds = Screen.AllScreens[0].Bounds;
-			Size size = new Size((int)bounds.Width, (int)bounds.Height);
+			Size size = new Size(XDisplayWidth(display, 0), XDisplayHeight(display, 0));
 			try
 			{
 				capturer.StartVideo();
