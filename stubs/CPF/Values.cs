@@ -83,7 +83,7 @@ namespace CPF
 		}
 	}
 
-	/// <summary>Four edge widths, parsed from "all", "horizontal,vertical" or "left,top,right,bottom".</summary>
+	/// <summary>Four edge widths, parsed from "all", "horizontal,vertical" or "left,top,right,bottom"; other text gives the default.</summary>
 	public struct Thickness
 	{
 		public Thickness(ref float uniform) : this(uniform, uniform, uniform, uniform)
@@ -123,9 +123,20 @@ namespace CPF
 			}
 		}
 
+		// Text that is not numbers gives no numbers, so the value is its default: nothing is drawn, as a fill
+		// keeps text it cannot read.
 		internal static float[] Numbers(string text)
 		{
-			return (text ?? "").Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+			string[] parts = (text ?? "").Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			float[] numbers = new float[parts.Length];
+			for (int i = 0; i < parts.Length; i++)
+			{
+				if (!float.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out numbers[i]))
+				{
+					return new float[0];
+				}
+			}
+			return numbers;
 		}
 	}
 

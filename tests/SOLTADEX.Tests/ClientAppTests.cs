@@ -5,9 +5,11 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using App.Authentication;
 using CPF.Controls;
 using CPF.Input;
+using CPF.Threading;
 using GALREDEX.ClientLinux;
 using GALREDEX.ClientLinux.Tools;
 using InformationHandling;
@@ -22,92 +24,107 @@ using Xunit;
 
 namespace SOLTADEX.Tests
 {
-	// The message boxes print to the console and the UI helpers run on the caller's thread while no UI loop
-	// runs: these tests run alone.
+	// The message boxes print to the console, the UI loop and the product's token are the process's: these
+	// tests run alone.
 	[CollectionDefinition("Client app", DisableParallelization = true)]
 	public class ClientAppCollection
 	{
 	}
 
-	// The client's screens (008) through its own classes. The login goes to the server wiring on loopback; past
-	// the logon the manager's path to the server is blocked (its queries go to a destination the server does
-	// not take as itself), so the screens behind it get a manager that records what they ask of it and hands
-	// them what the server would send.
+	// The client's screens (008) through its own classes and the real manager, against the server wiring on
+	// loopback; past the logon with the product's token, given in test code alone.
 	[Collection("Client app")]
 	public class ClientAppTests
 	{
-		// A recording stand-in of an interface: properties keep what is set, events keep their handlers,
-		// calls are listed; Answers gives a method's result.
-		public class Recorder : DispatchProxy
-		{
-			public Dictionary<string, object> Values = new Dictionary<string, object>();
-			public Dictionary<string, Func<object[], object>> Answers = new Dictionary<string, Func<object[], object>>();
-			public List<Tuple<string, object[]>> Calls = new List<Tuple<string, object[]>>();
-
-			protected override object Invoke(MethodInfo method, object[] args)
-			{
-				string name = method.Name;
-				Func<object[], object> answer;
-				if (this.Answers.TryGetValue(name, out answer))
-				{
-					this.Calls.Add(Tuple.Create(name, args));
-					return answer(args);
-				}
-				object value;
-				if (name.StartsWith("get_"))
-					return this.Values.TryGetValue(name.Substring(4), out value) ? value : null;
-				if (name.StartsWith("add_") || name.StartsWith("remove_"))
-				{
-					string key = "+" + name.Substring(name.IndexOf('_') + 1);
-					this.Values.TryGetValue(key, out value);
-					this.Values[key] = name.StartsWith("add_") ? Delegate.Combine((Delegate)value, (Delegate)args[0]) : Delegate.Remove((Delegate)value, (Delegate)args[0]);
-					return null;
-				}
-				if (name.StartsWith("set_"))
-					this.Values[name.Substring(4)] = args[0];
-				this.Calls.Add(Tuple.Create(name, args));
-				return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
-			}
-
-			public void Raise(string evt, params object[] args)
-			{
-				((Delegate)this.Values["+" + evt]).DynamicInvoke(args);
-			}
-
-			public List<object[]> CallsOf(string name)
-			{
-				return this.Calls.Where(c => c.Item1 == name).Select(c => c.Item2).ToList();
-			}
-		}
-
-		// A member's manager: its group is the room's chat session as the entrance's Join hands it.
-		private class Member
-		{
-			public IMultimediaManager Manager = DispatchProxy.Create<IMultimediaManager, Recorder>();
-			public IChatGroupEntrance Entrance = DispatchProxy.Create<IChatGroupEntrance, Recorder>();
-			public GroupChat.ChatSession Room;
-			public MainWindow Window;
-
-			public Member(string userID, params string[] others)
-			{
-				this.Room = new GroupChat.ChatSession(userID, "R001", ChatType.Video, others.ToList());
-				Recorder entrance = (Recorder)(object)this.Entrance;
-				entrance.Answers["Join"] = args => this.Room;
-				entrance.Answers["CreateChatUnit"] = args => new ChatUnits.VideoChatUnit((string)args[0], ChatType.Video);
-				this.Recorder.Values["CurrentUserID"] = userID;
-				this.Recorder.Values["ChatGroupEntrance"] = this.Entrance;
-				this.Window = new MainWindow("R001", this.Manager);
-				this.Window.Show();
-			}
-
-			public Recorder Recorder { get { return (Recorder)(object)this.Manager; } }
-		}
-
+		// As 008's Program.Main sets them up (its pool's minimum lets the connection's bursts of work start at once).
 		static ClientAppTests()
 		{
+			System.Threading.ThreadPool.SetMinThreads(50, 12);
 			GlobalResourceManager.Initialize();
+			Program.TestLogger = new ESBasic.Loggers.FileAgileLogger(AppDomain.CurrentDomain.BaseDirectory + "/AppLog.txt");
 			RenderSettings.TtfResourceDirPath = "/usr/share/fonts/truetype/dejavu";
 			RenderSettings.TextFontName = "DejaVuSansMono";
+		}
+
+		// The login goes to the address App.config gives; here the settings name the loopback server.
+		private static void PointTheSettingsAt(LoopbackEngine server)
+		{
+			NameValueCollection settings = ConfigurationManager.AppSettings;
+			typeof(NameObjectCollectionBase).GetField("_readOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, false);
+			settings["ServerIP"] = "127.0.0.1";
+			settings["SoltadexPort"] = server.Port.ToString();
+		}
+
+		// Members' clients as 008's Program runs one: the first login window runs the CPF stand-in's UI loop
+		// (on a thread of its own here) and a login opens the main window as Program opens it; later members'
+		// login windows show on the same loop. Closing the login windows at the end disposes their managers.
+		private sealed class Clients : IDisposable
+		{
+			public LoopbackEngine Server = LoopbackEngine.Conference();
+			private ProductToken token = new ProductToken();
+			private List<LoginWindow> logins = new List<LoginWindow>();
+			public Dictionary<string, IMultimediaManager> Managers = new Dictionary<string, IMultimediaManager>();
+			private Thread loop;
+
+			public Clients()
+			{
+				PointTheSettingsAt(this.Server);
+			}
+
+			public MainWindow LogIn(string account)
+			{
+				IMultimediaManager manager = MultimediaManagerFactory.GetSingleton(true);
+				this.Managers[account] = manager;
+				LoginWindow login = new LoginWindow(new CustomizeHandler(), manager);
+				login.loginSuccess += (ESBasic.CbGeneric<string>)Delegate.CreateDelegate(typeof(ESBasic.CbGeneric<string>), typeof(Program).GetMethod("Win_loginSuccess", BindingFlags.Static | BindingFlags.NonPublic));
+				this.logins.Add(login);
+				if (this.loop == null)
+				{
+					this.loop = new Thread(() => CPF.Application.Run(login));
+					this.loop.Start();
+					// Until the loop runs, the dispatcher runs what it is given on the caller's thread.
+					bool onLoop = false;
+					while (!onLoop)
+					{
+						Dispatcher.MainThread.Invoke(() => onLoop = Thread.CurrentThread == this.loop);
+					}
+				}
+				MainWindow main = null;
+				Dispatcher.MainThread.Invoke(() =>
+				{
+					login.Show();
+					Program.MultimediaManager = manager;
+					Program.MainWindow = null;
+					Enter(login, "R001", account);
+					main = Program.MainWindow;
+				});
+				return main;
+			}
+
+			public void Dispose()
+			{
+				foreach (LoginWindow login in Enumerable.Reverse(this.logins))
+				{
+					Dispatcher.MainThread.Invoke(login.Close);
+				}
+				if (this.loop != null)
+				{
+					this.loop.Join();
+				}
+				this.token.Dispose();
+				this.Server.Dispose();
+			}
+		}
+
+		// Runs the check on the UI loop until it holds, for at most five seconds.
+		private static void Eventually(Func<bool> check, string what)
+		{
+			bool holds = false;
+			for (DateTime end = DateTime.Now.AddSeconds(5); !holds && DateTime.Now < end; Thread.Sleep(20))
+			{
+				Dispatcher.MainThread.Invoke(() => holds = check());
+			}
+			Assert.True(holds, what);
 		}
 
 		private static string Console(Action action)
@@ -131,16 +148,20 @@ namespace SOLTADEX.Tests
 			element.RaiseEvent("MouseDown", new MouseButtonEventArgs(new CPF.Drawing.Point(1, 1)));
 		}
 
-		private static LoginWindow Login(IMultimediaManager manager, string room, string account, List<string> entered)
+		private static void Enter(LoginWindow window, string room, string account)
 		{
-			LoginWindow window = new LoginWindow(new CustomizeHandler(), manager);
-			window.loginSuccess += entered.Add;
-			window.Show();
 			window.FindPresenterByName<ElTextBox>("roomNumber").Text = room;
 			window.FindPresenterByName<ElTextBox>("loginId").Text = account;
 			window.FindPresenterByName<ElTextBox>("loginPassword").Text = "pw";
 			typeof(LoginWindow).GetMethod("Login_Btn_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, null);
-			return window;
+		}
+
+		private static void Login(IMultimediaManager manager, string room, string account, List<string> entered)
+		{
+			LoginWindow window = new LoginWindow(new CustomizeHandler(), manager);
+			window.loginSuccess += entered.Add;
+			window.Show();
+			Enter(window, room, account);
 		}
 
 		[Fact]
@@ -160,18 +181,12 @@ namespace SOLTADEX.Tests
 			Assert.Empty(entered);
 		}
 
-		// The login goes to the address App.config gives; here the settings name the loopback server.
 		[Fact]
 		public void ARefusedLoginShowsTheServersReasonAndStaysOnTheLoginWindow()
 		{
-			ChatSessionHandler chat = new ChatSessionHandler();
-			using (LoopbackEngine engine = new LoopbackEngine(new CompositeConnectionHost(chat), users => { UserVerifierAdapter a = new UserVerifierAdapter(); a.Initialize(null, users, new ESBasic.Loggers.EmptyAgileLogger()); return a; }, ServerMode.ReplaceOld))
+			using (LoopbackEngine engine = LoopbackEngine.Conference())
 			{
-				new GALREDEX.ServerLinux.CustomizeInfoHandler().Initialize(LoopbackEngine.ServerBehindTheCheck(engine, chat));
-				NameValueCollection settings = ConfigurationManager.AppSettings;
-				typeof(NameObjectCollectionBase).GetField("_readOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, false);
-				settings["ServerIP"] = "127.0.0.1";
-				settings["SoltadexPort"] = engine.Port.ToString();
+				PointTheSettingsAt(engine);
 				App.Multimedia.MultimediaManager manager = new App.Multimedia.MultimediaManager();
 				List<string> entered = new List<string>();
 
@@ -186,56 +201,107 @@ namespace SOLTADEX.Tests
 			}
 		}
 
-		// The video container holds the whiteboard control, whose toolbar reads a menu border from the hidden
-		// strings as a Thickness; the token does not parse, so the main window stops there.
-		[Fact]
-		public void TheMainWindowStopsAtTheWhiteboardToolbarsBorder()
+		private static MultiVideoChatContainer Video(MainWindow window)
 		{
-			FormatException e = Assert.Throws<FormatException>(() => new Member("aa01"));
-			Assert.Contains(Localization.ResourceCipher.ReadEmbeddedString(6346), e.Message);
+			return window.FindPresenterByName<MultiVideoChatContainer>("multiVideoChatContainer1");
 		}
 
-		// The room's chat panel as the main window sets it up, in a window of its own.
-		private static TextChatContainer ChatPanel(string userID, out Recorder recorder)
+		private static string Count(MainWindow window)
 		{
-			IMultimediaManager manager = DispatchProxy.Create<IMultimediaManager, Recorder>();
-			recorder = (Recorder)(object)manager;
-			recorder.Values["CurrentUserID"] = userID;
-			TextChatContainer chat = new TextChatContainer();
-			Window window = new Window();
-			window.Children.Add(chat);
-			window.Show();
-			chat.Initialize("R001", manager);
-			return chat;
+			return Video(window).FindPresenterByName<Label>("skinLabel_totalNum").Text;
+		}
+
+		// The members whose tiles a window shows, in the grid and in the strip under it.
+		private static IEnumerable<string> Tiles(MainWindow window)
+		{
+			MultiVideoChatContainer video = Video(window);
+			return video.FindPresenterByName<AutoScaleContainer>("cameraViewbox").FlowLayoutPanel.Children.OfType<VideoPanel>().Select(p => p.MemberID)
+				.Concat(video.FindPresenterByName<WrapPanel>("flowLayoutPanel2").Children.OfType<VideoHidePanel>().Select(p => p.MemberID)).OrderBy(m => m);
 		}
 
 		[Fact]
-		public void ATextWithAnEmotionTypedInOnePanelReachesTheOthersPanel()
+		public void ALoginOpensTheMainWindowWhoseGridGainsAndLosesAMembersTile()
 		{
-			Recorder annManager, bobManager;
-			TextChatContainer ann = ChatPanel("aa01", out annManager);
-			TextChatContainer bob = ChatPanel("bob", out bobManager);
+			using (Clients clients = new Clients())
+			{
+				MainWindow ann = clients.LogIn("aa01");
 
-			// ann types, picks the second emotion and sends.
-			ann.InputBox.Text = "hi";
-			Click(ann.EmotionPanel.Children[1]);
-			Click(ann.FindPresenterByName<Button>("sendButton"));
-			object[] sent = annManager.CallsOf("SendCustomizedMessage").Last();
-			Assert.Equal(new object[] { null, 0, "R001" }, new[] { sent[0], sent[1], sent[3] });
-			Assert.Equal("", ann.InputBox.Text);
+				// The window joined the room and asked for its settings: the server made the first member its
+				// moderator, and the video container shows him once the answer is in.
+				Assert.NotNull(ann);
+				Eventually(() => Video(ann).FindPresenterByName<Label>("skinLabel_userID").Text == "aa01", "no room settings");
+				Assert.Equal(new[] { "aa01" }, Dispatch(() => Tiles(ann).ToList()));
+				Assert.Equal("1", Dispatch(() => Count(ann)));
 
-			// The server relays a room's text to the others with the room as its tag; the main window hands a
-			// text of its room to its chat panel.
-			bob.InsertMsg2ChatRoom(0, (byte[])sent[2]);
+				MainWindow bob = clients.LogIn("bob");
+				Eventually(() => Count(ann) == "2", "bob's joining not counted");
+				Assert.Equal(new[] { "aa01", "bob" }, Dispatch(() => Tiles(ann).ToList()));
+				Eventually(() => Count(bob) == "2", "bob does not count ann");
 
-			global::ChatUi.ChatRenderer render = (global::ChatUi.ChatRenderer)bob.ChatRender;
-			global::EmotionChatItems.EmotionChatItem item = render.GetItemLayout().GetItems().OfType<global::EmotionChatItems.EmotionChatItem>().Single();
-			Assert.Equal("hi[001]", item.GetRichText());
-			Assert.False(item.IsMe);
-			// The code is the second emotion image, drawn in its place.
-			Dictionary<uint, uint> emotions = (Dictionary<uint, uint>)typeof(global::EmotionChatItems.EmotionChatItem).GetField("emotionMap", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(item);
-			Assert.Equal(new Dictionary<uint, uint> { { 2, 1 } }, emotions);
-			bob.ChatRender.Render(CPF.Drawing.DrawingContext.FromBitmap(new CPF.Drawing.Bitmap(300, 520)));
+				// bob's window closes: it disposes his manager (and ends his program).
+				clients.Managers["bob"].Dispose();
+				Eventually(() => Count(ann) == "1", "bob's leaving not counted");
+				Assert.Equal(new[] { "aa01" }, Dispatch(() => Tiles(ann).ToList()));
+			}
+		}
+
+		private static T Dispatch<T>(Func<T> read)
+		{
+			T value = default(T);
+			Dispatcher.MainThread.Invoke(() => value = read());
+			return value;
+		}
+
+		[Fact]
+		public void TheCameraMicrophoneAndSpeakerTogglesChangeTheManagersOutputs()
+		{
+			using (Clients clients = new Clients())
+			{
+				MainWindow ann = clients.LogIn("aa01");
+				IMultimediaManager manager = clients.Managers["aa01"];
+				Eventually(() => Video(ann).FindPresenterByName<Label>("skinLabel_userID").Text == "aa01", "no room settings");
+				Assert.Equal(new[] { true, true, false }, new[] { manager.OutputVideo, manager.OutputAudio, manager.Mute });
+
+				Dispatcher.MainThread.Invoke(() =>
+				{
+					Click(Video(ann).FindPresenterByName<Picture>("skinCheckBox_camera"));
+					Click(Video(ann).FindPresenterByName<Picture>("skinCheckBox_mic"));
+					Click(Video(ann).FindPresenterByName<Picture>("skinCheckBox_speaker"));
+				});
+
+				Assert.Equal(new[] { false, false, true }, new[] { manager.OutputVideo, manager.OutputAudio, manager.Mute });
+			}
+		}
+
+		[Fact]
+		public void ATextWithAnEmotionTypedInOneWindowReachesTheOthers()
+		{
+			using (Clients clients = new Clients())
+			{
+				MainWindow ann = clients.LogIn("aa01");
+				MainWindow bob = clients.LogIn("bob");
+				TextChatContainer annChat = ann.FindPresenterByName<TextChatContainer>("textChatContainer1");
+				TextChatContainer bobChat = bob.FindPresenterByName<TextChatContainer>("textChatContainer1");
+
+				// ann types, picks the second emotion and sends.
+				Dispatcher.MainThread.Invoke(() =>
+				{
+					annChat.InputBox.Text = "hi";
+					Click(annChat.EmotionPanel.Children[1]);
+					Click(annChat.FindPresenterByName<Button>("sendButton"));
+					Assert.Equal("", annChat.InputBox.Text);
+				});
+
+				global::ChatUi.ChatRenderer render = (global::ChatUi.ChatRenderer)bobChat.ChatRender;
+				Func<global::EmotionChatItems.EmotionChatItem> received = () => render.GetItemLayout().GetItems().OfType<global::EmotionChatItems.EmotionChatItem>().SingleOrDefault(i => !i.IsMe);
+				Eventually(() => received() != null, "nothing reached bob");
+				global::EmotionChatItems.EmotionChatItem item = Dispatch(received);
+				Assert.Equal("hi[001]", item.GetRichText());
+				// The code is the second emotion image, drawn in its place.
+				Dictionary<uint, uint> emotions = (Dictionary<uint, uint>)typeof(global::EmotionChatItems.EmotionChatItem).GetField("emotionMap", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(item);
+				Assert.Equal(new Dictionary<uint, uint> { { 2, 1 } }, emotions);
+				Dispatcher.MainThread.Invoke(() => bobChat.ChatRender.Render(CPF.Drawing.DrawingContext.FromBitmap(new CPF.Drawing.Bitmap(300, 520))));
+			}
 		}
 	}
 }

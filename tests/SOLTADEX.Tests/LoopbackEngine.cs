@@ -126,6 +126,21 @@ namespace SOLTADEX.Tests
 			return server;
 		}
 
+		// 009's server on loopback as its Program joins it, behind the build-date check: MultimediaServer2 over
+		// the engine (verifying with the default verifier) and 009's CustomizeInfoHandler on it.
+		internal static LoopbackEngine Conference()
+		{
+			ChatSessionHandler chat = new ChatSessionHandler();
+			LoopbackEngine engine = new LoopbackEngine(new CompositeConnectionHost(chat), users =>
+			{
+				App.Authentication.UserVerifierAdapter authenticator = new App.Authentication.UserVerifierAdapter();
+				authenticator.Initialize(null, users, new ESBasic.Loggers.EmptyAgileLogger());
+				return authenticator;
+			}, ServerMode.ReplaceOld);
+			new GALREDEX.ServerLinux.CustomizeInfoHandler().Initialize(ServerBehindTheCheck(engine, chat));
+			return engine;
+		}
+
 		public int Port { get { return this.Server.Port; } }
 		public void Close() { this.Dispose(); }
 		public IInformationService GetProtocolHandler() { return this.Customizer; }
@@ -198,6 +213,22 @@ namespace SOLTADEX.Tests
 		public void Dispose()
 		{
 			this.tcp.Close();
+		}
+	}
+
+	// Behind the server's client check: the client holds no product key, so test code alone hands it the
+	// product's token (#6310), as LoopbackClient sends it, and takes it back at the end. The key is the
+	// process's, so the tests that use it run in the "Client app" collection, alone.
+	internal class ProductToken : IDisposable
+	{
+		public ProductToken()
+		{
+			Licensing2.LicenseChecker.GetInstance().SetAuthorizedUser(null, LoopbackClient.ClientType);
+		}
+
+		public void Dispose()
+		{
+			Licensing2.LicenseChecker.GetInstance().SetAuthorizedUser(null, null);
 		}
 	}
 }

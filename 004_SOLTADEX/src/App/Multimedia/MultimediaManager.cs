@@ -524,7 +524,8 @@ namespace App.Multimedia
             }
             if (this.audioEngine != null)
             {
-                AudioSessionManager.Instance().Dispose();
+                // The engine is the process's one: another manager of this process may have disposed it already.
+                AudioSessionManager.Instance()?.Dispose();
                 this.audioEngine = null;
             }
             if (this.meetingClient != null)

@@ -1,7 +1,7 @@
 /*
  * Carries one pull-in or removal request: a group ID, the IDs of the members being added or
- * removed, and the ID of the user doing it. The only constructor takes all three, so there is no
- * parameterless constructor.
+ * removed, and the ID of the user doing it. The serializer makes it with the parameterless
+ * constructor and fills the properties.
  */
 using System.Collections.Generic;
 
@@ -12,6 +12,8 @@ namespace SOLTADEX.Communication.Plus.Application.DynamicGroup
     /// </summary>
     public class RecruitOrFireContract
     {
+        public RecruitOrFireContract() { }
+
         /// <summary>
         /// 构造器。
         /// </summary>
