@@ -58,7 +58,7 @@ namespace SOLTADEX.Tests
 		// Members' clients as 008's Program runs one: the first login window runs the CPF stand-in's UI loop
 		// (on a thread of its own here) and a login opens the main window as Program opens it; later members'
 		// login windows show on the same loop. Closing the login windows at the end disposes their managers.
-		private sealed class Clients : IDisposable
+		internal sealed class Clients : IDisposable
 		{
 			public LoopbackEngine Server = LoopbackEngine.Conference();
 			private ProductToken token = new ProductToken();
@@ -117,7 +117,7 @@ namespace SOLTADEX.Tests
 		}
 
 		// Runs the check on the UI loop until it holds, for at most five seconds.
-		private static void Eventually(Func<bool> check, string what)
+		internal static void Eventually(Func<bool> check, string what)
 		{
 			bool holds = false;
 			for (DateTime end = DateTime.Now.AddSeconds(5); !holds && DateTime.Now < end; Thread.Sleep(20))
@@ -143,7 +143,7 @@ namespace SOLTADEX.Tests
 			return writer.ToString();
 		}
 
-		private static void Click(CPF.UIElement element)
+		internal static void Click(CPF.UIElement element)
 		{
 			element.RaiseEvent("MouseDown", new MouseButtonEventArgs(new CPF.Drawing.Point(1, 1)));
 		}
@@ -201,7 +201,7 @@ namespace SOLTADEX.Tests
 			}
 		}
 
-		private static MultiVideoChatContainer Video(MainWindow window)
+		internal static MultiVideoChatContainer Video(MainWindow window)
 		{
 			return window.FindPresenterByName<MultiVideoChatContainer>("multiVideoChatContainer1");
 		}
@@ -245,7 +245,7 @@ namespace SOLTADEX.Tests
 			}
 		}
 
-		private static T Dispatch<T>(Func<T> read)
+		internal static T Dispatch<T>(Func<T> read)
 		{
 			T value = default(T);
 			Dispatcher.MainThread.Invoke(() => value = read());

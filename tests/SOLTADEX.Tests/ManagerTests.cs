@@ -16,6 +16,12 @@ namespace SOLTADEX.Tests
 	[Collection("Client app")]
 	public class ManagerTests
 	{
+		// As 008's Program.Main sets it: the pool's minimum lets the connection's bursts of work start at once.
+		static ManagerTests()
+		{
+			System.Threading.ThreadPool.SetMinThreads(50, 12);
+		}
+
 		// The server's client check wants a licensed product key that this client does not hold (nothing on the
 		// client sets one): the logon is refused, Initialize throws the server's reason, and the user is not online.
 		[Fact]
