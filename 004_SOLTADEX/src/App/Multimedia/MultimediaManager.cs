@@ -62,6 +62,8 @@ namespace App.Multimedia
             this.VolumeAmplifyFactor = 1;
             this.OutputAudio = true;
             this.OutputVideo = true;
+            this.OutputDesktop = true;
+            this.AllowControlDesktop = true;
         }
 
         public AgileIPE ServerIPE { get; private set; }

@@ -10,6 +10,10 @@ namespace SOLTADEX.Passive.RemoteDesktop
     public class DynamicDesktopConnector : VideoConnector, IVideoConnector
     {
         #region 构造
+        public DynamicDesktopConnector()
+        {
+            this.multimediaDeviceType = MultimediaDeviceType.Desktop;
+        }
 
         public event CbGeneric<string> OwnerAllowControlChanged;
         #endregion
