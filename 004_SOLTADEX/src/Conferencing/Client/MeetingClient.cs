@@ -626,8 +626,9 @@ namespace Conferencing.Client
                 byte[] buff = Serializer.GetInstance().Serialize<VideoFrameContract>(contract);
 
                 // A direct channel takes the plain VideoFrameData type, which HandleInformation
-                // decodes on the receiving side and stamps with its own current time.
-                if (this.communicator.GetP2PSession().IsP2PChannelExist(loginnameOfSender))
+                // decodes on the receiving side and stamps with its own current time. There is one
+                // only where the channel mode allows P2P, as ConnectToUser opens one only then.
+                if (this.ChannelMode != ChannelMode.P2PDisabled && this.communicator.GetP2PSession().IsP2PChannelExist(loginnameOfSender))
                 {
                     this.communicator.GetMessageChannel().Send(loginnameOfSender, this.soltadexInfoTypes.VideoFrameData, buff, true, ActionTypeOnChannelIsBusy.Continue);
                 }

@@ -145,15 +145,6 @@ namespace Soltadex.Server.Chat
 
         public void HandleInformation(string id, int infoType, byte[]? body)
         {
-            if (infoType >= 1000)
-            {
-                if (InformationReceived != null)
-                {
-                    InformationReceived(id, infoType, body);
-                }
-                return;
-            }
-
             if (infoType == _infoTypes.CumtomMessage)
             {
                 CumtomMessageContract ctm = Serializer.GetInstance().Deserialize<CumtomMessageContract>(body, 0);
@@ -303,6 +294,17 @@ namespace Soltadex.Server.Chat
                         continue;
                     }
                     this.SendAudioFrame(id, destUserID, ctm.Message);
+                }
+                return;
+            }
+
+            // The frame relays above take their types (1002 to 1007) first; the other types from
+            // 1000 up are the application's.
+            if (infoType >= 1000)
+            {
+                if (InformationReceived != null)
+                {
+                    InformationReceived(id, infoType, body);
                 }
                 return;
             }
