@@ -2,19 +2,27 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Drawing;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
+using CPF.Input;
 using CPF.Platform;
+using CPF.Threading;
+using GALREDEX.ClientLinux;
 using ESBasic.Loggers;
 using PropertySerialization;
+using SOLTADEX.Cpf;
 using SOLTADEX.Passive;
 using SOLTADEX.Passive.RemoteDesktop;
 using Xunit;
 
 namespace SOLTADEX.Tests
 {
-	// The desktop owner's side on the X display (.ci/run starts Xvfb and sets DISPLAY): what it captures, and
-	// the viewers' input it plays on the display.
+	// The desktop on the X display (.ci/run starts Xvfb and sets DISPLAY): what the owner captures and the input
+	// he plays on it, and a viewer's side between two members logged on to the loopback server. The display's
+	// pointer and the product's token are the process's: these tests run alone.
+	[Collection("Client app")]
 	public class DesktopTests
 	{
 		[DllImport("libX11.so.6")]
@@ -104,36 +112,151 @@ namespace SOLTADEX.Tests
 			}
 		}
 
-		// A viewer who joined the owner's desktop moves the owner's pointer within the shared region, clicks and
-		// presses keys; input from one who has not joined is dropped.
+		// Input from one who has not joined the owner's desktop is dropped.
 		[Fact]
-		public void TheOwnerPlaysAJoinedViewersMouseAndKeysOnTheDisplayAndDropsOthers()
+		public void TheOwnerDropsInputFromOneWhoHasNotJoined()
 		{
 			var owner = new RemoteDesktopHost.DesktopController("ann", new Conferencing.Client.MeetingClient(null, ChannelMode.P2PDisabled, new EmptyAgileLogger()), null, 10, 6, 0, new Rectangle(64, 32, 512, 384), 1f, new EmptyAgileLogger());
 			try
 			{
 				owner.OutputDesktop = false;
 				owner.AddGuest("ann");
-				var serializer = Serializer.GetInstance();
-				owner.HandleData("ann", 3, serializer.Serialize(new MouseMoveContract(new Point(120, 45))));
-				Assert.True(SpinWait.SpinUntil(() => Pointer() == new Point(184, 77), 2000), "pointer at " + Pointer());
-				owner.HandleData("bob", 3, serializer.Serialize(new MouseMoveContract(new Point(300, 200))));
+				Point before = Pointer();
+				// A point of the region that would land away from where the pointer is.
+				owner.HandleData("bob", 3, Serializer.GetInstance().Serialize(new MouseMoveContract(new Point(before.X == 164 ? 200 : 100, 100))));
 				Thread.Sleep(200);
-				Assert.Equal(new Point(184, 77), Pointer());
-
-				owner.HandleData("ann", 2, serializer.Serialize(new MousePressCommandContract(true, true, new Point(10, 20))));
-				Assert.True(SpinWait.SpinUntil(() => LeftButtonDown() && Pointer() == new Point(74, 52), 2000), "pointer at " + Pointer());
-				owner.HandleData("ann", 2, serializer.Serialize(new MousePressCommandContract(false, true, new Point(10, 20))));
-				Assert.True(SpinWait.SpinUntil(() => !LeftButtonDown(), 2000));
-
-				owner.HandleData("ann", 1, serializer.Serialize(new KeyboardCommandContract(true, 'Q')));
-				Assert.True(SpinWait.SpinUntil(() => KeyDown('Q'), 2000));
-				owner.HandleData("ann", 1, serializer.Serialize(new KeyboardCommandContract(false, 'Q')));
-				Assert.True(SpinWait.SpinUntil(() => !KeyDown('Q'), 2000));
+				Assert.Equal(before, Pointer());
 			}
 			finally
 			{
 				owner.Dispose();
+			}
+		}
+
+		// ann shares a region off the display's corner; bob's viewer is 005's DesktopConnector in a window of the
+		// region's size, on bob's manager, connected to ann's desktop through the server.
+		private static readonly Rectangle Region = new Rectangle(64, 32, 512, 384);
+
+		private static DesktopConnector Connect(IMultimediaManager ann, IMultimediaManager bob)
+		{
+			ann.DesktopRegion = Region;
+			DesktopConnector viewer = new DesktopConnector();
+			new CPF.Controls.Window { Width = Region.Width, Height = Region.Height, Children = { viewer } }.Show();
+			viewer.Core.SetMultimediaManager(bob);
+			BlockingCollection<ConnectResult> ended = new BlockingCollection<ConnectResult>();
+			viewer.ConnectEnded += (owner, result) => ended.Add(result);
+			viewer.BeginConnect("ann");
+			ConnectResult connected;
+			Assert.True(ended.TryTake(out connected, 5000), "bob's connecting did not end");
+			Assert.Equal(ConnectResult.Succeed, connected);
+			return viewer;
+		}
+
+		private static void Close(DesktopConnector viewer)
+		{
+			viewer.Disconnect();
+			((CPF.Controls.Window)viewer.Root).Close();
+		}
+
+		[Fact]
+		public void AViewerGetsTheOwnersFramesAtTheSharedSizeAndIsToldWhenTheShareStops()
+		{
+			Process.Start("xsetroot", "-solid #C83214").WaitForExit();
+			using (LoopbackEngine server = LoopbackEngine.Conference())
+			using (new ProductToken())
+			using (IMultimediaManager ann = ManagerTests.LogOn(server, "ann"))
+			using (IMultimediaManager bob = ManagerTests.LogOn(server, "bob"))
+			{
+				DesktopConnector viewer = Connect(ann, bob);
+				BlockingCollection<byte[]> frames = new BlockingCollection<byte[]>();
+				viewer.Core.NewFrameReceived += (owner, frame) => frames.TryAdd(frame);
+				BlockingCollection<bool> outputs = new BlockingCollection<bool>();
+				viewer.Core.OwnerOutputChanged += owner => outputs.Add(viewer.Core.OwnerOutput);
+				try
+				{
+					byte[] image;
+					Assert.True(frames.TryTake(out image, 5000), "no frame reached bob");
+					Assert.Equal(Region.Size, viewer.Core.VideoSize);
+					Assert.Equal(Region.Width * Region.Height * 4, image.Length);
+					int middle = (image.Length / 8) * 4;
+					Assert.All(new[] { 0x14 - image[middle], 0x32 - image[middle + 1], 0xC8 - image[middle + 2] }, d => Assert.InRange(d, -12, 12));
+
+					ann.OutputDesktop = false;
+					bool output;
+					Assert.True(outputs.TryTake(out output, 5000), "bob was not told");
+					Assert.False(output);
+				}
+				finally
+				{
+					Close(viewer);
+				}
+			}
+		}
+
+		// bob's pointer and keys, raised on the viewer's panel as CPF raises them, play on ann's display within
+		// her region while she allows control; once she stops allowing it bob is told, and his input is refused.
+		[Fact]
+		public void AViewersInputReachesTheOwnersDisplayWhileControlIsAllowedAndIsRefusedAfter()
+		{
+			using (LoopbackEngine server = LoopbackEngine.Conference())
+			using (new ProductToken())
+			using (IMultimediaManager ann = ManagerTests.LogOn(server, "ann"))
+			using (IMultimediaManager bob = ManagerTests.LogOn(server, "bob"))
+			{
+				DesktopConnector viewer = Connect(ann, bob);
+				CPF.UIElement panel = (CPF.UIElement)viewer.VideoPanel.GetInnerPanel();
+				BlockingCollection<bool> told = new BlockingCollection<bool>();
+				viewer.Core.OwnerAllowControlChanged += owner => told.Add(viewer.Core.OwnerAllowControl);
+				try
+				{
+					panel.RaiseEvent("MouseMove", new MouseEventArgs(new CPF.Drawing.Point(120, 45)));
+					Assert.True(SpinWait.SpinUntil(() => Pointer() == new Point(184, 77), 3000), "pointer at " + Pointer());
+					panel.RaiseEvent("MouseDown", new MouseButtonEventArgs(new CPF.Drawing.Point(10, 20)));
+					Assert.True(SpinWait.SpinUntil(() => LeftButtonDown() && Pointer() == new Point(74, 52), 3000), "pointer at " + Pointer());
+					panel.RaiseEvent("MouseUp", new MouseEventArgs(new CPF.Drawing.Point(10, 20)));
+					Assert.True(SpinWait.SpinUntil(() => !LeftButtonDown(), 3000));
+					panel.RaiseEvent("KeyDown", new KeyEventArgs(Keys.Q));
+					Assert.True(SpinWait.SpinUntil(() => KeyDown('Q'), 3000));
+					panel.RaiseEvent("KeyUp", new KeyEventArgs(Keys.Q));
+					Assert.True(SpinWait.SpinUntil(() => !KeyDown('Q'), 3000));
+
+					ann.AllowControlDesktop = false;
+					bool allowed;
+					Assert.True(told.TryTake(out allowed, 5000), "bob was not told");
+					Assert.False(allowed);
+					panel.RaiseEvent("MouseMove", new MouseEventArgs(new CPF.Drawing.Point(300, 200)));
+					panel.RaiseEvent("KeyDown", new KeyEventArgs(Keys.Q));
+					Thread.Sleep(300);
+					Assert.Equal(new Point(74, 52), Pointer());
+					Assert.False(KeyDown('Q'));
+				}
+				finally
+				{
+					Close(viewer);
+				}
+			}
+		}
+
+		// Through 008's main windows: ann's desktop switch (customised type 1, true then false, through the server)
+		// opens her shared desktop in bob's window, connected to her desktop, and closes it.
+		[Fact]
+		public void AMembersDesktopSwitchOpensTheSharedDesktopInTheOthersWindowAndClosesIt()
+		{
+			using (ClientAppTests.Clients clients = new ClientAppTests.Clients())
+			{
+				MainWindow ann = clients.LogIn("aa01");
+				MainWindow bob = clients.LogIn("bob");
+				FieldInfo shown = typeof(MultiVideoChatContainer).GetField("bigDeskTopWindow", BindingFlags.Instance | BindingFlags.NonPublic);
+				Func<BigDesktop> desktop = () => (BigDesktop)shown.GetValue(ClientAppTests.Video(bob));
+				Action click = () => Dispatcher.MainThread.Invoke(() => ClientAppTests.Click(ClientAppTests.Video(ann).FindPresenterByName<CPF.Controls.Picture>("skinCheckBox_desk")));
+
+				click();
+				ClientAppTests.Eventually(() => desktop() != null && desktop().DesktopID == "aa01", "bob's window did not open ann's desktop");
+				ClientAppTests.Eventually(() => clients.Managers["aa01"].GetGuests(MultimediaDeviceType.Desktop).SequenceEqual(new[] { "bob" }), "bob is not viewing ann's desktop");
+
+				click();
+				ClientAppTests.Eventually(() => desktop() == null, "bob's window did not close ann's desktop");
+				ClientAppTests.Eventually(() => clients.Managers["aa01"].GetGuests(MultimediaDeviceType.Desktop).Count == 0, "bob still views ann's desktop");
 			}
 		}
 	}
