@@ -200,6 +200,8 @@ internal abstract class ClientSocket : IDisposable
 		TcpClient client = new TcpClient();
 		try
 		{
+			// The client's P2P host (P2PServerHost) listens on the port this connection goes out from.
+			client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 			if (this.receiveBufferSize > 0)
 			{
 				client.ReceiveBufferSize = this.receiveBufferSize;

@@ -50,7 +50,9 @@ namespace SOLTADEX.Passive
         private AudioCodecType audioCodecType;
 
         //v3.7.12
-        private VideoCodecType videoCodecType;
+        // None sends frames uncompressed (the enum keeps it for storing video): a camera's YUV frames would
+        // reach viewers that draw only decoded RGBA frames. H264New is the software codec the factory builds.
+        private VideoCodecType videoCodecType = VideoCodecType.H264New;
 
         /// <summary>
         /// These fields are hidden from the debugger's variable windows, but their public

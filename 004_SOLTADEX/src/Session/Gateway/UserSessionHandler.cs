@@ -142,7 +142,10 @@ namespace Session.Gateway
 					handler(userID, request.GetSourceEndPoint());
 				}
 			}
-			return this.Reply(request, new ResLogonContract(passed ? LogonResult.Succeed : LogonResult.Failed, cause, false, false, false));
+			// The engine serves P2P itself (its P2P session handler is always in its chain, its user manager's P2P
+			// server is its own connection server), so the reply enables P2P with the server as P2P server: the
+			// client then builds the P2P session its meeting client asks before each frame it sends.
+			return this.Reply(request, new ResLogonContract(passed ? LogonResult.Succeed : LogonResult.Failed, cause, true, false, true));
 		}
 	}
 }

@@ -212,6 +212,8 @@ namespace Streaming.Transport
 		{
 			IPAddress address = string.IsNullOrEmpty(this.bindIP) ? IPAddress.Any : IPAddress.Parse(this.bindIP);
 			this.listener = new TcpListener(address, this.port);
+			// A client's P2P host listens on the port its server connection goes out from.
+			this.listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 			this.listener.Start();
 			this.isAcceptingConnections = true;
 			this.listener.BeginAcceptTcpClient(new AsyncCallback(this.OnAccept), null);

@@ -40,7 +40,7 @@ namespace Soltadex.Server.Chat
 
 
         /// <summary>
-        /// 收到类型编号不小于1000的消息时发生该事件--参数为发送者编号、消息类型、消息体
+        /// 收到类型编号不小于1000的消息（媒体转发的类型除外）时发生该事件--参数为发送者编号、消息类型、消息体
         /// </summary>
         public event CbGeneric<string, int, byte[]> InformationReceived;
         /// <summary>
@@ -145,15 +145,6 @@ namespace Soltadex.Server.Chat
 
         public void HandleInformation(string id, int infoType, byte[]? body)
         {
-            if (infoType >= 1000)
-            {
-                if (InformationReceived != null)
-                {
-                    InformationReceived(id, infoType, body);
-                }
-                return;
-            }
-
             if (infoType == _infoTypes.CumtomMessage)
             {
                 CumtomMessageContract ctm = Serializer.GetInstance().Deserialize<CumtomMessageContract>(body, 0);
@@ -303,6 +294,17 @@ namespace Soltadex.Server.Chat
                         continue;
                     }
                     this.SendAudioFrame(id, destUserID, ctm.Message);
+                }
+                return;
+            }
+
+            // The media relays above use codes from 1002 on (VideoFrameData2...AudioFrameData2Broadcast), so
+            // only the codes from 1000 on that none of them took go on as the application's own.
+            if (infoType >= 1000)
+            {
+                if (InformationReceived != null)
+                {
+                    InformationReceived(id, infoType, body);
                 }
                 return;
             }
