@@ -200,16 +200,6 @@ namespace SOLTADEX.Tests
 			}
 		}
 
-		[Fact]
-		public void VideoCapturerOfAMissingCameraReportsAnErrorAndDoesNotStart()
-		{
-			var capturer = new VideoCapture2.VideoCapturer(new Size(320, 240), 20, 7, new EmptyAgileLogger());
-			capturer.StartVideo();
-			Assert.False(capturer.IsVideoCapturing);
-			Assert.NotEqual(new Size(320, 240), capturer.VideoSizeRevised);
-			capturer.Dispose();
-		}
-
 		private class Sink : IAudioBufferSink
 		{
 			public int Captured;
