@@ -78,7 +78,8 @@ internal abstract class ClientSocket : IDisposable
 	{
 		TcpClient client = this.tcpClient;
 		IPEndPoint local = client == null || !this.Connected ? null : (IPEndPoint)client.Client.LocalEndPoint;
-		return local == null ? null : new AgileIPE(local.Address.ToString(), local.Port);
+		// The socket is dual-mode: an IPv4 connection's address is given as IPv4, as peers' UDP sockets take it.
+		return local == null ? null : new AgileIPE((local.Address.IsIPv4MappedToIPv6 ? local.Address.MapToIPv4() : local.Address).ToString(), local.Port);
 	}
 
 	/// <summary>

@@ -1,76 +1,67 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
+using System.Linq;
 using System.Threading;
-using ESBasic.Loggers;
+using SOLTADEX.Passive;
 using SOLTADEX.Passive.ShortMessages;
 using Xunit;
 
 namespace SOLTADEX.Tests
 {
-	// The audio engine is one per process (its manager and the device's frame handler are static), so
-	// this runs after the parallel tests, never beside MediaTests' engine.
-	[CollectionDefinition("Audio engine alone", DisableParallelization = true)]
-	public class AudioEngineAlone
-	{
-	}
-
-	// A recorded audio message played through the engine's mixer by the message controller's player.
-	[Collection("Audio engine alone")]
+	// Audio messages through the managers' audio-message controllers, between two members logged on to the
+	// loopback server.
+	[Collection("Client app")]
 	public class AudioMessageTests
 	{
-		// A message of 50 encoded 20 ms frames of a tone (as the engine's encoder gives them) plays whole
-		// through the mixer, then the player and the message report it finished.
+		// ann records a message from her microphone (the stand-in's tone) and sends it to bob, who receives it
+		// whole and plays it through his speaker: the message's frames come out loud, then the player and the
+		// message report it finished.
 		[Fact]
-		public void ARecordedMessagePlaysWholeThroughTheMixerAndThenReportsFinished()
+		public void AMessageRecordedByOneMemberIsReceivedWholeAndPlayedByTheOther()
 		{
-			Audio.Capture.AudioSessionManager.Create("ann", null, 8000, 1, new EmptyAgileLogger());
-			try
+			using (MediaDeviceTests.Members members = new MediaDeviceTests.Members())
 			{
-				AudioCapture2.AudioConstants engine = Audio.Capture.AudioSessionManager.Instance().Session();
-				Codecs.AudioEncoder encoder = Audio.Codecs.AudioCodecFactory.CreateEncoder(8000, 1);
-				List<byte[]> frames = new List<byte[]>();
-				for (int f = 0; f < 50; f++)
-				{
-					byte[] pcm = new byte[320];
-					for (int i = 0; i < 160; i++)
-					{
-						BitConverter.GetBytes((short)(8000 * Math.Sin(2 * Math.PI * 440 * (f * 160 + i) / 8000))).CopyTo(pcm, i * 2);
-					}
-					frames.Add(encoder.Encode(pcm));
-				}
-				AudioMessage message = new AudioMessage(1, "ann", frames.Count * 10, frames);
-				AudioPlayback.MessagePlayer player = new AudioPlayback.MessagePlayer(Audio.Capture.AudioSessionManager.Instance());
-				ManualResetEventSlim finished = new ManualResetEventSlim();
-				bool messageFinished = false;
-				message.PlayFinished += m => messageFinished = true;
-				player.PlayFinished += m => finished.Set();
+				IAudioMessageController annMessages = members.Ann.AudioMessageController;
+				IAudioMessageController bobMessages = members.Bob.AudioMessageController;
+				BlockingCollection<AudioMessage> received = new BlockingCollection<AudioMessage>();
+				bobMessages.AudioMessageReceived += received.Add;
 
-				player.Play(message);
-				Assert.True(player.IsPlaying);
+				annMessages.Initialize();
+				annMessages.StartCapture();
+				Thread.Sleep(1000);
+				AudioMessage message = annMessages.StopCapture();
+				Assert.Equal("ann", message.CreatorID);
+				Assert.InRange(message.AudioList.Count, 30, 60);
+				annMessages.Send(message, "bob");
+
+				AudioMessage got = MediaDeviceTests.Take(received, "nothing reached bob");
+				Assert.Equal(new object[] { message.ID, "ann", message.SpanInMSecs }, new object[] { got.ID, got.CreatorID, got.SpanInMSecs });
+				Assert.Equal(message.AudioList, got.AudioList);
+
 				int loud = 0;
-				for (int pull = 0; pull < 200 && !finished.IsSet; pull++)
+				members.Bob.AudioPlayed += frame =>
 				{
-					byte[] played = engine.PullEncodedPacket();
 					short peak = 0;
-					for (int i = 0; played != null && i + 1 < played.Length; i += 2)
+					for (int i = 0; i + 1 < frame.Length; i += 2)
 					{
-						peak = Math.Max(peak, Math.Abs(BitConverter.ToInt16(played, i)));
+						peak = Math.Max(peak, Math.Abs(BitConverter.ToInt16(frame, i)));
 					}
 					if (peak > 100)
 					{
-						loud++;
+						Interlocked.Increment(ref loud);
 					}
-				}
+				};
+				ManualResetEventSlim finished = new ManualResetEventSlim();
+				bool messageFinished = false;
+				got.PlayFinished += m => messageFinished = true;
+				bobMessages.Initialize();
+				bobMessages.AudioMessagePlayer.PlayFinished += m => finished.Set();
+				bobMessages.AudioMessagePlayer.Play(got);
 
-				Assert.True(finished.IsSet);
+				Assert.True(finished.Wait(5000), "not finished");
 				Assert.True(messageFinished);
-				Assert.False(player.IsPlaying);
-				Assert.True(loud >= 40, "loud frames played: " + loud);
-				player.Dispose();
-			}
-			finally
-			{
-				Audio.Capture.AudioSessionManager.Instance().Dispose();
+				Assert.False(bobMessages.AudioMessagePlayer.IsPlaying);
+				Assert.True(loud >= got.AudioList.Count * 4 / 5, "loud frames played: " + loud + " of " + got.AudioList.Count);
 			}
 		}
 	}

@@ -24,8 +24,8 @@ namespace SOLTADEX.Tests
 
 		// bob views ann. The audio engine is the process's one, which both managers share: bob logs on first, so
 		// the engine's own user (the speaker's listener) is bob and only ann's audio that reaches bob's
-		// microphone connector is mixed under her name.
-		private sealed class Members : IDisposable
+		// microphone connector is mixed under her name; ann is the factory's manager, as a client's own is.
+		internal sealed class Members : IDisposable
 		{
 			public LoopbackEngine Server = LoopbackEngine.Conference();
 			private ProductToken token = new ProductToken();
@@ -37,14 +37,21 @@ namespace SOLTADEX.Tests
 			{
 				// As 008's login window sets it (the engine reports voices only when it mixes the loudest ones).
 				MultimediaManagerFactory.GetSingleton().Advanced.AudioMixedStrategy = AudioMixedStrategy.TwoChannelsMix;
-				this.Bob = ManagerTests.LogOn(this.Server, "bob");
-				this.Ann = MultimediaManagerFactory.GetSingleton(true);
-				settings?.Invoke(this.Ann);
-				this.Ann.Initialize("ann", "pw", "127.0.0.1", this.Server.Port);
+				this.Bob = this.LogOn("bob", settings);
+				this.Ann = this.LogOn("ann", settings);
 				// ann's own tile connects her camera to herself, as MultiVideoChatContainer sets it up.
 				Tile(this.Ann, this.Ann.ChatGroupEntrance.CreateChatUnit("ann"), true);
 				this.Ann.ChatGroupEntrance.Join(ChatType.MultiChat, "R001");
 				this.AnnAtBob = this.Bob.ChatGroupEntrance.Join(ChatType.MultiChat, "R001").GetMember("ann");
+			}
+
+			// The settings a client gives its manager before the logon.
+			private IMultimediaManager LogOn(string userID, Action<IMultimediaManager> settings)
+			{
+				IMultimediaManager manager = MultimediaManagerFactory.GetSingleton(true);
+				settings?.Invoke(manager);
+				manager.Initialize(userID, "pw", "127.0.0.1", this.Server.Port);
+				return manager;
 			}
 
 			public void Dispose()
@@ -58,7 +65,7 @@ namespace SOLTADEX.Tests
 
 		// A tile as MultiVideoChatContainer makes one. Its connectors belong to the given manager: the client has
 		// one, which the connectors find as the factory's; here two share the process.
-		private static VideoPanel Tile(IMultimediaManager manager, IChatUnit unit, bool myself)
+		internal static VideoPanel Tile(IMultimediaManager manager, IChatUnit unit, bool myself)
 		{
 			unit.DynamicCameraConnector.SetMultimediaManager(manager);
 			unit.MicrophoneConnector.SetMultimediaManager(manager);
@@ -67,7 +74,7 @@ namespace SOLTADEX.Tests
 			return panel;
 		}
 
-		private static T Take<T>(BlockingCollection<T> items, string what)
+		internal static T Take<T>(BlockingCollection<T> items, string what)
 		{
 			T item;
 			Assert.True(items.TryTake(out item, 5000), what);

@@ -62,3 +62,29 @@ public class P2PChannelTests
 		}
 	}
 }
+
+namespace SOLTADEX.Tests
+{
+	// The managers' P2P channel, between two members logged on to the loopback server.
+	[Collection("Client app")]
+	public class ManagerP2PChannelTests
+	{
+		// With P2P allowed (P2PChannelFirst), bob's tile connecting to ann's devices opens a P2P channel between
+		// them, which both managers see; a customised message then goes over it and arrives.
+		[Fact]
+		public void AConnectOpensTheMembersP2PChannelOnBothSidesAndAMessageGoesOverIt()
+		{
+			using (MediaDeviceTests.Members members = new MediaDeviceTests.Members(manager => manager.ChannelMode = SOLTADEX.Passive.ChannelMode.P2PChannelFirst))
+			{
+				Assert.False(members.Bob.IsP2PChannelExist("ann"));
+				MediaDeviceTests.Tile(members.Bob, members.AnnAtBob, false);
+
+				Assert.True(SpinWait.SpinUntil(() => members.Bob.IsP2PChannelExist("ann") && members.Ann.IsP2PChannelExist("bob"), 10000), "no P2P channel");
+				System.Collections.Concurrent.BlockingCollection<string> received = new System.Collections.Concurrent.BlockingCollection<string>();
+				members.Ann.CustomizedMessageReceived += (user, type, bytes, tag) => received.Add(user + " " + type + " " + string.Join(",", bytes) + " " + tag);
+				members.Bob.SendCustomizedMessage("ann", 7, new byte[] { 1, 2, 3 }, "R001");
+				Assert.Equal("bob 7 1,2,3 R001", MediaDeviceTests.Take(received, "nothing reached ann"));
+			}
+		}
+	}
+}

@@ -33,8 +33,8 @@ namespace App.Multimedia
     /// The multimedia manager of one user: it logs on through the client engine (DefaultChannel) with
     /// a meeting client as its information handler, and the meeting client calls it back
     /// (IMultimediaBase). The constructor does no I/O: the factory makes it before any logon.
-    /// After the logon it starts the audio engine and this user's device owners, and hands their
-    /// callbacks and settings on to them.
+    /// After the logon it starts the audio engine, its audio-message controller and this user's device
+    /// owners, and hands their callbacks and settings on to them.
     /// </summary>
     internal class MultimediaManager : IMultimediaManager, IMultimediaBase
     {
@@ -254,6 +254,9 @@ namespace App.Multimedia
             this.meetingClient.ConnectionRebuildSucceed += c => this.safeTrigger.Action<IPEndPoint>("ConnectionRebuildSucceed", this.ConnectionRebuildSucceed, c.GetConnectionInfo().IPEndPoint);
             this.chatGroupManager = new ChatGroupManager(this.meetingClient);
             this.StartAudioEngine(userID);
+            // No block limit: the interface's comment bounds a recording by an option (Option.MaxDuration) that
+            // nothing in the code holds, and nothing else gives one.
+            this.AudioMessageController = new AudioCapture3.ShortMessageController(AudioSessionManager.Instance(), this.meetingClient, int.MaxValue);
             this.StartDevices(userID);
             this.ServerIPE = new AgileIPE(serverIP, serverPort);
             this.CurrentUserID = userID;
