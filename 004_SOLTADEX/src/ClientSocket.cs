@@ -78,7 +78,8 @@ internal abstract class ClientSocket : IDisposable
 	{
 		TcpClient client = this.tcpClient;
 		IPEndPoint local = client == null || !this.Connected ? null : (IPEndPoint)client.Client.LocalEndPoint;
-		return local == null ? null : new AgileIPE(local.Address.ToString(), local.Port);
+		// The socket is dual-mode: an IPv4 connection's address is given as IPv4, as peers' UDP sockets take it.
+		return local == null ? null : new AgileIPE((local.Address.IsIPv4MappedToIPv6 ? local.Address.MapToIPv4() : local.Address).ToString(), local.Port);
 	}
 
 	/// <summary>
@@ -200,6 +201,8 @@ internal abstract class ClientSocket : IDisposable
 		TcpClient client = new TcpClient();
 		try
 		{
+			// The client's P2P host (P2PServerHost) listens on the port this connection goes out from.
+			client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 			if (this.receiveBufferSize > 0)
 			{
 				client.ReceiveBufferSize = this.receiveBufferSize;

@@ -25,6 +25,7 @@ namespace SOLTADEX.Paint
         /// </summary>
         public event CbGeneric<string, string, int, byte[]> BroadcastReceived;
 
+        // The group client raises the sender first, the group second (as its message handler hands them on).
         private void OnBroadcastReceived(string sourceUserID, string groupID, int broadcastType, byte[] content, string tag)
         {
             CbGeneric<string, string, int, byte[]> handler = this.BroadcastReceived;

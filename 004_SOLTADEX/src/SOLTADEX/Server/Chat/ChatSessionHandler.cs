@@ -40,7 +40,7 @@ namespace Soltadex.Server.Chat
 
 
         /// <summary>
-        /// 收到类型编号不小于1000的消息时发生该事件--参数为发送者编号、消息类型、消息体
+        /// 收到类型编号不小于1000的消息（媒体转发的类型除外）时发生该事件--参数为发送者编号、消息类型、消息体
         /// </summary>
         public event CbGeneric<string, int, byte[]> InformationReceived;
         /// <summary>
