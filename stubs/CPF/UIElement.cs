@@ -273,6 +273,18 @@ namespace CPF
 			remove { RemoveHandler(nameof(PreviewMouseDown), value); }
 		}
 
+		public event EventHandler<MouseButtonEventArgs> MouseUp
+		{
+			add { AddHandler(nameof(MouseUp), value); }
+			remove { RemoveHandler(nameof(MouseUp), value); }
+		}
+
+		public event EventHandler<MouseWheelEventArgs> MouseWheel
+		{
+			add { AddHandler(nameof(MouseWheel), value); }
+			remove { RemoveHandler(nameof(MouseWheel), value); }
+		}
+
 		public event EventHandler<MouseEventArgs> MouseMove
 		{
 			add { AddHandler(nameof(MouseMove), value); }
@@ -289,6 +301,12 @@ namespace CPF
 		{
 			add { AddHandler(nameof(KeyDown), value); }
 			remove { RemoveHandler(nameof(KeyDown), value); }
+		}
+
+		public event EventHandler<KeyEventArgs> KeyUp
+		{
+			add { AddHandler(nameof(KeyUp), value); }
+			remove { RemoveHandler(nameof(KeyUp), value); }
 		}
 
 		public event EventHandler<GotFocusEventArgs> GotFocus

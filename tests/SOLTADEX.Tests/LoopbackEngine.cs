@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using App.P2PMessaging;
 using Authentication;
 using BroadcastGroups;
+using CoursewareTransfer.Client;
 using DynamicGroupServer;
 using EventFilters;
 using InformationHandling;
@@ -46,6 +48,7 @@ namespace SOLTADEX.Tests
 		public MessageDispatcher Customizer = new MessageDispatcher();
 		public DynamicGroupService GroupService = new DynamicGroupService();
 		public ContactsApi.MediaEngineHandle MediaEngine = new ContactsApi.MediaEngineHandle();
+		public App.Discovery.DiscoveryBroadcaster Files;
 		private IUserRegistry contacts;
 
 		public LoopbackEngine(IConnectionHost host, Func<IUserManager, IAuthenticator> authenticator, ServerMode mode, IUserRegistry contacts = null)
@@ -96,7 +99,32 @@ namespace SOLTADEX.Tests
 			this.MediaEngine.SetUserRegistry(contacts);
 			this.MediaEngine.SetOnlineChecker(checker);
 			this.MediaEngine.Initialize();
-			ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer, p2p, this.MediaEngine, this.GroupService }), true), filter);
+			// The server's file transfer (the courseware files' way), as ChatClient.Initialize builds it.
+			SOLTADEX.Communication.Plus.Application.FileTransfering.FileMessageTypeRoom fileTypes = new SOLTADEX.Communication.Plus.Application.FileTransfering.FileMessageTypeRoom();
+			fileTypes.Initialize();
+			FileTransferCore.FileTransferManager core = new FileTransferCore.FileTransferManager();
+			core.TTL4ResumedFileItem = 600;
+			FileTransfer4.FileTransferManager sending = new FileTransfer4.FileTransferManager();
+			sending.SetSender(channel);
+			sending.SetOptions(this.Codec);
+			sending.SetTransferPriority(1048576);
+			sending.SetPathResolver(new global::ChunkFactory(2048));
+			sending.Initialize(Localization.ResourceCipher.ReadEmbeddedString(23612), fileTypes.FilePackageData);
+			this.Files = new App.Discovery.DiscoveryBroadcaster(0);
+			this.Files.SetTransferManager(sending);
+			this.Files.SetFileMessageTypes(fileTypes);
+			this.Files.SetCoreTransferManager(core);
+			this.Files.SetSerializer(this.Codec);
+			this.Files.SetMessageChannel(channel);
+			this.Files.SetRootPath(Localization.ResourceCipher.ReadEmbeddedString(23612));
+			ClientNetwork.MessageRouter router = new ClientNetwork.MessageRouter();
+			router.SetMessageTypes(fileTypes);
+			router.Channel = channel;
+			router.SetMessageParser(this.Codec);
+			router.SetTransferManager(sending);
+			router.SetCoreTransferManager(core);
+			router.SetRequestDispatcher(this.Files);
+			ChainedDispatcher dispatcher = new ChainedDispatcher(new ProcessorPipeline(new CachedProcessorResolver(new IMessageHandler[] { logon, this.Customizer, router, p2p, this.MediaEngine, this.GroupService }), true), filter);
 			this.Server.SetRemoteAddress("127.0.0.1");
 			this.Server.SetMaxRetries(0);
 			this.Server.SetRetryCount(SOLTADEX.GlobalUtil.MaxLengthOfMessage);
@@ -108,7 +136,7 @@ namespace SOLTADEX.Tests
 		// MultimediaServer2 as its constructor builds it over the engine, from the line after the engine's
 		// Initialize (which stops the real constructor at the build-date check); 009's CustomizeInfoHandler
 		// joined to it as Program joins it.
-		internal static App.MultimediaServer.MultimediaServer2 ServerBehindTheCheck(LoopbackEngine engine, ChatSessionHandler chat)
+		internal static App.MultimediaServer.MultimediaServer2 ServerBehindTheCheck(LoopbackEngine engine, ChatSessionHandler chat, CoursewareTransferHandler courseware = null, PaintRelay.PaintSessionHandler paint = null)
 		{
 			App.MultimediaServer.MultimediaServer2 server = (App.MultimediaServer.MultimediaServer2)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(App.MultimediaServer.MultimediaServer2));
 			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
@@ -120,6 +148,17 @@ namespace SOLTADEX.Tests
 			engine.Users.SomeOneConnected += (ESBasic.CbGeneric<UserData>)on(typeof(ESBasic.CbGeneric<UserData>), "OnUserConnected");
 			engine.Users.SomeOneDisconnected += (ESBasic.CbGeneric<UserData, DisconnectReason>)on(typeof(ESBasic.CbGeneric<UserData, DisconnectReason>), "OnUserDisconnected");
 			chat.Initialize(engine, types, new SOLTADEXConfiguration(), new App.Relations.RelationIndex(), null, null);
+			if (courseware != null)
+			{
+				courseware.BindSession(engine);
+				SOLTADEX.Paint.WBBroadcastTypes broadcastTypes = new SOLTADEX.Paint.WBBroadcastTypes();
+				PaintCache.WorkManager works = new PaintCache.WorkManager(System.Drawing.Size.Empty, types, engine.GroupService, broadcastTypes, courseware);
+				paint.Init(types.GetWhiteboardWork, broadcastTypes, works, engine.GroupService, engine.Customizer);
+				foreach (var field in new Dictionary<string, object> { { "coursewareTransferHandler", courseware }, { "workManager", works }, { "broadcastTypes", broadcastTypes } })
+				{
+					typeof(App.MultimediaServer.MultimediaServer2).GetField(field.Key, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(server, field.Value);
+				}
+			}
 			chat.CustomMessageReceived += (ESBasic.CbGeneric<string, int, byte[], string>)on(typeof(ESBasic.CbGeneric<string, int, byte[], string>), "OnCustomizedMessageReceived");
 			chat.ChatGroupJoined += (ESBasic.CbGeneric<ChatType, string, string>)on(typeof(ESBasic.CbGeneric<ChatType, string, string>), "OnSomeoneJoinChatGroup");
 			engine.Customizer.AddRelayHandler((ESBasic.CbGeneric<Messaging8.Envelope>)on(typeof(ESBasic.CbGeneric<Messaging8.Envelope>), "OnPostFailed"));
@@ -127,17 +166,21 @@ namespace SOLTADEX.Tests
 		}
 
 		// 009's server on loopback as its Program joins it, behind the build-date check: MultimediaServer2 over
-		// the engine (verifying with the default verifier) and 009's CustomizeInfoHandler on it.
+		// the engine (verifying with the default verifier, its courseware folder a fresh one) and 009's
+		// CustomizeInfoHandler on it.
 		internal static LoopbackEngine Conference()
 		{
 			ChatSessionHandler chat = new ChatSessionHandler();
-			LoopbackEngine engine = new LoopbackEngine(new CompositeConnectionHost(chat), users =>
+			CoursewareTransferHandler courseware = new CoursewareTransferHandler { TransferTypes = new SOLTADEX.CoursewareTransfer.CoursewareTransferTypes(), LocalDirectory = Path.Combine(Path.GetTempPath(), "cw-" + Guid.NewGuid().ToString("N")) };
+			PaintRelay.PaintSessionHandler paint = new PaintRelay.PaintSessionHandler();
+			LoopbackEngine engine = new LoopbackEngine(new CompositeConnectionHost(chat, courseware, paint), users =>
 			{
 				App.Authentication.UserVerifierAdapter authenticator = new App.Authentication.UserVerifierAdapter();
 				authenticator.Initialize(null, users, new ESBasic.Loggers.EmptyAgileLogger());
 				return authenticator;
 			}, ServerMode.ReplaceOld);
-			new GALREDEX.ServerLinux.CustomizeInfoHandler().Initialize(ServerBehindTheCheck(engine, chat));
+			new GALREDEX.ServerLinux.CustomizeInfoHandler().Initialize(ServerBehindTheCheck(engine, chat, courseware, paint));
+			engine.coursewares = courseware.LocalDirectory;
 			return engine;
 		}
 
@@ -148,13 +191,19 @@ namespace SOLTADEX.Tests
 		public IBroadcastHub GetRoomManager() { return this.GroupService; }
 		// As ChatClient: the contacts controller is shown only when a contacts registry was given.
 		public IMediaEngine GetAuthenticator() { return this.contacts == null ? null : this.MediaEngine; }
-		public App.Discovery.IDiscoveryService GetDataSender() { return null; }
+		public App.Discovery.IDiscoveryService GetDataSender() { return this.Files; }
 		public void SendSessionPacket(IContentProcessor contentProcessor, IUserOnlineService userOnlineService) { }
+
+		private string coursewares;
 
 		public void Dispose()
 		{
 			this.Server.Dispose();
 			this.Users.Dispose();
+			if (this.coursewares != null && Directory.Exists(this.coursewares))
+			{
+				Directory.Delete(this.coursewares, true);
+			}
 		}
 	}
 

@@ -25,7 +25,8 @@ namespace SOLTADEX.Paint
         /// </summary>
         public event CbGeneric<string, string, int, byte[]> BroadcastReceived;
 
-        private void OnBroadcastReceived(string groupID, string sourceUserID, int broadcastType, byte[] content, string tag)
+        // The group client raises the sender first, then the group (as its message handler hands them on).
+        private void OnBroadcastReceived(string sourceUserID, string groupID, int broadcastType, byte[] content, string tag)
         {
             CbGeneric<string, string, int, byte[]> handler = this.BroadcastReceived;
             if (handler != null)

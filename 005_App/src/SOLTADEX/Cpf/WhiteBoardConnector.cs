@@ -287,8 +287,11 @@ namespace SOLTADEX.Cpf
         /// <param name="mgr"></param>
         public void SetMultimediaManager(IMultimediaManager mgr)
         {
+            this.multimediaManager = mgr;
             this.connector.SetMultimediaManager(mgr);
         }
+
+        private IMultimediaManager multimediaManager;
 
         /// <summary>
         /// 开始连接目标用户。
@@ -925,20 +928,21 @@ namespace SOLTADEX.Cpf
 
         /// <summary>
         /// The courseware panel takes its root path, image converter factory and logger from the
-        /// singleton multimedia manager, so that manager must be set up before this is called.
+        /// manager SetMultimediaManager gave (else the singleton), so that manager must be set up
+        /// before this is called.
         /// </summary>
         public void Initialize4CoursewarePanel()
         {
-            var mgr = SOLTADEX.Passive.MultimediaManagerFactory.GetSingleton();
+            var mgr = this.multimediaManager ?? SOLTADEX.Passive.MultimediaManagerFactory.GetSingleton();
             coursewarePanel.Initialize(mgr.CoursewaresRootPath, this.PageCanvas, mgr.ImageConverterFactory, mgr.GetLogger());
         }
 
         /// <summary>
-        /// The current user ID comes from the same singleton manager.
+        /// The current user ID comes from the same manager.
         /// </summary>
         public void SetWork4CoursewarePanel(string roomID, Work work)
         {
-            var mgr = SOLTADEX.Passive.MultimediaManagerFactory.GetSingleton();
+            var mgr = this.multimediaManager ?? SOLTADEX.Passive.MultimediaManagerFactory.GetSingleton();
             coursewarePanel.SetWork(mgr.CurrentUserID, roomID, work);
         }
 

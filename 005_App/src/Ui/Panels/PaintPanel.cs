@@ -30,6 +30,19 @@ namespace Ui.Panels
 
         CbGeneric loaded;
 
+        /// <summary>
+        /// The panel's mouse, wheel and key input reaches the canvas through the handlers below.
+        /// </summary>
+        public PaintPanel()
+        {
+            base.MouseDown += OnMouseDown;
+            base.MouseUp += OnMouseUp;
+            base.MouseMove += OnMouseMove;
+            base.MouseWheel += OnMouseWheel;
+            base.KeyDown += HandleKeyDown;
+            base.KeyUp += HandleKeyUp;
+        }
+
         public void AddLoadedHandler(CbGeneric handler)
         {
             loaded += handler;

@@ -194,8 +194,9 @@ namespace SOLTADEX.Passive.WhiteBoard
 
         /// <summary>
         /// Runs its body once. Later calls keep the first channel, and its two events are
-        /// subscribed only once. GetConnection may return null, which BeginConnect reports as
-        /// ChannelUnavailable.
+        /// subscribed only once. The channel is the manager's BeginConnect took (the one
+        /// SetMultimediaManager gave, else the singleton). GetConnection may return null, which
+        /// BeginConnect reports as ChannelUnavailable.
         /// </summary>
         private void InitializeChannel()
         {
@@ -204,7 +205,6 @@ namespace SOLTADEX.Passive.WhiteBoard
                 return;
             }
 
-            this.multimediaManager = (App.Multimedia.MultimediaManager)MultimediaManagerFactory.GetSingleton();
             this.multiChannel = this.multimediaManager.GetConnection(this.MultimediaDeviceType);
             if (this.multiChannel != null)
             {

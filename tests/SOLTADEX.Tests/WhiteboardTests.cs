@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Threading;
+using CPF.Controls;
+using CPF.Input;
+using SOLTADEX.Cpf;
+using SOLTADEX.Paint;
+using SOLTADEX.Passive;
+using Xunit;
+
+namespace SOLTADEX.Tests
+{
+	// The moderator's whiteboard between two members: each member's 005 WhiteBoardConnector (toolbar, canvas and
+	// courseware panel over 004's DynamicWhiteBoardConnector) in a window, connected through his own manager to the
+	// room's whiteboard on the loopback server (its paint relay and courseware handler as MultimediaServer2 joins them).
+	[Collection("Client app")]
+	public class WhiteboardTests
+	{
+		static WhiteboardTests()
+		{
+			ThreadPool.SetMinThreads(50, 12);
+		}
+
+		internal sealed class Board : IDisposable
+		{
+			public IMultimediaManager Manager;
+			public WhiteBoardConnector Connector = new WhiteBoardConnector { Size = CPF.SizeField.Fill };
+			public Window Window = new Window { Width = 1024, Height = 768 };
+
+			public Board(LoopbackEngine server, string user)
+			{
+				this.Manager = ManagerTests.LogOn(server, user);
+				this.Window.Children.Add(this.Connector);
+				this.Window.Show();
+				this.Connector.SetMultimediaManager(this.Manager);
+				this.Connector.ParentWindow = this.Window;
+				using (ManualResetEventSlim ended = new ManualResetEventSlim())
+				{
+					ConnectResult result = ConnectResult.ExceptionOccured;
+					this.Connector.ConnectEnded += (id, r) => { result = r; ended.Set(); };
+					this.Connector.BeginConnect("R001");
+					Assert.True(ended.Wait(10000), "no connect end");
+					Assert.Equal(ConnectResult.Success, result);
+				}
+			}
+
+			public ViewCanvas Canvas { get { return this.Connector.PageCanvas.Canvas(); } }
+			public List<IView> Views { get { return this.Canvas.CurrentPage.GetAllViews(); } }
+
+			public void Drag(Point from, Point to)
+			{
+				Ui.Panels.PaintPanel panel = this.Connector.PageCanvas.DataView;
+				panel.RaiseEvent("MouseDown", new MouseButtonEventArgs(new CPF.Drawing.Point(from.X, from.Y)));
+				panel.RaiseEvent("MouseMove", new MouseEventArgs(new CPF.Drawing.Point(to.X, to.Y), MouseButtonState.Pressed));
+				panel.RaiseEvent("MouseUp", new MouseButtonEventArgs(new CPF.Drawing.Point(to.X, to.Y), MouseButtonState.Released));
+			}
+
+			public void Dispose()
+			{
+				this.Window.Close();
+				this.Manager.Dispose();
+			}
+		}
+
+		internal static void Eventually(Func<bool> check, string what)
+		{
+			DateTime end = DateTime.Now.AddSeconds(5);
+			while (!check() && DateTime.Now < end)
+			{
+				Thread.Sleep(20);
+			}
+			Assert.True(check(), what);
+		}
+
+		// Types the text into the text tool's input dialog once it shows, and leaves the editor, which accepts it.
+		private static System.Threading.Tasks.Task Type(string text)
+		{
+			return System.Threading.Tasks.Task.Run(() =>
+			{
+				System.Reflection.FieldInfo shown = typeof(Window).GetField("shownWindows", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+				TextInputDialogs.TextInputDialog dialog = null;
+				Assert.True(SpinWait.SpinUntil(() => (dialog = ((List<Window>)shown.GetValue(null)).ToArray().OfType<TextInputDialogs.TextInputDialog>().FirstOrDefault()) != null, 5000), "no text dialog");
+				CPF.Threading.Dispatcher.MainThread.Invoke(() =>
+				{
+					TextBox editor = dialog.FindPresenterByName<TextBox>("TbFkEdit");
+					editor.Text = text;
+					editor.RaiseEvent("MouseLeave", new MouseEventArgs(new CPF.Drawing.Point(-10, -10)));
+				});
+			});
+		}
+
+		[Fact]
+		public void ALineARectangleAnEllipseAndATextDrawnByTheModeratorArriveInTheMembersCanvas()
+		{
+			using (LoopbackEngine server = LoopbackEngine.Conference())
+			using (new ProductToken())
+			using (Board ann = new Board(server, "ann"))
+			using (Board bob = new Board(server, "bob"))
+			{
+				ann.Connector.SetLineColor(Color.Red);
+				ann.Connector.SetFilledColor(Color.Blue);
+				ann.Connector.SetTextFormat(new TextFont("DejaVu Sans", 14, Color.Green));
+				ann.Connector.SetCurrentViewType(ViewType.Line);
+				ann.Drag(new Point(10, 10), new Point(60, 40));
+				ann.Connector.SetCurrentViewType(ViewType.Rectangle);
+				ann.Drag(new Point(160, 150), new Point(100, 100));
+				ann.Connector.SetCurrentViewType(ViewType.Ellipse);
+				ann.Drag(new Point(200, 20), new Point(260, 60));
+				ann.Connector.SetCurrentViewType(ViewType.Text);
+				System.Threading.Tasks.Task typing = Type("hello");
+				ann.Drag(new Point(400, 400), new Point(410, 405));
+				typing.Wait();
+
+				Eventually(() => bob.Views.Count == 4, "not all shapes reached bob");
+				LineView line = Assert.IsType<LineView>(bob.Views[0]);
+				Assert.Equal(Tuple.Create(new Point(10, 10), new Point(60, 40), Color.Red.ToArgb()), Tuple.Create(line.Start, line.End, line.LineColor.ToArgb()));
+				RectangleView rectangle = Assert.IsType<RectangleView>(bob.Views[1]);
+				Assert.Equal(Tuple.Create(new Rectangle(100, 100, 60, 50), Color.Red.ToArgb(), Color.Blue.ToArgb()), Tuple.Create(rectangle.Rectangle, rectangle.LineColor.ToArgb(), rectangle.FilledColor.ToArgb()));
+				EllipseView ellipse = Assert.IsType<EllipseView>(bob.Views[2]);
+				Assert.Equal(Tuple.Create(new Rectangle(200, 20, 60, 40), Color.Red.ToArgb()), Tuple.Create(ellipse.Rectangle, ellipse.LineColor.ToArgb()));
+				TextView text = Assert.IsType<TextView>(bob.Views[3]);
+				Assert.Equal(Tuple.Create("hello", new Point(400, 400), Color.Green.ToArgb()), Tuple.Create(text.Content, text.Rectangle.Location, text.TextFont.Color.ToArgb()));
+			}
+		}
+	}
+}
