@@ -48,6 +48,7 @@ namespace SOLTADEX.Tests
 
 			public ViewCanvas Canvas { get { return this.Connector.PageCanvas.Canvas(); } }
 			public List<IView> Views { get { return this.Canvas.CurrentPage.GetAllViews(); } }
+			public PageNavigation.PageNavigator Pages { get { return this.Connector.FindPresenterByName<Courseware.CoursewarePanel>("PresenterName_WhiteboardThumb").FindPresenterByName<PageNavigation.PageNavigator>("uiCanvas"); } }
 
 			public void Drag(Point from, Point to)
 			{
@@ -122,6 +123,74 @@ namespace SOLTADEX.Tests
 				Assert.Equal(Tuple.Create(new Rectangle(200, 20, 60, 40), Color.Red.ToArgb()), Tuple.Create(ellipse.Rectangle, ellipse.LineColor.ToArgb()));
 				TextView text = Assert.IsType<TextView>(bob.Views[3]);
 				Assert.Equal(Tuple.Create("hello", new Point(400, 400), Color.Green.ToArgb()), Tuple.Create(text.Content, text.Rectangle.Location, text.TextFont.Color.ToArgb()));
+			}
+		}
+
+		[Fact]
+		public void MovingResizingRotatingDeletingAndUndoingReachTheOtherSide()
+		{
+			using (LoopbackEngine server = LoopbackEngine.Conference())
+			using (new ProductToken())
+			using (Board ann = new Board(server, "ann"))
+			using (Board bob = new Board(server, "bob"))
+			{
+				ann.Connector.SetCurrentViewType(ViewType.Rectangle);
+				ann.Drag(new Point(100, 100), new Point(160, 140));
+				ann.Connector.SetCurrentViewType(ViewType.Rectangle);
+				ann.Drag(new Point(300, 300), new Point(340, 320));
+				ann.Connector.SetCurrentViewType(ViewType.Line);
+				ann.Drag(new Point(10, 10), new Point(60, 40));
+				Eventually(() => bob.Views.Count == 3, "the shapes did not reach bob");
+				Func<int, Rectangle> at = i => ((RectangleView)bob.Views[i]).Rectangle;
+
+				// The pointer moves the first rectangle by (30, 20), then drags its lower right corner.
+				ann.Connector.SetCurrentViewType(ViewType.Operation);
+				ann.Drag(new Point(120, 120), new Point(150, 140));
+				Eventually(() => at(0) == new Rectangle(130, 120, 60, 40), "the move did not reach bob");
+				ann.Drag(new Point(190, 160), new Point(210, 200));
+				Eventually(() => at(0) == new Rectangle(130, 120, 80, 80), "the resize did not reach bob");
+
+				// The second turns a quarter round its centre.
+				ann.Connector.RotateImage(ann.Views[1].ID, RotateAngle.R90);
+				Eventually(() => at(1) == new Rectangle(310, 290, 20, 40), "the rotation did not reach bob");
+
+				// Selected and deleted with the Delete key; then the moderator's last shape, the line, is undone.
+				ann.Drag(new Point(315, 300), new Point(315, 300));
+				ann.Connector.PageCanvas.DataView.RaiseEvent("KeyDown", new KeyEventArgs(Keys.Delete));
+				Eventually(() => bob.Views.Count == 2, "the deletion did not reach bob");
+				ann.Canvas.RemoveView(ann.Canvas.CurrentPage.LastViewID);
+				Eventually(() => bob.Views.Count == 1, "the undo did not reach bob");
+				Assert.Equal(new Rectangle(130, 120, 80, 80), at(0));
+			}
+		}
+
+		private static void Click(CPF.UIElement element, string command)
+		{
+			element.RaiseEvent(command, EventArgs.Empty);
+		}
+
+		[Fact]
+		public void APageTheModeratorAddsIsSwitchedToAndBackOnTheMembersSide()
+		{
+			using (LoopbackEngine server = LoopbackEngine.Conference())
+			using (new ProductToken())
+			using (Board ann = new Board(server, "ann"))
+			using (Board bob = new Board(server, "bob"))
+			{
+				ann.Connector.SetCurrentViewType(ViewType.Line);
+				ann.Drag(new Point(10, 10), new Point(60, 40));
+
+				// The blank canvas menu's new-page entry (its click a hidden-string command name) appends a page and shows it.
+				Click((CPF.UIElement)ann.Connector.PageCanvas.BlankContextMenu().Items[4], Resources.ResourceStringDecoder.DecodeResourceString(360));
+				Func<Board, string> shown = board => board.Pages.FindPresenterByName<TextBlock>("lblCurrentPage").Text;
+				Eventually(() => bob.Connector.GetPageCount() == 2 && shown(bob) == "2", "bob is not on the new page");
+				Assert.Empty(bob.Views);
+				ann.Connector.SetCurrentViewType(ViewType.Ellipse);
+				ann.Drag(new Point(200, 20), new Point(260, 60));
+				Eventually(() => bob.Views.Count == 1 && bob.Views[0] is EllipseView, "the ellipse did not reach bob's new page");
+
+				Click(ann.Pages.FindPresenterByName<Button>("btnPreviousPage"), "Click");
+				Eventually(() => shown(bob) == "1" && bob.Views.Count == 1 && bob.Views[0] is LineView, "bob is not back on the first page");
 			}
 		}
 	}

@@ -35,6 +35,7 @@ namespace SOLTADEX.Paint
 
         [NonSerialized]
         private ICreator<string> viewIDCreator = new ViewIDCreator();
+        [Annotations.MemberTag]
         public ICreator<string> ViewIDCreator
         {
             // The creator field is not serialized, so after deserialization a default creator is
@@ -107,6 +108,7 @@ namespace SOLTADEX.Paint
         #endregion
 
         #region BackImage
+        [Annotations.MemberTag]
         public SoltadexImage BackImage
         {
             get { return this.modelBackImage==null?null:this.modelBackImage.Image; }
