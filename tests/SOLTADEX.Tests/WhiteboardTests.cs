@@ -18,9 +18,11 @@ namespace SOLTADEX.Tests
 	[Collection("Client app")]
 	public class WhiteboardTests
 	{
+		// As 008 sets them up: the pool's minimum (Program.Main) and the CPF paint helper (the login window).
 		static WhiteboardTests()
 		{
 			ThreadPool.SetMinThreads(50, 12);
+			GlobalUtil.SetPaintHelper(CpfPaintHelper.Singleton);
 		}
 
 		internal sealed class Board : IDisposable
@@ -28,10 +30,13 @@ namespace SOLTADEX.Tests
 			public IMultimediaManager Manager;
 			public WhiteBoardConnector Connector = new WhiteBoardConnector { Size = CPF.SizeField.Fill };
 			public Window Window = new Window { Width = 1024, Height = 768 };
+			private string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "board-" + Guid.NewGuid().ToString("N"));
 
 			public Board(LoopbackEngine server, string user)
 			{
 				this.Manager = ManagerTests.LogOn(server, user);
+				// Each member's program keeps its coursewares in a folder of its own.
+				this.Manager.CoursewaresRootPath = this.folder + "/";
 				this.Window.Children.Add(this.Connector);
 				this.Window.Show();
 				this.Connector.SetMultimediaManager(this.Manager);
@@ -62,6 +67,10 @@ namespace SOLTADEX.Tests
 			{
 				this.Window.Close();
 				this.Manager.Dispose();
+				if (System.IO.Directory.Exists(this.folder))
+				{
+					System.IO.Directory.Delete(this.folder, true);
+				}
 			}
 		}
 
@@ -192,6 +201,66 @@ namespace SOLTADEX.Tests
 				Click(ann.Pages.FindPresenterByName<Button>("btnPreviousPage"), "Click");
 				Eventually(() => shown(bob) == "1" && bob.Views.Count == 1 && bob.Views[0] is LineView, "bob is not back on the first page");
 			}
+		}
+
+		[Fact]
+		public void AMemberWhoMayOnlyWatchCannotDrawMoveOrDelete()
+		{
+			using (LoopbackEngine server = LoopbackEngine.Conference())
+			using (new ProductToken())
+			using (Board ann = new Board(server, "ann"))
+			using (Board bob = new Board(server, "bob"))
+			{
+				ann.Connector.SetCurrentViewType(ViewType.Rectangle);
+				ann.Drag(new Point(100, 100), new Point(160, 140));
+				Eventually(() => bob.Views.Count == 1, "the rectangle did not reach bob");
+
+				bob.Connector.WatchingOnly = true;
+				bob.Connector.SetCurrentViewType(ViewType.Line);
+				bob.Drag(new Point(10, 10), new Point(60, 40));
+				bob.Connector.SetCurrentViewType(ViewType.Operation);
+				bob.Drag(new Point(120, 120), new Point(150, 140));
+				bob.Connector.PageCanvas.DataView.RaiseEvent("KeyDown", new KeyEventArgs(Keys.Delete));
+				Assert.Equal(new Rectangle(100, 100, 60, 40), ((RectangleView)Assert.Single(bob.Views)).Rectangle);
+
+				// Given leave again, his line reaches the moderator, after everything he tried before.
+				bob.Connector.WatchingOnly = false;
+				bob.Connector.SetCurrentViewType(ViewType.Line);
+				bob.Drag(new Point(10, 10), new Point(60, 40));
+				Eventually(() => ann.Views.Count == 2, "bob's line did not reach ann");
+				Assert.Equal(new Rectangle(100, 100, 60, 40), ((RectangleView)ann.Views[0]).Rectangle);
+			}
+		}
+
+		// The member's copy of the file does not come: the server builds the path of a download from a hidden-string
+		// format (#21016, CoursewareTransferHandler.HandleInformation), so it answers that the file does not exist.
+		[Fact]
+		public void AnUploadedCoursewareIsListedForTheMemberAndOpensAsThePagesOfTheBoard()
+		{
+			string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "lesson-" + Guid.NewGuid().ToString("N") + ".png");
+			using (SkiaSharp.SKBitmap image = new SkiaSharp.SKBitmap(200, 100))
+			using (System.IO.FileStream stream = System.IO.File.Create(file))
+			{
+				image.Encode(stream, SkiaSharp.SKEncodedImageFormat.Png, 100);
+			}
+			using (LoopbackEngine server = LoopbackEngine.Conference())
+			using (new ProductToken())
+			using (Board ann = new Board(server, "ann"))
+			using (Board bob = new Board(server, "bob"))
+			{
+				string name = System.IO.Path.GetFileName(file);
+				ann.Connector.SetCurrentViewType(ViewType.Line);
+				ann.Drag(new Point(10, 10), new Point(60, 40));
+				ann.Connector.UploadCourseware(file);
+				Eventually(() => (bob.Connector.GetCoursewares() ?? new List<SOLTADEX.Contracts.CoursewareItem>()).Any(c => c.FileName == name), "the courseware is not listed for bob");
+
+				// Opened, the courseware's one image is the background of the board's one (new, blank) page.
+				ann.Connector.OpenCourseware(name);
+				Eventually(() => ann.Canvas.CurrentPage.BackImage?.Size == new Size(200, 100), "the courseware's page did not open");
+				Assert.Equal(Tuple.Create(1, 0), Tuple.Create(ann.Connector.GetPageCount(), ann.Views.Count));
+				Eventually(() => bob.Connector.CoursewareUsed && bob.Connector.GetPageCount() == 1 && bob.Views.Count == 0, "bob's board did not follow");
+			}
+			System.IO.File.Delete(file);
 		}
 	}
 }

@@ -77,6 +77,8 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             MeetingClient client = this.multimediaHost.GetConnection(MultimediaDeviceType.WhiteBoard);
             this.coreProxy = client.GetConnection();
             this.session = client.GetSession();
+            // The meeting client's courseware types, under which the server takes the folder query and download.
+            this.FolderSyncInfoTypes = this.session.TransferTypes;
             this.session.TextReceived += new ESBasic.CbGeneric<string>(this.displayException);
         }
 
