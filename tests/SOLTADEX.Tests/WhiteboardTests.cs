@@ -23,6 +23,7 @@ namespace SOLTADEX.Tests
 		{
 			ThreadPool.SetMinThreads(50, 12);
 			GlobalUtil.SetPaintHelper(CpfPaintHelper.Singleton);
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ClientAppTests).TypeHandle);
 		}
 
 		internal sealed class Board : IDisposable
@@ -53,13 +54,19 @@ namespace SOLTADEX.Tests
 
 			public ViewCanvas Canvas { get { return this.Connector.PageCanvas.Canvas(); } }
 			public List<IView> Views { get { return this.Canvas.CurrentPage.GetAllViews(); } }
-			public PageNavigation.PageNavigator Pages { get { return this.Connector.FindPresenterByName<Courseware.CoursewarePanel>("PresenterName_WhiteboardThumb").FindPresenterByName<PageNavigation.PageNavigator>("uiCanvas"); } }
+			public Courseware.CoursewarePanel Courseware { get { return this.Connector.FindPresenterByName<Courseware.CoursewarePanel>("PresenterName_WhiteboardThumb"); } }
+			public PageNavigation.PageNavigator Pages { get { return this.Courseware.FindPresenterByName<PageNavigation.PageNavigator>("uiCanvas"); } }
 
-			public void Drag(Point from, Point to)
+			// The left button pressed on the canvas at the first point, moved through the others and released.
+			public void Drag(Point from, params Point[] through)
 			{
 				Ui.Panels.PaintPanel panel = this.Connector.PageCanvas.DataView;
 				panel.RaiseEvent("MouseDown", new MouseButtonEventArgs(new CPF.Drawing.Point(from.X, from.Y)));
-				panel.RaiseEvent("MouseMove", new MouseEventArgs(new CPF.Drawing.Point(to.X, to.Y), MouseButtonState.Pressed));
+				foreach (Point p in through)
+				{
+					panel.RaiseEvent("MouseMove", new MouseEventArgs(new CPF.Drawing.Point(p.X, p.Y), MouseButtonState.Pressed));
+				}
+				Point to = through[through.Length - 1];
 				panel.RaiseEvent("MouseUp", new MouseButtonEventArgs(new CPF.Drawing.Point(to.X, to.Y), MouseButtonState.Released));
 			}
 
@@ -110,6 +117,7 @@ namespace SOLTADEX.Tests
 			using (Board bob = new Board(server, "bob"))
 			{
 				ann.Connector.SetLineColor(Color.Red);
+				ann.Connector.SetLineWidth(3);
 				ann.Connector.SetFilledColor(Color.Blue);
 				ann.Connector.SetTextFormat(new TextFont("DejaVu Sans", 14, Color.Green));
 				ann.Connector.SetCurrentViewType(ViewType.Line);
@@ -122,10 +130,13 @@ namespace SOLTADEX.Tests
 				System.Threading.Tasks.Task typing = Type("hello");
 				ann.Drag(new Point(400, 400), new Point(410, 405));
 				typing.Wait();
+				// Each shape hands the canvas back to the pointer tool: a further drag draws nothing.
+				ann.Drag(new Point(500, 500), new Point(560, 560));
+				Assert.Equal(4, ann.Views.Count);
 
 				Eventually(() => bob.Views.Count == 4, "not all shapes reached bob");
 				LineView line = Assert.IsType<LineView>(bob.Views[0]);
-				Assert.Equal(Tuple.Create(new Point(10, 10), new Point(60, 40), Color.Red.ToArgb()), Tuple.Create(line.Start, line.End, line.LineColor.ToArgb()));
+				Assert.Equal(Tuple.Create(new Point(10, 10), new Point(60, 40), Color.Red.ToArgb(), 3f), Tuple.Create(line.Start, line.End, line.LineColor.ToArgb(), line.LineWidth));
 				RectangleView rectangle = Assert.IsType<RectangleView>(bob.Views[1]);
 				Assert.Equal(Tuple.Create(new Rectangle(100, 100, 60, 50), Color.Red.ToArgb(), Color.Blue.ToArgb()), Tuple.Create(rectangle.Rectangle, rectangle.LineColor.ToArgb(), rectangle.FilledColor.ToArgb()));
 				EllipseView ellipse = Assert.IsType<EllipseView>(bob.Views[2]);
@@ -159,12 +170,11 @@ namespace SOLTADEX.Tests
 				ann.Drag(new Point(190, 160), new Point(210, 200));
 				Eventually(() => at(0) == new Rectangle(130, 120, 80, 80), "the resize did not reach bob");
 
-				// The second turns a quarter round its centre.
-				ann.Connector.RotateImage(ann.Views[1].ID, RotateAngle.R90);
+				// The second, selected, turns a quarter round its centre (as the toolbar's rotate entries turn it) and
+				// is deleted with the Delete key; then the moderator's last shape, the line, is undone.
+				ann.Drag(new Point(310, 310), new Point(310, 310));
+				ann.Canvas.RotateFirstSelectedView(RotateAngle.R90);
 				Eventually(() => at(1) == new Rectangle(310, 290, 20, 40), "the rotation did not reach bob");
-
-				// Selected and deleted with the Delete key; then the moderator's last shape, the line, is undone.
-				ann.Drag(new Point(315, 300), new Point(315, 300));
 				ann.Connector.PageCanvas.DataView.RaiseEvent("KeyDown", new KeyEventArgs(Keys.Delete));
 				Eventually(() => bob.Views.Count == 2, "the deletion did not reach bob");
 				ann.Canvas.RemoveView(ann.Canvas.CurrentPage.LastViewID);
@@ -194,9 +204,11 @@ namespace SOLTADEX.Tests
 				Func<Board, string> shown = board => board.Pages.FindPresenterByName<TextBlock>("lblCurrentPage").Text;
 				Eventually(() => bob.Connector.GetPageCount() == 2 && shown(bob) == "2", "bob is not on the new page");
 				Assert.Empty(bob.Views);
-				ann.Connector.SetCurrentViewType(ViewType.Ellipse);
-				ann.Drag(new Point(200, 20), new Point(260, 60));
-				Eventually(() => bob.Views.Count == 1 && bob.Views[0] is EllipseView, "the ellipse did not reach bob's new page");
+				// The curve tool stays chosen after a stroke: two strokes, two curves.
+				ann.Connector.SetCurrentViewType(ViewType.Curve);
+				ann.Drag(new Point(10, 10), new Point(20, 15), new Point(30, 25), new Point(40, 30));
+				ann.Drag(new Point(50, 50), new Point(60, 55), new Point(70, 65));
+				Eventually(() => bob.Views.Count == 2 && ((CurveView)bob.Views[0]).Points[3] == new Point(40, 30), "the curves did not reach bob's new page");
 
 				Click(ann.Pages.FindPresenterByName<Button>("btnPreviousPage"), "Click");
 				Eventually(() => shown(bob) == "1" && bob.Views.Count == 1 && bob.Views[0] is LineView, "bob is not back on the first page");
@@ -258,9 +270,43 @@ namespace SOLTADEX.Tests
 				ann.Connector.OpenCourseware(name);
 				Eventually(() => ann.Canvas.CurrentPage.BackImage?.Size == new Size(200, 100), "the courseware's page did not open");
 				Assert.Equal(Tuple.Create(1, 0), Tuple.Create(ann.Connector.GetPageCount(), ann.Views.Count));
-				Eventually(() => bob.Connector.CoursewareUsed && bob.Connector.GetPageCount() == 1 && bob.Views.Count == 0, "bob's board did not follow");
+				Eventually(() => bob.Connector.CoursewareUsed && !bob.Courseware.IsProcessing() && bob.Connector.GetPageCount() == 1 && bob.Views.Count == 0, "bob's board did not follow");
 			}
 			System.IO.File.Delete(file);
+		}
+
+		// Each member's program has its manager as the factory's singleton, which 008's whiteboard connects
+		// through; in this one process the singleton is set to the member whose window acts.
+		private static void ActAs(IMultimediaManager manager)
+		{
+			typeof(MultimediaManagerFactory).GetField("singleton", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, manager);
+		}
+
+		[Fact]
+		public void TheModeratorsWhiteboardSwitchOpensAndClosesTheWhiteboardInTheOtherMembersWindow()
+		{
+			using (ClientAppTests.Clients clients = new ClientAppTests.Clients())
+			{
+				GALREDEX.ClientLinux.MultiVideoChatContainer ann = ClientAppTests.Video(clients.LogIn("aa01"));
+				GALREDEX.ClientLinux.MultiVideoChatContainer bob = ClientAppTests.Video(clients.LogIn("bob"));
+				ClientAppTests.Eventually(() => bob.FindPresenterByName<Label>("skinLabel_userID").Text == "aa01", "no room settings");
+				Border button = bob.FindPresenterByName<Border>("whiteBoardBtn");
+				WhiteBoardConnector board = bob.FindPresenterByName<Grid>("GridWhiteBoard").Children.OfType<WhiteBoardConnector>().Single();
+
+				// The moderator's switch (shown to him alone) sends customised type 2, true: bob's window connects
+				// to the room's whiteboard and offers its button.
+				CPF.Threading.Dispatcher.MainThread.Invoke(() =>
+				{
+					ActAs(clients.Managers["aa01"]);
+					ClientAppTests.Click(ann.FindPresenterByName<Picture>("skinCheckBox_whilebord"));
+					ActAs(clients.Managers["bob"]);
+				});
+				ClientAppTests.Eventually(() => button.Visibility == CPF.Visibility.Visible && board.Connected, "the whiteboard did not open in bob's window");
+
+				// Switched off (false): bob's window disconnects and hides the button.
+				CPF.Threading.Dispatcher.MainThread.Invoke(() => ClientAppTests.Click(ann.FindPresenterByName<Picture>("skinCheckBox_whilebord")));
+				ClientAppTests.Eventually(() => button.Visibility == CPF.Visibility.Collapsed && !board.Connected, "the whiteboard did not close in bob's window");
+			}
 		}
 	}
 }

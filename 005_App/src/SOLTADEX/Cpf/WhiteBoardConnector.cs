@@ -928,12 +928,13 @@ namespace SOLTADEX.Cpf
 
         /// <summary>
         /// The courseware panel takes its root path, image converter factory and logger from the
-        /// manager SetMultimediaManager gave (else the singleton), so that manager must be set up
+        /// manager the connection begins with (the one SetMultimediaManager gave, else the
+        /// singleton, kept from then on as the connector keeps it), so that manager must be set up
         /// before this is called.
         /// </summary>
         public void Initialize4CoursewarePanel()
         {
-            var mgr = this.multimediaManager ?? SOLTADEX.Passive.MultimediaManagerFactory.GetSingleton();
+            var mgr = this.multimediaManager = this.multimediaManager ?? SOLTADEX.Passive.MultimediaManagerFactory.GetSingleton();
             coursewarePanel.Initialize(mgr.CoursewaresRootPath, this.PageCanvas, mgr.ImageConverterFactory, mgr.GetLogger());
         }
 
@@ -942,7 +943,7 @@ namespace SOLTADEX.Cpf
         /// </summary>
         public void SetWork4CoursewarePanel(string roomID, Work work)
         {
-            var mgr = this.multimediaManager ?? SOLTADEX.Passive.MultimediaManagerFactory.GetSingleton();
+            var mgr = this.multimediaManager;
             coursewarePanel.SetWork(mgr.CurrentUserID, roomID, work);
         }
 
