@@ -81,17 +81,8 @@ namespace SOLTADEX.Tests
 			}
 		}
 
-		internal static void Eventually(Func<bool> check, string what)
-		{
-			DateTime end = DateTime.Now.AddSeconds(5);
-			while (!check() && DateTime.Now < end)
-			{
-				Thread.Sleep(20);
-			}
-			Assert.True(check(), what);
-		}
-
-		// Types the text into the text tool's input dialog once it shows, and leaves the editor, which accepts it.
+		// Types the text into the text tool's input dialog once it shows (the CPF stand-in keeps its shown windows in a
+		// private list), and leaves the editor, which accepts it.
 		private static System.Threading.Tasks.Task Type(string text)
 		{
 			return System.Threading.Tasks.Task.Run(() =>
@@ -134,7 +125,7 @@ namespace SOLTADEX.Tests
 				ann.Drag(new Point(500, 500), new Point(560, 560));
 				Assert.Equal(4, ann.Views.Count);
 
-				Eventually(() => bob.Views.Count == 4, "not all shapes reached bob");
+				ClientAppTests.Eventually(() => bob.Views.Count == 4, "not all shapes reached bob");
 				LineView line = Assert.IsType<LineView>(bob.Views[0]);
 				Assert.Equal(Tuple.Create(new Point(10, 10), new Point(60, 40), Color.Red.ToArgb(), 3f), Tuple.Create(line.Start, line.End, line.LineColor.ToArgb(), line.LineWidth));
 				RectangleView rectangle = Assert.IsType<RectangleView>(bob.Views[1]);
@@ -160,25 +151,26 @@ namespace SOLTADEX.Tests
 				ann.Drag(new Point(300, 300), new Point(340, 320));
 				ann.Connector.SetCurrentViewType(ViewType.Line);
 				ann.Drag(new Point(10, 10), new Point(60, 40));
-				Eventually(() => bob.Views.Count == 3, "the shapes did not reach bob");
+				ClientAppTests.Eventually(() => bob.Views.Count == 3, "the shapes did not reach bob");
 				Func<int, Rectangle> at = i => ((RectangleView)bob.Views[i]).Rectangle;
 
 				// The pointer moves the first rectangle by (30, 20), then drags its lower right corner.
 				ann.Connector.SetCurrentViewType(ViewType.Operation);
 				ann.Drag(new Point(120, 120), new Point(150, 140));
-				Eventually(() => at(0) == new Rectangle(130, 120, 60, 40), "the move did not reach bob");
+				ClientAppTests.Eventually(() => at(0) == new Rectangle(130, 120, 60, 40), "the move did not reach bob");
 				ann.Drag(new Point(190, 160), new Point(210, 200));
-				Eventually(() => at(0) == new Rectangle(130, 120, 80, 80), "the resize did not reach bob");
+				ClientAppTests.Eventually(() => at(0) == new Rectangle(130, 120, 80, 80), "the resize did not reach bob");
 
 				// The second, selected, turns a quarter round its centre (as the toolbar's rotate entries turn it) and
-				// is deleted with the Delete key; then the moderator's last shape, the line, is undone.
+				// is deleted with the Delete key; then the moderator's last shape, the line, is undone (taken away by the
+				// page's LastViewID, as the web plug-in's undo takes it).
 				ann.Drag(new Point(310, 310), new Point(310, 310));
 				ann.Canvas.RotateFirstSelectedView(RotateAngle.R90);
-				Eventually(() => at(1) == new Rectangle(310, 290, 20, 40), "the rotation did not reach bob");
+				ClientAppTests.Eventually(() => at(1) == new Rectangle(310, 290, 20, 40), "the rotation did not reach bob");
 				ann.Connector.PageCanvas.DataView.RaiseEvent("KeyDown", new KeyEventArgs(Keys.Delete));
-				Eventually(() => bob.Views.Count == 2, "the deletion did not reach bob");
+				ClientAppTests.Eventually(() => bob.Views.Count == 2, "the deletion did not reach bob");
 				ann.Canvas.RemoveView(ann.Canvas.CurrentPage.LastViewID);
-				Eventually(() => bob.Views.Count == 1, "the undo did not reach bob");
+				ClientAppTests.Eventually(() => bob.Views.Count == 1, "the undo did not reach bob");
 				Assert.Equal(new Rectangle(130, 120, 80, 80), at(0));
 			}
 		}
@@ -202,16 +194,16 @@ namespace SOLTADEX.Tests
 				// The blank canvas menu's new-page entry (its click a hidden-string command name) appends a page and shows it.
 				Click((CPF.UIElement)ann.Connector.PageCanvas.BlankContextMenu().Items[4], Resources.ResourceStringDecoder.DecodeResourceString(360));
 				Func<Board, string> shown = board => board.Pages.FindPresenterByName<TextBlock>("lblCurrentPage").Text;
-				Eventually(() => bob.Connector.GetPageCount() == 2 && shown(bob) == "2", "bob is not on the new page");
+				ClientAppTests.Eventually(() => bob.Connector.GetPageCount() == 2 && shown(bob) == "2", "bob is not on the new page");
 				Assert.Empty(bob.Views);
 				// The curve tool stays chosen after a stroke: two strokes, two curves.
 				ann.Connector.SetCurrentViewType(ViewType.Curve);
 				ann.Drag(new Point(10, 10), new Point(20, 15), new Point(30, 25), new Point(40, 30));
 				ann.Drag(new Point(50, 50), new Point(60, 55), new Point(70, 65));
-				Eventually(() => bob.Views.Count == 2 && ((CurveView)bob.Views[0]).Points[3] == new Point(40, 30), "the curves did not reach bob's new page");
+				ClientAppTests.Eventually(() => bob.Views.Count == 2 && ((CurveView)bob.Views[0]).Points[3] == new Point(40, 30), "the curves did not reach bob's new page");
 
 				Click(ann.Pages.FindPresenterByName<Button>("btnPreviousPage"), "Click");
-				Eventually(() => shown(bob) == "1" && bob.Views.Count == 1 && bob.Views[0] is LineView, "bob is not back on the first page");
+				ClientAppTests.Eventually(() => shown(bob) == "1" && bob.Views.Count == 1 && bob.Views[0] is LineView, "bob is not back on the first page");
 			}
 		}
 
@@ -225,7 +217,7 @@ namespace SOLTADEX.Tests
 			{
 				ann.Connector.SetCurrentViewType(ViewType.Rectangle);
 				ann.Drag(new Point(100, 100), new Point(160, 140));
-				Eventually(() => bob.Views.Count == 1, "the rectangle did not reach bob");
+				ClientAppTests.Eventually(() => bob.Views.Count == 1, "the rectangle did not reach bob");
 
 				bob.Connector.WatchingOnly = true;
 				bob.Connector.SetCurrentViewType(ViewType.Line);
@@ -235,11 +227,11 @@ namespace SOLTADEX.Tests
 				bob.Connector.PageCanvas.DataView.RaiseEvent("KeyDown", new KeyEventArgs(Keys.Delete));
 				Assert.Equal(new Rectangle(100, 100, 60, 40), ((RectangleView)Assert.Single(bob.Views)).Rectangle);
 
-				// Given leave again, his line reaches the moderator, after everything he tried before.
+				// Allowed again, he draws, and his line reaches the moderator, whose rectangle stayed where it was.
 				bob.Connector.WatchingOnly = false;
 				bob.Connector.SetCurrentViewType(ViewType.Line);
 				bob.Drag(new Point(10, 10), new Point(60, 40));
-				Eventually(() => ann.Views.Count == 2, "bob's line did not reach ann");
+				ClientAppTests.Eventually(() => ann.Views.Count == 2, "bob's line did not reach ann");
 				Assert.Equal(new Rectangle(100, 100, 60, 40), ((RectangleView)ann.Views[0]).Rectangle);
 			}
 		}
@@ -264,13 +256,13 @@ namespace SOLTADEX.Tests
 				ann.Connector.SetCurrentViewType(ViewType.Line);
 				ann.Drag(new Point(10, 10), new Point(60, 40));
 				ann.Connector.UploadCourseware(file);
-				Eventually(() => (bob.Connector.GetCoursewares() ?? new List<SOLTADEX.Contracts.CoursewareItem>()).Any(c => c.FileName == name), "the courseware is not listed for bob");
+				ClientAppTests.Eventually(() => (bob.Connector.GetCoursewares() ?? new List<SOLTADEX.Contracts.CoursewareItem>()).Any(c => c.FileName == name), "the courseware is not listed for bob");
 
 				// Opened, the courseware's one image is the background of the board's one (new, blank) page.
 				ann.Connector.OpenCourseware(name);
-				Eventually(() => ann.Canvas.CurrentPage.BackImage?.Size == new Size(200, 100), "the courseware's page did not open");
+				ClientAppTests.Eventually(() => ann.Canvas.CurrentPage.BackImage?.Size == new Size(200, 100), "the courseware's page did not open");
 				Assert.Equal(Tuple.Create(1, 0), Tuple.Create(ann.Connector.GetPageCount(), ann.Views.Count));
-				Eventually(() => bob.Connector.CoursewareUsed && !bob.Courseware.IsProcessing() && bob.Connector.GetPageCount() == 1 && bob.Views.Count == 0, "bob's board did not follow");
+				ClientAppTests.Eventually(() => bob.Connector.CoursewareUsed && !bob.Courseware.IsProcessing() && bob.Connector.GetPageCount() == 1 && bob.Views.Count == 0, "bob's board did not follow");
 			}
 			System.IO.File.Delete(file);
 		}
