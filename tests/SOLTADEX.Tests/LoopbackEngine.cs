@@ -133,9 +133,9 @@ namespace SOLTADEX.Tests
 			this.Server.Initialize();
 		}
 
-		// MultimediaServer2 as its constructor builds it over the engine, from the line after the engine's
-		// Initialize (which stops the real constructor at the build-date check); 009's CustomizeInfoHandler
-		// joined to it as Program joins it.
+		// MultimediaServer2 as its constructor builds it over the engine (its contacts registry, then the lines
+		// after the engine's Initialize, which stops the real constructor at the build-date check); 009's
+		// CustomizeInfoHandler joined to it as Program joins it.
 		internal static App.MultimediaServer.MultimediaServer2 ServerBehindTheCheck(LoopbackEngine engine, ChatSessionHandler chat, CoursewareTransferHandler courseware = null, PaintRelay.PaintSessionHandler paint = null)
 		{
 			App.MultimediaServer.MultimediaServer2 server = (App.MultimediaServer.MultimediaServer2)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(App.MultimediaServer.MultimediaServer2));
@@ -147,7 +147,9 @@ namespace SOLTADEX.Tests
 			Func<Type, string, Delegate> on = (type, name) => typeof(App.MultimediaServer.MultimediaServer2).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).CreateDelegate(type, server);
 			engine.Users.SomeOneConnected += (ESBasic.CbGeneric<UserData>)on(typeof(ESBasic.CbGeneric<UserData>), "OnUserConnected");
 			engine.Users.SomeOneDisconnected += (ESBasic.CbGeneric<UserData, DisconnectReason>)on(typeof(ESBasic.CbGeneric<UserData, DisconnectReason>), "OnUserDisconnected");
-			chat.Initialize(engine, types, new SOLTADEXConfiguration(), new App.Relations.RelationIndex(), null, null);
+			App.Relations.RelationIndex relations = new App.Relations.RelationIndex();
+			engine.SetActiveCredential(new Chat.Delivery.ChatAdapter(engine.GetRoomManager(), relations));
+			chat.Initialize(engine, types, new SOLTADEXConfiguration(), relations, engine.GetRoomManager(), null);
 			if (courseware != null)
 			{
 				courseware.BindSession(engine);
@@ -182,6 +184,13 @@ namespace SOLTADEX.Tests
 			new GALREDEX.ServerLinux.CustomizeInfoHandler().Initialize(ServerBehindTheCheck(engine, chat, courseware, paint));
 			engine.coursewares = courseware.LocalDirectory;
 			return engine;
+		}
+
+		// As ChatClient's: the contacts registry its contacts controller asks.
+		public void SetActiveCredential(IUserRegistry value)
+		{
+			this.contacts = value;
+			this.MediaEngine.SetUserRegistry(value);
 		}
 
 		public int Port { get { return this.Server.Port; } }
