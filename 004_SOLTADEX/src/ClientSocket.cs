@@ -201,8 +201,11 @@ internal abstract class ClientSocket : IDisposable
 		TcpClient client = new TcpClient();
 		try
 		{
-			// The client's P2P host (P2PServerHost) listens on the port this connection goes out from.
+			// The client's P2P host (P2PServerHost) listens on the port this connection goes out from. Bound before
+			// it connects, the port is one that only sockets taking ReuseAddress share: a port picked at connect may be
+			// shared with other connections (to other addresses), which keep the P2P host from listening on it.
 			client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+			client.Client.Bind(new IPEndPoint(client.Client.AddressFamily == AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any, 0));
 			if (this.receiveBufferSize > 0)
 			{
 				client.ReceiveBufferSize = this.receiveBufferSize;
