@@ -42,10 +42,12 @@ namespace SOLTADEX.Tests
 			}
 		}
 
-		// Behind the client check (the product's token in test code): a member's own manager, logged on.
-		internal static IMultimediaManager LogOn(LoopbackEngine server, string userID)
+		// Behind the client check (the product's token in test code): a member's own manager, logged on with the
+		// settings a client gives its manager before the logon.
+		internal static IMultimediaManager LogOn(LoopbackEngine server, string userID, Action<IMultimediaManager> settings = null)
 		{
 			IMultimediaManager manager = MultimediaManagerFactory.GetSingleton(true);
+			settings?.Invoke(manager);
 			manager.Initialize(userID, "pw", "127.0.0.1", server.Port);
 			return manager;
 		}

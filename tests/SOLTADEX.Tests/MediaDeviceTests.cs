@@ -17,11 +17,6 @@ namespace SOLTADEX.Tests
 	[Collection("Client app")]
 	public class MediaDeviceTests
 	{
-		static MediaDeviceTests()
-		{
-			ThreadPool.SetMinThreads(50, 12);
-		}
-
 		// bob views ann. The audio engine is the process's one, which both managers share: bob logs on first, so
 		// the engine's own user (the speaker's listener) is bob and only ann's audio that reaches bob's
 		// microphone connector is mixed under her name; ann is the factory's manager, as a client's own is.
@@ -37,21 +32,12 @@ namespace SOLTADEX.Tests
 			{
 				// As 008's login window sets it (the engine reports voices only when it mixes the loudest ones).
 				MultimediaManagerFactory.GetSingleton().Advanced.AudioMixedStrategy = AudioMixedStrategy.TwoChannelsMix;
-				this.Bob = this.LogOn("bob", settings);
-				this.Ann = this.LogOn("ann", settings);
+				this.Bob = ManagerTests.LogOn(this.Server, "bob", settings);
+				this.Ann = ManagerTests.LogOn(this.Server, "ann", settings);
 				// ann's own tile connects her camera to herself, as MultiVideoChatContainer sets it up.
 				Tile(this.Ann, this.Ann.ChatGroupEntrance.CreateChatUnit("ann"), true);
 				this.Ann.ChatGroupEntrance.Join(ChatType.MultiChat, "R001");
 				this.AnnAtBob = this.Bob.ChatGroupEntrance.Join(ChatType.MultiChat, "R001").GetMember("ann");
-			}
-
-			// The settings a client gives its manager before the logon.
-			private IMultimediaManager LogOn(string userID, Action<IMultimediaManager> settings)
-			{
-				IMultimediaManager manager = MultimediaManagerFactory.GetSingleton(true);
-				settings?.Invoke(manager);
-				manager.Initialize(userID, "pw", "127.0.0.1", this.Server.Port);
-				return manager;
 			}
 
 			public void Dispose()

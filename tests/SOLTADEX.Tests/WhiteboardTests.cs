@@ -18,10 +18,9 @@ namespace SOLTADEX.Tests
 	[Collection("Client app")]
 	public class WhiteboardTests
 	{
-		// As 008 sets them up: the pool's minimum (Program.Main) and the CPF paint helper (the login window).
+		// As 008 sets them up (ClientAppTests: Program.Main's), and the CPF paint helper (the login window).
 		static WhiteboardTests()
 		{
-			ThreadPool.SetMinThreads(50, 12);
 			GlobalUtil.SetPaintHelper(CpfPaintHelper.Singleton);
 			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ClientAppTests).TypeHandle);
 		}
