@@ -208,13 +208,16 @@ namespace App.Caching2
         /// </summary>
         public void CreateGroup(string group, List<string> members)
         {
-            if (this.dict.Contains(group))
+            lock (this.locker)
             {
-                throw new Exception(string.Format("already exist group with same group name:{0}.", group));
-            }
+                if (this.dict.Contains(group))
+                {
+                    throw new Exception(string.Format("already exist group with same group name:{0}.", group));
+                }
 
-            //create new group
-            this.dict.Add(group, new GroupInfo(group, members));
+                //create new group
+                this.dict.Add(group, new GroupInfo(group, members));
+            }
         }
 
         public void SetDescription(string group, string description)
