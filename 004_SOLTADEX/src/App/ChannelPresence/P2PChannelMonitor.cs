@@ -19,7 +19,7 @@ namespace App.ChannelPresence
         /// Maps each destination user ID to true when that peer channel's upload speed is within
         /// its limit, otherwise to false.
         /// </summary>
-        ObjectManager<string, bool> mAccessResultManager;
+        ObjectManager<string, bool> mAccessResultManager = new ObjectManager<string, bool>();
         IDataSender mDataSender;
         IConnectionManager mP2PManager; 
         ClientBase mBandwidthManager;  
@@ -72,7 +72,10 @@ namespace App.ChannelPresence
             foreach (String key in mAccessResultManager.GetKeyList())
             {                
                 bool ra = JudgeAvailable(key);
-                mAccessResultManager.Add(key, ra);
+                if (mAccessResultManager.Contains(key))
+                {
+                    mAccessResultManager.Add(key, ra);
+                }
             }
             // Returning true keeps the cycle engine running.
             return true;
