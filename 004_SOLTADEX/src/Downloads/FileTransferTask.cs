@@ -145,12 +145,14 @@ namespace Downloads
 
         public void StartDownload()
         {
-            // A new worker starts only while stopped is set, and DownloadProc clears it on entry.
+            // A new worker starts only while stopped is set; it is cleared and the state set
+            // before the thread starts, so a second start is refused and the final state is kept.
             if (stopped)
             {
+                stopped = false;
+                state = HttpDownloaderState.Running;
                 thread = new Thread(DownloadProc);
                 thread.Start();
-                state = HttpDownloaderState.Running;
             }
         }
 
@@ -182,9 +184,6 @@ namespace Downloads
 
             try
             {
-                // Reset so that an earlier cancel does not end this run at its first chunk.
-                stopped = false;
-
                 if (File.Exists(filePath))
                 {
                     File.Delete(filePath);
@@ -248,6 +247,7 @@ namespace Downloads
             {
                 // Any failure, from the request, the response or the file, also removes the
                 // partial file.
+                state = HttpDownloaderState.Cancelled;
                 CloseStreams();
                 if (File.Exists(filePath))
                 {

@@ -153,17 +153,18 @@ namespace App.Downloads
 
 
         /// <summary>
-        /// A worker is launched only while isStopped is true, for example after Cancel. State
-        /// becomes Running after the thread has started, so the worker may already be reading
-        /// before the state changes.
+        /// A worker is launched only while isStopped is true, for example after Cancel. The flag
+        /// is cleared and state becomes Running before the thread starts, so a second Start is
+        /// refused and the worker's final state is kept.
         /// </summary>
         public void Start()
         {
             if (isStopped)
             {
+                isStopped = false;
+                state = HttpDownloaderState.Running;
                 workerThread = new Thread(DownloadWorker);
                 workerThread.Start();
-                state = HttpDownloaderState.Running;
             }
         }
 
@@ -201,10 +202,6 @@ namespace App.Downloads
         {
             try
             {
-                // The worker clears the flag itself, so a later Cancel can stop this run and a
-                // later Start is refused until then.
-                isStopped = false;
-
                 // Any existing file is removed and the download always starts from zero bytes.
                 // Partial files are never resumed.
                 if (File.Exists(localPath))
@@ -215,10 +212,10 @@ namespace App.Downloads
                 HttpWebRequest webRequest = WebRequest.Create(url) as HttpWebRequest;
                 HttpWebResponse webResponse = webRequest.GetResponse() as HttpWebResponse;
 
-                // ContentLength is -1 when the server sends no length. Cast to ulong, that becomes
-                // 18446744073709551615, so the length check never ends the loop and the run
-                // finishes in the failure branch below.
-                ulong completeLen = (ulong)webResponse.ContentLength;  //文件大小 
+                // ContentLength is -1 when the server sends no length. In that case the loop runs
+                // to the end of the stream and the run counts as complete unless cancelled.
+                bool lengthKnown = webResponse.ContentLength >= 0;
+                ulong completeLen = lengthKnown ? (ulong)webResponse.ContentLength : ulong.MaxValue;  //文件大小 
                 responseStream = webResponse.GetResponseStream();  //负责流读取 
                 ulong readLen = 0;
 
@@ -252,9 +249,9 @@ namespace App.Downloads
                 // the finished file.
                 UninitFileInformation();
 
-                // Anything short of the advertised length, whether from cancelling or from the
-                // stream ending early, is reported as a failure and sets state to Cancelled.
-                if ((readLen >= completeLen))
+                // Anything short of the advertised length sets state to Cancelled. Cancelling is
+                // reported as a stop; the stream ending early is reported as a failure.
+                if (lengthKnown ? readLen >= completeLen : !isStopped)
                 {
                     state = HttpDownloaderState.Completed;
                     if (downloadCompleted != null)
@@ -263,15 +260,21 @@ namespace App.Downloads
                 else
                 {
                     state = HttpDownloaderState.Cancelled;
-                    if (downloadFailed != null)
+                    if (isStopped)
+                    {
+                        if (downloadStopped != null)
+                            downloadStopped(this);
+                    }
+                    else if (downloadFailed != null)
                         downloadFailed(this, Localization.Resources.ResourceCipher.ReadEmbeddedString(21118));
                 }
             }
             catch (Exception e)
             {
                 // On an exception the partial file is deleted and the message is passed to the
-                // failure handlers. State is left as it was.
+                // failure handlers. State is set to Cancelled.
                 UninitFileInformation();
+                state = HttpDownloaderState.Cancelled;
 
                 if (File.Exists(localPath))
                     File.Delete(localPath);
