@@ -228,8 +228,15 @@ namespace App.FileTransfer
                 // acting. Nulling the stream makes any later Cancel return early without reporting
                 // a second disruption.
                 this.cancelled = true;
-                this.stream.Flush();
-                this.stream = null;
+                try
+                {
+                    this.stream.Flush();
+                }
+                finally
+                {
+                    this.stream.Dispose();
+                    this.stream = null;
+                }
             }
             catch (Exception)
             {
