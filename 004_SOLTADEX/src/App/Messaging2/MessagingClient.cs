@@ -824,9 +824,16 @@ namespace App.Messaging2
 
             // The socket is shut down right after the request, so this call must complete the
             // token exchange on its own; no logon is made.
-            string token = clientSession.RequestToken(requestType, destSessionID);
-            clientSocket.Shutdown();
-            return token;
+            try
+            {
+                return clientSession.RequestToken(requestType, destSessionID);
+            }
+            finally
+            {
+                clientSocket.Shutdown();
+                messageCycleActor.Dispose();
+                responseQueue.Dispose();
+            }
         }
     }
 }
