@@ -173,7 +173,7 @@ namespace App.MultiChat.Groups
             {
                 return;
             }
-            chatService.AddMember(memberID);
+            chatService.RemoveMember(memberID);
         }
 
         /// <summary>
