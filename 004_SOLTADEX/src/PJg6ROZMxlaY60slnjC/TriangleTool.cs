@@ -34,10 +34,11 @@ namespace PJg6ROZMxlaY60slnjC
             int d2 = System.Math.Abs(ps[0].X - ps[2].X) + System.Math.Abs(ps[0].Y - ps[2].Y);
             int d3 = System.Math.Abs(ps[2].X - ps[1].X) + System.Math.Abs(ps[2].Y - ps[1].Y);
 
-            // If any side is under 6 nothing is added, and unlike the other tools the panel is not
+            // If any side is under 6 nothing is added; like the other tools, the panel is still
             // refreshed.
             if (d1 < 6 || d2 < 6 || d3 < 6)
             {
+                this.paintPanel.Refresh();
                 return;
             }
             

@@ -24,12 +24,13 @@ namespace App.Paint.Triangles
             //2. draw new rubber
             Point[] totalPoints = GetPoints(this.LocationPoint, xy);
             // These are the Manhattan lengths of the three sides. A triangle with any side under 6
-            // is not added. Unlike the rectangle tools, this return skips the refresh.
+            // is not added. Like the rectangle tools, this return still refreshes the host.
             int delax = Math.Abs(totalPoints[0].X - totalPoints[1].X) + Math.Abs(totalPoints[0].Y - totalPoints[1].Y);
             int delax2 = Math.Abs(totalPoints[0].X - totalPoints[2].X) + Math.Abs(totalPoints[0].Y - totalPoints[2].Y);
             int delax3 = Math.Abs(totalPoints[2].X - totalPoints[1].X) + Math.Abs(totalPoints[2].Y - totalPoints[1].Y);
             if (delax < 6 || delax2 < 6 || delax3 < 6)
             {
+                ScreenHost.Refresh();
                 return;
             }
 
