@@ -513,8 +513,8 @@ namespace App.ServerConnection
         }
 
         /// <summary>
-        /// Any error during shutdown is swallowed, so closing the client still runs only if
-        /// unregistering did not throw.
+        /// Any error during shutdown is swallowed, and closing the client still runs even if
+        /// unregistering throws.
         /// </summary>
         public void Shutdown()
         {
@@ -523,6 +523,13 @@ namespace App.ServerConnection
                 // The flag is set first so the reporting loop stops even if unregistering fails.
                 closed = true;
                 userServiceProxy.UnregisterServer(serverConfiguration.ServerID);
+            }
+            catch
+            {
+            }
+
+            try
+            {
                 messagingClient.Close();
             }
             catch
