@@ -144,10 +144,10 @@ namespace App.ServerRegistry
                     // frozen servers. If none is Normal, the selection becomes null.
                     for (int i = 0; i < list.Count; i++)
                     {
-                        Interlocked.Increment(ref assignCounter);
+                        long counterValue = Interlocked.Increment(ref assignCounter);
                         // Counter modulo list size, e.g. counter 7 with 3 servers gives index 1.
                         // The counter keeps rising across calls, so the start point rotates.
-                        int num = (int)(assignCounter % list.Count);
+                        int num = (int)(counterValue % list.Count);
                         if (list[num].State == ApplicationServerState.Normal)
                         {
                             applicationServerInfo = list[num];
