@@ -237,10 +237,16 @@ namespace App.Transfer.Sending
 
 				// This is set before closing so ReceivePackage ignores packages from now on.
 				this.cancelled = true;
-				fileStream.Flush();
-				fileStream.Close();
-
+				FileStream stream = fileStream;
 				fileStream = null;
+				try
+				{
+					stream.Flush();
+				}
+				finally
+				{
+					stream.Close();
+				}
 
 				if (deleteUnIntegratedFile)
 				{
@@ -248,8 +254,9 @@ namespace App.Transfer.Sending
 					File.Delete(tempFilePath);
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				logger.Log(ex, "FileSender.Cancel", ErrorLevel.Standard);
 			}
 
 			// Disruption is raised even when closing or deleting the file threw.
