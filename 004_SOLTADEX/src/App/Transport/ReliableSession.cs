@@ -6,6 +6,7 @@ using Sequencing;
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Threading;
 
 namespace App.Transport
 {
@@ -75,6 +76,7 @@ namespace App.Transport
         private DateTime lastActivity;
         private bool isBusy = false;
         private bool isDelivering = false;
+        private volatile bool deliverRequested = false;
 
         private object deliverLock;
         int ackElapsed = 0;
@@ -116,6 +118,9 @@ namespace App.Transport
 
         private void DeliverReady()
         {
+            deliverRequested = true;
+            Thread.MemoryBarrier();
+
             if (deliveryQueue.IsFull())
             {
                 return;
@@ -138,17 +143,28 @@ namespace App.Transport
                 isDelivering = true;
             }
 
-            while (!deliveryQueue.IsFull())
+            while (true)
             {
-                byte[] bytes = this.NextDeliverable();
-                if (bytes == null)
+                deliverRequested = false;
+                while (!deliveryQueue.IsFull())
                 {
-                    break;
+                    byte[] bytes = this.NextDeliverable();
+                    if (bytes == null)
+                    {
+                        break;
+                    }
+                    deliveryQueue.Enqueue(bytes);
                 }
-                deliveryQueue.Enqueue(bytes);
-            }
 
-            isDelivering = false;
+                lock (deliverLock)
+                {
+                    if (!deliverRequested || deliveryQueue.IsFull())
+                    {
+                        isDelivering = false;
+                        return;
+                    }
+                }
+            }
         }
 
         private byte[] NextDeliverable()
