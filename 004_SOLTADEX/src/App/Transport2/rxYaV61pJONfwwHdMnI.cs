@@ -72,7 +72,7 @@ namespace App.Transport2
                 // connection.
                 reader.GetStream().BeginRead(reader.Data(), reader.Position(), reader.RemainingBytes(), new System.AsyncCallback(OnAsyncWriteEnd), reader);
             }
-            catch (System.Exception ex) { if (ex is System.IO.IOException || ex is System.ObjectDisposedException) CloseClientConnection(reader); else logger.Log(ex, "接收数据发生异常。", ErrorLevel.High); }
+            catch (System.Exception ex) { if (ex is System.IO.IOException || ex is System.ObjectDisposedException) CloseClientConnection(reader); else { logger.Log(ex, "接收数据发生异常。", ErrorLevel.High); CloseClientConnection(reader); } }
         }
     }
 }
