@@ -344,12 +344,22 @@ namespace App.UdpTransport
 				{
 					return;
 				}
-				if (errorOccurred != null)
+				// The receive is posted again so one failed datagram does not stop the socket.
+				try
 				{
-					errorOccurred(ex);
+					udpClient.BeginReceive(OnReceive, udpClient);
+				}
+				catch (Exception)
+				{
+				}
+				CbGeneric<Exception> errorHandler = errorOccurred;
+				if (errorHandler != null)
+				{
+					errorHandler(ex);
 				}
 			}
-			// If EndReceive threw, array is still null and only the error handlers were called.
+			// If EndReceive threw, array is still null and only the error handlers were called
+			// after the receive was posted again.
 			if (array != null)
 			{
 				// The local copy keeps a concurrent remove from nulling the field between the
