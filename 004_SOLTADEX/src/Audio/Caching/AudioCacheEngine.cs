@@ -210,7 +210,7 @@ namespace Audio.Caching
         {
             AudioPipeline.AudioFrameBuffer ctrl = this.GetOrCreateChannel(audioID);
             
-            ctrl.InitializeQueue(latencyMillSecond * 1000 / 20);
+            ctrl.InitializeQueue(latencyMillSecond / 20);
         }
 
         public bool IsIdle(string audioID)
@@ -461,6 +461,12 @@ namespace Audio.Caching
             this.cycleEngine.Stop();
 
             this.workQueue.Stop();
+
+            foreach (AudioPipeline.AudioFrameBuffer audioCtrl in this.channels.GetAllValueList())
+            {
+                audioCtrl.ReleaseDecoder();
+            }
+            this.channels.Clear();
         }
     }
 }
