@@ -37,6 +37,8 @@ namespace AudioCapture2
 
         private List<byte[]> frames;
 
+        private readonly object framesLock = new object();
+
         public event CbGeneric<AudioMessage> AudioMessageReceived;
 
         public bool Initialized => this.initialized;
@@ -47,17 +49,20 @@ namespace AudioCapture2
 
         private void OnAudioFrameCaptured(byte[] frame)
         {
-            if (!this.capturing)
+            lock (this.framesLock)
             {
-                return;
+                if (!this.capturing)
+                {
+                    return;
+                }
+                // The check runs before the add, so a message can hold up to maxFrameCount + 1 frames;
+                // later frames are dropped silently.
+                if (this.frames.Count > this.maxFrameCount)
+                {
+                    return;
+                }
+                this.frames.Add(frame);
             }
-            // The check runs before the add, so a message can hold up to maxFrameCount + 1 frames;
-            // later frames are dropped silently.
-            if (this.frames.Count > this.maxFrameCount)
-            {
-                return;
-            }
-            this.frames.Add(frame);
         }
 
         private void RaiseAudioMessageReceived(AudioMessage message)
@@ -129,8 +134,12 @@ namespace AudioCapture2
                 return null;
             }
             // Cleared before the list is taken so OnAudioFrameCaptured stops adding to it.
-            this.capturing = false;
-            List<byte[]> list = this.frames;
+            List<byte[]> list;
+            lock (this.framesLock)
+            {
+                this.capturing = false;
+                list = this.frames;
+            }
             // An empty capture consumes no message id and returns null, just like calling stop
             // while not capturing.
             if (list.Count == 0)
