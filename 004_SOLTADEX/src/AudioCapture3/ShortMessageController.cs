@@ -136,9 +136,12 @@ namespace AudioCapture3
                     return reult;
                 }
 
-                audioRecordList = this.m_AudioRecordList;
+                lock (this.m_RecordLock)
+                {
+                    audioRecordList = this.m_AudioRecordList;
                 
-                this.m_IsCapturing = false;
+                    this.m_IsCapturing = false;
+                }
 
                 if (audioRecordList.Count != 0)
                 {
@@ -164,13 +167,16 @@ namespace AudioCapture3
         {
             // Blocks that arrive when not recording are discarded, and so is any block that
             // arrives once the count is past m_MaxBlockCount.
-            if (!this.m_IsCapturing || 
-                this.m_AudioRecordList.Count > m_MaxBlockCount)
+            lock (this.m_RecordLock)
             {
-                return;
-            }
+                if (!this.m_IsCapturing || 
+                    this.m_AudioRecordList.Count > m_MaxBlockCount)
+                {
+                    return;
+                }
 
-            this.m_AudioRecordList.Add(audio);
+                this.m_AudioRecordList.Add(audio);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -214,6 +220,7 @@ namespace AudioCapture3
 
         private bool m_Initialized = false;
         private volatile bool m_IsCapturing = false;
+        private readonly object m_RecordLock = new object();
         private int m_AudioMessageID;
         private int m_MaxBlockCount;
         private AudioSessionManager m_CaptureSessionManager;
