@@ -77,9 +77,9 @@ namespace AudioMixing.Pcm32
                     {
                         for (int k = this.autoRatioSeries.Length - 1; k >= 0; k--)
                         {
-                            if (temp * this.autoRatioSeries[k] < int.MaxValue)
+                            if (temp / this.autoRatioSeries[k] < int.MaxValue)
                             {
-                                this.ratio = this.autoRatioSeries[k];
+                                this.ratio = this.ratio / this.autoRatioSeries[k];
                                 break;
                             }
                         }
@@ -89,9 +89,9 @@ namespace AudioMixing.Pcm32
                     {
                         for (int k = this.autoRatioSeries.Length - 1; k >= 0; k--)
                         {
-                            if (temp * this.autoRatioSeries[k] > int.MinValue)
+                            if (temp / this.autoRatioSeries[k] > int.MinValue)
                             {
-                                this.ratio = this.autoRatioSeries[k];
+                                this.ratio = this.ratio / this.autoRatioSeries[k];
                                 break;
                             }
                         }
