@@ -68,9 +68,9 @@ namespace AudioMixing.Pcm8
                     {
                         for (int k = this.autoRatioSeries.Length - 1; k >= 0; k--)
                         {
-                            if (temp * this.autoRatioSeries[k] < 255)
+                            if (temp / this.autoRatioSeries[k] < 255)
                             {
-                                this.ratio = this.autoRatioSeries[k];
+                                this.ratio = this.ratio / this.autoRatioSeries[k];
                                 break;
                             }
                         }
