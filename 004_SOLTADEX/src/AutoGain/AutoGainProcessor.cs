@@ -113,7 +113,7 @@ namespace AutoGain
                         {
                             if (sum * this.gainSteps[i2] <= this.upperBound)
                             {
-                                this.mixGain = this.gainSteps[i2];
+                                this.mixGain *= this.gainSteps[i2];
                                 break;
                             }
                         }
@@ -135,7 +135,7 @@ namespace AutoGain
                         {
                             if (sum * this.gainSteps[i3] >= this.lowerBound)
                             {
-                                this.mixGain = this.gainSteps[i3];
+                                this.mixGain *= this.gainSteps[i3];
                                 break;
                             }
                         }
@@ -234,7 +234,7 @@ namespace AutoGain
                         {
                             if (res * this.gainSteps[i2] <= this.upperBound)
                             {
-                                this.mixGain = this.gainSteps[i2];
+                                this.mixGain *= this.gainSteps[i2];
                                 break;
                             }
                         }
@@ -256,7 +256,7 @@ namespace AutoGain
                         {
                             if (res * this.gainSteps[i3] >= this.lowerBound)
                             {
-                                this.mixGain = this.gainSteps[i3];
+                                this.mixGain *= this.gainSteps[i3];
                                 break;
                             }
                         }
@@ -373,6 +373,6 @@ namespace AutoGain
         /// </summary>
         private short lowerBound = -32768 * 1;
         private short upperBound = 32767 * 1;
-        private double[] gainSteps = { 1, 1.01, 1.1, 1.3, 1.4, 1.5, 1.6, 2, 2.5, 4 };
+        private double[] gainSteps = { 1 / 4.0, 1 / 2.5, 1 / 2.0, 1 / 1.6, 1 / 1.5, 1 / 1.4, 1 / 1.3, 1 / 1.1, 1 / 1.01, 1 };
     }
 }
