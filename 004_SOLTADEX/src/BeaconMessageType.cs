@@ -98,7 +98,10 @@ internal partial class BeaconMessageType : MessageHeader, ICloneable
     /// <returns></returns>
     public object Clone()
     {
-        return new BeaconMessageType(this.UserID, this.MessageType, this.bodyLength, this.DestUserID, this.MessageID);
+        var clone = new BeaconMessageType(this.UserID, this.MessageType, this.bodyLength, this.DestUserID, this.MessageID);
+        clone.priority = this.priority;
+        clone.clientType = this.clientType;
+        return clone;
     }
 
 

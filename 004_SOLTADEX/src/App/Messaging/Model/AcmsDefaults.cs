@@ -107,7 +107,8 @@ namespace App.Messaging.Model
 		public object Clone()
 		{
 			AcmsDefaults msg = new AcmsDefaults( this.userID, this.messageType, this.bodyLength , this.destUserID , this.messageID);
-			
+			msg.flags = this.flags;
+			msg.clientType = this.clientType;
 			return msg;
 		}
 
