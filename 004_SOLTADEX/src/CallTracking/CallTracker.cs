@@ -40,9 +40,12 @@ namespace CallTracking
             this.activeCalls.Remove(callId);
             // A method's statistics entry is created on the first completed call for that id, and
             // the kind is taken from that first call.
-            if (!this.methodStatistics.Contains(record.MethodId))
+            lock (this.methodStatistics)
             {
-                this.methodStatistics.Add(record.MethodId, new MethodStatistics2(record.MethodId, record.Kind));
+                if (!this.methodStatistics.Contains(record.MethodId))
+                {
+                    this.methodStatistics.Add(record.MethodId, new MethodStatistics2(record.MethodId, record.Kind));
+                }
             }
             this.methodStatistics.Get(record.MethodId).Record(record, failed);
         }

@@ -30,10 +30,13 @@ namespace SessionTracking
             activeCalls.Remove(callId);
             // The first completed call of a message type creates its statistics entry, keyed by
             // that type with the kind of that first call.
-            bool missing = !statistics.Contains(record.GetMessageType());
-            if (missing)
+            lock (statistics)
             {
-                statistics.Add(record.GetMessageType(), new CallStatistics(record.GetMessageType(), record.GetKind()));
+                bool missing = !statistics.Contains(record.GetMessageType());
+                if (missing)
+                {
+                    statistics.Add(record.GetMessageType(), new CallStatistics(record.GetMessageType(), record.GetKind()));
+                }
             }
             CallStatistics callStatistics = statistics.Get(record.GetMessageType());
             callStatistics.Record(record, failed);
