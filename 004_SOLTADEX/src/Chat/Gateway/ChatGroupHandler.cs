@@ -118,7 +118,7 @@ namespace Chat.Gateway
 
         private void OnMemberAdded(string userId, string groupId, List<string> memberIds, ChatType chatType)
         {
-            Task.Run(() => this.SendJoinNotifications(userId, groupId, memberIds, chatType));
+            this.SendJoinNotifications(userId, groupId, memberIds, chatType);
         }
 
         private void SendJoinNotifications(string userId, string groupId, List<string> memberIds, ChatType chatType)

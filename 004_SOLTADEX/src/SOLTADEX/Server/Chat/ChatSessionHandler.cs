@@ -95,7 +95,7 @@ namespace Soltadex.Server.Chat
 
         private void ChatUpdate(string ownerID, string byWhom, List<string> memberIDs, ChatType chatType)
         {
-            Task.Run(() => this.ChatUpdateInternal(ownerID, byWhom, memberIDs, chatType));
+            this.ChatUpdateInternal(ownerID, byWhom, memberIDs, chatType);
 
         }
 
