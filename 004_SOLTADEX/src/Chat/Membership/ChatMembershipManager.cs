@@ -200,11 +200,11 @@ namespace Chat.Membership
                 ret = termList.GetAllReadonly();
             }
 
-            if (!isAlreadyALive)
+            CbGeneric<string, string, List<string>, ChatType> joined = this.userJoined;
+            if (!isAlreadyALive && joined != null)
             {
-                // Raised outside the lock; this call has no null check, so a joined handler must
-                // be registered before the first join.
-                this.userJoined(roomId, termId, ret, type);
+                // Raised outside the lock, and only when a joined handler is registered.
+                joined(roomId, termId, ret, type);
             }
 
             return ret;
