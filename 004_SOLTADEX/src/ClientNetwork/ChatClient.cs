@@ -386,6 +386,16 @@ namespace ClientNetwork
             {
                 settings = new SecuritySettings();
             }
+            if (this.connectionServer != null)
+            {
+                this.connectionServer.Dispose();
+                this.connectionServer = null;
+            }
+            if (this.auxiliaryListener != null)
+            {
+                this.auxiliaryListener.Dispose();
+                this.auxiliaryListener = null;
+            }
             // Falls back to default security settings when none were set; the stored setting stays
             // null.
             this.connectionServer = TlsStreamFactory.CreateSecureStream(ConnectionMode.Default, this.useEncryption, settings.GetCertificate(), settings.GetSslProtocols(), settings.GetCheckCertificateRevocation());

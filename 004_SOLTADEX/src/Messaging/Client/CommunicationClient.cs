@@ -508,6 +508,16 @@ namespace Messaging.Client
             // With no proxy options set, default options provide the certificate, SSL protocols
             // and revocation check for the secure stream.
             SecureChannelOptions options = proxyOptions ?? new SecureChannelOptions();
+            if (connectionServer != null)
+            {
+                connectionServer.Dispose();
+                connectionServer = null;
+            }
+            if (portListener != null)
+            {
+                portListener.Dispose();
+                portListener = null;
+            }
             connectionServer = TlsStreamFactory.CreateSecureStream(ConnectionMode.Default, useProxy, options.GetCertificate(), options.GetSslProtocols(), options.GetCheckRevocation());
 
             /****************基础消息******************/
