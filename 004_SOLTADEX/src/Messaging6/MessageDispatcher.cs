@@ -532,7 +532,7 @@ namespace Messaging6
 				this.sender.SendMessage(b, a, a.Header.DestUserID, c);
 				return;
 			}
-			bool flag2 = a.Header.MessageType == this.messageTypes.BlobByRapidEngine || a.Header.MessageType == this.messageTypes.BlobInformation;
+			bool flag2 = a.Header.MessageType == this.messageTypes.BlobByRapidEngine || a.Header.MessageType == this.messageTypes.BlobInformation || a.Header.MessageType == this.messageTypes.BlobQuery;
 			if (flag2)
 			{
 				return;

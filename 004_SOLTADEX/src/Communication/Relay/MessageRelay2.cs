@@ -430,7 +430,7 @@ namespace Communication.Relay
                 return;
             }
 
-            if (msg.Header.MessageType == this.messageTypeRoom.BlobInformation)
+            if (msg.Header.MessageType == this.messageTypeRoom.BlobInformation || msg.Header.MessageType == this.messageTypeRoom.BlobQuery)
             {
                 return;
             }
