@@ -346,12 +346,21 @@ return licenseMonitor.IsActive();
 				}
 
 				channelState = ChannelState.ConfiguringSocket;
-				socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendBuffer, sendBufferSize);
-				socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, receiveBufferSize);
-				socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.NoDelay, true);
-				channelState = ChannelState.CreatingStream;
-				// ownsSocket is true, so disposing the stream closes the socket.
-				NetworkStream netStream = new NetworkStream(socket, true);
+				NetworkStream netStream;
+				try
+				{
+					socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendBuffer, sendBufferSize);
+					socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, receiveBufferSize);
+					socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.NoDelay, true);
+					channelState = ChannelState.CreatingStream;
+					// ownsSocket is true, so disposing the stream closes the socket.
+					netStream = new NetworkStream(socket, true);
+				}
+				catch
+				{
+					socket.Close();
+					throw;
+				}
 				channelState = ChannelState.Dispatching;
 
 				// Subscribers run asynchronously so the accept loop is not held up by them.
@@ -363,7 +372,8 @@ return licenseMonitor.IsActive();
 				// Faulted stays visible in the status snapshot until the next cycle changes it.
 				channelState = ChannelState.Faulted;
 				exceptionLogger.Log(ex, ResourceStringDecoder.DecodeResourceString(33232), ErrorLevel.High);
-				return false;
+				Thread.Sleep(detectIntervalMs);
+				return true;
 			}
 			return true;
 		}
