@@ -101,6 +101,10 @@ namespace CoursewareSync
         /// <param name="wbTag"></param>
         public void Initialize(string currentUserID, Work w, string wbTag)
         {
+            if (localWork != null)
+            {
+                localWork.TagChanged -= new ESBasic.CbGeneric<IWork, int, string, bool>(localWork_TagChanged);
+            }
             localWork = w;
             whiteBoardTag = wbTag;
             userID = currentUserID;
@@ -108,7 +112,7 @@ namespace CoursewareSync
 
             string rootPath = PathUtil.PrependSeparator(whiteBoardTag);
             coursewareTransferMgr.Initialize(whiteBoardTag, rootPath, new CoursewareTransferView(context4Ctrl, logger));
-            // Each call to Initialize adds one more handler to the same work's TagChanged.
+            // The handler from any earlier Initialize is removed above, so only one is subscribed.
             localWork.TagChanged += new ESBasic.CbGeneric<IWork, int, string, bool>(localWork_TagChanged);//localWork 的Tag发生改变
 
             RefreshDisplayWithCurrentCourseware();
@@ -116,6 +120,10 @@ namespace CoursewareSync
 
         public void ReleaseWhiteBoard()
         {
+            if (localWork != null)
+            {
+                localWork.TagChanged -= new ESBasic.CbGeneric<IWork, int, string, bool>(localWork_TagChanged);
+            }
             localWork = null;
         }
 

@@ -355,6 +355,7 @@ namespace SOLTADEX.Passive.WhiteBoard
         /// </summary>
         public void SetWork(string curUserID, string roomID, Paint.Work work)
         {
+            this.ClearWork();
             // working stays false until tag 1 changes, so the CheckCurCourseware call at the end
             // of this method never clears or rebuilds the pages; it only attaches images.
             this.working = false;
@@ -507,6 +508,13 @@ namespace SOLTADEX.Passive.WhiteBoard
         /// </summary>
         public void ClearWork()
         {
+            if (this.work != null)
+            {
+                this.work.PageAdded -= new CbPage(OnPageAdded);
+                this.work.PageRemoved -= new CbGeneric<int, bool>(OnPageRemoved);
+                this.work.CurrentPageIndexChanged -= new CbGeneric<int, bool>(OnCurrentPageIndexChanged);
+                this.work.TagChanged -= new CbGeneric<IWork, int, string, bool>(OnWorkTagChanged);
+            }
             this.work = null;
         }
 

@@ -378,6 +378,7 @@ namespace SOLTADEX.Passive.WhiteBoard
         /// </summary>
         public void SetWork(string curUserID, string roomID, SOLTADEX.Paint.Work work)
         {
+            this.ClearWork();
             // Reset so that loading an existing room does not wipe its pages. Only a later change
             // to tag 1 sets it to true.
             this.currentCoursewareChanged = false;
@@ -450,6 +451,13 @@ namespace SOLTADEX.Passive.WhiteBoard
 
         public void ClearWork()
         {
+            if (work != null)
+            {
+                work.PageAdded -= this.OnWorkPageAdded;
+                work.PageRemoved -= this.OnWorkPageRemoved;
+                work.CurrentPageIndexChanged -= this.OnWorkCurrentPageIndexChanged;
+                work.TagChanged -= this.OnWorkTagChanged;
+            }
             work = null;
         }
 
