@@ -31,9 +31,12 @@ namespace CoursewareSync2
         [MethodImpl(MethodImplOptions.NoInlining)]
         void OnFileUploaded(string workName, string fileName)
         {
-            while (!workDictionary.ContainsKey(workName))
-                return;
-            var work = workDictionary[workName];
+            Work work;
+            lock (workDictionary)
+            {
+                if (!workDictionary.TryGetValue(workName, out work))
+                    return;
+            }
             WorkTagState state = (WorkTagState)work.NonSerializedTag;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -54,9 +57,12 @@ namespace CoursewareSync2
         [MethodImpl(MethodImplOptions.NoInlining)]
         void RefreshCoursewares(string workName)
         {
-            while (!workDictionary.ContainsKey(workName))
-                return;
-            var work = workDictionary[workName];
+            Work work;
+            lock (workDictionary)
+            {
+                if (!workDictionary.TryGetValue(workName, out work))
+                    return;
+            }
             Coursewares coursewares = LoadCoursewares(workName);
             string tag = coursewares.Serialize(); work.SetTag(0, tag); byte[] data = Serializer.GetInstance().Serialize<TagChangedContract>(new TagChangedContract(0, tag)); broadcaster.Broadcast(workName, broadcastTypes.TagChanged, data, ActionTypeOnChannelIsBusy.Continue);
         }
