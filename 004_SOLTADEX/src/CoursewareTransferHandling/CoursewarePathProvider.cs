@@ -96,6 +96,10 @@ namespace CoursewareTransferHandling
             }
 
             string localPath = this.localRootPath + FileHelper.GetFilePathSeparatorChar() + model.ServerRelativeDirPath + FileHelper.GetFilePathSeparatorChar() + model.FileRelativePath;
+            if (!this.IsUnderRoot(localPath))
+            {
+                return;
+            }
             FileHelper.EnsureDirectoryExist(localPath);
             this.channel.GetFileEngine().BeginReceiveFile(longID, localPath);
         }
@@ -113,7 +117,7 @@ namespace CoursewareTransferHandling
 
             DownloadFileContract contract = Serializer.GetInstance().Deserialize<DownloadFileContract>(owner, 0);
             string filePath = string.Format(ResourceStringDecoder.DecodeResourceString(21016), this.localRootPath, contract.ServerRelativeDir, contract.FileRelativePath, FileHelper.GetFilePathSeparatorChar());
-            if (!File.Exists(filePath))
+            if (!this.IsUnderRoot(filePath) || !File.Exists(filePath))
             {
                 string fileName = FileHelper.GetFileNameNoPath(filePath);
                 this.channel.GetMessenger().Send(connectionID, this.businessTypes.FileNotExistNotify, Encoding.UTF8.GetBytes(fileName));
@@ -132,6 +136,10 @@ namespace CoursewareTransferHandling
             {
                 string serverRelativeDir = Encoding.UTF8.GetString(owner);
                 string fullPath = string.Format(ResourceStringDecoder.DecodeResourceString(21050), this.localRootPath, serverRelativeDir, FileHelper.GetFilePathSeparatorChar());
+                if (!this.IsUnderRoot(fullPath))
+                {
+                    return null;
+                }
                 ulong totalSizeL = FileHelper.GetDirectorySize(fullPath);
                 List<string> fileList = FileHelper.GetOffspringFiles(fullPath);
                 ResDirectoryContract rd = new ResDirectoryContract(fileList, (int)totalSizeL);
@@ -141,6 +149,19 @@ namespace CoursewareTransferHandling
             }
 
             return null;
+        }
+
+        private bool IsUnderRoot(string path)
+        {
+            try
+            {
+                string root = Path.GetFullPath(this.localRootPath);
+                return Path.GetFullPath(path).StartsWith(root, StringComparison.Ordinal);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 }
