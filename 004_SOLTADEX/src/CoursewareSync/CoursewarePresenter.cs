@@ -682,9 +682,8 @@ namespace CoursewareSync
 
                 //加载课件
                 courseware_canvas.Reset(imageList, isLocked);
-                // isCourseDeleted is set by any tag 1 change and reset only in Initialize, so from
-                // then on every load rebuilds the pages: one per image, with the first page
-                // current.
+                // isCourseDeleted is set by any tag 1 change, so the first load after it rebuilds
+                // the pages: one per image, with the first page current.
                 if (isCourseDeleted)
                 {
                     localWork.Clear(false);
@@ -693,6 +692,7 @@ namespace CoursewareSync
                         localWork.NewPage(false);
                     }
                     localWork.SetCurrentPage(0, false);
+                    isCourseDeleted = false;
                 }
                 RefreshPageBackImages(); //完成后增加课件背景
 

@@ -86,6 +86,10 @@ namespace CoursewareWhiteBoard
 
         public void Detach()
         {
+            if (this.work != null)
+            {
+                this.work.TagChanged -= new CbGeneric<IWork, int, string, bool>(OnTagChanged);
+            }
             this.work = null;
         }
 
@@ -455,6 +459,7 @@ namespace CoursewareWhiteBoard
                         this.work.NewPage(false);
                     }
                     this.work.SetCurrentPage(0, false);
+                    this.currentCoursewareChanged = false;
                 }
 
                 this.ApplyImages();

@@ -424,8 +424,8 @@ namespace SOLTADEX.Passive.WhiteBoard
                     }
                     return;
                 }
-                // A tag 1 change means the current courseware was switched. From now on the
-                // managing user may rebuild the pages.
+                // A tag 1 change means the current courseware was switched. Until its pages are
+                // rebuilt, the managing user may rebuild them.
                 if (tagIndex == 1)
                 {
                     this.working = true;
@@ -719,6 +719,7 @@ namespace SOLTADEX.Passive.WhiteBoard
                             this.work.NewPage(true);
                         }
                         this.work.SetCurrentPage(0, true);
+                        this.working = false;
                     }
                     this.RefreshBackImages();
                     CbGeneric<string> generic7 = this.CoursewareItemChecked;

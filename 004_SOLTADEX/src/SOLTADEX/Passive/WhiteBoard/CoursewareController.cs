@@ -742,6 +742,7 @@ namespace SOLTADEX.Passive.WhiteBoard
                         work.NewPage(true);
                     }
                     work.SetCurrentPage(0, true);
+                    currentCoursewareChanged = false;
                 }
                 ApplyCoursewareImages();
                 CoursewareItemChecked?.Invoke(currentCoursewareFileInfo.FileNameOrUrl);
