@@ -192,7 +192,8 @@ namespace Downloads
                 fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
                 var request = WebRequest.Create(url) as HttpWebRequest;
                 var response = request.GetResponse() as HttpWebResponse;
-                ulong totalBytes = (ulong)response.ContentLength;
+                bool lengthKnown = response.ContentLength >= 0;
+                ulong totalBytes = lengthKnown ? (ulong)response.ContentLength : ulong.MaxValue;
 
                 responseStream = response.GetResponseStream();
                 bytes = new byte[1024];
@@ -219,17 +220,14 @@ namespace Downloads
                     fileStream.Write(bytes, 0, count);
                     // Runs on the worker thread once per chunk of at most 1024 bytes. Three full
                     // reads of a 2500-byte file report 1024, 2048 and 2500.
-                    if (progressChanged != null)
-                    {
-                        this.progressChanged(this, totalBytes, recievedBytes);
-                    }
+                    this.progressChanged?.Invoke(this, totalBytes, recievedBytes);
 
                     count = responseStream.Read(bytes, 0, bytes.Length);
                 }
 
                 // A cancel or a short stream leaves fewer bytes than declared. The partial file is
                 // then kept, because only the exception path deletes it.
-                if (recievedBytes >= totalBytes)
+                if (recievedBytes >= totalBytes || (!lengthKnown && !stopped))
                 {
                     state = HttpDownloaderState.Completed;
                     // The file is closed before the completed handlers run.
