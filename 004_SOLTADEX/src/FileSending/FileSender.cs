@@ -200,11 +200,16 @@ namespace FileSending
 				// Set before flushing so HandlePackage ignores any chunk that arrives while
 				// cancelling.
 				this.cancelled = true;
-				this.stream.Flush();
+				Stream s = this.stream;
 				this.stream = null;
+				using (s)
+				{
+					s.Flush();
+				}
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				this.logger.Log(e, "FileSender.Cancel", ESBasic.Loggers.ErrorLevel.Standard);
 			}
 			// Listeners are notified even when flushing threw.
 			this.fileDisruptted(this.projectID, a, c);
