@@ -138,6 +138,8 @@ namespace FileTransfer
     {
      fileStream.Flush();
      fileStream.Close();
+     fileStream = null;
+     isStopped = true;
      // If a file already exists at the destination, the move is skipped and the temporary file is
      // left in place.
      if (!System.IO.File.Exists(fileName))
@@ -176,6 +178,16 @@ namespace FileTransfer
    }
    catch (Exception e)
    {
+    logger.Log(e, "FileSendSession.Cancel", ErrorLevel.Standard);
+    if (fileStream != null)
+    {
+     try { fileStream.Dispose(); } catch (Exception) { }
+     fileStream = null;
+    }
+    if (b)
+    {
+     try { System.IO.File.Delete(tempFilePath); } catch (Exception) { }
+    }
    }
    fileTransDisruptted.Invoke(projectID, a, c);
   }
