@@ -298,8 +298,8 @@ namespace FileTransfer
         */
         private void SendFolderContents(string folderPath)
         {
-            // An exception is logged and swallowed here. A recursive caller then goes on with its
-            // next subfolder.
+            // An exception is logged here and disrupts the transfer. A recursive caller then sees
+            // isDisrupted and returns.
             try
             {
                 // 续传时，到达起始文件之前的文件夹不再通知
@@ -398,6 +398,7 @@ namespace FileTransfer
             catch (Exception ex)
             {
                 logger.Log(ex, ResourceStringDecoder.DecodeResourceString(28164), ErrorLevel.Standard);
+                this.OnTaskDisrupted(this.fileName, FileTransDisrupttedType.InnerError, ex.Message);
             }
         }
 
