@@ -214,9 +214,10 @@ namespace FileTransfer2
         /// </summary>
         private void OnTransferStarted(FileTransferInfo file)
         {
-            if (transferStarted != null)
+            CbGeneric<FileTransferInfo> handler = transferStarted;
+            if (handler != null)
             {
-                transferStarted(file);
+                handler(file);
             }
         }
 
@@ -226,17 +227,19 @@ namespace FileTransfer2
         /// </summary>
         private void OnSendProgress(string path, ulong allCount, ulong transsededCount)
         {
-            if (sendProgress != null)
+            CbFileSendedProgress handler = sendProgress;
+            if (handler != null)
             {
-                sendProgress(path, allCount, transsededCount);
+                handler(path, allCount, transsededCount);
             }
         }
 
         private void OnTransferAccepted(FileTransferInfo file)
         {
-            if (transferAccepted != null)
+            CbGeneric<FileTransferInfo> handler = transferAccepted;
+            if (handler != null)
             {
-                transferAccepted(file);
+                handler(file);
             }
         }
 
@@ -246,25 +249,28 @@ namespace FileTransfer2
         /// </summary>
         private void OnTransferDisrupted(FileTransferInfo file, FileTransDisrupttedType disruptType)
         {
-            if (transferDisrupted != null)
+            CbGeneric<FileTransferInfo, FileTransDisrupttedType> handler = transferDisrupted;
+            if (handler != null)
             {
-                transferDisrupted(file, disruptType);
+                handler(file, disruptType);
             }
         }
 
         private void OnTransferCompleted(FileTransferInfo file)
         {
-            if (transferCompleted != null)
+            CbGeneric<FileTransferInfo> handler = transferCompleted;
+            if (handler != null)
             {
-                transferCompleted(file);
+                handler(file);
             }
         }
 
         private void OnTransferQueued(FileTransferInfo file)
         {
-            if (transferQueued != null)
+            CbGeneric<FileTransferInfo> handler = transferQueued;
+            if (handler != null)
             {
-                transferQueued(file);
+                handler(file);
             }
         }
     }
