@@ -35,7 +35,7 @@ namespace FileTransferCore
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private CbFileSendedProgress fileTransProgress = delegate { };
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private CbGeneric<FileTransferInfo> fileTransCompleted;
+        private CbGeneric<FileTransferInfo> fileTransCompleted = delegate { };
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private CbGeneric<FileTransferInfo, FileTransDisrupttedType> fileTransDisrupted = delegate { };
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
