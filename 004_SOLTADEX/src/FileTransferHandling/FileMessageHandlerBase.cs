@@ -89,7 +89,7 @@ namespace FileTransferHandling
                         // On acceptance the task is marked running before StartTransfer, which
                         // receives the counts already received so an interrupted transfer can
                         // resume.
-                        file.SetEndTime(DateTime.Now);
+                        file.SetStartTime(DateTime.Now);
                         file.SetIsRunning(true);
                         this.transferManager.StartTransfer(rejectOrAcceptFileContract.ProjectID, rejectOrAcceptFileContract.ReceivedCount, rejectOrAcceptFileContract.DisrupttedFileRelativePath, rejectOrAcceptFileContract.DisrupttedFileReceivedCount);
                     }
