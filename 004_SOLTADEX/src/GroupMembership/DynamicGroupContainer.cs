@@ -10,7 +10,7 @@ namespace GroupMembership
     internal class GroupRegistry
     {
         /// <summary>
-        /// Only the add and remove methods take this lock, so each lookup, create-or-drop and
+        /// Only the add, remove and create methods take this lock, so each lookup, create-or-drop and
         /// member change they make happens as one step; the read methods and the marked and label
         /// setters go to the dictionary without it.
         /// </summary>
@@ -211,12 +211,15 @@ namespace GroupMembership
         {
             // Throws instead of merging when the name is taken. A null or empty member list still
             // creates a group, and it stays in the dictionary until a removal call finds it empty.
-            if (this.dynamicGroupsDict.Contains(groupName))
+            lock (this.lockObj)
             {
-                throw new Exception(string.Format("Group [{0}] already existed.", groupName));
-            }
+                if (this.dynamicGroupsDict.Contains(groupName))
+                {
+                    throw new Exception(string.Format("Group [{0}] already existed.", groupName));
+                }
 
-            this.dynamicGroupsDict.Add(groupName, new Group(groupName, members));
+                this.dynamicGroupsDict.Add(groupName, new Group(groupName, members));
+            }
         }
 
         public void SetLabel(string groupName, string content)
