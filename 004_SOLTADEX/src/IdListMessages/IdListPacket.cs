@@ -30,7 +30,7 @@ namespace IdListMessages
 
         public int GetSize()
         {
-            return ids.Length * 8 + 4 + 16 + 4;
+            return ids.Length * 8 + 16 + 4;
         }
 
         public void WriteTo(byte[] buffer, int offset)

@@ -30,7 +30,7 @@ namespace Protocol2
 
         public int Length
         {
-            get { return sequences.Length * 8 + 4 + 16 + 4; }
+            get { return sequences.Length * 8 + 16 + 4; }
         }
 
         public void WriteTo(byte[] buffer, int offset)
