@@ -147,9 +147,9 @@ namespace Identifiers2
         /// <returns></returns>
         public static bool IsIpAddress(string ipAddress)
         {
-            // True for any string containing four digit runs separated by dots, so IPv6 literals
+            // True only for a whole string of four dotted values from 0 to 255, so IPv6 literals
             // return false and go through DNS in Connect.
-            return Regex.IsMatch(ipAddress, "(\\d+)[.](\\d+)[.](\\d+)[.](\\d+)");
+            return Regex.IsMatch(ipAddress, "^(25[0-5]|2[0-4][0-9]|1?[0-9]?[0-9])([.](25[0-5]|2[0-4][0-9]|1?[0-9]?[0-9])){3}\\z");
         }
     }
 }

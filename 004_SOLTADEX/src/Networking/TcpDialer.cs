@@ -125,7 +125,7 @@ namespace Networking
         {
             try
             {
-                // Anything without four dot-separated digit runs is taken as a host name and
+                // Anything but a whole dotted IPv4 address is taken as a host name and
                 // resolved by DNS. The first returned address overwrites Host, so later calls skip
                 // resolution.
                 if (!IdentifierProvider.IsIpAddress(this.serverIPAddress))//we consider it is a host name
