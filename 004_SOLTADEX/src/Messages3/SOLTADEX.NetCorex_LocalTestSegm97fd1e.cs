@@ -51,7 +51,7 @@ namespace Messages3
         [MethodImpl(MethodImplOptions.NoInlining)]
         public byte[] Serialize()
         {
-            byte[] buffer = new byte[40];
+            byte[] buffer = new byte[24 + Payload.Length];
             int position = 0;
             // Write order must mirror Deserialize, because the reader relies only on position.
             Buffer.BlockCopy(BitConverter.GetBytes(Code), 0, buffer, position, 4);
