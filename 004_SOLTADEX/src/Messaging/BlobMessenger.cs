@@ -313,6 +313,7 @@ TimeoutException(ResourceStringDecoder.DecodeResourceString(30886));
     }
 
     byte[] result=queryResults.Get(messageID);
+    queryResults.Remove(messageID);
     return result;
 }
 [MethodImpl(MethodImplOptions.NoInlining)]
