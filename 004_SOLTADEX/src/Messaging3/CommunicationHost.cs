@@ -56,7 +56,7 @@ namespace Messaging3
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsTransportConnected()
         {
-            return (this.channel == null) ? true : ((ServerBase) this.channel).IsListening();
+            return (this.channel == null) ? false : ((ServerBase) this.channel).IsListening();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
