@@ -441,6 +441,11 @@ namespace ObjectSerialization2
                 }
 
                 Type actualType = ESBasic.Helpers.TypeHelper.GetTypeByRegularName(typeName);
+                if (actualType == null)
+                {
+                    throw new Exception(string.Format("SOLTADEX.Net框架【未能识别的对象类型：{0}】。", typeName));
+                }
+
                 if (actualType != null && !type.IsAssignableFrom(actualType))
                 {
                     throw new Exception(string.Format("SOLTADEX.Net框架【未能识别的对象类型：{0}】。", actualType));
