@@ -155,6 +155,10 @@ namespace P2PChannels
             }
             catch (Exception)
             {
+                if (channelDictionary.Get(userID) == channel)
+                {
+                    channelDictionary.Remove(userID);
+                }
                 channel.Dispose();
             }
         }

@@ -89,6 +89,10 @@ namespace P2PConnections
 			}
 			catch (Exception)
 			{
+				if (connectionDictionary.Get(userID) == connection)
+				{
+					connectionDictionary.Remove(userID);
+				}
 				connection.Dispose();
 			}
 		}
