@@ -302,6 +302,7 @@ namespace P2PChannels2
 				return;
 			}
 			IPEndPoint iPEndPoint = peerAddressProvider.GetPublicEndPoint();
+			publicEndPoint = iPEndPoint;
 			serverChannelManager.StartChannels();
 			p2pChannelManager.ReopenUdpSocket();
 			peerAddressProvider.RegisterP2PAddress(new P2PAddress(iPEndPoint.Address.ToString(), clientSocket.GetLocalIP(), clientSocket.Port, iPEndPoint.Port, p2pChannelManager.GetLocalPort(), p2pChannelManager.GetServicePort()));
@@ -337,12 +338,15 @@ namespace P2PChannels2
 			{
 				return;
 			}
-			// Skips a user whose attempt is still running; the check and the Add in
-			// ConnectToPeerCore are separate steps, so two near-simultaneous calls can both get
-			// through.
-			if (connectingUserIDs.Contains(connectContext.peerAddress))
+			// Skips a user whose attempt is still running; the check and the Add are made together
+			// under a lock, so two near-simultaneous calls cannot both get through.
+			lock (connectingUserIDs)
 			{
-				return;
+				if (connectingUserIDs.Contains(connectContext.peerAddress))
+				{
+					return;
+				}
+				connectingUserIDs.Add(connectContext.peerAddress);
 			}
 			// Runs on the thread pool because ConnectToPeerCore sleeps for up to several seconds.
 			Task.Run(connectContext.RunConnectionCheck);
@@ -352,7 +356,6 @@ namespace P2PChannels2
 		{
 			try
 			{
-				connectingUserIDs.Add(userID);
 				UserAddressInfo userAddressInfo = peerAddressProvider.GetUserAddress(userID);
 				if (userAddressInfo == null)
 				{

@@ -205,9 +205,9 @@ namespace P2PSessionClient
             {
                 return;
             }
-            // The new endpoint is only held locally, so the localUdpIpe field keeps its earlier
-            // value.
+            // The new endpoint replaces the field, so later address comparisons use it.
             IPEndPoint localUdpIpe = this.serverClient.GetNatUdpInfo();
+            this.localUdpIpe = localUdpIpe;
             this.cliTun.StartChannels();
             this.p2pTun.RetryHandshake();
             this.serverClient.UpdateP2PAddress(new P2PAddress(localUdpIpe.Address.ToString(), this.tunnel.GetServerIP(), this.tunnel.Port, localUdpIpe.Port, this.p2pTun.GetSocketPort(), this.p2pTun.GetLocalPort()));
@@ -245,9 +245,15 @@ namespace P2PSessionClient
             {
                 return;
             }
-            if (this.SortedAccountOnOpening.Contains(account))
+            // The check and the Add are made together under a lock, so two near-simultaneous
+            // calls for one account cannot both start an attempt.
+            lock (this.SortedAccountOnOpening)
             {
-                return;
+                if (this.SortedAccountOnOpening.Contains(account))
+                {
+                    return;
+                }
+                this.SortedAccountOnOpening.Add(account);
             }
             // Building a link blocks with sleeps and server calls, about 10 seconds or more in
             // total, so it runs on the thread pool and this method returns at once.
@@ -263,10 +269,10 @@ namespace P2PSessionClient
             {
                 try
                 {
-                    // The account stays marked as opening for the whole attempt and is removed in
-                    // the finally block, so ConnectToPeer skips repeat requests while this runs
-                    // but allows a new try after success, failure or an exception.
-                    this.SortedAccountOnOpening.Add(account);
+                    // ConnectToPeer marked the account as opening; it stays marked for the whole
+                    // attempt and is removed in the finally block, so ConnectToPeer skips repeat
+                    // requests while this runs but allows a new try after success, failure or an
+                    // exception.
                     P2PSession.UserAddressInfo info = this.serverClient.GetUserAddressInfo(account);
                     if (info == null)
                     {
