@@ -142,7 +142,7 @@ namespace CoursewareSync2
                     var files = ESBasic.Helpers.FileHelper.GetOffspringFiles(directory);
                     foreach (string file in files)
                     {
-                        bool removed = !coursewares.Contains(file);
+                        bool removed = !file.EndsWith(ResourceStringDecoder.DecodeResourceString(20380)) && !coursewares.Contains(file);
                         if (removed)
                             ESBasic.Helpers.FileHelper.DeleteFile(directory + file);
                     }

@@ -66,9 +66,12 @@ namespace PaintCache {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void BroadcastCoursewares(string workName) {
-            while (!workDictionary.ContainsKey(workName))
-                return;
-            Work work = workDictionary[workName];
+            Work work;
+            lock (workDictionary) {
+                while (!workDictionary.ContainsKey(workName))
+                    return;
+                work = workDictionary[workName];
+            }
             Coursewares coursewares = GetCoursewares(workName);
             string tag = coursewares.Serialize();
             work.SetTag(0, tag);
@@ -142,11 +145,11 @@ namespace PaintCache {
                     if (!IsWithinLocalDirectory(directory) || !Directory.Exists(directory)) {
                         return;
                     }
-                    // Every file in the work folder that the new list does not contain is deleted,
-                    // so an empty list empties the folder.
+                    // Every listable file in the work folder that the new list does not contain is
+                    // deleted, so an empty list empties the folder of such files.
                     List<string> files = FileHelper.GetOffspringFiles(directory);
                     for (int i = 0; i < files.Count; i++) {
-                        if (!coursewares.Contains(files[i])) {
+                        if (!files[i].EndsWith(Localization.ResourceCipher.ReadEmbeddedString(20380)) && !coursewares.Contains(files[i])) {
                             FileHelper.DeleteFile(directory + files[i]);
                         }
                     }
