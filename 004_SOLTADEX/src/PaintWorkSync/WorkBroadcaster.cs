@@ -90,9 +90,10 @@ namespace PaintWorkSync
 
                 // Subscribers are notified only after the held changes have been replayed and
                 // cleared.
-                if (this.responseWorkReceived != null)
+                ESBasic.CbGeneric<SOLTADEX.Paint.ResponseWorkContract> handler = this.responseWorkReceived;
+                if (handler != null)
                 {
-                    this.responseWorkReceived(response);
+                    handler(response);
                 }
                 return;
             }
