@@ -312,13 +312,15 @@ namespace PresenceClient
         {
             // Connected handlers run before disconnected ones. An exception in any handler stops
             // the handlers after it.
-            if (this.connectedHandler != null)
+            CbGeneric connected = this.connectedHandler;
+            if (connected != null)
             {
-                this.connectedHandler();
+                connected();
             }
-            if (this.disconnectedHandler != null)
+            CbGeneric disconnected = this.disconnectedHandler;
+            if (disconnected != null)
             {
-                this.disconnectedHandler();
+                disconnected();
             }
         }
         
@@ -327,13 +329,15 @@ namespace PresenceClient
         {
             // Connected handlers run before reconnected ones, in the same way as
             // RaiseConnectionEvents.
-            if (this.connectedHandler != null)
+            CbGeneric connected = this.connectedHandler;
+            if (connected != null)
             {
-                this.connectedHandler();
+                connected();
             }
-            if (this.reconnectedHandler != null)
+            CbGeneric reconnected = this.reconnectedHandler;
+            if (reconnected != null)
             {
-                this.reconnectedHandler();
+                reconnected();
             }
         }
     }
