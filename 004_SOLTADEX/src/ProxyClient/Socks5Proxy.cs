@@ -47,8 +47,8 @@ namespace ProxyClient
             connection.SendBufferSize(sendBufferSize);
             NetworkStream stream = connection.OpenStream();
 
-            //握手：版本5，1种认证方式，无需认证
-            byte[] greeting = new byte[] { 5, 1, 0 };
+            //握手：版本5，无需认证；设了用户名时再提供用户名/密码认证
+            byte[] greeting = string.IsNullOrEmpty(userName) ? new byte[] { 5, 1, 0 } : new byte[] { 5, 2, 0, 2 };
             stream.Write(greeting, 0, greeting.Length);
             byte[] greetingReply = new byte[2];
             int greetingCount = stream.Read(greetingReply, 0, greetingReply.Length);
@@ -56,7 +56,24 @@ namespace ProxyClient
             {
                 throw new Exception(ResourceCipher.ReadEmbeddedString(48676));
             }
-            if (greetingReply[1] != 0)
+            if (greetingReply[1] == 2 && !string.IsNullOrEmpty(userName))
+            {
+                byte[] userBytes = System.Text.Encoding.UTF8.GetBytes(userName);
+                byte[] passBytes = System.Text.Encoding.UTF8.GetBytes(password ?? string.Empty);
+                byte[] auth = new byte[3 + userBytes.Length + passBytes.Length];
+                auth[0] = 1;
+                auth[1] = (byte)userBytes.Length;
+                Array.Copy(userBytes, 0, auth, 2, userBytes.Length);
+                auth[2 + userBytes.Length] = (byte)passBytes.Length;
+                Array.Copy(passBytes, 0, auth, 3 + userBytes.Length, passBytes.Length);
+                stream.Write(auth, 0, auth.Length);
+                byte[] authReply = new byte[2];
+                if (stream.Read(authReply, 0, authReply.Length) < 2 || authReply[1] != 0)
+                {
+                    throw new Exception(ResourceCipher.ReadEmbeddedString(48676));
+                }
+            }
+            else if (greetingReply[1] != 0)
             {
                 throw new Exception(ResourceCipher.ReadEmbeddedString(48676));
             }

@@ -56,9 +56,13 @@ namespace ProxyConnector
             dialer.ReceiveBufferSize = receiveBufferSize;
             dialer.Timeout = timeout;
             NetworkStream networkStream = dialer.Connect();
-            byte[] array = new byte[3];
+            byte[] array = new byte[string.IsNullOrEmpty(username) ? 3 : 4];
             array[0] = 5;
-            array[1] = 1;
+            array[1] = (byte)(array.Length - 2);
+            if (array.Length == 4)
+            {
+                array[3] = 2;
+            }
             byte[] sendData = array;
             networkStream.Write(sendData, 0, sendData.Length);
             byte[] respData = new byte[2];
@@ -67,7 +71,25 @@ namespace ProxyConnector
             {
                 throw new Exception(ResourceStringDecoder.DecodeResourceString(48546));
             }
-            if (respData[1] != 0)
+            if (respData[1] == 2 && !string.IsNullOrEmpty(username))
+            {
+                byte[] userBytes = System.Text.Encoding.UTF8.GetBytes(username);
+                byte[] passBytes = System.Text.Encoding.UTF8.GetBytes(password ?? string.Empty);
+                byte[] authData = new byte[3 + userBytes.Length + passBytes.Length];
+                authData[0] = 1;
+                authData[1] = (byte)userBytes.Length;
+                Array.Copy(userBytes, 0, authData, 2, userBytes.Length);
+                authData[2 + userBytes.Length] = (byte)passBytes.Length;
+                Array.Copy(passBytes, 0, authData, 3 + userBytes.Length, passBytes.Length);
+                networkStream.Write(authData, 0, authData.Length);
+                byte[] authResp = new byte[2];
+                int authNum = networkStream.Read(authResp, 0, authResp.Length);
+                if (authNum < 2 || authResp[1] != 0)
+                {
+                    throw new Exception(ResourceStringDecoder.DecodeResourceString(48546));
+                }
+            }
+            else if (respData[1] != 0)
             {
                 throw new Exception(ResourceStringDecoder.DecodeResourceString(48546));
             }
