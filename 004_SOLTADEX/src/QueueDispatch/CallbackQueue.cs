@@ -93,15 +93,20 @@ namespace QueueDispatch
 
             // The consumer runs on whichever thread won the flag, so one Enqueue call can block
             // while many items are handled.
-            while (this.StoreQueue.Count > 0)
+            try
             {
-                T request = this.StoreQueue.Dequeue();
-                this.cbQueueConsumer(request);
+                while (this.StoreQueue.Count > 0)
+                {
+                    T request = this.StoreQueue.Dequeue();
+                    this.cbQueueConsumer(request);
+                }
             }
-
-            // After the flag is cleared, the queue is checked again to pick up items added between
-            // the last Count check and the reset, which the drain would otherwise miss.
-            this.isBusy = false;
+            finally
+            {
+                // After the flag is cleared, the queue is checked again to pick up items added between
+                // the last Count check and the reset, which the drain would otherwise miss.
+                this.isBusy = false;
+            }
             StartConsumeQueue();
         }
     }
