@@ -80,9 +80,10 @@ namespace ProxyTunnels
                 {
                     CloseStream(stream, true);
                 }
-                else if (!IsConnected())
+                else
                 {
                     logger.Log(ex, ResourceCipher.ReadEmbeddedString(48512), ErrorLevel.High);
+                    CloseStream(stream, true);
                 }
             }
         }

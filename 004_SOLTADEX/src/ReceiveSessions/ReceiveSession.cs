@@ -68,9 +68,10 @@ namespace ReceiveSessions
                 {
                     CloseStream(stream, true);
                 }
-                else if (!IsConnected())
+                else
                 {
                     logger.Log(ex, ResourceCipher.ReadEmbeddedString(48344), ErrorLevel.High);
+                    CloseStream(stream, true);
                 }
             }
         }
