@@ -110,6 +110,7 @@ namespace Handshaking
                     {
                         Logger.Log(exception, ResourceStringDecoder.DecodeResourceString(48382), ErrorLevel.Standard);
                     }
+                    CloseStream(networkStream, true);
                 }
             }
         }

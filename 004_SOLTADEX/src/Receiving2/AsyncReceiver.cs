@@ -96,6 +96,7 @@ namespace Receiving2
                     {
                         Logger.Log(ex, ResourceStringDecoder.DecodeResourceString(48214), ErrorLevel.Standard);
                     }
+                    CloseStream(networkStream, true);
                 }
             }
         }
