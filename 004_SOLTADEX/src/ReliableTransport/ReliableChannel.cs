@@ -39,6 +39,8 @@ namespace ReliableTransport
 
 		private volatile bool closing;
 
+		private readonly object closeLock = new object();
+
 		private DateTime createdAt;
 
 		private IPEndPoint remoteEndPoint;
@@ -168,16 +170,20 @@ namespace ReliableTransport
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Close(CloseReason reason, bool notify)
 		{
-			if (closing)
+			// The flag is set under a lock before the handlers run, so Send and SendChunk stop
+			// accepting data and a second call, on any thread, returns at once.
+			lock (this.closeLock)
 			{
-				return;
+				if (closing)
+				{
+					return;
+				}
+				closing = true;
 			}
-			// The flag is set before the handlers run, so Send and SendChunk stop accepting data.
-			// A second call returns at once.
-			closing = true;
-			if (notify && this.closedHandlers != null)
+			CbGeneric<ChannelBase, CloseReason> handler = this.closedHandlers;
+			if (notify && handler != null)
 			{
-				this.closedHandlers(this, reason);
+				handler(this, reason);
 			}
 		}
 

@@ -41,6 +41,7 @@ namespace ReliableUdp
         private SortedArray<ulong> previousResent;
         private SortedArray<ulong> currentResent;
         private object ackLock;
+        private readonly object closeLock = new object();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddClosed(CbGeneric<ConnectionBase, CloseReason> handler)
@@ -127,14 +128,18 @@ namespace ReliableUdp
         {
             // Later calls return early, so handlers are invoked at most once per call sequence
             // that sees isClosed false.
-            if (this.isClosed)
+            lock (this.closeLock)
             {
-                return;
+                if (this.isClosed)
+                {
+                    return;
+                }
+                this.isClosed = true;
             }
-            this.isClosed = true;
-            if (notify && this.CloseEvent != null)
+            CbGeneric<ConnectionBase, CloseReason> handler = this.CloseEvent;
+            if (notify && handler != null)
             {
-                this.CloseEvent(this, reason);
+                handler(this, reason);
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
