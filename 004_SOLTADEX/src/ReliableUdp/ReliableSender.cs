@@ -128,12 +128,17 @@ namespace ReliableUdp
 
         private volatile int skipCount;
 
+        private int processPending;
+
+        private int closeState;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
     	private void OnDataSent(byte[] data)
     	{
-    		if (this.dataSent != null)
+    		ESBasic.CbGeneric<ChannelBase, byte[]> handler = this.dataSent;
+    		if (handler != null)
     		{
-    			this.dataSent.Invoke(this, data);
+    			handler.Invoke(this, data);
     		}
     	}
 
@@ -226,6 +231,7 @@ namespace ReliableUdp
     		{
     			return;
     		}
+    		Interlocked.Exchange(ref this.processPending, 1);
     		if (this.isProcessing)
     		{
     			return;
@@ -240,18 +246,35 @@ namespace ReliableUdp
     			}
     			this.isProcessing = true;
     		}
-    		// Draining stops when the reader's queue is full. The remaining frames stay in
-    		// frameBuffer until the next call.
-    		while (!this.messageQueue.IsFull)
+    		for (;;)
     		{
-    			byte[] message = this.NextMessage();
-    			if (message == null)
+    			Interlocked.Exchange(ref this.processPending, 0);
+    			// Draining stops when the reader's queue is full. The remaining frames stay in
+    			// frameBuffer until the next call.
+    			while (!this.messageQueue.IsFull)
     			{
-    				break;
+    				byte[] message = this.NextMessage();
+    				if (message == null)
+    				{
+    					break;
+    				}
+    				this.messageQueue.Enqueue(message);
     			}
-    			this.messageQueue.Enqueue(message);
+    			this.isProcessing = false;
+    			Thread.MemoryBarrier();
+    			if (this.processPending == 0)
+    			{
+    				return;
+    			}
+    			lock (this.processLock)
+    			{
+    				if (this.isProcessing)
+    				{
+    					return;
+    				}
+    				this.isProcessing = true;
+    			}
     		}
-    		this.isProcessing = false;
     	}
 
     	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -454,14 +477,15 @@ namespace ReliableUdp
     	{
     		// Close is idempotent. With raiseEvent false the link closes without notifying
     		// handlers.
-    		if (this.isClosed)
+    		if (Interlocked.Exchange(ref this.closeState, 1) != 0)
     		{
     			return;
     		}
     		this.isClosed = true;
-    		if (raiseEvent && this.closed != null)
+    		ESBasic.CbGeneric<ChannelBase, CloseReason> handler = this.closed;
+    		if (raiseEvent && handler != null)
     		{
-    			this.closed.Invoke(this, reason);
+    			handler.Invoke(this, reason);
     		}
     	}
     }

@@ -68,6 +68,7 @@ namespace App.Transport
 
         private byte status;
         private volatile bool closing = false;
+        private readonly object closeLock = new object();
 
         private DateTime connectedAt;
         private IPEndPoint remoteEndPoint;
@@ -383,16 +384,20 @@ namespace App.Transport
         {
             // Close only proceeds once. Later calls return early, so stateChanged fires at most
             // once through this path.
-            if (this.closing)
+            lock (this.closeLock)
             {
-                return;
+                if (this.closing)
+                {
+                    return;
+                }
+
+                this.closing = true;
             }
 
-            this.closing = true;
-
-            if (notify && (this.stateChanged != null))
+            CbGeneric<ConnectionBase, CloseReason> handler = this.stateChanged;
+            if (notify && (handler != null))
             {
-                this.stateChanged(this, reason);
+                handler(this, reason);
             }
         }
 
@@ -418,9 +423,10 @@ namespace App.Transport
 
         private void OnDataReceived(byte[] data)
         {
-            if (this.dataReceived != null)
+            CbGeneric<ConnectionBase, byte[]> handler = this.dataReceived;
+            if (handler != null)
             {
-                this.dataReceived(this, data);
+                handler(this, data);
             }
         }
         #endregion
