@@ -140,13 +140,14 @@ namespace RemoteViewBridge
                 Thread.Sleep(10);
                 return true;
             }
+            SoltadexImage image = null;
             try
             {
                 // The volatile field is read once, so the whole conversion works on a single
                 // snapshot of the frame.
                 PopupMessage newFrameReceived = this.PendingFrame;
 
-                SoltadexImage image = SOLTADEX.GlobalUtil.UiDispatcher.ConstructARGB32Bitmap(newFrameReceived.GetPayload(), newFrameReceived.GetSize().Width, newFrameReceived.GetSize().Height);
+                image = SOLTADEX.GlobalUtil.UiDispatcher.ConstructARGB32Bitmap(newFrameReceived.GetPayload(), newFrameReceived.GetSize().Width, newFrameReceived.GetSize().Height);
                 // Only frames tagged 43 carry a cursor position, and only
                 // DesktopConnector_NewFrameReceived2 sets one. The cursor is drawn before encoding
                 // so it is part of the image that is sent.
@@ -172,7 +173,6 @@ namespace RemoteViewBridge
                 contract.OwnerID = newFrameReceived.GetText();
                 contract.Base64 = base64;
                 this.messageSender.SendContract(this.watchEndPoint, newFrameReceived.MessageType, contract);
-                SOLTADEX.GlobalUtil.UiDispatcher.DiposeImage(image);
                 this.PendingFrame = null;
             }
             catch (Exception ex)
@@ -181,6 +181,13 @@ namespace RemoteViewBridge
                 // frame would look as if it arrived while busy, and none would be sent again.
                 this.PendingFrame = null;
                 this.logger.Log(ex, "lAP36MxpSbaUFpfewa", ErrorLevel.High);
+            }
+            finally
+            {
+                if (image != null)
+                {
+                    SOLTADEX.GlobalUtil.UiDispatcher.DiposeImage(image);
+                }
             }
 
             return true;
@@ -828,7 +835,7 @@ namespace RemoteViewBridge
                     CbGeneric<string, MultimediaDeviceType> handler = this.frameReceivedHandler;
                     if (handler != null)
                     {
-                        handler(ownerID, MultimediaDeviceType.Camera);
+                        handler(ownerID, MultimediaDeviceType.Desktop);
                     }
                 }
                 else//有一帧就发一帧。

@@ -139,6 +139,7 @@ namespace RemoteSession.Bridge
                 Thread.Sleep(10);
                 return true;
             }
+            SoltadexImage image = null;
             try
             {
                 // Reads the volatile field once, so the rest of the cycle works on a single frame
@@ -152,7 +153,7 @@ namespace RemoteSession.Bridge
                 t = frame.GetSize();
                 // The payload is taken as 32-bit ARGB pixels, so it should hold Width * Height * 4
                 // bytes. For example, 640x480 needs 1,228,800 bytes.
-                SoltadexImage image = helper.ConstructARGB32Bitmap(b, width, t.Height);
+                image = helper.ConstructARGB32Bitmap(b, width, t.Height);
                 // Desktop frames are tagged with this type. Only they carry a cursor anchor, which
                 // is drawn onto the image before encoding.
                 if (frame.MessageType == 0x2b)
@@ -175,7 +176,6 @@ namespace RemoteSession.Bridge
                 body.OwnerID = frame.GetText();
                 body.Base64 = str;
                 this.messenger.SendContract(this.remoteEndPoint, frame.MessageType, body);
-                GlobalUtil.UiDispatcher.DiposeImage(image);
                 // Clearing the slot last lets handlers accept the next frame only after this one
                 // has been sent.
                 this.PendingFrame = null;
@@ -184,6 +184,13 @@ namespace RemoteSession.Bridge
             {
                 this.PendingFrame = null;
                 this.logger.Log(exception, "DoDetect", ErrorLevel.Standard);
+            }
+            finally
+            {
+                if (image != null)
+                {
+                    GlobalUtil.UiDispatcher.DiposeImage(image);
+                }
             }
             return true;
         }
@@ -301,9 +308,8 @@ namespace RemoteSession.Bridge
 
         /// <summary>
         /// Switches an existing camera or desktop connector between decoded and encoded delivery.
-        /// Only the handler for the mode being left is detached. The handler for the new mode is
-        /// never attached here, so after a switch no frames reach this class until the connector is
-        /// created again. Device kinds other than camera or desktop are ignored.
+        /// The handler for the mode being left is detached and the handler for the new mode is
+        /// attached in its place. Device kinds other than camera or desktop are ignored.
         /// </summary>
         public void UpdateJustListen(string ownerID, MultimediaDeviceType deviceType, bool justListen)
         {
@@ -319,10 +325,14 @@ namespace RemoteSession.Bridge
                 if (justListen)
                 {
                     connector.NewFrameReceived -= new CbGeneric<string, byte[]>(this.DynamicCameraConnector_NewFrameReceived);
+                    connector.NewFrameEncodedReceived -= new CbGeneric<string, byte[]>(this.CameraConnector_NewFrameEncodedReceived);
+                    connector.NewFrameEncodedReceived += new CbGeneric<string, byte[]>(this.CameraConnector_NewFrameEncodedReceived);
                 }
                 else
                 {
                     connector.NewFrameEncodedReceived -= new CbGeneric<string, byte[]>(this.CameraConnector_NewFrameEncodedReceived);
+                    connector.NewFrameReceived -= new CbGeneric<string, byte[]>(this.DynamicCameraConnector_NewFrameReceived);
+                    connector.NewFrameReceived += new CbGeneric<string, byte[]>(this.DynamicCameraConnector_NewFrameReceived);
                 }
             }
             else if (deviceType == MultimediaDeviceType.Desktop)
@@ -336,10 +346,14 @@ namespace RemoteSession.Bridge
                 if (justListen)
                 {
                     connector.NewFrameReceived -= new CbGeneric<string, byte[]>(this.DesktopConnector_NewFrameReceived2);
+                    connector.NewFrameEncodedReceived -= new CbGeneric<string, byte[]>(this.DesktopConnector_NewFrameEncodedReceived);
+                    connector.NewFrameEncodedReceived += new CbGeneric<string, byte[]>(this.DesktopConnector_NewFrameEncodedReceived);
                 }
                 else
                 {
                     connector.NewFrameEncodedReceived -= new CbGeneric<string, byte[]>(this.DesktopConnector_NewFrameEncodedReceived);
+                    connector.NewFrameReceived -= new CbGeneric<string, byte[]>(this.DesktopConnector_NewFrameReceived2);
+                    connector.NewFrameReceived += new CbGeneric<string, byte[]>(this.DesktopConnector_NewFrameReceived2);
                 }
             }
         }
@@ -809,7 +823,7 @@ namespace RemoteSession.Bridge
 
         /// <summary>
         /// Desktop frames share the single PendingFrame slot with cameras, so a busy camera can
-        /// cause desktop frames to be dropped and the reverse. The drop notification reports Camera
+        /// cause desktop frames to be dropped and the reverse. The drop notification reports Desktop
         /// as the device type here.
         /// </summary>
         void DesktopConnector_NewFrameReceived2(string ownerID, byte[] data)
@@ -820,7 +834,7 @@ namespace RemoteSession.Bridge
                 {
                     if (this.deviceFrameReceived != null)
                     {
-                        this.deviceFrameReceived(ownerID, MultimediaDeviceType.Camera);
+                        this.deviceFrameReceived(ownerID, MultimediaDeviceType.Desktop);
                     }
                 }
                 else
