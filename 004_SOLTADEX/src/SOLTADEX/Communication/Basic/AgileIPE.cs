@@ -42,6 +42,7 @@ namespace SOLTADEX.Communication.Basic
                 {
                     ipAddress = value;
                     if (ipAddress != null) ipAddress = ipAddress.Trim();
+                    iPEndPoint = null;
                 } while (false);
             }
         }
@@ -49,7 +50,7 @@ namespace SOLTADEX.Communication.Basic
         /// <summary>
         ///     端口号
         /// </summary>
-        public int Port { get { return port; } set { port = value; } }
+        public int Port { get { return port; } set { port = value; iPEndPoint = null; } }
 
         /// <summary>
         ///     得到一个IPEndPoint
@@ -58,8 +59,8 @@ namespace SOLTADEX.Communication.Basic
         {
             get
             {
-                // Built once on first read and never rebuilt, so later changes to IPAddress or
-                // Port are not reflected. Parse throws on a null or malformed address.
+                // Built on first read and rebuilt after IPAddress or Port changes.
+                // Parse throws on a null or malformed address.
                 if (iPEndPoint == null) iPEndPoint = new IPEndPoint(System.Net.IPAddress.Parse(ipAddress), port);
                 return iPEndPoint;
             }
@@ -103,6 +104,15 @@ namespace SOLTADEX.Communication.Basic
                 return false;
 
             return Equals(other);
+        }
+
+        /// <summary>
+        ///     获取哈希码
+        /// </summary>
+        /// <returns>结果</returns>
+        public override int GetHashCode()
+        {
+            return (ipAddress == null ? 0 : ipAddress.GetHashCode()) ^ port;
         }
 
         #endregion
