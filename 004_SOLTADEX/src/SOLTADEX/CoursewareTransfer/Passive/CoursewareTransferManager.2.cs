@@ -182,7 +182,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
 
             this.currentDir = currentDir;
             this.isDownloading = true;
-            this.fileNames = new List<string>();
+            this.fileNames = fileNames.Length == 0 ? null : new List<string>();
             for (int i = 0; i < fileNames.Length; i++)
             {
                 this.fileNames.Add(FileHelper.GetFileNameNoPath(fileNames[i]));
@@ -216,6 +216,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             this.httpDownloader.AddCompletedHandler(new CbGeneric<HttpDownloader>(this.httpDownloader_Completed));
             this.httpDownloader.AddFailedHandler(new CbGeneric<HttpDownloader, string>(this.httpDownloader_Failed));
             this.httpDownloader.AddProgressHandler(new CbGeneric<HttpDownloader, ulong, ulong>(this.httpDownloader_Progress));
+            this.state = SynchronizePanelState.Downloading;
             this.httpDownloader.Start();
 
             this.view.SetState4Downloading("开始下载远程文件。", true);
@@ -337,6 +338,10 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             this.currentTransferId = transferId;
 
             var transactionInfo = Comment4CoursewareTransfer.Parse(comment);
+            if (transactionInfo == null)
+            {
+                return;
+            }
             // Unlike the URL path, a separator is inserted between currentDir and the relative
             // path.
             string baseDir = this.currentDir + FileHelper.GetFilePathSeparatorChar();

@@ -133,6 +133,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             this.fileNames = null;
             this.toSaveDir = null;
             this.lastTransferingFileKey = null;
+            this.dlUrlTask = null;
             this.view.SetVisiable(visiable);
         }
 
@@ -193,6 +194,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             this.dlUrlTask.AddCompleted(new ESBasic.CbGeneric<FileTransferTask>(this.DlUrlTask_TransferCompleted));
             this.dlUrlTask.AddError(new ESBasic.CbGeneric<FileTransferTask, string>(this.DlUrlTask_TransferError));
             this.dlUrlTask.AddProgressChanged(new ESBasic.CbGeneric<FileTransferTask, ulong, ulong>(this.DlUrlTask_TransferProgressChanged));
+            this.state = SynchronizePanelState.Downloading;
             this.dlUrlTask.StartDownload();
             this.view.SetState4Downloading(ResourceStringDecoder.DecodeResourceString(21260), true);
             if (this.multimediaHost.SecurityLogEnabled)
@@ -246,7 +248,11 @@ namespace SOLTADEX.CoursewareTransfer.Passive
                 return;
             }
             this.isCancel = true;
-            if (this.isDownloading)
+            if (this.dlUrlTask != null)
+            {
+                this.dlUrlTask.CancelDownload();
+            }
+            else if (this.isDownloading)
             {
                 this.coreProxy.GetFileController().CancelReceiving(this.serverToken, this.lastTransferingFileKey);
             }
