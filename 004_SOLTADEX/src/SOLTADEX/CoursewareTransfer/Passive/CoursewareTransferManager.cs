@@ -163,7 +163,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             this.view.SetState4Downloading(ResourceStringDecoder.DecodeResourceString(21232), false);
             this.toSaveDir = currentDir;
             this.isDownloading = true;
-            this.fileNames = new List<string>();
+            this.fileNames = fileNames.Length == 0 ? null : new List<string>();
 
             for (int i = 0; i < fileNames.Length; i++)
             {
@@ -305,7 +305,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             }
             catch (Exception exp)
             {
-                this.onTransferFail(this.fileNames[0], exp.Message);
+                this.onTransferFail(this.fileNames == null ? this.fileRelativePath : this.fileNames[0], exp.Message);
             }
         }
 
@@ -314,6 +314,10 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             // Stored first so that Cancel can name this transfer even if the checks below fail.
             this.lastTransferingFileKey = projectID;
             CoursewareTransferParameters task = Comment4CoursewareTransfer.Parse(comment);
+            if (task == null)
+            {
+                return;
+            }
             string savePath = string.Concat(this.toSaveDir, ESBasic.Helpers.FileHelper.GetFilePathSeparatorChar().ToString(), task.FileRelativePath);
             // The relative path comes from the sender's comment. It is checked before any
             // directory is created, so a path that climbs out of toSaveDir is refused and the
@@ -503,7 +507,7 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             }
             catch (Exception exp)
             {
-                this.onTransferFail(this.fileNames[this.transCount], exp.Message);
+                this.onTransferFail(this.fileNames[Math.Min(this.transCount, this.fileNames.Count - 1)], exp.Message);
             }
         }
     }
