@@ -157,7 +157,7 @@ namespace SOLTADEX.Linux
         RightShift = 0xffe2,
         RightCtrl = 0xffe4,
         RightWin = 0xffec,
-        RightAlt = 0xffe9,
+        RightAlt = 0xffea,
         LeftBrackets = '[',
         RightBrackets = ']',
         Slash = '\\',
@@ -181,13 +181,13 @@ namespace SOLTADEX.Linux
         Right = 0xff53,
         Down = 0xff54,
 
-        PrintScreen = 0xfd1d,
+        PrintScreen = 0xff61,
         ScrollLock = 0xff14,
         PauseBreak = 0xff13,
 
 
         NumLock = 0xff7f,
-        Divide = '\\',
+        Divide = 0xffaf,
         Multiply = 0xffaa,
         Minus = '-',
         Plus = 0xffab,
