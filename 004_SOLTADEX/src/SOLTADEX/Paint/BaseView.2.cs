@@ -71,7 +71,7 @@ namespace SOLTADEX.Paint
         private Color hotpointColor = Color.HotPink;
         protected Color Color4HotPoint
         {
-            get { return hotpointColor; }
+            get { return hotpointColor.IsEmpty ? Color.HotPink : hotpointColor; }
         }
 
         /// <summary>
@@ -278,10 +278,11 @@ namespace SOLTADEX.Paint
 
         public object Clone()
         {
-            // Clears the handlers on this instance before copying, so the clone does not share
-            // them. The original also loses those four handlers. MemberwiseClone is shallow.
-            this.ResetEventHandler();
-            return this.MemberwiseClone();
+            // Clears the handlers on the copy, so the clone does not share
+            // them. The original keeps its handlers. MemberwiseClone is shallow.
+            BaseView clone = (BaseView)this.MemberwiseClone();
+            clone.ResetEventHandler();
+            return clone;
         }
 
         #endregion
