@@ -472,11 +472,11 @@ namespace SOLTADEX.Paint
         /// </summary>
         public object Clone()
         {
-            // Handlers are cleared on this instance before the shallow copy, so the original loses
-            // them as well as the clone; reference fields such as the font end up shared by both
-            // objects.
-            this.ResetEventHandler();
-            return this.MemberwiseClone();
+            // Handlers are cleared on the shallow copy only, so the original keeps them; reference
+            // fields such as the font end up shared by both objects.
+            BaseView copy = (BaseView)this.MemberwiseClone();
+            copy.ResetEventHandler();
+            return copy;
         }
 
         public virtual void Dispose()
