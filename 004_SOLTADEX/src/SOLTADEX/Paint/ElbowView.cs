@@ -373,7 +373,7 @@ namespace SOLTADEX.Paint
                 {
                     return;
                 }
-                if (!rect.Contains(pt2))
+                if (this.CheckBoundary && !rect.Contains(pt2))
                 {
                     return;
                 }
