@@ -1189,6 +1189,7 @@ namespace SOLTADEX.Paint
             clone = (Page)MemberwiseClone();
             Page copy = clone;
             copy.viewClicked = null;
+            copy.viewAddedByOther = null;
             copy.ClearEventHandler();
             return copy;
         }
@@ -1223,7 +1224,9 @@ namespace SOLTADEX.Paint
                 {
                     return;
                 }
-                viewList.Remove(pictureView);
+                System.Collections.Generic.List<IView> newList = new System.Collections.Generic.List<IView>(viewList);
+                newList.Remove(pictureView);
+                viewList = newList;
                 backImagePictureView = pictureView;
                 backImagePictureView.Selected = false;
                 BottomMost(backImagePictureView.ID, false);
@@ -1232,6 +1235,10 @@ namespace SOLTADEX.Paint
             if (notify)
             {
                 pictureViewSetAsBackImage(pageID, viewID);
+            }
+            if (viewChanged != null)
+            {
+                viewChanged(pageID);
             }
         }
 

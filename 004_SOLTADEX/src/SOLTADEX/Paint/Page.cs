@@ -1203,11 +1203,12 @@ namespace SOLTADEX.Paint
         public Page CopyAndClearEventHandler()
         {
             // MemberwiseClone is shallow: the copy shares the same list instance and view objects
-            // until one side replaces viewList. viewClicked is cleared in addition to
-            // ClearEventHandler.
+            // until one side replaces viewList. viewClicked and viewAddedByOther are cleared in
+            // addition to ClearEventHandler.
             Page page = (Page)this.MemberwiseClone();
             page.ClearEventHandler();
             page.viewClicked = null;
+            page.viewAddedByOther = null;
 
             return page;
         }
@@ -1255,6 +1256,7 @@ namespace SOLTADEX.Paint
 
                 // Taken out of viewList so it is drawn only once, through the fixed-background
                 // slot before all views.
+                viewList = new List<IView>(this.viewList);
                 this.viewList.Remove(pv);
                 this.modelBackImagePictureView4GC = pv;
                 this.modelBackImagePictureView4GC.Selected = false;
@@ -1264,6 +1266,10 @@ namespace SOLTADEX.Paint
             if ((springEvent) && (this.pictureViewSetAsBackImage != null))
             {
                 this.pictureViewSetAsBackImage(this.pageID, viewID);
+            }
+            if ((object)this.viewChanged != null)
+            {
+                viewChanged(this.pageID);
             }
         }
         #endregion
