@@ -96,6 +96,7 @@ namespace SOLTADEX.Paint
             remove { viewClicked -= value; }
         }
 
+        [NonSerialized]
         private CbView viewAddedByOther;
         /// <summary>
         /// 其他人添加了图元时，将触发的事件
@@ -996,6 +997,7 @@ namespace SOLTADEX.Paint
             {
                 return;
             }
+            viewList = new List<IView>(this.viewList);
             viewList.Remove(changedView);
             this.SelectNone();
             changedView.Selected = true;
@@ -1026,6 +1028,7 @@ namespace SOLTADEX.Paint
             {
                 return;
             }
+            viewList = new List<IView>(this.viewList);
             viewList.Remove(changedView);
             this.SelectNone();
             changedView.Selected = true;
@@ -1073,6 +1076,7 @@ namespace SOLTADEX.Paint
 
             this.SelectNone();
             changedView.Selected = true;
+            viewList = new List<IView>(this.viewList);
             viewList.Remove(changedView);
             // Moves the view one step toward the top. Example: [A,B,C] with A becomes [B,A,C]. The
             // topmost view stays where it is.
@@ -1120,6 +1124,7 @@ namespace SOLTADEX.Paint
 
             this.SelectNone();
             changedView.Selected = true;
+            viewList = new List<IView>(this.viewList);
             viewList.Remove(changedView);
             // Moves the view one step toward the bottom. Example: [A,B,C] with C becomes [A,C,B].
             // The bottom view stays where it is.
