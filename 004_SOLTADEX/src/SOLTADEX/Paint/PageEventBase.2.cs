@@ -299,12 +299,17 @@ namespace SOLTADEX.Paint
             this.viewBotMost = null;
             this.viewTopStep = null;
             this.viewBotStep = null;
+            this.viewRotated = null;
             viewResized = null;
+            this.pictureViewSetAsBackImage = null;
+            this.pageCleared = null;
 
             this.filledColorChanged = null;//属性改变
             this.lineColorChanged = null;//属性改变
             this.lineDashChanged = null;//属性改变
             this.lineWidthChanged = null;//属性改变
+            this.textFontChanged = null;
+            this.contentChanged = null;
         }
     }
 }

@@ -356,11 +356,16 @@ namespace SOLTADEX.Paint
 			this.viewBotMost = null;
 			this.viewTopStep = null;
 			this.viewBotStep = null;
+			this.viewRotated = null;
 			this.viewResized = null;
+			this.pictureViewSetAsBackImage = null;
+			this.pageCleared = null;
 			this.filledColorChanged = null;
 			this.lineColorChanged = null;
 			this.lineDashChanged = null;
 			this.lineWidthChanged = null;
+			this.textFontChanged = null;
+			this.contentChanged = null;
 		}
 
 
