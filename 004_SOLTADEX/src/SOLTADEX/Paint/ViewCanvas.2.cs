@@ -527,11 +527,16 @@ namespace SOLTADEX.Paint
 
         public void PasteCopyViews()
         {
+            if (_pasteViews == null)
+            {
+                return;
+            }
+
             // Pasted views replace the current selection.
             _currentPage.SelectNone();
 
             List<IView> views = new List<IView>();
-            // Assumes an earlier copy or cut, because _pasteViews starts unset.
+            // _pasteViews is set here, because an earlier copy or cut has filled it.
             foreach (IView src_view in _pasteViews)
             {
                 IView dst = (IView)src_view.Clone();
