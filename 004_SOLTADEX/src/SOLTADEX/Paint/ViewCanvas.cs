@@ -988,7 +988,7 @@ namespace SOLTADEX.Paint
                     {
                         left = 0;
                     }
-                    panel.AutoScrollPosition = new Point(-left, -panel.AutoScrollPosition.Y);
+                    panel.AutoScrollPosition = new Point((int)(left * this.Canvas.scaleTransformatter.Scale), -panel.AutoScrollPosition.Y);
                 }
 
                 if (this.View.Bounds.Y < visible.Y)
@@ -998,21 +998,21 @@ namespace SOLTADEX.Paint
                     {
                         top = 0;
                     }
-                    panel.AutoScrollPosition = new Point(-panel.AutoScrollPosition.X, -top);
+                    panel.AutoScrollPosition = new Point(-panel.AutoScrollPosition.X, (int)(top * this.Canvas.scaleTransformatter.Scale));
                 }
 
                 // This is how far the view's right edge, plus a 100-unit margin, lies past the
                 // visible width. For example, X=900, Width=50, visible.X=0 and panel width 800
                 // give 250, so it scrolls.
-                int right = this.View.Bounds.X + this.View.Bounds.Width - (visible.X + panel.Width) + 100;
-                int bottom = this.View.Bounds.Y + this.View.Bounds.Height - (visible.Y + panel.Height) + 100;
+                int right = this.View.Bounds.X + this.View.Bounds.Width - (visible.X + visible.Width) + 100;
+                int bottom = this.View.Bounds.Y + this.View.Bounds.Height - (visible.Y + visible.Height) + 100;
                 if (right > 0)
                 {
-                    panel.AutoScrollPosition = new Point(visible.X + right, -panel.AutoScrollPosition.Y);
+                    panel.AutoScrollPosition = new Point((int)((visible.X + right) * this.Canvas.scaleTransformatter.Scale), -panel.AutoScrollPosition.Y);
                 }
                 if (bottom > 0)
                 {
-                    panel.AutoScrollPosition = new Point(-panel.AutoScrollPosition.X, visible.Y + bottom);
+                    panel.AutoScrollPosition = new Point(-panel.AutoScrollPosition.X, (int)((visible.Y + bottom) * this.Canvas.scaleTransformatter.Scale));
                 }
                 // Scrolling was changed above, so the transform offsets and matrix must be
                 // resynced before redraw.
