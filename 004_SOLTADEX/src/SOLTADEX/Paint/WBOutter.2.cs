@@ -90,6 +90,8 @@ namespace SOLTADEX.Paint
                 // Values above 2147483 overflow the int product, and a negative product other than
                 // -1 makes WaitOne throw.
                 int timeoutMilliseconds = timeout4LoadContent * 1000;//毫秒计量的超时
+                // Clear any signal left by a response that arrived after an earlier wait timed out.
+                this.mre.Reset();
                 this.communication.Send(PathUtil.PrependSeparator(RegistedAccountKey), senderID,
                     Serializer.GetInstance().Serialize<RequestWorkContract>(new RequestWorkContract(this.RegistedAccountKey)));
 
@@ -101,7 +103,7 @@ namespace SOLTADEX.Paint
                     throw new TimeoutException("获取会话内容超时：客户端必须有加载会话内容超时！");
                 }
 
-                // Reset only after a successful wait so the next call blocks again. On timeout the
+                // Reset after a successful wait so the next call blocks again. On timeout the
                 // method throws before reaching this line.
                 this.mre.Reset();
                 return wkContract.Work;

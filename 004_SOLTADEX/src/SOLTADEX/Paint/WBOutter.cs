@@ -91,6 +91,8 @@ namespace SOLTADEX.Paint
                 // answer arrives asynchronously through the loader's ResponseWorkReceived, not as
                 // the return of Send.
                 string destination = PathUtil.PrependSeparator(this.worksapceID);
+                // Clear any signal left by a reply that arrived after an earlier wait timed out.
+                this.synEvent.Reset();
                 this.transceiver.Send(destination, timeout, Serializer.GetInstance().Serialize<RequestWorkContract>(new RequestWorkContract(this.worksapceID)));
 
                 // The wait uses Timeout4LoadContent in seconds, not the timeout argument, which
