@@ -539,6 +539,11 @@ namespace SOLTADEX.Paint
             pageDict.Remove(pageID);
 
             bool indexChanged = this.currentPageIndex == index;
+            if (index < this.currentPageIndex)
+            {
+                this.currentPageIndex--;
+                indexChanged = true;
+            }
             bool b = currentPageIndex >= pages.Count;
             if (b)
             {
@@ -908,7 +913,7 @@ namespace SOLTADEX.Paint
 
         public void OnLineDashChanged(int pageID, string viewID, bool isDash)
         {
-            var v = pageDict[pageID].GetView(viewID);
+            var v = pageDict.ContainsKey(pageID) ? pageDict[pageID].GetView(viewID) : null;
             if (v != null)
             {
                 v.SetLineDash(isDash);
@@ -926,7 +931,7 @@ namespace SOLTADEX.Paint
 
         public void OnLineColorChanged(int pageID, string viewID, Color color)
         {
-            IView idViewMap = pageDict[pageID].GetView(viewID);
+            IView idViewMap = pageDict.ContainsKey(pageID) ? pageDict[pageID].GetView(viewID) : null;
             if (idViewMap != null)
             {
 
@@ -945,7 +950,7 @@ namespace SOLTADEX.Paint
         }
         public void OnFilledColorChanged(int pageID, string viewID, Color color)
         {
-            IView idViewMap = pageDict[pageID].GetView(viewID);
+            IView idViewMap = pageDict.ContainsKey(pageID) ? pageDict[pageID].GetView(viewID) : null;
             if (idViewMap != null)
             {
                 idViewMap.SetFilledColor(color);
@@ -963,7 +968,7 @@ namespace SOLTADEX.Paint
 
         public void OnTextFontChanged(int pageID, string viewID, TextFont t2)
         {
-            IView idViewMap = pageDict[pageID].GetView(viewID);
+            IView idViewMap = pageDict.ContainsKey(pageID) ? pageDict[pageID].GetView(viewID) : null;
             if (idViewMap != null)
             {
 
@@ -983,7 +988,7 @@ namespace SOLTADEX.Paint
 
         public void OnContentChanged(int pageID, string viewID, string t2)
         {
-            IView idViewMap = pageDict[pageID].GetView(viewID);
+            IView idViewMap = pageDict.ContainsKey(pageID) ? pageDict[pageID].GetView(viewID) : null;
             if (idViewMap != null)
             {
                 idViewMap.SetContent(t2);
@@ -1011,6 +1016,11 @@ namespace SOLTADEX.Paint
             pages.RemoveAt(index);
             pageDict.Remove(pageID);
             bool indexChanged = false;
+            if (index < this.currentPageIndex)
+            {
+                currentPageIndex--;
+                indexChanged = true;
+            }
             bool b = this.currentPageIndex >= pages.Count;
             if (b)
             {
@@ -1036,11 +1046,20 @@ namespace SOLTADEX.Paint
         /// </summary>
         public void OnPageAdded(Page page)
         {
+            int oldIndex = -1;
             if (pageDict.ContainsKey(page.PageID))
             {
+                oldIndex = pages.IndexOf(pageDict[page.PageID]);
                 pageDict.Remove(page.PageID);
             }
-            pages.Add(page);
+            if (oldIndex >= 0)
+            {
+                pages[oldIndex] = page;
+            }
+            else
+            {
+                pages.Add(page);
+            }
             SubscribePageEvent(page);
             pageDict.Add(page.PageID, page);
             if (pageAdded != null)

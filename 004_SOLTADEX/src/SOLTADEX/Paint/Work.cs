@@ -650,6 +650,11 @@ namespace SOLTADEX.Paint
             this.dicID_2_page.Remove(pageID);
 
             bool needSetCurrentPageIndex = this.currentPageIndex == index;
+            if (index < this.currentPageIndex)
+            {
+                this.currentPageIndex--;
+                needSetCurrentPageIndex = true;
+            }
             if (this.currentPageIndex >= this.pages.Count)
             {
                 this.currentPageIndex--;
@@ -1155,11 +1160,15 @@ namespace SOLTADEX.Paint
         public void OnPageAdded(Page page)
         {
             this.SubscribeEventInPage(page);
-            this.pages.Add(page);
 
             if (this.dicID_2_page.ContainsKey(page.PageID))
             {
+                this.pages[this.pages.IndexOf(this.dicID_2_page[page.PageID])] = page;
                 this.dicID_2_page.Remove(page.PageID);
+            }
+            else
+            {
+                this.pages.Add(page);
             }
             this.dicID_2_page.Add(page.PageID, page);
 
