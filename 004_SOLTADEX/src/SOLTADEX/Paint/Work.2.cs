@@ -1015,7 +1015,7 @@ namespace SOLTADEX.Paint
             int index = pages.IndexOf(page);
             pages.RemoveAt(index);
             pageDict.Remove(pageID);
-            bool indexChanged = false;
+            bool indexChanged = this.currentPageIndex == index;
             if (index < this.currentPageIndex)
             {
                 currentPageIndex--;
@@ -1033,7 +1033,7 @@ namespace SOLTADEX.Paint
             }
             if (indexChanged && this.currentPageIndexChanged != null)
             {
-                this.currentPageIndexChanged(currentPageIndex, true);
+                this.currentPageIndexChanged(currentPageIndex, false);
             }
             if (this.callBack != null)
             {

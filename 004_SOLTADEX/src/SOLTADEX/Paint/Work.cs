@@ -780,6 +780,7 @@ namespace SOLTADEX.Paint
         public static Work Load(string path)
         {
             Work work = (Work)SerializeHelper.ReadFromFile(path);
+            work.ViewIDCreator = null;
             work.SubscribePageEvent();
             return work;
         }
@@ -1029,10 +1030,13 @@ namespace SOLTADEX.Paint
 
         public void OnLineDashChanged(int pageID, string viewID, bool isDash)
         {
-            IView view = this.dicID_2_page[pageID].GetView(viewID);
-            if (view != null)
+            if (this.dicID_2_page.ContainsKey(pageID))
             {
-                view.SetLineDash(isDash);
+                IView view = this.dicID_2_page[pageID].GetView(viewID);
+                if (view != null)
+                {
+                    view.SetLineDash(isDash);
+                }
             }
 
             if (this.viewChangedPassive != null)
@@ -1048,10 +1052,13 @@ namespace SOLTADEX.Paint
 
         public void OnLineColorChanged(int pageID, string viewID, Color color)
         {
-            IView view = this.dicID_2_page[pageID].GetView(viewID);
-            if (view != null)
+            if (this.dicID_2_page.ContainsKey(pageID))
             {
-                view.SetLineColor(color);
+                IView view = this.dicID_2_page[pageID].GetView(viewID);
+                if (view != null)
+                {
+                    view.SetLineColor(color);
+                }
             }
 
             if (this.viewChangedPassive != null)
@@ -1067,10 +1074,13 @@ namespace SOLTADEX.Paint
 
         public void OnFilledColorChanged(int pageID, string viewID, Color color)
         {
-            IView view = this.dicID_2_page[pageID].GetView(viewID);
-            if (view != null)
+            if (this.dicID_2_page.ContainsKey(pageID))
             {
-                view.SetFilledColor(color);
+                IView view = this.dicID_2_page[pageID].GetView(viewID);
+                if (view != null)
+                {
+                    view.SetFilledColor(color);
+                }
             }
 
             if (this.viewChangedPassive != null)
@@ -1086,10 +1096,13 @@ namespace SOLTADEX.Paint
 
         public void OnTextFontChanged(int pageID, string viewID, TextFont t2)
         {
-            IView view = this.dicID_2_page[pageID].GetView(viewID);
-            if (view != null)
+            if (this.dicID_2_page.ContainsKey(pageID))
             {
-                view.SetTextFont(t2);
+                IView view = this.dicID_2_page[pageID].GetView(viewID);
+                if (view != null)
+                {
+                    view.SetTextFont(t2);
+                }
             }
 
             if (this.viewChangedPassive != null)
@@ -1105,10 +1118,13 @@ namespace SOLTADEX.Paint
 
         public void OnContentChanged(int pageID, string viewID, string t2)
         {
-            IView view = this.dicID_2_page[pageID].GetView(viewID);
-            if (view != null)
+            if (this.dicID_2_page.ContainsKey(pageID))
             {
-                view.SetContent(t2);
+                IView view = this.dicID_2_page[pageID].GetView(viewID);
+                if (view != null)
+                {
+                    view.SetContent(t2);
+                }
             }
 
             if (this.viewChangedPassive != null)
@@ -1134,7 +1150,12 @@ namespace SOLTADEX.Paint
             this.pages.RemoveAt(index);
             this.dicID_2_page.Remove(pageID);
 
-            bool needSetCurrentPageIndex = false;
+            bool needSetCurrentPageIndex = this.currentPageIndex == index;
+            if (index < this.currentPageIndex)
+            {
+                this.currentPageIndex--;
+                needSetCurrentPageIndex = true;
+            }
             if (this.currentPageIndex >= this.pages.Count)
             {
                 this.currentPageIndex--;
@@ -1148,7 +1169,7 @@ namespace SOLTADEX.Paint
 
             if (needSetCurrentPageIndex && this.currentPageIndexChanged != null)
             {
-                this.currentPageIndexChanged(this.currentPageIndex, true);
+                this.currentPageIndexChanged(this.currentPageIndex, false);
             }
 
             if (this.passiveInputs != null)
