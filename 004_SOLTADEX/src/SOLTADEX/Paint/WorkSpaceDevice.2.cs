@@ -158,19 +158,20 @@ namespace SOLTADEX.Paint
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void DrawLaserPointers(ISysRender sysRender)
         {
-            if (this._remoteLaserPointerPosition.HasValue)
+            Point? remotePosition = this._remoteLaserPointerPosition;
+            if (remotePosition.HasValue)
             {
                 // Draws a 10x10 box offset by 6, so the dot's centre sits one pixel up and left of
                 // the point. Position (100,100) gives a box from (94,94) to (104,104), centred at
                 // (99,99). The remote position is drawn as given, without Translate.
-                Rectangle point = new Rectangle(new Point(this._remoteLaserPointerPosition.Value.X - 6, this._remoteLaserPointerPosition.Value.Y - 6), new Size(10, 10));
+                Rectangle point = new Rectangle(new Point(remotePosition.Value.X - 6, remotePosition.Value.Y - 6), new Size(10, 10));
                 sysRender.FillEllipse(this._remoteLaserPointerColor, point);
             }
             if (_laserPointerVisible)
             {
                 Point cursor = this._paintPanel.PointToClient(_paintPanel.GetCursorPosition());
                 // Nothing is drawn or reported while the cursor is outside the panel bounds.
-                if (this._paintPanel.Bounds.Contains(cursor))
+                if (new Rectangle(Point.Empty, this._paintPanel.Bounds.Size).Contains(cursor))
                 {
                     // The cursor is translated before it is drawn and before it is reported, so
                     // the local dot and the sent point use the same coordinates.

@@ -161,9 +161,10 @@ namespace SOLTADEX.Paint
         private void DrawLaserPointer(ISysRender graphics)
         {
             Point curCenter;
-            if (this.remoteLaserPointerPosition.HasValue)
+            Point? remotePosition = this.remoteLaserPointerPosition;
+            if (remotePosition.HasValue)
             {
-                curCenter = this.remoteLaserPointerPosition.Value;
+                curCenter = remotePosition.Value;
                 // This is a 10x10 dot whose corner is 6 pixels up and left of the point, so for
                 // (50,50) it spans 44 to 54.
                 Rectangle rectR = new Rectangle(new Point(curCenter.X - 6, curCenter.Y - 6), new Size(10, 10));
