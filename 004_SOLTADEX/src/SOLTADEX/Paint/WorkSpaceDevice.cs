@@ -179,7 +179,7 @@ namespace SOLTADEX.Paint
 
             curCenter = this.windowSpacePanel.PointToClient(this.windowSpacePanel.GetCursorPosition());
             // Outside the panel bounds, the local dot is neither drawn nor reported.
-            if (!this.windowSpacePanel.Bounds.Contains(curCenter))
+            if (!new Rectangle(Point.Empty, this.windowSpacePanel.Bounds.Size).Contains(curCenter))
             {
                 return;
             }
