@@ -542,6 +542,7 @@ namespace SOLTADEX.Passive
                     }
                     if (this.connectCancelled)
                     {
+                        this.connectionState = ConnectionState.Disconnected;
                         return;
                     }
                     if (this.connectionState == ConnectionState.Connected)
@@ -578,9 +579,13 @@ namespace SOLTADEX.Passive
                     {
                         this.RaiseConnectEnded(this.OwnerID, responseContract.Result);
                     }
-                    else
+                    else if (succeed)
                     {
                         ESBasic.Helpers.EventHelper.SpringEventSafelyAsyn<string>(this.soltadexLogger, ResourceStringDecoder.DecodeResourceString(5494), this.autoReconnectSucceedHandler, this.OwnerID);
+                    }
+                    else
+                    {
+                        ESBasic.Helpers.EventHelper.SpringEventSafelyAsyn<string, ConnectResult>(this.soltadexLogger, ResourceStringDecoder.DecodeResourceString(5732), this.autoReconnectFailedHandler, this.OwnerID, responseContract.Result);
                     }
                     // Each successful connect under an active gate starts a new watcher with its
                     // own start time.
@@ -610,6 +615,7 @@ namespace SOLTADEX.Passive
                         this.soltadexLogger.Log(ex, string.Format(ResourceStringDecoder.DecodeResourceString(5584), this.ownerUserId, this.MultimediaDeviceType), ErrorLevel.Standard);
                     }
                     this.Disconnect();
+                    this.connectionState = ConnectionState.Disconnected;
                     if (!this.isReconnecting)
                     {
                         this.RaiseConnectEnded(this.OwnerID, connectResult);
@@ -793,6 +799,10 @@ namespace SOLTADEX.Passive
                 {
                     this.autoReconnectFailedHandler(this.OwnerID, ConnectResult.ExceptionOccured);
                 }
+            }
+            finally
+            {
+                this.isReconnecting = false;
             }
         }
 
