@@ -218,6 +218,7 @@ namespace SOLTADEX.Passive.Core
         protected virtual void Prepair(Size vSize)
         {
             this.videoSize = vSize;
+            this.lastestDecoded = null;
             // Four bytes per pixel. For example, 1920x1080 gives 8,294,400 bytes.
             this.m_FrameBufferSize = this.videoSize.Height * this.videoSize.Width * 4;
 
@@ -348,12 +349,11 @@ namespace SOLTADEX.Passive.Core
             this.ownerMachineType = _ownerMachineType;
 
             this.Prepair(videoSize);
+            this.frameDataExecutor = new BoundedWorkQueue<FrameBuffer>(this.HandleVideoPackage, 300, 10, false);
+            this.frameDataExecutor.AddDiscardedHandler(this.OnFrameDiscarded);
             this.meetingClient.AddVideoFrameHandler(this.HandleVideoPackage);
             this.meetingClient.AddNotifyHandler(this.HandleVideoParameters);
             this.meetingClient.AddHeartbeatHandler(this.RefreshVideoParameters);
-
-            this.frameDataExecutor = new BoundedWorkQueue<FrameBuffer>(this.HandleVideoPackage, 300, 10, false);
-            this.frameDataExecutor.AddDiscardedHandler(this.OnFrameDiscarded);
             // Ask for an I-frame so the fresh decoder gets a complete picture to start from.
             this.RequestIFrame();
         }

@@ -205,6 +205,7 @@ namespace SOLTADEX.Passive.Core
         protected virtual void Prepair(Size vSize)
         {
             this.vSize = vSize;
+            this.currentImageData = null;
             // Four bytes per pixel, so 640x480 expects 1,228,800 bytes. Decoded frames of any
             // other length are dropped.
             this.decodedFrameLength = this.vSize.Height * this.vSize.Width * 4;
@@ -374,16 +375,17 @@ namespace SOLTADEX.Passive.Core
         {
             this.currentImageData = null;
             this.receivedFrameCount = 0;
+            this.frameCountAtLastTick = 0;
             this.hasVideo = _ownerOutput;
             this.ownerMachineType = _ownerMachineType;
             // Prepair runs before the dispatcher exists, which is why it clears the queue through
             // a null check.
             this.Prepair(videoSize);
+            this.frameDispatcher = new QueuedDispatcher<TimestampedBuffer>(new Action<TimestampedBuffer>(this.DecodeQueuedFrame), 300, 10, false);
+            this.frameDispatcher.Discarded += new CbGeneric<TimestampedBuffer>(this.OnFrameDiscarded);
             this.connectorAgent.AddVideoFrameHandler(new CbGeneric<string, MultimediaDeviceType, short, byte, byte[], DateTime>(this.HandleVideoFrame));
             this.connectorAgent.AddNotifyHandler(new CbGeneric<string, MultimediaDeviceType, int, byte[]>(this.HandleNotify));
             this.connectorAgent.AddSecondTickHandler(new CbGeneric(this.OnSecondTick));
-            this.frameDispatcher = new QueuedDispatcher<TimestampedBuffer>(new Action<TimestampedBuffer>(this.DecodeQueuedFrame), 300, 10, false);
-            this.frameDispatcher.Discarded += new CbGeneric<TimestampedBuffer>(this.OnFrameDiscarded);
             // Frames are dropped until index 0 arrives, so a key frame is asked for at once.
             this.RequestIFrame();
         }
