@@ -439,7 +439,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
                 // The panel's image rect and the renderer region are both updated from the same
                 // region.
                 this.desktopPanel.SetImageRect(this.myRenderRegion.Value);
-                this.ChangeRenderRegion(this.myRenderRegion.Value);
+                this.ChangeRenderRegion(this.desktopPanel.Translate4GpuRender(this.myRenderRegion.Value));
             }
         }        
 
