@@ -451,7 +451,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
 
             Point location = this.GetHisPoint(p);
             // The bounds are inclusive: a point equal to the video width or height is still sent.
-            if (location.X <= this.VideoSize.Width && location.Y <= this.VideoSize.Height)
+            if (location.X >= 0 && location.Y >= 0 && location.X <= this.VideoSize.Width && location.Y <= this.VideoSize.Height)
             {
                 byte[] content = PropertySerialization.Serializer.GetInstance().Serialize<MousePressCommandContract>(new MousePressCommandContract(true, leftButton, location));
                 this.meetingClient.SendCommand(this.ownerUserId, this.MultimediaDeviceType, NOTIFY_MOUSE_PRESS, content);

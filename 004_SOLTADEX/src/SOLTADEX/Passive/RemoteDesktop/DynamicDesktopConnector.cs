@@ -286,7 +286,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
                 return;
 
             this.viewerPanel.SetImageRect(this.drawRegion.Value);
-            this.ChangeRenderRegion(this.drawRegion.Value);
+            this.ChangeRenderRegion(this.viewerPanel.Translate4GpuRender(this.drawRegion.Value));
         }     
 
         #region ViewerPanel Keyboard and Mouse events  
@@ -344,7 +344,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
             if (!Connected || this.mWatchingOnly)
                 return;
             Point ptLocation = this.DrawPoint2ImgPoint(location);
-            if (ptLocation.X > this.VideoSize.Width || ptLocation.Y > this.VideoSize.Height)
+            if (ptLocation.X < 0 || ptLocation.Y < 0 || ptLocation.X > this.VideoSize.Width || ptLocation.Y > this.VideoSize.Height)
                 return;
 
             // Press and release both use the SendMouseDown command. The first contract argument
