@@ -7,7 +7,7 @@ using ESBasic.ObjectManagement.Managers;
 
 public abstract class BaseCoursewareImageManager : ICoursewareImageManager, IDisposable {
     private bool lazyLoad;
-    private SafeDictionary<int, SoltadexImage> imageDict;
+    private SafeDictionary<int, SoltadexImage> imageDict = new SafeDictionary<int, SoltadexImage>();
     private List<string> imageFileList;
 
     protected abstract SoltadexImage LoadImageFromFile(string filePath);
