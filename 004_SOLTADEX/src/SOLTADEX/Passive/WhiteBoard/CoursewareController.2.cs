@@ -318,8 +318,16 @@ namespace SOLTADEX.Passive.WhiteBoard
                 {
                     file();
                 }
-                this.DeleteLocalCourseware(curInfo.FileNameOrUrl);
-                this.DownloadCourseware(curInfo.FileNameOrUrl);
+                bool isUrl = curInfo.FileNameOrUrl.ToLower().StartsWith("http");
+                this.DeleteLocalCourseware(isUrl ? FileHelper.GetFileNameNoPath(curInfo.FileNameOrUrl) : curInfo.FileNameOrUrl);
+                if (isUrl)
+                {
+                    this.CheckCurCourseware();
+                }
+                else
+                {
+                    this.DownloadCourseware(curInfo.FileNameOrUrl);
+                }
                 break;
             }
         }
