@@ -338,12 +338,23 @@ namespace SOLTADEX.Passive.WhiteBoard
             {
                 return;
             }
-            if (!IsInsideCoursewareDir($"{GetCurrentCoursewareDir()}{currentCoursewareFileInfo.FileNameOrUrl}"))
+            bool isUrl = currentCoursewareFileInfo.FileNameOrUrl.ToLower().StartsWith(ResourceStringDecoder.DecodeResourceString(11612));
+            string fileName = isUrl ? FileHelper.GetFileNameNoPath(currentCoursewareFileInfo.FileNameOrUrl) : currentCoursewareFileInfo.FileNameOrUrl;
+            if (!IsInsideCoursewareDir($"{GetCurrentCoursewareDir()}{fileName}"))
             {
                 return;
             }
             StateReset?.Invoke();
-            DeleteLocalFiles(currentCoursewareFileInfo.FileNameOrUrl);
+            DeleteLocalFiles(fileName);
+            if (isUrl)
+            {
+                CoursewarePanelVisiable?.Invoke(true);
+                transferManager.Cancel();
+                string str = $"{coursewareRootPath}{roomID}{ResourceStringDecoder.DecodeResourceString(11688)}";
+                SetState(currentCoursewareFileInfo.FileNameOrUrl, CoursewareProcessState.Downloading);
+                transferManager.StartDownloadUrl(str, currentCoursewareFileInfo.FileNameOrUrl);
+                return;
+            }
             DownloadCourseware(currentCoursewareFileInfo.FileNameOrUrl);
         }
 
