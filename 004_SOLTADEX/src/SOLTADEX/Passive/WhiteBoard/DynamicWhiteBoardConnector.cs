@@ -408,9 +408,12 @@ namespace SOLTADEX.Passive.WhiteBoard
         private void multiChannel_ConnectionRebuildSucceed(MeetingClient obj)
         {
             // Both flags are needed. rebuildConn is set only by a GuestOffline disconnect and
-            // cleared only by BeginConnect, so a user-initiated disconnect is never undone here.
-            if (this.autoReconnect && this.rebuildConn)
+            // cleared by BeginConnect or an active disconnect, so a user-initiated disconnect is
+            // never undone here.
+            if (this.autoReconnect && this.rebuildConn && this.status == ConnectionState.Disconnected)
             {
+                this.rebook = false;
+                this.status = ConnectionState.Connecting;
                 System.Threading.Tasks.Task.Run(this.DoConnect);
             }
         }
@@ -528,6 +531,10 @@ namespace SOLTADEX.Passive.WhiteBoard
                 }
 
                 this.logger.Log(ex, string.Format(ResourceStringDecoder.DecodeResourceString(12570), ownerId, MultimediaDeviceType), ErrorLevel.Standard);
+
+                string failedKey = this.GetWorkKey(this.ownerId);
+                this.multiChannel.GetBroadcastChannel().QuitGroup(failedKey);
+                this.multiChannel.GetUserInfo().RemoveGroupHandler(failedKey);
             }
             finally
             {
@@ -592,10 +599,14 @@ namespace SOLTADEX.Passive.WhiteBoard
             }
 
             // Only a dropped channel marks the connector for rebuilding. An active disconnect
-            // leaves rebuildConn false, so ConnectionRebuildSucceed will not reconnect.
+            // sets rebuildConn false, so ConnectionRebuildSucceed will not reconnect.
             if (disType == ConnectorDisconnectedType.GuestOffline)
             {
                 this.rebuildConn = true;
+            }
+            else
+            {
+                this.rebuildConn = false;
             }
 
             // Status drops before teardown so DrawPage and GetPageCount stop touching work, which
