@@ -508,6 +508,7 @@ namespace ServerConnectivity
                 {
                     // An exception is logged and the loop goes on until Shutdown sets closed.
                     logger.Log(ex, ResourceStringDecoder.DecodeResourceString(21954), ErrorLevel.Standard);
+                    System.Threading.Thread.Sleep(reconnectIntervalSeconds * 1000);
                 }
             }
             logger.LogWithTime(ResourceStringDecoder.DecodeResourceString(22112));
@@ -532,14 +533,20 @@ namespace ServerConnectivity
 
         public void Shutdown()
         {
-            // Any exception is swallowed. If UnregisterServer throws, Close is not reached.
+            // Any exception is swallowed. Close runs even if UnregisterServer throws.
             try
             {
                 // Set first so the keep-alive loop ends after its current sleep, even if
                 // unregistering throws.
                 this.closed = true;
-                userClient.UnregisterServer(serverConfig.ServerID);
-                channel.Close();
+                try
+                {
+                    userClient.UnregisterServer(serverConfig.ServerID);
+                }
+                finally
+                {
+                    channel.Close();
+                }
             }
             catch
             {

@@ -491,6 +491,7 @@ namespace App.ServerConnection
                 catch (Exception err)
                 {
                     logger.Log(err, ResourceCipher.ReadEmbeddedString(21954), ErrorLevel.Standard);
+                    Thread.Sleep(reconnectIntervalSeconds * 1000);
                 }
             }
 
