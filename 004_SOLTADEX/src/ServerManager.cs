@@ -63,8 +63,8 @@ class ServerManager : ServerRegistryBase, IEngineActor
                     // Each try advances the shared counter, so one cycle makes at most Count
                     // tries. With the counter at 5 and 3 servers, the tries are index 0, then 1,
                     // then 2, skipping servers that are not Normal.
-                    System.Threading.Interlocked.Increment(ref this.assignCounter) ;
-                    int index = (int)(this.assignCounter % allServers.Count) ;
+                    long count = System.Threading.Interlocked.Increment(ref this.assignCounter) ;
+                    int index = (int)(count % allServers.Count) ;
                     if (allServers[index].State == ApplicationServerState.Normal)
                     {
                         temp = allServers[index] ;
