@@ -103,11 +103,14 @@ namespace SocketSessions
                 Logger2.Log(ResourceStringDecoder.DecodeResourceString(40202), string.Format(ResourceStringDecoder.DecodeResourceString(40230), reader.GetRemoteEndPoint(), InvalidMessage.MessageSizeOverflow), ResourceStringDecoder.DecodeResourceString(46238), ErrorLevel.High);
                 ReportInvalidMessage(reader.GetRemoteEndPoint(), InvalidMessage.MessageSizeOverflow);
             } catch (Exception ex) {
-                // Only I/O and disposal errors close the session; any other error is just logged.
+                // Any error closes the session; errors other than I/O and disposal are also logged.
                 if (ex is IOException || ex is ObjectDisposedException) {
                     CloseSession(reader, ConnectionContext.NetworkError);
                 } else {
                     Logger2.Log(ex, ResourceStringDecoder.DecodeResourceString(46238), ErrorLevel.Standard);
+                    if (!reader.IsClosed()) {
+                        CloseSession(reader, ConnectionContext.NetworkError);
+                    }
                 }
             }
         }

@@ -159,6 +159,7 @@ namespace Networking.Sessions
                 else
                 {
                     logger.Log(ex, ResourceCipher.ReadEmbeddedString(46218), ErrorLevel.High);
+                    DisconnectSession(receiver, DisconnectReason.RemoteClosed);
                 }
             }
         }
