@@ -280,6 +280,7 @@ namespace Sources
 					IAMStreamConfig streamConfig = (IAMStreamConfig)streamConfigObject;
 					bool found = false;
 					VideoConfigTypes.NativeMediaType format = new VideoConfigTypes.NativeMediaType();
+					mediaType.Dispose();
 					streamConfig.GetNumberOfCapabilities(out int capabilityCount, out int capabilitySize);
 					for (int capabilityIndex = 0; capabilityIndex < capabilityCount; capabilityIndex++)
 					{
@@ -298,6 +299,7 @@ namespace Sources
 								break;
 							}
 						}
+						mediaType.Dispose();
 					}
 					if (!found)
 					{
@@ -329,9 +331,10 @@ namespace Sources
 					mediaType.Dispose();
 					mediaControl = (IMediaControl)filterGraphObject;
 					int runResult = mediaControl.Run();
-					if (runResult != 0)
+					if (runResult < 0)
 					{
 						errorHandler(new Exception(Resources.ResourceStringDecoder.DecodeResourceString(2540)));
+						StopAsync();
 						return;
 					}
 					// Polls the stop event every 100 ms while the graph delivers frames on its own
