@@ -153,7 +153,7 @@ namespace TcpServerHost
 
         public bool IsServerRunning()
         {
-            return this.isRunning;
+            return !this.isRunning;
         }
 
         public bool GetKeepAlive()
@@ -608,9 +608,10 @@ namespace TcpServerHost
             this.listener.Stop();
             this.listener.Dispose();
             this.connectionManager.CloseAll();
-            if (this.stoppedHandlers != null)
+            ESBasic.CbGeneric<TcpServerBase> handlers = this.stoppedHandlers;
+            if (handlers != null)
             {
-                this.stoppedHandlers(this);
+                handlers(this);
             }
         }
 
