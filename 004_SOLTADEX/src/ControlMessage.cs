@@ -38,7 +38,7 @@ internal partial class ControlMessage : PayloadWriterBase
         {
             return new ControlMessage("");
         }
-        string s = Encoding.UTF8.GetString(buffer, offset, buffer.Length - offset);
+        string s = Encoding.UTF8.GetString(buffer, offset, length);
         return new ControlMessage(s);
     }
 }

@@ -47,7 +47,7 @@ namespace TextMessages
             }
             else
             {
-                string s = Encoding.UTF8.GetString(buffer, offset, buffer.Length - offset);
+                string s = Encoding.UTF8.GetString(buffer, offset, length);
                 payload = new TextPayload(s);
             }
             return payload;
