@@ -89,14 +89,19 @@ namespace ThreadedQueue
             }
             
             // Callbacks run one at a time, in queue order, on the thread that claimed the flag.
-            while (this.qObject.Count > 0)
+            try
             {
-                T o = this.qObject.Dequeue(); //get data
+                while (this.qObject.Count > 0)
+                {
+                    T o = this.qObject.Dequeue(); //get data
 
-                this.cb(o);
+                    this.cb(o);
+                }
             }
-
-            this.handling = false; //reset signal
+            finally
+            {
+                this.handling = false; //reset signal
+            }
             // Check again after clearing the flag. An item enqueued after the loop saw an empty
             // queue but before the reset would otherwise wait for the next Enqueue.
             StartHandling();
