@@ -119,12 +119,18 @@ namespace Threading.Dispatch
                 }
 
                 // Sends run one at a time on this task, so a slow sendAction delays later items;
-                // an exception from it ends the loop.
+                // an exception from it skips that item and the loop goes on.
                 T item = this.queue.Dequeue();
                 // A null result means nothing to send, so null items are never passed on.
                 if (item != null)
                 {
-                    this.sendAction(item);
+                    try
+                    {
+                        this.sendAction(item);
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
                 else if (!this.stopped)
                 {
