@@ -281,9 +281,22 @@ namespace UdpTransport
         // quietly keeps a normal shutdown from reaching the error handlers.
         if (ex is ObjectDisposedException)
           return;
-        // For any other failure no further receive is started on this socket by this callback.
+        // For any other failure the error is reported, and if the read itself failed a new receive
+        // is started so the socket keeps taking datagrams.
         if (this.receiveError != null)
           this.receiveError(ex);
+        if (data == null)
+        {
+          try
+          {
+            asyncState.BeginReceive(new AsyncCallback(this.ReceiveCallback), (object) asyncState);
+          }
+          catch (Exception restartEx)
+          {
+            if (!(restartEx is ObjectDisposedException) && this.receiveError != null)
+              this.receiveError(restartEx);
+          }
+        }
       }
       // Data stays null only when EndReceive threw, so nothing is raised for a failed read.
       if (data == null)
