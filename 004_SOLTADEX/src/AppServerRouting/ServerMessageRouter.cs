@@ -321,13 +321,14 @@ namespace AppServerRouting
                 // from the new one.
                 if (oldServer != null && userData.AppServerID != oldUserData.AppServerID)
                 {
+                    oldServer.OnlineUserCount--;
                     this.communicationHost.JrGGqgkFEsJ().Send(oldServer.ServerID, 125, cachedUserInfo, true, ActionTypeOnChannelIsBusy.Continue);
                 }
             }
-            else
+            // A first registration, or a move to another server, counts the user on the new server;
+            // re-registering on the same server leaves the counts unchanged.
+            if (oldUserData == null || userData.AppServerID != oldUserData.AppServerID)
             {
-                // The count is incremented only for a first registration, so re-registering on the
-                // same server or a different one leaves the counts unchanged.
                 ApplicationServerInfo server = this.appManager.GetServer(userData.AppServerID);
                 if (server != null)
                 {

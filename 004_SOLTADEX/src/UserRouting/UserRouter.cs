@@ -307,7 +307,16 @@ namespace UserRouting
                 ApplicationServerInfo server = serverRegistry.GetServer(userData.AppServerID);
                 if (server != null && user.AppServerID != userData.AppServerID)
                 {
+                    server.OnlineUserCount--;
                     chatClient.GetProtocolHandler().Send(server.ServerID, 125, info2, true, ActionTypeOnChannelIsBusy.Continue);
+                }
+                if (user.AppServerID != userData.AppServerID)
+                {
+                    ApplicationServerInfo newServer = serverRegistry.GetServer(user.AppServerID);
+                    if (newServer != null)
+                    {
+                        newServer.OnlineUserCount++;
+                    }
                 }
             }
             else
