@@ -29,7 +29,15 @@ namespace UserSessions
                 // Dictionary.Add throws ArgumentException when the ID is already registered.
                 usersById.Add(user.UserID, user);
                 // Throws ArgumentException when the endpoint already belongs to a user.
-                userIdsByAddress.Add(user.Address, user.UserID);
+                try
+                {
+                    userIdsByAddress.Add(user.Address, user.UserID);
+                }
+                catch
+                {
+                    usersById.Remove(user.UserID);
+                    throw;
+                }
             }
 
             finally
@@ -144,13 +152,19 @@ namespace UserSessions
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Boolean ContainsUser(String userId)
         {
-            return usersById.ContainsKey(userId);
+            lock (syncLock)
+            {
+                return usersById.ContainsKey(userId);
+            }
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Boolean ContainsAddress(IPEndPoint address)
         {
-            return userIdsByAddress.ContainsKey(address);
+            lock (syncLock)
+            {
+                return userIdsByAddress.ContainsKey(address);
+            }
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -223,7 +237,10 @@ namespace UserSessions
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Int32 UserCount()
         {
-            return usersById.Count;
+            lock (syncLock)
+            {
+                return usersById.Count;
+            }
         }
     }
 }
