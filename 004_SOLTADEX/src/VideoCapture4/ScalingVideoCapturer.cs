@@ -44,26 +44,29 @@ namespace VideoCapture4
             // frame from being scaled with a size that does not match scaledFrame.
             if (this.resetting) return;
 
-            ViewportInfo viewport = this.currentViewport;
-            if (viewport != null)
+            lock (this.frameLocker)
             {
-                // The frame is scaled into a single shared buffer that is reused for every frame.
-                // Subscribers get that same array each time.
-                byte[] data = this.scaledFrame;
-                // A progress of 1.0 means no row or column is dropped, so the raw frame is passed
-                // through without copying.
-                if (viewport.GetProgress() != 1.0f)
+                ViewportInfo viewport = this.currentViewport;
+                if (viewport != null)
                 {
-                    this.ScaleYuv420p(yuv420pData, this.sourceSize.Width, this.sourceSize.Height, viewport.GetCurrent(), viewport.GetTotal(), viewport.GetSize().Width, viewport.GetSize().Height, this.scaledFrame);
-                }
-                else
-                {
-                    data = yuv420pData;
-                }
+                    // The frame is scaled into a single shared buffer that is reused for every frame.
+                    // Subscribers get that same array each time.
+                    byte[] data = this.scaledFrame;
+                    // A progress of 1.0 means no row or column is dropped, so the raw frame is passed
+                    // through without copying.
+                    if (viewport.GetProgress() != 1.0f)
+                    {
+                        this.ScaleYuv420p(yuv420pData, this.sourceSize.Width, this.sourceSize.Height, viewport.GetCurrent(), viewport.GetTotal(), viewport.GetSize().Width, viewport.GetSize().Height, data);
+                    }
+                    else
+                    {
+                        data = yuv420pData;
+                    }
 
-                if (this.Yuv420pCaptured != null)
-                {
-                    this.Yuv420pCaptured(data);
+                    if (this.Yuv420pCaptured != null)
+                    {
+                        this.Yuv420pCaptured(data);
+                    }
                 }
             }
         }
@@ -93,11 +96,14 @@ namespace VideoCapture4
             }
 
             this.resetting = true;
-            this.currentViewport = viewport;
-            this.currentSize = viewport.GetSize();
-            // A YUV 4:2:0 frame takes width * height bytes for Y plus a quarter of that for each
-            // of U and V. For 640x480, this is 460800 bytes.
-            this.scaledFrame = new byte[this.currentSize.Width * this.currentSize.Height * 3 / 2];
+            lock (this.frameLocker)
+            {
+                this.currentViewport = viewport;
+                this.currentSize = viewport.GetSize();
+                // A YUV 4:2:0 frame takes width * height bytes for Y plus a quarter of that for each
+                // of U and V. For 640x480, this is 460800 bytes.
+                this.scaledFrame = new byte[this.currentSize.Width * this.currentSize.Height * 3 / 2];
+            }
             if (this.VideoSizeChanged != null)
             {
                 this.VideoSizeChanged(this.currentSize);
@@ -225,6 +231,7 @@ namespace VideoCapture4
         private Size currentSize;
         private byte[] scaledFrame;
         private volatile bool resetting;
+        private readonly object frameLocker = new object();
         private ViewportInfo currentViewport;
         private volatile bool needReset;
         private DateTime lastActiveTime;
@@ -295,10 +302,8 @@ namespace VideoCapture4
                     // from source columns 0,4,8.
                     for (int x = 0; x < pNV12_width_resized; x += current)
                     {
-                        // This stops before a run whose end would reach frameSize. As a result,
-                        // the last run of the last output row is never written and keeps whatever
-                        // the buffer already held.
-                        if (pNV12_width_resized * resizedRow + x + current >= frameSize)
+                        // This stops before a run whose end would pass frameSize.
+                        if (pNV12_width_resized * resizedRow + x + current > frameSize)
                         {
                             break;
                         }
@@ -333,7 +338,7 @@ namespace VideoCapture4
                     {
                         // This is the same stop rule for the chroma planes. Each plane is a
                         // quarter of frameSize in size.
-                        if (pNV12_width_resized / 2 * resizedRow + x + current >= frameSize / 4)
+                        if (pNV12_width_resized / 2 * resizedRow + x + current > frameSize / 4)
                         {
                             break;
                         }
