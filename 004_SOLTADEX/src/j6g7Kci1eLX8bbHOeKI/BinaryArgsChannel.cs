@@ -336,7 +336,9 @@ namespace j6g7Kci1eLX8bbHOeKI
                     throw new TimeoutException(ResourceCipher.ReadEmbeddedString(30886));
                 }
             }
-            return this.manager.Get(seq);
+            byte[] reply = this.manager.Get(seq);
+            this.manager.Remove(seq);
+            return reply;
         }
 
         /// <summary>
