@@ -23,6 +23,8 @@ namespace App.CoursewareTransfer.Views
 		private TextBlock tBlock;
 		private ProgressBar progressBar;
 		private Button btnCancel;
+		private ViewFill normalForeground;
+		private bool errorShown;
 
 		//-----Component-----
 		protected override void InitializeComponent()
@@ -140,6 +142,12 @@ namespace App.CoursewareTransfer.Views
 
         public void ApplyDownloadState(string text, bool showCancelBtn)
         {
+            // Every new transfer starts here, so the foreground an error turned red is put back.
+            if (this.errorShown)
+            {
+                this.tBlock.Foreground = this.normalForeground;
+                this.errorShown = false;
+            }
             this.tBlock.Text = text;
             // Only a true value shows the progress bar; false leaves its visibility as it was.
             // Despite the parameter name, the cancel button is never touched here.
@@ -159,8 +167,12 @@ namespace App.CoursewareTransfer.Views
             // Hides the cancel button and the progress bar and clears the tooltip, so only the red
             // error text stays visible.
             this.btnCancel.Visibility = ControlExtensions.ToVisibility(false);
-            // The red foreground is never set back in this class, so later status texts also
-            // appear red.
+            // The usual foreground is kept so that ApplyDownloadState can put it back.
+            if (!this.errorShown)
+            {
+                this.normalForeground = tBlock.Foreground;
+                this.errorShown = true;
+            }
             tBlock.Foreground = Color.Red;
             tBlock.Text = errorInfo;
             this.progressBar.ToolTip = null;
