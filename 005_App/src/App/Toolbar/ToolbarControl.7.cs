@@ -201,7 +201,7 @@ namespace App.Toolbar {
             float y;
             // float.Parse throws FormatException if the tag is not numeric, and line 176 throws if
             // the tag is null, so every zoom item needs a numeric tag.
-            y = float.Parse(k);
+            y = float.Parse(k, System.Globalization.CultureInfo.InvariantCulture);
             SOLTADEX.Paint.PageZoomFactor c;
             // The tag holds a scale factor that is multiplied by 100 and cast to the zoom enum, so
             // a tag of "1.5" gives 150 and "0.5" gives 50. The int cast truncates toward zero, so
