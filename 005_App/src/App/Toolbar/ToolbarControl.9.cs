@@ -65,16 +65,18 @@ namespace App.Toolbar
             // The suggested file name starts with the current tick count, so each save proposes a
             // different default name.
             Task<string> saveTask = FileDialogs.SaveFileAsync(this.GetParentWindow(), Localization.ResourceCipher.ReadEmbeddedString(9488), DateTime.Now.Ticks.ToString() + Localization.ResourceCipher.ReadEmbeddedString(9502));
-            // ConfigureAwait(false) lets the rest of this method run off the UI thread, including
-            // the page render and the message box.
-            await saveTask.ConfigureAwait(false);
+            // ConfigureAwait(true) resumes on the UI thread, which the page render and the
+            // message box rely on.
+            await saveTask.ConfigureAwait(true);
             // A null or empty path means the user cancelled, so nothing is rendered or written.
             if (string.IsNullOrEmpty(saveTask.Result))
             {
                 return;
             }
-            Bitmap pic = PaintHelper.SavePageAsBitmap(this.Canvas2.CurrentPage);
-            ControlExtensions.SaveToFile(pic, saveTask.Result);
+            using (Bitmap pic = PaintHelper.SavePageAsBitmap(this.Canvas2.CurrentPage))
+            {
+                ControlExtensions.SaveToFile(pic, saveTask.Result);
+            }
             string message;
             if (this.isAlternateLanguage)
             {
