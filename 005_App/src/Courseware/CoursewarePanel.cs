@@ -502,11 +502,14 @@ namespace Courseware
                 CPF.Controls.MenuItem submenu = (CPF.Controls.MenuItem)sender;
                 SOLTADEX.Contracts.CoursewareItem ci = (SOLTADEX.Contracts.CoursewareItem)submenu.Tag;
 
+                string message = policy ? string.Format("您确定要删除{0}吗?", ci.FileName) : string.Format("您确定要删除自己提交的{0}吗?", ci.FileName);
+                var task = CPF.Controls.MessageBox.Show(message, null);
+                await task.ConfigureAwait(true);
+                if (task.Result == null)
+                    return;
+
                 //删除课件文件
                 coursewareController.DeleteCourseware(ci.FileName);
-
-                string message = policy ? string.Format("您确定要删除{0}吗?", ci.FileName) : string.Format("您确定要删除自己提交的{0}吗?", ci.FileName);
-                CPF.Controls.MessageBox.Show(message);
             }
             catch (Exception ex)
             { 
