@@ -26,9 +26,9 @@ namespace Dialogs
                     {
                         Name = "文件"
                     };
-                    // Extensions are joined with a full-width semicolon. When filters is null, no
+                    // Extensions are joined with a semicolon. When filters is null, no
                     // filter is set and all files are listed.
-                    string extensions = StringHelper.ContactString("；", filters);
+                    string extensions = StringHelper.ContactString(";", filters);
                     item.Extensions = extensions;
                     openFileDialog.Filters = new List<FileDialogFilter>
                     {
