@@ -30,9 +30,9 @@ namespace Imaging
         /// </summary>
         public static void SaveToFile(this CPF.Drawing.Image image, string savePath)
         {
-            // FileMode.CreateNew throws if savePath already exists, so an existing file is never
+            // FileMode.Create replaces the contents if savePath already exists, so an existing file is
             // overwritten.
-            using (FileStream fileStream = new FileStream(savePath, FileMode.CreateNew))
+            using (FileStream fileStream = new FileStream(savePath, FileMode.Create))
             {
                 //将图片保存为MemoryStream
                 byte[] array = ToBytes(image);
