@@ -175,9 +175,11 @@ namespace PageNavigation
             set
             {
                 this.isStatusVisible = value;
-                // The progress line and the button panel always take opposite visibility.
+                // The progress line and the other panel items always take opposite visibility.
                 lblPlayingProcess.Visibility = ControlExtensions.ToVisibility(value);
-                stackPanel.Visibility = ControlExtensions.ToVisibility(!value);
+                foreach (var child in stackPanel.Children)
+                    if (child != lblPlayingProcess)
+                        child.Visibility = ControlExtensions.ToVisibility(!value);
             }
         }
 
