@@ -96,7 +96,7 @@ namespace SOLTADEX.Cpf
 
             // This catches size changes that arrived without a DesiredSizeChanged event. The size
             // is recorded before listeners are raised.
-            if (!(this.lastTimePanelSize.Width == this.ActualSize.Width && this.lastTimePanelSize.Height == this.ActualSize.Height))
+            if (!(this.lastTimePanelSize.Width == this.PanelSize.Width && this.lastTimePanelSize.Height == this.PanelSize.Height))
             {
                 this.lastTimePanelSize = this.PanelSize;
                 this.panelSizeChanged?.Invoke();
