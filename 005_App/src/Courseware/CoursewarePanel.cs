@@ -636,7 +636,7 @@ namespace Courseware
                 // to 130 units wide; for example, 2048 bytes is shown through GetSizeString
                 // together with the short date.
                 string tip = string.Format("{0}\r\n大小:{1},上传时间:{2}", item.FileName, ESBasic.Helpers.PublicHelper.GetSizeString((ulong)item.Size), item.UploadTime.ToShortDateString());
-                string limitFName = SOLTADEX.Cpf.CpfRenderHelper.LimitText(tip, default(CPF.Drawing.Font), 130);
+                string limitFName = SOLTADEX.Cpf.CpfRenderHelper.LimitText(tip, new CPF.Drawing.Font("Microsoft Sans Serif", 14f), 130);
                 openItem.Header = limitFName;
                 openItem.ToolTip = tip;
                 openItem.PreviewMouseDown += OpenMenuItem_PreviewMouseDown;

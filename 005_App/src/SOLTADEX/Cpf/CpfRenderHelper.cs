@@ -61,8 +61,7 @@ namespace SOLTADEX.Cpf
             {
                 if (maxWidth == 0)
                 {
-                    Font font2 = new Font("Microsoft Sans Serif", 14f, FontStyles.Regular);
-                    result = DrawingFactory.Default.MeasureString(s, font2);
+                    result = DrawingFactory.Default.MeasureString(s, font);
                 }
                 else
                 {
