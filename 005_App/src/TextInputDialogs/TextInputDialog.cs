@@ -94,12 +94,10 @@ namespace TextInputDialogs
             }
             set
             {
-                var p = this.PointToScreen(new CPF.Drawing.Point());
-                // The screen offset is added to the given point, then divided by the global scale
-                // to turn it into a margin; with scale 2, X=100 and offset 20 give a left margin
-                // of 60.
-                this.MarginTop = (value.Y + p.Y) / PaintPanel.GetGlobalScale();
-                this.MarginLeft = (value.X + p.X) / PaintPanel.GetGlobalScale();
+                // The given point is divided by the global scale to turn it into a margin;
+                // with scale 2, X=100 gives a left margin of 50.
+                this.MarginTop = value.Y / PaintPanel.GetGlobalScale();
+                this.MarginLeft = value.X / PaintPanel.GetGlobalScale();
             }
         }
         /// <summary>
@@ -148,7 +146,7 @@ namespace TextInputDialogs
         {
             if (e.Key == CPF.Input.Keys.Enter)
             {
-                this.DialogResult = false;
+                this.DialogResult = true;
                 return;
             }
         }
