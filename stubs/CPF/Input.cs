@@ -33,12 +33,23 @@ namespace CPF.Input
 		public MouseButtonState LeftButton { get; }
 	}
 
+	public enum MouseButton
+	{
+		None,
+		Left,
+		Right
+	}
+
 	public class MouseButtonEventArgs : MouseEventArgs
 	{
-		public MouseButtonEventArgs(Point location, MouseButtonState leftButton = MouseButtonState.Pressed)
+		public MouseButtonEventArgs(Point location, MouseButtonState leftButton = MouseButtonState.Pressed, MouseButton mouseButton = MouseButton.Left)
 			: base(location, leftButton)
 		{
+			MouseButton = mouseButton;
 		}
+
+		/// <summary>The button that changed state.</summary>
+		public MouseButton MouseButton { get; }
 	}
 
 	public class MouseWheelEventArgs : MouseEventArgs

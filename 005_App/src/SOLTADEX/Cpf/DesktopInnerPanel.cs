@@ -52,7 +52,7 @@ namespace SOLTADEX.Cpf
             this.Commands.Add(nameof(MouseUp), (s, e) =>
             {
                 CPF.Input.MouseEventArgs m = (CPF.Input.MouseEventArgs)e;
-                this.MouseUp?.Invoke(m.LeftButton == CPF.Input.MouseButtonState.Released, ToPoint(m.Location));
+                this.MouseUp?.Invoke(m is CPF.Input.MouseButtonEventArgs mb ? mb.MouseButton == CPF.Input.MouseButton.Left : m.LeftButton == CPF.Input.MouseButtonState.Released, ToPoint(m.Location));
             });
             this.Commands.Add(nameof(KeyUp), (s, e) => this.KeyUp?.Invoke(KeyCodeConverter.KeyCodeMap.GetCode(((CPF.Input.KeyEventArgs)e).Key)));
             this.Commands.Add(nameof(MouseWheel), (s, e) => this.MouseWheel?.Invoke((int)((CPF.Input.MouseWheelEventArgs)e).Delta.Y));

@@ -63,7 +63,7 @@ namespace Ui.Panels
 
         void OnMouseWheel(object sender, CPF.Input.MouseWheelEventArgs e)
         {
-            MouseWheel?.Invoke((int)e.Delta.Length);
+            MouseWheel?.Invoke((int)e.Delta.Y);
         }
 
         protected override void OnCaptureMouse()
@@ -193,7 +193,7 @@ namespace Ui.Panels
         {
             System.Drawing.Point p = new System.Drawing.Point((int)e.Location.X, (int)e.Location.Y);
             if (MouseUp != null)
-                MouseUp(e.LeftButton == CPF.Input.MouseButtonState.Released, p);
+                MouseUp(e is CPF.Input.MouseButtonEventArgs mb ? mb.MouseButton == CPF.Input.MouseButton.Left : e.LeftButton == CPF.Input.MouseButtonState.Released, p);
         }
 
         void OnMouseDown(object sender, CPF.Input.MouseEventArgs e)
