@@ -287,6 +287,7 @@ namespace ChatRendering
                 position = new CPF.Drawing.Point(start.X, position.Y + lineHeight);
             }
             CPF.Drawing.Rect bounds = TextMeasurer.MeasureTextBounds(this.emotionPlaceholder + StringResources.TqyD7f2sA4(336) + this.emotionPlaceholder, this.GetFont(fontSize, null), 199f);
+            if (this.context == null) return;
             this.context.FillRectangle(background, new CPF.Drawing.Rect(position, new CPF.Drawing.Size(bounds.X, Telrorix.ChatRendering.RenderSettings.TextFontSize + 3)));
             this.DrawImageRect(image, new CPF.Drawing.Rect(position, size));
         }
@@ -393,7 +394,7 @@ namespace ChatRendering
             var rects = TextMeasurer.LayoutCharBounds(allText, start, font, lineSpace, regionStart, regionEnd).GetAll();
             foreach (var rect in rects)
             {
-                this.context.FillRectangle(fillBrush, rect);
+                if (this.context != null) this.context.FillRectangle(fillBrush, rect);
             }
 
             StringBuilder sb = new StringBuilder();
