@@ -94,16 +94,19 @@ namespace ChatUi
         /// </summary>
         private void OnAnimationTimerTick(object state)
         {
-            ChatItems2.ChatItemContainer layout = GetItemLayout();
             bool shouldRedraw = false;
-            for (int i = 0; i < layout.GetItems().Count; i++)
+            lock (this)
             {
-                App.ChatItems.Gif.GifChatItem gif = layout.GetItems()[i] as App.ChatItems.Gif.GifChatItem;
-                // AdvanceFrame is given the elapsed interval and reports whether the shown frame
-                // changed; only then is a repaint requested.
-                if (gif != null && gif.AdvanceFrame(animationInterval))
+                ChatItems2.ChatItemContainer layout = GetItemLayout();
+                for (int i = 0; i < layout.GetItems().Count; i++)
                 {
-                    shouldRedraw = true;
+                    App.ChatItems.Gif.GifChatItem gif = layout.GetItems()[i] as App.ChatItems.Gif.GifChatItem;
+                    // AdvanceFrame is given the elapsed interval and reports whether the shown frame
+                    // changed; only then is a repaint requested.
+                    if (gif != null && gif.AdvanceFrame(animationInterval))
+                    {
+                        shouldRedraw = true;
+                    }
                 }
             }
             if (shouldRedraw)
@@ -459,10 +462,9 @@ namespace ChatUi
                 {
                     IChatItem item = chatItems[i];
                     item.ChangeSurfaceRenderWidth(surfaceSize.Width);
-                    // This adds ReferencedTextPadding per item, while AddChatItem and
-                    // RemoveChatItem add and subtract NextItemSpaceLength, so the total after a
-                    // resize can differ from the running total kept elsewhere.
-                    this.totalHeight += item.RenderHeight + RenderSettings.ReferencedTextPadding;
+                    // This adds NextItemSpaceLength per item, the same step AddChatItem and
+                    // RemoveChatItem use for the running total.
+                    this.totalHeight += item.RenderHeight + item.NextItemSpaceLength;
                 }
                 chatControl.SetRenderTotalHeight(this.totalHeight);
             }
@@ -771,20 +773,22 @@ namespace ChatUi
             }
             if (buttonType == FileBoxButtonType.TurnOffline)
             {
-                TransferingProject transferingProject = controller.GetProject(projectID) as TransferingProject;
+                TransferingProject transferingProject = controller == null ? null : controller.GetProject(projectID) as TransferingProject;
                 if (controller != null)
                 {
                     controller.CancelTransfering(projectID);
                 }
-                this.fileOperator.TurnOfflineSendFile(transferingProject.OriginPath);
+                if (transferingProject != null && this.fileOperator != null)
+                {
+                    this.fileOperator.TurnOfflineSendFile(transferingProject.OriginPath);
+                }
             }
         }
 
         private void AddChatItem(IChatItem item, int? index = null)
         {
             // Item list changes lock on this instance so the list, total height and cache stay
-            // consistent across threads; the timer and mouse handlers read the layout without this
-            // lock.
+            // consistent across threads; the mouse handlers read the layout without this lock.
             lock (this)
             {
                 // The item is initialized before its height is added, so RenderHeight must be
@@ -986,7 +990,7 @@ namespace ChatUi
             {
                 return false;
             }
-            // This returns GetStopped from the item, as the member name shows.
+            // GetStopped returns true while the item's animation timer runs, despite its name.
             return this.audioItems[messageID].GetStopped();
         }
         #endregion
