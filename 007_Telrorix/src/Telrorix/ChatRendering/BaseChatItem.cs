@@ -188,7 +188,7 @@ namespace Telrorix.ChatRendering
             }
             else if (this.showSpeakerName)
             {
-                this.headImagePosition = new Point(RenderSettings.TextLineSpacing, 4);
+                this.headImagePosition = new Point(RenderSettings.TextLineSpacing, 16);
                 this.speakerNamePosition = new Point(RenderSettings.TextLineSpacing + RenderSettings.AvatarSize.Width + deviation, 0);
                 int x1 = this.headImagePosition.X + RenderSettings.AvatarSize.Width + deviation;
                 // Leaves 20 pixels above the background for the sender name. The pointer below is
