@@ -60,7 +60,7 @@ namespace Telrorix.ChatRendering
                         Size tmpSize = sysRender.ComputeStringRenderSize(destinationFilterSelfInfo, fontSize);
                         if (tmpSize.Width >= maxWidth)
                         {
-                            destinationFilterSelfInfo = destinationFilterSelfInfo.Substring(0, destinationFilterSelfInfo.Length - 2);
+                            destinationFilterSelfInfo = destinationFilterSelfInfo.Substring(0, Math.Max(0, destinationFilterSelfInfo.Length - 2));
                             destinationFilterSelfInfo += "..";
                             break;
                         }
