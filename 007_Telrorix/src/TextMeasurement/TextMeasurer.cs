@@ -278,7 +278,7 @@ namespace TextMeasurement
                             }
 
                             Point location = new Point(offsetX, height);
-                            float charWidth = charWidths[index].Item2;
+                            float charWidth = charWidths[position + index].Item2;
                             return new CPF.Drawing.Rect(location, new CPF.Drawing.Size(charWidth, paint.FontSpacing));
                         }
 
@@ -295,6 +295,8 @@ namespace TextMeasurement
                         index -= segment.Item1;
                     }
                     while (hasMore);
+
+                    index -= lines[lineIndex].Length - line.Length + 1;
                 }
 
                 return new CPF.Drawing.Rect(new CPF.Drawing.Size(maxLineWidth, height));
