@@ -288,7 +288,7 @@ namespace ChatRendering
             }
             CPF.Drawing.Rect bounds = TextMeasurer.MeasureTextBounds(this.emotionPlaceholder + StringResources.TqyD7f2sA4(336) + this.emotionPlaceholder, this.GetFont(fontSize, null), 199f);
             if (this.context == null) return;
-            this.context.FillRectangle(background, new CPF.Drawing.Rect(position, new CPF.Drawing.Size(bounds.X, Telrorix.ChatRendering.RenderSettings.TextFontSize + 3)));
+            this.context.FillRectangle(background, new CPF.Drawing.Rect(position, new CPF.Drawing.Size(bounds.X, fontSize + 3)));
             this.DrawImageRect(image, new CPF.Drawing.Rect(position, size));
         }
         /// <summary>

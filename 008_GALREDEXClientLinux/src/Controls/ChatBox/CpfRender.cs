@@ -550,7 +550,7 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
             drawRect.X = offset.X;
             drawRect.Y = offset.Y;
             // A point past the whole text, or below its last line, maps to endIndex.
-            if (!drawRect.Contains(point) && !(drawRect.Y + lineHeigth < point.Y) || (drawRect.X < point.X && drawRect.Y <= point.Y))
+            if (!drawRect.Contains(point) && (drawRect.Y + lineHeigth < point.Y) || (drawRect.X < point.X && drawRect.Y <= point.Y))
             {
                 return endIndex;
             }
@@ -633,7 +633,7 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
                 drawPos = new CPF.Drawing.Point(initialPoint.X, drawPos.Y + lineHeight);
             }
             var front = TextMeasurer.MeasureTextBounds(placeHolder + "木" + placeHolder, GetFont(fontSize), 199f);
-            this.drawingContext.FillRectangle(brush, new CPF.Drawing.Rect(drawPos, new CPF.Drawing.Size((float)front.X, Telrorix.ChatRendering.RenderSettings.TextFontSize + 3)));
+            this.drawingContext.FillRectangle(brush, new CPF.Drawing.Rect(drawPos, new CPF.Drawing.Size((float)front.X, fontSize + 3)));
             this.DrawImage(emotionSource, new CPF.Drawing.Rect(drawPos, size));
         }
 
