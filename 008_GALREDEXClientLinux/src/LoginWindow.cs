@@ -39,7 +39,6 @@ namespace GALREDEX.ClientLinux
                         Size = SizeField.Fill,
                         Children =
                         {
-                    this.Children.Add(
                         new Grid()
                         {
                             Size = SizeField.Fill,
@@ -167,7 +166,7 @@ namespace GALREDEX.ClientLinux
                                     Attacheds = { { Grid.RowIndex, 3 } },
                                 }
                             }
-                        })
+                        }
                         }
                     }));
 
