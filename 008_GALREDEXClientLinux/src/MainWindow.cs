@@ -292,6 +292,7 @@ namespace GALREDEX.ClientLinux
                     lastWindowState == WindowState.FullScreen)
                 {
                     this.multiVideoChatContainer1.SetUserControl_SizeChanged();
+                    lastWindowState = this.WindowState;
                 }
             }
         }
