@@ -66,7 +66,7 @@ namespace GALREDEX.ServerLinux
             if (chatType == 0)
             {
                 ChatGroup group = chatGroupManager.Get(tag);
-                List<string> members = GetMembers(group.ID);
+                List<string> members = GetMembers(tag);
                 members.Remove(destID);
                 foreach (string id in members)
                 {
@@ -129,7 +129,7 @@ namespace GALREDEX.ServerLinux
                     List<string> ms = GetMembers(groups[i].ID);
                     if (ms.Contains(destID) && ms.Count>1)
                     {
-                        members.AddRange(ms);
+                        members.AddRange(ms.Except(members).ToList());
                     }                   
                 }
                 members.Remove(destID);
