@@ -314,5 +314,32 @@ namespace SOLTADEX.Tests
 				Audio.Capture.AudioSessionManager.Instance().Dispose();
 			}
 		}
+
+		// Two members speaking loudly at once: the mixer turns the sum down where it would pass the 16-bit
+		// limit, so far fewer samples are clipped than the plain sum would clip.
+		[Fact]
+		public void TwoLoudVoicesMixedTogetherAreTurnedDownRatherThanClipped()
+		{
+			AutoGain.AutoGainProcessor mixer = new AutoGain.AutoGainProcessor();
+			int clipped = 0;
+			int overLimit = 0;
+			for (int f = 0; f < 20; f++)
+			{
+				byte[] voice = Tone(20000, f * 160, 160);
+				byte[] mixed = mixer.Mix(new List<byte[]> { voice, voice });
+				for (int i = 0; f >= 10 && i < mixed.Length; i += 2)
+				{
+					if (Math.Abs((int)BitConverter.ToInt16(mixed, i)) >= 32767)
+					{
+						clipped++;
+					}
+					if (Math.Abs(2 * BitConverter.ToInt16(voice, i)) > 32767)
+					{
+						overLimit++;
+					}
+				}
+			}
+			Assert.True(clipped < overLimit / 2, clipped + " of " + overLimit + " samples over the limit clipped");
+		}
 	}
 }
