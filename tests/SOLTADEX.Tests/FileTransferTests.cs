@@ -133,5 +133,20 @@ namespace SOLTADEX.Tests
 			bob.RelayTo(ann);
 			Assert.Null(ann.Sending.GetTask(id));
 		}
+
+		// A file received whole is not broken off by the stall check that runs after it.
+		[Fact]
+		public void AFileReceivedWholeIsNotDisruptedByALaterStallCheck()
+		{
+			FileTransfer.FileSendSession session = new FileTransfer.FileSendSession(new ESBasic.Loggers.EmptyAgileLogger(), "p1", this.target, 3, ".tmp");
+			List<string> disrupted = new List<string>();
+			session.AddFileSendedListener((projectID, total, transferred) => { });
+			session.AddFileTransDisruptedListener((projectID, type, cause) => disrupted.Add(projectID + " " + type));
+			session.SendFilePackage(new SOLTADEX.Communication.Plus.FileTransceiver.FilePackage { ProjectID = "p1", Index = 1, Data = new byte[] { 1, 2, 3 } });
+			session.ProcessPending();
+			session.ProcessPending();
+			Assert.Empty(disrupted);
+			Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(this.target));
+		}
 	}
 }

@@ -239,6 +239,24 @@ namespace SOLTADEX.Tests
 		}
 
 		[Fact]
+		public void ABlobQueryToAnOfflineUserIsDroppedLikeTheOtherBlobFragments()
+		{
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
+			using (Client client = new Client(engine, "dave"))
+			{
+				BlockingCollection<Envelope> failed = new BlockingCollection<Envelope>();
+				engine.Customizer.AddRelayHandler(e => failed.Add(e));
+				client.Logon("x");
+				client.Send(engine.Customize.BlobQuery, new BlobFragmentContract(1, 340, 0, new byte[] { 4 }, true), "erin");
+				client.Send(engine.Customize.InformationBySend, new BinaryInformationContract(341, new byte[] { 5 }), "erin");
+				Envelope envelope;
+				Assert.True(failed.TryTake(out envelope, 5000));
+				Assert.Equal(341, envelope.GetRetryCount());
+				Assert.False(failed.TryTake(out envelope, 200));
+			}
+		}
+
+		[Fact]
 		public void InformationTheServerSendsReachesTheUserFromTheServersOwnID()
 		{
 			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
