@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using MessageDispatch;
 using ReceiveSessions;
 using SOLTADEX.Communication.Basic;
@@ -118,6 +121,62 @@ namespace SOLTADEX.Tests
 			finally
 			{
 				client.Dispose();
+				server.Dispose();
+			}
+		}
+
+		// A SOCKS5 proxy that lets in only "ann" with "pw" and then relays to the address asked for.
+		private static TcpListener StartProxy()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			Task.Run(() =>
+			{
+				using (TcpClient c = listener.AcceptTcpClient())
+				{
+					NetworkStream s = c.GetStream();
+					byte[] b = new byte[512];
+					int n = s.Read(b, 0, b.Length);
+					bool password = Array.IndexOf(b, (byte)2, 2, n - 2) >= 0;
+					s.Write(new byte[] { 5, password ? (byte)2 : (byte)0xFF }, 0, 2);
+					if (!password)
+					{
+						return;
+					}
+					s.Read(b, 0, b.Length);
+					bool ok = System.Text.Encoding.UTF8.GetString(b, 2, b[1]) == "ann" && System.Text.Encoding.UTF8.GetString(b, 3 + b[1], b[2 + b[1]]) == "pw";
+					s.Write(new byte[] { 1, ok ? (byte)0 : (byte)1 }, 0, 2);
+					s.Read(b, 0, 10);
+					using (TcpClient target = new TcpClient())
+					{
+						target.Connect(new IPAddress(new byte[] { b[4], b[5], b[6], b[7] }), b[8] << 8 | b[9]);
+						s.Write(new byte[] { 5, 0, 0, 1, 0, 0, 0, 0, 0, 0 }, 0, 10);
+						Task.WaitAny(s.CopyToAsync(target.GetStream()), target.GetStream().CopyToAsync(s));
+					}
+				}
+			});
+			return listener;
+		}
+
+		[Fact]
+		public void AClientWithAUserNameLogsOnToItsSocksProxyAndTalksThroughIt()
+		{
+			AsyncStreamReader server = this.StartServer(0);
+			TcpListener proxy = StartProxy();
+			ReceiveSession client = new ReceiveSession();
+			try
+			{
+				client.SetLocalEndPoint(new AgileIPE("127.0.0.1", server.Port));
+				client.SetConnectionState(new ProxyConnector.Socks5Connector { Host = "127.0.0.1", Port = ((IPEndPoint)proxy.LocalEndpoint).Port, Username = "ann", Password = "pw" });
+				client.SetCompressor(this.codec);
+				client.SetDispatcher(this.onClient);
+				client.Initialize();
+				this.Exchange(client, "hello", 12);
+			}
+			finally
+			{
+				client.Dispose();
+				proxy.Stop();
 				server.Dispose();
 			}
 		}

@@ -74,5 +74,39 @@ namespace SOLTADEX.Tests
 				Directory.Delete(courseware.LocalDirectory, true);
 			}
 		}
+
+		[Fact]
+		public void AMembersCoursewareListDeletesTheFilesItLeavesOutButNotThoseTheListingSkips()
+		{
+			SOLTADEXInfoTypes infoTypes = new SOLTADEXInfoTypes();
+			WBBroadcastTypes types = new WBBroadcastTypes();
+			Broadcasts broadcasts = new Broadcasts();
+			global::CoursewareTransfer.Client.CoursewareTransferHandler courseware = new global::CoursewareTransfer.Client.CoursewareTransferHandler();
+			courseware.LocalDirectory = Path.Combine(Path.GetTempPath(), "wb-" + Guid.NewGuid().ToString("N"));
+			PaintCache.WorkManager works = new PaintCache.WorkManager(new Size(800, 600), infoTypes, broadcasts, types, courseware);
+			new PaintRelay.PaintSessionHandler().Init(infoTypes.GetWhiteboardWork, types, works, broadcasts, new Sent());
+			string folder = Path.Combine(courseware.LocalDirectory, "room1");
+			string skipped = "b.pdf" + Localization.ResourceCipher.ReadEmbeddedString(20380);
+			Directory.CreateDirectory(folder);
+			foreach (string name in new[] { "a.pdf", "c.pdf", skipped })
+			{
+				File.WriteAllText(Path.Combine(folder, name), name);
+			}
+			try
+			{
+				works.GetWork("room1");
+				Coursewares list = new Coursewares();
+				list.Items.Add(new CoursewareItem("a.pdf", DateTime.Now, 5));
+				broadcasts.Raise("u1", "room1", types.TagChanged, Serializer.GetInstance().Serialize<TagChangedContract>(new TagChangedContract(0, list.Serialize())));
+
+				Assert.True(File.Exists(Path.Combine(folder, "a.pdf")));
+				Assert.False(File.Exists(Path.Combine(folder, "c.pdf")));
+				Assert.True(File.Exists(Path.Combine(folder, skipped)));
+			}
+			finally
+			{
+				Directory.Delete(courseware.LocalDirectory, true);
+			}
+		}
 	}
 }
