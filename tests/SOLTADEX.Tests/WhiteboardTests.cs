@@ -266,6 +266,78 @@ namespace SOLTADEX.Tests
 			System.IO.File.Delete(file);
 		}
 
+		// A courseware opened from an address is stored under the address's file name; redownloading it fetches it from
+		// the address again (the panel's refresh item calls the controller's RedownloadCurrentCourseware).
+		[Fact]
+		public void ACoursewareOpenedFromAnAddressIsFetchedFromItAgainWhenRedownloaded()
+		{
+			byte[] png;
+			using (SkiaSharp.SKBitmap image = new SkiaSharp.SKBitmap(200, 100))
+			using (SkiaSharp.SKData data = image.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100))
+			{
+				png = data.ToArray();
+			}
+			System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			probe.Start();
+			string address = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
+			probe.Stop();
+			int requests = 0;
+			using (System.Net.HttpListener http = new System.Net.HttpListener())
+			using (LoopbackEngine server = LoopbackEngine.Conference())
+			using (new ProductToken())
+			using (Board ann = new Board(server, "ann"))
+			{
+				http.Prefixes.Add(address);
+				http.Start();
+				System.Threading.Tasks.Task.Run(() =>
+				{
+					// Ends when the listener is closed.
+					try
+					{
+						while (true)
+						{
+							System.Net.HttpListenerContext context = http.GetContext();
+							Interlocked.Increment(ref requests);
+							context.Response.ContentLength64 = png.Length;
+							context.Response.OutputStream.Write(png, 0, png.Length);
+							context.Response.Close();
+						}
+					}
+					catch (Exception)
+					{
+					}
+				});
+				ann.Connector.OpenCoursewareFromUrl(address + "lesson.png");
+				ClientAppTests.Eventually(() => ann.Canvas.CurrentPage.BackImage?.Size == new Size(200, 100), "the courseware did not open from its address");
+
+				SOLTADEX.Passive.WhiteBoard.CoursewareController controller = (SOLTADEX.Passive.WhiteBoard.CoursewareController)typeof(Courseware.CoursewarePanel).GetField("coursewareController", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(ann.Courseware);
+				controller.RedownloadCurrentCourseware();
+				ClientAppTests.Eventually(() => Volatile.Read(ref requests) == 2, "the courseware was not fetched from its address again");
+				ClientAppTests.Eventually(() => ann.Canvas.CurrentPage.BackImage?.Size == new Size(200, 100), "the courseware did not open again");
+			}
+		}
+
+		// The transfer status turns red on a failure and takes its usual colour back when the next transfer starts.
+		[Fact]
+		public void AfterAFailedTransferTheNextTransferIsNoLongerShownInRed()
+		{
+			using (LoopbackEngine server = LoopbackEngine.Conference())
+			using (new ProductToken())
+			using (Board ann = new Board(server, "ann"))
+			{
+				App.CoursewareTransfer.Views.CoursewareTransferView view = ann.Courseware.FindPresenterByName<App.CoursewareTransfer.Views.CoursewareTransferView>("ConvertImageOptionPanel");
+				TextBlock status = view.FindPresenterByName<TextBlock>("tBlock");
+				CPF.ViewFill usual = status.Foreground;
+				CPF.Threading.Dispatcher.MainThread.Invoke(() =>
+				{
+					view.ApplyTransferError("lesson.png", "failed");
+					view.ApplyDownloadState("downloading", true);
+				});
+				Assert.Equal("downloading", status.Text);
+				Assert.Same(usual, status.Foreground);
+			}
+		}
+
 		// Each member's program has its manager as the factory's singleton, which 008's whiteboard connects
 		// through; in this one process the singleton is set to the member whose window acts.
 		private static void ActAs(IMultimediaManager manager)
