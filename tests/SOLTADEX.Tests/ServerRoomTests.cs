@@ -265,6 +265,39 @@ namespace SOLTADEX.Tests
 			}
 		}
 
+		// ann and cat share two rooms: cat's camera change (type 102) reaches ann once and not cat.
+		[Fact]
+		public void ACameraChangeFromAMemberOfTwoRoomsReachesEachOtherMemberOnce()
+		{
+			ChatSessionHandler chat = new ChatSessionHandler();
+			SOLTADEXInfoTypes types = new SOLTADEXInfoTypes();
+			using (Engine engine = new Engine(new CompositeConnectionHost(chat)))
+			{
+				App.MultimediaServer.MultimediaServer2 server = LoopbackEngine.ServerBehindTheCheck(engine, chat);
+				new GALREDEX.ServerLinux.CustomizeInfoHandler().Initialize(server);
+				BlockingCollection<string> joined = new BlockingCollection<string>();
+				server.SomeoneJoinChatGroup += (type, user, room) => joined.Add(user);
+				using (LoopbackClient ann = engine.LogOn("ann"))
+				using (LoopbackClient cat = engine.LogOn("cat"))
+				{
+					foreach (string room in new[] { "r1", "r2" })
+					{
+						foreach (var member in new[] { Tuple.Create(ann, "ann"), Tuple.Create(cat, "cat") })
+						{
+							Send(engine, member.Item1, member.Item2, engine.Customize.Request, types.RequestJoinChatGroup, Bytes(new ChatGroupContract(room, ChatType.Video)));
+							member.Item1.Receive();
+							string e;
+							Assert.True(joined.TryTake(out e, 5000)); Assert.Equal(member.Item2, e);
+						}
+					}
+					Send(engine, cat, "cat", engine.Customize.InformationBySend, types.CumtomMessage, Bytes(new CumtomMessageContract { MsgType = 102, Msg = new byte[] { 1 }, Tag = "r1" }));
+					Assert.Equal("r1-cat", Relayed(engine, ann).Tag);
+					Assert.Null(Relayed(engine, ann, 300));
+					Assert.Null(Relayed(engine, cat, 300));
+				}
+			}
+		}
+
 		[Fact]
 		public void AnAudioMessageGoesToAMemberAsABlobAndOneForAnOfflineUserIsReportedNotPosted()
 		{
