@@ -174,6 +174,29 @@ namespace SOLTADEX.Tests
 			}
 		}
 
+		[Fact]
+		public void AShapeThatWasCopiedAndPastedStillSendsItsOwnChanges()
+		{
+			using (LoopbackEngine server = LoopbackEngine.Conference())
+			using (new ProductToken())
+			using (Board ann = new Board(server, "ann"))
+			using (Board bob = new Board(server, "bob"))
+			{
+				ann.Connector.SetCurrentViewType(ViewType.Rectangle);
+				ann.Drag(new Point(100, 100), new Point(160, 140));
+				ann.Connector.SetCurrentViewType(ViewType.Operation);
+				ann.Drag(new Point(105, 105), new Point(105, 105));
+				ann.Canvas.CopySelectedViews();
+				ann.Canvas.PasteCopyViews();
+				ClientAppTests.Eventually(() => bob.Views.Count == 2, "the pasted copy did not reach bob");
+
+				// The copy lies 15 down and right, so this point picks the original alone.
+				ann.Drag(new Point(105, 105), new Point(105, 105));
+				ann.Connector.SetLineColor(Color.Red);
+				ClientAppTests.Eventually(() => ((RectangleView)bob.Views[0]).LineColor.ToArgb() == Color.Red.ToArgb(), "the original's new colour did not reach bob");
+			}
+		}
+
 		private static void Click(CPF.UIElement element, string command)
 		{
 			element.RaiseEvent(command, EventArgs.Empty);

@@ -108,5 +108,38 @@ namespace SOLTADEX.Tests
 				Directory.Delete(courseware.LocalDirectory, true);
 			}
 		}
+
+		// A member's page removal and re-sent page reach the room's work: the shown page stays the one shown, and a page
+		// sent again under the ID the work holds takes the old one's place.
+		[Fact]
+		public void RemovingAnEarlierPageKeepsTheShownPageAndAPageSentAgainReplacesItsOldCopy()
+		{
+			SOLTADEXInfoTypes infoTypes = new SOLTADEXInfoTypes();
+			WBBroadcastTypes types = new WBBroadcastTypes();
+			Broadcasts broadcasts = new Broadcasts();
+			global::CoursewareTransfer.Client.CoursewareTransferHandler courseware = new global::CoursewareTransfer.Client.CoursewareTransferHandler();
+			courseware.LocalDirectory = Path.Combine(Path.GetTempPath(), "wb-" + Guid.NewGuid().ToString("N"));
+			PaintCache.WorkManager works = new PaintCache.WorkManager(new Size(800, 600), infoTypes, broadcasts, types, courseware);
+			new PaintRelay.PaintSessionHandler().Init(infoTypes.GetWhiteboardWork, types, works, broadcasts, new Sent());
+			try
+			{
+				foreach (int id in new[] { 7, 8, 9 })
+				{
+					broadcasts.Raise("u1", "room1", types.AddPage, Serializer.GetInstance().Serialize<AddPageContract>(new AddPageContract { Page = new Page(id, null) }));
+				}
+				broadcasts.Raise("u1", "room1", types.CurrentPageIndexChanged, Serializer.GetInstance().Serialize<CurrentPageIndexChangedContract>(new CurrentPageIndexChangedContract { PageIndex = 2 }));
+				broadcasts.Raise("u1", "room1", types.RemovePage, Serializer.GetInstance().Serialize<RemovePageContract>(new RemovePageContract(1)));
+				Work work = works.GetWork("room1");
+				Assert.Equal(8, work.CurrentPage.PageID);
+
+				broadcasts.Raise("u1", "room1", types.AddPage, Serializer.GetInstance().Serialize<AddPageContract>(new AddPageContract { Page = new Page(8, null) }));
+				Assert.Equal(3, work.PageCount);
+				Assert.Equal(8, work.CurrentPage.PageID);
+			}
+			finally
+			{
+				Directory.Delete(courseware.LocalDirectory, true);
+			}
+		}
 	}
 }
