@@ -11,19 +11,19 @@ namespace SOLTADEX.Passive.Audio
         /// <summary>
         /// Defaults to false until set. The property has no other logic.
         /// </summary>
-        private bool ctePJ9K8bS;
+        private bool outputAudio;
         //是否输出音频数据
         public bool OutputAudio
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return this.ctePJ9K8bS;
+                return this.outputAudio;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                this.ctePJ9K8bS = value;
+                this.outputAudio = value;
             }
         }
     }
