@@ -34,7 +34,7 @@ namespace ChannelMessaging
 			channelName = name;
 		}
 
-		protected override void uwrGq3qS4qk(Message message, IEnumerable<string> destUserIDs, bool post, ActionTypeOnChannelIsBusy action)
+		protected override void DispatchToUsers(Message message, IEnumerable<string> destUserIDs, bool post, ActionTypeOnChannelIsBusy action)
 		{
 			try
 			{
@@ -47,7 +47,7 @@ namespace ChannelMessaging
 			}
 		}
 
-		protected override bool uwrGq3qS4qk(Message message, string destUserID, bool post, ActionTypeOnChannelIsBusy action)
+		protected override bool DispatchToUser(Message message, string destUserID, bool post, ActionTypeOnChannelIsBusy action)
 		{
 			try
 			{
@@ -62,7 +62,7 @@ namespace ChannelMessaging
 			}
 		}
 
-		protected override bool uwrGq3qS4qk(Message message, string destUserID, string destAddress, int timeout, bool post)
+		protected override bool DispatchToUserChannel(Message message, string destUserID, string destAddress, int timeout, bool post)
 		{
 			try
 			{
@@ -91,7 +91,7 @@ namespace ChannelMessaging
 		{
 			// Sends to the header's own destination with post set and Continue when busy; the
 			// returned result is discarded.
-			uwrGq3qS4qk(message, message.Header.DestUserID, true, ActionTypeOnChannelIsBusy.Continue);
+			DispatchToUser(message, message.Header.DestUserID, true, ActionTypeOnChannelIsBusy.Continue);
 		}
 	}
 }
