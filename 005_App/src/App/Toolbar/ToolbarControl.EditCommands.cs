@@ -270,42 +270,42 @@ namespace App.Toolbar {
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleToolCommand1(CpfObject e, object s) {
-            this.SetViewType2();
+            this.SelectEllipseTool();
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleToolCommand2(CpfObject e, object s) {
-            this.SetViewType3();
+            this.SelectRectangleTool();
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleToolCommand3(CpfObject e, object s) {
-            this.SetViewType4();
+            this.SelectCurveTool();
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleToolCommand4(CpfObject e, object s) {
-            this.SetViewType5();
+            this.SelectTextTool();
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleToolCommand5(CpfObject e, object s) {
-            this.SetViewType6();
+            this.SelectPictureTool();
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleToolCommand6(CpfObject e, object s) {
-            this.SetViewType7();
+            this.SelectLineTool();
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)] 
         private void HandleToolCommand7(CpfObject e, object s) {
-            this.SetViewType9();
+            this.SelectElbowTool();
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleToolCommand8(CpfObject e, object s) {
-            this.SetViewType11();
+            this.SelectDirectionLineTool();
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)] 

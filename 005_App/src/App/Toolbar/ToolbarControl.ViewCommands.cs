@@ -155,38 +155,38 @@ namespace App.Toolbar
         {
             ContextMenu.IsOpen = true;
         }
-        private void SetViewType2()
+        private void SelectEllipseTool()
         {
             Canvas2.SetCurrentViewType(ViewType.Ellipse);
 
         }
-        private void SetViewType5()
+        private void SelectTextTool()
         {
             Canvas2.SetCurrentViewType(ViewType.Text);
         }
-        private void SetViewType6()
+        private void SelectPictureTool()
         {
             Canvas2.SetCurrentViewType(ViewType.Picture);
         }
 
 
-        private void SetViewType3()
+        private void SelectRectangleTool()
         {
             Canvas2.SetCurrentViewType(ViewType.Rectangle);
         }
 
-        private void SetViewType4()
+        private void SelectCurveTool()
         {
             Canvas2.SetCurrentViewType(ViewType.Curve);
         }
 
-        private void SetViewType9()
+        private void SelectElbowTool()
         {
             Canvas2.SetCurrentViewType(ViewType.Elbow);
         }
 
 
-        private void SetViewType7()
+        private void SelectLineTool()
         {
             Canvas2.SetCurrentViewType(ViewType.Line);
         }
@@ -203,7 +203,7 @@ namespace App.Toolbar
             GetLocationTextAsync(null);
         }
 
-        private void SetViewType11()
+        private void SelectDirectionLineTool()
         {
             Canvas2.SetCurrentViewType(ViewType.DirectionLine);
         }
