@@ -20,8 +20,8 @@ namespace App.Toolbar
 			#nullable disable warnings
 			#pragma warning disable CS8618,CS8602,CS8625
 				/// <summary>
-				/// Builds the four context menus and stores them in ContextMenu1, ContextMenu3,
-				/// ContextMenu4 and ContextMenu5, keeping each menu entry in an ItemSlot field as
+				/// Builds the four context menus and stores them in ViewContextMenu, LineWidthMenu,
+				/// LineDashMenu and ZoomMenu, keeping each menu entry in an ItemSlot field as
 				/// well. The ItemSlot fields and menu fields are written only here, so other code
 				/// sees them unset until this runs.
 				/// </summary>
@@ -82,7 +82,7 @@ namespace App.Toolbar
 					items_24[5] = l_21.ItemSlot10 = pageItem;
 					items_24[6] = l_21.ItemSlot14 = Bind(new BorderedMenuItem{Header=ResourceCipher.ReadEmbeddedString(6606)}, new Action<CpfObject, object>(HandleCopyClick));
 					l_24.Items = items_24;
-					l_21.ContextMenu1 = contextMenu28;
+					l_21.ViewContextMenu = contextMenu28;
 					ContextMenu contextMenu16;
 					// The last three menus have a fixed width of 90, while the first keeps its
 					// default width.
@@ -96,7 +96,7 @@ namespace App.Toolbar
 						l_21.ItemSlot28 = Bind(new BorderedMenuItem{Header=ResourceCipher.ReadEmbeddedString(6656),Tag=ResourceCipher.ReadEmbeddedString(3172)}, new Action<CpfObject, object>(HandleMouseMoveOnCanvas))
 					};
 					l_20.Items = items_20;
-					l_21.ContextMenu3 = contextMenu16;
+					l_21.LineWidthMenu = contextMenu16;
 					ContextMenu contextMenu34;
 					contextMenu34 = new ContextMenu {Width = 90f};
 					var l_22 = contextMenu34;
@@ -105,12 +105,12 @@ namespace App.Toolbar
 						l_21.ItemSlot30 = Bind(new BorderedMenuItem{Header=ResourceCipher.ReadEmbeddedString(6670)}, new Action<CpfObject, object>(HandleDoubleClickCanvas))
 					};
 					l_22.Items = items_22;
-					l_21.ContextMenu4 = contextMenu34;
+					l_21.LineDashMenu = contextMenu34;
 					ContextMenu contextMenu40;
 					contextMenu40 = new ContextMenu {Width = 90f};
 					var l_26 = contextMenu40;
 					// These entries are not stored in fields, so this menu can be reached only
-					// through ContextMenu5.
+					// through ZoomMenu.
 					var items_26 = new UIElement[]{
 						Bind(new BorderedMenuItem{Header=ResourceCipher.ReadEmbeddedString(6678),Tag=ResourceCipher.ReadEmbeddedString(6688)}, new Action<CpfObject, object>(HandleRightClickCanvas)),
 						Bind(new BorderedMenuItem{Header=ResourceCipher.ReadEmbeddedString(6700),Tag=ResourceCipher.ReadEmbeddedString(6710)}, new Action<CpfObject, object>(HandleShapeMouseDown)),
@@ -118,7 +118,7 @@ namespace App.Toolbar
 						Bind(new BorderedMenuItem{Header=ResourceCipher.ReadEmbeddedString(140),Tag=ResourceCipher.ReadEmbeddedString(3166),Icon = CpfRenderHelper.FindAssetsBitmap(ResourceCipher.ReadEmbeddedString(6624))}, new Action<CpfObject, object>(HandleShapeMouseMove))
 					};
 					l_26.Items = items_26;
-					l_21.ContextMenu5 = contextMenu40;
+					l_21.ZoomMenu = contextMenu40;
 					// Runs last, after every menu and ItemSlot field has been assigned, so it can
 					// read any of them.
 					InitializeContextMenu();

@@ -63,7 +63,7 @@ namespace App.Toolbar {
         
         private void OnDashMenuOpening(object e, CpfInput.MouseButtonEventArgs s) {
             // Every entry in this menu must be a BorderedMenuItem, or the foreach cast throws.
-            foreach (BorderedMenuItem a in this.ContextMenu4.Items) {
+            foreach (BorderedMenuItem a in this.LineDashMenu.Items) {
                 a.Icon = null;
             }
             BorderedMenuItem m = (BorderedMenuItem)e;
@@ -87,7 +87,7 @@ namespace App.Toolbar {
         
         [MethodImpl(MethodImplOptions.NoInlining)] 
         private void OnDashMenuClosed(object e, CpfInput.MouseButtonEventArgs s) {
-            foreach (BorderedMenuItem a in this.ContextMenu4.Items) {
+            foreach (BorderedMenuItem a in this.LineDashMenu.Items) {
                 a.Icon = null;
             }
             BorderedMenuItem c = (BorderedMenuItem)e;
@@ -115,7 +115,7 @@ namespace App.Toolbar {
         private void OnLineWidthSelected(object e, CpfInput.MouseButtonEventArgs s) {
             // Only one line-width item carries the check icon at a time; the icon is cleared
             // everywhere first so the previous choice loses its mark.
-            foreach (BorderedMenuItem l in this.ContextMenu3.Items) {
+            foreach (BorderedMenuItem l in this.LineWidthMenu.Items) {
                 l.Icon = null;
             }
             BorderedMenuItem m = (BorderedMenuItem)e;
@@ -189,7 +189,7 @@ namespace App.Toolbar {
             // Clearing every icon before setting the clicked one leaves exactly one zoom item
             // marked. Every entry in this menu must be a BorderedMenuItem, or the foreach cast
             // throws.
-            foreach (BorderedMenuItem a in this.ContextMenu5.Items) {
+            foreach (BorderedMenuItem a in this.ZoomMenu.Items) {
                 a.Icon = null;
             }
             // The sender is the clicked menu item; the parameter names are swapped relative to the
@@ -342,17 +342,17 @@ namespace App.Toolbar {
         private void OpenLineWidthMenu(CpfObject e, object s) {
             // Opening the menu only shows it; the choice is applied by OnLineWidthSelected when an
             // item is clicked.
-            this.ContextMenu3.IsOpen = true;
+            this.LineWidthMenu.IsOpen = true;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)] 
         private void OpenLineDashMenu(CpfObject e, object s) {
-            this.ContextMenu4.IsOpen = true;
+            this.LineDashMenu.IsOpen = true;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OpenZoomMenu(CpfObject e, object s) {
-            this.ContextMenu5.IsOpen = true;
+            this.ZoomMenu.IsOpen = true;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]

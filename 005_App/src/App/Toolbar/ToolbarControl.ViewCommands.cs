@@ -145,10 +145,10 @@ namespace App.Toolbar
         /// </summary>
         private void OnViewContextMenuRequested(Point e,IView s)
         {
-            ContextMenu1.IsOpen = true;
+            ViewContextMenu.IsOpen = true;
         }
         /// <summary>
-        /// Opens the control's own ContextMenu, the one BlankContextMenu returns, not ContextMenu1
+        /// Opens the control's own ContextMenu, the one BlankContextMenu returns, not ViewContextMenu
         /// used for shapes.
         /// </summary>
         private void OnBlankContextMenuRequested(Point e)

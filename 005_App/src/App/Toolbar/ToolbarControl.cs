@@ -67,11 +67,11 @@ Menus.BorderedMenuItem ItemSlot27;
 Menus.BorderedMenuItem ItemSlot28;
 Menus.BorderedMenuItem ItemSlot29;
 Menus.BorderedMenuItem ItemSlot30;
-ContextMenu ContextMenu1;
+ContextMenu ViewContextMenu;
 internal ContextMenu ContextMenu;
-ContextMenu ContextMenu3;
-ContextMenu ContextMenu4;
-ContextMenu ContextMenu5;
+ContextMenu LineWidthMenu;
+ContextMenu LineDashMenu;
+ContextMenu ZoomMenu;
         ViewCanvas Canvas2;
           /// <summary>
           /// Hooks stay null until assigned; any code that invokes one must check for null first.
