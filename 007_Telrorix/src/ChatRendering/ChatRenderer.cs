@@ -505,7 +505,7 @@ namespace ChatRendering
                 {
                     return item;
                 }
-                if ((((item.GetVersion() == lineSpace) && (item.GetSource() == Telrorix.ChatRendering.RenderSettings.TextFontName)) && (item.xI8DcimeQs() == fontSize)))
+                if ((((item.GetVersion() == lineSpace) && (item.GetSource() == Telrorix.ChatRendering.RenderSettings.TextFontName)) && (item.GetFontSize() == fontSize)))
                 {
                     bool sameEmotions = AreEmotionMapsEqual(emotions, item.GetCodeMap());
                     if (sameEmotions)

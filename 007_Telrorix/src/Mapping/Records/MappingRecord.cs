@@ -33,6 +33,6 @@ namespace Mapping.Records
         public Dictionary<uint, uint> GetCodeMap() { return this.codeMap; }
         public int GetVersion() { return this.version; }
         public string GetSource() { return this.source; }
-        public int xI8DcimeQs() { return this.fontSize; }
+        public int GetFontSize() { return this.fontSize; }
     }
 }

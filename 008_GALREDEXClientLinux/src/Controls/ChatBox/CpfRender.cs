@@ -452,7 +452,7 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
                  {
                     return renderModel;
                  }
-                 else if (maxWidth == renderModel.GetVersion() && renderModel.GetSource() == Telrorix.ChatRendering.RenderSettings.TextFontName && renderModel.xI8DcimeQs() == fontSize)
+                 else if (maxWidth == renderModel.GetVersion() && renderModel.GetSource() == Telrorix.ChatRendering.RenderSettings.TextFontName && renderModel.GetFontSize() == fontSize)
                  {
                      bool equal = EqualDictionary(imageDic, renderModel.GetCodeMap());
                      if(equal)
