@@ -17,23 +17,23 @@ namespace SOLTADEX.Communication.Plus.Application.CustomizeInfo
             this.Content = content;
         }
 
-        private  int YkG4MGoBTd4;
+        private  int informationType;
 
 		public  int InformationType
 		{
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			get {return YkG4MGoBTd4;}
+			get {return informationType;}
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			set {YkG4MGoBTd4 = value;}
+			set {informationType = value;}
 		}
-		private  byte[] vfZ4MuWA2nd;
+		private  byte[] content;
 
 		public  byte[] Content
 		{
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			get {return vfZ4MuWA2nd;}
+			get {return content;}
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			set {vfZ4MuWA2nd = value;}
+			set {content = value;}
 		}
     }
 }

@@ -13,14 +13,14 @@ namespace SOLTADEX.Communication.Plus.Application.CustomizeInfo
             this.Time = time;
         }
 
-        private  System.DateTime zdw4MyVaKQg;
+        private  System.DateTime time;
 
 		public  System.DateTime Time
 		{
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			get {return zdw4MyVaKQg;}
+			get {return time;}
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			set {zdw4MyVaKQg = value;}
+			set {time = value;}
 		}
     }
 }
