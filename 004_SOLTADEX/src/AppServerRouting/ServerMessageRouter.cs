@@ -68,7 +68,7 @@ namespace AppServerRouting
 
                 if (userData != null)
                 {
-                    this.communicationHost.JrGGqgkFEsJ().Send(userData.AppServerID.ToString(), 0, informationBytes, true, request.Action);
+                    this.communicationHost.GetProtocolHandler().Send(userData.AppServerID.ToString(), 0, informationBytes, true, request.Action);
                 }
                 // MessageSent is raised even when the destination user is not found and nothing
                 // was sent.
@@ -101,7 +101,7 @@ namespace AppServerRouting
                         }
                         diffServerList.Add(userData.AppServerID);
 
-                        this.communicationHost.JrGGqgkFEsJ().Send(userData.AppServerID.ToString(), 1, informationBytes, true, msgContract.Action);
+                        this.communicationHost.GetProtocolHandler().Send(userData.AppServerID.ToString(), 1, informationBytes, true, msgContract.Action);
                     }
 
                     // This runs for every listed user, including offline users and users whose
@@ -123,7 +123,7 @@ namespace AppServerRouting
                 UserData destAppServerInfo = this.userManager.Get(requestMsg.DestUserID);//被依赖的用户的App Server信息
                 if (destAppServerInfo != null)
                 {
-                    this.communicationHost.JrGGqgkFEsJ().Send(destAppServerInfo.AppServerID.ToString(), 2, informationBytes, true, ActionTypeOnChannelIsBusy.Continue);//发送给被跟随的用户的App Server
+                    this.communicationHost.GetProtocolHandler().Send(destAppServerInfo.AppServerID.ToString(), 2, informationBytes, true, ActionTypeOnChannelIsBusy.Continue);//发送给被跟随的用户的App Server
                 }
                 if (this.MessageSent != null)
                 {
@@ -142,7 +142,7 @@ namespace AppServerRouting
                 // The target server comes from the token assigner, keyed by the sender IP and the
                 // destination ID, not from the user map.
                 string serverID = this.tokenAssigner.GetServerIDByToken(clientIP, destUserID);
-                this.communicationHost.JrGGqgkFEsJ().Send(serverID, 3, informationBytes, true, ActionTypeOnChannelIsBusy.Continue);
+                this.communicationHost.GetProtocolHandler().Send(serverID, 3, informationBytes, true, ActionTypeOnChannelIsBusy.Continue);
                 if (this.MessageSent != null)
                 {
                     // Unlike the other types, this reports the server ID as the destination and
@@ -164,7 +164,7 @@ namespace AppServerRouting
                 // every online endpoint.
                 foreach (string serverID in this.communicationHost.PqdGq5VEmWZ().GetOnlineUserList())
                 {
-                    this.communicationHost.JrGGqgkFEsJ().Send(serverID, informationType, informationBytes);
+                    this.communicationHost.GetProtocolHandler().Send(serverID, informationType, informationBytes);
                 }
             }
             else if (informationType == 103)
@@ -281,7 +281,7 @@ namespace AppServerRouting
 
                     // Each remaining server is queried in turn with type 126. The lists are
                     // concatenated without removing duplicates.
-                    byte[] subUserListBytes = this.communicationHost.JrGGqgkFEsJ().alJG7UmIK62(serverID, 126, informationBytes);
+                    byte[] subUserListBytes = this.communicationHost.GetProtocolHandler().alJG7UmIK62(serverID, 126, informationBytes);
                     List<string> subUserIDList = Serializer.GetInstance().Deserialize<List<string>>(subUserListBytes, 0);
                     userIDList.AddRange(subUserIDList);
                 }
@@ -322,7 +322,7 @@ namespace AppServerRouting
                 if (oldServer != null && userData.AppServerID != oldUserData.AppServerID)
                 {
                     oldServer.OnlineUserCount--;
-                    this.communicationHost.JrGGqgkFEsJ().Send(oldServer.ServerID, 125, cachedUserInfo, true, ActionTypeOnChannelIsBusy.Continue);
+                    this.communicationHost.GetProtocolHandler().Send(oldServer.ServerID, 125, cachedUserInfo, true, ActionTypeOnChannelIsBusy.Continue);
                 }
             }
             // A first registration, or a move to another server, counts the user on the new server;
@@ -340,7 +340,7 @@ namespace AppServerRouting
             foreach (string serverID in this.communicationHost.PqdGq5VEmWZ().GetOnlineUserList())
             {
                 // Every online endpoint receives the login, including the user's own server.
-                this.communicationHost.JrGGqgkFEsJ().Send(serverID, 127, cachedUserInfo, true, ActionTypeOnChannelIsBusy.Continue);
+                this.communicationHost.GetProtocolHandler().Send(serverID, 127, cachedUserInfo, true, ActionTypeOnChannelIsBusy.Continue);
             }
         }
 
@@ -351,7 +351,7 @@ namespace AppServerRouting
             byte[] cachedUserInfo = Serializer.GetInstance().Serialize<UserTagContract>(requestContract);
 
             // Only the user's own server is told about the tag change.
-            this.communicationHost.JrGGqgkFEsJ().Send(userData.AppServerID, 124, cachedUserInfo, true, ActionTypeOnChannelIsBusy.Continue);
+            this.communicationHost.GetProtocolHandler().Send(userData.AppServerID, 124, cachedUserInfo, true, ActionTypeOnChannelIsBusy.Continue);
         }
 
 
@@ -415,7 +415,7 @@ namespace AppServerRouting
             // list used for login.
             foreach (ApplicationServerInfo serverInfo in this.appManager.GetAllServers())
             {
-                this.communicationHost.JrGGqgkFEsJ().Send(serverInfo.ServerID, 128, cachedUserInfo, true, ActionTypeOnChannelIsBusy.Continue);
+                this.communicationHost.GetProtocolHandler().Send(serverInfo.ServerID, 128, cachedUserInfo, true, ActionTypeOnChannelIsBusy.Continue);
             }                
         }
 
@@ -495,7 +495,7 @@ namespace AppServerRouting
             
             foreach (string serverID in this.communicationHost.PqdGq5VEmWZ().GetOnlineUserList())
             {
-                this.communicationHost.JrGGqgkFEsJ().Send(serverID, 120, contractBytes, true, ActionTypeOnChannelIsBusy.Continue);
+                this.communicationHost.GetProtocolHandler().Send(serverID, 120, contractBytes, true, ActionTypeOnChannelIsBusy.Continue);
             }
         }
 
@@ -505,7 +505,7 @@ namespace AppServerRouting
             byte[] bs = Encoding.UTF8.GetBytes(info);
             foreach (string serverID in this.communicationHost.PqdGq5VEmWZ().GetOnlineUserList())
             {
-                this.communicationHost.JrGGqgkFEsJ().Send(serverID, 121, bs, true, ActionTypeOnChannelIsBusy.Continue);
+                this.communicationHost.GetProtocolHandler().Send(serverID, 121, bs, true, ActionTypeOnChannelIsBusy.Continue);
             }
         }
 
@@ -516,7 +516,7 @@ namespace AppServerRouting
 
             // The request waits for a reply from that server and returns the reply bytes
             // unchanged.
-            byte[] ret = this.communicationHost.JrGGqgkFEsJ().alJG7UmIK62(serverID, 122, cachedBytes);
+            byte[] ret = this.communicationHost.GetProtocolHandler().alJG7UmIK62(serverID, 122, cachedBytes);
             return ret;
         }
 
@@ -524,7 +524,7 @@ namespace AppServerRouting
         {
             Information2ServerContract request = new Information2ServerContract() { InformationType = informationType, Info = informationBytes };
             byte[] contractBytes = Serializer.GetInstance().Serialize<Information2ServerContract>(request);
-            this.communicationHost.JrGGqgkFEsJ().Send(serverID, 123, contractBytes, true, ActionTypeOnChannelIsBusy.Continue);
+            this.communicationHost.GetProtocolHandler().Send(serverID, 123, contractBytes, true, ActionTypeOnChannelIsBusy.Continue);
             return true;
         }
 

@@ -32,7 +32,7 @@ namespace MediaMonitoring
                     byte[] bb = BitConverter.GetBytes(0);
                     foreach (string remoteID in cameraRemoteIDs)
                     {
-                        this.sink.JrGGqgkFEsJ().Send(remoteID, this.infoTypes.ForceIFrameNotify, bb);
+                        this.sink.GetProtocolHandler().Send(remoteID, this.infoTypes.ForceIFrameNotify, bb);
                     }
                 }
 
@@ -42,7 +42,7 @@ namespace MediaMonitoring
                     byte[] bb = BitConverter.GetBytes(2);
                     foreach (string remoteID in desktopRemoteIDs)
                     {
-                        this.sink.JrGGqgkFEsJ().Send(remoteID, this.infoTypes.ForceIFrameNotify, bb);
+                        this.sink.GetProtocolHandler().Send(remoteID, this.infoTypes.ForceIFrameNotify, bb);
                     }
                 }
             }
