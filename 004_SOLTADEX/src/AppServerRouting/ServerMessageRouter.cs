@@ -281,7 +281,7 @@ namespace AppServerRouting
 
                     // Each remaining server is queried in turn with type 126. The lists are
                     // concatenated without removing duplicates.
-                    byte[] subUserListBytes = this.communicationHost.GetProtocolHandler().alJG7UmIK62(serverID, 126, informationBytes);
+                    byte[] subUserListBytes = this.communicationHost.GetProtocolHandler().RequestWithResponse(serverID, 126, informationBytes);
                     List<string> subUserIDList = Serializer.GetInstance().Deserialize<List<string>>(subUserListBytes, 0);
                     userIDList.AddRange(subUserIDList);
                 }
@@ -516,7 +516,7 @@ namespace AppServerRouting
 
             // The request waits for a reply from that server and returns the reply bytes
             // unchanged.
-            byte[] ret = this.communicationHost.GetProtocolHandler().alJG7UmIK62(serverID, 122, cachedBytes);
+            byte[] ret = this.communicationHost.GetProtocolHandler().RequestWithResponse(serverID, 122, cachedBytes);
             return ret;
         }
 
