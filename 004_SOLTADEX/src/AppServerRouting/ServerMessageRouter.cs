@@ -162,7 +162,7 @@ namespace AppServerRouting
 
                 // After the token is removed locally, the same type 13 and the same bytes go to
                 // every online endpoint.
-                foreach (string serverID in this.communicationHost.PqdGq5VEmWZ().GetOnlineUserList())
+                foreach (string serverID in this.communicationHost.GetConnectionInfo().GetOnlineUserList())
                 {
                     this.communicationHost.GetProtocolHandler().Send(serverID, informationType, informationBytes);
                 }
@@ -271,7 +271,7 @@ namespace AppServerRouting
             else if (informationType == 117)
             {
                 List<string> userIDList = new List<string>();
-                foreach (string serverID in this.communicationHost.PqdGq5VEmWZ().GetOnlineUserList())
+                foreach (string serverID in this.communicationHost.GetConnectionInfo().GetOnlineUserList())
                 {
                     // The requesting server is skipped, since it can answer for its own users.
                     if (serverID == clientIP)
@@ -337,7 +337,7 @@ namespace AppServerRouting
             }
 
             //向所有Server发送登陆指令
-            foreach (string serverID in this.communicationHost.PqdGq5VEmWZ().GetOnlineUserList())
+            foreach (string serverID in this.communicationHost.GetConnectionInfo().GetOnlineUserList())
             {
                 // Every online endpoint receives the login, including the user's own server.
                 this.communicationHost.GetProtocolHandler().Send(serverID, 127, cachedUserInfo, true, ActionTypeOnChannelIsBusy.Continue);
@@ -493,7 +493,7 @@ namespace AppServerRouting
             Information2ServerContract request = new Information2ServerContract() { InformationType = informationType, Info = informationBytes };
             byte[] contractBytes = Serializer.GetInstance().Serialize<Information2ServerContract>(request);
             
-            foreach (string serverID in this.communicationHost.PqdGq5VEmWZ().GetOnlineUserList())
+            foreach (string serverID in this.communicationHost.GetConnectionInfo().GetOnlineUserList())
             {
                 this.communicationHost.GetProtocolHandler().Send(serverID, 120, contractBytes, true, ActionTypeOnChannelIsBusy.Continue);
             }
@@ -503,7 +503,7 @@ namespace AppServerRouting
         { 
             // Unlike BroadcastInformation, the text is sent as raw UTF-8 with no wrapper.
             byte[] bs = Encoding.UTF8.GetBytes(info);
-            foreach (string serverID in this.communicationHost.PqdGq5VEmWZ().GetOnlineUserList())
+            foreach (string serverID in this.communicationHost.GetConnectionInfo().GetOnlineUserList())
             {
                 this.communicationHost.GetProtocolHandler().Send(serverID, 121, bs, true, ActionTypeOnChannelIsBusy.Continue);
             }

@@ -33,7 +33,7 @@ namespace ChatMembership
         public void BindClient(jwquhdNga4nhY1lcJiG.ISink server)
         {
             this.sink = server;
-            this.sink.PqdGq5VEmWZ().SomeOneDisconnected += new CbGeneric<UserData, JJpBNMUabshSZ8OfgT2.ConnectionContext>(this.OnSomeOneDisconnected);
+            this.sink.GetConnectionInfo().SomeOneDisconnected += new CbGeneric<UserData, JJpBNMUabshSZ8OfgT2.ConnectionContext>(this.OnSomeOneDisconnected);
         }
 
         /// <summary>
