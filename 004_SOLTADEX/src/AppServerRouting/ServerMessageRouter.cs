@@ -49,7 +49,7 @@ namespace AppServerRouting
             // Drops every user whose AppServerID matches the removed server, then tells the
             // remaining servers which server is gone.
             this.userManager.RemoveByPredication(userData => userData.AppServerID == serverID);
-            this.communicationHost.FS2GqKns9q1().BroadcastMessage(serverID);
+            this.communicationHost.GetSessionStream().BroadcastMessage(serverID);
         }
 
         public void HandleInformation(string clientIP, int informationType, byte[] informationBytes)
