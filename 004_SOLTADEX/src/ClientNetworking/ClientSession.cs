@@ -75,7 +75,7 @@ namespace ClientNetworking
         {
             DateTime stime = DateTime.Now;
             Message task = this.messageSerializer.CreateMessage<ContactMessage>(this.passwordOrToken, this.basicMessageType.PingByServer, null);
-            Message response = this.channelManager.mXmBIvPe8VY(task, this.basicMessageType.PingAck);
+            Message response = this.channelManager.SendAndAwaitReply(task, this.basicMessageType.PingAck);
             // The elapsed time runs from before the message is built until the PingAck arrives, so
             // serialization time is included along with the network round trip. DateTime.Now is
             // wall-clock time, and a system clock change in between skews the result.
@@ -137,7 +137,7 @@ namespace ClientNetworking
         public System.Net.IPEndPoint GetMyIPE()
         {
             Message task = this.messageSerializer.CreateMessage(this.passwordOrToken, this.basicMessageType.GetMyIPE);
-            Message response = this.channelManager.mXmBIvPe8VY(task, this.basicMessageType.GetMyIPE);
+            Message response = this.channelManager.SendAndAwaitReply(task, this.basicMessageType.GetMyIPE);
             UserIpeResContract con = this.messageSerializer.ParseBody<UserIpeResContract>(response);
             // There is no null check here, unlike GetUserIPE, so a missing IP from the server
             // surfaces as an exception.
@@ -153,7 +153,7 @@ namespace ClientNetworking
         public System.Net.IPEndPoint GetUserIPE(string userID)
         {
             Message t = this.messageSerializer.CreateMessage(this.passwordOrToken, this.basicMessageType.GetUserIPE, new QueryIPEContract(userID));
-            Message response = this.channelManager.mXmBIvPe8VY(t, this.basicMessageType.GetUserIPE);
+            Message response = this.channelManager.SendAndAwaitReply(t, this.basicMessageType.GetUserIPE);
             UserIpeResContract con = this.messageSerializer.ParseBody<UserIpeResContract>(response);
             // A null IP from the server means the user could not be resolved, so null is returned
             // instead of an endpoint.
@@ -171,7 +171,7 @@ namespace ClientNetworking
         public List<string> GetAllOnlineUsers()
         {
             Message onlineUsers = this.messageSerializer.CreateMessage(this.passwordOrToken, this.basicMessageType.GetAllOnlineUsers);
-            Message response = this.channelManager.mXmBIvPe8VY(onlineUsers, this.basicMessageType.GetAllOnlineUsers);
+            Message response = this.channelManager.SendAndAwaitReply(onlineUsers, this.basicMessageType.GetAllOnlineUsers);
 
             ResUsersContract con = this.messageSerializer.ParseBody<ResUsersContract>(response);
             return con.UserList;
@@ -186,7 +186,7 @@ namespace ClientNetworking
         {
             QueryOnlineContract con = new QueryOnlineContract(userID);
             Message task = this.messageSerializer.CreateMessage(this.passwordOrToken, this.basicMessageType.QueryOnline, con);
-            Message response = this.channelManager.mXmBIvPe8VY(task, this.basicMessageType.QueryOnline);
+            Message response = this.channelManager.SendAndAwaitReply(task, this.basicMessageType.QueryOnline);
             ResOnlineContract onCon = this.messageSerializer.ParseBody<ResOnlineContract>(response);
 
             return onCon.Online;
@@ -206,7 +206,7 @@ namespace ClientNetworking
             }
 
             Message task = this.messageSerializer.CreateMessage(this.passwordOrToken, this.basicMessageType.QueryOnlines, userIDs);
-            Message response = this.channelManager.mXmBIvPe8VY(task, this.basicMessageType.QueryOnlines);
+            Message response = this.channelManager.SendAndAwaitReply(task, this.basicMessageType.QueryOnlines);
             // The server's answer is returned exactly as deserialized. The code does not ensure
             // that every requested ID appears as a key.
             Dictionary<string, bool> onlines = this.messageSerializer.ParseBody<Dictionary<string, bool>>(response);
@@ -227,7 +227,7 @@ namespace ClientNetworking
             // available before Logon is called.
             ReqLogonContract con = new ReqLogonContract(aesPasswordToLogon, userID, LicenseChecker.GetInstance().ProductKey);
             Message task = this.messageSerializer.CreateMessage(this.passwordOrToken, this.basicMessageType.Logon, con);
-            Message response = this.channelManager.mXmBIvPe8VY(task, this.basicMessageType.Logon);
+            Message response = this.channelManager.SendAndAwaitReply(task, this.basicMessageType.Logon);
             ResLogonContract logCon = this.messageSerializer.ParseBody<ResLogonContract>(response);
 
             // The contract becomes a LogonFullResponse through an implicit conversion, so callers
@@ -244,7 +244,7 @@ namespace ClientNetworking
         {
             QueryBeforeLoginContract con = new QueryBeforeLoginContract() { Content = content, QueryType = queryType };
             Message task = this.messageSerializer.CreateMessage(this.passwordOrToken, this.basicMessageType.QueryBeforeLogin, con);
-            Message response = this.channelManager.mXmBIvPe8VY(task, this.basicMessageType.QueryBeforeLogin);
+            Message response = this.channelManager.SendAndAwaitReply(task, this.basicMessageType.QueryBeforeLogin);
             ResQueryBeforeLoginContract logCon = this.messageSerializer.ParseBody<ResQueryBeforeLoginContract>(response);
 
             return logCon.Response;

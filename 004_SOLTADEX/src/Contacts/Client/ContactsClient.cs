@@ -147,7 +147,7 @@ namespace Contacts.Client
             ReqContactsContract qc = new ReqContactsContract(onlyOnline,contractID);
             // Each request is tagged with the same GetContracts type that the reply is awaited on.
             Message exOut = this.messageSerializer.CreateMessage<ReqContactsContract>(this.channelID, this.messageTypeRoom.GetContracts, qc);
-            Message exIn = this.channelManager.mXmBIvPe8VY(exOut, this.messageTypeRoom.GetContracts);
+            Message exIn = this.channelManager.SendAndAwaitReply(exOut, this.messageTypeRoom.GetContracts);
             ResContactsContract rc = this.messageSerializer.ParseBody<ResContactsContract>(exIn);
             // Returns the server's list as is; it may be null if the server sent none.
             return rc.UserList;
@@ -163,7 +163,7 @@ namespace Contacts.Client
                 string randomID = PathUtil.PrependSeparator(groupmateName);
                 GroupContract gc = new GroupContract(groupmateName);
                 Message exOut = this.messageSerializer.CreateMessage<GroupContract>(this.channelID, this.messageTypeRoom.GetGroupMembers, gc, randomID);
-                Message exIn = this.channelManager.mXmBIvPe8VY(exOut, this.messageTypeRoom.GetGroupMembers);
+                Message exIn = this.channelManager.SendAndAwaitReply(exOut, this.messageTypeRoom.GetGroupMembers);
                 return this.messageSerializer.ParseBody<GroupmatesContract>(exIn);
             }                    
         }
