@@ -406,7 +406,7 @@ namespace ServerConnectivity
             TransferedMessageContract2 dataContract = new TransferedMessageContract2(block.ToBytes(), list, requireDelivery, actionOnBusy);
             // Multi-recipient traffic goes to the logon server with no application ID, which
             // routes it to each user's server.
-            channel.RESGoseAnOt().Send((string)null, 1, Serializer.GetInstance().Serialize<TransferedMessageContract2>(dataContract), true, actionOnBusy);
+            channel.GetChannelManager().Send((string)null, 1, Serializer.GetInstance().Serialize<TransferedMessageContract2>(dataContract), true, actionOnBusy);
         }
 
         /// <summary>
@@ -416,7 +416,7 @@ namespace ServerConnectivity
             bool requireDelivery, ActionTypeOnChannelIsBusy actionOnBusy)
         {
             TransferedMessageContract dataContract = new TransferedMessageContract(block.ToBytes(), destUserID, requireDelivery, actionOnBusy);
-            bool result = channel.RESGoseAnOt().Send((string)null, 0, Serializer.GetInstance().Serialize<TransferedMessageContract>(dataContract), true, actionOnBusy);
+            bool result = channel.GetChannelManager().Send((string)null, 0, Serializer.GetInstance().Serialize<TransferedMessageContract>(dataContract), true, actionOnBusy);
             return result;
         }
         public bool SendDependentMessage(string applicationID, Message block, string destUserID,
@@ -424,7 +424,7 @@ namespace ServerConnectivity
         {
             TransferedDependentMessageContract dmc = new TransferedDependentMessageContract(block.ToBytes(), destUserID, token4RecordPosting, discardPostingCount, dependOnPre);
             // Dependent messages always use Continue when the channel is busy.
-            bool result = channel.RESGoseAnOt().Send((string)null, 2, Serializer.GetInstance().Serialize<TransferedDependentMessageContract>(dmc), true, ActionTypeOnChannelIsBusy.Continue);
+            bool result = channel.GetChannelManager().Send((string)null, 2, Serializer.GetInstance().Serialize<TransferedDependentMessageContract>(dmc), true, ActionTypeOnChannelIsBusy.Continue);
             return result;
         }
 
@@ -434,7 +434,7 @@ namespace ServerConnectivity
         /// </summary>
         public bool SendSimpleRequest(string applicationID, Message block)
         {
-            return channel.RESGoseAnOt().Send((string)null, 3, block.ToBytes(), true, ActionTypeOnChannelIsBusy.Continue);
+            return channel.GetChannelManager().Send((string)null, 3, block.ToBytes(), true, ActionTypeOnChannelIsBusy.Continue);
 
         }
         /// <summary>
@@ -443,7 +443,7 @@ namespace ServerConnectivity
         public void SendTextMessage(string text)
         {
             textSink.RemoveReservedName(text);
-            channel.RESGoseAnOt().Send((string)null, 13, Encoding.UTF8.GetBytes(text), true, ActionTypeOnChannelIsBusy.Continue);
+            channel.GetChannelManager().Send((string)null, 13, Encoding.UTF8.GetBytes(text), true, ActionTypeOnChannelIsBusy.Continue);
         }
         /// <summary>
         /// 通知登陆服务器(LogonServer)进行一些特定的行为，如， 发送流量信息到log, backup log文件，重新加载配置文件等。
@@ -455,7 +455,7 @@ namespace ServerConnectivity
             contact.Info = info;
             byte[] serializedContent = Serializer.GetInstance().Serialize<Information2ServerContract>(contact);
             // The send result is not checked.
-            channel.RESGoseAnOt().Send(applicationID, 123, serializedContent, true, ActionTypeOnChannelIsBusy.Continue);
+            channel.GetChannelManager().Send(applicationID, 123, serializedContent, true, ActionTypeOnChannelIsBusy.Continue);
             return true; //这里总返回true
         }
         /// <summary>
@@ -465,7 +465,7 @@ namespace ServerConnectivity
         {
             byte[] infoBuff = Encoding.UTF8.GetBytes(queryStr);
             // Query type 116. A null reply gives null, not an empty string.
-            byte[] receivedInfo = channel.RESGoseAnOt().YWAG7Kfscpt(116, infoBuff);
+            byte[] receivedInfo = channel.GetChannelManager().YWAG7Kfscpt(116, infoBuff);
             if (receivedInfo == null)
             {
                 return null;
@@ -496,7 +496,7 @@ namespace ServerConnectivity
                         // The report carries only the current user count. The other two fields are
                         // always zero.
                         PerformanceContract performaceContract = new PerformanceContract(0, 0, userManager.UserCount);
-                        channel.RESGoseAnOt().Send(12, Serializer.GetInstance().Serialize<PerformanceContract>(performaceContract));
+                        channel.GetChannelManager().Send(12, Serializer.GetInstance().Serialize<PerformanceContract>(performaceContract));
                         // Only set when a report was actually sent.
                         lastKeepAliveTime = DateTime.Now;
                     }
