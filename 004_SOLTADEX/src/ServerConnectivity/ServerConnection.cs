@@ -465,7 +465,7 @@ namespace ServerConnectivity
         {
             byte[] infoBuff = Encoding.UTF8.GetBytes(queryStr);
             // Query type 116. A null reply gives null, not an empty string.
-            byte[] receivedInfo = channel.GetChannelManager().YWAG7Kfscpt(116, infoBuff);
+            byte[] receivedInfo = channel.GetChannelManager().Query(116, infoBuff);
             if (receivedInfo == null)
             {
                 return null;

@@ -48,7 +48,7 @@ namespace UserServiceClient
 		{
 			get
 			{
-				byte[] array = transport.GetChannelManager().YWAG7Kfscpt(115, null);
+				byte[] array = transport.GetChannelManager().Query(115, null);
 				// Reads the first four bytes in the machine's byte order; a reply shorter than
 				// four bytes throws ArgumentException.
 				return BitConverter.ToInt32(array, 0);
@@ -71,13 +71,13 @@ namespace UserServiceClient
 
 		public AcmsBaseInfo GetServerInfo()
 		{
-			byte[] data = transport.GetChannelManager().YWAG7Kfscpt(101, null);
+			byte[] data = transport.GetChannelManager().Query(101, null);
 			return Serializer.GetInstance().Deserialize<AcmsBaseInfo>(data, 0);
 		}
 
 		public List<string> GetOnlineUserList()
 		{
-			byte[] data = transport.GetChannelManager().YWAG7Kfscpt(111, null);
+			byte[] data = transport.GetChannelManager().Query(111, null);
 			return Serializer.GetInstance().Deserialize<List<string>>(data, 0);
 		}
 
@@ -86,7 +86,7 @@ namespace UserServiceClient
 			// Encoding.UTF8.GetBytes throws ArgumentNullException for a null ID, so nothing
 			// reaches the transport.
 			byte[] bytes = Encoding.UTF8.GetBytes(userID);
-			byte[] data = transport.GetChannelManager().YWAG7Kfscpt(112, bytes);
+			byte[] data = transport.GetChannelManager().Query(112, bytes);
 			UserData result = Serializer.GetInstance().Deserialize<UserData>(data, 0);
 			return result;
 		}
@@ -94,7 +94,7 @@ namespace UserServiceClient
 		public bool IsServerOnline(string serverID)
 		{
 			byte[] bytes = Encoding.UTF8.GetBytes(serverID);
-			byte[] data = transport.GetChannelManager().YWAG7Kfscpt(102, bytes);
+			byte[] data = transport.GetChannelManager().Query(102, bytes);
 			// Only the first byte counts: any non-zero value is true, and an empty reply throws.
 			bool result = BitConverter.ToBoolean(data, 0);
 			return result;
@@ -103,7 +103,7 @@ namespace UserServiceClient
 		public bool IsUserOnLine(string userID)
 		{
 			byte[] bytes = Encoding.UTF8.GetBytes(userID);
-			byte[] data = transport.GetChannelManager().YWAG7Kfscpt(113, bytes);
+			byte[] data = transport.GetChannelManager().Query(113, bytes);
 			bool result = Serializer.GetInstance().Deserialize<bool>(data, 0);
 			return result;
 		}
@@ -131,7 +131,7 @@ namespace UserServiceClient
 			// Copies the sequence into a List so any IEnumerable serializes as List<string>; it is
 			// enumerated once, and a null argument throws ArgumentNullException.
 			byte[] data = Serializer.GetInstance().Serialize<List<string>>(new List<string>(userIDs));
-			byte[] arg = transport.GetChannelManager().YWAG7Kfscpt(114, data);
+			byte[] arg = transport.GetChannelManager().Query(114, data);
 			return Serializer.GetInstance().Deserialize<List<string>>(arg, 0);
 		}
 
@@ -168,7 +168,7 @@ namespace UserServiceClient
 		public List<string> GetUserTags(string userID)
 		{
 			byte[] data = Encoding.UTF8.GetBytes(userID);
-			byte[] arg = transport.GetChannelManager().YWAG7Kfscpt(117, data);
+			byte[] arg = transport.GetChannelManager().Query(117, data);
 			return Serializer.GetInstance().Deserialize<List<string>>(arg, 0);
 		}
 	}
