@@ -227,7 +227,7 @@ namespace AudioCapture
 					return;
 				}
 
-				if (SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().DontUseAudioDevice)
+				if (SOLTADEX.Passive.AdvancedOptions.GetInstance().DontUseAudioDevice)
 				{
 					return;
 				}
@@ -239,7 +239,7 @@ namespace AudioCapture
 
 				SetDeviceCheckResult(true);
 
-				bool processingReady = App.Platform.PlatformLocator.Platform().ApplyFlags(SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().UseAEC4Audio, SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().UseNS4Audio, SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().UseAGC4Audio, SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().UseAEQ4Audio);
+				bool processingReady = App.Platform.PlatformLocator.Platform().ApplyFlags(SOLTADEX.Passive.AdvancedOptions.GetInstance().UseAEC4Audio, SOLTADEX.Passive.AdvancedOptions.GetInstance().UseNS4Audio, SOLTADEX.Passive.AdvancedOptions.GetInstance().UseAGC4Audio, SOLTADEX.Passive.AdvancedOptions.GetInstance().UseAEQ4Audio);
 				if (!processingReady)
 				{
 					SetDeviceCheckResult(false);
@@ -303,7 +303,7 @@ namespace AudioCapture
 				}
 
 				// Read at each start so a changed package size takes effect on restart.
-				encodedFramesPerPackage = SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().EncodedAudioFrameCountInPackage;
+				encodedFramesPerPackage = SOLTADEX.Passive.AdvancedOptions.GetInstance().EncodedAudioFrameCountInPackage;
 				started = true;
 			}
 		}
@@ -327,7 +327,7 @@ namespace AudioCapture
 		{
 			lock (syncLocker)
 			{
-				if (SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().DontUseAudioDevice)
+				if (SOLTADEX.Passive.AdvancedOptions.GetInstance().DontUseAudioDevice)
 				{
 					return;
 				}
@@ -494,7 +494,7 @@ namespace AudioCapture
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ReportDecibels(UserDecibel loudest, List<UserDecibel> decibels)
 		{
-			if (AdvancedOptions.lfeQK1tHEQ().AudioMixedStrategy == AudioMixedStrategy.All)
+			if (AdvancedOptions.GetInstance().AudioMixedStrategy == AudioMixedStrategy.All)
 			{
 				return;
 			}

@@ -32,10 +32,10 @@ namespace Video.FrameRate
             // Each accepted report drops the rate by 5 and clamps at the configured minimum, e.g.
             // 15 goes to 10, then 5, then holds at a minimum of 8.
             CurrentFrameRate -= 5;
-            bool belowMinimum = CurrentFrameRate < SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().MinFpsWhenDecodeSlowFeedback;
+            bool belowMinimum = CurrentFrameRate < SOLTADEX.Passive.AdvancedOptions.GetInstance().MinFpsWhenDecodeSlowFeedback;
             if (belowMinimum)
             {
-                CurrentFrameRate = SOLTADEX.Passive.AdvancedOptions.lfeQK1tHEQ().MinFpsWhenDecodeSlowFeedback;
+                CurrentFrameRate = SOLTADEX.Passive.AdvancedOptions.GetInstance().MinFpsWhenDecodeSlowFeedback;
             }
             // Read into a local so the null check and the call see the same capturer.
             SOLTADEX.Passive.Core.IVideoCapturer capturer = VideoCapturer;
