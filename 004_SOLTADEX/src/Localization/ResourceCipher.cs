@@ -1,6 +1,6 @@
 namespace Localization
 {
-	// The project's hidden strings: the first commit keeps their text out of reach of a reader.
+	// The project's hidden strings: their text is kept out of reach of a reader.
 	// Nothing is decoded here; each id gives an opaque token made from the id, the same for the same id.
 	// It is the same table as Resources.ResourceStringDecoder under another name, so the same id gives the same token.
 	public static class ResourceCipher

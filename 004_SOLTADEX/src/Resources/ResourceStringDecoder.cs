@@ -2,7 +2,7 @@ using System.Globalization;
 
 namespace Resources
 {
-	// The project's hidden strings: the first commit keeps their text out of reach of a reader.
+	// The project's hidden strings: their text is kept out of reach of a reader.
 	// Nothing is decoded here; each id gives an opaque token made from the id, the same for the same id.
 	public static class ResourceStringDecoder
 	{
