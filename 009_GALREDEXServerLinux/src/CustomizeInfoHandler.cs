@@ -63,7 +63,7 @@ namespace GALREDEX.ServerLinux
         private void MultimediaServer_CustomizedMessageReceived(string destID, int chatType, byte[] data, string tag)
         {
             // 群聊
-            if (chatType == 0)
+            if (chatType == InformationTypes.BroadcastChat)
             {
                 ChatGroup group = chatGroupManager.Get(tag);
                 List<string> members = GetMembers(tag);
@@ -74,7 +74,7 @@ namespace GALREDEX.ServerLinux
                 }
             }
             // share desktop
-            else if (chatType == 1)
+            else if (chatType == InformationTypes.BroadcastShareDesk)
             {
                 bool flag = BitConverter.ToBoolean(data, 0);
                 ChatGroup group = chatGroupManager.Get(tag);
@@ -88,7 +88,7 @@ namespace GALREDEX.ServerLinux
                 }
             }
             // white board
-            else if (chatType == 2)
+            else if (chatType == InformationTypes.BroadcastWhiteBoard)
             {
                 bool flag = BitConverter.ToBoolean(data, 0);
                 ChatGroup group = chatGroupManager.Get(tag);
@@ -104,7 +104,7 @@ namespace GALREDEX.ServerLinux
                 }
             }
             // video
-            else if (chatType == 101)
+            else if (chatType == InformationTypes.GetGroupExtension)
             {
                 ChatGroup group = chatGroupManager.Get(tag);
 
@@ -112,7 +112,7 @@ namespace GALREDEX.ServerLinux
                 byte[] buffer = System.Text.Encoding.UTF8.GetBytes(extension);
                 multimediaServer.SendCustomizedMessage(destID, chatType, buffer, tag);
             }
-            else if (chatType == 52)
+            else if (chatType == InformationTypes.ControlDesktop)
             {
                 string[] infos = tag.Split('-');
                 ChatGroup group = chatGroupManager.Get(infos[0]);
@@ -120,7 +120,7 @@ namespace GALREDEX.ServerLinux
                 string tag1 = String.Format("{0}-{1}", infos[0], destID);
                 multimediaServer.SendCustomizedMessage(infos[1], chatType, data, tag1);
             }
-            else if (chatType == 102)
+            else if (chatType == InformationTypes.CameraIndexChanged)
             {
                 List<string> members = new List<string>();
                 List<ChatGroup> groups = chatGroupManager.GetAll();
