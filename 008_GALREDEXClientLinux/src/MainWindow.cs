@@ -231,9 +231,7 @@ namespace GALREDEX.ClientLinux
                                 GroupExtension extension = JsonConvert.DeserializeObject<GroupExtension>(extensionJson);
                                 HandleGroupExtension(extension);
                             }
-                            // 102 is the same literal that SendCameraIndexChange sends, so the two
-                            // must change together.
-                            if (chatType == 102)
+                            if (chatType == (int)CustomizedChatType.CameraIndexChanged)
                             {
                                 CameraDeviceChanged(temp[1]);
                             }
@@ -337,7 +335,7 @@ namespace GALREDEX.ClientLinux
             // than None; the local panel is then refreshed directly.
             if (multiVideoChatContainer1.myselfPanel.CameraConnectResult != SOLTADEX.Passive.CameraConnectResult.None)//摄像头正常
             {
-                this.multimediaManager.SendCustomizedMessage(null, 102, null, roomId);
+                this.multimediaManager.SendCustomizedMessage(null, (int)CustomizedChatType.CameraIndexChanged, null, roomId);
                 CameraDeviceChanged(this.multimediaManager.CurrentUserID);
             }
         }
