@@ -927,7 +927,7 @@ namespace GALREDEX.ClientLinux
                 whiteBoardBtn.Visibility = Visibility.Visible;
                 // The payload is the bool converted with BitConverter.GetBytes, so receivers must
                 // decode a single byte.
-                this.multimediaManager.SendCustomizedMessage(null, 2, BitConverter.GetBytes(isWhiteBoard), this.groupId);
+                this.multimediaManager.SendCustomizedMessage(null, (int)CustomizedChatType.RequestWhiteBoard, BitConverter.GetBytes(isWhiteBoard), this.groupId);
             }
             else
             {
@@ -943,7 +943,7 @@ namespace GALREDEX.ClientLinux
                     this.cameraViewbox.Visibility = Visibility.Visible;
                     isWhiteBoardWatching = false;
                 }
-                this.multimediaManager.SendCustomizedMessage(null, 2, BitConverter.GetBytes(isWhiteBoard), this.groupId);//关闭白板连接通知
+                this.multimediaManager.SendCustomizedMessage(null, (int)CustomizedChatType.RequestWhiteBoard, BitConverter.GetBytes(isWhiteBoard), this.groupId);//关闭白板连接通知
                 this.groupExtension.IsModeratorWhiteBoardNow = false;
             }
         }
@@ -964,7 +964,7 @@ namespace GALREDEX.ClientLinux
                 this.groupExtension.DesktopSharedUserID = this.loginId;
                 // Message type 1 tells the group that desktop sharing has started or stopped. The
                 // flag is sent as a single byte.
-                this.multimediaManager.SendCustomizedMessage(null, 1, BitConverter.GetBytes(isMyselfDesktop), this.groupId);
+                this.multimediaManager.SendCustomizedMessage(null, (int)CustomizedChatType.RequestDesktop, BitConverter.GetBytes(isMyselfDesktop), this.groupId);
             }
             else
             {
@@ -974,7 +974,7 @@ namespace GALREDEX.ClientLinux
                     this.cameraViewbox.Visibility = Visibility.Visible;
                     isDeskTopWatching = false;
                 }
-                this.multimediaManager.SendCustomizedMessage(null, 1, BitConverter.GetBytes(isMyselfDesktop), this.groupId);
+                this.multimediaManager.SendCustomizedMessage(null, (int)CustomizedChatType.RequestDesktop, BitConverter.GetBytes(isMyselfDesktop), this.groupId);
                 this.groupExtension.DesktopSharedUserID = null;
                 this.deskTop_myself.Visibility = Visibility.Collapsed;
                 if (bigDeskTopWindow != null)
