@@ -641,8 +641,7 @@ namespace SOLTADEX.Cpf
             {
                 var task = this.PageCanvas.GetLocationTextAsync(null);
                 task.Wait();
-                var viewID = task.Result;
-                return viewID;
+                return task.Result;
             }
             return null;
         }
@@ -789,8 +788,7 @@ namespace SOLTADEX.Cpf
         /// <returns></returns>
         public int GetPageCount()
         {
-            var returnValue = this.connector.GetPageCount();
-            return returnValue;
+            return this.connector.GetPageCount();
         }
 
         /// <summary>
