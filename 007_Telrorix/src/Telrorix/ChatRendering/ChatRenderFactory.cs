@@ -98,8 +98,7 @@ namespace Telrorix.ChatRendering
         {
             try
             {
-                var gifImg = new GifImage();
-                return gifImg;
+                return new GifImage();
             }
             catch (Exception)
             {
