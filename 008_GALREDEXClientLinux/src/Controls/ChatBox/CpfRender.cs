@@ -614,8 +614,7 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
         private float GetEmotionOffsetX(float emotionWidth, int fontSize)
         {
             CPF.Drawing.Rect front = TextMeasurer.MeasureTextBounds(placeHolder + "木" + placeHolder, GetFont(fontSize), 188f);
-            float result = (float)(front.X / 2f - emotionWidth / 2f);
-            return result;
+            return front.X / 2f - emotionWidth / 2f;
         }
 
         private void DrawEmotion(CPF.Drawing.Point initialPoint, CPF.Drawing.Image emotionSource, CPF.Drawing.Point drawPos, CPF.Drawing.Size size, int fontSize, string content, CPF.Drawing.Brush brush)
@@ -643,8 +642,7 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
             // different line from the one the current text ends on.
             CPF.Drawing.Rect front = TextMeasurer.MeasureTextBounds(contentStr, GetFont(fontSize), maxWidth);
             CPF.Drawing.Rect self = TextMeasurer.MeasureTextBounds(contentStr + placeHolder + "木" + placeHolder, GetFont(fontSize), maxWidth);
-            bool result = front.Y - self.Y != 0;
-            return result;
+            return front.Y - self.Y != 0;
         }
     }
 }
