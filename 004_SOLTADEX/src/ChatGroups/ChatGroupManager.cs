@@ -28,8 +28,7 @@ namespace ChatGroups
 			{
 				instance = new ChatGroupManager();
 			}
-			ChatGroupManager result = instance;
-			return result;
+			return instance;
 		}
 
 		/// <summary>
