@@ -111,7 +111,7 @@ namespace SOLTADEX.Passive.RemoteDesktop
                 // 18 + 4 = 22: the array is widened by one int's worth of bytes, which the
                 // serializer then reads as zero.
                 byte[] tmp = new byte[22];
-                byte[] zero = BitConverter.GetBytes((int)0);
+                byte[] zero = BitConverter.GetBytes(0);
                 // This writes bytes 18 to 21, and the copy below fills 0 to 17. The ranges never
                 // overlap, so the order of the two copies does not matter.
                 Buffer.BlockCopy(zero,0,tmp, contract.Length,zero.Length);
