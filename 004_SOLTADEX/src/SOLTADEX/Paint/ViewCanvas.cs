@@ -344,8 +344,7 @@ namespace SOLTADEX.Paint
             // The 20 pixels leave room for the scrollbar area. For example, a height of 620 and a
             // boundary height of 1200 give 0.5. A zero-height boundary gives an infinite scale,
             // because the division is done in float.
-            float scale = (float)(paintPanel.Height - 20) / (float)bounds.Height;
-            return scale;
+            return (float)(paintPanel.Height - 20) / bounds.Height;
         }
 
         /// <summary>
@@ -356,8 +355,7 @@ namespace SOLTADEX.Paint
             Rectangle bounds = m_pageManager.GetBoundary();
             // As in the fit-height case, 20 pixels are reserved. A width of 1020 and a boundary
             // width of 2000 give 0.5.
-            float scale = (float)(paintPanel.Width - 20) / (float)bounds.Width;
-            return scale;
+            return (float)(paintPanel.Width - 20) / bounds.Width;
         }
         #endregion
 
