@@ -240,9 +240,7 @@ namespace SOLTADEX.Paint
                     return null;
                 }
 
-                Page curPage = this.pages[currentPageIndex];
-
-                return curPage;
+                return this.pages[currentPageIndex];
             }
         }
 
