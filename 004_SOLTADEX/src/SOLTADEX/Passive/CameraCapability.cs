@@ -66,9 +66,7 @@ namespace SOLTADEX.Passive
         public override string ToString()
         {
             // A 1280x720 mode at 30 frames per second reads as "1280x720 <format name> 30fps".
-            var str = $"{_videoSize.Width}x{_videoSize.Height} {this.FormatName} {_maxFrameRate}fps";
-
-            return str;
+            return $"{_videoSize.Width}x{_videoSize.Height} {this.FormatName} {_maxFrameRate}fps";
         }
     }
 
