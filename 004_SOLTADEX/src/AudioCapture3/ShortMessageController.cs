@@ -132,8 +132,7 @@ namespace AudioCapture3
                 // An empty recording clears the flag and then takes this branch on the next pass.
                 if (!this.m_IsCapturing)
                 {
-                    AudioMessage reult = null;
-                    return reult;
+                    return null;
                 }
 
                 lock (this.m_RecordLock)
