@@ -742,8 +742,7 @@ namespace Conferencing.Client
             // This is a blocking request to the server (null target). The reply is decoded from
             // offset 0 as the list of login names.
             byte[] rtn = this.communicator.GetMessageChannel().Query(null, this.soltadexInfoTypes.RequestJoinChatGroup, buff);
-            System.Collections.Generic.List<string> returnValue = Serializer.GetInstance().Deserialize<System.Collections.Generic.List<string>>(rtn, 0);
-            return returnValue;
+            return Serializer.GetInstance().Deserialize<System.Collections.Generic.List<string>>(rtn, 0);
         }
         /// <summary>
         /// 退出聊天组
