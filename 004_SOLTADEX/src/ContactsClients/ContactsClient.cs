@@ -194,8 +194,7 @@ namespace ContactsClients
             user2 = Naming.PathUtil.PrependSeparator(user);
             Message ret = this.clientProxy.CreateMessage<GroupContract>(this.myKey, this.contactsMessageTypeRoom.GetGroupMembers, new GroupContract(user), user2);
             Message returnMessage = this.syncWaitor.SendAndAwaitReply(ret, this.contactsMessageTypeRoom.GetGroupMembers);
-            Groupmates g = this.clientProxy.ParseBody<GroupmatesContract>(returnMessage);
-            return g;
+            return this.clientProxy.ParseBody<GroupmatesContract>(returnMessage);
 
         }
 
