@@ -145,8 +145,7 @@ namespace CoursewareTransfer.Client
 			// The directory size is narrowed to int, so totals above int.MaxValue bytes do not
 			// arrive intact.
 			ResDirectoryContract o = new ResDirectoryContract(offspringFiles, (int)directorySize);
-			byte[] array = Serializer.GetInstance().Serialize<ResDirectoryContract>(o);
-			return array;
+			return Serializer.GetInstance().Serialize<ResDirectoryContract>(o);
 		}
 
 		/// <summary>
