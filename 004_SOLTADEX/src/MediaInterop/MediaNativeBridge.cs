@@ -102,8 +102,7 @@ namespace MediaInterop
 
         public bool DecodeBuffer(IntPtr decoder, byte[] frameData, int frameSize, byte[] outImage, ref int outSize)
         {
-            bool result = NativeMethods.VideoDecodeToRGBA32(decoder, frameData, frameSize, outImage, ref outSize);
-            return result;
+            return NativeMethods.VideoDecodeToRGBA32(decoder, frameData, frameSize, outImage, ref outSize);
         }
 
         public IntPtr CreateEncoderSession(int width, int height, bool useOpenGL, bool isStandalone)
