@@ -38,8 +38,7 @@ namespace MessageHandling2
 
             if (IsHandled(message.Header.MessageType))
             {
-                var c = EncodeMessage(message);
-                return c;
+                return EncodeMessage(message);
             }
             return message;
         }
@@ -57,8 +56,7 @@ namespace MessageHandling2
 
             if (IsHandled(message.Header.MessageType))
             {
-                Message c = DecodeMessage(message);
-                return c;
+                return DecodeMessage(message);
             }
             return message;
         }
