@@ -335,8 +335,7 @@ BinaryInformationContract(informationType,info),targetUserID);
         throw new ChannelException(errorMessage);
     }
 
-    byte[] result=contract.Content;
-    return result;
+    return contract.Content;
 }
 [MethodImpl(MethodImplOptions.NoInlining)]
 public void Query(string targetUserID,int informationType,byte[] info,CallbackHandler handler,object state)
