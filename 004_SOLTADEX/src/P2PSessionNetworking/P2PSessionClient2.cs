@@ -95,9 +95,7 @@ namespace P2PSessionNetworking
             Message res = this.connection.SendAndAwaitReply(req, this.messageTypes.ReqUserData);
 
 
-            ResUserDataContract c = this.codec.ParseBody<ResUserDataContract>(res);
-
-            return c;
+            return this.codec.ParseBody<ResUserDataContract>(res);
         }
 
         /// <summary>
