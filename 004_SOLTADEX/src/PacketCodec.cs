@@ -42,9 +42,7 @@ internal class PacketCodec : MessageCodec, ByteReader
         }
 
         var header = new BeaconMessageType(clientID, clientTypeInt, dataBytes == null ? 0 : dataBytes.Length, destUserID, messageID);
-        var rs = new MessageBuffer(header, dataBytes, 0, null);
-
-        return rs;
+        return new MessageBuffer(header, dataBytes, 0, null);
     }
 
     public override T ParseBody<T>(Message msg)
