@@ -28,9 +28,7 @@ namespace SOLTADEX.CoursewareTransfer
         {
             CoursewareTransferParameters model = new CoursewareTransferParameters { FileRelativePath = fileRelativePath, ServerRelativeDirPath = serverRelativeDir };
             string base64 = model.Serialize();
-            string ret = Prefix + base64;
-
-            return ret;
+            return Prefix + base64;
         }
     }
 }
