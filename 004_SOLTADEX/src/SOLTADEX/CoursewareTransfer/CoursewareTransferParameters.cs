@@ -36,18 +36,14 @@ namespace SOLTADEX.CoursewareTransfer
         public string Serialize()
         {
             byte[] data = Serializer.GetInstance().Serialize<CoursewareTransferParameters>(this);
-            string ret = Convert.ToBase64String(data);
-
-            return ret;
+            return Convert.ToBase64String(data);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static CoursewareTransferParameters Deserialize(string base64)
         {
             byte[] data = Convert.FromBase64String(base64);
-            CoursewareTransferParameters ret = Serializer.GetInstance().Deserialize<CoursewareTransferParameters>(data, 0);
-
-            return ret;
+            return Serializer.GetInstance().Deserialize<CoursewareTransferParameters>(data, 0);
         }
     }
 }
