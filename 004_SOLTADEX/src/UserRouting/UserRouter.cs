@@ -474,8 +474,7 @@ namespace UserRouting
                 Info = theInfo
             };
             byte[] info = Serializer.GetInstance().Serialize(information2ServerContract);
-            byte[] array = chatClient.GetProtocolHandler().RequestWithResponse(aServerID, 122, info);
-            return array;
+            return chatClient.GetProtocolHandler().RequestWithResponse(aServerID, 122, info);
         }
 
         public bool SendInformationToServer(string aServerID, int theType, byte[] theInfo)
@@ -487,8 +486,7 @@ namespace UserRouting
             };
             byte[] info = Serializer.GetInstance().Serialize(information2ServerContract);
             chatClient.GetProtocolHandler().Send(aServerID, 123, info, true, ActionTypeOnChannelIsBusy.Continue);
-            bool result = true;
-            return result;
+            return true;
         }
 
         public void RegisterServer(ApplicationServerInfo aServerInfo)
