@@ -338,9 +338,7 @@ namespace VideoCapture2
             }
 
             rgbaBuffers.MoveNext();
-            byte[] v3 = rgbaBuffers.Current;
-
-            return v3;
+            return rgbaBuffers.Current;
         }
 
         byte[] NextYuvBuffer()
@@ -361,9 +359,7 @@ namespace VideoCapture2
             }
 
             yuvBuffers.MoveNext();
-            byte[] v3 = yuvBuffers.Current;
-
-            return v3;
+            return yuvBuffers.Current;
         }
 
         public void Dispose()
