@@ -13,8 +13,7 @@ namespace Imaging
             Size actualSize = control.ActualSize;
             CPF.Drawing.Point point = control.TransformPoint(new CPF.Drawing.Point(0f, 0f));
             // Position and size are truncated to whole pixels.
-            System.Drawing.Rectangle result = new System.Drawing.Rectangle((int)point.X, (int)point.Y, (int)actualSize.Width, (int)actualSize.Height);
-            return result;
+            return new System.Drawing.Rectangle((int)point.X, (int)point.Y, (int)actualSize.Width, (int)actualSize.Height);
         }
 
         /// <summary>
