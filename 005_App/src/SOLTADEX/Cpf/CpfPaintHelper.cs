@@ -48,9 +48,7 @@ namespace SOLTADEX.Cpf
             Bitmap zoomBmp = PaintHelper.Zoom(bitmap, maxLength);
             // Size is taken from the zoomed bitmap, not the source, so it reflects the new
             // dimensions.
-            SoltadexImage result = new SoltadexImage() { Target = zoomBmp, Size = new System.Drawing.Size(zoomBmp.Width, zoomBmp.Height) };
-
-            return result;
+            return new SoltadexImage() { Target = zoomBmp, Size = new System.Drawing.Size(zoomBmp.Width, zoomBmp.Height) };
         }
         /// <summary>
         /// 获取指定显示器的大小
