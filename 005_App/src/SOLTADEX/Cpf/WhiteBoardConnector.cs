@@ -623,8 +623,7 @@ namespace SOLTADEX.Cpf
             // connected" check; when not connected, null is returned.
             while (this.Connected)
             {
-                var viewID = this.PageCanvas.Canvas().InsertImage(new SoltadexImage() { Target = img, Size = new System.Drawing.Size(img.Width, img.Height) }, location);
-                return viewID;
+                return this.PageCanvas.Canvas().InsertImage(new SoltadexImage() { Target = img, Size = new System.Drawing.Size(img.Width, img.Height) }, location);
             }
             return null;
         }
