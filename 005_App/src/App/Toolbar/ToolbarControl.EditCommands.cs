@@ -206,7 +206,7 @@ namespace App.Toolbar {
             // The tag holds a scale factor that is multiplied by 100 and cast to the zoom enum, so
             // a tag of "1.5" gives 150 and "0.5" gives 50. The int cast truncates toward zero, so
             // the product must land on a defined enum value.
-            c = (SOLTADEX.Paint.PageZoomFactor)(int)(y * (float)100);
+            c = (SOLTADEX.Paint.PageZoomFactor)(int)(y * 100);
             this.Canvas2.SetScacle(c);
         }
         
