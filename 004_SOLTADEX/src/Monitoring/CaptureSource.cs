@@ -58,7 +58,7 @@ namespace Monitoring
         /// </summary>
         public float Progress()
         {
-            return (float)this.Index() / (float)this.Total();
+            return (float)this.Index() / this.Total();
         }
 
         public override string ToString()

@@ -51,7 +51,7 @@ namespace App.Layout
 		{
 			// Float division never throws: a total of zero yields Infinity, or NaN when current is
 			// also zero. Example: current 3 of total 4 gives 0.75.
-			return (float)this.GetCurrent() / (float)this.GetTotal();
+			return (float)this.GetCurrent() / this.GetTotal();
 		}
 
 		public override string ToString()
