@@ -138,8 +138,8 @@ namespace VideoCapture4
             int width = size.Width;
 
             //保存原始宽高比的情况下缩小
-            float hRate = (float)size.Height / (float)this.sourceSize.Height;
-            float wRate = (float)size.Width / (float)this.sourceSize.Width;
+            float hRate = (float)size.Height / this.sourceSize.Height;
+            float wRate = (float)size.Width / this.sourceSize.Width;
             if (hRate < wRate)
             {
                 width = (int)(this.sourceSize.Width * hRate);
