@@ -115,8 +115,8 @@ namespace SOLTADEX.Passive.RemoteDesktop
             // 800x600 panel, widthRate is 0.5 and heightRate is 0.667, so the width decides: the
             // rates become 2.0, the height is 450, and the region is (0, 75, 800, 450).
             Size sourceSize = this.VideoSize;
-            float widthRate = (float)this.desktopPanel.Size.Width / (float)sourceSize.Width;
-            float heightRate = (float)this.desktopPanel.Size.Height / (float)sourceSize.Height;
+            float widthRate = (float)this.desktopPanel.Size.Width / sourceSize.Width;
+            float heightRate = (float)this.desktopPanel.Size.Height / sourceSize.Height;
 
             if (widthRate == heightRate) //完全匹配
             {
