@@ -16,7 +16,7 @@ namespace QueryHandlers
     public byte[] HandleQuery(string sourceUserId, int queryType, byte[] query)
     {
       // Every query, whatever its type or sender, gets null, meaning no reply data.
-      return (byte[]) null;
+      return null;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
