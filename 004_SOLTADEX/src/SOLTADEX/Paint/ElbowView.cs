@@ -115,7 +115,7 @@ namespace SOLTADEX.Paint
 
         public override void Draw(ISysRender g)
         {
-            this.Draw(g, start, end, (int)this.TurningPointCoordinate, false);
+            this.Draw(g, start, end, this.TurningPointCoordinate, false);
         }
 
         private void Draw(ISysRender g, Point start, Point end, int turningPointCoordination, bool moving)
