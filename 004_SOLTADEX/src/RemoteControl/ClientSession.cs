@@ -618,7 +618,7 @@ namespace RemoteControl
                     if (contract == null || string.IsNullOrEmpty(contract.FileNameOrUrl)) return;
 
                     string desktopFolder = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-                    string fileFullName = Path.Combine(desktopFolder, (string)contract.FileNameOrUrl);
+                    string fileFullName = Path.Combine(desktopFolder, contract.FileNameOrUrl);
                     if (!IsInsideFolder(desktopFolder, fileFullName)) return;
 
                     UploadCourseware(contract.OwnerID, fileFullName);
