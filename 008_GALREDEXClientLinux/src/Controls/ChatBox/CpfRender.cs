@@ -493,10 +493,10 @@ namespace GALREDEX.ClientLinux.Controls.ChatBox
                             sb.Append("\n");
                         }
                         sb.Append(placeHolder + "木");
-                        uint iOUINT32 = (uint)initialIndexImageDic[keys[i]];
+                        uint iOUINT32 = initialIndexImageDic[keys[i]];
                         // The index of the '!' just appended. Inserted line breaks shift later
                         // indexes, so these values differ from the keys in imageDic.
-                        Int32 iINt32 = (Int32)(sb.ToString().Length) - 2;
+                        Int32 iINt32 = sb.ToString().Length - 2;
 
                         indexImageDic.Add((uint)iINt32, iOUINT32);
                         // After the last emoticon, the rest of the source text after its key is
