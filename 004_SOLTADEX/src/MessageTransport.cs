@@ -25,19 +25,19 @@ internal class MessageTransport : MessageRouter, ByteReader, ClientOptions
         return ConnectionMode.ForbidChange;
 	}
 
-	override public Message Route2<XrayEggType>(String userID,int messageType,XrayEggType bondage,String destUserID,int messageID)
+	override public Message Route2<TContract>(String userID,int messageType,TContract contract,String destUserID,int messageID)
 	{
         byte[] bytes = null;
-        if(bondage!=null)
+        if(contract!=null)
         {
-            BaseSerializeContract bs = bondage as BaseSerializeContract;
+            BaseSerializeContract bs = contract as BaseSerializeContract;
             if (bs != null)
             {
                 bytes = bs.ToStream();
             }
             else
             {
-                bytes = ReflectionObjectSerializer.GetInstance().Serialize<XrayEggType>(bondage);
+                bytes = ReflectionObjectSerializer.GetInstance().Serialize<TContract>(contract);
             }
         }
         
@@ -47,27 +47,27 @@ internal class MessageTransport : MessageRouter, ByteReader, ClientOptions
         return new DataPacket(sMsg,bytes,0,null);
 	}
 
-	override public XrayEggType CreateInstance<XrayEggType> (Message iArg)
+	override public TContract CreateInstance<TContract> (Message iArg)
 	{  
-		DataPacket egg = (DataPacket)iArg ;
+		DataPacket packet = (DataPacket)iArg ;
 
         // A zero-length body returns the default, null for reference types, without calling any
         // serializer.
-        if (egg.GetHeader().Capacity == 0)
+        if (packet.GetHeader().Capacity == 0)
         {
-            return default(XrayEggType);
+            return default(TContract);
         }
 
-        System.Type bondageType = typeof(XrayEggType);
+        System.Type contractType = typeof(TContract);
         // IsSubclassOf is false for the type itself, so only derived types use
         // BaseSerializeContract and all others go through the reflection serializer.
-        if(bondageType.IsSubclassOf(serializeConvertType))
+        if(contractType.IsSubclassOf(serializeConvertType))
         {
-            XrayEggType obj = BaseSerializeContract.DeserializeOrDefault<XrayEggType>(egg);
+            TContract obj = BaseSerializeContract.DeserializeOrDefault<TContract>(packet);
             return obj;
         }
         else
-            return ReflectionObjectSerializer.GetInstance().Deserialize<XrayEggType>(egg.Body.Data,egg.Body.Offset);        
+            return ReflectionObjectSerializer.GetInstance().Deserialize<TContract>(packet.Body.Data,packet.Body.Offset);        
 	}
 
     public byte GetFlags()
