@@ -260,6 +260,9 @@ namespace Ui.Panels
             }
         }
         System.Drawing.Point autoScrollPosition;
+        /// <summary>
+        /// Set as a positive offset and read back negated, the convention the canvas scrolls by.
+        /// </summary>
         public System.Drawing.Point AutoScrollPosition
         {
             get
@@ -268,7 +271,7 @@ namespace Ui.Panels
             }
             set
             {
-                autoScrollPosition = value;
+                autoScrollPosition = new System.Drawing.Point(-value.X, -value.Y);
             }
         }
 
