@@ -16,7 +16,7 @@ namespace TcpServerHost
         private int bufferLimitValue;
         private int receiveBufferSize;
         private int writeTimeout;
-        protected bool isRunning;
+        protected bool isStopped;
         private bool keepAlive;
         private int maxPendingWrites;
         private int retryCount;
@@ -153,7 +153,7 @@ namespace TcpServerHost
 
         public bool IsServerRunning()
         {
-            return !this.isRunning;
+            return !this.isStopped;
         }
 
         public bool GetKeepAlive()
@@ -258,9 +258,9 @@ namespace TcpServerHost
             this.connectionManager.AddCountChangedHandler(new ESBasic.CbGeneric<int>(this.OnClientCountChanged));
             this.connectionManager.StartListening();
             this.listener.RefreshListeners();
-            // Clearing isRunning lets SendWithBusyPolicy and BeginSendMessage write again after an
+            // Clearing isStopped lets SendWithBusyPolicy and BeginSendMessage write again after an
             // earlier StopServer.
-            this.isRunning = false;
+            this.isStopped = false;
             if (!IsAcceptorActive())
             {
                 this.port = -1;
@@ -388,8 +388,8 @@ namespace TcpServerHost
         public void SendWithBusyPolicy(System.Net.IPEndPoint endPoint, byte[] data, SOLTADEX.Communication.Basic.ActionTypeOnChannelIsBusy actionType)
         {
             // Null or empty data does nothing. Sending also stops once StopServer has set
-            // isRunning.
-            if (data == null || data.Length == 0 || this.isRunning)
+            // isStopped.
+            if (data == null || data.Length == 0 || this.isStopped)
             {
                 return;
             }
@@ -471,7 +471,7 @@ namespace TcpServerHost
 
         public void BeginSendMessage(System.Net.IPEndPoint endPoint, byte[] data, SOLTADEX.Communication.Basic.ActionTypeOnChannelIsBusy actionType)
         {
-            if (data == null || data.Length == 0 || this.isRunning)
+            if (data == null || data.Length == 0 || this.isStopped)
             {
                 return;
             }
@@ -597,7 +597,7 @@ namespace TcpServerHost
         public void StopServer()
         {
             // Set before the null check, so sends stop even if Initialize never ran.
-            this.isRunning = true;
+            this.isStopped = true;
             if (this.listener == null)
             {
                 return;

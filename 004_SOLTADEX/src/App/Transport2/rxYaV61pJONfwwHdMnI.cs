@@ -59,7 +59,7 @@ namespace App.Transport2
                     message = reader.ReadMessage();
                 }
                 if (reader.IsFinished()) { CloseClientConnection(reader); return; }
-                if (isRunning || reader.IsClosed()) return;
+                if (isStopped || reader.IsClosed()) return;
                 // A full buffer with no end token means the message is over the size limit, so the
                 // connection is dropped.
                 if (reader.IsAtEnd())
