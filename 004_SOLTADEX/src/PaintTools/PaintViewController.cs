@@ -97,12 +97,12 @@ namespace PaintTools
 			return m_lineDash;
 		}
 
-		public bool IsInteractive()
+		public bool IsReadOnly()
 		{
 			return m_readOnly;
 		}
 
-		public void SetInteractive(bool a)
+		public void SetReadOnly(bool a)
 		{
 			m_readOnly = a;
 		}

@@ -52,10 +52,10 @@ namespace SOLTADEX.Paint
 
         public bool ReadOnly
         {
-            get { return _paintArgument.IsInteractive(); }
+            get { return _paintArgument.IsReadOnly(); }
             set
             {
-                _paintArgument.SetInteractive(value);
+                _paintArgument.SetReadOnly(value);
                 _pnlCanvas.SetCursor(value ? SoltadexCursor.NoDrawing : SoltadexCursor.Default);
             }
         }

@@ -104,7 +104,7 @@ namespace SOLTADEX.Paint
             }
         }
         /// <summary>
-        /// ReadOnly is the event handler's dragging flag. SortH, SortV, InsertImage and
+        /// ReadOnly is the event handler's read-only flag. SortH, SortV, InsertImage and
         /// ChangeLaserPointerState test the same flag directly, so they are blocked while ReadOnly
         /// is set.
         /// </summary>
@@ -112,11 +112,11 @@ namespace SOLTADEX.Paint
         {
             get
             {
-                return eventHandler.IsInteractive();
+                return eventHandler.IsReadOnly();
             }
             set
             {
-                eventHandler.SetInteractive(value);
+                eventHandler.SetReadOnly(value);
                 paintPanel.SetCursor(value ? SoltadexCursor.No : SoltadexCursor.Arrow);
             }
         }
@@ -781,7 +781,7 @@ namespace SOLTADEX.Paint
 
         public void SortH()
         {
-            if (eventHandler.IsInteractive())
+            if (eventHandler.IsReadOnly())
             {
                 return;
             }
@@ -797,7 +797,7 @@ namespace SOLTADEX.Paint
 
         public void SortV()
         {
-            if (eventHandler.IsInteractive())
+            if (eventHandler.IsReadOnly())
             {
                 return;
             }
@@ -813,8 +813,8 @@ namespace SOLTADEX.Paint
         #region 设置ViewType
         public bool ChangeLaserPointerState()
         {
-            // While dragging, nothing changes and the current visibility is returned.
-            if (eventHandler.IsInteractive())
+            // While read-only, nothing changes and the current visibility is returned.
+            if (eventHandler.IsReadOnly())
             {
                 return _workSpaceDevice.LaserPointerVisible;
             }
@@ -913,9 +913,9 @@ namespace SOLTADEX.Paint
         #region 插入图片，背景图片
         public string InsertImage(SOLTADEX.Passive.SoltadexImage image, Point? location = null)
         {
-            // Returns null while dragging. Otherwise it returns the ID that NewView gives the
+            // Returns null while read-only. Otherwise it returns the ID that NewView gives the
             // picture.
-            if (eventHandler.IsInteractive())
+            if (eventHandler.IsReadOnly())
             {
                 return null;
             }
