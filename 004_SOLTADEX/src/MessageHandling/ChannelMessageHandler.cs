@@ -86,9 +86,8 @@ namespace MessageHandling
         {
             try
             {
-                // The result of CanTransmit is discarded, so the message is not actually sent
-                // here; only an exception gets logged.
-                this.transmitter.CanTransmit(this.userID, message);
+                // The result of Forward is discarded; only an exception gets logged.
+                this.transmitter.Forward(this.userID, message);
             }
             catch (Exception ee)
             {

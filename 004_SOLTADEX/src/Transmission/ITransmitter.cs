@@ -21,8 +21,8 @@ namespace Transmission
         bool Transmit(string userID, Message message, string receiverID, string text, int informationType, bool option);
 
         /// <summary>
-        /// Lets callers check before calling Transmit.
+        /// Sends the whole message on to the cluster and returns whether the send went out.
         /// </summary>
-        bool CanTransmit(string userID, Message message);
+        bool Forward(string userID, Message message);
     }
 }

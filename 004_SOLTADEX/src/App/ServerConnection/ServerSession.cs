@@ -206,7 +206,7 @@ namespace App.ServerConnection
 
         /// <summary>
         /// Each case here handles a type code that some node sends with GetChannelManager().Send.
-        /// For example, codes 0, 1, 2, 3 and 13 come from Transmit, CanTransmit and PublishNotice.
+        /// For example, codes 0, 1, 2, 3 and 13 come from Transmit, Forward and PublishNotice.
         /// Any code not listed is ignored.
         /// </summary>
         public void HandleInformation(string userID, int informationType, byte[] info)
@@ -413,7 +413,7 @@ namespace App.ServerConnection
             return messagingClient.GetChannelManager().Send(null, 2, Serializer.GetInstance().Serialize<TransferedDependentMessageContract>(transferedDependentMessageContract), true, ActionTypeOnChannelIsBusy.Continue);
         }
 
-        public bool CanTransmit(string sourceUserID, Message message)
+        public bool Forward(string sourceUserID, Message message)
         {
             // The whole message goes to the cluster with code 3. The return value only reports
             // whether that send went out.
