@@ -12,7 +12,7 @@ namespace Messaging.Channels
         /// Returns false when there is no connection; otherwise the connection decides for this
         /// endpoint.
         /// </summary>
-        public bool CanSend(IPEndPoint endPoint)
+        public bool IsChannelBusy(IPEndPoint endPoint)
         {
             if (GetConnection() == null)
             {
@@ -40,7 +40,7 @@ namespace Messaging.Channels
         /// </summary>
         public bool TrySendMessage(IPEndPoint endPoint, Message message, ActionTypeOnChannelIsBusy action)
         {
-            if (CanSend(endPoint) && action == ActionTypeOnChannelIsBusy.Discard)
+            if (IsChannelBusy(endPoint) && action == ActionTypeOnChannelIsBusy.Discard)
             {
                 return false;
             }
@@ -54,7 +54,7 @@ namespace Messaging.Channels
         /// </summary>
         public bool SendWithPolicy(IPEndPoint endPoint, Message message, ActionTypeOnChannelIsBusy action)
         {
-            if (CanSend(endPoint) && action == ActionTypeOnChannelIsBusy.Discard)
+            if (IsChannelBusy(endPoint) && action == ActionTypeOnChannelIsBusy.Discard)
             {
                 return false;
             }
