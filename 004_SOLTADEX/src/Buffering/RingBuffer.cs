@@ -77,7 +77,7 @@ namespace Buffering
 		
 		
 
-			public bool HasRoomFor(int count)
+			public bool LacksRoomFor(int count)
 		{
 			return (int)(_lastIndex - _firstIndex) >= _items.Length - 1 - count;
 		}

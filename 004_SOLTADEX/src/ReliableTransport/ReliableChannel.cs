@@ -280,7 +280,7 @@ namespace ReliableTransport
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool HasCapacity(int count)
 		{
-			return this.pendingBuffer.CountItems() >= this.windowSize || this.pendingBuffer.HasRoomFor(count);
+			return this.pendingBuffer.CountItems() >= this.windowSize || this.pendingBuffer.LacksRoomFor(count);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
