@@ -268,7 +268,7 @@ namespace ReliableTransport
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool MustWait(int count)
 		{
-			if (this.HasCapacity(count))
+			if (this.IsPendingFull(count))
 			{
 				return true;
 			}
@@ -278,7 +278,7 @@ namespace ReliableTransport
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public bool HasCapacity(int count)
+		public bool IsPendingFull(int count)
 		{
 			return this.pendingBuffer.CountItems() >= this.windowSize || this.pendingBuffer.LacksRoomFor(count);
 		}
