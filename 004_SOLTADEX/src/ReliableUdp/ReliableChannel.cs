@@ -222,7 +222,7 @@ namespace ReliableUdp
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsWindowFull(int count)
         {
-            if (this.CanSendMore(count))
+            if (this.IsPendingFull(count))
             {
                 return true;
             }
@@ -231,7 +231,7 @@ namespace ReliableUdp
             return (ulong)((long)this.sequence + count - (long)this.lastAck.ok9xUqZ7LTq()) >= (ulong)(long)this.windowSize;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool CanSendMore(int count)
+        public bool IsPendingFull(int count)
         {
             return ((this.pendingStore.d8HxpuXQ695() >= this.pendingLimit)
                         || this.pendingStore.SUdxpJpFtTF(count));

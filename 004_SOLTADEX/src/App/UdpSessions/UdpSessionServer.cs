@@ -399,7 +399,7 @@ namespace App.UdpSessions
         {
             ReliableChannel udpSender = this.udpSessions.Get(udpId);
             if (udpSender == null) return false;
-            return udpSender.CanSendMore(1);
+            return udpSender.IsPendingFull(1);
         }
 
         public System.Collections.Generic.List<PeerSession> GetSessionSnapshots()
