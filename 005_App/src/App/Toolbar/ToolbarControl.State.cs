@@ -92,7 +92,7 @@ namespace App.Toolbar
 			((UIElement)ContextMenuItem05).Visibility = ControlExtensions.ToVisibility(value);
 		}
 
-		public bool GetIsCollapsed()
+		public bool GetIsAlternateLanguage()
 		{
 			return isAlternateLanguage;
 		}

@@ -402,9 +402,9 @@ namespace SOLTADEX.Cpf
         [Category("SOLTADEX")]
         public bool ContextMenuEnglish
         {
-            // The getter reads a different toolbar state (GetIsCollapsed) than the setter writes,
-            // so reading back may not return the value that was set.
-            get => this.PageCanvas.GetIsCollapsed();
+            // The getter reads the language flag (GetIsAlternateLanguage) that the setter's
+            // ApplyLocalization stores.
+            get => this.PageCanvas.GetIsAlternateLanguage();
             set
             {
                 this.PageCanvas.ApplyLocalization(value);
