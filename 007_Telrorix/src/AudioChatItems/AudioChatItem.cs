@@ -126,9 +126,8 @@ namespace AudioChatItems
             }
         }
 
-        public bool GetStopped()
+        public bool IsAnimationRunning()
         {
-            // Returns true while the timer is running, despite the name.
             return this.ifTimerWorking;
         }
 

@@ -990,8 +990,7 @@ namespace ChatUi
             {
                 return false;
             }
-            // GetStopped returns true while the item's animation timer runs, despite its name.
-            return this.audioItems[messageID].GetStopped();
+            return this.audioItems[messageID].IsAnimationRunning();
         }
         #endregion
         public void Dispose()
