@@ -145,7 +145,7 @@ namespace Telrorix.ChatRendering
         /// </summary>
         public static Size ReferencedTextEmotionSize = new Size(12, 12);
 
-        internal static int MaxCacheCount = 100;
+        internal static int ReferencedImageMaxSize = 100;
         internal static Color ShadowColor = Color.Black;
 
         /// <summary>

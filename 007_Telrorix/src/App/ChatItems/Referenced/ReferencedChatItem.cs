@@ -47,7 +47,7 @@ namespace App.ChatItems.Referenced
                 // textSize and imageSize are stored here because Render places the image from
                 // them.
                 this.textSize = this.basicRender.ComputeTextEmotionRenderSize(RenderSettings.TextFontName, RenderSettings.ReferencedTextFontSize, RenderSettings.ReferencedTextEmotionSize, this.MainBodyMaxWidth, this.text, this.emotionMap);
-                this.imageSize = ChatRenderHelper.GetBitmapMaxSize(this.referencedMessage.ImageSize, RenderSettings.MaxCacheCount);
+                this.imageSize = ChatRenderHelper.GetBitmapMaxSize(this.referencedMessage.ImageSize, RenderSettings.ReferencedImageMaxSize);
                 int width = this.textSize.Width > this.imageSize.Width ? this.textSize.Width : this.imageSize.Width;
                 int height = this.textSize.Height + this.padding + this.imageSize.Height;
                 return new Size(width + this.padding * 2, height + this.padding * 2);
