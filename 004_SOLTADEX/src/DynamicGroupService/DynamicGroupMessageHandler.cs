@@ -6,7 +6,7 @@ using ESBasic.Loggers;
 using SOLTADEX.Communication;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application.DynamicGroup;
-using App.Caching2;
+using App.Caching;
 using Broadcasting;
 using Channels3;
 using Messages3;

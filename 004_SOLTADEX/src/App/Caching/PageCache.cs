@@ -4,7 +4,7 @@ using ESBasic.ObjectManagement.Managers;
 using ESBasic.Collections;
 using GroupModel;
 
-namespace App.Caching2
+namespace App.Caching
 {
     ///<summary>
     /// key为group Name。
