@@ -1,7 +1,6 @@
 namespace FileTransferCore
 {
     using App.FileTransfer;
-    using App.FileTransfer2;
     using ESBasic;
     using ESBasic.Loggers;
     using ESBasic.ObjectManagement.Managers;

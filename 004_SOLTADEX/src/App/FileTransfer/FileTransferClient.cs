@@ -1,6 +1,6 @@
 using System;
 
-namespace App.FileTransfer2
+namespace App.FileTransfer
 {
     using SOLTADEX.Communication.Plus.FileTransceiver;
     using FileTransfer5;
