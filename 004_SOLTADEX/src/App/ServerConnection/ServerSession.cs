@@ -10,7 +10,7 @@ using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Platform.Core;
 using SOLTADEX.Communication.Plus.Application.Basic;
-using App.Messaging2;
+using App.Messaging;
 using BuildInfo;
 using InformationHandling;
 using Localization;

@@ -1,7 +1,7 @@
 using System;
 using System.Net;
 using SOLTADEX.Communication.Basic;
-using App.Messaging2;
+using App.Messaging;
 using App.UdpTransport;
 
 namespace Messaging.Channels

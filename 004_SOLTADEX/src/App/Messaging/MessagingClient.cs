@@ -51,7 +51,7 @@ using x8qeho7kbabY9stARf7;
 using YOBWcWq03Nwh0tjGmBX;
 using ybZkRWHtQKaxOSjGL7C;
 
-namespace App.Messaging2
+namespace App.Messaging
 {
     internal class MessagingClient : Transport3.ClientBase, IMessagingConnection
     {
