@@ -12,7 +12,7 @@ namespace FileTransfer3
 	using SOLTADEX.Communication.Plus.FileTransceiver;
 	using Resources;
 	using TransferInfos;
-	using App.Transfer2;
+	using App.Transfer;
 
 	/// <summary>
 	/// Tracks each project in up to three maps keyed by project ID: pending (outgoing), active

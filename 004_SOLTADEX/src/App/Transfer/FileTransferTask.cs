@@ -7,7 +7,7 @@ using SOLTADEX.Communication.Plus.FileTransceiver;
 using App.Transfer.Sending;
 using Resources;
 
-namespace App.Transfer2
+namespace App.Transfer
 {
 	internal class FileTransferTask : TransceiverCore.ProjectSession
     {
