@@ -6,7 +6,7 @@ using System.Net.WebSockets;
 using System.Reflection;
 using Text = System.Text;
 using System.Threading;
-using App.Transport2;
+using App.Transport;
 using Connections;
 using ESBasic.Loggers;
 using Messaging8;

@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using App.Transport2;
+using App.Transport;
 using ESBasic.Loggers;
 using SOLTADEX.Passive;
 using Newtonsoft.Json;

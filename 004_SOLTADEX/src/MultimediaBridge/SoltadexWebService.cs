@@ -5,7 +5,7 @@ using SOLTADEX.Service4Web;
 using SOLTADEX.Passive;
 using ESBasic.Loggers;
 using System.Net;
-using App.Transport2;
+using App.Transport;
 using ESBasic;
 using SOLTADEX;
 
@@ -56,7 +56,7 @@ namespace MultimediaBridge
             //   itself no exemption.
 
             //2、启动TCP服务
-            this.tcpSession = new App.Transport2.TextContractSession(port,
+            this.tcpSession = new App.Transport.TextContractSession(port,
                 new SOLTADEX.Communication.Basic.Engine.Tcp.StriveServer.DefaultTextContractHelper(new string[] { Constant.MSG_SPLITTER.ToString() }));
 
             // The server's AutoReconnect flag is the listener's licence-check skip
@@ -131,7 +131,7 @@ namespace MultimediaBridge
         /// <summary>
         /// TCP服务的实例
         /// </summary>
-        private App.Transport2.TextContractSession tcpSession;
+        private App.Transport.TextContractSession tcpSession;
         /// <summary>
         /// JS和C#通信的一套机制
         /// </summary>

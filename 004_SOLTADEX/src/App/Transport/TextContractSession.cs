@@ -1,5 +1,5 @@
 using System; using System.Linq; using System.Text; using System.IO; using System.Net; using System.Net.Sockets; using System.Collections.Generic; using System.Collections; using ESBasic; using ESBasic.Threading; using ESBasic.Loggers; using SOLTADEX.Communication.Basic.Engine.Tcp.StriveServer; using ESBasic.ObjectManagement;
-namespace App.Transport2
+namespace App.Transport
 {
     /// <summary>
     /// Receives text-protocol messages for each client. Bytes go into the reader's buffer, are
