@@ -19,7 +19,7 @@ using Transports;
 using InformationHandling;
 using Abstractions;
 using CoursewareTransferFallback;
-using Messaging.Routing2;
+using Messaging.Routing;
 
 namespace Conferencing.Client
 {

@@ -13,7 +13,7 @@ using PropertySerialization;
 using Abstractions;
 using InformationHandling;
 
-namespace Messaging.Routing2{ 
+namespace Messaging.Routing{ 
 
     
     internal class UserInfo: IRequestHandler, IConnectionHost
