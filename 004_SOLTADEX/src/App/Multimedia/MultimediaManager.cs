@@ -258,7 +258,7 @@ namespace App.Multimedia
             this.StartAudioEngine(userID);
             // No block limit: the interface's comment bounds a recording by an option (Option.MaxDuration) that
             // nothing in the code holds, and nothing else gives one.
-            this.AudioMessageController = new AudioCapture3.ShortMessageController(AudioSessionManager.Instance(), this.meetingClient, int.MaxValue);
+            this.AudioMessageController = new AudioCapture.ShortMessageController(AudioSessionManager.Instance(), this.meetingClient, int.MaxValue);
             this.StartDevices(userID);
             this.ServerIPE = new AgileIPE(serverIP, serverPort);
             this.CurrentUserID = userID;

@@ -16,7 +16,7 @@ using Conferencing.Client;
 using Policies;
 using Resources;
 
-namespace AudioCapture3
+namespace AudioCapture
 {
 	/// <summary>
 	/// Records microphone audio into a list of blocks between StartCapture and StopCapture, sends
