@@ -280,7 +280,7 @@ namespace SOLTADEX.Tests
 			Audio.Capture.AudioSessionManager.Create("ann", null, 8000, 1, new EmptyAgileLogger());
 			try
 			{
-				AudioCapture2.AudioConstants engine = Audio.Capture.AudioSessionManager.Instance().Session();
+				AudioCapture.AudioConstants engine = Audio.Capture.AudioSessionManager.Instance().Session();
 				Audio.Caching.AudioCacheEngine mixer = engine.GetAudioMixer();
 				engine.OutputAudio = true;
 				int[] loud = new int[2];

@@ -41,12 +41,12 @@ namespace AudioPipeline
             {
                 if (this.state == MediaCommand.ChannelState.Play)
                 {
-                    this.frameQueue.Enqueue(AudioCapture2.AudioConstants.EmptyFrame); //inputData length == 0 for receiver to notify a lost
+                    this.frameQueue.Enqueue(AudioCapture.AudioConstants.EmptyFrame); //inputData length == 0 for receiver to notify a lost
                 }
 
                 if (this.DataReceived != null)
                 {
-                    this.DataReceived(this.streamId, AudioCapture2.AudioConstants.EmptyFrame);
+                    this.DataReceived(this.streamId, AudioCapture.AudioConstants.EmptyFrame);
                 }
             }
             else

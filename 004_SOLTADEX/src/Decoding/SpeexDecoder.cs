@@ -54,7 +54,7 @@ namespace Decoding {
                     if (raw.Length == 0) {
                         // Empty input skips the codec and returns the AudioConstants.pcmSamples
                         // array itself, not a copy.
-                        result = AudioCapture2.AudioConstants.pcmSamples;
+                        result = AudioCapture.AudioConstants.pcmSamples;
                     } else {
                         try {
                             byte[] array = new byte[this.decodedFrameSize];

@@ -20,7 +20,7 @@ using SOLTADEX.Passive.ShortMessages;
 using SOLTADEX.Passive.WhiteBoard;
 using Audio.Capture;
 using InformationHandling;
-using AudioCapture2;
+using AudioCapture;
 using DeviceFramework;
 using Devices.Audio;
 using e8YZ6bHWyWvB20DMHf6;

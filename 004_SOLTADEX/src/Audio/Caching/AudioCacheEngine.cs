@@ -385,7 +385,7 @@ namespace Audio.Caching
                 // Frames that failed to dequeue, have zero length or are the shared EmptyFrame
                 // instance are left out of the mix. The != is a reference comparison, so a
                 // different array with the same bytes is still mixed.
-                if (succ && audio.Length > 0 && audio != AudioCapture2.AudioConstants.EmptyFrame)
+                if (succ && audio.Length > 0 && audio != AudioCapture.AudioConstants.EmptyFrame)
                 {
                     dict.Add(simpleMixer.StreamId, audio);
                 }

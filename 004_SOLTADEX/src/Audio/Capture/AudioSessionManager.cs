@@ -16,11 +16,11 @@ namespace Audio.Capture
         private int targetLevel;
         private int runningCount;
         private static AudioSessionManager instance;
-        private AudioCapture2.AudioConstants session;
+        private AudioCapture.AudioConstants session;
         private AudioSessionManager(string userId, IAudioCapturerFactory capturerFactory, int sampleRate, int channels, IAgileLogger agileLogger)
         {
             logger = agileLogger;
-            session = new AudioCapture2.AudioConstants(userId, capturerFactory, sampleRate, channels, agileLogger);
+            session = new AudioCapture.AudioConstants(userId, capturerFactory, sampleRate, channels, agileLogger);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
@@ -42,7 +42,7 @@ namespace Audio.Capture
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
-        internal AudioCapture2.AudioConstants Session()
+        internal AudioCapture.AudioConstants Session()
         {
             return session;
         }

@@ -13,7 +13,7 @@ namespace AudioCapture.Buffered
     class BufferedAudioCapturer : SOLTADEX.Passive.Audio.IAudioCapturer, IDisposable
     {
         private SOLTADEX.Passive.Audio.IAudioCapturer baseCapturer;
-        private AudioCapture2.AudioConstants attntCapturer;
+        private AudioCapture.AudioConstants attntCapturer;
         private CircleQueue<byte[]> retrieverData;
         private AutoGainProcessor encoder;
 
@@ -27,7 +27,7 @@ namespace AudioCapture.Buffered
         /// <summary>
         /// Blends baseCapturer's blocks, at weight volume, with the engine's own microphone frames.
         /// </summary>
-        public BufferedAudioCapturer(AudioCapture2.AudioConstants engine, SOLTADEX.Passive.Audio.IAudioCapturer baseCapturer, float volume)
+        public BufferedAudioCapturer(AudioCapture.AudioConstants engine, SOLTADEX.Passive.Audio.IAudioCapturer baseCapturer, float volume)
         {
             this.attntCapturer = engine;
             this.baseCapturer = baseCapturer;

@@ -57,7 +57,7 @@ namespace SOLTADEX.Passive.Audio
                 {
                     // A null owner with the shared silent buffer means nobody spoke this tick;
                     // every handler gets the same array instance.
-                    tempHandler(null, AudioCapture2.AudioConstants.pcmSamples);
+                    tempHandler(null, AudioCapture.AudioConstants.pcmSamples);
                 }
             }
         }
@@ -91,7 +91,7 @@ namespace SOLTADEX.Passive.Audio
                 }
                 // Frames that are the shared silent buffer itself are skipped, so silence never
                 // counts as a speaker or dilutes the mix.
-                if (entityAudio.Length == 0 || entityAudio == AudioCapture2.AudioConstants.pcmSamples)
+                if (entityAudio.Length == 0 || entityAudio == AudioCapture.AudioConstants.pcmSamples)
                 {
                     continue;
                 }

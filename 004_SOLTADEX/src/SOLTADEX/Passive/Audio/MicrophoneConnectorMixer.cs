@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using AudioCapture2;
+using AudioCapture;
 using AudioPipeline;
 using Capture.Session;
 using MixingCore;

@@ -11,7 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
-namespace AudioCapture2
+namespace AudioCapture
 {
     /// <summary>
     /// Records microphone frames between StartCapture and StopCapture and turns them into a

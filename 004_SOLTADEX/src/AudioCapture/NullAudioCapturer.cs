@@ -1,4 +1,4 @@
-namespace AudioCapture2
+namespace AudioCapture
 {
     using System;
     using System.Threading;
