@@ -5,7 +5,7 @@ using Authorization;
 using P2pChannels;
 using Sessions5;
 using StatusReporting;
-using AudioProcessing2;
+using AudioProcessing;
 using Protocol2;
 using UdpServers;
 using ConnectionStatus;

@@ -3,7 +3,7 @@ using ESBasic.ObjectManagement.Managers;
 using System;
 using System.Collections.Generic;
 using AudioCapture;
-using AudioProcessing2;
+using AudioProcessing;
 using Localization;
 using Ranking;
 using App.Spectrum;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace AudioProcessing2
+namespace AudioProcessing
 {
     interface AudioFilter
     {
