@@ -14,7 +14,7 @@ namespace SOLTADEX.Tests
 	// WorkManager, as MultimediaServer2 joins them) and hands it to a member who asks for it.
 	public class WhiteboardWorkTests
 	{
-		private sealed class Broadcasts : Broadcasting2.Broadcaster
+		private sealed class Broadcasts : Broadcasting.Broadcaster
 		{
 			public event CbGeneric<string, string, int, byte[]> BroadcastReceived;
 			public bool GroupNotifyEnabled { get; set; }

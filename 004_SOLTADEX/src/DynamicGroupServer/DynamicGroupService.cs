@@ -16,7 +16,7 @@ using UserSessions2;
 
 namespace DynamicGroupServer
 {
-	internal class DynamicGroupService : IMessageHandler, IBroadcastHub, Broadcasting2.Broadcaster
+	internal class DynamicGroupService : IMessageHandler, IBroadcastHub, Broadcasting.Broadcaster
 	{
 		public DynamicGroupService()
 		{
@@ -58,15 +58,15 @@ namespace DynamicGroupServer
 
 		private CbGeneric<string, string, int, byte[]> broadcastReceived4;
 
-		event CbGeneric<string, string, int, byte[]> Broadcasting2.Broadcaster.BroadcastReceived
+		event CbGeneric<string, string, int, byte[]> Broadcasting.Broadcaster.BroadcastReceived
 		{
 			add { broadcastReceived4 += value; }
 			remove { broadcastReceived4 -= value; }
 		}
 
-		bool Broadcasting2.Broadcaster.GroupNotifyEnabled { get; set; }
+		bool Broadcasting.Broadcaster.GroupNotifyEnabled { get; set; }
 
-		bool Broadcasting2.Broadcaster.UseGroupNotifyThread { get; set; }
+		bool Broadcasting.Broadcaster.UseGroupNotifyThread { get; set; }
 
 		public DynamicGroupMessageTypeRoom MessageTypeRoom
 		{
@@ -706,7 +706,7 @@ namespace DynamicGroupServer
 			}
 		}
 
-		void Broadcasting2.Broadcaster.Broadcast(string prefix, int pipeID, byte[] bytes, ActionTypeOnChannelIsBusy actionOnChannelIsBusy)
+		void Broadcasting.Broadcaster.Broadcast(string prefix, int pipeID, byte[] bytes, ActionTypeOnChannelIsBusy actionOnChannelIsBusy)
 		{
 			List<string> list = groupRegistry.GetMembers(prefix);
 			if (list != null && list.Count > 0)

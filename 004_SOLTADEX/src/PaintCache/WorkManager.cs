@@ -6,7 +6,7 @@ namespace PaintCache {
     using System.Linq;
     using System.Net.Sockets;
     using System.Runtime.CompilerServices;
-    using Broadcasting2;
+    using Broadcasting;
     using CoursewareTransfer.Client;
     using ESBasic;
     using ESBasic.Helpers;

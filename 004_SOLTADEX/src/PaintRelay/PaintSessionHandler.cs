@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using ESBasic;
 using PropertySerialization;
 using SOLTADEX.Paint;
-using Broadcasting2;
+using Broadcasting;
 using Messaging6;
 using BroadCast = SOLTADEX.Paint.WBBroadcastTypes;
 

@@ -67,7 +67,7 @@ namespace App.MultimediaServer
 
             this.chatSessionHandler.Initialize(this.chatHost, this.infoTypes, this.configStore.Configuration, relationIndex, this.chatHost.GetRoomManager(), logger);
             this.coursewareTransferHandler.BindSession(this.chatHost);
-            Broadcasting2.Broadcaster broadcaster = this.chatHost.GetRoomManager() as Broadcasting2.Broadcaster;
+            Broadcasting.Broadcaster broadcaster = this.chatHost.GetRoomManager() as Broadcasting.Broadcaster;
             this.workManager = new WorkManager(System.Drawing.Size.Empty, this.infoTypes, broadcaster, this.broadcastTypes, this.coursewareTransferHandler);
             paintSessionHandler.Init(this.infoTypes.GetWhiteboardWork, this.broadcastTypes, this.workManager, broadcaster, this.chatHost.GetProtocolHandler());
 

@@ -1,6 +1,6 @@
 using esbasic = ESBasic;
 
-namespace Broadcasting2
+namespace Broadcasting
 {
     interface Broadcaster
     {
