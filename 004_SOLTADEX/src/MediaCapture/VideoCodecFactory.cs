@@ -7,7 +7,7 @@ using ESBasic;
 using System.Drawing;
 using ESBasic.Loggers;
 using App.Platform;
-using Capture2;
+using Capture;
 using FfmpegEncoding;
 using GpuVideoDecoding;
 

@@ -30,7 +30,7 @@ namespace VideoCapture.Encoding
 
         private volatile bool disposed = false;
        
-        private Capture2.FrameSourceKind frameSourceKind;
+        private Capture.FrameSourceKind frameSourceKind;
         private IVideoEncoder videoEncoder = null;
         private IVideoCodecFactory videoCodecFactory;
         private int frameRate;
@@ -294,7 +294,7 @@ namespace VideoCapture.Encoding
                         {
                             TimeSpan timeSpan = DateTime.Now - start;
                             string frameType = encodedResult == null ? "" : (encodedResult.IsIFrame ? Resources.ResourceStringDecoder.DecodeResourceString(14452) : Resources.ResourceStringDecoder.DecodeResourceString(14446));
-                            string sourceKind = this.frameSourceKind == default(Capture2.FrameSourceKind) ? Resources.ResourceStringDecoder.DecodeResourceString(14466) : Resources.ResourceStringDecoder.DecodeResourceString(14458);
+                            string sourceKind = this.frameSourceKind == default(Capture.FrameSourceKind) ? Resources.ResourceStringDecoder.DecodeResourceString(14466) : Resources.ResourceStringDecoder.DecodeResourceString(14458);
                             ((App.Multimedia.MultimediaManager)(object)MultimediaManagerFactory.GetSingleton()).GetLogger().LogWithTime(string.Format(Resources.ResourceStringDecoder.DecodeResourceString(14476), sourceKind, frameType, (int)timeSpan.TotalMilliseconds));
                         }
                     }

@@ -1,4 +1,4 @@
-namespace Capture2
+namespace Capture
 {
 	/// <summary>
 	/// The source a video encoder is made for: the camera, or the desktop (any other source takes the desktop settings).
