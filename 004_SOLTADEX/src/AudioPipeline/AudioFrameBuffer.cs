@@ -135,7 +135,7 @@ namespace AudioPipeline
         private int receivedCount = 0;
         private int level = 0;
 
-        private Decoding2.AudioCodec decoder;
+        private Decoding.AudioCodec decoder;
         public void InitializeQueue(int queueSize)
         {
             // Replaces the queue, so any frames queued so far are discarded.

@@ -1,5 +1,5 @@
 using System;
-using Decoding2;
+using Decoding;
 using ESBasic.ObjectManagement;
 
 

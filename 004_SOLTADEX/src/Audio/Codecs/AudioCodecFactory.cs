@@ -32,9 +32,9 @@ namespace Audio.Codecs
             return encoder;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static Decoding2.AudioCodec CreateDecoder(int sampleRate)
+        public static Decoding.AudioCodec CreateDecoder(int sampleRate)
         {
-            Decoding2.AudioCodec decoder;
+            Decoding.AudioCodec decoder;
             while (true)
             {
                 bool useSpeex = SOLTADEX.Passive.AdvancedOptions.GetInstance().AudioCodecType == SOLTADEX.AudioCodecType.Speex;

@@ -1,6 +1,6 @@
 using System;
 
-namespace Decoding2
+namespace Decoding
 {
 	/// <summary>
 	/// Audio decoding interface: turns one encoded frame back into linear samples.
