@@ -7,7 +7,7 @@ namespace FileTransfer
  using ESBasic.Helpers;
  using ESBasic.Loggers;
  using SOLTADEX.Communication.Plus.FileTransceiver;
- class FileSendSession : FileTransfer5.IFileTransferObserver
+ class FileSendSession : FileTransfer.IFileTransferObserver
  {
   EventSafeTrigger eventSafeTrigger;
   IAgileLogger logger;

@@ -21,7 +21,7 @@ namespace FileTransferCore
 
     internal class FileTransferManager : ITransferService, IFileTransferService, IDisposable
     {
-        private IObjectManager<string, FileTransfer5.IFileTransferObserver> transceivers;
+        private IObjectManager<string, FileTransfer.IFileTransferObserver> transceivers;
         private IObjectManager<string, FileTransferTask> runningTasks;
         private IObjectManager<string, FileTransferTask> pendingTasks;
         public static string TransferTag = ResourceCipher.ReadEmbeddedString(0x4f9c);
@@ -44,7 +44,7 @@ namespace FileTransferCore
 
         public FileTransferManager()
         {
-            this.transceivers = new ObjectManager<string, FileTransfer5.IFileTransferObserver>();
+            this.transceivers = new ObjectManager<string, FileTransfer.IFileTransferObserver>();
             this.runningTasks = new ObjectManager<string, FileTransferTask>();
             this.pendingTasks = new ObjectManager<string, FileTransferTask>();
             this.fileCache = new FileCaching.FileCache();
@@ -198,7 +198,7 @@ namespace FileTransferCore
             // Resuming needs both the caller's flag and a cache item. resume == true with a null
             // cacheItem falls back to a fresh start.
             bool resumed = resume && (cacheItem != null);
-            FileTransfer5.IFileTransferObserver transfer = null;
+            FileTransfer.IFileTransferObserver transfer = null;
             // Three kinds of transfer object: a FileTransferClient when the task reports
             // completed, a FileSendSession when there is no resume stream, and a FileSender that
             // reads from the task's resume stream.
@@ -287,7 +287,7 @@ namespace FileTransferCore
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Snapshots.FileRecord FindSessionInfo(string projectId)
         {
-            FileTransfer5.IFileTransferObserver transfer = this.transceivers.Get(projectId);
+            FileTransfer.IFileTransferObserver transfer = this.transceivers.Get(projectId);
             return ((transfer == null) ? null : transfer.GetTransferState());
         }
 
@@ -298,7 +298,7 @@ namespace FileTransferCore
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void DeliverPackage(string sourceUserId, FilePackage package)
         {
-            FileTransfer5.IFileTransferObserver transfer = this.transceivers.Get(package.ProjectID);
+            FileTransfer.IFileTransferObserver transfer = this.transceivers.Get(package.ProjectID);
             if (transfer != null)
             {
                 transfer.SendFilePackage(package);
@@ -323,7 +323,7 @@ namespace FileTransferCore
                 this.fileTransDisrupted(task, type);
                 return;
             }
-            FileTransfer5.IFileTransferObserver item = this.transceivers.Get(projectId);
+            FileTransfer.IFileTransferObserver item = this.transceivers.Get(projectId);
             if (item != null)
             {
                 item.Cancel(type, false, cause);
@@ -400,7 +400,7 @@ namespace FileTransferCore
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetSessionToken(string projectId)
         {
-            FileTransfer5.IFileTransferObserver transfer = this.transceivers.Get(projectId);
+            FileTransfer.IFileTransferObserver transfer = this.transceivers.Get(projectId);
             if (transfer == null)
             {
                 return null;
@@ -447,7 +447,7 @@ namespace FileTransferCore
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ReleaseSessions()
         {
-            using (List<FileTransfer5.IFileTransferObserver>.Enumerator enumerator = this.transceivers.GetAll().GetEnumerator())
+            using (List<FileTransfer.IFileTransferObserver>.Enumerator enumerator = this.transceivers.GetAll().GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -690,7 +690,7 @@ namespace FileTransferCore
         {
             FileTransferTask task = this.FindTask(projectId);
             task.SetStatusText(cause);
-            FileTransfer5.IFileTransferObserver transfer = this.transceivers.Get(projectId);
+            FileTransfer.IFileTransferObserver transfer = this.transceivers.Get(projectId);
             CacheFileItem cacheItem;
             // Only a transfer that is still transferring is cast to FileTransferClient. The longer
             // constructor then also records its relative path, file length and sent bytes.

@@ -5,7 +5,7 @@ using System.Threading;
 
 namespace App.FileTransfer
 {
-    internal class FileSender : FileTransfer5.IFileTransferObserver
+    internal class FileSender : global::FileTransfer.IFileTransferObserver
     {
         #region item
         private ESBasic.Helpers.EventSafeTrigger eventSafeTrigger;

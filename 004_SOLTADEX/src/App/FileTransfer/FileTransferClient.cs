@@ -3,7 +3,7 @@ using System;
 namespace App.FileTransfer
 {
     using SOLTADEX.Communication.Plus.FileTransceiver;
-    using FileTransfer5;
+    using global::FileTransfer;
     using System.IO;
     using System.Threading;
     using ESBasic;

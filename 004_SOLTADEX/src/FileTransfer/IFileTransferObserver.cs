@@ -1,4 +1,4 @@
-namespace FileTransfer5
+namespace FileTransfer
 {
 
     using ESBasic;
