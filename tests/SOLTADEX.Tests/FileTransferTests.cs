@@ -36,7 +36,7 @@ namespace SOLTADEX.Tests
 			public FileTransferCore.FileTransferManager Core = new FileTransferCore.FileTransferManager();
 			public FileTransfer4.FileTransferManager Sending = new FileTransfer4.FileTransferManager();
 			public DiscoveryBroadcaster Controller = new DiscoveryBroadcaster();
-			public FileTransferHandling2.MessageProcessor Processor = new FileTransferHandling2.MessageProcessor();
+			public FileTransferHandling.MessageProcessor Processor = new FileTransferHandling.MessageProcessor();
 
 			public Side(string userID)
 			{

@@ -24,7 +24,7 @@ using DynamicGroupHandlers;
 using EventFilters;
 using App.Discovery;
 using FileTransferEvents;
-using FileTransferHandling2;
+using FileTransferHandling;
 using MessageDispatch;
 using MessageEngine;
 using KeyAllocation;

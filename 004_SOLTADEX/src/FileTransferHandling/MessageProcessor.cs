@@ -1,4 +1,4 @@
-namespace FileTransferHandling2
+namespace FileTransferHandling
 {
 	using SOLTADEX.Communication.Basic;
 
