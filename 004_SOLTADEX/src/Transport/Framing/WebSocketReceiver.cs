@@ -5,7 +5,7 @@ using System.Net;
 using System.Net.Security;
 using System.Runtime.CompilerServices;
 using ESBasic;
-using Framing2;
+using Framing;
 using Localization;
 using SOLTADEX.Communication.Basic;
 using Sessions3;

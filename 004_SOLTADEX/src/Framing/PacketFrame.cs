@@ -8,7 +8,7 @@ using ESBasic;
 
 
 using System.Runtime.CompilerServices;
-namespace Framing2
+namespace Framing
 {
      /// <summary>
      /// Wire layout is eight 32-bit integers in declaration order (32 bytes), then PayloadLength
