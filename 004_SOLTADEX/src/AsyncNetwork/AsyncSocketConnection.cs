@@ -3,7 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using ESBasic.Loggers;
-using Identifiers2;
+using Identifiers;
 using Licensing;
 using ReceiveHandling;
 using Resources;

@@ -25,7 +25,7 @@ using EventFiltering;
 using FileTransfer2;
 using FileTransfer3;
 using ForwardingProxy;
-using Identifiers2;
+using Identifiers;
 using MessageDispatch;
 using MessageProtocol;
 using Messages3;

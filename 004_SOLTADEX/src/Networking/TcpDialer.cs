@@ -7,7 +7,7 @@ using System.Net.Sockets;
 using Newtonsoft.Json;
 using ESBasic.Helpers;
 using ESBasic.Security;
-using Identifiers2;
+using Identifiers;
 using Timeouts;
 
 namespace Networking

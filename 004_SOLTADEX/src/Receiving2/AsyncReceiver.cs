@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using ESBasic;
 using ESBasic.Loggers;
 using hlObT5Zg6BDaOQ67xfn;
-using Identifiers2;
+using Identifiers;
 using Resources;
 using SOLTADEX.Communication.Basic;
 using W2QdXh53V5nU6c4Ri0N;

@@ -7,7 +7,7 @@ using System.Net.Sockets;
 using System.IO;
 using System.Text.RegularExpressions;
 
-namespace Identifiers2
+namespace Identifiers
 {
     internal static class IdentifierProvider
     {
