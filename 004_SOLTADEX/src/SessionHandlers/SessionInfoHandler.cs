@@ -5,7 +5,7 @@ namespace SessionHandlers
 {
     internal class SessionInfoHandler : IInformationHandler
     {
-        private Indexing2.RelationIndex relationIndex;
+        private Indexing.RelationIndex relationIndex;
 
         public void HandleNotification(string token, int query, byte[] cs)
         {

@@ -9,7 +9,7 @@ namespace WDsDl7i7EGdCa9vY5RC
     internal class OnlineUserService : ServiceContracts.IOnlineUserService
     {
         private Indexing.KeyedIndex contactIndex;
-        private Indexing2.RelationIndex sessionIndex;
+        private Indexing.RelationIndex sessionIndex;
 
         /// <summary>
         /// Only the session index is changed; the user's contacts are left as they are.

@@ -2,7 +2,7 @@ using ChatMembership;
 using ESBasic;
 using ESBasic.Loggers;
 using ESBasic.Security;
-using Indexing2;
+using Indexing;
 using MediaMonitoring;
 using SOLTADEX;
 using SOLTADEX.Communication.Basic;

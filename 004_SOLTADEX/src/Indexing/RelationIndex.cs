@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using ESBasic.Collections;
 
-namespace Indexing2
+namespace Indexing
 {
 	internal class RelationIndex
 	{
