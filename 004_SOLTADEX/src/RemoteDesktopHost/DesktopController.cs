@@ -16,7 +16,7 @@ namespace RemoteDesktopHost
     using Conferencing.Client;
     using X11Native;
     using ScreenCapture2;
-    using InputSimulation2;
+    using InputSimulation;
     using PropertySerialization;
     using DeviceUtilities;
  

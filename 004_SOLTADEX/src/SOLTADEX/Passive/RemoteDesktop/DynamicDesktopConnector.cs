@@ -5,7 +5,7 @@ using System.Drawing;
 using SOLTADEX.Passive.Core;
 using System.ComponentModel;
 using SOLTADEX.Contracts;
-using InputSimulation2;
+using InputSimulation;
 
 namespace SOLTADEX.Passive.RemoteDesktop
 {

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 
-namespace InputSimulation2
+namespace InputSimulation
 {
     /// <summary>
     /// Plays a remote guest's keyboard and mouse on the local X display through the XTest
