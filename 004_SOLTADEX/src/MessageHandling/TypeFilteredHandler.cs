@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Message = SOLTADEX.Communication.Basic.Message;
 using IMessageTransformer = MessageTransform.IMessageTransformer;
 
-namespace MessageHandling2
+namespace MessageHandling
 {
     /// <summary>
     /// Only handle a certain categories or message type.
