@@ -12,7 +12,7 @@ using SOLTADEX.Passive.WhiteBoard;
 using SOLTADEX.Service4Web;
 using ESBasic.Threading.Engines;
 using ESBasic.ObjectManagement.Managers;
-using Messages2;
+using Messages;
 using WhiteBoards;
 using ESBasic;
 using ESBasic.Loggers;

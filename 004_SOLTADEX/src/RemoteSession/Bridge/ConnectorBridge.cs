@@ -2,7 +2,7 @@ using ESBasic;
 using ESBasic.Loggers;
 using ESBasic.ObjectManagement.Managers;
 using ESBasic.Threading.Engines;
-using Messages2;
+using Messages;
 using Messaging;
 using Newtonsoft.Json;
 using SOLTADEX;

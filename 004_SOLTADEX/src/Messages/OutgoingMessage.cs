@@ -6,7 +6,7 @@ using ESBasic;
 
 
 using System.Runtime.CompilerServices;
-namespace Messages2
+namespace Messages
 {
      /// <summary>
      /// Fixed 44-byte layout with no payload: eleven 32-bit integers in declaration order, from

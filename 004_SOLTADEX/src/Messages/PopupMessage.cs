@@ -1,6 +1,6 @@
 using System.Drawing;
 
-namespace Messages2
+namespace Messages
 {
     /// <summary>
     /// Plain holder with no validation; setters store whatever is passed, including null text or
