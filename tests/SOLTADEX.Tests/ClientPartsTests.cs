@@ -11,7 +11,7 @@ using ContactsClients;
 using DynamicGroupHandlers;
 using EventFilters;
 using MessageDispatch;
-using Messages3;
+using Messages;
 using P2PSessionNetworking;
 using ReceiveSessions;
 using ResponseQueues;

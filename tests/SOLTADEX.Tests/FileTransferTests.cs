@@ -22,7 +22,7 @@ namespace SOLTADEX.Tests
 			public bool? Connected { get { return true; } }
 			public bool IsP2PChannelExist(string serviceType) { return false; }
 			public bool SendP2P(Message request, bool bg, ActionTypeOnChannelIsBusy action) { throw new NotSupportedException(); }
-			public bool SendToPeer(Message request, Messages3.MessageKind kind, bool bg, string serviceType, ActionTypeOnChannelIsBusy action) { throw new NotSupportedException(); }
+			public bool SendToPeer(Message request, Messages.MessageKind kind, bool bg, string serviceType, ActionTypeOnChannelIsBusy action) { throw new NotSupportedException(); }
 			public Message SendAndAwaitReply(Message request, int? ms) { throw new NotSupportedException(); }
 			public Message SendP2PAndAwaitReply(Message request, int? ms) { throw new NotSupportedException(); }
 			public void SendWithCallback(Message request, int cacheMS, Callbacks.ResponseCallback callback, object state) { throw new NotSupportedException(); }

@@ -1,5 +1,5 @@
 using Callbacks;
-using Messages3;
+using Messages;
 using ResponseQueues;
 using SOLTADEX.Communication.Basic;
 using System;

@@ -28,7 +28,7 @@ using ForwardingProxy;
 using Identifiers;
 using MessageDispatch;
 using MessageProtocol;
-using Messages3;
+using Messages;
 using Messaging.Server;
 using NameFiltering;
 using Net.Handling;

@@ -9,7 +9,7 @@ using SOLTADEX.Communication.Plus.Application.DynamicGroup;
 using App.Caching;
 using Broadcasting;
 using Channels3;
-using Messages3;
+using Messages;
 using ServerClients;
 
 namespace DynamicGroupService

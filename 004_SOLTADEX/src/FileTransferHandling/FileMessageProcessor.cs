@@ -1,7 +1,7 @@
 using App.Caching.Entries;
 using ESBasic.Helpers;
 using LBa93wfSmWtebUX6LGL;
-using Messages3;
+using Messages;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application.FileTransfering;
 using SOLTADEX.Communication.Plus.FileTransceiver;

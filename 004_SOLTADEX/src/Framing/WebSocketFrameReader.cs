@@ -5,7 +5,7 @@ using ESBasic;
 using SOLTADEX.Communication.Basic;
 using Sessions2;
 using Net.Framing;
-using Messages3;
+using Messages;
 using Diagnostics.Reporting;
 using Resources;
 

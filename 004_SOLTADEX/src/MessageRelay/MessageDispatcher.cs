@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using ESBasic.Loggers;
-using Messages3;
+using Messages;
 using SOLTADEX.Communication.Basic;
 using Resources;
 

@@ -9,7 +9,7 @@ using Resources;
 using Callbacks;
 using Containers;
 using AppErrors;
-using Messages3;
+using Messages;
 
 namespace Messaging
 {

@@ -1,4 +1,4 @@
-using Messages3;
+using Messages;
 using SOLTADEX.Communication.Basic;
 using System;
 

@@ -9,7 +9,7 @@ using ESBasic;
 using ESBasic.Loggers;
 using ESBasic.ObjectManagement.Managers;
 using IdListMessages;
-using Messages3;
+using Messages;
 using P2PSessionClient;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;

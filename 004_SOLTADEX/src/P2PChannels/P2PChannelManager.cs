@@ -10,7 +10,7 @@ using BZNg1SUSG40vBZskUWU;
 using UserSessions2;
 using blmWqxZIPLdbK7lbOWC;
 using Channels2;
-using Messages3;
+using Messages;
 using SessionState;
 using Extensions;
 using App.Channels;

@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using SOLTADEX.Communication.Plus.Application.P2PSession;
-using Messages3;
+using Messages;
 using SOLTADEX.Communication.Basic;
 using IdListMessages;
 namespace P2PMessageHandling

@@ -10,7 +10,7 @@ using P2PSession = SOLTADEX.Communication.Plus.Application.P2PSession;
 using System.Threading.Tasks;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
-using Messages3;
+using Messages;
 using Resources;
 
 namespace P2PSessionClient

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Net;
 using SOLTADEX.Communication.Plus.Application.P2PSession;
-using Messages3;
+using Messages;
 using IdListMessages;
 namespace P2PSessionNetworking
 {

@@ -6,7 +6,7 @@ namespace PassThroughFiltering
     /// <summary>
     /// A filter chainlet does not do anything.
     /// </summary>
-    internal sealed class PassThroughFilter : IMessageFilter, Messages3.ChannelSelector
+    internal sealed class PassThroughFilter : IMessageFilter, Messages.ChannelSelector
     {
         /// <summary>
         /// Always passes inbound, so it can stand in wherever a filter is required without changing

@@ -2,7 +2,7 @@ namespace PresenceClient
 {
     using ESBasic;
     using Licensing2;
-    using Messages3;
+    using Messages;
     using SOLTADEX.Communication.Basic;
     using SOLTADEX.Communication.Plus.Application.Basic;
     using Resources;

@@ -2,7 +2,7 @@ using System;
 using System.Net;
 using System.Runtime.CompilerServices;
 using SOLTADEX.Communication.Basic;
-using Messages3;
+using Messages;
 using Resources;
 using VOm0KmZM0S6yWKAyVmZ;
 

@@ -4,7 +4,7 @@ using Licensing2;
 
 namespace RoomMessaging
 {
-    using Messages3;
+    using Messages;
     using PresenceClient;
 
     /// <summary>

@@ -1,5 +1,5 @@
 using System;
-using Messages3;
+using Messages;
 using Messaging;
 using InformationHandling;
 using Messaging8;

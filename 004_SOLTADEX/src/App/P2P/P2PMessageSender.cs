@@ -1,4 +1,4 @@
-using Messages3;
+using Messages;
 using NullChannels;
 using SOLTADEX.Communication.Basic;
 using Naming;

@@ -12,7 +12,7 @@ using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 
 using Channels3;
-using Messages3;
+using Messages;
 using Resources;
 using ServerClients;
 using TextUtilities;

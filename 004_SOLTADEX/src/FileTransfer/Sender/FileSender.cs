@@ -9,7 +9,7 @@ namespace FileTransfer.Sender
     using PackageSending;
     using iGNiF5UBatBEkC7QWHX;
     using MjTTIKU6rsCeyV82nb5;
-    using Messages3;
+    using Messages;
     using SOLTADEX.Communication.Basic;
     using SOLTADEX.Communication.Plus.FileTransceiver;
 

@@ -1,6 +1,6 @@
 using Channels3;
 using FileTransferHandling;
-using Messages3;
+using Messages;
 using SOLTADEX.Communication.Basic;
 using TextUtilities;
 

@@ -16,7 +16,7 @@ namespace SOLTADEX.Communication.Basic
 
 		bool SendP2P(Message request, bool bg, ActionTypeOnChannelIsBusy ctrlTypeOnChannelIsBusy);
 
-		bool SendToPeer(Message request, Messages3.MessageKind p2PType, bool bg, string serviceType, ActionTypeOnChannelIsBusy ctrlTypeOnChannelIsBusy);
+		bool SendToPeer(Message request, Messages.MessageKind p2PType, bool bg, string serviceType, ActionTypeOnChannelIsBusy ctrlTypeOnChannelIsBusy);
 
 		Message SendAndAwaitReply(Message request, int? ms);
 

@@ -1,6 +1,6 @@
 using SOLTADEX.Communication.Basic;
 
-namespace Messages3
+namespace Messages
 {
 	/// <summary>
 	/// Sees each message a client sends: returns it (or a replacement) to send, or null to drop it.

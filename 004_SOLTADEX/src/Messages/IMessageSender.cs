@@ -1,6 +1,6 @@
 using SOLTADEX.Communication.Basic;
 
-namespace Messages3
+namespace Messages
 {
 	/// <summary>
 	/// Sends to a user over his P2P channel (the P2P connection manager; NullMessageChannel when there is none).

@@ -2,7 +2,7 @@ using System.Net;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Plus.Application.P2PSession;
 
-namespace Messages3
+namespace Messages
 {
 	/// <summary>
 	/// The P2P session's requests to the server (P2PSessionClient2): a user's P2P address, this client's

@@ -1,6 +1,6 @@
 using SOLTADEX.Communication.Basic;
 
-namespace Messages3
+namespace Messages
 {
 	/// <summary>
 	/// The sending side under a client's channel (P2PMessageSender): to the server, or to a user over

@@ -1,4 +1,4 @@
-namespace Messages3
+namespace Messages
 {
 	/// <summary>
 	/// Which way a message to a user goes: Undefined (also Send) tries the user's P2P channel and falls

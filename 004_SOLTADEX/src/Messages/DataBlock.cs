@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 
-namespace Messages3
+namespace Messages
 {
     /// <summary>
     /// Layout is six 4-byte integers (24 bytes) in field order, then PayloadLength bytes of
