@@ -1,4 +1,4 @@
-using Messaging4;
+using Messaging;
 using MessagingContracts;
 
 // The factory's UDP-channel methods, moved out of TlsStreamFactory.cs unchanged: nothing calls them, and

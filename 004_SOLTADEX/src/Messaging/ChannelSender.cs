@@ -4,7 +4,7 @@ using System.Net;
 using SOLTADEX.Passive;
 using ESBasic;
 
-namespace Messaging4
+namespace Messaging
 {
     class ChannelSender : Network.Channels.SocketChannelBase, IMessageQueue, IConnectionHandler, IMessageChannel, IDisposable, IChannelBase
     {

@@ -7,7 +7,7 @@ using ESBasic;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Messaging4 {
+namespace Messaging {
     /// <summary>
     /// 处理队列类
     /// </summary>
