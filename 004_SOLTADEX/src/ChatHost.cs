@@ -1,6 +1,6 @@
 using BroadcastGroups;
 using InformationHandling;
-using Messaging6;
+using Messaging;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 
 /// <summary>

@@ -10,7 +10,7 @@ using ESPlus.Application.Contacts.Server;
 using ESPlus.Application.CustomizeInfo;
 using EventFilters;
 using Messaging.Handlers;
-using Messaging6;
+using Messaging;
 using MessageDispatch;
 using ProcessorCaching;
 using PropertySerialization;

@@ -12,7 +12,7 @@ using DynamicGroupServer;
 using EventFilters;
 using InformationHandling;
 using Messaging.Handlers;
-using Messaging6;
+using Messaging;
 using MessageDispatch;
 using ProcessorCaching;
 using Session.Gateway;

@@ -14,7 +14,7 @@ using EventFilters;
 using InformationHandling;
 using ItemProviders;
 using Messaging.Handlers;
-using Messaging6;
+using Messaging;
 using Messaging8;
 using MessageDispatch;
 using ProcessorCaching;

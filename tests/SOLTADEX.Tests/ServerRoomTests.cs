@@ -11,7 +11,7 @@ using Chat.Membership;
 using EventFilters;
 using InformationHandling;
 using Messaging.Handlers;
-using Messaging6;
+using Messaging;
 using MessageDispatch;
 using ProcessorCaching;
 using Resources;

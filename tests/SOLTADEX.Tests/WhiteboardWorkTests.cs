@@ -23,7 +23,7 @@ namespace SOLTADEX.Tests
 			public void Raise(string sourceUserID, string groupID, int broadcastType, byte[] data) { this.BroadcastReceived(sourceUserID, groupID, broadcastType, data); }
 		}
 
-		private sealed class Sent : Messaging6.IInformationService
+		private sealed class Sent : Messaging.IInformationService
 		{
 			public string UserID;
 			public int InformationType;

@@ -20,7 +20,7 @@ using Localization;
 using MessageDispatch;
 using SOLTADEX.Communication.Basic;
 using Messaging.Handlers;
-using Messaging6;
+using Messaging;
 using ProcessorCaching;
 using Relay;
 using Session.Gateway;

@@ -4,7 +4,7 @@ using ESBasic;
 using PropertySerialization;
 using SOLTADEX.Paint;
 using Broadcasting;
-using Messaging6;
+using Messaging;
 using BroadCast = SOLTADEX.Paint.WBBroadcastTypes;
 
 namespace PaintRelay

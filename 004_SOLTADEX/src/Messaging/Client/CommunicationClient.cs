@@ -47,7 +47,7 @@ using MessageDispatch;
 using MessageEngine;
 using MessageHandling;
 using Messaging2;
-using Messaging6;
+using Messaging;
 using Network.Users;
 using Notifications;
 using PeerToPeer;

@@ -19,7 +19,7 @@ using Messaging.Handlers;
 using StateModels;
 using UserSessions2;
 
-namespace Messaging6
+namespace Messaging
 {
 	/// <summary>
 	/// Routes each incoming message by type. Messages for this node are handled locally (inline or

@@ -2,7 +2,7 @@ using ESBasic;
 using Messaging8;
 using SOLTADEX.Communication.Basic;
 
-namespace Messaging6
+namespace Messaging
 {
 	/// <summary>
 	/// The engine's customise controller as the application sees it: sending customised information and
