@@ -163,7 +163,7 @@ namespace SOLTADEX.Tests
 			}
 			chat.CustomMessageReceived += (ESBasic.CbGeneric<string, int, byte[], string>)on(typeof(ESBasic.CbGeneric<string, int, byte[], string>), "OnCustomizedMessageReceived");
 			chat.ChatGroupJoined += (ESBasic.CbGeneric<ChatType, string, string>)on(typeof(ESBasic.CbGeneric<ChatType, string, string>), "OnSomeoneJoinChatGroup");
-			engine.Customizer.AddRelayHandler((ESBasic.CbGeneric<Messaging8.Envelope>)on(typeof(ESBasic.CbGeneric<Messaging8.Envelope>), "OnPostFailed"));
+			engine.Customizer.AddRelayHandler((ESBasic.CbGeneric<Messaging.Envelope>)on(typeof(ESBasic.CbGeneric<Messaging.Envelope>), "OnPostFailed"));
 			return server;
 		}
 

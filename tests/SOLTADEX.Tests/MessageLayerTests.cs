@@ -125,7 +125,7 @@ namespace SOLTADEX.Tests
 			// Another sender's blob with the same ID stays apart.
 			Assert.Null(assembler.AddFragment("carol", "bob", new BlobFragmentContract(9, 341, 0, new byte[] { 7 }, false)));
 			Assert.Null(assembler.AddFragment("alice", "bob", new BlobFragmentContract(9, 341, 1, new byte[] { 3 }, false)));
-			Messaging8.Envelope whole = assembler.AddFragment("alice", "bob", new BlobFragmentContract(9, 341, 2, new byte[] { 4, 5 }, true));
+			Messaging.Envelope whole = assembler.AddFragment("alice", "bob", new BlobFragmentContract(9, 341, 2, new byte[] { 4, 5 }, true));
 			Assert.Equal("alice", whole.GetLabel());
 			Assert.Equal("bob", whole.DestID);
 			Assert.Equal(341, whole.GetRetryCount());

@@ -15,7 +15,6 @@ using InformationHandling;
 using ItemProviders;
 using Messaging.Handlers;
 using Messaging;
-using Messaging8;
 using MessageDispatch;
 using ProcessorCaching;
 using Resources;

@@ -9,7 +9,7 @@ using System.Threading;
 using App.Transport;
 using Connections;
 using ESBasic.Loggers;
-using Messaging8;
+using Messaging;
 using SOLTADEX.Communication.Basic.Engine.Tcp.StriveServer;
 using SOLTADEX.Service4Web;
 using TcpServerHost;

@@ -33,7 +33,7 @@ namespace SOLTADEX.Tests
 			public bool SendInformation(string userID, int informationType, byte[] info, string tag, string sourceID, int maxPending, bool discardable) { return true; }
 			public byte[] RequestWithResponse(string userID, int informationType, byte[] info) { return null; }
 			public void SendBlob(string userID, int informationType, byte[] blob, int fragmentSize) { this.UserID = userID; this.InformationType = informationType; this.Blob = blob; }
-			public void AddRelayHandler(CbGeneric<Messaging8.Envelope> handler) { }
+			public void AddRelayHandler(CbGeneric<Messaging.Envelope> handler) { }
 		}
 
 		[Fact]

@@ -6,7 +6,7 @@ using SOLTADEX.Contracts;
 using SOLTADEX.Passive;
 using SOLTADEX.Passive.MultiChat;
 using SOLTADEX.Service4Web;
-using Messaging8;
+using Messaging;
 namespace ChatGroups
 {
 	class ChatGroupManager

@@ -6,7 +6,7 @@ using H0IT07PttxluCKhXbZc;
 using KRenudlUR41nP4GXlDv;
 using Contacts.Client;
 using Localization;
-using Messaging8;
+using Messaging;
 using Naming;
 using PropertySerialization;
 

@@ -72,7 +72,7 @@ namespace ContactMessaging
 				string sourceUserID = Naming.PathUtil.IsEmptyOrStartsWithSeparator(a.Header.UserID) ? null : a.Header.UserID;
 				string destUserID = a.Header.DestUserID;
 				SOLTADEX.Communication.Plus.Application.BlobFragmentContract blobFragmentContract = contractExtractor.ParseBody<SOLTADEX.Communication.Plus.Application.BlobFragmentContract>(a);
-				Messaging8.Envelope blobFragmentResult = blobFragmentAssembler.AddFragment(a.Header.UserID, a.Header.DestUserID, blobFragmentContract);
+				Messaging.Envelope blobFragmentResult = blobFragmentAssembler.AddFragment(a.Header.UserID, a.Header.DestUserID, blobFragmentContract);
 				// On a null result nothing is raised for this fragment.
 				if (blobFragmentResult != null)
 				{

@@ -8,11 +8,11 @@ namespace ImageConversion
     /// </summary>
     internal class ImageConvertPanel : SOLTADEX.Passive.WhiteBoard.IImageConvertPanel
     {
-        private Messaging8.MessageSender messenger;
+        private Messaging.MessageSender messenger;
         private System.Net.IPEndPoint clientEndPoint;
         private string ownerId;
         public event ESBasic.CbGeneric Disposed;
-        public ImageConvertPanel(Messaging8.MessageSender messenger, System.Net.IPEndPoint clientEndPoint, string ownerId)
+        public ImageConvertPanel(Messaging.MessageSender messenger, System.Net.IPEndPoint clientEndPoint, string ownerId)
         {
             this.messenger = messenger;
             this.clientEndPoint = clientEndPoint;

@@ -1,5 +1,5 @@
 using ESBasic;
-using Messaging8;
+using Messaging;
 using SOLTADEX.Communication.Basic;
 
 namespace Messaging

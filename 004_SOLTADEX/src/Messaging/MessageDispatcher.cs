@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using App.WorkDispatch;
 using ESBasic;
 using InformationHandling;
-using Messaging8;
+using Messaging;
 using Naming;
 using PropertySerialization;
 using SOLTADEX.Communication.Basic;

@@ -75,7 +75,7 @@ namespace MultimediaBridge
             this.tcpSession.Initialize();
 
             //3、创建multimedia manager
-            this.messageSender = new Messaging8.MessageSender(this.tcpSession, this.logger);
+            this.messageSender = new Messaging.MessageSender(this.tcpSession, this.logger);
             this.clientSession = new RemoteControl.ClientSession(this.messageSender, this.logger, this);
             // Applies any CallBeforeLogin assigned before Initialize. Later assignments reach
             // clientSession through the property setter.
@@ -139,7 +139,7 @@ namespace MultimediaBridge
         /// <summary>
         /// MultimediaManager管理器
         /// </summary>
-        private Messaging8.MessageSender messageSender;
+        private Messaging.MessageSender messageSender;
         #endregion ...Properties...
 
         #region 私有方法 ...

@@ -6,7 +6,7 @@ namespace PaintWorkSync
 {
     internal class WorkBroadcaster
     {
-        private List<Messaging8.Envelope> cachedEnvelopes = new List<Messaging8.Envelope>();
+        private List<Messaging.Envelope> cachedEnvelopes = new List<Messaging.Envelope>();
         private SOLTADEX.Paint.WBBroadcastTypes broadcastTypes;
         private int responseWorkType;
         private SOLTADEX.Paint.IWork localWork;
@@ -75,7 +75,7 @@ namespace PaintWorkSync
                 {
                     // The held changes are copied first, so the loop walks a fixed snapshot while
                     // the list itself is cleared afterwards.
-                    Messaging8.Envelope[] cached = this.cachedEnvelopes.ToArray();
+                    Messaging.Envelope[] cached = this.cachedEnvelopes.ToArray();
                     for (int i = 0; i < cached.Length; i++)
                     {
                         // Held changes are replayed onto the work carried in the response, not
@@ -102,7 +102,7 @@ namespace PaintWorkSync
             // back instead of applied.
             if (this.localWork == null)
             {
-                this.cachedEnvelopes.Add(new Messaging8.Envelope(label, null, messageType, data));
+                this.cachedEnvelopes.Add(new Messaging.Envelope(label, null, messageType, data));
                 return;
             }
 

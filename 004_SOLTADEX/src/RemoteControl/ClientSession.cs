@@ -19,7 +19,7 @@ using ESBasic.Loggers;
 using System.Drawing;
 using System.IO;
 using SOLTADEX;
-using Messaging8;
+using Messaging;
 using CoursewareSync;
 using RemoteViewBridge;
 using WhiteBoards;

@@ -17,7 +17,7 @@ using WhiteBoards;
 using ESBasic;
 using ESBasic.Loggers;
 using Newtonsoft.Json;
-using Messaging8;
+using Messaging;
 
 namespace RemoteViewBridge
 {

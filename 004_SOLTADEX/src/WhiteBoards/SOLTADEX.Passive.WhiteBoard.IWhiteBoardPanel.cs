@@ -15,7 +15,7 @@ namespace WhiteBoards
     {
         private CoursewareSync.CoursewarePresenter coursewareWhiteBoard;
         private System.Net.IPEndPoint clientEndPoint;
-        private Messaging8.MessageSender messenger;
+        private Messaging.MessageSender messenger;
         private string ownerId;
         private string userId;
         private SOLTADEX.Passive.WhiteBoard.IImageConverterFactory imageConverterFactory;
@@ -24,7 +24,7 @@ namespace WhiteBoards
         private bool isDisposed;
         private SOLTADEX.Paint.WorkSpaceDevice workSpaceDevice;
         private ESBasic.CbGeneric<SOLTADEX.Passive.ISysRender> drawFirst;
-        public WhiteBoardPanel(Messaging8.MessageSender messenger, System.Net.IPEndPoint clientEndPoint, string ownerId, string userId)
+        public WhiteBoardPanel(Messaging.MessageSender messenger, System.Net.IPEndPoint clientEndPoint, string ownerId, string userId)
         {
             this.messenger = messenger;
             this.clientEndPoint = clientEndPoint;

@@ -2,7 +2,6 @@ using System;
 using Messages;
 using Messaging;
 using InformationHandling;
-using Messaging8;
 using Naming;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application;

@@ -6,7 +6,7 @@ using SOLTADEX.Paint;
 using SOLTADEX.Passive.ShortMessages;
 using SOLTADEX.Server;
 using SOLTADEX.Server.ExDeviceInput;
-using Messaging8;
+using Messaging;
 
 namespace App.MultimediaServer
 {

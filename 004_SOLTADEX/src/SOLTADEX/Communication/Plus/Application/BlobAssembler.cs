@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Messaging8;
+using Messaging;
 
 namespace SOLTADEX.Communication.Plus.Application
 {

@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 using System.Net;
 using SOLTADEX.Service4Web;
 
-namespace Messaging8
+namespace Messaging
 {
     class MessageSender
     {

@@ -1,4 +1,4 @@
-namespace Messaging8
+namespace Messaging
 {
     /// <summary>
     /// Serializable holder with sender, target, count and payload, but no receiver tag.
