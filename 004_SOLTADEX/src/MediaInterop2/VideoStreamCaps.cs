@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Interop2;
-using NativeStructs2;
+using NativeStructs;
 
 namespace MediaInterop2
 {

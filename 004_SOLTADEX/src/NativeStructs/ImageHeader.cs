@@ -1,7 +1,7 @@
 using esbasic = ESBasic;
 using System.Runtime.InteropServices;
 
-namespace NativeStructs2
+namespace NativeStructs
 {
     /// <summary>
     /// Native code reads this by position: nine ints and two shorts with Pack = 2 give 40 bytes, so
