@@ -22,7 +22,7 @@ using Localization;
 using PropertySerialization;
 using CoursewareTransfer.Fallback;
 using GroupClient;
-using Networking2;
+using Networking;
 
 namespace ConnectionCore
 {

@@ -4,7 +4,7 @@ using PropertySerialization;
 using ESBasic.ObjectManagement.Managers;
 using PaintWorkSync;
 using SOLTADEX.Paint;
-using Networking2;
+using Networking;
 using Abstractions;
 using System.Runtime.CompilerServices;
 using InformationHandling;

@@ -15,7 +15,7 @@ using SOLTADEX.Passive;
 using SOLTADEX.Passive.Service;
 using DataSending;
 using Naming;
-using Networking2;
+using Networking;
 using PropertySerialization;
 
 

@@ -9,7 +9,7 @@ using SOLTADEX.Communication.Basic;
 using IdListMessages;
 using YLSoEOnhZ5DVvHhsRUV;
 
-namespace Networking2
+namespace Networking
 {
     internal class ConnectionServer2 : IConnectionManager
     {

@@ -1,4 +1,4 @@
-namespace Networking2
+namespace Networking
 {
 
     using ESBasic;
