@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 
-namespace Records2
+namespace Records
 {
     /// <summary>
     /// Wire layout is eight 4-byte integers (32 bytes) in field order, then the payload bytes. Byte
