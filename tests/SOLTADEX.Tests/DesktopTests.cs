@@ -92,7 +92,7 @@ namespace SOLTADEX.Tests
 		public void TheOwnersCapturerDeliversTheDisplayAtItsSizeWithWhatIsDrawnOnIt()
 		{
 			Process.Start("xsetroot", "-solid #C83214").WaitForExit();
-			var capturer = new ScreenCapture2.ScreenVideoCapturer(10, 0, null, 1f, new EmptyAgileLogger());
+			var capturer = new ScreenCapture.ScreenVideoCapturer(10, 0, null, 1f, new EmptyAgileLogger());
 			BlockingCollection<byte[]> frames = new BlockingCollection<byte[]>();
 			capturer.VideoCaptured += (frame, key) => frames.TryAdd((byte[])frame.Clone());
 			Size size = new Size(XDisplayWidth(display, 0), XDisplayHeight(display, 0));

@@ -15,7 +15,7 @@ namespace RemoteDesktopHost
     using VideoCapture.Encoding;
     using Conferencing.Client;
     using X11Native;
-    using ScreenCapture2;
+    using ScreenCapture;
     using InputSimulation;
     using PropertySerialization;
     using DeviceUtilities;

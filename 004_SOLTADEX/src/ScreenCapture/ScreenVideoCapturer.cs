@@ -15,7 +15,7 @@ using ScreenCapture3;
 using Conversion;
 using App.Multimedia;
 
-namespace ScreenCapture2
+namespace ScreenCapture
 {
     class ScreenVideoCapturer : ScreenRegionMapper, IVideoCapturer
     {

@@ -1,6 +1,6 @@
 using System.Drawing;
 
-namespace ScreenCapture2
+namespace ScreenCapture
 {
     /// <summary>
     /// The screen region a desktop capturer takes; the desktop owner reads it to map a guest's

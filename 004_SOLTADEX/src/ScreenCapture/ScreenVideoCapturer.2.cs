@@ -12,7 +12,7 @@ using ImageProcessing;
 using MultimediaConference;
 using PacketWriting;
 
-namespace ScreenCapture2
+namespace ScreenCapture
 {
     class ScreenVideoCapturer : iNxcBBDlLlTKnhmhvTO.VideoCapturerBase, SOLTADEX.Passive.Core.IVideoCapturer, IDisposable
     {
