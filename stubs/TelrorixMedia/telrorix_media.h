@@ -1,7 +1,7 @@
 /*
  * Stand-in: shared declarations of the stand-in for the maker's native media library
  * (libTelrorixMedia.so), written from the tree's calls (004_SOLTADEX MediaInterop/MediaNativeBridge.cs
- * and ScreenCapture3/Video_Linux_v4.cs).
+ * and ScreenCapture/FrameGrabber.cs).
  *
  * A C# bool crosses P/Invoke as a 4-byte BOOL, so every bool parameter and result here is an int32_t.
  * Pixel layouts: RGBA32 is R,G,B,A bytes; RGB24 is R,G,B bytes; YUV420P is the Y plane (w*h), then

@@ -229,7 +229,7 @@ namespace ScreenCapture
             {
                 // The grabber is created per start and disposed in StopVideo, so each start
                 // captures the current captureRect.
-                screenGrabber = new ScreenCapture3.ScreenGrabber(captureRect);
+                screenGrabber = new ScreenCapture.ScreenGrabber(captureRect);
             }
             else
             {

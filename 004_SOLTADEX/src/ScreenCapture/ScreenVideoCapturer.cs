@@ -11,7 +11,7 @@ using static SOLTADEX.GlobalUtil;
 using ESBasic;
 using ESBasic.Loggers;
 using Monitoring;
-using ScreenCapture3;
+using ScreenCapture;
 using Conversion;
 using App.Multimedia;
 

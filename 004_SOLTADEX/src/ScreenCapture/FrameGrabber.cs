@@ -8,7 +8,7 @@ using static SOLTADEX.GlobalUtil;
 using SOLTADEX.Linux;
 using X11Native;
 
-namespace ScreenCapture3
+namespace ScreenCapture
 {
     internal partial class FrameGrabber : PacketWriting.IPacketWriter, IDisposable
     {
