@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using App.Platform;
-using Camera2;
+using CameraCapture;
 using SOLTADEX.Linux;
 using SOLTADEX.Passive;
 using SoundCards;

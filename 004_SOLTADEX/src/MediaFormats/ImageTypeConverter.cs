@@ -1,5 +1,5 @@
 using System;
-using Camera2;
+using CameraCapture;
 
 namespace MediaFormats
 {

@@ -11,14 +11,14 @@ namespace VideoCapture2
 {
     class VideoCapturer : IVideoCapturer, IDisposable
     {
-        Camera2.CameraDeviceBase cameraDevice;
+        CameraCapture.CameraDeviceBase cameraDevice;
         bool isCapturing;
         RenderSurfaces.RenderSurface renderSurface;
         IAgileLogger logger;
 
         int deviceIndex = 0;
 
-        Camera2.CameraImageType imageType;
+        CameraCapture.CameraImageType imageType;
         byte[] rawFrame;
         byte[] rgb24Buffer;
 
@@ -115,7 +115,7 @@ namespace VideoCapture2
             bool v3 = RuntimeInformation.IsOSPlatform(OSPlatform.Linux);
             if (v3)
             {
-                this.cameraDevice = new Camera2.CameraCapacityReader();
+                this.cameraDevice = new CameraCapture.CameraCapacityReader();
             }
             else
             {
@@ -134,7 +134,7 @@ namespace VideoCapture2
             // survives. On FormatInconformity this returns before videoSize changes, and capture
             // stopped above stays stopped.
             this.imageType = this.cameraDevice.Configure(this.deviceIndex, a, frameRate);
-            bool v0 = this.imageType == Camera2.CameraImageType.Unknown;
+            bool v0 = this.imageType == CameraCapture.CameraImageType.Unknown;
             if (v0)
             {
                 string sq = string.Format(Resources.ResourceStringDecoder.DecodeResourceString(14522), this.deviceIndex, a);
@@ -142,7 +142,7 @@ namespace VideoCapture2
                 return;
             }
 
-            if (this.imageType == Camera2.CameraImageType.MJPG)
+            if (this.imageType == CameraCapture.CameraImageType.MJPG)
             {
                 renderSurface = new RenderSurfaces.RenderSurface(a);
             }
@@ -215,7 +215,7 @@ namespace VideoCapture2
             lock (this)
             {
                 // Starting is a no-op until a supported format is configured.
-                if (imageType == Camera2.CameraImageType.Unknown)
+                if (imageType == CameraCapture.CameraImageType.Unknown)
                 {
                     return;
                 }
@@ -261,7 +261,7 @@ namespace VideoCapture2
         {
             bool v0 = true;
 
-            if (this.imageType == Camera2.CameraImageType.I420)
+            if (this.imageType == CameraCapture.CameraImageType.I420)
             {
                 // I420 frames already match the output layout, so exactly c.Length bytes are
                 // copied.
@@ -271,11 +271,11 @@ namespace VideoCapture2
                     App.Platform.PlatformLocator.Platform().CopyAudioSamples(a, b, this.videoSize.Width, this.videoSize.Height);
                 }
             }
-            else if (this.imageType == Camera2.CameraImageType.YUY2)
+            else if (this.imageType == CameraCapture.CameraImageType.YUY2)
             {
                 App.Platform.PlatformLocator.Platform().ScaleImage(this.videoSize.Width, this.videoSize.Height, a, b, c, true, this.cameraDevice.IsStreamingPaused, this.cameraDevice.IsCaptureBlocked);
             }
-            else if (this.imageType == Camera2.CameraImageType.MJPG)
+            else if (this.imageType == CameraCapture.CameraImageType.MJPG)
             {
                 // renderSurface exists only when ChangeVideoSize configured MJPG, which is the
                 // only case this branch runs.

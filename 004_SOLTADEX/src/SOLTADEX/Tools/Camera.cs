@@ -10,7 +10,7 @@ using Devices;
 using MediaFormats;
 using SOLTADEX.Linux;
 using SOLTADEX.Passive;
-using Camera2;
+using CameraCapture;
 
 namespace SOLTADEX.Tools
 {

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using ESBasic;
 
-namespace Camera2
+namespace CameraCapture
 {
 	/// <summary>
 	/// Image type of the frames a camera delivers, as the native library reports it in

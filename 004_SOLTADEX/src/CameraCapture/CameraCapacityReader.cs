@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using ESBasic;
 using SOLTADEX.Linux;
 
-namespace Camera2
+namespace CameraCapture
 {
 	internal class CameraCapacityReader : CameraDeviceBase
 	{
