@@ -19,7 +19,7 @@ namespace PropertySerialization
     using ESBasic.Helpers;
     using ESBasic.Serialization;
     using Resources;
-    using Serialization2;
+    using Serialization;
 
     internal class Serializer : ObjectSerializer
     {

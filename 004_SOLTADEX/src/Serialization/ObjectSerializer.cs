@@ -1,6 +1,6 @@
 using System; using System.Collections; using System.Collections.Generic; using System.Diagnostics; using System.Diagnostics.CodeAnalysis; using System.Drawing; using System.IO; using System.Net; using System.Runtime.CompilerServices; using System.Text; using ESBasic; using SOLTADEX.Communication.Basic; using ESBasic.Helpers;
 using Resources; using System.Runtime.Serialization;
-namespace Serialization2{
+namespace Serialization{
 /// <summary>
 ///another serializer.
 /// </summary>

@@ -1,4 +1,4 @@
-namespace Serialization2
+namespace Serialization
 {
 	/// <summary>
 	/// The contract serializer as callers hold it: PropertySerialization.Serializer.GetInstance() returns it.
