@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using ESBasic;
 using SOLTADEX.Communication.Basic;
-using Sessions2;
+using Sessions;
 using Net.Framing;
 using Messages;
 using Diagnostics.Reporting;

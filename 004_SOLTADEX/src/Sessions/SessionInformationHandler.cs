@@ -4,7 +4,7 @@ using InformationHandling;
 using PropertySerialization;
 using App.Relations;
 
-namespace Sessions2
+namespace Sessions
 {
     /// <summary>
     /// 收到会话类别的指令的处理类。
