@@ -2,7 +2,7 @@ using System.IO;
 using System.Net;
 using ESBasic;
 using SOLTADEX.Communication.Basic;
-using Sessions3;
+using Sessions;
 
 namespace BufferedReceive
 {

@@ -74,7 +74,7 @@ namespace Client
         private int remoteServerPort;
         private event CbGeneric connected;
         private event CbGeneric loggedOn;
-        private Sessions3.SessionState sessionState;
+        private Sessions.SessionState sessionState;
         private string logFilePath;
         private IAgileLogger logger;
         private bool securityLogEnabled;

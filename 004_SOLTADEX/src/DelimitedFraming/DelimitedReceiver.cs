@@ -4,7 +4,7 @@ using ESBasic;
 using ESBasic.Arithmetic;
 using BufferedReceive;
 using SOLTADEX.Communication.Basic;
-using Sessions3;
+using Sessions;
 
 namespace DelimitedFraming
 {

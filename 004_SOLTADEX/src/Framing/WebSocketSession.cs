@@ -1,5 +1,5 @@
 using System;
-using Sessions3;
+using Sessions;
 using ESBasic;
 using System.Collections.Generic;
 using System.Net;

@@ -30,7 +30,7 @@ namespace Messaging3
         private int heartBeatMessageType;
         private int queryBeforeLogonMessageType;
         private ServerSessionContext sessionContext;
-        private Sessions3.SessionState sessionState;
+        private Sessions.SessionState sessionState;
         private string logPath;
         private ESBasic.Loggers.IAgileLogger logger;
         private bool securityLogEnabled;

@@ -4,7 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using ESBasic.Loggers;
 using SOLTADEX.Communication.Basic;
-using Sessions3;
+using Sessions;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using DelimitedFraming;
 using Licensing2;

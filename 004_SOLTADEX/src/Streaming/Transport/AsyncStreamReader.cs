@@ -8,7 +8,7 @@ using BufferedReceive;
 using Licensing2;
 using Localization;
 using SOLTADEX.Communication.Basic;
-using Sessions3;
+using Sessions;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 
 namespace Streaming.Transport

@@ -9,7 +9,7 @@ using ConnectionStatus;
 using ESBasic;
 using ESBasic.Loggers;
 using MessageDispatch;
-using Sessions3;
+using Sessions;
 using Sessions5;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;

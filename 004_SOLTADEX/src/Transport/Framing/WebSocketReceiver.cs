@@ -8,7 +8,7 @@ using ESBasic;
 using Framing;
 using Localization;
 using SOLTADEX.Communication.Basic;
-using Sessions3;
+using Sessions;
 
 namespace Transport.Framing
 {

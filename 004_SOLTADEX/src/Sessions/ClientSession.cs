@@ -8,7 +8,7 @@ using System.Net;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Networking;
-namespace Sessions3
+namespace Sessions
 {
     internal abstract class ClientSession : AsyncOperation
     {

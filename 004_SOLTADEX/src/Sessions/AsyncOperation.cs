@@ -1,7 +1,7 @@
 using System.IO;
 using System.Net;
 
-namespace Sessions3
+namespace Sessions
 {
 	/// <summary>
 	/// One connection of the server transport, as the transport's read loop sees it: its stream and
