@@ -5,7 +5,7 @@ using Networking.Sessions;
 using ProxyTunnels;
 using ReceiveSessions;
 using SslServer;
-using Sessions5;
+using Sessions;
 using Streaming.Transport;
 
 internal static partial class TlsStreamFactory

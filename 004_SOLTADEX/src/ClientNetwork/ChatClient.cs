@@ -30,7 +30,7 @@ using UserSessions2;
 using App.P2PMessaging;
 using ConnectionStatus;
 using QueryHandlers;
-using Sessions5;
+using Sessions;
 using SOLTADEX.Communication.Basic;
 using UserRegistry;
 using BroadcastGroups;

@@ -6,7 +6,7 @@ using SOLTADEX.Communication.Basic.Server.UserManagement;
 using System.Net;
 using SOLTADEX.Communication.Basic;
 using ConnectionStatus;
-using Sessions5;
+using Sessions;
 namespace P2PServer
 {
     class P2PServerHost : MessageFilter

@@ -3,7 +3,7 @@ using esbasic = ESBasic;
 using MessageChannels;
 using Authorization;
 using P2pChannels;
-using Sessions5;
+using Sessions;
 using StatusReporting;
 using AudioProcessing;
 using Protocol2;

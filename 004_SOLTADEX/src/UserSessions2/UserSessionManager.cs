@@ -10,7 +10,7 @@ using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using ConnectionStatus;
 using RoomUsers;
-using Sessions5;
+using Sessions;
 
 namespace UserSessions2
 {

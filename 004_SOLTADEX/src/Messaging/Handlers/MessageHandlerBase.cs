@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Net;
 using ESBasic.Loggers;
 using EventFilters;
-using Sessions5;
+using Sessions;
 using SOLTADEX.Communication.Basic;
 using UserSessions2;
 

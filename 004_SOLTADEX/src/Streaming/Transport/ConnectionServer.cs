@@ -10,7 +10,6 @@ using ESBasic;
 using ESBasic.Loggers;
 using MessageDispatch;
 using Sessions;
-using Sessions5;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 

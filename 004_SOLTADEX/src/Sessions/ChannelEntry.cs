@@ -2,7 +2,7 @@ using App.WorkDispatch;
 using SessionTracking;
 using StateModels;
 
-namespace Sessions5
+namespace Sessions
 {
 	/// <summary>
 	/// The server engine's advanced options, as the engine shows them.

@@ -6,7 +6,7 @@ using ConnectionStatus;
 using System.Collections.Generic;
 using System.Net;
 
-namespace Sessions5
+namespace Sessions
 {
     /// <summary>
     /// The server engine's transport: it accepts connections, hands each message to its dispatcher,

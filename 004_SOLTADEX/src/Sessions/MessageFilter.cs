@@ -2,7 +2,7 @@ using System.Net;
 using ConnectionStatus;
 using SOLTADEX.Communication.Basic;
 
-namespace Sessions5
+namespace Sessions
 {
 	/// <summary>
 	/// Asked by the transport before each received message is dispatched; false drops the message.
