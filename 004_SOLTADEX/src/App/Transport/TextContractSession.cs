@@ -27,21 +27,21 @@ namespace App.Transport
         /// The contract helper must be set before any client connects, because its end tokens are
         /// read here.
         /// </summary>
-        internal override m1WRmBW3VG6WZ7uEgTs.ClientConnection CreateConnection(System.Net.Sockets.NetworkStream stream, System.Net.IPEndPoint endPoint) { Transport3.NetworkChunkSource source = new Transport3.NetworkChunkSource(stream, GetIdleTimeout(), contractHelper.EndTokens); return new Streaming2.MessageChunkReader(source, endPoint, dataReceivedHandler, NextClientId()); }
+        internal override m1WRmBW3VG6WZ7uEgTs.ClientConnection CreateConnection(System.Net.Sockets.NetworkStream stream, System.Net.IPEndPoint endPoint) { Transport3.NetworkChunkSource source = new Transport3.NetworkChunkSource(stream, GetIdleTimeout(), contractHelper.EndTokens); return new Streaming.MessageChunkReader(source, endPoint, dataReceivedHandler, NextClientId()); }
         internal override void OnConnectionAccepted(m1WRmBW3VG6WZ7uEgTs.ClientConnection connection)
         {
             // IO and disposed-object errors mean the client is gone, so the connection is closed.
             // Other errors are only logged.
             try
             {
-                Streaming2.MessageChunkReader reader = (Streaming2.MessageChunkReader)connection;
+                Streaming.MessageChunkReader reader = (Streaming.MessageChunkReader)connection;
                 reader.GetStream().BeginRead(reader.Data(), reader.Position(), reader.RemainingBytes(), new AsyncCallback(OnAsyncWriteEnd), reader);
             }
             catch (Exception ex) { if (ex is System.IO.IOException || ex is System.ObjectDisposedException) CloseClientConnection(connection); else logger.Log(ex, "监听tcp消息发生异常：", ErrorLevel.High); }
         }
         protected override void OnAsyncWriteEnd(System.IAsyncResult result)
         {
-            Streaming2.MessageChunkReader reader = (Streaming2.MessageChunkReader)result.AsyncState;
+            Streaming.MessageChunkReader reader = (Streaming.MessageChunkReader)result.AsyncState;
             // A reader closed elsewhere is left alone, and EndRead is not attempted on it.
             if (reader.IsClosed()) return;
             try

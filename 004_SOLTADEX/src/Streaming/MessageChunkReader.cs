@@ -3,7 +3,7 @@ using System.Net;
 using ESBasic;
 using Transport3;
 
-namespace Streaming2
+namespace Streaming
 {
     /// <summary>
     /// A connection of the text-contract session: the text its source gives is cut into messages,
