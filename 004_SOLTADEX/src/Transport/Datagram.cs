@@ -1,4 +1,4 @@
-namespace Transport2
+namespace Transport
 {
     /// <summary>
     /// Serializable so the runtime formatter can copy all five fields, including the receiver tag,
