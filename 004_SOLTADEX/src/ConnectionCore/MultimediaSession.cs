@@ -14,7 +14,7 @@ using SOLTADEX.Paint;
 using SOLTADEX.Communication.Basic;
 using Abstractions;
 using InformationHandling;
-using Transport3;
+using Transport;
 using Service;
 using GroupMessageRouting;
 using Messaging3;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Net;
 using ESBasic;
-using Transport3;
+using Transport;
 
 namespace Streaming
 {

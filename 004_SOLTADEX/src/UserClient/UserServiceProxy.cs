@@ -5,7 +5,7 @@ using ESBasic;
 using SOLTADEX.Communication.Platform.Core;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using PropertySerialization;
-using Transport3;
+using Transport;
 
 namespace UserClient
 {

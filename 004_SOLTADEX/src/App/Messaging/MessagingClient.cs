@@ -53,7 +53,7 @@ using ybZkRWHtQKaxOSjGL7C;
 
 namespace App.Messaging
 {
-    internal class MessagingClient : Transport3.ClientBase, IMessagingConnection
+    internal class MessagingClient : Transport.ClientBase, IMessagingConnection
     {
         private EventSafeTrigger eventSafeTrigger;
         private ConnectionMonitor connectionMonitor;

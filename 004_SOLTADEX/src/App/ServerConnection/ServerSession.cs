@@ -18,7 +18,7 @@ using Network.Handlers;
 using PropertySerialization;
 using RoomQueries;
 using Transmission;
-using Transport3;
+using Transport;
 using UserClient;
 
 namespace App.ServerConnection

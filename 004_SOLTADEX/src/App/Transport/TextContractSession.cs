@@ -27,7 +27,7 @@ namespace App.Transport
         /// The contract helper must be set before any client connects, because its end tokens are
         /// read here.
         /// </summary>
-        internal override m1WRmBW3VG6WZ7uEgTs.ClientConnection CreateConnection(System.Net.Sockets.NetworkStream stream, System.Net.IPEndPoint endPoint) { Transport3.NetworkChunkSource source = new Transport3.NetworkChunkSource(stream, GetIdleTimeout(), contractHelper.EndTokens); return new Streaming.MessageChunkReader(source, endPoint, dataReceivedHandler, NextClientId()); }
+        internal override m1WRmBW3VG6WZ7uEgTs.ClientConnection CreateConnection(System.Net.Sockets.NetworkStream stream, System.Net.IPEndPoint endPoint) { global::Transport.NetworkChunkSource source = new global::Transport.NetworkChunkSource(stream, GetIdleTimeout(), contractHelper.EndTokens); return new Streaming.MessageChunkReader(source, endPoint, dataReceivedHandler, NextClientId()); }
         internal override void OnConnectionAccepted(m1WRmBW3VG6WZ7uEgTs.ClientConnection connection)
         {
             // IO and disposed-object errors mean the client is gone, so the connection is closed.

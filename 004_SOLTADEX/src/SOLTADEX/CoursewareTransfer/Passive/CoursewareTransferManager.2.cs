@@ -19,7 +19,7 @@ using Localization;
 using MultimediaConference;
 using PropertySerialization;
 using ServerInfo;
-using Transport3;
+using Transport;
 
 namespace SOLTADEX.CoursewareTransfer.Passive
 {

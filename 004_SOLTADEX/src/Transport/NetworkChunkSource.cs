@@ -4,7 +4,7 @@ using System.Net.Sockets;
 using System.Text;
 using Transport.Framing;
 
-namespace Transport3
+namespace Transport
 {
     /// <summary>
     /// The bytes read from one connection of the text-contract session. A connection that opens
