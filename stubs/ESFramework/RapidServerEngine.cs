@@ -7,7 +7,7 @@ using ESFramework.Server.UserManagement;
 using ESPlus.Application.Basic.Server;
 using ESPlus.Application.Contacts.Server;
 using ESPlus.Application.CustomizeInfo;
-using UserSessions2;
+using UserSessions;
 
 namespace ESPlus.Rapid
 {

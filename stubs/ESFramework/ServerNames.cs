@@ -11,7 +11,7 @@ using InformationHandling;
 using OnlineUsers;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Plus.Application.Contacts;
-using UserSessions2;
+using UserSessions;
 
 namespace ESPlus
 {

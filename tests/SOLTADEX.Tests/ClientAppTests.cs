@@ -14,7 +14,7 @@ using GALREDEX.ClientLinux;
 using GALREDEX.ClientLinux.Tools;
 using InformationHandling;
 using Soltadex.Server.Chat;
-using UserSessions2;
+using UserSessions;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Contracts;
 using SOLTADEX.Passive;

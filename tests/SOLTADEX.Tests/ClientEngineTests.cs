@@ -8,7 +8,7 @@ using Soltadex.Client;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Plus.Application.Basic;
 using SOLTADEX.Server;
-using UserSessions2;
+using UserSessions;
 using Xunit;
 
 namespace SOLTADEX.Tests

@@ -19,7 +19,7 @@ using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Plus.Application.Basic;
 using SOLTADEX.Communication.Plus.Application.DynamicGroup;
-using UserSessions2;
+using UserSessions;
 using Xunit;
 
 namespace SOLTADEX.Tests

@@ -22,7 +22,7 @@ using SOLTADEX.Communication.Plus.Application.Contacts;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
 using StateModels;
 using Streaming.Transport;
-using UserSessions2;
+using UserSessions;
 using UserData = SOLTADEX.Communication.Basic.Server.UserManagement.UserData;
 using DisconnectReason = SOLTADEX.Communication.Basic.Server.UserManagement.DisconnectReason;
 using Xunit;

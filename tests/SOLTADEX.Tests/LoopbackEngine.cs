@@ -28,7 +28,7 @@ using SOLTADEX.Contracts;
 using StateModels;
 using Streaming.Transport;
 using UserRegistry;
-using UserSessions2;
+using UserSessions;
 using Xunit;
 
 namespace SOLTADEX.Tests

@@ -6,7 +6,7 @@ using App.Authentication;
 using SOLTADEX.Contracts;
 using SOLTADEX.Passive;
 using SOLTADEX.Passive.MultiChat;
-using UserSessions2;
+using UserSessions;
 using Xunit;
 
 namespace SOLTADEX.Tests

@@ -31,7 +31,7 @@ using SOLTADEX.Server;
 using StateModels;
 using Streaming.Transport;
 using UserRegistry;
-using UserSessions2;
+using UserSessions;
 using Xunit;
 
 namespace SOLTADEX.Tests

@@ -23,7 +23,7 @@ using SOLTADEX.Communication.Plus.Application.Basic;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
 using StateModels;
 using Streaming.Transport;
-using UserSessions2;
+using UserSessions;
 using SOLTADEX.Contracts;
 using SOLTADEX.CoursewareTransfer;
 using SOLTADEX.Paint;

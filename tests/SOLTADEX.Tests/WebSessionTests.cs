@@ -94,7 +94,7 @@ namespace SOLTADEX.Tests
 				App.Authentication.UserVerifierAdapter authenticator = new App.Authentication.UserVerifierAdapter();
 				authenticator.Initialize(null, users, new EmptyAgileLogger());
 				return authenticator;
-			}, UserSessions2.ServerMode.ReplaceOld))
+			}, UserSessions.ServerMode.ReplaceOld))
 			{
 				MultimediaBridge.SoltadexWebService service = (MultimediaBridge.SoltadexWebService)SOLTADEX.Passive.MultimediaManagerFactory.CreateSoltadexService4Web();
 				TextContractSession session = NewSession();

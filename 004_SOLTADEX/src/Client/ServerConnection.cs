@@ -41,7 +41,6 @@ using SessionState;
 using Tls;
 using UserActivity;
 using UserSessions;
-using UserSessions2;
 
 namespace Client
 {

@@ -26,7 +26,7 @@ using Relay;
 using Session.Gateway;
 using Streaming.Transport;
 using UserAuditing;
-using UserSessions2;
+using UserSessions;
 using App.P2PMessaging;
 using ConnectionStatus;
 using QueryHandlers;

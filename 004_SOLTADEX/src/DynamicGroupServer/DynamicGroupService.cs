@@ -12,7 +12,7 @@ using Localization;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application.DynamicGroup;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
-using UserSessions2;
+using UserSessions;
 
 namespace DynamicGroupServer
 {

@@ -17,7 +17,7 @@ using AppErrors;
 using Containers;
 using Messaging.Handlers;
 using StateModels;
-using UserSessions2;
+using UserSessions;
 
 namespace Messaging
 {

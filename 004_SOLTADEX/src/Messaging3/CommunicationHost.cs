@@ -34,7 +34,7 @@ namespace Messaging3
         private string logPath;
         private ESBasic.Loggers.IAgileLogger logger;
         private bool securityLogEnabled;
-        private UserSessions2.UserSessionManager userSessionManager;
+        private UserSessions.UserSessionManager userSessionManager;
         private OnlineUsers.OnlineUserTracker onlineUserTracker;
         private IMessageHandler roomHandler;
         private IMessageProcessor messageRouter;
@@ -405,7 +405,7 @@ namespace Messaging3
             // initialized.
             this.roomRegistry = new RoomKeyManagement.RoomRegistry(new KeyAllocation.KeyRange[] { room, room2, room3, room4, room5, room6 }, null);
             this.roomRegistry.RebuildKeys();
-            this.userSessionManager = new UserSessions2.UserSessionManager();
+            this.userSessionManager = new UserSessions.UserSessionManager();
             this.userSessionManager.SetServerMode(ServerMode.Server);
             // The value set through SetBufferSize becomes SurviveSpanInSecs here.
             this.userSessionManager.SurviveSpanInSecs = this.bufferSize;

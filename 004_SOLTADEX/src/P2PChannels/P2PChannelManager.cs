@@ -7,7 +7,7 @@ using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Plus.Application.P2PSession;
 using FEJXEHWtkjSy43tKK9D;
 using BZNg1SUSG40vBZskUWU;
-using UserSessions2;
+using UserSessions;
 using blmWqxZIPLdbK7lbOWC;
 using Channels2;
 using Messages;

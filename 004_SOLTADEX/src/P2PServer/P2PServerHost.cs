@@ -1,5 +1,5 @@
 using ESBasic;
-using UserSessions2;
+using UserSessions;
 using System.Security.Authentication;
 using SOLTADEX.Communication.Plus.Application.P2PSession;
 using SOLTADEX.Communication.Basic.Server.UserManagement;

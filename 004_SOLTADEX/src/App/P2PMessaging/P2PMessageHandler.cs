@@ -15,8 +15,8 @@ namespace App.P2PMessaging
         private MessageCodec messageCodec;
         private P2PSessionMessageTypeRoom messageTypes;
         private global::Messaging.Handlers.IChannelHandler messageSender;
-        private UserSessions2.UserSessionManager addressRegistry;
-        private UserSessions2.UserOnlineChecker userDirectory;
+        private UserSessions.UserSessionManager addressRegistry;
+        private UserSessions.UserOnlineChecker userDirectory;
         protected ESBasic.Loggers.IAgileLogger logger;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -32,11 +32,11 @@ namespace App.P2PMessaging
             this.messageSender = channel;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetUserManager(UserSessions2.UserSessionManager registry) =>
+        public void SetUserManager(UserSessions.UserSessionManager registry) =>
             this.addressRegistry = registry;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetOnlineChecker(UserSessions2.UserOnlineChecker directory) =>
+        public void SetOnlineChecker(UserSessions.UserOnlineChecker directory) =>
             this.userDirectory = directory;
 
         [MethodImpl(MethodImplOptions.NoInlining)]

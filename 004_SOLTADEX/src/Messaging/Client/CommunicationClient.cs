@@ -67,7 +67,7 @@ using Transport;
 using UserAuditing;
 using UserDirectory;
 using UserRegistry;
-using UserSessions2;
+using UserSessions;
 using ybZkRWHtQKaxOSjGL7C;
 
 namespace Messaging.Client

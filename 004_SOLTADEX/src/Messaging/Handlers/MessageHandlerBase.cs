@@ -4,7 +4,7 @@ using ESBasic.Loggers;
 using EventFilters;
 using Sessions;
 using SOLTADEX.Communication.Basic;
-using UserSessions2;
+using UserSessions;
 
 namespace Messaging.Handlers
 {

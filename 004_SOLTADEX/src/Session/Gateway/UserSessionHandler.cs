@@ -9,7 +9,7 @@ using Messaging.Handlers;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application.Basic;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
-using UserSessions2;
+using UserSessions;
 
 namespace Session.Gateway
 {

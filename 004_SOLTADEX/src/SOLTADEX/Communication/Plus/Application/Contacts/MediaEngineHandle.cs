@@ -6,7 +6,7 @@ using Naming;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using UserRegistry;
-using UserSessions2;
+using UserSessions;
 
 namespace SOLTADEX.Communication.Plus.Application.Contacts
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Net;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 
-namespace UserSessions2
+namespace UserSessions
 {
 	/// <summary>
 	/// The online users, by user ID and by the endpoint of their connection; thread-safe.

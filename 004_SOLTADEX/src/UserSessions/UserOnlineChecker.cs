@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using ESBasic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 
-namespace UserSessions2
+namespace UserSessions
 {
 	/// <summary>
 	/// Whether a user can be reached through this server.

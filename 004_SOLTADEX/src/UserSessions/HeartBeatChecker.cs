@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using ESBasic;
 
-namespace UserSessions2
+namespace UserSessions
 {
 	/// <summary>
 	/// Watches each user's last sign of life and reports those silent for longer than the survive span.

@@ -12,7 +12,7 @@ using ConnectionStatus;
 using RoomUsers;
 using Sessions;
 
-namespace UserSessions2
+namespace UserSessions
 {
     internal class UserSessionManager : IUserManager, IDisposable
     {

@@ -1,4 +1,4 @@
-namespace UserSessions2
+namespace UserSessions
 {
 	/// <summary>
 	/// What the user manager does when a user logs on again from another connection.
