@@ -159,7 +159,7 @@ namespace SOLTADEX.Tests
 		public void VideoCapturerDeliversFramesOfTheAskedSizeAtTheAskedRateAndStops()
 		{
 			Size size = new Size(320, 240);
-			var capturer = new VideoCapture2.VideoCapturer(size, 20, 0, new EmptyAgileLogger());
+			var capturer = new VideoCapture.VideoCapturer(size, 20, 0, new EmptyAgileLogger());
 			int frames = 0;
 			int badLength = 0;
 			int rgbaFrames = 0;

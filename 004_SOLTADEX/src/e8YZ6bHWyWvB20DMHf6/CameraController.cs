@@ -71,7 +71,7 @@ namespace e8YZ6bHWyWvB20DMHf6
             }
             if (this.Capturer == null)
             {
-                this.Capturer = new VideoCapture2.VideoCapturer(videoSize, frameRate, cameraIndex, logger);
+                this.Capturer = new VideoCapture.VideoCapturer(videoSize, frameRate, cameraIndex, logger);
                 this.m_isRealCamera = true;
             }
 
@@ -406,7 +406,7 @@ namespace e8YZ6bHWyWvB20DMHf6
             if (capturer == null)
             {
                 // The fallback capturer keeps the current size and TargetFrameRate.
-                capturer = new VideoCapture2.VideoCapturer(this.Capturer.VideoSizeRevised, this.TargetFrameRate, newCameraIndex, this.m_log);
+                capturer = new VideoCapture.VideoCapturer(this.Capturer.VideoSizeRevised, this.TargetFrameRate, newCameraIndex, this.m_log);
             }
 
             capturer.OutputRGBA = this.m_guestManager.ContainsCurrentKey() && SOLTADEX.Passive.AdvancedOptions.GetInstance().UseOriginImage4Myself;

@@ -11,7 +11,7 @@ using SOLTADEX.Passive.Core;
 using App.Platform;
 using YSnc494zZfxjvvmVNfG;
 using a1uffFDpqfrcHYtTYGE;
-using VideoCapture2;
+using VideoCapture;
 using RenderSurfaces;
 using ImageProcessing;
 

@@ -10,7 +10,7 @@ using CameraCapture;
 using GuidNames;
 using Localization;
 
-namespace VideoCapture2
+namespace VideoCapture
 {
 	/// <summary>
 	/// 捕获视频。使用DirectShow技术的Callback机制，不是Handler。

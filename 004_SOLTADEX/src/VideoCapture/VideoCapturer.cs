@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 
-namespace VideoCapture2
+namespace VideoCapture
 {
     class VideoCapturer : IVideoCapturer, IDisposable
     {
