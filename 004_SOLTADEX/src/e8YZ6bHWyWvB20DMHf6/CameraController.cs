@@ -29,7 +29,7 @@ namespace e8YZ6bHWyWvB20DMHf6
         private int m_defaultQuality;
         private SOLTADEX.Passive.Core.IVideoCapturerFactory m_videoCapturerFactory;
         private SOLTADEX.Passive.Core.IVideoCodecFactory m_videoCodecFactory;
-        private VideoCapture4.ScalingVideoCapturer m_videoCaptureWrap;
+        private VideoCapture.ScalingVideoCapturer m_videoCaptureWrap;
         private volatile int m_heartbeatCount;
         private volatile bool m_keyFrameRequested;
         private short m_frameIndex;
@@ -497,7 +497,7 @@ namespace e8YZ6bHWyWvB20DMHf6
 
                 if (this.m_needVideo)
                 {
-                    VideoCapture4.ScalingVideoCapturer videoCaptureWrap = this.m_videoCaptureWrap;
+                    VideoCapture.ScalingVideoCapturer videoCaptureWrap = this.m_videoCaptureWrap;
                     if (videoCaptureWrap != null)
                     {
                         videoCaptureWrap.RefreshTimestamp();
@@ -561,7 +561,7 @@ namespace e8YZ6bHWyWvB20DMHf6
             {
                 this.m_guestManager.Increment(guestID);
 
-                VideoCapture4.ScalingVideoCapturer videoCaptureWrap = this.m_videoCaptureWrap;
+                VideoCapture.ScalingVideoCapturer videoCaptureWrap = this.m_videoCaptureWrap;
                 if (videoCaptureWrap != null)
                 {
                     videoCaptureWrap.RefreshTimestamp();

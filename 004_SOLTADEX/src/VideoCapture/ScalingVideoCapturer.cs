@@ -6,7 +6,7 @@ using ESBasic.ObjectManagement.Managers;
 using System.Threading;
 using App.Layout;
 
-namespace VideoCapture4
+namespace VideoCapture
 {
     internal class ScalingVideoCapturer : IVideoCapturer, IDisposable
     {
