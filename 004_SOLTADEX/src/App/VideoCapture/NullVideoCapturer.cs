@@ -9,46 +9,46 @@ namespace App.VideoCapture
     /// Capture source that never produces frames. Most getters return fixed values (false, 0, a 0×0
     /// size, null), and only the flag passed to SetEnabled is kept.
     /// </summary>
-    class NullVideoCapturer : VideoCapture5.IFrameSource, IDisposable
+    class NullVideoCapturer : global::VideoCapture.IFrameSource, IDisposable
     {
         bool capturing;
-        ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> frameCaptured;
+        ESBasic.CbGeneric<global::VideoCapture.IFrameSource, byte[]> frameCaptured;
 
         public event ESBasic.CbGeneric<int, int> FrameDiscarded;
 
-        public void AddFrameHandler(ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> listener)
+        public void AddFrameHandler(ESBasic.CbGeneric<global::VideoCapture.IFrameSource, byte[]> listener)
         {
             // Lock-free update. If another thread swaps the list between the read and the
             // exchange, CompareExchange returns the newer list and the loop combines again, so no
             // concurrent add is lost.
-            ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> current = frameCaptured;
-            ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> prior;
+            ESBasic.CbGeneric<global::VideoCapture.IFrameSource, byte[]> current = frameCaptured;
+            ESBasic.CbGeneric<global::VideoCapture.IFrameSource, byte[]> prior;
             do
             {
                 prior = current;
                 // Combining into a null list yields just the listener.
-                ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> combined = (ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]>)Delegate.Combine(prior, listener);
+                ESBasic.CbGeneric<global::VideoCapture.IFrameSource, byte[]> combined = (ESBasic.CbGeneric<global::VideoCapture.IFrameSource, byte[]>)Delegate.Combine(prior, listener);
                 current = Interlocked.CompareExchange(ref frameCaptured, combined, prior);
             } while (current != prior);
         }
 
-        public void RemoveFrameHandler(ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> listener)
+        public void RemoveFrameHandler(ESBasic.CbGeneric<global::VideoCapture.IFrameSource, byte[]> listener)
         {
-            ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> current = frameCaptured;
-            ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> prior;
+            ESBasic.CbGeneric<global::VideoCapture.IFrameSource, byte[]> current = frameCaptured;
+            ESBasic.CbGeneric<global::VideoCapture.IFrameSource, byte[]> prior;
             do
             {
                 prior = current;
                 // Removing a listener that was never added leaves the list unchanged. Removing the
                 // last one leaves null.
-                ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]> remaining = (ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[]>)Delegate.Remove(prior, listener);
+                ESBasic.CbGeneric<global::VideoCapture.IFrameSource, byte[]> remaining = (ESBasic.CbGeneric<global::VideoCapture.IFrameSource, byte[]>)Delegate.Remove(prior, listener);
                 current = Interlocked.CompareExchange(ref frameCaptured, remaining, prior);
             } while (current != prior);
         }
 
-        public event ESBasic.CbGeneric<VideoCapture5.IFrameSource, byte[], bool, DateTime> VideoCaptured;
-        public event ESBasic.CbGeneric<VideoCapture5.IFrameSource, Exception> VideoError;
-        public event ESBasic.CbGeneric<VideoCapture5.IFrameSource, Size> VideoSizeChanged;
+        public event ESBasic.CbGeneric<global::VideoCapture.IFrameSource, byte[], bool, DateTime> VideoCaptured;
+        public event ESBasic.CbGeneric<global::VideoCapture.IFrameSource, Exception> VideoError;
+        public event ESBasic.CbGeneric<global::VideoCapture.IFrameSource, Size> VideoSizeChanged;
 
         public bool IsCapturing { get; }
         public bool GetIsCapturing() { return false; }

@@ -3,7 +3,7 @@ using esbasic = ESBasic;
 using System.Drawing;
 using SOLTADEX.Passive.Core;
 
-namespace VideoCapture5
+namespace VideoCapture
 {
     /// <summary>
     /// 获取视频数据的接口
