@@ -33,7 +33,7 @@ namespace SOLTADEX.Tests
 		private readonly PacketCodec codec = new PacketCodec();
 		private readonly Channel channel = new Channel();
 		private readonly FileTransferCore.FileTransferManager core = new FileTransferCore.FileTransferManager();
-		private readonly FileTransfer4.FileTransferManager sending = new FileTransfer4.FileTransferManager();
+		private readonly FileTransfer.FileTransferManager sending = new FileTransfer.FileTransferManager();
 		private readonly DiscoveryBroadcaster service = new DiscoveryBroadcaster(4530);
 		private readonly MessageRouter router = new MessageRouter();
 		private readonly string path = Path.GetTempFileName();

@@ -34,7 +34,7 @@ namespace SOLTADEX.Tests
 		{
 			public Channel Channel = new Channel();
 			public FileTransferCore.FileTransferManager Core = new FileTransferCore.FileTransferManager();
-			public FileTransfer4.FileTransferManager Sending = new FileTransfer4.FileTransferManager();
+			public FileTransfer.FileTransferManager Sending = new FileTransfer.FileTransferManager();
 			public DiscoveryBroadcaster Controller = new DiscoveryBroadcaster();
 			public FileTransferHandling.MessageProcessor Processor = new FileTransferHandling.MessageProcessor();
 

@@ -104,7 +104,7 @@ namespace SOLTADEX.Tests
 			fileTypes.Initialize();
 			FileTransferCore.FileTransferManager core = new FileTransferCore.FileTransferManager();
 			core.TTL4ResumedFileItem = 600;
-			FileTransfer4.FileTransferManager sending = new FileTransfer4.FileTransferManager();
+			FileTransfer.FileTransferManager sending = new FileTransfer.FileTransferManager();
 			sending.SetSender(channel);
 			sending.SetOptions(this.Codec);
 			sending.SetTransferPriority(1048576);

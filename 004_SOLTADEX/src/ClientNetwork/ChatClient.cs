@@ -58,7 +58,7 @@ namespace ClientNetwork
         private UserAuditLogger userAuditLogger;
         private KeyAllocator keyAllocator;
         private FileTransferCore.FileTransferManager fileTransferCore;
-        private FileTransfer4.FileTransferManager fileTransferManager;
+        private FileTransfer.FileTransferManager fileTransferManager;
         private RelayHandler relayHandler;
         private bool initializeSuccess;
         private int logonMessageType;
@@ -499,7 +499,7 @@ namespace ClientNetwork
 
             this.fileTransferCore = new FileTransferCore.FileTransferManager();
             this.fileTransferCore.SetLogger(this.logger);
-            this.fileTransferManager = new FileTransfer4.FileTransferManager();
+            this.fileTransferManager = new FileTransfer.FileTransferManager();
             this.fileTransferManager.SetLogger(this.logger);
             // The resumed-file time-to-live comes from the channel's max-connections value.
             this.fileTransferCore.TTL4ResumedFileItem = this.channelEntry.GetMaxConnections();

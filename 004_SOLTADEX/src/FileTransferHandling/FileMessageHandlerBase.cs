@@ -17,7 +17,7 @@ namespace FileTransferHandling
         protected SOLTADEX.Communication.Plus.Application.FileTransfering.FileMessageTypeRoom MessageTypes;
         protected MessageCodec messageParser;
         protected ITransferService fileSender;
-        protected FileTransfer4.FileTransferManager transferManager;
+        protected FileTransfer.FileTransferManager transferManager;
         private App.Discovery.DiscoveryBroadcaster requestDispatcher;
 
         public void SetMessageTypes(SOLTADEX.Communication.Plus.Application.FileTransfering.FileMessageTypeRoom a)
@@ -35,7 +35,7 @@ namespace FileTransferHandling
             this.fileSender = a;
         }
 
-        public void SetTransferManager(FileTransfer4.FileTransferManager a)
+        public void SetTransferManager(FileTransfer.FileTransferManager a)
         {
             this.transferManager = a;
         }

@@ -13,14 +13,14 @@ namespace App.Discovery
 
 	/// <summary>
 	/// The server's file service: it tells its users of offered files and hands receiving to
-	/// FileTransferCore.FileTransferManager and sending to FileTransfer4.FileTransferManager.
+	/// FileTransferCore.FileTransferManager and sending to FileTransfer.FileTransferManager.
 	/// </summary>
 	internal class DiscoveryBroadcaster : IDiscoveryService, IRunnable, IDisposable
 	{
 		private int socketPort;
 		private int port;
 		private IAgileLogger logger = new EmptyAgileLogger();
-		private FileTransfer4.FileTransferManager transferManager;
+		private global::FileTransfer.FileTransferManager transferManager;
 		private FileMessageTypeRoom fileMessageTypes;
 		private FileTransferCore.FileTransferManager coreTransferManager;
 		private MessageCodec serializer;
@@ -58,7 +58,7 @@ namespace App.Discovery
 			this.logger = value ?? new EmptyAgileLogger();
 		}
 
-		public void SetTransferManager(FileTransfer4.FileTransferManager value)
+		public void SetTransferManager(global::FileTransfer.FileTransferManager value)
 		{
 			this.transferManager = value;
 		}
@@ -116,7 +116,7 @@ namespace App.Discovery
 
 		/// <summary>
 		/// ChatClient passes the server's own user ID here (the token the server's messages carry
-		/// as their sender), the same value FileTransfer4.FileTransferManager.Initialize gets.
+		/// as their sender), the same value FileTransfer.FileTransferManager.Initialize gets.
 		/// </summary>
 		public void SetRootPath(string value)
 		{

@@ -64,7 +64,7 @@ namespace App.Messaging
         private ResponseQueue responseQueue;
         private MessageCycleActor messageCycleActor;
         private FileTransferCore.FileTransferManager fileTransferManager;
-        private FileTransfer4.FileTransferManager transferManager;
+        private FileTransfer.FileTransferManager transferManager;
         private bool started;
         private string password;
         private ClientSettings settings;
@@ -330,7 +330,7 @@ namespace App.Messaging
 
             fileTransferManager = new FileTransferCore.FileTransferManager();
             fileTransferManager.SetLogger(logger);
-            transferManager = new FileTransfer4.FileTransferManager();
+            transferManager = new FileTransfer.FileTransferManager();
             transferManager.SetLogger(logger);
             fileTransferManager.TTL4ResumedFileItem = advanced.GetMaxConnections();
             transferManager.SetConnectionManager(channelAdapter);
@@ -742,7 +742,7 @@ namespace App.Messaging
 
             fileTransferManager = new FileTransferCore.FileTransferManager();
             fileTransferManager.SetLogger(logger);
-            transferManager = new FileTransfer4.FileTransferManager();
+            transferManager = new FileTransfer.FileTransferManager();
             transferManager.SetLogger(logger);
             fileTransferManager.TTL4ResumedFileItem = advanced.GetMaxConnections();
             transferManager.SetConnectionManager(channelAdapter);

@@ -109,7 +109,7 @@ namespace Messaging.Client
 
         private FileTransferCore.FileTransferManager transferCore;
 
-        private FileTransfer4.FileTransferManager fileTransferManager;
+        private FileTransfer.FileTransferManager fileTransferManager;
 
         private RelayHandler relayHandler;
 
@@ -623,7 +623,7 @@ namespace Messaging.Client
 
             transferCore = new FileTransferCore.FileTransferManager();
             transferCore.SetLogger(logger);
-            fileTransferManager = new FileTransfer4.FileTransferManager();
+            fileTransferManager = new FileTransfer.FileTransferManager();
             fileTransferManager.SetLogger(logger);
             // Resumed file items are kept for 300 seconds.
             transferCore.TTL4ResumedFileItem = 300;

@@ -59,7 +59,7 @@ namespace Soltadex.Client
         private ResponseKey _responseKey;
         private MessageCycleActor _MsgDispatcher;
         private FileTransferCore.FileTransferManager _ResumeFileHandler;
-        private FileTransfer4.FileTransferManager _FileTransfHandler;
+        private FileTransfer.FileTransferManager _FileTransfHandler;
         private bool _inited = false;
         private string _password;
         private PacketCodec _contractCodec = new PacketCodec();
@@ -443,7 +443,7 @@ namespace Soltadex.Client
             _ResumeFileHandler = new FileTransferCore.FileTransferManager();
             _ResumeFileHandler.SetLogger(_agileLogger);
 
-            _FileTransfHandler = new FileTransfer4.FileTransferManager();
+            _FileTransfHandler = new FileTransfer.FileTransferManager();
             _FileTransfHandler.SetLogger(_agileLogger);
             // The resume TTL comes from the advanced settings and is set before the session
             // component is initialized.
@@ -926,7 +926,7 @@ namespace Soltadex.Client
             _ResumeFileHandler = new FileTransferCore.FileTransferManager();
             _ResumeFileHandler.SetLogger(_agileLogger);
 
-            _FileTransfHandler = new FileTransfer4.FileTransferManager();
+            _FileTransfHandler = new FileTransfer.FileTransferManager();
             _FileTransfHandler.SetLogger(_agileLogger);
             _ResumeFileHandler.TTL4ResumedFileItem = _advanced.GetTimeout();
             _FileTransfHandler.SetPeerNetwork(channel);

@@ -1,4 +1,4 @@
-namespace FileTransfer4
+namespace FileTransfer
 {
 	using System;
 	using System.Collections.Generic;

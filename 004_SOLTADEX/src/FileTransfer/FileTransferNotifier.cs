@@ -1,4 +1,4 @@
-namespace FileTransfer4
+namespace FileTransfer
 {
 	/// <summary>
 	/// Each event is raised only when at least one handler is attached; otherwise the notification
