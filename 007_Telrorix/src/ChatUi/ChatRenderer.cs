@@ -97,7 +97,7 @@ namespace ChatUi
             bool shouldRedraw = false;
             lock (this)
             {
-                ChatItems2.ChatItemContainer layout = GetItemLayout();
+                ChatItems.ChatItemContainer layout = GetItemLayout();
                 for (int i = 0; i < layout.GetItems().Count; i++)
                 {
                     App.ChatItems.Gif.GifChatItem gif = layout.GetItems()[i] as App.ChatItems.Gif.GifChatItem;
@@ -297,7 +297,7 @@ namespace ChatUi
                 // The previous item is kept so it can be reset only when the press lands on a
                 // different item.
                 IChatItem lastMouseDownChatItem = mouseDownChatItem;
-                ChatItems2.ChatItemContainer list = GetItemLayout();
+                ChatItems.ChatItemContainer list = GetItemLayout();
                 IChatItem headImageItem = null;
                 int top = list.GetPosition();
                 for (int i = 0; i < list.GetItems().Count; i++)
@@ -473,7 +473,7 @@ namespace ChatUi
 
         private void OnMouseLeave(System.Drawing.Point p)
         {
-            ChatItems2.ChatItemContainer layout = GetItemLayout();
+            ChatItems.ChatItemContainer layout = GetItemLayout();
             // Every item in the layout loses hover state when the pointer leaves the control.
             foreach (IChatItem item in layout.GetItems())
             {
@@ -483,7 +483,7 @@ namespace ChatUi
 
         private void OnMouseMove(System.Drawing.Point p)
         {
-            ChatItems2.ChatItemContainer layout = GetItemLayout();
+            ChatItems.ChatItemContainer layout = GetItemLayout();
             int top = layout.GetPosition();
             for (int i = 0; i < layout.GetItems().Count; i++)
             {
@@ -535,7 +535,7 @@ namespace ChatUi
                     item.ChangeSurfaceRenderWidth(surfaceSize.Width);
                 }
             }
-            ChatItems2.ChatItemContainer layout = GetItemLayout();
+            ChatItems.ChatItemContainer layout = GetItemLayout();
             int top = layout.GetPosition();
             for (int i = 0; i < layout.GetItems().Count; i++)
             {
@@ -546,8 +546,8 @@ namespace ChatUi
         }
 
         private int preloadMargin = 100;
-        private ChatItems2.ChatItemContainer cachedLayout = null;
-        public ChatItems2.ChatItemContainer GetItemLayout()
+        private ChatItems.ChatItemContainer cachedLayout = null;
+        public ChatItems.ChatItemContainer GetItemLayout()
         {
             if (cachedLayout == null)
             {
@@ -598,7 +598,7 @@ namespace ChatUi
                     topScan += item.RenderHeight + item.NextItemSpaceLength;
                 }
 
-                ChatItems2.ChatItemContainer layout = new ChatItems2.ChatItemContainer();
+                ChatItems.ChatItemContainer layout = new ChatItems.ChatItemContainer();
                 layout.SetItems(items);
                 // With no kept items the position falls back to 0, and the item list is empty, so
                 // callers only loop zero times.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Telrorix.ChatRendering;
 
-namespace ChatItems2
+namespace ChatItems
 {
     /// <summary>
     /// Holds a list of chat items and a position; neither is checked against the other, and the
