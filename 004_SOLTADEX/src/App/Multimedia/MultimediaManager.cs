@@ -23,7 +23,7 @@ using InformationHandling;
 using AudioCapture;
 using DeviceFramework;
 using Devices.Audio;
-using e8YZ6bHWyWvB20DMHf6;
+using CameraHost;
 using RemoteDesktopHost;
 using WhiteBoardGuests;
 

@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace e8YZ6bHWyWvB20DMHf6
+namespace CameraHost
 {
     /// <summary>
     /// 内部类,不向外公开
