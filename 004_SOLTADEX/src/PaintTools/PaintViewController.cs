@@ -7,7 +7,7 @@ using ViewBases;
 using PaintViews;
 using PJg6ROZMxlaY60slnjC;
 using rTbbSPZrxeOHwvbDHaS;
-using uFJ1QgZ3oZLvRCjeoas;
+using SquareTools;
 using ayEt2eZIoas5yua1MxW;
 using CurveViews;
 

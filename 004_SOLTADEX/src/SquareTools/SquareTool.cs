@@ -3,7 +3,7 @@ using SOLTADEX.Paint;
 using System.Drawing;
 using SOLTADEX.Passive;
 
-namespace uFJ1QgZ3oZLvRCjeoas
+namespace SquareTools
 {
     //正方形
     class SquareTool : ViewBases.ToolBase
