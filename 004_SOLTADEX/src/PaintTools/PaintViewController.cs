@@ -6,7 +6,7 @@ using SOLTADEX.Passive;
 using ViewBases;
 using PaintViews;
 using PJg6ROZMxlaY60slnjC;
-using rTbbSPZrxeOHwvbDHaS;
+using RectangleTools;
 using SquareTools;
 using ayEt2eZIoas5yua1MxW;
 using CurveViews;

@@ -2,7 +2,7 @@ using System.Drawing;
 using SOLTADEX.Paint;
 using ESBasic.Geometry;
 
-namespace rTbbSPZrxeOHwvbDHaS
+namespace RectangleTools
 {
     //矩形
     class RectangleTool: ViewBases.ToolBase
