@@ -8,7 +8,7 @@ using PaintViews;
 using PJg6ROZMxlaY60slnjC;
 using RectangleTools;
 using SquareTools;
-using ayEt2eZIoas5yua1MxW;
+using TextTools;
 using CurveViews;
 
 namespace PaintTools

@@ -4,7 +4,7 @@ using ESBasic;
 using SOLTADEX.Paint;
 using ESBasic.Geometry;
 
-namespace ayEt2eZIoas5yua1MxW
+namespace TextTools
 {
     //文本注释，一定是先定义了宽度
     class TextTool : ViewBases.ToolBase
