@@ -5,7 +5,7 @@ using SOLTADEX.Paint;
 using SOLTADEX.Passive;
 using ViewBases;
 using PaintViews;
-using PJg6ROZMxlaY60slnjC;
+using TriangleTools;
 using RectangleTools;
 using SquareTools;
 using TextTools;

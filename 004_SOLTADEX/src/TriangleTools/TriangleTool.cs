@@ -4,7 +4,7 @@ using SOLTADEX.Paint;
 using System.Drawing;
 using SOLTADEX.Passive;
 
-namespace PJg6ROZMxlaY60slnjC
+namespace TriangleTools
 {
     //三角形
     class TriangleTool : ViewBases.ToolBase
