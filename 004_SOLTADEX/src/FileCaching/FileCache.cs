@@ -10,7 +10,7 @@ namespace FileCaching
     /// Disk cache of partly transferred files, grouped per key; every item is also a file on disk
     /// that expires after TTL4ResumedFileItem seconds.
     /// </summary>
-    internal class FileCache : i374OEN0h2Ig4eWwRsC.IFileCache, System.IDisposable
+    internal class FileCache : FileCaching.IFileCache, System.IDisposable
     {
       CacheItemMap itemsByKey;
         object syncLocker;

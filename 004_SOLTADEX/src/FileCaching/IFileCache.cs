@@ -1,4 +1,4 @@
-namespace i374OEN0h2Ig4eWwRsC
+namespace FileCaching
 {
     /// <summary>
     /// The resumable-file cache the transfer manager keeps partly sent files in; FileCache and

@@ -6,7 +6,7 @@ namespace FileTransferCore
     using ESBasic.ObjectManagement.Managers;
     using FileCaching.Items;
     using FileCaching.Queries;
-    using i374OEN0h2Ig4eWwRsC;
+    using FileCaching;
     using ServerInfo;
     using FileTransfer;
     using FileTransferEvents;

@@ -5,7 +5,7 @@ namespace FileCaching.Null
     /// <summary>
     /// Cache used when caching is off: stores nothing, finds nothing and never touches the disk.
     /// </summary>
-    internal class NullFileCache: i374OEN0h2Ig4eWwRsC.IFileCache, System.IDisposable
+    internal class NullFileCache: FileCaching.IFileCache, System.IDisposable
     { 
         public int TTL4ResumedFileItem
         {
