@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using HCSVKoievTJCexOb3oC;
+using MultimediaBridge;
 using SOLTADEX.Service4Web;
 using SOLTADEX.Passive;
 using ESBasic.Loggers;

@@ -1,4 +1,4 @@
-namespace HCSVKoievTJCexOb3oC
+namespace MultimediaBridge
 {
     /// <summary>
     /// What the web session (RemoteControl.ClientSession) tells the web service

@@ -23,7 +23,7 @@ using Messaging;
 using CoursewareSync;
 using RemoteViewBridge;
 using WhiteBoards;
-using HCSVKoievTJCexOb3oC;
+using MultimediaBridge;
 using ChatGroups;
 
 namespace RemoteControl
