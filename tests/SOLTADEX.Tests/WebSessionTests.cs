@@ -34,7 +34,7 @@ namespace SOLTADEX.Tests
 		{
 			TcpClient client = listener.AcceptTcpClient();
 			IPEndPoint endPoint = (IPEndPoint)client.Client.RemoteEndPoint;
-			m1WRmBW3VG6WZ7uEgTs.ClientConnection connection = session.CreateConnection(client.GetStream(), endPoint);
+			TcpServerHost.ClientConnection connection = session.CreateConnection(client.GetStream(), endPoint);
 			ConnectionManager manager = (ConnectionManager)typeof(TcpServerBase).GetField("connectionManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(session);
 			manager.AddSession(connection);
 			session.OnConnectionAccepted(connection);

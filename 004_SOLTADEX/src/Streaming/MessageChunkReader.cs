@@ -9,14 +9,14 @@ namespace Streaming
     /// A connection of the text-contract session: the text its source gives is cut into messages,
     /// each ending with (and holding) one of the contract's end tokens.
     /// </summary>
-    internal class MessageChunkReader : m1WRmBW3VG6WZ7uEgTs.ClientConnection
+    internal class MessageChunkReader : TcpServerHost.ClientConnection
     {
         private NetworkChunkSource source;
-        private CbGeneric<m1WRmBW3VG6WZ7uEgTs.ClientConnection, byte[]> dataReceived;
+        private CbGeneric<TcpServerHost.ClientConnection, byte[]> dataReceived;
         private int clientId;
         private List<byte> text = new List<byte>();
 
-        public MessageChunkReader(NetworkChunkSource source, IPEndPoint remoteEndPoint, CbGeneric<m1WRmBW3VG6WZ7uEgTs.ClientConnection, byte[]> dataReceived, int clientId)
+        public MessageChunkReader(NetworkChunkSource source, IPEndPoint remoteEndPoint, CbGeneric<TcpServerHost.ClientConnection, byte[]> dataReceived, int clientId)
             : base(source.GetStream(), remoteEndPoint)
         {
             this.source = source;

@@ -3,7 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
-namespace m1WRmBW3VG6WZ7uEgTs
+namespace TcpServerHost
 {
     /// <summary>
     /// One accepted connection of a TcpServerBase: its stream and remote end point, whether it is

@@ -10,7 +10,7 @@ namespace Connections
     /// </summary>
     internal class ConnectionManager
     {
-        private readonly Dictionary<IPEndPoint, m1WRmBW3VG6WZ7uEgTs.ClientConnection> sessions = new Dictionary<IPEndPoint, m1WRmBW3VG6WZ7uEgTs.ClientConnection>();
+        private readonly Dictionary<IPEndPoint, TcpServerHost.ClientConnection> sessions = new Dictionary<IPEndPoint, TcpServerHost.ClientConnection>();
         private CbGeneric<int> countChanged;
         private volatile bool listening;
 
@@ -32,7 +32,7 @@ namespace Connections
             }
         }
 
-        public void AddSession(m1WRmBW3VG6WZ7uEgTs.ClientConnection connection)
+        public void AddSession(TcpServerHost.ClientConnection connection)
         {
             int count;
             lock (this.sessions)
@@ -57,11 +57,11 @@ namespace Connections
             this.RaiseCountChanged(count);
         }
 
-        public m1WRmBW3VG6WZ7uEgTs.ClientConnection GetSession(IPEndPoint endPoint)
+        public TcpServerHost.ClientConnection GetSession(IPEndPoint endPoint)
         {
             lock (this.sessions)
             {
-                m1WRmBW3VG6WZ7uEgTs.ClientConnection connection;
+                TcpServerHost.ClientConnection connection;
                 return this.sessions.TryGetValue(endPoint, out connection) ? connection : null;
             }
         }
@@ -87,13 +87,13 @@ namespace Connections
         /// </summary>
         public void CloseAll()
         {
-            List<m1WRmBW3VG6WZ7uEgTs.ClientConnection> all;
+            List<TcpServerHost.ClientConnection> all;
             lock (this.sessions)
             {
-                all = new List<m1WRmBW3VG6WZ7uEgTs.ClientConnection>(this.sessions.Values);
+                all = new List<TcpServerHost.ClientConnection>(this.sessions.Values);
                 this.sessions.Clear();
             }
-            foreach (m1WRmBW3VG6WZ7uEgTs.ClientConnection connection in all)
+            foreach (TcpServerHost.ClientConnection connection in all)
             {
                 connection.SetClosed(true);
                 connection.GetStream().Close();

@@ -4,7 +4,7 @@ namespace TcpServerHost
 {
     internal abstract partial class TcpServerBase : ConnectionServer.ConnectionCounter
     {
-        internal ESBasic.CbGeneric<m1WRmBW3VG6WZ7uEgTs.ClientConnection, byte[]> dataReceivedHandler;
+        internal ESBasic.CbGeneric<TcpServerHost.ClientConnection, byte[]> dataReceivedHandler;
         private ConnectionServer.LicenseState listener;
         private Connections.ConnectionManager connectionManager;
         protected ESBasic.Helpers.EventSafeTrigger eventTrigger;
@@ -44,9 +44,9 @@ namespace TcpServerHost
         }
 
         public abstract ConnectionMode GetProtocol();
-        internal abstract void OnConnectionAccepted(m1WRmBW3VG6WZ7uEgTs.ClientConnection connection);
+        internal abstract void OnConnectionAccepted(TcpServerHost.ClientConnection connection);
         protected abstract void OnAsyncWriteEnd(System.IAsyncResult ar);
-        internal abstract m1WRmBW3VG6WZ7uEgTs.ClientConnection CreateConnection(System.Net.Sockets.NetworkStream ns, System.Net.IPEndPoint remote);
+        internal abstract TcpServerHost.ClientConnection CreateConnection(System.Net.Sockets.NetworkStream ns, System.Net.IPEndPoint remote);
         public ConnectionServer.StatusSnapshot GetStatus()
         {
             return default(ConnectionServer.StatusSnapshot);
@@ -247,7 +247,7 @@ namespace TcpServerHost
         /// </summary>
         public virtual void Initialize()
         {
-            this.dataReceivedHandler = new ESBasic.CbGeneric<m1WRmBW3VG6WZ7uEgTs.ClientConnection, byte[]>(this.OnConnectionMessageReceived);
+            this.dataReceivedHandler = new ESBasic.CbGeneric<TcpServerHost.ClientConnection, byte[]>(this.OnConnectionMessageReceived);
             this.listener = new ConnectionServer.LicenseState(this.port, this.autoReconnect, this.bindAddress, false, true, null, null);
             this.listener.SetConnectionCounter(this);
             // Subscribed before listener.Start, so a connection accepted right after Start is
@@ -283,7 +283,7 @@ namespace TcpServerHost
             // Set before CreateConnection, so the connection receives a stream that already has
             // the timeout.
             stream.WriteTimeout = this.writeTimeout;
-            m1WRmBW3VG6WZ7uEgTs.ClientConnection connection;
+            TcpServerHost.ClientConnection connection;
             connection = this.CreateConnection(stream, (System.Net.IPEndPoint) endPoint);
             // When this check fails, the connection has been created but is never registered, and
             // no ClientConnected event is raised.
@@ -318,7 +318,7 @@ namespace TcpServerHost
 
         public bool IsClientConnected(System.Net.IPEndPoint endPoint)
         {
-            m1WRmBW3VG6WZ7uEgTs.ClientConnection connection = this.connectionManager.GetSession(endPoint);
+            TcpServerHost.ClientConnection connection = this.connectionManager.GetSession(endPoint);
             if (connection == null)
             {
                 return false;
@@ -329,7 +329,7 @@ namespace TcpServerHost
 
         public virtual bool? GetClientState(System.Net.IPEndPoint endPoint)
         {
-            m1WRmBW3VG6WZ7uEgTs.ClientConnection connection = this.connectionManager.GetSession(endPoint);
+            TcpServerHost.ClientConnection connection = this.connectionManager.GetSession(endPoint);
             if (connection == null)
             {
                 return default(bool?);
@@ -365,7 +365,7 @@ namespace TcpServerHost
         /// </summary>
         public void WriteToClient(System.Net.IPEndPoint endPoint, byte[] data)
         {
-            m1WRmBW3VG6WZ7uEgTs.ClientConnection connection = this.connectionManager.GetSession(endPoint);
+            TcpServerHost.ClientConnection connection = this.connectionManager.GetSession(endPoint);
             if (connection == null)
             {
                 return;
@@ -394,7 +394,7 @@ namespace TcpServerHost
                 return;
             }
 
-            m1WRmBW3VG6WZ7uEgTs.ClientConnection connection = this.connectionManager.GetSession(endPoint);
+            TcpServerHost.ClientConnection connection = this.connectionManager.GetSession(endPoint);
             if (connection == null)
             {
                 return;
@@ -476,7 +476,7 @@ namespace TcpServerHost
                 return;
             }
 
-            m1WRmBW3VG6WZ7uEgTs.ClientConnection connection = this.connectionManager.GetSession(endPoint);
+            TcpServerHost.ClientConnection connection = this.connectionManager.GetSession(endPoint);
             if (connection == null)
             {
                 return;
@@ -549,7 +549,7 @@ namespace TcpServerHost
             }
         }
 
-        internal void CloseClientConnection(m1WRmBW3VG6WZ7uEgTs.ClientConnection connection)
+        internal void CloseClientConnection(TcpServerHost.ClientConnection connection)
         {
             // The check and the close run under one lock, so two threads closing the same
             // connection at once are serialized.
@@ -575,7 +575,7 @@ namespace TcpServerHost
 
         public void CloseClient(System.Net.IPEndPoint endPoint)
         {
-            m1WRmBW3VG6WZ7uEgTs.ClientConnection connection = this.connectionManager.GetSession(endPoint);
+            TcpServerHost.ClientConnection connection = this.connectionManager.GetSession(endPoint);
             if (connection == null)
             {
                 return;
@@ -622,7 +622,7 @@ namespace TcpServerHost
             System.Threading.ThreadPool.QueueUserWorkItem(state => this.StopServer());
         }
 
-        internal void OnConnectionMessageReceived(m1WRmBW3VG6WZ7uEgTs.ClientConnection connection, byte[] data)
+        internal void OnConnectionMessageReceived(TcpServerHost.ClientConnection connection, byte[] data)
         {
             this.eventTrigger.Action<System.Net.IPEndPoint, byte[]>(Resources.ResourceStringDecoder.DecodeResourceString(18340), this.MessageReceived, connection.GetRemoteEndPoint(), data);
         }
@@ -633,23 +633,23 @@ namespace TcpServerHost
             /// Carries the connection and the fragment written, so OnWriteCompleted can end the
             /// write and report those bytes.
             /// </summary>
-            private m1WRmBW3VG6WZ7uEgTs.ClientConnection connection;
+            private TcpServerHost.ClientConnection connection;
             private byte[] payload;
 
-            public WriteState(m1WRmBW3VG6WZ7uEgTs.ClientConnection connection, byte[] payload)
+            public WriteState(TcpServerHost.ClientConnection connection, byte[] payload)
             {
                 this.connection = connection;
                 this.payload = payload;
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            public m1WRmBW3VG6WZ7uEgTs.ClientConnection GetConnection()
+            public TcpServerHost.ClientConnection GetConnection()
             {
                 return this.connection;
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            public void SetConnection(m1WRmBW3VG6WZ7uEgTs.ClientConnection value)
+            public void SetConnection(TcpServerHost.ClientConnection value)
             {
                 this.connection = value;
             }

@@ -27,8 +27,8 @@ namespace App.Transport
         /// The contract helper must be set before any client connects, because its end tokens are
         /// read here.
         /// </summary>
-        internal override m1WRmBW3VG6WZ7uEgTs.ClientConnection CreateConnection(System.Net.Sockets.NetworkStream stream, System.Net.IPEndPoint endPoint) { global::Transport.NetworkChunkSource source = new global::Transport.NetworkChunkSource(stream, GetIdleTimeout(), contractHelper.EndTokens); return new Streaming.MessageChunkReader(source, endPoint, dataReceivedHandler, NextClientId()); }
-        internal override void OnConnectionAccepted(m1WRmBW3VG6WZ7uEgTs.ClientConnection connection)
+        internal override TcpServerHost.ClientConnection CreateConnection(System.Net.Sockets.NetworkStream stream, System.Net.IPEndPoint endPoint) { global::Transport.NetworkChunkSource source = new global::Transport.NetworkChunkSource(stream, GetIdleTimeout(), contractHelper.EndTokens); return new Streaming.MessageChunkReader(source, endPoint, dataReceivedHandler, NextClientId()); }
+        internal override void OnConnectionAccepted(TcpServerHost.ClientConnection connection)
         {
             // IO and disposed-object errors mean the client is gone, so the connection is closed.
             // Other errors are only logged.
