@@ -1,6 +1,4 @@
 using CacheItemList = System.Collections.Generic.List<FileCaching.Items.CacheFileItem>;
-using DiskFile = System.IO.File;
-using Clock = System.DateTime;
 using CacheItemMap = System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<FileCaching.Items.CacheFileItem>>;
 
 
@@ -45,11 +43,11 @@ namespace FileCaching
             {
                 try
                 {
-                    if (DiskFile
+                    if (System.IO.File
                         .Exists(item
                                .GetFilePath()))
                     {
-                        DiskFile
+                        System.IO.File
                             .Delete(
                                     item
                                    .GetFilePath());
@@ -100,8 +98,8 @@ namespace FileCaching
                 while (!itemsByKey.ContainsKey(item.GetKey()))
                 { return; }
 
-                if (deleteFile && DiskFile.Exists(item.GetFilePath()))
-                { DiskFile.Delete(item.GetFilePath()); }
+                if (deleteFile && System.IO.File.Exists(item.GetFilePath()))
+                { System.IO.File.Delete(item.GetFilePath()); }
 
                 // Removes by reference equality unless the item type overrides Equals; a key whose
                 // list becomes empty stays in the map until the next purge that removes something.
@@ -164,7 +162,7 @@ namespace FileCaching
 
                     // An entry whose file has vanished from disk cannot be resumed, so it is
                     // dropped here as well as skipped.
-                    if (!DiskFile
+                    if (!System.IO.File
                               .Exists(candidate
                                      .GetFilePath()))
                     {
@@ -200,7 +198,7 @@ namespace FileCaching
                     {
                         // Expired when age in seconds reaches the TTL, e.g. TTL 3600 and created
                         // 3600.5 s ago gives removal.
-                        if (!((Clock.Now -
+                        if (!((System.DateTime.Now -
                                  fileInfo.GetCreatedAt())
                                 .TotalSeconds >=
                                ttl4ResumedFileItem))
@@ -209,9 +207,9 @@ namespace FileCaching
                         }
                         removeCount++;
                         fList.Remove(fileInfo);
-                        if (DiskFile.Exists(fileInfo.GetFilePath()))
+                        if (System.IO.File.Exists(fileInfo.GetFilePath()))
                         {
-                            DiskFile
+                            System.IO.File
                                 .Delete(
                                         fileInfo
                                        .GetFilePath());
@@ -247,14 +245,14 @@ namespace FileCaching
             {
                 foreach (var afi in new CacheItemList(item))
                 {
-                    if (DiskFile
+                    if (System.IO.File
                        .Exists(
                                afi
                               .GetFilePath()))
                     {
                         try
                         {
-                            DiskFile
+                            System.IO.File
                                .Delete(afi.GetFilePath());
                         }
                         catch { }
