@@ -9,7 +9,7 @@ using SOLTADEX.Server;
 using SOLTADEX.Server.ExDeviceInput;
 using SOLTADEX.Paint;
 using Chat.Gateway;
-using CoursewareSync2;
+using CoursewareSync;
 using CoursewareTransferHandling;
 using DeviceStreaming;
 using PropertySerialization;

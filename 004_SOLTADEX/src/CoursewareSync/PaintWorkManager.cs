@@ -17,7 +17,7 @@ using evsaGJEVCfriC7GQTIW;
 using PropertySerialization;
 using WorkTags;
 
-namespace CoursewareSync2
+namespace CoursewareSync
 {
     class PaintWorkManager : WorkSyncBase
     {
