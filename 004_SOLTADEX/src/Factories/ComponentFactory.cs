@@ -1,6 +1,6 @@
 using SOLTADEX.Communication.Platform.Platform;
 
-namespace Factories2
+namespace Factories
 {
     internal static class ComponentFactory
     {
