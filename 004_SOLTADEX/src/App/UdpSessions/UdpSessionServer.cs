@@ -9,7 +9,7 @@ using ESBasic.Helpers;
 using ESBasic.Security;
 using SOLTADEX.Communication.Basic;
 using App.Transport;
-using Framing3;
+using Framing;
 using Localization;
 using ReliableUdp;
 using Sessions;

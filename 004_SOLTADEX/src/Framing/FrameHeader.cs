@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-namespace Framing3
+namespace Framing
 {
     internal partial class FrameHeader
     {
