@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using Interop2;
 using NativeStructs;
 
-namespace MediaInterop2
+namespace MediaInterop
 {
     /// <summary>
     /// Without a StructLayout attribute, the default sequential layout applies; ImageHeader is
