@@ -46,7 +46,6 @@ using Media;
 using MessageDispatch;
 using MessageEngine;
 using MessageHandling;
-using Messaging2;
 using Messaging;
 using Network.Users;
 using Notifications;

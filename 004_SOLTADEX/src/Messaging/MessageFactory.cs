@@ -5,7 +5,7 @@ using SOLTADEX.Communication.Basic;
 using SNLNKFWxcqLXw2537t2;
 using hlObT5Zg6BDaOQ67xfn;
 
-namespace Messaging2
+namespace Messaging
 {
     internal static class MessageFactory
     {
