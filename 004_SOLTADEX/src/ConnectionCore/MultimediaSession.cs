@@ -17,7 +17,7 @@ using InformationHandling;
 using Transport;
 using Service;
 using GroupMessageRouting;
-using Messaging3;
+using Messaging;
 using Localization;
 using PropertySerialization;
 using CoursewareTransfer.Fallback;

@@ -15,7 +15,7 @@ using ESBasic.Helpers;
 using ESBasic.Loggers;
 using lDuyR67nsDlbGkdjV0V;
 using Localization;
-using Messaging3;
+using Messaging;
 using XIjtpiPYPOVh6qwmUmr;
 #nullable disable warnings
 

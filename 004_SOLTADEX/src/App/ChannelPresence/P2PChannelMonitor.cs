@@ -4,7 +4,7 @@ using System.Linq;
 using ESBasic;
 using ESBasic.ObjectManagement.Managers;
 using ESBasic.Threading.Engines;
-using Messaging3;
+using Messaging;
 using SOLTADEX.Communication.Basic;
 using xswS22iondK22gmGA4l;
 using mHMKGVPI6q96wgYvkRI;

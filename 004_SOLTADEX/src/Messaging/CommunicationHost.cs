@@ -1,4 +1,4 @@
-namespace Messaging3
+namespace Messaging
 {
     using SOLTADEX;
     using SOLTADEX.Communication.Basic.Server.UserManagement;
