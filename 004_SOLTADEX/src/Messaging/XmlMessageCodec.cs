@@ -14,7 +14,7 @@ using SOLTADEX.Communication.Basic;
 using Messages;
 using Localization;
 
-namespace Messaging7
+namespace Messaging
 {
     /// <summary>
     /// Codec that writes a message header and an optional body object into one XML string and reads
