@@ -4,7 +4,7 @@ using System.Net;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Basic.Engine.ContractStyle.Stream;
 using Messaging.Routing;
-using Messaging9;
+using Messaging;
 using Binary;
 using CloneableData;
 using ObjectSerialization;

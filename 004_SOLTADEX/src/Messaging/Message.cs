@@ -1,7 +1,7 @@
 using ChatMessages;
 using System.Net;
 
-namespace Messaging9
+namespace Messaging
 {
     /// <summary>
     /// A message is a header plus a payload, tied to one remote endpoint.
