@@ -13,7 +13,7 @@ using tD0mJBToE8OqrPVHYw;
 
 namespace ObjectSerialization
 {
-	internal class ReflectionObjectSerializer : ObjectSerialization2.SerializerBase
+	internal class ReflectionObjectSerializer : ObjectSerialization.SerializerBase
 	{
 		private static Serializer instance;
 		private Dictionary<Type, TypeMetadata> typeMetadataCache = new Dictionary<Type, TypeMetadata>();

@@ -11,7 +11,7 @@ using ESBasic.Helpers;
 using SOLTADEX.Communication.Basic;
 
 
-namespace ObjectSerialization2
+namespace ObjectSerialization
 {
     abstract class SerializerBase : pnOW7lqi0eAagaPmlq.Serializer
     {
