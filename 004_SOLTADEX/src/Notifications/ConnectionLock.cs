@@ -1,6 +1,6 @@
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using esbasic = ESBasic;
-using Protocol2;
+using Protocol;
 using SOLTADEX.Communication.Basic;
 using System.Net;
 

@@ -23,7 +23,7 @@ namespace ReliableUdp
         private ulong sequence;
         private object sendLock;
         private Transport5.UdpSocket udpSocket;
-        private Protocol2.AckBatch lastAck;
+        private Protocol.AckBatch lastAck;
         private PacketStore<MessageRecord> pendingStore;
         private CbGeneric<ConnectionBase, CloseReason> CloseEvent;
         private volatile bool isClosed;
@@ -377,7 +377,7 @@ namespace ReliableUdp
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void UpdatePeerRtt(Protocol2.AckBatch ack, bool markReady)
+        public void UpdatePeerRtt(Protocol.AckBatch ack, bool markReady)
         {
             this.lastActivity = DateTime.Now;
             if (markReady)

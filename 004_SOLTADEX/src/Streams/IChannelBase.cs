@@ -6,7 +6,7 @@ using P2pChannels;
 using Sessions;
 using StatusReporting;
 using AudioProcessing;
-using Protocol2;
+using Protocol;
 using UdpServers;
 using ConnectionStatus;
 using ESBasic;

@@ -138,7 +138,7 @@ namespace P2PSession.Client
             return new IPEndPoint(IPAddress.Parse(respData.IP.Trim()), respData.PublicPort); //把IP地址中可能存在的空格去掉，这是一种容错 
         }
 
-        public void SendVacancyFeedback(string destSessionID, Protocol2.AckBatch ackBatch)
+        public void SendVacancyFeedback(string destSessionID, Protocol.AckBatch ackBatch)
         {
             // The buffer is sized exactly to the batch's serialized length so the receiver can
             // parse the whole array.

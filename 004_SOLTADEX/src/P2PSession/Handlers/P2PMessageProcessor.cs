@@ -84,7 +84,7 @@ namespace P2PSession.Handlers
             {
                 var body = p2pApp.GetBodyContract<ExpectedVacancyBodyContract>(msg);
                 // Parses the whole body buffer written by the sender's WriteTo.
-                var ackBatch = Protocol2.AckBatch.Parse(body.Buff, 0, body.Buff.Length);
+                var ackBatch = Protocol.AckBatch.Parse(body.Buff, 0, body.Buff.Length);
 
                 if (P2PMessageMonitorUDP != null)
                 {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Protocol2
+namespace Protocol
 {
     internal partial class AckBatch : PayloadWriterBase
     {
