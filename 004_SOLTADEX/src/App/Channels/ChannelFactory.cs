@@ -5,7 +5,7 @@ using Channels2;
 using Handshaking;
 using Messaging.Channels;
 using Network;
-using Receiving2;
+using Receiving;
 using SecureTransport;
 using SocketSessions;
 

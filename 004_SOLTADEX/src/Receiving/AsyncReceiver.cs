@@ -10,7 +10,7 @@ using SOLTADEX.Communication.Basic;
 using W2QdXh53V5nU6c4Ri0N;
 using zvOB9dZQhgReui1VU7Q;
 
-namespace Receiving2
+namespace Receiving
 {
     /// <summary>
     /// 异步接收二进制消息。
