@@ -246,7 +246,7 @@ namespace FileTransfer2
             }
             else
             {
-                task = new FileSending2.FileSender(logger, packageSender, project.nJwrxswlEr(), project.ikkriZVAgb(),
+                task = new FileTransferModel.FileSender(logger, packageSender, project.nJwrxswlEr(), project.ikkriZVAgb(),
                     project.yTeGdCgRLhq(), project.NKLrIgpgLC());
             }
 

@@ -8,7 +8,7 @@ using ESBasic.Loggers;
 using ESBasic.Helpers;
 using System.IO;
 
-namespace FileSending2
+namespace FileTransferModel
 {
 	internal class FileSender : TransferCore.TransferTaskBase
 	{
