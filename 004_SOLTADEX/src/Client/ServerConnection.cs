@@ -22,7 +22,7 @@ using Communication.Relay;
 using Discovery;
 using DynamicGroupService;
 using EventFiltering;
-using FileTransfer2;
+using FileSending;
 using FileTransfer3;
 using ForwardingProxy;
 using Identifiers;

@@ -23,7 +23,7 @@ namespace Messaging
         private UserActivity.UserActivityLogger activityLogger;
         private RoomKeyManagement.RoomRegistry roomRegistry;
         private FileTransfer3.FileTransferManager fileTransferManager;
-        private FileTransfer2.FileTransferSession fileTransferSession;
+        private FileSending.FileTransferSession fileTransferSession;
         private ForwardingProxy.ForwardingHandler forwardingHandler;
         private bool started;
         private int logonMessageType;
@@ -473,7 +473,7 @@ namespace Messaging
             p2p.SetLogger(this.logger);
             this.fileTransferManager = new FileTransfer3.FileTransferManager();
             this.fileTransferManager.SetLogger(this.logger);
-            this.fileTransferSession = new FileTransfer2.FileTransferSession();
+            this.fileTransferSession = new FileSending.FileTransferSession();
             this.fileTransferSession.SetLogger(this.logger);
             this.fileTransferManager.TTL4ResumedFileItem = this.sessionState.GetTimeout();
             this.fileTransferSession.SetConnection(handler);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace FileTransfer2
+namespace FileSending
 {
     /// <summary>
     /// 文件传输器

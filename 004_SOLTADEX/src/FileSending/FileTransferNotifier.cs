@@ -3,7 +3,7 @@ using SOLTADEX.Communication.Plus.FileTransceiver;
 using System;
 using System.Threading;
 
-namespace FileTransfer2
+namespace FileSending
 {
     /// <summary>
     /// Holds one multicast delegate per transfer stage. Adding and removing handlers needs no lock,
