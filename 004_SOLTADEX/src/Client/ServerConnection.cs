@@ -23,7 +23,7 @@ using Discovery;
 using DynamicGroupService;
 using EventFiltering;
 using FileSending;
-using FileTransfer3;
+using FileReceiving;
 using ForwardingProxy;
 using Identifiers;
 using MessageDispatch;

@@ -22,7 +22,7 @@ namespace Messaging
         private IRelayHandler relayHandler;
         private UserActivity.UserActivityLogger activityLogger;
         private RoomKeyManagement.RoomRegistry roomRegistry;
-        private FileTransfer3.FileTransferManager fileTransferManager;
+        private FileReceiving.FileTransferManager fileTransferManager;
         private FileSending.FileTransferSession fileTransferSession;
         private ForwardingProxy.ForwardingHandler forwardingHandler;
         private bool started;
@@ -471,7 +471,7 @@ namespace Messaging
             p2p.SetAddressRegistry(this.userSessionManager);
             p2p.SetUserDirectory(this.onlineUserTracker);
             p2p.SetLogger(this.logger);
-            this.fileTransferManager = new FileTransfer3.FileTransferManager();
+            this.fileTransferManager = new FileReceiving.FileTransferManager();
             this.fileTransferManager.SetLogger(this.logger);
             this.fileTransferSession = new FileSending.FileTransferSession();
             this.fileTransferSession.SetLogger(this.logger);

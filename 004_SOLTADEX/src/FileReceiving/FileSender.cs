@@ -6,7 +6,7 @@ using ESBasic.Helpers;
 using ESBasic.Loggers;
 using SOLTADEX.Communication.Plus.FileTransceiver;
 
-namespace FileTransfer3
+namespace FileReceiving
 {
     /// <summary>
     /// Controls the sending of one file.

@@ -1,4 +1,4 @@
-namespace FileTransfer3
+namespace FileReceiving
 {
 	using System;
 	using System.Collections.Generic;
