@@ -1,6 +1,6 @@
 using System;
 using SOLTADEX.Communication.Plus.Application.CustomizeInfo;
-using j6g7Kci1eLX8bbHOeKI;
+using Messaging;
 using InformationHandling;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Plus.Application;

@@ -38,7 +38,7 @@ using ProcessorCaching;
 using ProxyClient;
 using IbjnqdCG31Zwv3Oi3O7;
 using Jdq4eTiz0fp9C7YO8jp;
-using j6g7Kci1eLX8bbHOeKI;
+using Messaging;
 using lDuyR67nsDlbGkdjV0V;
 using mHBVm8CoqCXAIZfxooB;
 using mHMKGVPI6q96wgYvkRI;

@@ -14,7 +14,7 @@ using ndZYILC01rjt63wksPx;
 using PropertySerialization;
 using ovwhsQiHuQ1BIcxwmLW;
 
-namespace j6g7Kci1eLX8bbHOeKI
+namespace Messaging
 {
     internal class BinaryArgsChannel : IDataSender
     {
