@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-namespace hT9mWuxCQGmZWB9P59p
+namespace UserProviders
 {
 	internal class OnlineUserService : ServiceContracts.IOnlineUserService
 	{
