@@ -4,7 +4,7 @@
  */
 using System.Runtime.CompilerServices;
 
-namespace WYog6IKJHKn5KC6WTvu
+namespace QueryHandlers
 {
 	class EmptyMeetingEvents:oFQsc2K3LO49ZkAPTJc.IMeetingEvents
 	{
