@@ -4,7 +4,7 @@ using ESBasic;
 using ESBasic.Loggers;
 using SOLTADEX.Communication.Basic.Server;
 
-namespace WDsDl7i7EGdCa9vY5RC
+namespace Chat.Delivery
 {
     internal class OnlineUserService : ServiceContracts.IOnlineUserService
     {
