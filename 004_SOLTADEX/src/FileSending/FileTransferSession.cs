@@ -139,7 +139,7 @@ namespace FileSending
         {
             // A null policy is replaced by a default instance, so ProcessIncomingMessage can
             // always ask it for limits.
-            chunkPolicy = value ?? new Tj6eF2k3fDahjL1ZYBA.tnareakmqIHn7uWWftx();
+            chunkPolicy = value ?? new ChunkPolicies.tnareakmqIHn7uWWftx();
         }
 
         public int GetRetryCount()

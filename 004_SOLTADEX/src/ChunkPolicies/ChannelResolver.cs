@@ -2,7 +2,7 @@
  * Turns a stored channel id into a ConnectionLimits value. SetChannelId should be called before
  * ResolveEndpoint, or the id used is the default 0.
  */
-namespace Tj6eF2k3fDahjL1ZYBA
+namespace ChunkPolicies
 {
     using System.Runtime.CompilerServices;
     using Limits;
