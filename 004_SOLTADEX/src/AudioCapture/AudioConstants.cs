@@ -6,7 +6,6 @@ namespace AudioCapture
     using System.Threading;
     using System.Threading.Tasks;
     using Audio.Caching;
-    using AudioCapture;
     using AudioCapture.Buffered;
     using ESBasic;
     using ESBasic.Loggers;

@@ -1,5 +1,4 @@
 using System;
-using Decoding;
 using ESBasic.ObjectManagement;
 
 

@@ -6,7 +6,6 @@ using System.Net;
 using System.IO;
 using BuildInfo;
 using daIgsm7GGwqK3N72hLj;
-using Framing;
 using JLngtHHZ1F59MZGIV8W;
 using l5BZ1K7oLA57dfTLcRg;
 using SOLTADEX.Communication.Basic;

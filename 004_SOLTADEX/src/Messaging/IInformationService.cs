@@ -1,5 +1,4 @@
 using ESBasic;
-using Messaging;
 using SOLTADEX.Communication.Basic;
 
 namespace Messaging

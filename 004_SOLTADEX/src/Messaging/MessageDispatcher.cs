@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using App.WorkDispatch;
 using ESBasic;
 using InformationHandling;
-using Messaging;
 using Naming;
 using PropertySerialization;
 using SOLTADEX.Communication.Basic;

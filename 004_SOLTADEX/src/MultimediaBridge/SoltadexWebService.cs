@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using MultimediaBridge;
 using SOLTADEX.Service4Web;
 using SOLTADEX.Passive;
 using ESBasic.Loggers;

@@ -11,7 +11,6 @@ using static SOLTADEX.GlobalUtil;
 using ESBasic;
 using ESBasic.Loggers;
 using Monitoring;
-using ScreenCapture;
 using Conversion;
 using App.Multimedia;
 

@@ -12,7 +12,6 @@ using SOLTADEX.Communication.Plus.Application.DynamicGroup;
 using SOLTADEX.Communication.Plus.Application.FileTransfering;
 using SOLTADEX.Communication.Plus.Application.P2PSession;
 using App.FileTransfer3;
-using App.Messaging;
 using ChannelAdapters;
 using ChannelMessaging;
 using ClientNetworking;
