@@ -1,4 +1,3 @@
-using esbasic = ESBasic;
 
 namespace Broadcasting
 {
@@ -7,7 +6,7 @@ namespace Broadcasting
         /// <summary>
         /// Receivers get two strings, an int and the raw bytes.
         /// </summary>
-        event esbasic.CbGeneric<string, string, int, byte[]> BroadcastReceived;
+        event ESBasic.CbGeneric<string, string, int, byte[]> BroadcastReceived;
 
         //向群组发送字节流。
         void Broadcast(string prefix, int pipeID, byte[] bytes, SOLTADEX.Communication.Basic.ActionTypeOnChannelIsBusy actionOnChannelIsBusy);

@@ -1,6 +1,5 @@
 using SOLTADEX.Communication.Basic;
 using ConnectionStatus;
-using esbasic = ESBasic;
 
 namespace Messages
 {

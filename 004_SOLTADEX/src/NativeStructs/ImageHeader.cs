@@ -1,4 +1,3 @@
-using esbasic = ESBasic;
 using System.Runtime.InteropServices;
 
 namespace NativeStructs

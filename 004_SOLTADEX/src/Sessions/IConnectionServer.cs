@@ -1,5 +1,4 @@
 using System;
-using esbasic = ESBasic;
 using SOLTADEX.Communication.Basic.Server.UserManagement;
 using SOLTADEX.Communication.Basic;
 using ConnectionStatus;
@@ -15,18 +14,18 @@ namespace Sessions
     /// </summary>
     interface IConnectionServer : IDisposable
     {
-        event esbasic.CbGeneric<IPEndPoint, string, SOLTADEX.Communication.Basic.ClientType> ConnectionBound;
-        event esbasic.CbGeneric<IPEndPoint, DisconnectReason> SomeOneDisconnected;
+        event ESBasic.CbGeneric<IPEndPoint, string, SOLTADEX.Communication.Basic.ClientType> ConnectionBound;
+        event ESBasic.CbGeneric<IPEndPoint, DisconnectReason> SomeOneDisconnected;
         /// <summary>
         /// Each received message comes with the login state of its connection.
         /// </summary>
-        event esbasic.CbGeneric<MessageKind, Message> MessageReceived2;
-        event esbasic.CbGeneric<IPEndPoint, Message> MessageSent;
+        event ESBasic.CbGeneric<MessageKind, Message> MessageReceived2;
+        event ESBasic.CbGeneric<IPEndPoint, Message> MessageSent;
 
         int Port { get; }
-        void AddResetHandler(esbasic.CbGeneric<IPEndPoint> handler);
+        void AddResetHandler(ESBasic.CbGeneric<IPEndPoint> handler);
         void SetMessageFilter(MessageFilter filter);
-        void SetLogger(esbasic.Loggers.IAgileLogger logger);
+        void SetLogger(ESBasic.Loggers.IAgileLogger logger);
         void SetRemoteAddress(string bindIP);
         void SetMaxRetries(int port);
         void SetRetryCount(int maxLengthOfMessage);

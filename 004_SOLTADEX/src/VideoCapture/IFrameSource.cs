@@ -1,5 +1,4 @@
 using System;
-using esbasic = ESBasic;
 using System.Drawing;
 using SOLTADEX.Passive.Core;
 
@@ -14,29 +13,29 @@ namespace VideoCapture
         /// Frame handlers get only the source and the frame bytes, without the bool and timestamp
         /// that VideoCaptured adds.
         /// </summary>
-        void AddFrameHandler(esbasic.CbGeneric<IFrameSource, byte[]> handler);
+        void AddFrameHandler(ESBasic.CbGeneric<IFrameSource, byte[]> handler);
 
-        void RemoveFrameHandler(esbasic.CbGeneric<IFrameSource, byte[]> handler);
+        void RemoveFrameHandler(ESBasic.CbGeneric<IFrameSource, byte[]> handler);
 
         /// <summary>
         /// 获取音视数据
         /// </summary>
-        event esbasic.CbGeneric<IFrameSource, byte[], bool, DateTime> VideoCaptured;
+        event ESBasic.CbGeneric<IFrameSource, byte[], bool, DateTime> VideoCaptured;
 
         /// <summary>
         /// 视频错误的通知接口
         /// </summary>
-        event esbasic.CbGeneric<IFrameSource, Exception> VideoError;
+        event ESBasic.CbGeneric<IFrameSource, Exception> VideoError;
 
         /// <summary>
         /// 丢掉的视频帧。
         /// </summary>
-        event esbasic.CbGeneric<int, int> FrameDiscarded;
+        event ESBasic.CbGeneric<int, int> FrameDiscarded;
 
         /// <summary>
         /// 视频大小有变化的通知接口
         /// </summary>
-        event esbasic.CbGeneric<IFrameSource, Size> VideoSizeChanged;
+        event ESBasic.CbGeneric<IFrameSource, Size> VideoSizeChanged;
 
         /// <summary>
         /// 获取视频捕获处理对象
