@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using esbasic = ESBasic;
 using SOLTADEX.Communication.Basic;
 using SOLTADEX.Communication.Platform.Core;
 
@@ -12,8 +11,8 @@ namespace ServerRegistry
         /// Registration passes the full ApplicationServerInfo, while unregistration passes only the
         /// server ID string.
         /// </summary>
-        event esbasic.CbGeneric<ApplicationServerInfo> ServerRegistered;
-        event esbasic.CbGeneric<string> ServerUnregistered;
+        event ESBasic.CbGeneric<ApplicationServerInfo> ServerRegistered;
+        event ESBasic.CbGeneric<string> ServerUnregistered;
 
         ServerConfiguration GetServerToLogon();
         DateTime GetLastAssignTime();

@@ -1,5 +1,4 @@
 using System;
-using esbasic = ESBasic;
 using MessageChannels;
 using Authorization;
 using P2pChannels;

@@ -2,7 +2,6 @@ using System.Drawing.Design;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using SOLTADEX.Passive;
-using ESba = ESBasic;
 using SOLTADEX.Paint;
 
 
