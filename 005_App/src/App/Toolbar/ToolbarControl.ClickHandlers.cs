@@ -14,50 +14,49 @@ namespace App.Toolbar
     internal partial class ToolbarControl : CPF.Controls.Control
     {
         /// <summary>
-        /// Each handler below only forwards to one action. The handler name does not decide what
-        /// runs; the call inside it does.
+        /// Each handler below only forwards to one action, and is named by it.
         /// </summary>
-        private void HandleInsertClick(CPF.CpfObject e, object s)
+        private void HandlePasteClick(CPF.CpfObject e, object s)
         {
             PasteViews();
         }
 
-        private void HandleSaveClick(CPF.CpfObject e, object s)
+        private void HandleRemoveClick(CPF.CpfObject e, object s)
         {
             RemoveSelected();
         }
 
-        private void HandleUndoClick(CPF.CpfObject e, object s)
+        private void HandleBringToTopClick(CPF.CpfObject e, object s)
         {
             BringSelectedViewsToTop();
         }
 
-        private void HandleRedoClick(CPF.CpfObject e, object s)
+        private void HandleSendToBottomClick(CPF.CpfObject e, object s)
         {
             SendSelectedViewsToBottom();
         }
 
-        private void HandleZoomInClick(CPF.CpfObject e, object s)
+        private void HandleRaiseOneStepClick(CPF.CpfObject e, object s)
         {
             RaiseSelectedViewsOneStep();
         }
 
-        private void HandleZoomOutClick(CPF.CpfObject e, object s)
+        private void HandleLowerOneStepClick(CPF.CpfObject e, object s)
         {
             LowerSelectedViewsOneStep();
         }
 
-        private void HandleNextPageClick(CPF.CpfObject e, object s)
+        private void HandleRotate90Click(CPF.CpfObject e, object s)
         {
             Rotate90();
         }
 
-        private void HandlePreviousPageClick(CPF.CpfObject e, object s)
+        private void HandleRotate180Click(CPF.CpfObject e, object s)
         {
             Rotate180();
         }
 
-        private void HandleDeleteClick(CPF.CpfObject e, object s)
+        private void HandleRotate270Click(CPF.CpfObject e, object s)
         {
             Rotate270();
         }
@@ -67,49 +66,49 @@ namespace App.Toolbar
             CopySelected();
         }
 
-        private void HandleMouseDownOnCanvas(CPF.CpfObject e, object s)
+        private void HandleFirstLineWidthClick(CPF.CpfObject e, object s)
         {
             // The cast requires s to be a MouseButtonEventArgs. Any other argument type throws
             // InvalidCastException here.
             OnLineWidthSelected(e, (MouseButtonEventArgs)s);
         }
 
-        private void HandleMouseUpOnCanvas(CPF.CpfObject e, object s)
+        private void HandleSecondLineWidthClick(CPF.CpfObject e, object s)
         {
             OnLineWidthSelected(e, (MouseButtonEventArgs)s);
         }
 
-        private void HandleMouseMoveOnCanvas(CPF.CpfObject e, object s)
+        private void HandleThirdLineWidthClick(CPF.CpfObject e, object s)
         {
             OnLineWidthSelected(e, (MouseButtonEventArgs)s);
         }
 
-        private void HandleMouseLeaveCanvas(CPF.CpfObject e, object s)
+        private void HandleSolidLineClick(CPF.CpfObject e, object s)
         {
-            OnDashMenuClosed(e, (MouseButtonEventArgs)s);
+            OnSolidLineSelected(e, (MouseButtonEventArgs)s);
         }
 
-        private void HandleDoubleClickCanvas(CPF.CpfObject e, object s)
+        private void HandleDashedLineClick(CPF.CpfObject e, object s)
         {
-            OnDashMenuOpening(e, (MouseButtonEventArgs)s);
+            OnDashedLineSelected(e, (MouseButtonEventArgs)s);
         }
 
-        private void HandleRightClickCanvas(CPF.CpfObject e, object s)
-        {
-            OnZoomSelected(e, (MouseButtonEventArgs)s);
-        }
-
-        private void HandleShapeMouseDown(CPF.CpfObject e, object s)
+        private void HandleFirstZoomClick(CPF.CpfObject e, object s)
         {
             OnZoomSelected(e, (MouseButtonEventArgs)s);
         }
 
-        private void HandleShapeMouseUp(CPF.CpfObject e, object s)
+        private void HandleSecondZoomClick(CPF.CpfObject e, object s)
         {
             OnZoomSelected(e, (MouseButtonEventArgs)s);
         }
 
-        private void HandleShapeMouseMove(CPF.CpfObject e, object s)
+        private void HandleThirdZoomClick(CPF.CpfObject e, object s)
+        {
+            OnZoomSelected(e, (MouseButtonEventArgs)s);
+        }
+
+        private void HandleFourthZoomClick(CPF.CpfObject e, object s)
         {
             OnZoomSelected(e, (MouseButtonEventArgs)s);
         }

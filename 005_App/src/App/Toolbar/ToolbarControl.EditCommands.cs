@@ -61,7 +61,7 @@ namespace App.Toolbar {
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         
-        private void OnDashMenuOpening(object e, CpfInput.MouseButtonEventArgs s) {
+        private void OnDashedLineSelected(object e, CpfInput.MouseButtonEventArgs s) {
             // Every entry in this menu must be a BorderedMenuItem, or the foreach cast throws.
             foreach (BorderedMenuItem a in this.LineDashMenu.Items) {
                 a.Icon = null;
@@ -86,7 +86,7 @@ namespace App.Toolbar {
 
         
         [MethodImpl(MethodImplOptions.NoInlining)] 
-        private void OnDashMenuClosed(object e, CpfInput.MouseButtonEventArgs s) {
+        private void OnSolidLineSelected(object e, CpfInput.MouseButtonEventArgs s) {
             foreach (BorderedMenuItem a in this.LineDashMenu.Items) {
                 a.Icon = null;
             }
