@@ -143,27 +143,27 @@ namespace App.Toolbar
             InvokeViewsChanged();
         }
 
-        private void HandleLocationClick(CPF.CpfObject e, object s)
+        private void HandleInsertPictureClick(CPF.CpfObject e, object s)
         {
-            GetLocationTextDefault();
+            InsertPictureFromMenu();
         }
 
-        private void HandleFlipClick(CPF.CpfObject e, object s)
+        private void HandleClearBackImageClick(CPF.CpfObject e, object s)
         {
             ClearBackImage();
         }
 
-        private void HandleUndoAllClick(CPF.CpfObject e, object s)
+        private void HandleCanvasMenuPasteClick(CPF.CpfObject e, object s)
         {
             PasteViews();
         }
 
-        private void HandlePrintClick(CPF.CpfObject e, object s)
+        private void HandleClearCanvasClick(CPF.CpfObject e, object s)
         {
             ClearCanvas();
         }
 
-        private void HandleExportClick(CPF.CpfObject e, object s)
+        private void HandleSavePageImageClick(CPF.CpfObject e, object s)
         {
             SavePageImage();
         }
@@ -173,7 +173,7 @@ namespace App.Toolbar
         /// wherever Canvas2 chooses when location is null. Returns Canvas2's result, or null on
         /// cancel or on any failure, so callers cannot tell those two cases apart.
         /// </summary>
-        internal async Task<string> GetLocationTextAsync(System.Drawing.Point? location)
+        internal async Task<string> InsertPictureAsync(System.Drawing.Point? location)
         {
             try
             {

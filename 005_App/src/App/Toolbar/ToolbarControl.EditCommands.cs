@@ -211,9 +211,9 @@ namespace App.Toolbar {
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)] 
-        private void GetLocationTextDefault() {
+        private void InsertPictureFromMenu() {
             // A null location lets the canvas place the picked image.
-            this.GetLocationTextAsync(null);
+            this.InsertPictureAsync(null);
         }
 
         
@@ -310,7 +310,7 @@ namespace App.Toolbar {
         
         [MethodImpl(MethodImplOptions.NoInlining)] 
         private void HandleToolCommand9(CpfObject e, object s) {
-            this.ResetContextMenuPosition();
+            this.InsertPictureFromToolbar();
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -73,35 +73,35 @@ namespace App.Toolbar
 					{
 						Icon = CpfRenderHelper.FindAssetsBitmap(ResourceCipher.ReadEmbeddedString(6846)), Header = ResourceCipher.ReadEmbeddedString(6866), Commands =
 						{
-							{ResourceCipher.ReadEmbeddedString(360), HandleLocationClick},
+							{ResourceCipher.ReadEmbeddedString(360), HandleInsertPictureClick},
 						},
 					}),
 					 (ContextMenuItem08 = new Menus.BorderedMenuItem
 					{
 						Header = ResourceCipher.ReadEmbeddedString(6878), Commands =
 						{
-							{ResourceCipher.ReadEmbeddedString(360), HandleFlipClick},
+							{ResourceCipher.ReadEmbeddedString(360), HandleClearBackImageClick},
 						},
 					}),
 					 (ContextMenuItem09 = new Menus.BorderedMenuItem
 					{
 						Icon = CpfRenderHelper.FindAssetsBitmap(ResourceCipher.ReadEmbeddedString(6322)), Header = ResourceCipher.ReadEmbeddedString(6338), Commands =
 						{
-							{ResourceCipher.ReadEmbeddedString(360), HandleUndoAllClick},
+							{ResourceCipher.ReadEmbeddedString(360), HandleCanvasMenuPasteClick},
 						},
 					}),
 					 (ContextMenuItem10 = new Menus.BorderedMenuItem
 					{
 						Icon = CpfRenderHelper.FindAssetsBitmap(ResourceCipher.ReadEmbeddedString(6814)), Header = ResourceCipher.ReadEmbeddedString(6890), Commands =
 						{
-							{ResourceCipher.ReadEmbeddedString(360), HandlePrintClick},
+							{ResourceCipher.ReadEmbeddedString(360), HandleClearCanvasClick},
 						},
 					}),
 					 (ContextMenuItem11 = new Menus.BorderedMenuItem
 					{
 						Icon = CpfRenderHelper.FindAssetsBitmap(ResourceCipher.ReadEmbeddedString(6902)), Header = ResourceCipher.ReadEmbeddedString(6922), Commands =
 						{
-							{ResourceCipher.ReadEmbeddedString(360), HandleExportClick},
+							{ResourceCipher.ReadEmbeddedString(360), HandleSavePageImageClick},
 						},
 					}),
 				};

@@ -196,11 +196,11 @@ namespace App.Toolbar
             Canvas2.SetCurrentViewType(ViewType.Curve);
         }
         /// <summary>
-        /// Inserts a picked image where the canvas places it (GetLocationTextAsync with no location).
+        /// Inserts a picked image where the canvas places it (InsertPictureAsync with no location).
         /// </summary>
-        private void ResetContextMenuPosition()
+        private void InsertPictureFromToolbar()
         {
-            GetLocationTextAsync(null);
+            InsertPictureAsync(null);
         }
 
         private void SelectDirectionLineTool()

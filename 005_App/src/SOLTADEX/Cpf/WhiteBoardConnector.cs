@@ -638,7 +638,7 @@ namespace SOLTADEX.Cpf
             // window while the prompt is pending.
             while (this.Connected)
             {
-                var task = this.PageCanvas.GetLocationTextAsync(null);
+                var task = this.PageCanvas.InsertPictureAsync(null);
                 task.Wait();
                 return task.Result;
             }
