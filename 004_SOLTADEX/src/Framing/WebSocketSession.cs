@@ -90,6 +90,11 @@ namespace Framing
         private List<byte[]> _frames;
 
         /// <summary>
+        /// Total payload length of the fragments held in _frames.
+        /// </summary>
+        private long _framesLength;
+
+        /// <summary>
         /// 判断包是否含ws.
         /// </summary>
         /// <returns>bool?</returns>
@@ -190,7 +195,14 @@ namespace Framing
                     if (!frame.Header.Kl9xGmMZAVn())
                     {
                         //还有后续帧
-                        _frames.Add(frame.GetPayload());
+                        byte[] payload = frame.GetPayload();
+                        _frames.Add(payload);
+                        _framesLength += payload.Length;
+                        // The fragments of one message are held to the same limit as a whole packet.
+                        if (_framesLength > _maxPackSize)
+                        {
+                            throw new InvalidDataException("Invalid packet length.");
+                        }
                         continue;
                     }
                     _frames.Add(frame.GetPayload());
@@ -217,6 +229,7 @@ namespace Framing
                     }
                 }
                 _frames.Clear();
+                _framesLength = 0;
                 BeaconMessageType wsHead = BeaconMessageType.Parse(data, 0);
                 if (wsHead.GetClientType() != ClientType.WxSocket)
                 {

@@ -20,6 +20,7 @@ namespace Transport.Framing
         private bool? isWebSocket;
         private bool endOfMessage;
         private List<byte[]> fragments;
+        private long fragmentLength;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public WebSocketReceiver(Stream stream, int bufferSize, int headerSize, IPEndPoint remoteEndPoint, CbGeneric<AsyncOperation, Message> callback, int option) : base(stream, remoteEndPoint, callback, option)
@@ -118,7 +119,18 @@ namespace Transport.Framing
                         return null;
                     }
                     Discard(consumed);
-                    fragments.Add(packet.GetPayload());
+                    byte[] fragment = packet.GetPayload();
+                    fragments.Add(fragment);
+                    fragmentLength += fragment.Length;
+                    // The joined message is held to the receive buffer's size, the limit of an
+                    // unfragmented packet; going over drops the fragments and ends the connection.
+                    if (fragmentLength > buffer.Length)
+                    {
+                        fragments.Clear();
+                        fragmentLength = 0;
+                        endOfMessage = true;
+                        return null;
+                    }
                     if (packet.Header.IsFinal())
                     {
                         break;
@@ -146,6 +158,8 @@ namespace Transport.Framing
                     }
                 }
                 fragments.Clear();
+                fragmentLength = 0;
+
 
                 BeaconMessageType frameHeader = BeaconMessageType.Parse(payload, 0);
                 if (frameHeader.GetClientType() != ClientType.WxSocket)
