@@ -379,14 +379,20 @@ namespace DynamicGroupServer
 				{
 					groupRegistry.RemoveFromGroup(groupID, userID);
 					Message quitNotify = serializer.CreateMessage<GroupNotifyContract>(ResourceCipher.ReadEmbeddedString(23612), messageTypeRoom.SomeoneQuitGroupNotify, new GroupNotifyContract(groupID, userID));
-					foreach (string member in groupRegistry.GetMembers(groupID))
+					// The group is gone once its last member has left.
+					List<string> members = groupRegistry.GetMembers(groupID);
+					if (members != null)
 					{
-						if (member != userID)
+						foreach (string member in members)
 						{
-							quitNotify.Header.DestUserID = member;
-							channelHandler.SendMessage(true, quitNotify, member, ActionTypeOnChannelIsBusy.Continue);
+							if (member != userID)
+							{
+								quitNotify.Header.DestUserID = member;
+								channelHandler.SendMessage(true, quitNotify, member, ActionTypeOnChannelIsBusy.Continue);
+							}
 						}
 					}
+
 				}
 			}
 		}
@@ -533,7 +539,9 @@ namespace DynamicGroupServer
 			{
 				GroupContract groupContract2 = serializer.ParseBody<GroupContract>(message);
 				Group group = groupRegistry.GetGroup(groupContract2.GroupID);
-				result = serializer.CreateMessage<GroupInformation>(serializer.CreateResponseHeader(message.Header), group.ToGroupInformation());
+				// An unknown group is answered with no information.
+				result = serializer.CreateMessage<GroupInformation>(serializer.CreateResponseHeader(message.Header), group == null ? null : group.ToGroupInformation());
+
 			}
 			else if (message.Header.MessageType == messageTypeRoom.GetMyGroups)
 			{
@@ -667,7 +675,8 @@ namespace DynamicGroupServer
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public List<string> GetJoinedGroups(string userID)
 		{
-			return groupRegistry.GetPeers(userID);
+			return groupRegistry.GetGroupsOfMember(userID);
+
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -188,14 +188,19 @@ namespace DynamicGroupService
                     this.groupPersistence.TryRemoveMember(groupID, userID);
                     Message msg = this.sender.CreateMessage<GroupNotifyContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.SomeoneQuitGroupNotify, new GroupNotifyContract(groupID, userID));
                     List<string> members = this.groupPersistence.GetMembers(groupID);   //发送退群消息给群成员。
-                    foreach (string m in members)
+                    // The group is gone once its last member has left.
+                    if (members != null)
                     {
-                        if (m != userID)
+                        foreach (string m in members)
                         {
-                            msg.Header.DestUserID = m;
-                            this.starter.SendMessage(true, msg, m, ActionTypeOnChannelIsBusy.Continue);
+                            if (m != userID)
+                            {
+                                msg.Header.DestUserID = m;
+                                this.starter.SendMessage(true, msg, m, ActionTypeOnChannelIsBusy.Continue);
+                            }
                         }
                     }
+
                 }
             }
         }
@@ -321,7 +326,9 @@ namespace DynamicGroupService
                 GroupContract group = this.sender.ParseBody<GroupContract>(recvMsg);
                 var groupInfomation = this.groupPersistence.GetGroup(group.GroupID);
                 MessageHeader header = this.sender.CreateResponseHeader(recvMsg.Header);
-                return this.sender.CreateMessage<GroupInformation>(header, groupInfomation.ToGroupInformation());
+                // An unknown group is answered with no information.
+                return this.sender.CreateMessage<GroupInformation>(header, groupInfomation == null ? null : groupInfomation.ToGroupInformation());
+
             }
             #endregion
 
@@ -457,10 +464,14 @@ namespace DynamicGroupService
             }
 
             Message msg2 = this.sender.CreateMessage<RecruitOrFireContract>(CommunicationConstant.defaultReceiveKey, this.roomConfig.SomeonePullIntoGroupNotify, new RecruitOrFireContract(groupID, members, pulledBy));
-            foreach (string m in existOne)
+            // A group that had no members yet has no one to tell.
+            if (existOne != null)
             {
-                msg2.Header.DestUserID = m;
-                this.starter.SendMessage(true, msg2, m, ActionTypeOnChannelIsBusy.Continue);
+                foreach (string m in existOne)
+                {
+                    msg2.Header.DestUserID = m;
+                    this.starter.SendMessage(true, msg2, m, ActionTypeOnChannelIsBusy.Continue);
+                }
             }
 
             if (bNewMem)

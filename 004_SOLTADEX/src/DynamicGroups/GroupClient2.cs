@@ -444,8 +444,13 @@ namespace DynamicGroups
             GroupInformation groupInformation = this.serializer.Deserialize<GroupInformation>(response);
             // Every server fetch refreshes the cache, including calls from GetGroupInfo with
             // considerCachedList false, so a forced fetch also replaces the cached copy.
-            this.groupDict.Add(groupInformation.ID, groupInformation);
+            // The server answers an unknown group with no information, which is not cached.
+            if (groupInformation != null)
+            {
+                this.groupDict.Add(groupInformation.ID, groupInformation);
+            }
             return groupInformation; 
+
 
         }
 

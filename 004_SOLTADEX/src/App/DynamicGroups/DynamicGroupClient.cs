@@ -61,13 +61,13 @@ namespace App.DynamicGroups
         event CbGeneric<GroupInformation, string> GroupModify;
         event CbGeneric<string, string, string> GroupmateChange;
 
-        public void AddGroupDisbandedHandler(CbGeneric<string> handler) { EnterGroup += handler; }
+        public void AddGroupEnteredHandler(CbGeneric<string> handler) { EnterGroup += handler; }
 
-        public void RemoveGroupDisbandedHandler(CbGeneric<string> handler) { EnterGroup -= handler; }
+        public void RemoveGroupEnteredHandler(CbGeneric<string> handler) { EnterGroup -= handler; }
 
-        public void AddMemberLeftHandler(CbGeneric<string> handler) { ExitGroup += handler; }
+        public void AddGroupExitedHandler(CbGeneric<string> handler) { ExitGroup += handler; }
 
-        public void RemoveMemberLeftHandler(CbGeneric<string> handler) { ExitGroup -= handler; }
+        public void RemoveGroupExitedHandler(CbGeneric<string> handler) { ExitGroup -= handler; }
 
         public void AddMemberJoinedHandler(CbGeneric<string, string> handler) { GroupmateEnter += handler; }
 
@@ -395,8 +395,13 @@ namespace App.DynamicGroups
                 var request = codec.CreateMessage<GroupContract>(currentUserID, messageTypeRoom.GetGroupInfomation, new GroupContract(groupID), prefix);
                 var reply = channel.SendAndAwaitReply(request, messageTypeRoom.GetGroupInfomation);
                 var group = codec.ParseBody<GroupInformation>(reply);
-                groupCache.Add(group.ID, group);
+                // The server answers an unknown group with no information, which is not cached.
+                if(group != null)
+                {
+                    groupCache.Add(group.ID, group);
+                }
                 return group;
+
             }
         }
 
