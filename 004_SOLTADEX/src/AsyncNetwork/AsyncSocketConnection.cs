@@ -155,14 +155,15 @@ namespace AsyncNetwork
                     // This blocks the callback while the queue is full, so no further reads are
                     // issued on this connection until space frees up.
                     handler.GetMessageQueue().WaitIfFull();
+                    // The message is enqueued before the next header read is issued, so messages
+                    // are queued in the order they came.
+                    handler.GetMessageQueue().Enqueue(message);
                     if (!IsStopped && !handler.IsClosed())
                     {
-                        // The next header read is issued before this message is enqueued, so
-                        // socket reads overlap with queueing.
                         handler.GetStream().BeginRead(handler.GetReceiveBuffer(), 0, packetReader.GetFixedSize(), new AsyncCallback(OnReadCompleted), handler);
                     }
-                    handler.GetMessageQueue().Enqueue(message);
                     return;
+
                 }
 
                 HandleMessage(handler, message);
@@ -179,8 +180,8 @@ namespace AsyncNetwork
             }
             catch (Exception ex)
             {
-                // I/O and disposal errors mean the connection is gone. Other errors are logged
-                // without closing the session.
+                // I/O and disposal errors mean the connection is gone. Other errors are logged,
+                // and the session, which reads no further, is closed as well.
                 if (ex is IOException || ex is ObjectDisposedException)
                 {
                     CloseSession(handler, ConnectionContext.SocketError);
@@ -188,7 +189,9 @@ namespace AsyncNetwork
                 else
                 {
                     Logger2.Log(ex, ResourceStringDecoder.DecodeResourceString(45842), ErrorLevel.High);
+                    CloseSession(handler, ConnectionContext.SocketError);
                 }
+
             }
         }
     }

@@ -183,7 +183,8 @@ namespace Streaming.Transport
             catch (Exception ex)
             {
                 // IOException and ObjectDisposedException mean the connection went away, which is
-                // treated as a network disconnect. Other errors are only logged.
+                // treated as a network disconnect. Other errors are logged, and the session, which
+                // reads no further, is disconnected as well.
                 if (ex is IOException || ex is ObjectDisposedException)
                 {
                     DisconnectSession(b, DisconnectReason.NetworkInterrupted);
@@ -191,7 +192,9 @@ namespace Streaming.Transport
                 else
                 {
                     logger.Log(ex, ResourceCipher.ReadEmbeddedString(45822), ErrorLevel.High);
+                    DisconnectSession(b, DisconnectReason.NetworkInterrupted);
                 }
+
             }
         }
     }
