@@ -140,12 +140,9 @@ namespace FileTransfer
      fileStream.Close();
      fileStream = null;
      isStopped = true;
-     // If a file already exists at the destination, the move is skipped and the temporary file is
-     // left in place.
-     if (!System.IO.File.Exists(fileName))
-     {
-      System.IO.File.Move(tempFilePath, fileName);
-     }
+     // A file already at the destination is replaced by the one received.
+     System.IO.File.Move(tempFilePath, fileName, true);
+
      eventSafeTrigger.ActionAsyn<string>(Localization.ResourceCipher.ReadEmbeddedString(27976), FileTransCompleted, a.ProjectID);
     }
    }

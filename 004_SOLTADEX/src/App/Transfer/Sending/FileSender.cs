@@ -206,10 +206,9 @@ namespace App.Transfer.Sending
 					fileStream.Flush();
 					fileStream.Close();
 					//重命名
-					if (!File.Exists(targetFilePath))
-					{
-						File.Move(tempFilePath, targetFilePath);
-					}
+					// A file already at the destination is replaced by the one received.
+					File.Move(tempFilePath, targetFilePath, true);
+
 
 					eventSafeTrigger.ActionAsyn(ResourceStringDecoder.DecodeResourceString(27976), completedHandler, package.ProjectID);
 				}
