@@ -656,7 +656,9 @@ namespace SOLTADEX.Paint
         {
             Work worksetJsonStructx = (Work)SerializeHelper.ReadFromFile(path);
 
+            worksetJsonStructx.SubscribeViewEventInPage();
             worksetJsonStructx.SubscribePageEvent();
+
             return worksetJsonStructx;
         }
 

@@ -779,7 +779,9 @@ namespace SOLTADEX.Paint
         {
             Work work = (Work)SerializeHelper.ReadFromFile(path);
             work.ViewIDCreator = null;
+            work.SubscribeViewEventInPage();
             work.SubscribePageEvent();
+
             return work;
         }
 
