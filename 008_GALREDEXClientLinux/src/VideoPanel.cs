@@ -315,15 +315,17 @@ namespace GALREDEX.ClientLinux
                     }
 
                     videoSizeShow.Text = string.Format("{0}*{1}", chatUnit.DynamicCameraConnector.VideoSize.Width, chatUnit.DynamicCameraConnector.VideoSize.Height);
-                    // A successful connect with the owner's camera off still reports -1, matching
-                    // the -1 later sent if output turns on then off.
-                    VideoByCount?.Invoke(chatUnit.DynamicCameraConnector.OwnerOutput ? 1 : -1);
+                    // A successful connect counts one live tile only when the owner's camera is on;
+                    // with it off nothing was counted, so nothing is taken away.
+                    VideoByCount?.Invoke(chatUnit.DynamicCameraConnector.OwnerOutput ? 1 : 0);
                     VideoConnect?.Invoke(chatUnit);
                 }
                 else
                 {
-                    VideoByCount?.Invoke(-1);
+                    // A failed connect shows no video and was never counted.
+                    VideoByCount?.Invoke(0);
                 }
+
 
                 // The result is stored before ShowCameraState, which returns early unless this
                 // result is Success.
