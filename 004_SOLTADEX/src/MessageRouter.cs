@@ -50,7 +50,7 @@ abstract partial class MessageRouter:IMessageSink
         }
         if(routeMode == RoutingMode.HASH_LIST)
         {
-            foreach(int type in excludedTypes)
+            foreach(int type in includedTypes)
             {
                 if(type == messageType)
                 {
@@ -59,7 +59,8 @@ abstract partial class MessageRouter:IMessageSink
             }
             return false;
         }
-        foreach(int type in includedTypes)
+        foreach(int type in excludedTypes)
+
         {
             if(type == messageType)
             {

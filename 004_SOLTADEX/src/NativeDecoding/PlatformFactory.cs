@@ -21,12 +21,13 @@ namespace NativeDecoding
             {
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                 {
-                    platform = new DefaultPlatformInfo();
+                    platform = new LinuxPlatformInfo();
                 }
                 else
                 {
-                    platform = new LinuxPlatformInfo();
+                    platform = new DefaultPlatformInfo();
                 }
+
             }
 
             return platform;

@@ -152,8 +152,9 @@ namespace NativeInterop
         [System.Runtime.InteropServices.DllImport("ole32.dll", EntryPoint = "MkParseDisplayName", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
         public static extern int MkParseDisplayName(System.Runtime.InteropServices.ComTypes.IBindCtx bindContext, string displayName, ref int eaten, out System.Runtime.InteropServices.ComTypes.IMoniker moniker);
 
-        [System.Runtime.InteropServices.DllImport("ntdll.dll", EntryPoint = "memcpy")]
-        public static extern int memcpy(int destination, int source, int count);
+        [System.Runtime.InteropServices.DllImport("ntdll.dll", EntryPoint = "memcpy", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        public static extern IntPtr memcpy(IntPtr destination, IntPtr source, UIntPtr count);
+
 
         /// <summary>
         /// Shows a modal property-page dialog and blocks until it closes. pageIds must point to

@@ -79,7 +79,8 @@ namespace App.P2P
                 if (filtered == null)
                     return false;
 
-                return this.activeChannel.TrySendMessage(package, isCompress, act);
+                return this.activeChannel.TrySendMessage(filtered, isCompress, act);
+
             }
 
             // Undefined kind lets a failed peer send fall back to the server.

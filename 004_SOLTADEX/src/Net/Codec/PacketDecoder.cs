@@ -34,8 +34,9 @@ namespace Net.Codec {
                 return badToken;
             }
             // Summed before the sign check; a negative body length is rejected next and never
-            // reaches the copy.
-            int totalLength = headerReader.GetFixedSize() + header.GetBodyLength();
+            // reaches the copy. The long sum cannot overflow.
+            long totalLength = (long)headerReader.GetFixedSize() + header.GetBodyLength();
+
             if (header.GetBodyLength() < 0) {
                 Envelope badBodyLength = new Envelope(remoteEndPoint, InvalidMessage.ParseHeaderError);
                 return badBodyLength;

@@ -142,7 +142,9 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             this.fileNames = null;
             this.currentDir = null;
             this.currentTransferId = null;
+            this.httpDownloader = null;
             this.view.SetVisiable(enabled);
+
         }
 
 
@@ -258,14 +260,19 @@ namespace SOLTADEX.CoursewareTransfer.Passive
         /// </summary>
         public void Cancel()
         {
-            // Repeated calls and calls while idle do nothing. Downloads are cancelled through the
-            // receiving side with the server token, and uploads through the sending side.
+            // Repeated calls and calls while idle do nothing. A URL download is cancelled on its
+            // downloader, other downloads through the receiving side with the server token, and
+            // uploads through the sending side.
             if (this.cancel || this.state == SynchronizePanelState.Idel)
             {
                 return;
             }
             this.cancel = true;
-            if (this.isDownloading)
+            if (this.httpDownloader != null)
+            {
+                this.httpDownloader.Cancel();
+            }
+            else if (this.isDownloading)
             {
                 this.passiveClientService.GetFileChannel().CancelReceiving(this.serverToken, this.currentTransferId);
             }
