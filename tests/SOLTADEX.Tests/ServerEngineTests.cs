@@ -357,6 +357,38 @@ namespace SOLTADEX.Tests
 				Assert.Equal(new[] { "g1" }, engine.GroupService.GetGroupsOfUser("ann").ToArray());
 			}
 		}
+
+		[Fact]
+		public void AnUnknownGroupIsAnsweredWithNoInformationAndALastMemberLeavingAMarkedGroupSparesTheOthers()
+		{
+			using (Engine engine = new Engine(new Handler(), null, ServerMode.ReplaceOld))
+			using (Client ann = new Client(engine, "ann"))
+			using (Client ben = new Client(engine, "ben"))
+			{
+				ann.Logon("x");
+				ben.Logon("x");
+				ann.Send(engine.Groups.GetGroupInfomation, new GroupContract { GroupID = "none" });
+				Message info = ann.Receive();
+				Assert.Equal(engine.Groups.GetGroupInfomation, info.Header.MessageType);
+				Assert.Null(engine.Codec.ParseBody<GroupInformation>(info));
+
+				// ann alone in g2, with ben in g3; both groups marked, so a disconnect takes her out of each.
+				ann.Send(engine.Groups.JoinGroup, new GroupContract { GroupID = "g2" });
+				Assert.True(SpinWait.SpinUntil(() => engine.GroupService.GetJoinedGroups("ann").Count == 1, 5000));
+				ann.Send(engine.Groups.JoinGroup, new GroupContract { GroupID = "g3" });
+				Assert.True(SpinWait.SpinUntil(() => engine.GroupService.GetJoinedGroups("ann").Count == 2, 5000));
+				ben.Send(engine.Groups.JoinGroup, new GroupContract { GroupID = "g3" });
+				Assert.Equal(engine.Groups.SomeoneJoinGroupNotify, ann.Receive().Header.MessageType);
+				engine.GroupService.SetGroupMuted("g2", true);
+				engine.GroupService.SetGroupMuted("g3", true);
+				ann.Dispose();
+				Assert.Equal(engine.Groups.GroupmateOfflineNotify, ben.Receive().Header.MessageType);
+				Message quit = ben.Receive();
+				Assert.Equal(engine.Groups.SomeoneQuitGroupNotify, quit.Header.MessageType);
+				Assert.Equal("g3", engine.Codec.ParseBody<GroupNotifyContract>(quit).GroupID);
+			}
+		}
+
 	
 		[Fact]
 		public void TheP2PHandlerKeepsAUsersP2PAddressForOthersAndTellsHimHisPublicEndPoint()
