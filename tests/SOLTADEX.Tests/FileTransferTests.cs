@@ -147,6 +147,15 @@ namespace SOLTADEX.Tests
 			session.ProcessPending();
 			Assert.Empty(disrupted);
 			Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(this.target));
+
+			// A file received again under the same name replaces the one there.
+			session = new FileTransfer.FileSendSession(new ESBasic.Loggers.EmptyAgileLogger(), "p2", this.target, 2, ".tmp");
+			session.AddFileSendedListener((projectID, total, transferred) => { });
+			session.AddFileTransDisruptedListener((projectID, type, cause) => disrupted.Add(projectID + " " + type));
+			session.SendFilePackage(new SOLTADEX.Communication.Plus.FileTransceiver.FilePackage { ProjectID = "p2", Index = 1, Data = new byte[] { 4, 5 } });
+			Assert.Empty(disrupted);
+			Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(this.target));
 		}
+
 	}
 }
