@@ -141,5 +141,28 @@ namespace SOLTADEX.Tests
 				Directory.Delete(courseware.LocalDirectory, true);
 			}
 		}
+
+		[Fact]
+		public void AWorkLoadedFromItsFileReportsChangesToItsViews()
+		{
+			Work saved = new Work();
+			saved.NewPage().OnNewView(new LineView(new Point(1, 1), new Point(20, 20)));
+			string path = Path.Combine(Path.GetTempPath(), "work-" + Guid.NewGuid().ToString("N"));
+			try
+			{
+				saved.Save(path);
+				Work loaded = Work.Load(path);
+				int changes = 0;
+				loaded.LineColorChanged += (pageID, viewID, color) => changes++;
+				loaded.ViewChanged += pageID => changes++;
+				((LineView)loaded.Pages[0].ViewList[0]).LineColor = Color.Red;
+				Assert.Equal(2, changes);
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
 	}
 }
