@@ -74,10 +74,12 @@ namespace SOLTADEX.Paint
         public Rectangle Translate(Rectangle rect)
         {
             Rectangle rectNew = rect;
-            rectNew.Offset(this.NegativeScrollPosition);
-            // Divides by Scale, so Scale must not be zero; e.g. scroll (100,50), Scale 2,
-            // rectangle at (300,150) becomes (200,100), then (100,50).
+            // Divides by Scale first, then removes the scroll, the reverse of AntiTranslate; Scale
+            // must not be zero. E.g. scroll (100,50), Scale 2, rectangle at (420,240) becomes
+            // (210,120), then (110,70).
             rectNew = GeometryHelper.MultipleRectangle(rectNew, 1 / this.Scale);
+            rectNew.Offset(this.NegativeScrollPosition);
+
 
             return rectNew;
         }
