@@ -222,9 +222,8 @@ namespace GALREDEX.ClientLinux
                 chatUnit.MicrophoneConnector.ConnectEnded += new ESBasic.CbGeneric<string, SOLTADEX.Passive.ConnectResult>(MicrophoneConnector_ConnectEnded);
                 chatUnit.MicrophoneConnector.OwnerOutputChanged += new ESBasic.CbGeneric<string>(MicrophoneConnector_OwnerOutputChanged);
 
-                // The microphone of the local member is never connected, so its connect result
-                // stays at its default and ShowMicState shows the mic as useless until something
-                // sets it.
+                // The microphone of the local member is never connected; ShowMicState shows the
+                // local member's mic by the state it is given.
                 if (!isMySelf)
                 {
                     chatUnit.MicrophoneConnector.BeginConnect(unit.MemberID);
@@ -326,7 +325,6 @@ namespace GALREDEX.ClientLinux
                     VideoByCount?.Invoke(0);
                 }
 
-
                 // The result is stored before ShowCameraState, which returns early unless this
                 // result is Success.
                 cameraConnectResult = res;
@@ -390,9 +388,9 @@ namespace GALREDEX.ClientLinux
         }
         public void ShowMicState(string ownerID, bool isMicOutput)
         {
-            // Any result other than Success, including the default before ConnectEnded arrives,
-            // shows the "mic useless" image on this tile and on the hidden panel.
-            if (connectMicResult != SOLTADEX.Passive.ConnectResult.Success)
+            // On another member's tile, any result other than Success, including the default before
+            // ConnectEnded arrives, shows the "mic useless" image on this tile and on the hidden panel.
+            if (!isMySelf && connectMicResult != SOLTADEX.Passive.ConnectResult.Success)
             {
                 pictureBox_Mic.Visibility = Visibility.Visible;
                 pictureBox_Mic.ToolTip = "主人麦克风无效";

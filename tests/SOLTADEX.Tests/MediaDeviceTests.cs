@@ -27,6 +27,7 @@ namespace SOLTADEX.Tests
 			public IMultimediaManager Bob;
 			public IMultimediaManager Ann;
 			public IChatUnit AnnAtBob;
+			public VideoPanel AnnsOwnTile;
 
 			public Members(Action<IMultimediaManager> settings = null)
 			{
@@ -35,7 +36,7 @@ namespace SOLTADEX.Tests
 				this.Bob = ManagerTests.LogOn(this.Server, "bob", settings);
 				this.Ann = ManagerTests.LogOn(this.Server, "ann", settings);
 				// ann's own tile connects her camera to herself, as MultiVideoChatContainer sets it up.
-				Tile(this.Ann, this.Ann.ChatGroupEntrance.CreateChatUnit("ann"), true);
+				this.AnnsOwnTile = Tile(this.Ann, this.Ann.ChatGroupEntrance.CreateChatUnit("ann"), true);
 				this.Ann.ChatGroupEntrance.Join(ChatType.MultiChat, "R001");
 				this.AnnAtBob = this.Bob.ChatGroupEntrance.Join(ChatType.MultiChat, "R001").GetMember("ann");
 			}
@@ -96,6 +97,27 @@ namespace SOLTADEX.Tests
 				Assert.Equal(320 * 240 * 4, first.Length);
 				Assert.Equal("320*240", tile.FindPresenterByName<CPF.Controls.TextBlock>("videoSizeShow").Text);
 				Assert.False(later.SequenceEqual(first), "the picture does not move");
+			}
+		}
+
+		// bob's tile of ann, whose camera is off, counts no live video when it connects (MultiVideoChatContainer
+		// places tiles by that count); ann's own tile, whose microphone is never connected, shows it on or off.
+		[Fact]
+		public void ATileCountsNoLiveVideoForACameraThatIsOffAndTheOwnTileShowsItsMicrophoneOn()
+		{
+			using (Members members = new Members(member => member.OutputVideo = false))
+			{
+				members.AnnAtBob.DynamicCameraConnector.SetMultimediaManager(members.Bob);
+				members.AnnAtBob.MicrophoneConnector.SetMultimediaManager(members.Bob);
+				VideoPanel tile = new VideoPanel();
+				BlockingCollection<int> counts = new BlockingCollection<int>();
+				tile.VideoByCount += count => counts.Add(count);
+				tile.Initialize(members.AnnAtBob, false);
+				Assert.Equal(0, Take(counts, "no count on connect"));
+				Assert.False(members.AnnAtBob.DynamicCameraConnector.OwnerOutput);
+
+				members.AnnsOwnTile.ShowMicState("ann", true);
+				Assert.Equal("主人麦克风开启", members.AnnsOwnTile.FindPresenterByName<CPF.Controls.Picture>("pictureBox_Mic").ToolTip);
 			}
 		}
 
