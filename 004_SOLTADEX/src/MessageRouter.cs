@@ -60,7 +60,6 @@ abstract partial class MessageRouter:IMessageSink
             return false;
         }
         foreach(int type in excludedTypes)
-
         {
             if(type == messageType)
             {

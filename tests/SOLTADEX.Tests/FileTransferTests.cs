@@ -156,6 +156,5 @@ namespace SOLTADEX.Tests
 			Assert.Empty(disrupted);
 			Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(this.target));
 		}
-
 	}
 }

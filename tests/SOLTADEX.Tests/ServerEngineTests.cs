@@ -388,7 +388,6 @@ namespace SOLTADEX.Tests
 				Assert.Equal("g3", engine.Codec.ParseBody<GroupNotifyContract>(quit).GroupID);
 			}
 		}
-
 	
 		[Fact]
 		public void TheP2PHandlerKeepsAUsersP2PAddressForOthersAndTellsHimHisPublicEndPoint()

@@ -163,6 +163,5 @@ namespace SOLTADEX.Tests
 				File.Delete(path);
 			}
 		}
-
 	}
 }

@@ -163,7 +163,6 @@ namespace AsyncNetwork
                         handler.GetStream().BeginRead(handler.GetReceiveBuffer(), 0, packetReader.GetFixedSize(), new AsyncCallback(OnReadCompleted), handler);
                     }
                     return;
-
                 }
 
                 HandleMessage(handler, message);
@@ -191,7 +190,6 @@ namespace AsyncNetwork
                     Logger2.Log(ex, ResourceStringDecoder.DecodeResourceString(45842), ErrorLevel.High);
                     CloseSession(handler, ConnectionContext.SocketError);
                 }
-
             }
         }
     }

@@ -392,7 +392,6 @@ namespace DynamicGroupServer
 							}
 						}
 					}
-
 				}
 			}
 		}
@@ -541,7 +540,6 @@ namespace DynamicGroupServer
 				Group group = groupRegistry.GetGroup(groupContract2.GroupID);
 				// An unknown group is answered with no information.
 				result = serializer.CreateMessage<GroupInformation>(serializer.CreateResponseHeader(message.Header), group == null ? null : group.ToGroupInformation());
-
 			}
 			else if (message.Header.MessageType == messageTypeRoom.GetMyGroups)
 			{
@@ -676,7 +674,6 @@ namespace DynamicGroupServer
 		public List<string> GetJoinedGroups(string userID)
 		{
 			return groupRegistry.GetGroupsOfMember(userID);
-
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -200,7 +200,6 @@ namespace DynamicGroupService
                             }
                         }
                     }
-
                 }
             }
         }
@@ -328,7 +327,6 @@ namespace DynamicGroupService
                 MessageHeader header = this.sender.CreateResponseHeader(recvMsg.Header);
                 // An unknown group is answered with no information.
                 return this.sender.CreateMessage<GroupInformation>(header, groupInfomation == null ? null : groupInfomation.ToGroupInformation());
-
             }
             #endregion
 

@@ -451,7 +451,6 @@ namespace DynamicGroups
             }
             return groupInformation; 
 
-
         }
 
         /// <summary>

@@ -142,7 +142,6 @@ namespace FileTransfer
      isStopped = true;
      // A file already at the destination is replaced by the one received.
      System.IO.File.Move(tempFilePath, fileName, true);
-
      eventSafeTrigger.ActionAsyn<string>(Localization.ResourceCipher.ReadEmbeddedString(27976), FileTransCompleted, a.ProjectID);
     }
    }

@@ -27,7 +27,6 @@ namespace NativeDecoding
                 {
                     platform = new DefaultPlatformInfo();
                 }
-
             }
 
             return platform;

@@ -53,7 +53,6 @@ namespace PacketParsing
             // For example, a 16-byte header with BodyLength 40 needs 56 bytes. Negative lengths
             // are rejected next, before this sum is used. The long sum cannot overflow.
             long totalLength = (long)this.packetReader.GetFixedSize() + header.GetBodyLength();
-
             if (header.GetBodyLength() < 0)
             {
                 return new ParseOutcome(remoteEndPoint, InvalidMessage.InvalidHeader);

@@ -155,7 +155,6 @@ namespace NativeInterop
         [System.Runtime.InteropServices.DllImport("ntdll.dll", EntryPoint = "memcpy", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern IntPtr memcpy(IntPtr destination, IntPtr source, UIntPtr count);
 
-
         /// <summary>
         /// Shows a modal property-page dialog and blocks until it closes. pageIds must point to
         /// pageCount GUIDs that stay valid for the whole call.

@@ -401,7 +401,6 @@ namespace App.DynamicGroups
                     groupCache.Add(group.ID, group);
                 }
                 return group;
-
             }
         }
 

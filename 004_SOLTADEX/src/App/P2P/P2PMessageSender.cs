@@ -80,7 +80,6 @@ namespace App.P2P
                     return false;
 
                 return this.activeChannel.TrySendMessage(filtered, isCompress, act);
-
             }
 
             // Undefined kind lets a failed peer send fall back to the server.

@@ -36,7 +36,6 @@ namespace Net.Codec {
             // Summed before the sign check; a negative body length is rejected next and never
             // reaches the copy. The long sum cannot overflow.
             long totalLength = (long)headerReader.GetFixedSize() + header.GetBodyLength();
-
             if (header.GetBodyLength() < 0) {
                 Envelope badBodyLength = new Envelope(remoteEndPoint, InvalidMessage.ParseHeaderError);
                 return badBodyLength;

@@ -80,7 +80,6 @@ namespace SOLTADEX.Paint
             rectNew = GeometryHelper.MultipleRectangle(rectNew, 1 / this.Scale);
             rectNew.Offset(this.NegativeScrollPosition);
 
-
             return rectNew;
         }
 

@@ -658,7 +658,6 @@ namespace SOLTADEX.Paint
 
             worksetJsonStructx.SubscribeViewEventInPage();
             worksetJsonStructx.SubscribePageEvent();
-
             return worksetJsonStructx;
         }
 

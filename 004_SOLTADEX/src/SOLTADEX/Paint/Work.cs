@@ -781,7 +781,6 @@ namespace SOLTADEX.Paint
             work.ViewIDCreator = null;
             work.SubscribeViewEventInPage();
             work.SubscribePageEvent();
-
             return work;
         }
 

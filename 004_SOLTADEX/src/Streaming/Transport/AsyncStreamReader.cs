@@ -194,7 +194,6 @@ namespace Streaming.Transport
                     logger.Log(ex, ResourceCipher.ReadEmbeddedString(45822), ErrorLevel.High);
                     DisconnectSession(b, DisconnectReason.NetworkInterrupted);
                 }
-
             }
         }
     }

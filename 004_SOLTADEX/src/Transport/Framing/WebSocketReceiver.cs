@@ -160,7 +160,6 @@ namespace Transport.Framing
                 fragments.Clear();
                 fragmentLength = 0;
 
-
                 BeaconMessageType frameHeader = BeaconMessageType.Parse(payload, 0);
                 if (frameHeader.GetClientType() != ClientType.WxSocket)
                 {

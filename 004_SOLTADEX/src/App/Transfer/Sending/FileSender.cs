@@ -209,7 +209,6 @@ namespace App.Transfer.Sending
 					// A file already at the destination is replaced by the one received.
 					File.Move(tempFilePath, targetFilePath, true);
 
-
 					eventSafeTrigger.ActionAsyn(ResourceStringDecoder.DecodeResourceString(27976), completedHandler, package.ProjectID);
 				}
 			}

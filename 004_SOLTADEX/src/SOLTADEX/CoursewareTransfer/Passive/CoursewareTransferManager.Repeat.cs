@@ -144,7 +144,6 @@ namespace SOLTADEX.CoursewareTransfer.Passive
             this.currentTransferId = null;
             this.httpDownloader = null;
             this.view.SetVisiable(enabled);
-
         }
 
 
