@@ -134,6 +134,8 @@ namespace SOLTADEX.Tests
 			// A blob whose middle fragment is missing is not given; one the sender dropped by going offline neither.
 			Assert.Null(assembler.AddFragment("alice", "bob", new BlobFragmentContract(10, 341, 0, new byte[] { 1 }, false)));
 			Assert.Null(assembler.AddFragment("alice", "bob", new BlobFragmentContract(10, 341, 2, new byte[] { 3 }, true)));
+			// The middle fragment, handled after the last (the server's workers take fragments in any order), completes it.
+			Assert.Equal(new byte[] { 1, 2, 3 }, assembler.AddFragment("alice", "bob", new BlobFragmentContract(10, 341, 1, new byte[] { 2 }, false)).GetPayload());
 			assembler.RemoveUser("carol");
 			Assert.Null(assembler.AddFragment("carol", "bob", new BlobFragmentContract(9, 341, 1, new byte[] { 8 }, true)));
 		}

@@ -11,6 +11,8 @@ namespace SOLTADEX.Communication.Plus.Application
 	internal class BlobAssembler
 	{
 		private readonly Dictionary<string, SortedDictionary<int, byte[]>> blobs = new Dictionary<string, SortedDictionary<int, byte[]>>();
+		// The index of each unfinished blob's last fragment, once it has come (fragments are handled on several threads, in any order).
+		private readonly Dictionary<string, int> lastIndexes = new Dictionary<string, int>();
 
 		/// <summary>
 		/// Null until the blob is complete.
@@ -27,11 +29,17 @@ namespace SOLTADEX.Communication.Plus.Application
 					this.blobs.Add(key, parts);
 				}
 				parts[fragment.FragmentIndex] = fragment.Fragment ?? new byte[0];
-				if (!fragment.IsLast || parts.Count != fragment.FragmentIndex + 1)
+				if (fragment.IsLast)
+				{
+					this.lastIndexes[key] = fragment.FragmentIndex;
+				}
+				int lastIndex;
+				if (!this.lastIndexes.TryGetValue(key, out lastIndex) || parts.Count != lastIndex + 1)
 				{
 					return null;
 				}
 				this.blobs.Remove(key);
+				this.lastIndexes.Remove(key);
 				int length = 0;
 				foreach (byte[] part in parts.Values)
 				{
@@ -66,6 +74,7 @@ namespace SOLTADEX.Communication.Plus.Application
 				foreach (string key in keys)
 				{
 					this.blobs.Remove(key);
+					this.lastIndexes.Remove(key);
 				}
 			}
 		}
