@@ -404,12 +404,13 @@ namespace SOLTADEX.CoursewareTransfer.Passive
         }
 
         /// <summary>
-        /// The progress event gives only a key, so the project is looked up to read its comment.
+        /// The progress event gives only a key, so the project is looked up to read its comment. The
+        /// last package's progress can come after the receiver has completed and the project is gone.
         /// </summary>
         private void FileTransProgressHandler(string fileKey, ulong total, ulong transfered)
         {
             FileCaching.Queries.FileTransferTask project = this.coreProxy.GetFileController().GetTransferingProject(fileKey);
-            if (Comment4CoursewareTransfer.Parse(project.GetComment()) == null)
+            if (project == null || Comment4CoursewareTransfer.Parse(project.GetComment()) == null)
             {
                 return;
             }
